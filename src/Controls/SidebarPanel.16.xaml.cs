@@ -1,0 +1,412 @@
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Controls;
+using Microsoft.UI.Xaml.Input;
+using Microsoft.UI.Xaml.Markup;
+using Microsoft.UI.Xaml.Media;
+using Microsoft.UI.Xaml.Media.Imaging;
+using Windows.Storage;
+using Windows.Storage.Pickers;
+using SelvoNor.Models;
+using SelvoNor.Services;
+using SelvoNor.ViewModels;
+using System;
+using System.CodeDom.Compiler;
+using System.Collections.ObjectModel;
+using System.Diagnostics;
+using System.Runtime.CompilerServices;
+using WinRT.Interop;
+
+namespace SelvoNor.Controls;
+
+public sealed partial class SidebarPanel : UserControl, System.ComponentModel.INotifyPropertyChanged
+{
+    public event System.ComponentModel.PropertyChangedEventHandler? PropertyChanged;
+
+    #region SourcePollingInterop
+    [System.Runtime.InteropServices.DllImport("user32.dll")]
+    static extern IntPtr GetForegroundWindow();
+
+    [System.Runtime.InteropServices.DllImport("user32.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
+    static extern int GetWindowText(IntPtr hWnd, System.Text.StringBuilder lpString, int nMaxCount);
+
+    [System.Runtime.InteropServices.DllImport("user32.dll")]
+    static extern uint GetDpiForWindow(IntPtr hWnd);
+    #endregion
+
+    public static readonly DependencyProperty OptimizeMouseClicksProperty =
+        DependencyProperty.Register(
+            nameof(OptimizeMouseClicks),
+            typeof(bool),
+            typeof(SidebarPanel),
+            new PropertyMetadata(true));
+
+    public bool OptimizeMouseClicks
+    {
+        get => (bool)GetValue(OptimizeMouseClicksProperty);
+        set => SetValue(OptimizeMouseClicksProperty, value);
+    }
+
+    public static readonly DependencyProperty IsAudioMutedProperty =
+        DependencyProperty.Register(
+            nameof(IsAudioMuted),
+            typeof(bool),
+            typeof(SidebarPanel),
+            new PropertyMetadata(false));
+
+    public bool IsAudioMuted
+    {
+        get => (bool)GetValue(IsAudioMutedProperty);
+        set => SetValue(IsAudioMutedProperty, value);
+    }
+
+    public bool IsMirrorEnabled
+    {
+        get => _viewModel?.Settings.MirrorCamera ?? false;
+        set
+        {
+            if (_viewModel != null && _viewModel.Settings.MirrorCamera != value)
+            {
+                _viewModel.Settings.MirrorCamera = value;
+            }
+        }
+    }
+
+    public static readonly DependencyProperty IsLutEnabledProperty =
+        DependencyProperty.Register(
+            nameof(IsLutEnabled),
+            typeof(bool),
+            typeof(SidebarPanel),
+            new PropertyMetadata(false));
+
+    public bool IsLutEnabled
+    {
+        get => (bool)GetValue(IsLutEnabledProperty);
+        set => SetValue(IsLutEnabledProperty, value);
+    }
+
+    public static readonly DependencyProperty IsProPackProperty =
+        DependencyProperty.Register(
+            nameof(IsProPack),
+            typeof(bool),
+            typeof(SidebarPanel),
+            new PropertyMetadata(false));
+
+    public bool IsProPack
+    {
+        get => (bool)GetValue(IsProPackProperty);
+        set => SetValue(IsProPackProperty, value);
+    }
+
+    public static readonly DependencyProperty CustomLutPathProperty =
+        DependencyProperty.Register(
+            nameof(CustomLutPath),
+            typeof(string),
+            typeof(SidebarPanel),
+            new PropertyMetadata(""));
+
+    public string CustomLutPath
+    {
+        get => (string)GetValue(CustomLutPathProperty);
+        set => SetValue(CustomLutPathProperty, value);
+    }
+
+    public static readonly DependencyProperty LutStrengthValueProperty =
+        DependencyProperty.Register(
+            nameof(LutStrengthValue),
+            typeof(double),
+            typeof(SidebarPanel),
+            new PropertyMetadata(100.0));
+
+    public double LutStrengthValue
+    {
+        get => (double)GetValue(LutStrengthValueProperty);
+        set => SetValue(LutStrengthValueProperty, value);
+    }
+
+    public static readonly DependencyProperty BrightnessValueProperty =
+        DependencyProperty.Register(
+            nameof(BrightnessValue),
+            typeof(double),
+            typeof(SidebarPanel),
+            new PropertyMetadata(1.0));
+
+    public double BrightnessValue
+    {
+        get => (double)GetValue(BrightnessValueProperty);
+        set => SetValue(BrightnessValueProperty, value);
+    }
+
+    public static readonly DependencyProperty ContrastValueProperty =
+        DependencyProperty.Register(
+            nameof(ContrastValue),
+            typeof(double),
+            typeof(SidebarPanel),
+            new PropertyMetadata(1.0));
+
+    public double ContrastValue
+    {
+        get => (double)GetValue(ContrastValueProperty);
+        set => SetValue(ContrastValueProperty, value);
+    }
+
+    public static readonly DependencyProperty SaturationValueProperty =
+        DependencyProperty.Register(
+            nameof(SaturationValue),
+            typeof(double),
+            typeof(SidebarPanel),
+            new PropertyMetadata(1.0));
+
+    public double SaturationValue
+    {
+        get => (double)GetValue(SaturationValueProperty);
+        set => SetValue(SaturationValueProperty, value);
+    }
+
+    public static readonly DependencyProperty RecordingModeIndexProperty =
+        DependencyProperty.Register(
+            nameof(RecordingModeIndex),
+            typeof(int),
+            typeof(SidebarPanel),
+            new PropertyMetadata(0));
+
+    public int RecordingModeIndex
+    {
+        get => (int)GetValue(RecordingModeIndexProperty);
+        set => SetValue(RecordingModeIndexProperty, value);
+    }
+
+    public static readonly DependencyProperty IsVerticalModeVisibleProperty =
+        DependencyProperty.Register(
+            nameof(IsVerticalModeVisible),
+            typeof(bool),
+            typeof(SidebarPanel),
+            new PropertyMetadata(false));
+
+    public bool IsVerticalModeVisible
+    {
+        get => (bool)GetValue(IsVerticalModeVisibleProperty);
+        set => SetValue(IsVerticalModeVisibleProperty, value);
+    }
+
+    private MainViewModel? _viewModel;
+
+    // XAML Binding proxies
+    public MainViewModel? ViewModel { get => _viewModel; set => _viewModel = value; }
+    public ObservableCollection<MediaSource> Cameras => _viewModel?.Cameras ?? new();
+    public ObservableCollection<MediaSource> Microphones => _viewModel?.Microphones ?? new();
+    public ObservableCollection<MediaSource> Speakers => _viewModel?.Speakers ?? new();
+    public ObservableCollection<DisplayInfo> Displays => _viewModel?.Displays ?? new();
+    public ObservableCollection<AudioLevelInfo> MicLevels => _viewModel?.MicLevels ?? new();
+    public ObservableCollection<AudioLevelInfo> SpeakerLevels => _viewModel?.SpeakerLevels ?? new();
+    public ObservableCollection<MediaFormat> AvailableFormats => _viewModel?.AvailableFormats ?? new();
+    public ObservableCollection<string> AvailableFpsOptions => _viewModel?.AvailableFpsOptions ?? new();
+    public FlashMode CurrentFlashMode => _viewModel?.CurrentFlashMode ?? FlashMode.Off;
+    public bool IsZoomAvailable => _viewModel?.IsZoomAvailable ?? false;
+    public bool IsFocusAvailable => _viewModel?.IsFocusAvailable ?? false;
+    public bool IsTorchAvailable => _viewModel?.IsTorchAvailable ?? false;
+    public bool IsNdAvailable => _viewModel?.IsNdAvailable ?? false;
+    public bool IsColorEffectsAvailable => _viewModel?.IsColorEffectsAvailable ?? false;
+    
+    public double ZoomLevel { get => _viewModel?.ZoomLevel ?? 1.0; set { if (_viewModel != null) _viewModel.ZoomLevel = value; } }
+    public double CurrentZoom => _viewModel?.CurrentZoom ?? 1.0;
+
+    public void InitializeViewModel(MainViewModel vm)
+    {
+        _viewModel = vm;
+        this.DataContext = _viewModel;
+        InitProOverlays();
+        this.Bindings.Update();
+    }
+
+    public SidebarPanel()
+    {
+        this.InitializeComponent();
+    }
+
+    private partial class SidebarPanel_obj1_Bindings : IComponentConnector, ISidebarPanel_Bindings
+    {
+        private SidebarPanel dataRoot;
+        private bool initialized = false;
+        private global::Microsoft.UI.Xaml.Controls.ToggleSwitch obj141;
+        private global::Microsoft.UI.Xaml.Controls.ToggleSwitch obj154;
+        private global::Microsoft.UI.Xaml.Controls.Slider obj170;
+        private global::Microsoft.UI.Xaml.Controls.ToggleSwitch obj184;
+        private global::Microsoft.UI.Xaml.Controls.Slider obj202;
+        private global::Microsoft.UI.Xaml.Controls.Slider obj206;
+        private global::Microsoft.UI.Xaml.Controls.Slider obj210;
+        private global::Microsoft.UI.Xaml.Controls.ComboBox obj233;
+        private global::Microsoft.UI.Xaml.Controls.Slider obj235;
+        private global::Microsoft.UI.Xaml.Controls.Slider obj237;
+        private global::Microsoft.UI.Xaml.Controls.Slider obj239;
+        private global::Microsoft.UI.Xaml.Controls.Slider obj241;
+        private global::Microsoft.UI.Xaml.Controls.Slider obj243;
+        private global::Microsoft.UI.Xaml.Controls.TextBox obj263;
+        private global::Microsoft.UI.Xaml.Controls.RadioButtons obj274;
+        private global::Microsoft.UI.Xaml.Controls.ComboBox obj289;
+        private global::Microsoft.UI.Xaml.Controls.ComboBox obj290;
+        private global::Microsoft.UI.Xaml.Controls.ComboBox obj291;
+
+        private void UpdateTwoWay_141_IsOn() 
+        {
+            if (this.initialized && this.dataRoot != null)
+            {
+                if (dataRoot.ViewModel != null) dataRoot.ViewModel.IsAudioMuted = obj141.IsOn;
+            }
+        }
+        private void UpdateTwoWay_154_IsOn() 
+        {
+            if (this.initialized && this.dataRoot != null)
+            {
+                dataRoot.IsMirrorEnabled = obj154.IsOn;
+            }
+        }
+        private void UpdateTwoWay_170_Value() 
+        {
+            if (this.initialized && this.dataRoot != null)
+            {
+                dataRoot.LutStrengthValue = obj170.Value;
+            }
+        }
+        private void UpdateTwoWay_184_IsOn() 
+        {
+            if (this.initialized && this.dataRoot != null)
+            {
+                dataRoot.IsLutEnabled = obj184.IsOn;
+            }
+        }
+        private void UpdateTwoWay_202_Value() 
+        {
+            if (this.initialized && this.dataRoot != null)
+            {
+                dataRoot.SaturationValue = obj202.Value;
+            }
+        }
+        private void UpdateTwoWay_206_Value() 
+        {
+            if (this.initialized && this.dataRoot != null)
+            {
+                dataRoot.ContrastValue = obj206.Value;
+            }
+        }
+        private void UpdateTwoWay_210_Value() 
+        {
+            if (this.initialized && this.dataRoot != null)
+            {
+                dataRoot.BrightnessValue = obj210.Value;
+            }
+        }
+        private void UpdateTwoWay_233_SelectedValue() 
+        {
+            if (this.initialized && this.dataRoot != null)
+            {
+                if (dataRoot.ViewModel != null) dataRoot.ViewModel.SelectedBeautyPresetId = (string)obj233.SelectedValue;
+            }
+        }
+        private void UpdateTwoWay_235_Value() 
+        {
+            if (this.initialized && this.dataRoot != null)
+            {
+                if (dataRoot.ViewModel != null) dataRoot.ViewModel.BeautyStrength = obj235.Value;
+            }
+        }
+        private void UpdateTwoWay_237_Value() 
+        {
+            if (this.initialized && this.dataRoot != null)
+            {
+                if (dataRoot.ViewModel != null) dataRoot.ViewModel.BeautyLift = obj237.Value;
+            }
+        }
+        private void UpdateTwoWay_239_Value() 
+        {
+            if (this.initialized && this.dataRoot != null)
+            {
+                if (dataRoot.ViewModel != null) dataRoot.ViewModel.BeautyWarmth = obj239.Value;
+            }
+        }
+        private void UpdateTwoWay_241_Value() 
+        {
+            if (this.initialized && this.dataRoot != null)
+            {
+                if (dataRoot.ViewModel != null) dataRoot.ViewModel.BeautyContrast = obj241.Value;
+            }
+        }
+        private void UpdateTwoWay_243_Value() 
+        {
+            if (this.initialized && this.dataRoot != null)
+            {
+                if (dataRoot.ViewModel != null) dataRoot.ViewModel.BeautyRosiness = obj243.Value;
+            }
+        }
+        private void UpdateTwoWay_263_Text() 
+        {
+            if (this.initialized && this.dataRoot != null)
+            {
+                if (dataRoot.ViewModel != null && dataRoot.ViewModel.Settings != null) dataRoot.ViewModel.Settings.FilePrefix = obj263.Text;
+            }
+        }
+        private void UpdateTwoWay_274_SelectedIndex() 
+        {
+            if (this.initialized && this.dataRoot != null)
+            {
+                dataRoot.RecordingModeIndex = obj274.SelectedIndex;
+            }
+        }
+        private void UpdateTwoWay_289_SelectedItem() 
+        {
+            if (this.initialized && this.dataRoot != null)
+            {
+                if (dataRoot.ViewModel != null) dataRoot.ViewModel.SelectedFormat = (global::SelvoNor.Models.MediaFormat)obj289.SelectedItem;
+            }
+        }
+        private void UpdateTwoWay_290_SelectedItem() 
+        {
+            if (this.initialized && this.dataRoot != null)
+            {
+                if (dataRoot.ViewModel != null) dataRoot.ViewModel.SelectedFpsOption = (string)obj290.SelectedItem;
+            }
+        }
+        private void UpdateTwoWay_291_SelectedIndex() 
+        {
+            if (this.initialized && this.dataRoot != null)
+            {
+                if (dataRoot.ViewModel != null) dataRoot.ViewModel.PreviewScaleMode = obj291.SelectedIndex;
+            }
+        }
+
+        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2608")]
+        [DebuggerNonUserCode]
+        private partial class SidebarPanel_obj1_BindingsTracking
+        {
+            private global::System.WeakReference<SidebarPanel_obj1_Bindings> weakRefToBindingObj; 
+            private global::SelvoNor.ViewModels.MainViewModel cache_ViewModel;
+            private global::System.Collections.ObjectModel.ObservableCollection<global::SelvoNor.Models.MediaFormat> cache_ViewModel_AvailableFormats;
+            private global::System.Collections.ObjectModel.ObservableCollection<string> cache_ViewModel_AvailableFpsOptions;
+            public SidebarPanel_obj1_BindingsTracking(SidebarPanel_obj1_Bindings obj)
+            {
+                weakRefToBindingObj = new global::System.WeakReference<SidebarPanel_obj1_Bindings>(obj);
+            }
+
+            public SidebarPanel_obj1_Bindings TryGetBindingObject()
+            {
+                SidebarPanel_obj1_Bindings bindingObject = null;
+                if (weakRefToBindingObj != null)
+                {
+                    weakRefToBindingObj.TryGetTarget(out bindingObject);
+                    if (bindingObject == null)
+                    {
+                        weakRefToBindingObj = null;
+                        ReleaseAllListeners();
+                    }
+                }
+                return bindingObject;
+            }
+            public void ReleaseAllListeners()
+            {
+                UpdateChildListeners_(null);
+                UpdateChildListeners_ViewModel(null);
+                UpdateChildListeners_ViewModel_AvailableFormats(null);
+                UpdateChildListeners_ViewModel_AvailableFpsOptions(null);
+            }
+        }
+    }
+}

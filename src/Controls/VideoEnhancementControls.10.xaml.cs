@@ -1,0 +1,7 @@
+using Microsoft.UI.Xaml.Controls;
+
+namespace SelvoNor.Controls;
+
+public sealed partial class VideoEnhancementControls : UserControl
+{
+}

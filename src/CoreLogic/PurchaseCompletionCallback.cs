@@ -1,0 +1,6 @@
+namespace SelvoNor.CoreLogic;
+
+/// <summary>
+/// Positional record, so equality compares both strings by value.
+/// </summary>
+public sealed record PurchaseCompletionCallback(string IntentId, string ReturnNonce);

@@ -1,0 +1,20 @@
+namespace SelvoNor.CoreLogic;
+
+/// <summary>
+/// Proceed is zero and therefore the default action.
+/// </summary>
+public enum VirtualCameraModeSwitchAction
+{
+    Proceed,
+    Handover,
+    StopWithNotice,
+    Block
+}
+
+internal enum VirtualCameraPresentationState
+{
+    Off,
+    Transitioning,
+    Ready,
+    Failed
+}

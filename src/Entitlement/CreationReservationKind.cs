@@ -1,0 +1,11 @@
+namespace SelvoNor.Entitlement;
+
+/// <summary>
+/// Kind of device slot a creation reserves.
+/// </summary>
+public enum CreationReservationKind
+{
+    Workstation,
+    LinkSender,
+    LinkReceiver
+}

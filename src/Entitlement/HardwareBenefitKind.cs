@@ -1,0 +1,11 @@
+namespace SelvoNor.Entitlement;
+
+/// <summary>
+/// Benefit a hardware device gives an account.
+/// </summary>
+public enum HardwareBenefitKind
+{
+    FreeBaseline,
+    Permanent,
+    None
+}

@@ -1,0 +1,14 @@
+namespace SelvoNor.Entitlement;
+
+/// <summary>
+/// ComparePlans is zero and the default destination.
+/// </summary>
+public enum MembershipWebsiteDestination
+{
+    ComparePlans,
+    Membership,
+    Orders,
+    Account,
+    Checkout,
+    Invite
+}

@@ -1,0 +1,11 @@
+using System.Text.Json;
+
+namespace SelvoNor.Entitlement;
+
+/// <summary>
+/// Downgrade is the only member and so also the default.
+/// </summary>
+public enum VerifiedLinkIngressEntitlementChangeKind
+{
+    Downgrade
+}

@@ -1,0 +1,10 @@
+namespace SelvoNor.Models;
+
+/// <summary>
+/// Full recording, or replay capture only.
+/// </summary>
+public enum RecordingMode
+{
+    FullRecording,
+    SilentReplay
+}

@@ -1,0 +1,10 @@
+namespace SelvoNor.Models;
+
+/// <summary>
+/// PNG is zero, so it is the default format.
+/// </summary>
+public enum ScreenshotFileFormat
+{
+    PNG,
+    JPEG
+}

@@ -1,0 +1,40 @@
+using System.Diagnostics.CodeAnalysis;
+using System.Net.Http;
+using System.Net.NetworkInformation;
+using System.Net.Sockets;
+using System.Text.Json;
+using SelvoNor.Capture;
+
+namespace SelvoNor.Services;
+
+public enum AndroidPhoneSourceState{Uninitialized,Searching,NotInstalled,NotRunning,LinkAvailable,LinkUnavailableTeardownRequired,Connecting,Connected,Streaming,BackgroundPaused,Reconnecting,TeardownRequired}
+public enum AndroidPhoneSourceTransport{None,UsbTether,Wifi}
+public enum AndroidPhoneAudioState{Unknown,Downlink,MicrophoneUplink,Muted,E2eeProcessingFailed}
+public enum AndroidPhoneSourceProbeKind{Unchecked,NotInstalled,NotRunning,LinkAvailable,IdentityMismatch,LinkUnavailableTeardownRequired}
+public sealed record AndroidPhoneSourceProbeResult(AndroidPhoneSourceProbeKind Kind,string? DeviceLabel=null,string? Detail=null);
+public sealed record AndroidPhoneSourceStatus(AndroidPhoneSourceState State,string? DeviceLabel=null,string? Detail=null,AndroidPhoneSourceTransport Transport=AndroidPhoneSourceTransport.None,AndroidPhoneAudioState AudioState=AndroidPhoneAudioState.Unknown,bool ControlAvailable=false,string? PeerPlatform=null);
+
+internal sealed record PririliaLinkRetainedSession(long Generation,string StableDeviceId,string DisplayName,string Host,int Port,bool ReconnectRequiresScan,string? PeerPlatform,bool ControlEligible);
+internal readonly record struct PririliaLinkReadResult(bool EndedNormally,bool ReachedStableStreaming);
+/// <summary>
+/// Counts failed reconnect attempts; the retry decision itself is made by ShouldRetryPririliaLink.
+/// </summary>
+internal sealed class PririliaLinkReconnectBudget(int maximumAttempts)
+{
+    private int _completedAttempts;
+    internal int CompletedAttempts=>_completedAttempts;
+    internal bool CanRetry(Exception exception)=>AndroidPhoneSourceService.ShouldRetryPririliaLink(exception,_completedAttempts,maximumAttempts);
+    internal int RecordFailure(IReadOnlyList<int> delays)
+    {
+        // Attempts past the end of the list reuse the last delay, so delays [1,2,5] give 1, 2, 5,
+        // 5. An empty list throws.
+        int delay=delays[Math.Min(_completedAttempts,delays.Count-1)];
+        _completedAttempts++;
+        return delay;
+    }
+    /// <summary>
+    /// Only stable streaming resets the count, so a link that keeps dropping before it stabilizes
+    /// still uses up the budget.
+    /// </summary>
+    internal void ResetAfterStableStreaming()=>_completedAttempts=0;
+}

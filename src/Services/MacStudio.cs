@@ -1,0 +1,3 @@
+using SelvoNor.Models;
+
+namespace SelvoNor.Services;

@@ -1,0 +1,13 @@
+namespace SelvoNor.Services;
+
+/// <summary>
+/// None is zero, so a default value carries no warning.
+/// </summary>
+public enum RenderWarning
+{
+    None,
+    NotPresent,
+    Muted,
+    LowVolume,
+    BluetoothOffline
+}

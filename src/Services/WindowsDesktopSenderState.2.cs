@@ -1,0 +1,12 @@
+namespace SelvoNor.Services;
+
+/// <summary>
+/// States of desktop sharing.
+/// </summary>
+internal enum WindowsDesktopSenderState
+{
+    Idle,
+    Preparing,
+    Sharing,
+    Failed
+}

@@ -1,0 +1,5 @@
+using System.Text.Json;
+using Windows.ApplicationModel.DataTransfer;
+using Windows.System;
+
+namespace SelvoNor.Studio;

@@ -1,0 +1,176 @@
+using Concentus;
+using Concentus.Enums;
+using Concentus.Structs;
+using SelvoNor.CoreLogic;
+using SelvoNor.Helpers;
+using SelvoNor.Models;
+using SelvoNor.Services;
+using SelvoNor.ViewModels;
+using Microsoft.UI;
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Automation;
+using Microsoft.UI.Xaml.Automation.Peers;
+using Microsoft.UI.Xaml.Controls;
+using Microsoft.UI.Xaml.Documents;
+using Microsoft.UI.Xaml.Input;
+using Microsoft.UI.Xaml.Media;
+using Microsoft.UI.Xaml.Media.Imaging;
+using NAudio.Wave;
+using System;
+using System.Diagnostics;
+using System.Threading.Tasks;
+using System.Runtime.InteropServices;
+using Windows.Foundation;
+using Windows.Media;
+using Windows.Media.Capture;
+using Windows.Media.MediaProperties;
+using Windows.Storage;
+using Windows.Storage.Pickers;
+using Windows.Storage.Streams;
+using Windows.System;
+
+namespace SelvoNor.Studio;
+
+// The live studio. Multi-source capture: one or more camera sources and one or
+// more audio sources, each with its own preview, device pickers and property
+// knobs. If more than one audio source is active they are mixed (mixer_amix)
+// into a single soundtrack together with the live Pririlia voiceover chain; the
+// preview uses the amix output, recording uses the graph plus concat for
+// segment-aware timing. The first camera is scaled to the canvas and
+// letterboxed; extra cameras are scaled to a small
+// overlay that can be dragged on the preview (each overlay's position is encoded
+// into the recording).
+internal sealed partial class StudioWindow : UserControl
+{
+    private bool _qualityBusy;
+    private bool _pickerOpen;
+
+    private void RefreshVirtualCamera()
+    {
+        var available = _session!.HasVirtualCamera;
+        var publishing = _session.IsVirtualCameraPublishing;
+        var failed = _session.VirtualCameraFailed;
+        var state = VirtualCameraPresentationPolicy.Resolve(available, publishing, failed);
+        if (_cameraOutputLabel is not null) _cameraOutputLabel.Text = T("studio.virtual_camera");
+        if (_cameraOutputTier is not null) _cameraOutputTier.Text = state switch
+        {
+            VirtualCameraPresentationState.Failed => "!",
+            VirtualCameraPresentationState.Ready => "✓",
+            VirtualCameraPresentationState.Transitioning => "…",
+            _ => _vm.FeatureAccessBadge(WindowsMembershipFeature.VirtualCamera)
+        };
+        if (_cameraOutputStatus is not null)
+            _cameraOutputStatus.Text = state switch
+            {
+                VirtualCameraPresentationState.Failed => T("s_3b2412f4c3"),
+                VirtualCameraPresentationState.Ready => T("s_87b305330c"),
+                VirtualCameraPresentationState.Transitioning => T("s_36e5f34fcf"),
+                _ => T("s_197d63843a")
+            };
+        var action = state == VirtualCameraPresentationState.Stopped
+            ? T("s_a02252b77a")
+            : state == VirtualCameraPresentationState.Failed
+                ? T("s_3258072dfb")
+                : T("s_51479610ff");
+        var help = state == VirtualCameraPresentationState.Stopped
+            ? T("s_197d63843a")
+            : action + " · 720p / 30 FPS";
+        if (_cameraOutputButton is not null)
+        {
+            _cameraOutputButton.Content = action;
+            _cameraOutputButton.IsEnabled = !_busy && !_cameraBusy && !_closed && _started &&
+                (available || CanOfferNewOutput);
+            ToolTipService.SetToolTip(_cameraOutputButton, help);
+            AutomationProperties.SetName(_cameraOutputButton, action + " " + T(""));
+        }
+        _vm.StudioCameraIndicator = state switch
+        {
+            VirtualCameraPresentationState.Failed => T("s_07e14b48a3"),
+            VirtualCameraPresentationState.Ready => T("s_f58083c641"),
+            VirtualCameraPresentationState.Transitioning => T("s_1fd494bcaf"),
+            _ => ""
+        };
+        if (_cameraOutputButton is not null) AutomationProperties.SetHelpText(_cameraOutputButton,
+            _vm.StudioCameraIndicator.Length == 0 ? help : _vm.StudioCameraIndicator);
+        var desired = (available, publishing, failed, _cameraBusy);
+        if (_cameraRouterState != desired)
+        {
+            _cameraRouterState = desired;
+            SinglePreviewVirtualCameraController.NotifyStateChanged();
+        }
+    }
+
+    private async Task ToggleVirtualCameraAsync()
+    {
+        if (_busy || _cameraBusy || _closed || !_started || IsApplicationClosing) return;
+        if (!_session!.HasVirtualCamera)
+        {
+            // Never present while transient publishing or terminal native status
+            // requires an encoder restart; the explicit restart affordance is
+            // already bound to the normal Studio object.
+            if (_session.EncoderRecoveryRequired) { ShowEncoderRecoveryRequired(null, "virtual-camera-start"); return; }
+            if (!StudioVirtualCamera.IsSupported)
+            {
+                _vm.ShowToast(T("toast.virtual_camera_windows"), null);
+                return;
+            }
+            if (!StudioVirtualCamera.IsRegisteredForCurrentInstallation)
+            {
+                _vm.ShowToast(T("toast.virtual_camera_registration"), null);
+                return;
+            }
+            // Check capability, then run the existing finalization and reserve
+            // one output tuple before the async device materialization begins.
+            if (!_vm.RequireMembershipFeature(
+                    WindowsMembershipFeature.VirtualCamera,
+                    "pro/access_required", null)) return;
+            if (!await EnsureAppliedOutputReadyAsync(null) || !AdmitNewOutput()) return;
+        }
+        _cameraBusy = true;
+        try
+        {
+            if (_session.HasVirtualCamera)
+                await _session.StopVirtualCameraAsync();
+            else
+            {
+                await _session.StartVirtualCameraAsync();
+                _vm.ShowToast(T("s_bca78517a2"), null);
+            }
+        }
+        catch (Exception ex)
+        {
+            Logger.Error("Studio", ex, "Virtual camera transition did not complete");
+            _vm.ShowToast(_session.HasVirtualCamera
+                ? T("s_1024459159")
+                : T("toast.screen_broadcast_start_failed"), null);
+        }
+        finally
+        {
+            _cameraBusy = false;
+            RefreshVirtualCamera();
+            UpdateSourceButtons();
+        }
+    }
+
+    internal static async Task StopCameraFromMainAsync(MainViewModel vm)
+    {
+        var current = _current;
+        if (current is not null && !current._closed && ReferenceEquals(current._vm, vm)
+            && current._session!.HasVirtualCamera)
+            await current.ToggleVirtualCameraAsync();
+    }
+
+    /// <summary>Activity owner used by start availability checks.</summary>
+    private bool HasOutputActivity =>
+        _session!.HasEncodedOutputs || !_session.CanStartRecording || _session.HasNativeOutputOwnership;
+
+    /// <summary>Whether the idle workspace may be synchronized.</summary>
+    private bool CanSynchronizeIdle => StudioWorkspacePolicy.CanSynchronizeIdle(
+        _session!.HasRecording || _session.HasVirtualCamera,
+        _session.LiveState != "stopped",
+        !_session.CanStartRecording,
+        _qualityBusy, _dragging,
+        _busy || _audioBusy || _pickerOpen || _reservedLinkSlots.Count != 0);
+    private bool CanOfferNewOutput => StudioWorkspacePolicy.CanOfferOutputStart(_started, _closed, _busy,
+        HasDirectorChanges, HasOutputActivity, CanSynchronizeIdle, _session!.EncoderRecoveryRequired);
+}

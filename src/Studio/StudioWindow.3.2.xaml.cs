@@ -1,0 +1,177 @@
+using SelvoNor.Capture;
+using SelvoNor.CoreLogic;
+using SelvoNor.Helpers;
+using SelvoNor.Settings;
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Automation;
+using Microsoft.UI.Xaml.Controls;
+using Microsoft.UI.Xaml.Input;
+using Microsoft.Windows.ApplicationModel.Resources;
+using Windows.Graphics.Imaging;
+
+namespace SelvoNor.Studio;
+
+internal sealed partial class StudioWindow : UserControl
+{
+    private static readonly TimeSpan AuxiliaryCleanupDeadline = TimeSpan.FromSeconds(5);
+
+    private string PreviewHealthLabel() =>
+        (_previewHealth.RequestedContent switch
+        {
+            StudioPreviewContent.Draft => T("t_680f214a9c"), StudioPreviewContent.Applied => T("s_ff544b403f"), _ => T("s_3556cd0744") })
+        + " · " + OutputHealthLabel(_previewHealth.State);
+
+    private static string OutputHealthLabel(StudioOutputHealthState state) => state switch
+    {
+        StudioOutputHealthState.Idle => T("t_d56396091a"),
+        StudioOutputHealthState.Unverified => T("s_ca1182ade3"),
+        StudioOutputHealthState.Warming => T("s_e315918ede"),
+        StudioOutputHealthState.Flowing => T("t_680f214a9c"),
+        StudioOutputHealthState.Degraded => T("s_8efe4baa72"),
+        StudioOutputHealthState.Stalled => T("s_71805bc417"),
+        StudioOutputHealthState.Hidden => T("t_704dfbb11f"),
+        StudioOutputHealthState.Unavailable => T("t_4c9a4457b8"),
+        StudioOutputHealthState.Faulted => T("t_7a41c70913"),
+        _ => T("s_ca1182ade3"),
+    };
+
+    // Shown values derive strictly from measured facts; until the first
+    // measured interval elapses no rate is shown.
+    private void UpdateOutputSpecifications(StudioStatisticsV2 stats)
+    {
+        string encoded = T("s_b86305a764");
+        if (!_session.HasEncodedOutputs)
+        {
+            _encodedRate.Reset();
+        }
+        else if (_encoderHealth.State is StudioOutputHealthState.Stalled or StudioOutputHealthState.Faulted)
+        {
+            _encodedRate.Reset();
+            encoded = T("t_daae677bd3");
+        }
+        else if (_encoderHealth.State is StudioOutputHealthState.Unverified or StudioOutputHealthState.Unavailable)
+        {
+            _encodedRate.Reset();
+            encoded = T("t_15979ea778");
+        }
+        else if (!_encoderHealth.VideoFlowVerified)
+        {
+            _encodedRate.Reset();
+            encoded = _encoderHealth.State == StudioOutputHealthState.Degraded
+                ? T("t_c5e2546ef4") : T("s_7299007e58");
+        }
+        else
+        {
+            long now = Environment.TickCount64;
+            double? fps = _encodedRate.Observe(now, stats.VideoEncoded);
+            encoded = fps is { } rate ? L10n.L("windows/studio/encoded_fps", rate) : T("t_698f8cad27");
+        }
+        _outputSpecs.Text = encoded;
+    }
+
+    private void OnWorkspaceKeyDown(object sender, KeyRoutedEventArgs args)
+    {
+        if (_fullscreenPresentation is not null) return;
+        if (args.Key is not (Windows.System.VirtualKey.Back or Windows.System.VirtualKey.Delete)) return;
+        var focus = FocusManager.GetFocusedElement(XamlRoot) as DependencyObject;
+        bool ownsCanvas = ReferenceEquals(focus, this) && _canvasHasFocus;
+        bool textActive = false, workspaceOwned = false, dialogActive = _pickerOpen;
+        for (var current = focus; current is not null; current = Microsoft.UI.Xaml.Media.VisualTreeHelper.GetParent(current))
+        {
+            textActive |= current is TextBox or PasswordBox or RichEditBox or ComboBox or NumberBox;
+            workspaceOwned |= ReferenceEquals(current, _layers) || ReferenceEquals(current, _editCanvas);
+            dialogActive |= current is ContentDialog;
+        }
+        if (!StudioWorkspacePolicy.CanDeleteAuxiliary(_selectedSource, _busy, _dragging,
+                ownsCanvas || workspaceOwned, textActive, dialogActive))
+            return;
+        RemoveAuxiliary(_selectedSource);
+        args.Handled = true;
+    }
+
+    private void RemoveAuxiliary(int source)
+    {
+        if (source == 0 || _busy || _dragging || !_scene.Draft.Layers.Any(layer => layer.Source == source)) return;
+        _linkOwners.TryRemove(source, out _);
+        ShowDraft();
+        _scene.Remove(source);
+        RefreshDraft(true);
+    }
+
+    private static readonly string[] BitrateChoices =
+        ["1000", "2000", "3000", "4000", "6000", "8000", "9000", "10000", "12000", "16000", "20000"];
+
+    private async void OnPrepareWorkspaceClick(object sender, RoutedEventArgs args) { await StartOrJoinWorkspacePreparationAsync(); UpdateSourceButtons(); }
+
+    // Primary and our own virtual camera can never be composited inputs.
+    private bool IsCompositableCamera(Windows.Devices.Enumeration.DeviceInformation device) =>
+        !IsPrimaryCamera(device) && !StudioVirtualCamera.IsOwnDevice(device.Name);
+
+    private bool IsSelectedScene(StudioNamedScene entry) => entry.Id == _sceneLibrary.SelectedId;
+
+    /// <summary>
+    /// An External source may use a slot that is not reserved, has no retained
+    /// link session, and has no applied layer with a live runtime.
+    /// </summary>
+    private bool CanAssignExternalSlot(int source) =>
+        !_reservedLinkSlots.Contains(source) && !IsRetainedLinkSession(source) &&
+        !_scene.Applied.Layers.Any(layer => layer.Source == source && RuntimeEpoch(layer) != 0);
+
+    /// <summary>
+    /// Only visible layers without a runtime yet prepare immediately, and base 0
+    /// is never treated as a runtime.
+    /// </summary>
+    private bool PreparesImmediately(StudioSceneLayer layer) => layer.Source != 0 && layer.Visible && RuntimeEpoch(layer) == 0;
+
+    /// <summary>1…7, never 0, and never a slot with runtime, link, reserved,
+    /// draft, or applied state.</summary>
+    private int NextAuxiliarySlot() =>
+        Enumerable.Range(1, 7).FirstOrDefault(source =>
+            !_occupied.Contains(source) && !_reservedLinkSlots.Contains(source) &&
+            !_links.ContainsKey(source) && !_runtimes.ContainsKey(source) &&
+            !_scene.Draft.Layers.Any(layer => layer.Source == source) &&
+            !_scene.Applied.Layers.Any(layer => layer.Source == source));
+
+    internal static Border BuildScrollingCard(StackPanel content, string id, int fixedItems)
+    {
+        var frame = (Border)Microsoft.UI.Xaml.Markup.XamlReader.Load(
+            "<Border xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation' Padding='12' CornerRadius='12' Background='{ThemeResource ControlFillColorSecondaryBrush}' BorderBrush='{ThemeResource ControlStrokeColorDefaultBrush}' BorderThickness='1'/>");
+        var grid = new Grid { RowSpacing = 8 };
+        grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+        grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
+        var pinned = new StackPanel { Spacing = content.Spacing };
+        for (int i = 0; i < fixedItems; i++)
+        {
+            UIElement item = content.Children[0]; content.Children.RemoveAt(0); pinned.Children.Add(item);
+        }
+        grid.Children.Add(pinned);
+        var scroll = new ScrollViewer
+        {
+            Content = content, VerticalScrollMode = ScrollMode.Auto,
+            VerticalScrollBarVisibility = ScrollBarVisibility.Auto,
+            HorizontalScrollMode = ScrollMode.Disabled,
+            HorizontalScrollBarVisibility = ScrollBarVisibility.Hidden,
+        };
+        AutomationProperties.SetAutomationId(scroll, id + "List"); Grid.SetRow(scroll, 1); grid.Children.Add(scroll);
+        frame.Child = grid;
+        AutomationProperties.SetAutomationId(frame, id);
+        AutomationProperties.SetAccessibilityView(frame, Microsoft.UI.Xaml.Automation.Peers.AccessibilityView.Content);
+        return frame;
+    }
+}
+
+internal sealed partial class StudioWindow
+{
+    private sealed record CanvasHandle(int Source, int Horizontal, int Vertical)
+    {
+        internal bool Resize => Horizontal != 0 || Vertical != 0;
+    }
+
+    private sealed record ImageSnapshot(SoftwareBitmap Bitmap, StudioSourceRuntime Owner);
+
+    private sealed record MicrophoneChoice(string Id, string Name, bool IsDefault = false);
+
+    private sealed partial record AudioChannelView(Border Card, TextBlock Heading, Border[] Segments, TextBlock Level, TextBlock State,
+        Slider Gain, ToggleSwitch Include, ToggleSwitch Listen, StudioSceneLayer Source,
+        Button MoveEarlier, Button MoveLater);
+}

@@ -1,0 +1,613 @@
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Automation;
+using Microsoft.UI.Xaml.Controls;
+using Microsoft.UI.Xaml.Media;
+using Microsoft.UI.Xaml.Media.Animation;
+using Microsoft.UI.Dispatching;
+using SelvoNor.CoreLogic;
+using SelvoNor.Entitlement;
+using SelvoNor.Helpers;
+using SelvoNor.Models;
+using System.IO;
+using System.Runtime.InteropServices;
+using SWin = Microsoft.UI.Xaml.Window;
+using CoreSize = Windows.Foundation.Size;
+using WithD = Windows.Devices.Enumeration;
+using WithM = Windows.Media.Capture;
+using WithV = Windows.Media.MediaProperties.VideoEncodingProperties;
+using Windows.Graphics.Imaging;
+using Windows.Storage;
+using Windows.Storage.Pickers;
+using Windows.Storage.Streams;
+
+namespace SelvoNor.Studio;
+
+internal sealed partial class StudioWindow : UserControl
+{
+    private async Task PrepareAsync()
+    {
+        if (_busy || _started || _closed || _previewFailed
+            || IsApplicationClosing) return;
+        if (!_vm.StudioCanPreview) { _status.Text = StudioText.Busy; return; }
+        _busy = true;
+        nint panel = System.Runtime.InteropServices.Marshal
+            .GetIUnknownForObject(_panel);
+        try
+        {
+            _status.Text = L10n.L("studio/status_starting");
+            await _session.StartAsync(panel, SelectedOutputSettings());
+            if (_closed) return;
+            // Publication is the handoff from lazy entry to the preview
+            // owner. A failed/interrupted start leaves no Studio device.
+            _started = true;
+            InitializeDirectorScene();
+            _directorInitialized = true;
+            StudioNative.cc_studio_preview_visible(_previewPresented ? 1 : 0);
+            _start.IsEnabled = _recordStart.IsEnabled = true;
+            _addImage.IsEnabled = _addCamera.IsEnabled = true;
+            UpdateQualityControls(); UpdateSourceButtons();
+            long restoreEpoch = _pendingDirectorRestoreEpoch;
+            if (restoreEpoch != 0)
+                QueueDirectorRuntimeRestore(restoreEpoch);
+            var settings = _session.OutputSettings;
+            Logger.Log("Studio", $"Program preview started {settings.Width}x{settings.Height}@{settings.Fps}; independent GPU device");
+        }
+        catch
+        {
+            _started = false;
+            _previewFailed = true;
+            _status.Text = L10n.L("studio/status_start_fail");
+        }
+        finally
+        {
+            Marshal.Release(panel);
+            _busy = false;
+            UpdateSourceButtons();
+        }
+    }
+
+    private bool CanRetryProgram => !_closed && !IsApplicationClosing
+        && !_busy && !_replayBusy && !_audioBusy && !_dragging
+        && _vm.StudioCanEnter && !_session.HasEncodedOutputs
+        && _session.CanStartRecording
+        && !_session.HasNativeOutputOwnership
+        && (_retiringSession is null || _retiringSession.IsCompletedSuccessfully);
+
+    private void UpdateRetryProgramButton()
+    {
+        if (_retryPreview is not null) _retryPreview.IsEnabled = CanRetryProgram;
+    }
+
+    private async Task RetryProgramAsync()
+    {
+        if (!CanRetryProgram) return;
+        _busy = true; _started = false; _previewFailed = true;
+        UpdatePhoneControlScope();
+        UpdateSourceButtons(); UpdateRetryProgramButton();
+        nint panel = Marshal.GetIUnknownForObject(_panel);
+        try
+        {
+            _status.Text = L10n.L("studio/status_retrying");
+            // A single disposal attempt is shared; it is bounded by a timeout.
+            _retiringSession ??= _session.DisposeAsync().AsTask();
+            await _retiringSession.WaitAsync(TimeSpan.FromSeconds(8));
+            if (_closed || !_vm.StudioCanEnter
+                || StudioSession.HasOutputOwnership
+                || !StudioRecordingLifetime.CanStart)
+                throw new InvalidOperationException(
+                    "Program disposal has not admitted a new owner.");
+            _session = new StudioSession(_vm);
+            Interlocked.Increment(ref _sessionOwnerEpoch);
+            _retiringSession = null;
+            await _session.StartAsync(panel, SelectedOutputSettings());
+            if (_closed) return;
+            _started = true;
+            StudioNative.cc_studio_preview_visible(_previewPresented ? 1 : 0);
+            if (!_directorInitialized)
+            {
+                InitializeDirectorScene();
+                _directorInitialized = true;
+            }
+            else
+            {
+                RestoreProgramAfterQuality();
+                RefreshDraft(persist: false);
+            }
+            _previewFailed = false; UpdatePhoneControlScope();
+            _reportedError = _reportedRecordError = false;
+            _status.Text = L10n.L("studio/preview_restored");
+        }
+        catch (Exception ex)
+        {
+            _started = false; _previewFailed = true;
+            Logger.Error("Studio", ex,
+                "Explicit Program retry failed; previous owner not bypassed");
+            _status.Text = L10n.L("studio/retry_program_failed");
+        }
+        finally
+        {
+            Marshal.Release(panel);
+            _busy = false;
+            UpdateSourceButtons(); UpdateQualityControls();
+            UpdateRetryProgramButton();
+        }
+    }
+
+    private int NextLayer() => CanAddSceneLayer
+        ? Enumerable.Range(1, 7).FirstOrDefault(i =>
+        !_occupied.Contains(i)
+        && !_scene.Draft.Layers.Any(layer => layer.Source == i)
+        && !_scene.Applied.Layers.Any(layer => layer.Source == i)) : 0;
+
+    private ulong NewEpoch(int source)
+    {
+        var value = ++_epochCounter;
+        _epochs[source] = value;
+        return value;
+    }
+
+    private async Task AddCameraAsync()
+    {
+        _addSourceFlyout?.Hide();
+        long workspaceEpoch = CaptureDirectorWorkspaceEpoch();
+        if (workspaceEpoch == 0 || _busy || !_started || _closed
+            || _cameraPicker.SelectedItem is not WithD.DeviceInformation device)
+            return;
+        if (IsPrimaryCamera(device)) return;
+        var existing = _scene.Draft.Layers.FirstOrDefault(layer =>
+            layer.Kind == StudioSourceKind.Camera
+            && string.Equals(layer.Identity, device.Id, StringComparison.OrdinalIgnoreCase));
+        if (existing != null)
+        {
+            if (SourceUnavailable(existing))
+                await RestoreSceneSourceAsync(existing, show: false);
+            return;
+        }
+        var owned = _cameras.FirstOrDefault(pair =>
+            string.Equals(pair.Value.DeviceId, device.Id, StringComparison.OrdinalIgnoreCase));
+        if (owned.Value is not null)
+        {
+            // Restore a failed/removed layer in the same source slot.
+            if (!CanAddSceneLayer)
+            {
+                ExplainQuota(_scene.Draft.Layers.Length + 1);
+                return;
+            }
+            if (_scene.Draft.Layers.Any(layer => layer.Source == owned.Key)
+                || !_runtimes.TryGetValue(owned.Key, out var ownedRuntime)
+                || ownedRuntime.Kind != StudioSourceKind.Camera
+                || ownedRuntime.Epoch == 0
+                || _epochs.GetValueOrDefault(owned.Key) != ownedRuntime.Epoch)
+            {
+                _draftStatus.Text = L10n.L("studio/draft_quota");
+                return;
+            }
+            _busy = true;
+            try
+            {
+                AddSceneLayer(owned.Key, StudioSourceKind.Camera, owned.Value.DeviceId,
+                    device.Name, CameraMirrorsByDefault(device));
+            }
+            catch (Exception ex)
+            {
+                Logger.Error("Studio", ex, "Camera owner could not rejoin Draft");
+                _draftStatus.Text = StudioText.Failed;
+            }
+            finally { _busy = false; UpdateSourceButtons(); }
+            return;
+        }
+        _busy = true; int source = 0;
+        StudioCameraSource? camera = null;
+        try
+        {
+            source = await FreeLayerAsync();
+            if (!IsDirectorWorkspaceCurrent(workspaceEpoch)) return;
+            if (source == 0) { ExplainOccupiedSlots(); return; }
+            ulong epoch = NewEpoch(source);
+            camera = new StudioCameraSource(source, device, _session.Fps, epoch,
+                () => IsDirectorWorkspaceCurrent(workspaceEpoch)
+                    && _epochs.GetValueOrDefault(source) == epoch);
+            await camera.StartAsync();
+            if (!IsDirectorWorkspaceCurrent(workspaceEpoch) || !CanAddSceneLayer)
+            {
+                await camera.DisposeAsync();
+                camera = null;
+                InvalidateSource(source);
+                if (IsDirectorWorkspaceCurrent(workspaceEpoch))
+                    ExplainQuota(_scene.Draft.Layers.Length + 1);
+                return;
+            }
+            _cameras[source] = camera; camera = null;
+            _occupied.Add(source);
+            AddSceneLayer(source, StudioSourceKind.Camera,
+                device.Id, device.Name, CameraMirrorsByDefault(device));
+        }
+        catch
+        {
+            if (camera is not null) await camera.DisposeAsync();
+            if (source != 0) { await DisposeSourceAsync(source);
+                _occupied.Remove(source); }
+            if (IsDirectorWorkspaceCurrent(workspaceEpoch))
+                _status.Text = StudioText.Failed;
+        }
+        finally { _busy = false; if (IsDirectorWorkspaceCurrent(workspaceEpoch))
+            UpdateSourceButtons(); }
+    }
+
+    private bool IsPrimaryCamera(WithD.DeviceInformation device)
+        => StudioVirtualCamera.IsOwnDevice(device.Name)
+            || (new[] { _vm.StudioPrimaryVideoDevice, _vm.SelectedVideoDevice }
+                    .Where(static primary => primary is not null).Any(primary =>
+                    string.Equals(device.Id, primary!.WinRTDeviceId,
+                        StringComparison.OrdinalIgnoreCase)
+                        || string.Equals(device.Id, primary.Id,
+                            StringComparison.OrdinalIgnoreCase)
+                        || string.Equals(device.Id, primary.DevicePath,
+                            StringComparison.OrdinalIgnoreCase)));
+
+    private bool CameraMirrorsByDefault(WithD.DeviceInformation device)
+    {
+        var matching = _vm.VideoDevices.FirstOrDefault(candidate =>
+            string.Equals(device.Id, candidate.WinRTDeviceId,
+                StringComparison.OrdinalIgnoreCase)
+            || string.Equals(device.Id, candidate.Id,
+                StringComparison.OrdinalIgnoreCase)
+            || string.Equals(device.Id, candidate.DevicePath,
+                StringComparison.OrdinalIgnoreCase));
+        // Without a known device, the enclosure panel decides; devices with
+        // no known panel do not mirror.
+        return matching?.IsBuiltInCamera
+            ?? device.EnclosureLocation?.Panel
+                == WithD.Panel.Front;
+    }
+
+    private async Task GoLiveAsync()
+    {
+        if (_closed || IsApplicationClosing) return;
+        if (_busy || !_started)
+        {
+            ShowLiveFeedback(L10n.L("toast/studio_live_unavailable"));
+            return;
+        }
+        if (_session.HasRecording
+            && !_vm.StudioConcurrentOutputAllowed)
+        {
+            _vm.RequireMembershipFeature(
+                WindowsMembershipFeature.SimultaneousOutputs,
+                "pro/access_required");
+            return;
+        }
+        if (!_vm.RequireMembershipFeature(
+                WindowsMembershipFeature.StudioStreaming,
+                "pro/access_required")) return;
+        if (!await EnsureAppliedOutputReadyAsync(ShowLiveFeedback)) return;
+        if (!AdmitNewOutput()) return;
+        _busy = true; _start.IsEnabled = false;
+        _reportedError = false;
+        bool destinationValid = false;
+        try
+        {
+            var destination = StudioDestination.Parse(_endpoint.Text, _key.Password);
+            destinationValid = true;
+            var localAdmission = _session;
+            var admission = _vm.CaptureMembershipAdmission(
+                WindowsMembershipFeature.StudioStreaming);
+            string clickEndpoint = _endpoint.Text, clickKey = _key.Password;
+            // Prompt the user BEFORE any native encoder or transport owner.
+            var confirm = new ContentDialog
+            {
+                XamlRoot = XamlRoot,
+                Title = L10n.L("studio/live_confirm_title"),
+                Content = new TextBlock {
+                    Text = L10n.L("studio/live_confirm_body"),
+                    TextWrapping = TextWrapping.Wrap },
+                PrimaryButtonText = L10n.L("studio/live_confirm_start"),
+                CloseButtonText = L10n.L("studio/live_confirm_cancel"),
+                DefaultButton = ContentDialogButton.Close
+            };
+            AutomationProperties.SetAutomationId(confirm, "StudioLiveConfirmation");
+            if (await DialogHelper.ShowAsync(confirm) != ContentDialogResult.Primary) return;
+            if (_closed || IsApplicationClosing) return;
+            if (!ReferenceEquals(localAdmission, _session)
+                || !admission()
+                || _endpoint.Text != clickEndpoint || _key.Password != clickKey)
+            {
+                ShowLiveFeedback(L10n.L("windows/tiers/admission_changed"));
+                return;
+            }
+            // The dialog was modal; verify readiness again before any side effect.
+            if (!await EnsureAppliedOutputReadyAsync(ShowLiveFeedback)
+                || !AdmitNewOutput()) return;
+            _status.Text = L10n.L("studio/status_live_starting");
+            ShowLiveFeedback(_status.Text);
+            _liveStartedAt = 0;
+            _stop.IsEnabled = true;
+            await _session.StartLiveAsync(destination);
+            if (_liveStartedAt == 0) _liveStartedAt = Environment.TickCount64;
+            _stop.IsEnabled = true;
+            _endpoint.IsEnabled = _key.IsEnabled = false;
+            Logger.Log("Studio", "Live started using hardware H.264 + AAC; destination private");
+            ShowLiveFeedback(L10n.L("studio/status_live"));
+        }
+        catch (NotSupportedException) when (destinationValid)
+        {
+            _status.Text = L10n.L("windows/tiers/concurrent_unavailable");
+            ShowLiveFeedback(_status.Text);
+        }
+        catch (UnauthorizedAccessException)
+        {
+            _status.Text = L10n.L("windows/tiers/admission_changed");
+            ShowLiveFeedback(_status.Text);
+        }
+        catch (OperationCanceledException)
+        {
+            if (!_closed)
+            {
+                _status.Text = L10n.L("windows/tiers/admission_changed");
+                ShowLiveFeedback(_status.Text);
+            }
+        }
+        catch (CreationReservationException ex)
+        {
+            _status.Text = ex.Code == "CREATION_LIMIT_REACHED"
+                || ex.Code == "QUOTA_BUSY"
+                ? L10n.L("windows/tiers/quota_busy")
+                : L10n.L("windows/tiers/quota_unavailable");
+            ShowLiveFeedback(_status.Text);
+        }
+        catch
+        {
+            // Revert only the output profile kind.
+            if (!_closed && !IsApplicationClosing)
+            {
+                SelectOutputSettings(live: false);
+                RevealDock();
+                _status.Text = destinationValid
+                    ? L10n.L("studio/live_failed")
+                    : L10n.L("studio/live_destination_invalid");
+                ShowLiveFeedback(_status.Text);
+                _start.IsEnabled = true;
+            }
+        }
+        finally
+        {
+            _busy = false;
+            if (!_closed && _session.LiveState == "stopped")
+            { _start.IsEnabled = CanOfferNewOutput && _session.CanStartLive
+                && _vm.StudioCanEnter;
+              _stop.IsEnabled = false; }
+        }
+    }
+
+    private async Task RecordProgramAsync()
+    {
+        if (_busy || _closed || !_started || IsApplicationClosing) return;
+        if (_session.LiveState != "stopped"
+            && !_vm.StudioConcurrentOutputAllowed)
+        {
+            _vm.RequireMembershipFeature(
+                WindowsMembershipFeature.SimultaneousOutputs,
+                "pro/access_required");
+            return;
+        }
+        if (!_session.CanStartRecording) return;
+        if (!await EnsureAppliedOutputReadyAsync()) return;
+        if (!AdmitNewOutput()) return;
+        SingleLinkProgramLease? singleLinkRecordingLease = null;
+        bool singleLinkRecording = _singleLinkOnlyRuntime;
+        if (singleLinkRecording)
+        {
+            singleLinkRecordingLease = await BeginSingleLinkRecordingStartAsync();
+            if (singleLinkRecordingLease is null) return;
+        }
+        _busy = true; _recordStart.IsEnabled = false;
+        _reportedRecordError = false; _reportedError = false;
+        try
+        {
+            var recordingSettings = _vm.Settings;
+            string directory = MediaFolderStorage.OutputDirectory(
+                recordingSettings.OutputDirectory,
+                recordingSettings.OrganizeMediaByDate);
+            Directory.CreateDirectory(directory);
+            string path = StudioRecordingPath.Allocate(
+                directory, DateTime.Now, Guid.NewGuid());
+            if (!AdmitNewOutput()) return;
+            _recordStatus.Text = L10n.L("studio/status_record_starting");
+            _recordStartedAt = 0;
+            _activeRecordingDirectory = directory;
+            // Separate audio tracks: microphone, system sound and each
+            // audible scene layer get their own bit.
+            uint separateAudio = _singleLinkOnlyRuntime
+                ? 0u : _separateAudioCheck.IsChecked == true ? 1u : 0u;
+            if (separateAudio != 0)
+            {
+                if (_microphone is not null) separateAudio |= 2;
+                if (_systemSound is not null) separateAudio |= 512;
+                foreach (var layer in
+                    ProgramSceneForOutput.Layers
+                        .Where(StudioSceneAudioPolicy.HasAudio))
+                    if (layer.Source > 0)
+                        separateAudio |= 1u << (layer.Source + 1);
+            }
+            await _session.StartRecordingAsync(path, separateAudio,
+                separateAudio == 0 ? null
+                    : FreezeIndependentAudioTrackOrder(separateAudio),
+                singleLinkRecording
+                    ? WindowsMembershipFeature.SingleLinkStudioRecording
+                    : WindowsMembershipFeature.StudioRecording);
+            var receipt = _session.RecordingSavedPath;
+            if (receipt is not null) _ = NotifyRecordingSavedAsync(receipt);
+            if (_closed) return;
+            _recordStop.IsEnabled = true;
+            if (_recordStartedAt == 0) _recordStartedAt = Environment.TickCount64;
+            _vm.ShowToast(L10n.L("studio/toast_record_started"));
+            Logger.Log("Studio", "Program recording started; shared hardware H264/AAC, independent MP4 disk owner");
+        }
+        catch (NotSupportedException)
+        {
+            _recordStatus.Text = L10n.L("windows/tiers/concurrent_unavailable");
+        }
+        catch (UnauthorizedAccessException)
+        {
+            _recordStatus.Text = L10n.L("windows/tiers/admission_changed");
+        }
+        catch (OperationCanceledException)
+        {
+            if (!_closed)
+                _recordStatus.Text = L10n.L("windows/tiers/admission_changed");
+        }
+        catch (CreationReservationException ex)
+        {
+            _recordStatus.Text = ex.Code == "CREATION_LIMIT_REACHED"
+                || ex.Code == "QUOTA_BUSY"
+                ? L10n.L("windows/tiers/quota_busy")
+                : L10n.L("windows/tiers/quota_unavailable");
+        }
+        catch { _recordStatus.Text = L10n.L("studio/error_record"); }
+        finally
+        {
+            var releasedSingleLink = singleLinkRecordingLease is null
+                ? null : await CompleteSingleLinkRecordingStartAsync(
+                    singleLinkRecordingLease);
+            _recordStopInProgress = false;
+            _busy = false;
+            _vm.StudioProgramHasRecording = _session.HasRecording;
+            if (!_closed)
+                _recordStart.IsEnabled = CanOfferNewOutput && _session.CanStartRecording;
+            if (releasedSingleLink is not null)
+                QueueSingleLinkProgramLeaseReconciliation(releasedSingleLink);
+            else if (_singleLinkRoute is { } reconcileLease
+                     && !IsSingleLinkLeaseCurrent(reconcileLease, true))
+                QueueSingleLinkProgramLeaseReconciliation(reconcileLease.Instance);
+        }
+    }
+
+    private async Task StopRecordingAsync(bool failed = false)
+    {
+        if (_closed) return;
+        // A stop requested while another operation is running is latched
+        // and left to that operation's owner.
+        if (_busy)
+        {
+            if (_session.HasRecording)
+            {
+                _recordStopPending = true;
+                _session.RequestRecordStop();
+            }
+            return;
+        }
+        _recordStopPending = false;
+        _recordStopInProgress = true;
+        _busy = true; _recordStop.IsEnabled = false;
+        _recordStatus.Text = L10n.L("studio/status_record_stopping");
+        try
+        {
+            await _session.StopRecordingAsync(failed);
+            if (!_closed) _recordStatus.Text = _session.RecordState == "saved" ? L10n.L("studio/error_record")
+                : _session.RecordState == "finalizing" ? L10n.L("studio/recording_finalizing")
+                : L10n.L("studio/status_record_stopping");
+        }
+        catch (StudioEncoderRetirementException ex)
+        {
+            ShowEncoderRecoveryRequired(ex, "recording-stop");
+        }
+        catch (Exception ex)
+        {
+            Logger.Error("Studio", ex, "Program recording stop did not complete cleanly");
+            if (_session.EncoderRecoveryRequired)
+                ShowEncoderRecoveryRequired(ex, "recording-finalization");
+            else
+                _recordStatus.Text = L10n.L("studio/error_record");
+        }
+        finally
+        {
+            _recordStopInProgress = false;
+            _busy = false; _vm.StudioProgramHasRecording = _session.HasRecording;
+            if (!_closed) _recordStart.IsEnabled = _session.CanStartRecording;
+            if (_singleLinkRoute is { } reconcileLease
+                && !IsSingleLinkLeaseCurrent(reconcileLease, true))
+                QueueSingleLinkProgramLeaseReconciliation(
+                    reconcileLease.Instance);
+        }
+    }
+
+    /// <summary>
+    /// Waits for the saved recording path and shows it on the UI thread,
+    /// unless the application is closing.
+    /// </summary>
+    private async Task NotifyRecordingSavedAsync(Task<string?> receipt)
+    {
+        var dispatcher = DispatcherQueue;
+        string? savedPath = await receipt.ConfigureAwait(false);
+        if (savedPath is null) return;
+        dispatcher.TryEnqueue(() =>
+        {
+            if (!IsApplicationClosing)
+                _vm.ShowToast(L10n.L("studio/toast_recording_saved") + savedPath,
+                    savedPath);
+        });
+    }
+
+    private async Task StopLiveAsync()
+    {
+        if (_closed) return;
+        if (_busy)
+        {
+            _liveStopPending = true;
+            _session.RequestLiveStop();
+            return;
+        }
+        _liveStopPending = false;
+        _liveStopInProgress = true;
+        _busy = true; _stop.IsEnabled = false;
+        bool failed = _session.LiveState == "failed";
+        try
+        {
+            await _session.StopLiveAsync();
+            if (!_closed) { _start.IsEnabled = true;
+                _endpoint.IsEnabled = _key.IsEnabled = true;
+                _status.Text = failed ? L10n.L("studio/live_failed")
+                    : L10n.L("studio/status_preview"); }
+        }
+        catch (StudioEncoderRetirementException ex)
+        {
+            ShowEncoderRecoveryRequired(ex, "live-stop");
+        }
+        catch (Exception ex)
+        {
+            Logger.Error("Studio", ex,
+                "Program live stop did not complete cleanly");
+            if (_session.EncoderRecoveryRequired)
+                ShowEncoderRecoveryRequired(ex, "live-cleanup");
+            else if (!_closed)
+            {
+                _status.Text = L10n.L("studio/status_live_stop_failed");
+                ShowLiveFeedback(_status.Text);
+            }
+        }
+        finally { _liveStopInProgress = false;
+            _busy = false; }
+    }
+
+    private void ShowEncoderRecoveryRequired(Exception? error, string operation)
+    {
+        if (error is not null)
+            Logger.Error("Studio", error,
+                "Program encoder recovery required after " + operation);
+        if (_closed) return;
+        string message = L10n.L("toast/studio_encoder_recovery_required");
+        _status.Text = message;
+        _recordStatus.Text = message;
+        _start.IsEnabled = false;
+        _recordStart.IsEnabled = false;
+        _stop.IsEnabled = false;
+        _recordStop.IsEnabled = _session.HasRecording;
+        _endpoint.IsEnabled = _key.IsEnabled = true;
+        ShowLiveFeedback(message);
+        if (!_encoderRecoveryReported)
+        {
+            _encoderRecoveryReported = true;
+            _vm.ShowToast(message);
+        }
+    }
+}

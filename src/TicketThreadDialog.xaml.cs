@@ -1,0 +1,14 @@
+using SelvoNor.Api;
+using SelvoNor.Diagnostics;
+using SelvoNor.Utils;
+using SelvoNor.ViewModels;
+using MainWindow = SelvoNor.MainWindow;
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Controls;
+using Microsoft.UI.Xaml.Media;
+using ProtectedData = System.Security.Cryptography.ProtectedData;
+using DataProtectionScope = System.Security.Cryptography.DataProtectionScope;
+using NotificationManager = SelvoNor.Services.NotificationManager;
+using RuntimeHelpers = SelvoNor.Diagnostics.PririliaRuntimeHelpers;
+using Windows.Storage.Pickers;
+using Microsoft.UI.Input;

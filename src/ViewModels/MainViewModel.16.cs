@@ -1,0 +1,652 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Threading.Tasks;
+using CommunityToolkit.Mvvm.ComponentModel;
+using Microsoft.UI.Dispatching;
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Controls;
+using SelvoNor.Helpers;
+using SelvoNor.CoreLogic;
+using SelvoNor.Models;
+using SelvoNor.Services;
+
+namespace SelvoNor.ViewModels
+{
+    public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDisposable
+    {
+        public async Task<bool> ConfirmExitAsync()
+        {
+            if (!IsRecording)
+            {
+                return true;
+            }
+            // Without a window content root no dialog can be shown, so quitting goes ahead even
+            // while recording.
+            XamlRoot? root = App.MainWindow?.Content.XamlRoot;
+            if (root == null)
+            {
+                return true;
+            }
+            ContentDialog dialog = new ContentDialog
+            {
+                Title = L10n.L("dialog/exit_title"),
+                Content = L10n.L("dialog/exit_message"),
+                PrimaryButtonText = L10n.L("menu/stop_and_quit"),
+                SecondaryButtonText = L10n.L("common/cancel"),
+                DefaultButton = ContentDialogButton.Secondary,
+                XamlRoot = root
+            };
+            // A null result from the helper counts as not confirmed, because GetValueOrDefault
+            // yields None, which is not Primary.
+            ContentDialogResult? result = await DialogHelper.ShowAsync(dialog, null);
+            if (result.GetValueOrDefault() == ContentDialogResult.Primary)
+            {
+                // Recording is stopped and awaited before exit is allowed, so the caller only
+                // closes after the stop has completed.
+                await StopRecordingAsync();
+                return true;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Finds the audio input that belongs to a capture card's video input, trying the strongest
+        /// evidence first: a shared USB VID/PID, then name containment in both directions, then
+        /// single words of the video name.
+        /// </summary>
+        private CaptureDevice? FindMatchingAudioDevice(CaptureDevice videoDevice)
+        {
+            if (videoDevice == null || AudioDevices.Count == 0)
+            {
+                return null;
+            }
+            string videoDeviceName = videoDevice.Name;
+            // The WinRT id is preferred for VID/PID extraction, and the device path is used only
+            // when that id is null.
+            string deviceIdentity = videoDevice.WinRTDeviceId ?? videoDevice.DevicePath;
+            (string Vid, string Pid) videoVidPid = UsbDeviceInfoService.ExtractVidPid(deviceIdentity);
+            if (videoVidPid.Vid != null && videoVidPid.Pid != null)
+            {
+                List<CaptureDevice> source = AudioDevices.Where((CaptureDevice audio) => { (string Vid, string Pid) audioVidPid = UsbDeviceInfoService.ExtractVidPid(audio.WinRTDeviceId ?? audio.DevicePath); return string.Equals(videoVidPid.Vid, audioVidPid.Vid, StringComparison.OrdinalIgnoreCase) && string.Equals(videoVidPid.Pid, audioVidPid.Pid, StringComparison.OrdinalIgnoreCase); }).ToList();
+                if (source.Count == 1)
+                {
+                    Logger.Log("VM", "Matched capture-card audio by unique VID/PID: " + source[0].Name);
+                    return source[0];
+                }
+                // Several audio inputs sharing the VID/PID means identical cards are attached.
+                // Null is returned here instead of falling through to name matching, which could
+                // pair the video with the wrong card's audio.
+                if (source.Count > 1)
+                {
+                    Logger.Log("VM", $"Capture-card audio VID/PID match is ambiguous ({source.Count}); " + "waiting for endpoint/container disambiguation");
+                    return null;
+                }
+            }
+            // Name matching is reached only when the video identity yields no VID/PID or no audio
+            // input shares it.
+            string lowerName = videoDeviceName.ToLowerInvariant();
+            // Audio inputs whose names contain "Not To Use" are excluded from every name-based
+            // pass below.
+            CaptureDevice? match = AudioDevices.FirstOrDefault((CaptureDevice a) => !a.Name.Contains("Not To Use", StringComparison.OrdinalIgnoreCase) && a.Name.Contains(videoDeviceName, StringComparison.OrdinalIgnoreCase));
+            if (match != null)
+            {
+                return match;
+            }
+            // This is the reverse containment, for when the audio name is the shorter one. For
+            // example, an audio input named "Cam" matches a video input named "Cam Video".
+            match = AudioDevices.FirstOrDefault((CaptureDevice a) => !a.Name.Contains("Not To Use", StringComparison.OrdinalIgnoreCase) && videoDeviceName.Contains(a.Name, StringComparison.OrdinalIgnoreCase));
+            if (match != null)
+            {
+                return match;
+            }
+            // Splitting on space, hyphen, underscore and parentheses keeps only words longer than
+            // three characters, so a video name such as "HD-60 (USB)" contributes no keyword. The
+            // first keyword that hits any audio input wins, in word order.
+            foreach (string kw in from w in lowerName.Split(new char[5] { ' ', '-', '_', '(', ')' }) where w.Length > 3 select w)
+            {
+                match = AudioDevices.FirstOrDefault((CaptureDevice a) => !a.Name.Contains("Not To Use", StringComparison.OrdinalIgnoreCase) && a.Name.Contains(kw, StringComparison.OrdinalIgnoreCase));
+                if (match != null)
+                {
+                    return match;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Waits for the audio list to catch up with a newly chosen capture card. It polls six
+        /// times at 500 ms, about 3 seconds in all, and gives up as soon as the selection or the
+        /// session no longer targets this device.
+        /// </summary>
+        private async Task UpdateSelectedAudioDeviceAsync(CaptureDevice? videoDevice)
+        {
+            if (videoDevice == null)
+            {
+                return;
+            }
+            if (!videoDevice.IsCaptureCard)
+            {
+                return;
+            }
+            string videoDeviceName = videoDevice.Name;
+            // The session and the selection generation are taken once, before any wait. A later
+            // selection or session change then makes every check below fail instead of applying
+            // audio for a device that is no longer current.
+            CaptureSessionSnapshot session = CaptureActiveSessionSnapshot();
+            long selectionIntent = _captureSelectionIntentGate.CurrentGeneration;
+            for (int i = 0; i < 6; i++)
+            {
+                await Task.Delay(500);
+                if (!IsCurrentAudioSyncTarget(videoDevice, session, selectionIntent))
+                {
+                    Logger.Log("VM", "UI audio sync cancelled for stale video device: " + videoDeviceName);
+                    return;
+                }
+                CaptureDevice? match = FindMatchingAudioDevice(videoDevice);
+                // Nothing is enqueued when the match is already selected, so the loop keeps
+                // polling until a different device is found or time runs out.
+                if (match != null && AudioDevices.Contains(match) && match != SelectedAudioDevice)
+                {
+                    // The match is found again on the UI thread because AudioDevices may have
+                    // changed between this check and the moment the queued work runs.
+                    _dispatcherQueue?.TryEnqueue(delegate
+                        {
+                            if (IsCurrentAudioSyncTarget(videoDevice, session, selectionIntent))
+                            {
+                                CaptureDevice? current = FindMatchingAudioDevice(videoDevice);
+                                if (current != null && AudioDevices.Contains(current))
+                                {
+                                    // The flag marks this assignment as programmatic, so
+                                    // property-change handling can tell it apart from a user pick.
+                                    // The finally block clears it even when the setter throws.
+                                    _isUpdatingAudioUI = true;
+                                    try
+                                    {
+                                        SelectedAudioDevice = current;
+                                        Logger.Log("VM", "UI audio device synced: " + current.Name);
+                                    }
+                                    finally
+                                    {
+                                        _isUpdatingAudioUI = false;
+                                    }
+                                }
+                            }
+                        });
+                    // The loop ends once work is queued, whether or not the queued check later
+                    // applies it. It is not retried.
+                    return;
+                }
+            }
+            Logger.Log("VM", videoDevice.IsCaptureCard ? ("UI capture-card audio sync timeout for: " + videoDeviceName + "; no arbitrary fallback selected") : ("UI audio device sync timeout for: " + videoDeviceName));
+        }
+
+        /// <summary>
+        /// A sync target stays current only while the selection generation is unchanged and the
+        /// same device, by reference or by IsSameCaptureDevice, is still selected. Capture cards
+        /// must also still be the target of the captured session.
+        /// </summary>
+        private bool IsCurrentAudioSyncTarget(CaptureDevice videoDevice, CaptureSessionSnapshot session, long selectionIntent)
+        {
+            if (selectionIntent != _captureSelectionIntentGate.CurrentGeneration)
+            {
+                return false;
+            }
+            CaptureDevice? selectedVideoDevice = SelectedVideoDevice;
+            if (selectedVideoDevice == null || selectedVideoDevice.IsCaptureCard != videoDevice.IsCaptureCard)
+            {
+                return false;
+            }
+            if (selectedVideoDevice != videoDevice && !IsSameCaptureDevice(selectedVideoDevice, videoDevice))
+            {
+                return false;
+            }
+            // Only capture cards are tied to the session. For any other device, matching the
+            // selection is enough.
+            if (videoDevice.IsCaptureCard)
+            {
+                return SessionTargetsDevice(session, videoDevice);
+            }
+            return true;
+        }
+
+        private bool IsCurrentUsbDetailsQueryTarget(CaptureDevice device, CaptureSessionSnapshot session, long selectionIntent)
+        {
+            if (selectionIntent != _captureSelectionIntentGate.CurrentGeneration)
+            {
+                return false;
+            }
+            CaptureDevice? selectedVideoDevice = SelectedVideoDevice;
+            if (selectedVideoDevice == null || (selectedVideoDevice != device && !IsSameCaptureDevice(selectedVideoDevice, device)))
+            {
+                return false;
+            }
+            return SessionTargetsDevice(session, device);
+        }
+
+        /// <summary>
+        /// The snapshot and generation are captured before the await, so details for a device that
+        /// was deselected in the meantime are dropped instead of published.
+        /// </summary>
+        private async Task QueryUsbDetailsAsync()
+        {
+            CaptureDevice? device = SelectedVideoDevice;
+            if (device == null)
+            {
+                return;
+            }
+            CaptureSessionSnapshot session = CaptureActiveSessionSnapshot();
+            long selectionIntent = _captureSelectionIntentGate.CurrentGeneration;
+            try
+            {
+                UsbDeviceDetails? result = await UsbDeviceInfoService.GetDeviceDetailsAsync(device.Id, device.WinRTDeviceId);
+                UsbDeviceDetails? usbDetails = result;
+                // Publishing runs inline when already on the UI thread. Otherwise it is queued,
+                // and if no dispatcher exists or enqueue fails the result is discarded and logged.
+                if (_dispatcherQueue?.HasThreadAccess ?? false)
+                {
+                    PublishUi();
+                }
+                else if (_dispatcherQueue?.TryEnqueue(PublishUi) != true)
+                {
+                    Logger.Log("VM", "USB details publication skipped — dispatcher unavailable for '" + device.Name + "'");
+                }
+                // The target is checked again when publishing, because the selection may change
+                // between the fetch and the queued run.
+                void PublishUi()
+                {
+                    if (IsCurrentUsbDetailsQueryTarget(device, session, selectionIntent))
+                    {
+                        UsbDeviceDetails = usbDetails;
+                    }
+                }
+            }
+            catch (Exception exception)
+            {
+                Logger.Error("VM", exception, "QueryUsbDetailsAsync");
+            }
+        }
+
+        /// <summary>
+        /// This is a periodic refresh of the live capture and recording figures. While not
+        /// capturing, FPS and latency are reset to zero, but the other stream fields keep their
+        /// last values.
+        /// </summary>
+        private void UpdateStatus()
+        {
+            RefreshRuntimeDiagnosticEvidence(false);
+            if (IsCapturing)
+            {
+                MeasuredFps = _captureService.MeasuredFps;
+                LatencyMs = _captureService.LatencyMs;
+                PixelFormat = _captureService.PixelFormat;
+                ColorSpace = _captureService.ColorSpace;
+                OnPropertyChanged("StreamResolutionDiagnosticText");
+                // Frame size and the follow-up notifications are updated only after the capture
+                // service reports a positive width and height, so zero values from a starting
+                // stream never overwrite them.
+                if (_captureService.CurrentWidth > 0 && _captureService.CurrentHeight > 0)
+                {
+                    ActualFrameWidth = _captureService.CurrentWidth;
+                    ActualFrameHeight = _captureService.CurrentHeight;
+                    Helpers.PreviewVideoEnhancement.NotifyPictureAvailable(_captureService.IsNativeCoreActive || _captureService.IsCapturing);
+                    SelvoNor.Controls.RecordingSourceSync.Apply(IsRecording);
+                    // The mismatch notice is logged once per flag reset. AvailableFormats[0] is
+                    // read as the device maximum here.
+                    if (!_hasShownResolutionMismatchToast && IsResolutionMismatch)
+                    {
+                        _hasShownResolutionMismatchToast = true;
+                        MediaFormat mediaFormat = AvailableFormats[0];
+                        Logger.Log("VM", $"Resolution info: actual {ActualFrameWidth}x{ActualFrameHeight}, device max {mediaFormat.Width}x{mediaFormat.Height} (signal source may output lower resolution)");
+                    }
+                }
+                // The selected format is aligned to the real stream at most once. This is skipped
+                // during a 4K switch or a planned launch, whose own format choice must not be
+                // overwritten.
+                if (!_hasUpdatedFormatFromCapture && !IsSwitchingTo4k && _activePlannedCaptureLaunch == null && _captureService.CurrentWidth > 0 && _captureService.CurrentHeight > 0 && (SelectedFormat == null || SelectedFormat.Width != _captureService.CurrentWidth || SelectedFormat.Height != _captureService.CurrentHeight))
+                {
+                    MediaFormat? matchingFormat = AvailableFormats.FirstOrDefault((MediaFormat f) => f.Width == _captureService.CurrentWidth && f.Height == _captureService.CurrentHeight);
+                    if (matchingFormat != null)
+                    {
+                        // Setting SelectedFormat here only records what is already streaming. The
+                        // suppress flag stops that change from restarting capture, and finally
+                        // resets it even on failure.
+                        _suppressFormatRestart = true;
+                        try
+                        {
+                            SelectedFormat = matchingFormat;
+                        }
+                        finally
+                        {
+                            _suppressFormatRestart = false;
+                        }
+                    }
+                    // The flag is set even when no listed format matches, so the lookup does not
+                    // repeat on every tick.
+                    _hasUpdatedFormatFromCapture = true;
+                }
+            }
+            else
+            {
+                MeasuredFps = 0.0;
+                LatencyMs = 0.0;
+            }
+            RefreshSignalHealth();
+            // Duration and size are frozen during finalization so the last values stay on screen.
+            if (IsRecording && !IsFinalizingRecording)
+            {
+                RecordingDuration = _recordingService.RecordingDuration.ToString("hh\\:mm\\:ss");
+                RecordingFileSize = EstimatedFileSize;
+            }
+        }
+
+        /// <summary>
+        /// While the user interacts with the toast, the dismiss timer stays stopped. It restarts
+        /// with its current interval once interaction ends, if the toast is still visible.
+        /// </summary>
+        public void SetToastInteraction(bool active)
+        {
+            _toastInteractionActive = active;
+            _toastDismissTimer?.Stop();
+            if (!active && IsToastVisible)
+            {
+                _toastDismissTimer?.Start();
+            }
+        }
+
+        public void ShowToast(string message, string? filePath = null)
+        {
+            ShowToastSafe(message, filePath);
+        }
+
+        public void ShowMembershipGateTip(MembershipGateNotice notice)
+        {
+            ShowToastSafe(notice.Message, null, notice);
+        }
+
+        /// <summary>
+        /// The action is attached only if this call's message is the one now showing. If
+        /// ShowToastSafe failed or deferred to the UI thread, no action is attached.
+        /// </summary>
+        public void ShowActionToast(string message, string? actionText, Action<ElementTheme>? action)
+        {
+            ShowToastSafe(message);
+            if (!IsToastVisible || ToastMessage != message)
+            {
+                return;
+            }
+            _toastAction = action;
+            ToastActionText = actionText;
+            if (_toastDismissTimer != null)
+            {
+                _toastDismissTimer.Stop();
+                // Toasts with an action stay for 6 seconds, overriding the shorter plain-toast
+                // interval.
+                _toastDismissTimer.Interval = TimeSpan.FromSeconds(6.0);
+                if (!_toastInteractionActive)
+                {
+                    _toastDismissTimer.Start();
+                }
+            }
+        }
+
+        /// <summary>
+        /// The action is cleared before dismissal and invocation, so it runs at most once. An
+        /// exception it throws is logged, and true is still returned.
+        /// </summary>
+        public bool TakeToastAction(ElementTheme theme)
+        {
+            Action<ElementTheme>? toastAction = _toastAction;
+            if (toastAction == null)
+            {
+                return false;
+            }
+            _toastAction = null;
+            DismissToast();
+            try
+            {
+                toastAction(theme);
+            }
+            catch (Exception exception)
+            {
+                Logger.Error("VM", exception, "Toast action");
+            }
+            return true;
+        }
+
+        private void OnHighlightSessionSliced(HighlightSessionSliced sliced)
+        {
+            // The gate drops repeat notices for the same sliced session, so each one raises one
+            // toast.
+            if (!_sliceNoticeGate.TryClaim(sliced))
+            {
+                return;
+            }
+            Logger.Log("HighlightSlicer", $"Session ready notice: {Path.GetFileName(sliced.SessionDirectory)} clips={sliced.ReadyClips}");
+            _dispatcherQueue?.TryEnqueue(delegate
+            {
+                ShowActionToast(L10n.L("highlight/inbox/session_ready_toast", sliced.ReadyClips), L10n.L("toast/open_action"), delegate (ElementTheme theme)
+                {
+                    TryOpenV21HighlightInbox(theme);
+                });
+            });
+        }
+
+        /// <summary>
+        /// HRESULT 0x8001010E means the toast was touched from the wrong thread. Only that case is
+        /// retried by queuing to the UI thread; other failures are logged and dropped.
+        /// </summary>
+        private void ShowToastSafe(string message, string? filePath = null, MembershipGateNotice? gate = null)
+        {
+            try
+            {
+                ShowToastCore(message, filePath, gate);
+            }
+            catch (COMException ex) when (ex.HResult == -2147417842)
+            {
+                Logger.Log("VM", "ShowToast HRESULT 0x8001010E — redispatching to UI thread: '" + message + "'");
+                _dispatcherQueue?.TryEnqueue(delegate
+                {
+                    try
+                    {
+                        ShowToastCore(message, filePath, gate);
+                    }
+                    catch (Exception exception2)
+                    {
+                        Logger.Error("VM", exception2, "ShowToast redispatch");
+                    }
+                });
+            }
+            catch (Exception ex2)
+            {
+                Logger.Error("VM", ex2, "ShowToast '" + message + "'");
+            }
+        }
+
+        public void DismissToast()
+        {
+            void HideToastCore()
+            {
+                _toastDismissTimer?.Stop();
+                IsToastVisible = false;
+                ToastFilePath = null;
+                ToastActionText = null;
+                _toastGateNotice = null;
+                _toastAction = null;
+            }
+
+            try
+            {
+                DispatcherQueue? dispatcherQueue = _dispatcherQueue;
+                // With no dispatcher the toast is hidden inline. When a dispatcher exists but
+                // enqueue fails, the toast stays visible and only a log line records it.
+                if (dispatcherQueue?.HasThreadAccess == true)
+                {
+                    HideToastCore();
+                }
+                else if (dispatcherQueue != null && !dispatcherQueue.TryEnqueue(HideToastCore))
+                {
+                    Logger.Log("VM", "DismissToast UI dispatch unavailable");
+                }
+                else if (dispatcherQueue == null)
+                {
+                    HideToastCore();
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.Error("VM", ex, "DismissToast");
+            }
+        }
+        private void ShowToastCore(string message, string? filePath = null, MembershipGateNotice? gate = null)
+        {
+            // A gate notice is kept only if it carries a LearnTier. Otherwise its action text is
+            // not shown either.
+            _toastGateNotice = ((gate?.LearnTier.HasValue == true) ? gate : null);
+            _toastAction = null;
+            ToastMessage = message;
+            ToastFilePath = filePath;
+            ToastActionText = _toastGateNotice?.ActionText;
+            IsToastVisible = true;
+            if (_toastDismissTimer == null)
+            {
+                // The timer is created lazily on the first toast and then reused, so only one Tick
+                // handler is ever attached.
+                _toastDismissTimer = new DispatcherTimer();
+                _toastDismissTimer.Tick += delegate
+                {
+                    // A tick during interaction leaves the toast up. SetToastInteraction(false)
+                    // restarts the timer later.
+                    if (!_toastInteractionActive)
+                    {
+                        IsToastVisible = false;
+                    }
+                    _toastDismissTimer?.Stop();
+                };
+            }
+            _toastDismissTimer.Stop();
+            // Plain toasts last 3 seconds. Gate notices and toasts with a file path last 6
+            // seconds.
+            _toastDismissTimer.Interval = TimeSpan.FromSeconds(_toastGateNotice != null ? 6 : ((filePath != null) ? 6 : 3));
+            if (!_toastInteractionActive)
+            {
+                _toastDismissTimer.Start();
+            }
+        }
+
+        private void ShowAutoRecoveredToastDedup(string source)
+        {
+            DateTime utcNow = DateTime.UtcNow;
+            // Any auto-recovered toast inside the dedupe window is dropped, whatever its source.
+            // The window is measured from the last toast actually shown.
+            if (utcNow - _lastAutoRecoveredToastUtc < AutoRecoveredToastDedupe)
+            {
+                int elapsedMs = (int)(utcNow - _lastAutoRecoveredToastUtc).TotalMilliseconds;
+                Logger.Log("VM", $"Auto-recovered toast deduped ({elapsedMs}ms since last; source='{source}')");
+                return;
+            }
+            _lastAutoRecoveredToastUtc = utcNow;
+            ShowToast(L10n.L("toast/auto_recovered"));
+        }
+
+        private void ShowDisconnectedToastDedup(string deviceName, string source)
+        {
+            // While the disconnected overlay is showing, no toast is raised and any existing one
+            // is removed so they are not both displayed.
+            if (IsDeviceDisconnected)
+            {
+                Logger.Log("VM", $"Disconnected toast suppressed by authoritative overlay (source='{source}', device='{deviceName}')");
+                DismissToast();
+                return;
+            }
+            DateTime utcNow = DateTime.UtcNow;
+            string deviceKey = (string.IsNullOrWhiteSpace(deviceName) ? "(unknown)" : deviceName.Trim());
+            bool shouldShow;
+            int elapsedMs;
+            lock (_disconnectedToastGate)
+            {
+                elapsedMs = (int)(utcNow - _lastDisconnectedToastUtc).TotalMilliseconds;
+                // A different device always shows. The same device shows again only after the
+                // dedupe window. Whitespace-only names share the "(unknown)" key.
+                shouldShow = deviceKey != _lastDisconnectedToastDeviceKey || utcNow - _lastDisconnectedToastUtc >= DisconnectedToastDedupe;
+                // The timestamp and device key are claimed inside the lock, so concurrent callers
+                // cannot both pass the check.
+                if (shouldShow)
+                {
+                    _lastDisconnectedToastUtc = utcNow;
+                    _lastDisconnectedToastDeviceKey = deviceKey;
+                }
+            }
+            if (!shouldShow)
+            {
+                Logger.Log("VM", $"Disconnected toast deduped ({elapsedMs}ms since last; source='{source}')");
+                return;
+            }
+            try
+            {
+                DispatcherQueue? dispatcherQueue = _dispatcherQueue;
+                if (dispatcherQueue?.HasThreadAccess == true)
+                {
+                    ShowDeviceDisconnectedToast();
+                }
+                else if (dispatcherQueue != null && !dispatcherQueue.TryEnqueue(ShowDeviceDisconnectedToast))
+                {
+                    Logger.Log("VM", "Disconnected toast UI dispatch unavailable");
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.Error("VM", ex, "ShowDisconnectedToastDedup dispatch");
+            }
+        }
+
+        /// <summary>
+        /// Enums are stored as ints, so renumbering an enum changes how saved values read back.
+        /// </summary>
+        private void SaveSettings()
+        {
+            AppSettings instance = AppSettings.Instance;
+            instance.Set("Codec", (int)Settings.Codec);
+            instance.Set("Bitrate", (int)Settings.Bitrate);
+            instance.Set("Container", (int)Settings.Container);
+            instance.Set("RateControl", (int)Settings.RateControl);
+            instance.Set("MaxRecordingFps", Settings.MaxFps);
+            instance.Set("AudioBitrateKbps", Settings.AudioBitrateKbps);
+            instance.Set("ScreenshotFormat", (int)Settings.ScreenshotFormat);
+            instance.Set("RecordingResolutionLimit", Settings.ResolutionLimit);
+            instance.Set("RootDirectory", Settings.RootDirectory);
+            instance.Set("OutputDirectory", Settings.OutputDirectory);
+            instance.Set("ScreenshotDirectory", Settings.ScreenshotDirectory);
+            instance.Set("ReplayDirectory", Settings.ReplayDirectory);
+            instance.Set("GifDirectory", Settings.GifDirectory);
+            instance.Set("LogDirectory", Settings.LogDirectory);
+            instance.Set("FilePrefix", Settings.FilePrefix);
+            instance.Set("RecordingMode", (int)RecordingMode);
+            instance.Set("IsAudioEnabled", IsAudioEnabled);
+            instance.Set("IsAudioMuted", IsAudioMuted);
+            instance.Set("IsAudioPassthroughEnabled", IsAudioPassthroughEnabled);
+            instance.Set("PassthroughVolumePercent", PassthroughVolumePercent);
+            instance.Set("v21_pro_audio_monitor_delay_ms", AudioMonitorDelayMs);
+            instance.Set("IsHighlightDetectionEnabled", IsHighlightDetectionEnabled);
+            instance.Set("HighlightSensitivity", (int)_highlightDetection.Sensitivity);
+            instance.Set("HlAudioSensitivity", _highlightDetection.AudioSensitivity);
+            instance.Set("HlVisualSensitivity", _highlightDetection.VisualSensitivity);
+            instance.Set("HlAudioEnabled", HlAudioEnabled);
+            instance.Set("HlVisualEnabled", HlVisualEnabled);
+            instance.Set("HlAutoSave", HlAutoSave);
+            instance.Set("HlAutoSliceEnabled", HlAutoSliceEnabled);
+            instance.Set("HlOcrEnabled", HlOcrEnabled);
+            instance.Set("HlCooldownSeconds", HlCooldownSeconds);
+            instance.Set("HlExtendSeconds", HlExtendSeconds);
+            instance.Set("HlHourlyLimitEnabled", IsHlHourlyLimitEnabled);
+            instance.Set("HlHourlyLimitCount", HlHourlyLimitCount);
+            instance.Set("ReplayDuration", (int)_instantReplay.Duration);
+            instance.Set("PreviewScaleMode", PreviewScaleMode);
+            instance.Set("IsAlwaysOnTop", IsAlwaysOnTop);
+            instance.Set("HudPinMode", HudPinMode);
+            instance.Set("SkipModeSwitchConfirm", SkipModeSwitchConfirm);
+        }
+    }
+}

@@ -1,0 +1,620 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Net.Http;
+using System.Text;
+using System.Text.Json;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.UI.Dispatching;
+using SelvoNor.CoreLogic;
+using SelvoNor.Entitlement;
+using SelvoNor.Models;
+using SelvoNor.Services;
+using SelvoNor.Helpers;
+using SelvoNor.Views;
+using Microsoft.UI.Xaml;
+
+namespace SelvoNor.ViewModels;
+
+/// <summary>
+/// VM_MainViewModel_Lifecycle.cs — 主 ViewModel 的设置载入、启动次数统计、
+/// 更新检查(含强制更新 / 应用内更新的触发)以及 Dispose 的释放逻辑。
+/// </summary>
+public partial class MainViewModel
+{
+    /// <summary>从 AppSettings 载入设置,缺项则使用默认值。</summary>
+    private void LoadSettings()
+    {
+        // _isLoading stays set while the properties are assigned, and it is cleared at the end.
+        _isLoading = true;
+        var s = SelvoNor.Helpers.AppSettings.Instance;
+
+        var defaultRoot = RecordingSettings.DefaultRoot;
+        var savedRoot = s.Get("RootDirectory", "");
+        var legacyOutputDirectory = s.Get("OutputDirectory", "");
+        // Only when no root was saved is one inferred from the legacy output directory. A trailing
+        // "\MOV" is removed, so "D:\Rec\MOV" becomes "D:\Rec", and the result is used only if that
+        // folder exists.
+        if (string.IsNullOrEmpty(savedRoot) && !string.IsNullOrEmpty(legacyOutputDirectory))
+        {
+            var inferredRoot = legacyOutputDirectory;
+            if (inferredRoot.EndsWith("\\MOV", StringComparison.OrdinalIgnoreCase))
+                inferredRoot = inferredRoot[..^4];
+            if (!string.IsNullOrEmpty(inferredRoot) && Directory.Exists(inferredRoot))
+                savedRoot = inferredRoot;
+        }
+        if (string.IsNullOrEmpty(savedRoot))
+            savedRoot = defaultRoot;
+
+        // Stored enum values are clamped to their valid ranges. An audio bitrate outside 128, 192,
+        // 256 or 320 falls back to 192.
+        var settings = new RecordingSettings
+        {
+            Codec = (VideoCodec)Math.Clamp(s.Get("Codec", 0), 0, 2),
+            Bitrate = (BitrateLevel)Math.Clamp(s.Get("Bitrate", 1), 0, 2),
+            Container = (ContainerFormat)Math.Clamp(s.Get("Container", 0), 0, 1),
+            RateControl = (VideoRateControl)Math.Clamp(s.Get("RateControl", 0), 0, 2),
+            MaxFps = Math.Max(0.0, s.Get("MaxRecordingFps", 0.0)),
+            AudioBitrateKbps = s.Get("AudioBitrateKbps", 192) is 128 or 192 or 256 or 320
+                ? s.Get("AudioBitrateKbps", 192)
+                : 192,
+            ScreenshotFormat = (ScreenshotFileFormat)Math.Clamp(s.Get("ScreenshotFormat", 0), 0, 1),
+            ResolutionLimit = s.Get("RecordingResolutionLimit", 1),
+            OrganizeMediaByDate = s.Get("media.organizeByDate.v1", false),
+            RootDirectory = savedRoot,
+            OutputDirectory = s.Get("OutputDirectory", Path.Combine(savedRoot, "MOV")) ?? Path.Combine(savedRoot, "MOV"),
+            ScreenshotDirectory = s.Get("ScreenshotDirectory", Path.Combine(savedRoot, "PNG")) ?? Path.Combine(savedRoot, "PNG"),
+            ReplayDirectory = s.Get("ReplayDirectory", Path.Combine(savedRoot, "Replay")) ?? Path.Combine(savedRoot, "Replay"),
+            GifDirectory = s.Get("GifDirectory", Path.Combine(savedRoot, "GIF")) ?? Path.Combine(savedRoot, "GIF"),
+            LogDirectory = s.Get("LogDirectory", Path.Combine(savedRoot, "Logs")) ?? Path.Combine(savedRoot, "Logs"),
+            FilePrefix = s.Get("FilePrefix", "JD") ?? "JD"
+        };
+        Settings = settings;
+        OrganizeMediaByDate = Settings.OrganizeMediaByDate;
+        // The folders must exist before the log redirect and the replay service use them.
+        Settings.EnsureDirectories();
+        _instantReplay.RecordingSettings = Settings;
+        Logger.RedirectTo(Settings.LogDirectory);
+
+        RecordingMode = (RecordingMode)s.Get("RecordingMode", 0);
+        if (RecordingMode == RecordingMode.SilentReplay)
+            IsInstantReplayEnabled = true;
+        IsAudioEnabled = s.Get("IsAudioEnabled", true);
+        IsAudioMuted = s.Get("IsAudioMuted", false);
+        IsAudioPassthroughEnabled = s.Get("IsAudioPassthroughEnabled", true);
+        PassthroughVolumePercent = Math.Clamp(s.Get("PassthroughVolumePercent", 100), 0, 100);
+        _audioService.SetPassthroughVolume(PassthroughVolumePercent / 100f);
+        InitializeAudioProFromSettings(s);
+        // JM-010 游戏内精彩瞬间检测:独立开关,从持久化恢复(默认关)。
+        IsHighlightDetectionEnabled = s.Get("IsHighlightDetectionEnabled", false);
+        HlAudioEnabled = s.Get("HlAudioEnabled", true);
+        HlVisualEnabled = s.Get("HlVisualEnabled", true);
+        HlAutoSave = s.Get("HlAutoSave", true);
+        HlAutoSliceEnabled = s.Get("HlAutoSliceEnabled", true);
+        HlCooldownSeconds = s.Get("HlCooldownSeconds", 60);
+        HlExtendSeconds = s.Get("HlExtendSeconds", 3);
+        IsHlHourlyLimitEnabled = s.Get("HlHourlyLimitEnabled", true);
+        HlHourlyLimitCount = s.Get("HlHourlyLimitCount", 20);
+        _highlightDetection.HlHourlyLimitEnabled = IsHlHourlyLimitEnabled;
+        _highlightDetection.HlHourlyLimitCount = HlHourlyLimitCount;
+        _highlightDetection.HlAudioEnabled = HlAudioEnabled;
+        _highlightDetection.HlVisualEnabled = HlVisualEnabled;
+        _highlightDetection.HlAutoSave = HlAutoSave;
+        HlOcrEnabled = s.Get("HlOcrEnabled", true);
+        _highlightDetection.HlOcrEnabled = HlOcrEnabled;
+        _highlightDetection.CooldownSeconds = HlCooldownSeconds;
+        _highlightDetection.Sensitivity = (HighlightSensitivity)HighlightSensitivitySetting.Normalize(
+            s.Get("HighlightSensitivity", 1));
+        _highlightDetection.AudioSensitivity = s.Get("HlAudioSensitivity", 0.5f);
+        _highlightDetection.VisualSensitivity = s.Get("HlVisualSensitivity", 0.5f);
+        HighlightDetectionService.ShadowV21Enabled = s.Get("HlV21ShadowEnabled", HighlightDetectionService.IsV21DefaultEnabled);
+        // JM-017 AutoSlicer 需要知道录制根目录,以便找到回放目录。
+        HighlightAutoSlicer.Shared.RecordingRootProvider = () => Settings.RootDirectory;
+        // The exchange makes sure SessionSliced is subscribed only once, even if settings are
+        // loaded again. The ClipSaved handler below has no such guard and is added on every call.
+        if (Interlocked.Exchange(ref _sliceNoticeSubscribed, 1) == 0)
+            HighlightAutoSlicer.Shared.SessionSliced += OnHighlightSessionSliced;
+        if (HighlightDetectionService.ShadowV21Enabled)
+            HighlightAutoSlicer.Shared.Start();
+        HighlightDetectionService.Shadow.ReplayBufferSecondsProvider = HighlightRollingBufferSeconds;
+        // JM-016 切片收集器:存档目录与 AutoSlicer 相同(RootDirectory);
+        // 导出复用 SaveReplayAsync,与用户手动存档走同一条管线。
+        HighlightReplayCollector.Shared.RecordingRootProvider = () => Settings.RootDirectory;
+        HighlightReplayCollector.Shared.DumpProvider = (directory, lastSec) =>
+            _instantReplay.SaveReplayAsync(directory, lastSec, true);
+        HighlightReplayCollector.Shared.ClipSaved += path =>
+            _dispatcherQueue?.TryEnqueue(() => ShowToast(L10n.L("highlight/live/saved_to_library"), path));
+        HighlightReplayCollector.Shared.Start();
+        // HighlightInboxWindow 的造片按钮由 MainViewModel 负责打开 GIF 造片窗口。
+        HighlightInboxWindow.GifMaker = ShowGifMakerForHighlightAsync;
+        // 应用程序语言设置(默认跟随系统语言)
+        var savedAppLanguage = s.Get("AppLanguage", "system");
+        var pickerIndex = UserDataLanguagePreference.PickerIndex(savedAppLanguage);
+        // An unknown saved language falls back to picker index 0.
+        SelectedLanguageIndex = pickerIndex >= 0 ? pickerIndex : 0;
+        L10n.Refresh(LanguageResolver.Rendered(savedAppLanguage, CultureInfo.CurrentUICulture.Name));
+
+        _instantReplay.Duration = (ReplayDuration)s.Get("ReplayDuration", 0);
+        _instantReplay.ResolutionLimit = Settings.ResolutionLimit;
+        // 没有显式选择标记时,把遗留的 1(Balanced)迁回默认值 0。
+        var previewScaleMode = s.Get("PreviewScaleMode", 0);
+        // A stored 1 is reset to 0 only when the key was actually saved and the user never marked
+        // it as chosen. The reset value is written back, so the migration runs only once.
+        if (previewScaleMode == 1 && s.ContainsKey("PreviewScaleMode") &&
+            !s.Get(PreviewScaleModeUserOverrideKey, false))
+        {
+            previewScaleMode = 0;
+            s.Set("PreviewScaleMode", previewScaleMode);
+        }
+        PreviewScaleMode = previewScaleMode;
+        IsAlwaysOnTop = s.Get("IsAlwaysOnTop", false);
+        HudPinMode = s.Get("HudPinMode", 0);
+        SkipModeSwitchConfirm = s.Get("SkipModeSwitchConfirm", false);
+        IsAutomaticUpdateCheckEnabled = s.Get(AutomaticUpdateCheckEnabledSetting, true);
+        _isLoading = false;
+    }
+
+    private static void TrackLaunch()
+    {
+        var s = SelvoNor.Helpers.AppSettings.Instance;
+        // Each call adds one to the launch count. The install date is written only on the first
+        // call, in round-trip "O" format and UTC.
+        var count = s.Get("LaunchCount", 0) + 1;
+        s.Set("LaunchCount", count);
+        if (!s.ContainsKey("InstallDate"))
+            s.Set("InstallDate", DateTime.UtcNow.ToString("O"));
+    }
+
+    public bool HasUpdateBadge => UpdateCheckPolicy.ShouldShowUpdateBadge(HasUpdate, ForceUpdate, IsDeprecated);
+
+    public string UpdateBadgeVersion => HasUpdateBadge ? LatestVersion : "";
+
+    private static async Task<string> FetchWindowsVersionJsonAsync(HttpClient http)
+    {
+        Exception? lastError = null;
+        // Endpoints are tried in order and the first successful body is returned. Only when every
+        // endpoint fails is the last error rethrown.
+        foreach (var endpoint in WindowsVersionEndpoints)
+        {
+            try
+            {
+                return await http.GetStringAsync(endpoint);
+            }
+            catch (Exception ex)
+            {
+                lastError = ex;
+                Logger.Log("Update", $"Version endpoint failed ({endpoint}): {ex.Message}");
+            }
+        }
+
+        // If the endpoint list is empty, no error was recorded, so a generic HttpRequestException
+        // is thrown in its place.
+        throw lastError ?? new HttpRequestException("All Windows version endpoints failed.");
+    }
+
+    public Task RefreshVersionCheckNowAsync() => CheckForUpdateAsync(isAutomaticCheck: false, delayStartup: false);
+
+    private async Task CheckForUpdateAsync(bool isAutomaticCheck, bool delayStartup = true)
+    {
+        try
+        {
+            if (delayStartup)
+                await Task.Delay(3000);
+
+            using var http = new HttpClient();
+            http.DefaultRequestHeaders.UserAgent.ParseAdd("SelvoNor/1.0");
+            http.Timeout = TimeSpan.FromSeconds(8);
+
+            var json = await FetchWindowsVersionJsonAsync(http);
+
+            using var doc = JsonDocument.Parse(json);
+            var root = doc.RootElement;
+            if (root.ValueKind != JsonValueKind.Object)
+                throw new JsonException("Update response must be an object.");
+
+            // Only a JSON true counts as deprecated. A string "true" or the number 1 is ignored.
+            var deprecated = root.TryGetProperty("deprecated", out var dep) &&
+                             dep.ValueKind == JsonValueKind.True;
+            var hasValidLatest = root.TryGetProperty("latest", out var latest) &&
+                                 latest.ValueKind == JsonValueKind.String &&
+                                 Version.TryParse(latest.GetString(), out _);
+            // A deprecated manifest may leave out a valid latest version. Any other manifest
+            // without a parsable latest is treated as a failed check.
+            if (!deprecated && !hasValidLatest)
+                throw new JsonException("Update response has no valid latest version.");
+
+            // The automatic-check timestamp is written only after the manifest has passed
+            // validation, so failed or malformed checks do not count.
+            if (isAutomaticCheck)
+                AppSettings.Instance.Set(LastAutomaticUpdateCheckUtcSetting, DateTimeOffset.UtcNow);
+
+            var currentStr = AppVersion.Current;
+
+            // 废弃检测
+            if (deprecated)
+            {
+                UpdateMessage = GetLocalizedMessage(root);
+                UpdateReleaseNotes = GetLocalizedReleaseNotes(root);
+                UpdateUrl = GetDownloadPageUrl(root);
+                // In the deprecated branch latest may be missing or not a string. GetString throws
+                // on a non-string value, and the outer catch then reports the check as failed.
+                LatestVersion = root.TryGetProperty("latest", out var depLatest) ? depLatest.GetString() ?? "" : "";
+                IsDeprecated = true;
+                _ = TelemetryService.ReportUpdateCheckedAsync("available", LatestVersion, "direct");
+                Logger.Log("Update", $"App deprecated (current: {currentStr})");
+                return;
+            }
+
+            // The null-forgiving operator is safe here because the deprecated case has already
+            // returned, so hasValidLatest is true.
+            var latestStr = latest.GetString()!;
+            var minimumStr = root.TryGetProperty("minimum", out var minimumElement)
+                ? minimumElement.GetString() ?? "0.0.0"
+                : "0.0.0";
+            var legacyUrl = root.TryGetProperty("url", out var urlElement)
+                ? urlElement.GetString() ?? "https://updates.example/download"
+                : "https://updates.example/download";
+            var downloadPage = GetDownloadPageUrl(root, legacyUrl);
+            var (artifactUrl, sha256, size) = GetWindowsUpdateArtifact(root, legacyUrl);
+            // If the running version cannot be parsed, the method returns quietly with no flags
+            // set and no telemetry sent.
+            if (!Version.TryParse(currentStr, out var current))
+                return;
+
+            // The minimum check comes before the latest check, so a build below the minimum always
+            // gets ForceUpdate and never just HasUpdate. For example, current 1.2.0 with minimum
+            // 1.3.0 forces an update even when latest is also 1.3.0.
+            if (Version.TryParse(minimumStr, out var minimum) && current < minimum)
+            {
+                // 最低版本不满足 → 强制更新(不可关闭)
+                UpdateUrl = downloadPage;
+                UpdateArtifactUrl = artifactUrl;
+                UpdateSha256 = sha256;
+                UpdateSize = size;
+                LatestVersion = latestStr;
+                UpdateMessage = GetLocalizedMessage(root);
+                UpdateReleaseNotes = GetLocalizedReleaseNotes(root);
+                ForceUpdate = true;
+                _ = TelemetryService.ReportUpdateCheckedAsync("available", latestStr, "direct");
+                _ = TelemetryService.ReportUpdateEventAsync("update_available", currentStr, latestStr, "direct");
+                Logger.Log("Update", $"Force update required: {currentStr} < minimum {minimumStr}");
+            }
+            else if (Version.TryParse(latestStr, out var latest2) && current < latest2)
+            {
+                // 有新版本但非强制
+                LatestVersion = latestStr;
+                UpdateUrl = downloadPage;
+                UpdateArtifactUrl = artifactUrl;
+                UpdateSha256 = sha256;
+                UpdateSize = size;
+                UpdateReleaseNotes = GetLocalizedReleaseNotes(root);
+                HasUpdate = true;
+                ShowToast(L10n.L("toast/update_available", latestStr));
+                _ = TelemetryService.ReportUpdateCheckedAsync("available", latestStr, "direct");
+                _ = TelemetryService.ReportUpdateEventAsync("update_available", currentStr, latestStr, "direct");
+                Logger.Log("Update", $"New version available: {latestStr} (current: {currentStr})");
+            }
+            else
+            {
+                _ = TelemetryService.ReportUpdateCheckedAsync("up_to_date", null, "direct");
+            }
+        }
+        catch (Exception ex)
+        {
+            _ = TelemetryService.ReportUpdateCheckedAsync("check_failed", null, "direct");
+            Logger.Log("Update", "Check failed (non-critical): " + ex.Message);
+        }
+    }
+
+    private static (string Url, string Sha256, long Size) GetWindowsUpdateArtifact(JsonElement root, string legacyUrl)
+    {
+        // 优先按宿主架构匹配资产,仅在声明为不区分架构时回退到通用更新包地址
+        var arch = System.Runtime.InteropServices.RuntimeInformation.ProcessArchitecture
+                   == System.Runtime.InteropServices.Architecture.Arm64 ? "arm64" : "x64";
+        // An artifact for the process architecture wins. Arm64 processes look up "arm64", and
+        // every other architecture uses "x64".
+        if (root.TryGetProperty("artifacts", out var artifacts) &&
+            artifacts.ValueKind == JsonValueKind.Object &&
+            artifacts.TryGetProperty(arch, out var assetElement))
+        {
+            var assetUrl = assetElement.TryGetProperty("url", out var u) ? u.GetString() ?? "" : "";
+            var assetSha256 = assetElement.TryGetProperty("sha256", out var s) ? s.GetString() ?? "" : "";
+            var assetSize = assetElement.TryGetProperty("size", out var sz) && sz.ValueKind == JsonValueKind.Number
+                ? sz.GetInt64() : 0L;
+            // An architecture entry with an empty URL falls through to the generic artifact
+            // instead of returning blanks.
+            if (!string.IsNullOrWhiteSpace(assetUrl))
+                return (assetUrl, assetSha256, assetSize);
+        }
+
+        // The generic artifact is used only when the manifest marks it as architecture "any".
+        // Otherwise the empty triple makes the package incomplete, which leads to the browser
+        // fallback.
+        if (!(root.TryGetProperty("artifact_architecture", out var architecture) &&
+              string.Equals(architecture.GetString(), "any", StringComparison.OrdinalIgnoreCase)))
+            return ("", "", 0);
+
+        var url = root.TryGetProperty("artifact_url", out var ar) ? ar.GetString() ?? "" : "";
+        // The legacy url is reused as the artifact only when it points at an .exe, so a plain
+        // download page is never treated as an installer.
+        if (string.IsNullOrWhiteSpace(url) && legacyUrl.EndsWith(".exe", StringComparison.OrdinalIgnoreCase))
+            url = legacyUrl;
+        var sha256 = root.TryGetProperty("sha256", out var hash) ? hash.GetString() ?? "" : "";
+        var size = root.TryGetProperty("size", out var bytes) && bytes.ValueKind == JsonValueKind.Number
+            ? bytes.GetInt64() : 0L;
+        return (url, sha256, size);
+    }
+
+    private static string GetLocalizedMessage(JsonElement root) => UpdatePackageValidator.GetLocalizedText(
+        root,
+        "message",
+        L10n.GetCurrentLanguage());
+
+    private static string GetLocalizedReleaseNotes(JsonElement root) => UpdatePackageValidator.GetLocalizedText(
+        root,
+        "release_notes",
+        L10n.GetCurrentLanguage());
+
+    private static string GetDownloadPageUrl(JsonElement root, string fallback = "https://updates.example/download")
+        => root.TryGetProperty("download_page_url", out var page) && !string.IsNullOrWhiteSpace(page.GetString())
+            ? page.GetString()!
+            : fallback;
+
+    public async Task TriggerInAppUpdateAsync(bool force = false, bool autoStart = false)
+    {
+        // Store builds never download or run an installer. They only open the Store page, and a
+        // forced update still shows the blocking dialog.
+        if (DistributionChannel.IsStore)
+        {
+            // Store 版构建:不自行下载/执行 exe 更新器,改为打开 Microsoft Store;
+            // 强制更新时再显示不可关闭的阻塞弹窗。
+            Logger.Log("InAppUpdater", "Store channel requested update — opening Microsoft Store instead of direct EXE updater");
+            var ok = await DistributionChannel.OpenStorePageAsync();
+            ShowToast(ok ? L10n.L("toast/store_update_opened") : L10n.L("update/store_check"));
+            if (force)
+            {
+                var storeXamlRoot = App.MainWindow?.Content.XamlRoot;
+                if (storeXamlRoot != null)
+                    await Views.ForceUpdateDialog.ShowForceUpdate(
+                        storeXamlRoot,
+                        string.IsNullOrWhiteSpace(UpdateUrl) ? "https://updates.example/download" : UpdateUrl,
+                        UpdateMessage,
+                        UpdateReleaseNotes,
+                        LatestVersion);
+            }
+            return;
+        }
+
+        try
+        {
+            using var http = new HttpClient { Timeout = TimeSpan.FromSeconds(8) };
+            http.DefaultRequestHeaders.UserAgent.ParseAdd("SelvoNor/InAppUpdater");
+
+            var json = await FetchWindowsVersionJsonAsync(http);
+
+            using var doc = JsonDocument.Parse(json);
+            var root = doc.RootElement;
+
+            // The manifest is fetched again here instead of reusing the values from the earlier
+            // check, so the decision follows the server's current state.
+            var latestStr = root.TryGetProperty("latest", out var lat) ? lat.GetString() ?? "0.0.0" : "0.0.0";
+            var minimumStr = root.TryGetProperty("minimum", out var minimumElement)
+                ? minimumElement.GetString() ?? "0.0.0"
+                : "0.0.0";
+            var legacyUrl = root.TryGetProperty("url", out var urlElement) ? urlElement.GetString() ?? "" : "";
+            var downloadPage = root.TryGetProperty("download_page_url", out var pageElement)
+                ? pageElement.GetString() ?? legacyUrl
+                : legacyUrl;
+            var (artifactUrl, sha256, size) = GetWindowsUpdateArtifact(root, legacyUrl);
+            UpdateReleaseNotes = GetLocalizedReleaseNotes(root);
+            UpdateSha256 = sha256;
+            UpdateSize = size;
+
+            // 当前本地版本与服务端比较:已是最新 → 提示无需更新
+            var currentStr = AppVersion.Current;
+            // An unparsable current or latest version is reported as "no update" rather than as an
+            // error.
+            if (!Version.TryParse(currentStr, out var current) || !Version.TryParse(latestStr, out var latest))
+            {
+                ShowToast(L10n.L("toast/check_update_no_update"));
+                Logger.Log("InAppUpdater", $"Already up-to-date: current={currentStr} latest={latestStr}");
+                return;
+            }
+
+            var minimumIsValid = Version.TryParse(minimumStr, out var minimum);
+            // This runs before the up-to-date check, so a forced update that was requested stays
+            // blocked whenever the validator says so, even if latest would no longer be newer.
+            if (UpdatePackageValidator.MustKeepForcedUpdateBlocked(
+                    force, current, minimumIsValid ? minimum : (Version?)null))
+            {
+                Logger.Log(
+                    "InAppUpdater",
+                    $"Force-update state changed on recheck; preserving fail-closed dialog. current={currentStr} minimum={minimumStr} latest={latestStr}");
+                var forceXamlRoot = App.MainWindow?.Content.XamlRoot;
+                if (forceXamlRoot is not null)
+                    await Views.ForceUpdateDialog.ShowForceUpdate(
+                        forceXamlRoot,
+                        string.IsNullOrWhiteSpace(UpdateUrl) ? "https://updates.example/download" : UpdateUrl,
+                        UpdateMessage,
+                        UpdateReleaseNotes,
+                        latestStr);
+                return;
+            }
+
+            if (current >= latest)
+            {
+                LatestVersion = latestStr;
+                HasUpdate = false;
+                ShowToast(L10n.L("toast/check_update_no_update"));
+                Logger.Log("InAppUpdater", $"Already up-to-date: current={currentStr} latest={latestStr}");
+                return;
+            }
+
+            LatestVersion = latestStr;
+            // The verified in-app updater needs URL, hash and size all present. Otherwise a forced
+            // update falls back to the blocking dialog, and a normal update falls back to the
+            // browser.
+            if (!UpdatePackageValidator.IsComplete(artifactUrl, sha256, size))
+            {
+                Logger.Log("InAppUpdater", "Update package metadata incomplete, fallback to browser");
+                var fallbackPage = string.IsNullOrWhiteSpace(downloadPage)
+                    ? "https://updates.example/download"
+                    : downloadPage;
+                var fallbackXamlRoot = App.MainWindow?.Content.XamlRoot;
+                if (force && fallbackXamlRoot is not null)
+                {
+                    await Views.ForceUpdateDialog.ShowForceUpdate(
+                        fallbackXamlRoot,
+                        fallbackPage,
+                        GetLocalizedMessage(root),
+                        UpdateReleaseNotes,
+                        latestStr);
+                }
+                else if (Uri.TryCreate(fallbackPage, UriKind.Absolute, out var uri))
+                {
+                    if (await TryOpenUpdatePageAsync(uri))
+                        ShowToast(L10n.L("toast/update_fallback_browser"));
+                }
+                else
+                {
+                    ShowToast(L10n.L("update/open_page_failed"));
+                }
+                return;
+            }
+
+            var xamlRoot = App.MainWindow?.Content.XamlRoot;
+            // Without a window root the progress dialog cannot be shown, so the update is skipped
+            // without a message.
+            if (xamlRoot is null)
+                return;
+
+            var dlg = new Views.UpdateProgressDialog(
+                artifactUrl,
+                sha256,
+                size,
+                latestStr,
+                string.IsNullOrWhiteSpace(downloadPage) ? "https://updates.example/download" : downloadPage,
+                force,
+                UpdateReleaseNotes,
+                autoStart)
+            { XamlRoot = xamlRoot };
+            await DialogHelper.ShowAsync(dlg);
+        }
+        catch (Exception ex)
+        {
+            Logger.Log("InAppUpdater", "TriggerInAppUpdateAsync failed: " + ex.Message);
+            // 异常路径兜底:强制更新保持阻塞弹窗,否则尝试打开下载页
+            var fallback = string.IsNullOrWhiteSpace(UpdateUrl) ? "https://updates.example/download" : UpdateUrl;
+            // On error a forced update keeps its blocking dialog, and a normal update tries to
+            // open the download page.
+            var xamlRoot = App.MainWindow?.Content.XamlRoot;
+            if (force && xamlRoot is not null)
+            {
+                await Views.ForceUpdateDialog.ShowForceUpdate(xamlRoot, fallback, UpdateMessage, UpdateReleaseNotes, LatestVersion);
+            }
+            else if (Uri.TryCreate(fallback, UriKind.Absolute, out var uri))
+            {
+                if (await TryOpenUpdatePageAsync(uri))
+                    ShowToast(L10n.L("toast/update_fallback_browser"));
+            }
+            else
+            {
+                ShowToast(L10n.L("update/open_page_failed"));
+            }
+        }
+    }
+
+    private async Task ReleaseSingleRecordingReservationAsync(
+        CreationReservation owner,
+        Task finalization)
+    {
+        try
+        {
+            // A failed finalization is swallowed here so the finally block always disposes the
+            // owner. Without it, a finalization fault would still release the owner but would then
+            // fault this task.
+            try { await finalization.ConfigureAwait(false); }
+            catch
+            {
+                // Releasing the owner must still happen when finalization fails.
+            }
+        }
+        finally
+        {
+            await owner.DisposeAsync().ConfigureAwait(false);
+            // The reservation field is cleared only if it still points to this owner. A newer
+            // reservation stored in the meantime is left in place.
+            Interlocked.CompareExchange(ref _singleRecordingReservation, null, owner);
+        }
+    }
+
+    private async Task ReleaseSingleRecordingReservationForShutdownAsync(
+        CreationReservation owner)
+    {
+        // The current media finalization task is used as the release gate, so the reservation is
+        // held until the written media is finished.
+        var release = ReleaseSingleRecordingReservationAsync(owner, _recordingService.MediaFinalizationCompletion);
+        // Shutdown waits at most 3 seconds. After that the release keeps running in the background
+        // and is not cancelled, so the reservation is freed whenever finalization ends.
+        try { await release.WaitAsync(TimeSpan.FromSeconds(3)); }
+        catch (TimeoutException)
+        {
+            // The finalization keeps its reservation until the media is actually finished.
+            Logger.Log("VM", "Recording finalization still owns its reservation after shutdown deadline");
+        }
+    }
+
+    public void Dispose()
+    {
+        // Synchronous and asynchronous callers share the same idempotent cleanup.
+        ObserveDisposeTask(GetOrStartDisposeTask());
+    }
+
+    public ValueTask DisposeAsync()
+    {
+        return new ValueTask(GetOrStartDisposeTask());
+    }
+
+    private Task GetOrStartDisposeTask()
+    {
+        TaskCompletionSource completion;
+        lock (_disposeGate)
+        {
+            if (_disposeTask != null)
+                return _disposeTask;
+            // Continuations run asynchronously, so a caller awaiting the dispose task does not
+            // resume inline on the thread that finishes cleanup.
+            completion = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+            _disposeTask = completion.Task;
+            // The flag is set inside the lock, together with the task, so readers that check only
+            // the flag see disposal as started as soon as a task exists.
+            Volatile.Write(ref _disposeStarted, 1);
+        }
+
+        // The dispose task is created under the lock but started outside it, so the cleanup never
+        // runs while the gate is held. Every later caller gets the same task, which makes Dispose
+        // and DisposeAsync idempotent.
+        _ = CompleteDisposeAsync(completion);
+        return completion.Task;
+    }
+
+    private async Task CompleteDisposeAsync(TaskCompletionSource completion)
+    {
+        try
+        {
+            await DisposeCoreAsync().ConfigureAwait(false);
+            completion.TrySetResult();
+        }
+        catch (OperationCanceledException oce)
+        {
+            // Cancellation is kept as a cancelled task instead of a fault, so awaiting callers see
+            // OperationCanceledException with the original token.
+            completion.TrySetCanceled(oce.CancellationToken);
+        }
+        catch (Exception ex)
+        {
+            completion.TrySetException(ex);
+        }
+    }
+}

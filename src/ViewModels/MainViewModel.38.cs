@@ -1,0 +1,828 @@
+namespace SelvoNor.ViewModels;
+
+using SelvoNor.CoreLogic;
+using SelvoNor.Entitlement;
+using SelvoNor.Lut;
+using SelvoNor.Services;
+using SelvoNor.Models;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Dispatching;
+using Microsoft.UI.Xaml.Media.Imaging;
+using Microsoft.Win32;
+using Windows.Media.Capture.Frames;
+using Windows.UI.ViewManagement;
+using System.Collections.ObjectModel;
+using System.Collections.Concurrent;
+using System.Linq;
+using System.Threading.Channels;
+using AppConfigService = SelvoNor.Services.ConfigService;
+using AppLogger = SelvoNor.Services.LogService;
+using Sentry = global::Sentry.SentrySdk;
+
+/// <summary>
+/// ViewModel กลาง — รับรู้ถึง backend services และ keyboard shortcuts
+/// </summary>
+public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDisposable
+{
+    // ===== Beauty (v2 portrait) =====
+    private bool _beautyEnabled;
+    private PortraitBeautyRecipeV2 _beautyRecipe;
+    private string _beautyPresetId;
+    private PortraitBeautyStatus _beautyStatus;
+    private bool _beautyInitialized;
+    private bool _beautyConfiguredPro;
+
+    private bool _isLoading = false;
+    private readonly DispatcherQueue? _dispatcherQueue;
+
+    // Services
+    private readonly DeviceWatcherService _deviceWatcher;
+    private readonly CaptureService _captureService;
+    private readonly RecordingService _recordingService;
+    private CreationReservation? _singleRecordingReservation;
+    /// <summary>
+    /// An int rather than a bool, so it can be used as a 0/1 flag with atomic compare-and-set. Any
+    /// value other than 0 should be read as closed.
+    /// </summary>
+    private int _captureOutputAdmissionClosed;
+    private readonly ScreenshotService _screenshotService;
+    private readonly AudioService _audioService;
+    private readonly GifMakerService _gifMakerService;
+    private readonly GameTimerService _gameTimer;
+    private readonly HighlightDetectionService _highlightDetection;
+    private readonly InstantReplayService _instantReplay;
+    private readonly SystemMonitorService _systemMonitor;
+    private readonly WatermarkService _watermarkService;
+    private readonly SignalSleepDetectionService _signalSleep;
+
+    // ===== Entitlement (portable license — iron rule, docs/_product/decisions/windows-downloadable-app.md) =====
+    private readonly EntitlementStore _entitlementStore;
+    private readonly EntitlementReconciliationService _entitlementReconciliation;
+    private readonly SessionAccessTokenProvider _accessTokenProvider;
+    private readonly EntitlementSync _entitlementSync;
+    /// <summary>
+    /// FIFO gate for entitlement/membership sync. Creation can race with the background startup
+    /// sync (both call SyncAsync → CAS store update) — one gate serializes them; a second sync
+    /// returns the already-current state instead of racing.
+    /// </summary>
+    private readonly SemaphoreSlim _entitlementSyncGate = new(1, 1);
+    private readonly AccountProfileClient? _accountProfileClient;
+    private readonly IPurchaseFlightStore _purchaseFlightStore;
+    private readonly SemaphoreSlim _purchaseRecoveryGate = new(1, 1);
+    private readonly DpapiTokenStore? _accountTokenStore;
+    private readonly AccountEndpointResolver? _accountEndpointResolver;
+    /// <summary>
+    /// Bumped per profile request. A response from an older generation is thrown away after its CTS
+    /// is cancelled.
+    /// </summary>
+    private int _profileRefreshGeneration;
+    private CancellationTokenSource? _profileRequestCts;
+    /// <summary>
+    /// Same rule as _profileRefreshGeneration. Change it together with _membershipRequestCts while
+    /// holding _membershipRequestGate.
+    /// </summary>
+    private int _membershipRefreshGeneration;
+    private CancellationTokenSource? _membershipRequestCts;
+    /// <summary>
+    /// Guards the generation bump and the CTS swap as one step, so two membership refreshes can't
+    /// each keep a live token.
+    /// </summary>
+    private readonly object _membershipRequestGate = new();
+    private UserDataSessionProjection _userDataSession = UserDataSessionProjection.SignedOut;
+    /// <summary>
+    /// Bumped on each sign-in change. A user-data result that carries an older epoch belongs to an
+    /// earlier session and must not be applied.
+    /// </summary>
+    private long _userDataEpoch;
+    /// <summary>
+    /// Volatile, so background callbacks that finish after disposal see the flag and stop without
+    /// taking a lock.
+    /// </summary>
+    private volatile bool _userDataDisposed;
+    private readonly UserDataCoordinator? _userDataCoordinator;
+    private readonly UserDataPreviewFrameHealth _userDataFrameHealth = new();
+    private bool _userDataWindowActive;
+    private bool _userDataActivityFinishing;
+    /// <summary>
+    /// Created lazily on first use. A null value means no transport is available, and callers must
+    /// handle that case.
+    /// </summary>
+    private readonly Lazy<UserDataHttpTransport?> _userDataTransport;
+    private UserDataUiState _userDataState;
+    private readonly UISettings _motionSettings;
+    private bool _systemReduceMotion;
+    /// <summary>
+    /// Cached by the bool key, so there are at most two entries: one per clock style. Reusing the
+    /// formatter avoids rebuilding it on every tick.
+    /// </summary>
+    private readonly Dictionary<bool, (string Pattern, Windows.Globalization.DateTimeFormatting.DateTimeFormatter Formatter)> _userDataClockFormatters = [];
+
+    // Track last capture card name for disconnect detection
+    private string? _lastCaptureCardName = null;
+    // Present-set notifications arrive without a device ID; keep the exact set rather
+    // than passing a count and letting the coordinator infer which device remains.
+    private volatile IReadOnlyList<CaptureDeviceIdentity>? _presentCaptureDevices;
+    /// <summary>
+    /// This is kept apart from the list, so an empty list that is known to be empty can be told
+    /// from a list that hasn't been read yet. Writers should set the list before setting this flag.
+    /// </summary>
+    private volatile bool _presentCaptureDevicesSnapshotKnown;
+    /// <summary>
+    /// At most one automatic rescan is allowed in any 3-second window, so a burst of device events
+    /// causes only one rescan.
+    /// </summary>
+    private readonly MinimumIntervalGate _automaticRescanGate = new(TimeSpan.FromSeconds(3));
+
+    // Track last capture card path for robust reconnect detection
+    private string? _lastCaptureCardDevicePath = null;
+    private bool _isDeviceSwitching = false;
+    private bool _isShowingDeviceDialog = false;
+    /// <summary>
+    /// A depth counter rather than a bool, so nested automatic selections only count as finished
+    /// when the outermost one unwinds.
+    /// </summary>
+    private int _automaticVideoSelectionDepth;
+    private bool _suppressDeviceSelectionStart;
+    // Identity flow: once user chooses another device, do not re-prompt for this same device session.
+    private string? _declinedDeviceName = null;
+    private string? _declinedDevicePath = null;
+    private bool _switchPromptDismissedThisSession = false;
+
+    // Device switch dialog state
+    private CaptureDevice? _pendingDeviceSwitch = null;
+    private bool _pendingDeviceSwitchIsExplicit = false;
+    private bool _isUpdatingAudioUI = false;
+
+    // Debounce window for transient hot-unplug / unstable enumeration
+    private CancellationTokenSource? _disconnectDebounceCts = null;
+    private CancellationTokenSource? _newCaptureCardPromptCts;
+    /// <summary>
+    /// Bumped for each new-card prompt. A delayed prompt whose generation is stale gets dropped
+    /// instead of being shown late.
+    /// </summary>
+    private long _newCaptureCardPromptGeneration;
+
+    // Anti-reentry guard for streaming loss event.
+    private bool _streamingLostInProgress = false;
+    private bool _recoveryInProgress;
+    /// <summary>
+    /// A 0/1 in-flight flag that lets only one native audio fallback run at a time. It must be
+    /// reset on both the success and the failure path, or the fallback can never run again.
+    /// </summary>
+    private int _nativeAudioFallbackInFlight;
+    /// <summary>
+    /// Allows managed audio recovery at most once per 30 seconds, so a device that keeps failing
+    /// can't cause a constant loop of retries.
+    /// </summary>
+    private readonly BoundedRecoveryGate _managedAudioRecoveryGate = new(TimeSpan.FromSeconds(30));
+    /// <summary>
+    /// Applies the same 30-second limit to native audio reconnects.
+    /// </summary>
+    private readonly BoundedRecoveryGate _nativeAudioReconnectGate = new(TimeSpan.FromSeconds(30));
+    private readonly CaptureSessionRecoveryEpochGate _captureSessionRecoveryEpochGate = new();
+    /// <summary>
+    /// A SemaphoreSlim created with an initial and maximum count of 1, so at most one capture
+    /// transition holds it at a time. A caller that doesn't release it in a finally block leaves
+    /// every later transition waiting forever.
+    /// </summary>
+    private readonly SemaphoreSlim _captureTransitionGate = new(1, 1);
+    private readonly CaptureSelectionIntentGate _captureSelectionIntentGate = new();
+    /// <summary>
+    /// Records a duplicate capture failure in telemetry at most once every 5 minutes.
+    /// </summary>
+    private readonly DuplicateEventThrottle _captureFailureTelemetryThrottle = new(TimeSpan.FromMinutes(5));
+    /// <summary>
+    /// Stops automatic recovery after 3 attempts in a cycle.
+    /// </summary>
+    private readonly CaptureAutoRecoveryCycle _captureAutoRecoveryCycle = new(maxAttempts: 3);
+    /// <summary>
+    /// Bumped for each managed audio recovery. Only a recovery whose generation and device identity
+    /// both still match may finish.
+    /// </summary>
+    private long _managedAudioRecoveryGeneration;
+    private string? _managedAudioRecoveryDeviceIdentity;
+
+    /// <summary>
+    /// true ขณะ RefreshDeviceList กำลัง enumerate — binding ใช้ ProgressRing วงหมุน
+    /// บอกความคืบหน้าระหว่างรอ (bug "Scanning ยิก หน้าขาว"). default false.
+    /// </summary>
+    [ObservableProperty]
+    private bool _isRefreshingDevices;
+
+    // ===== Diagnostic snapshot probes (monotonic counters) =====
+    private long _frameReadySequence = 0;
+    private long _mfAudioSequence = 0;
+    /// <summary>
+    /// It starts at -1 so that the first session generation seen (0 or higher) always counts as
+    /// new.
+    /// </summary>
+    private long _mfAudioObservedSessionGeneration = -1;
+    /// <summary>
+    /// A 0/1 flag for starting disposal once. The first caller to change it owns the dispose path,
+    /// and later Dispose or DisposeAsync calls should wait on _disposeTask instead.
+    /// </summary>
+    private int _disposeStarted;
+    private readonly object _disposeGate = new();
+    /// <summary>
+    /// Set under _disposeGate, so the synchronous and asynchronous dispose paths share one teardown
+    /// task instead of running it twice.
+    /// </summary>
+    private Task? _disposeTask;
+
+    // ===== Diagnostics capacity cooldown =====
+    private readonly Func<bool> _desktopLinkAccessProvider;
+    /// <summary>
+    /// A 0/1 flag that makes a second manual refresh during an active one a no-op. It must be
+    /// cleared when the refresh ends, including when it ends with an exception.
+    /// </summary>
+    private int _manualRefreshInProgress;
+    /// <summary>
+    /// This caps the enumeration retries for one manual rescan, so a device list that keeps
+    /// changing can't keep the scan looping without end.
+    /// </summary>
+    private const int ManualRescanEnumerationMaxAttempts = 32;
+    /// <summary>
+    /// Stops a recovery device reassignment from starting again while one is still running.
+    /// </summary>
+    private int _recoveryReassignInProgress;
+
+    // ===== Auto-recovery toast throttle (30s window) =====
+    private DateTime _lastAutoRecoveredToastUtc = DateTime.MinValue;
+    private DateTime _lastDisconnectedToastUtc = DateTime.MinValue;
+    private string? _lastDisconnectedToastDeviceKey = null;
+    /// <summary>
+    /// Guards the time and device key together, so two threads can't both pass the window check for
+    /// the same device.
+    /// </summary>
+    private readonly object _disconnectedToastGate = new();
+
+    // ===== Issue A2: defer WASAPI passthrough until after fixups after startup video auto-select =====
+    private bool _startupVideoSelectionPending = false;
+
+    // ===== Issue B: initial selection finished — guard restart cascades =====
+    private bool _initialVideoSelectionFinished = false;
+
+    // Timer
+    private readonly DispatcherTimer _statusTimer;
+    private int _smartDegradePropertyUpdate;
+    /// <summary>
+    /// Allows only one replay transition at a time. _singleViewReplayUserIntent is bumped so that a
+    /// transition can find out it was overtaken by a newer user request.
+    /// </summary>
+    private readonly SemaphoreSlim _singleViewReplayTransition = new(1, 1);
+    private long _singleViewReplayUserIntent;
+    /// <summary>
+    /// The same 0/1 single-flight rule as the other in-flight flags: at most one frame-watchdog
+    /// recovery at a time.
+    /// </summary>
+    private int _frameWatchdogRecoveryInFlight;
+    /// <summary>
+    /// Starts at MinValue, so the first check always finds a refresh is due.
+    /// </summary>
+    private DateTimeOffset _nextLinkEntitlementRefresh = DateTimeOffset.MinValue;
+
+    // ===== Task 3.6: Properties for XAML bindings =====
+    [ObservableProperty] private CaptureDevice? _selectedVideoDevice;
+    [ObservableProperty] private CaptureDevice? _selectedAudioDevice;
+    [ObservableProperty] private MediaFormat? _selectedFormat;
+    [ObservableProperty] private double _selectedFps = 60;
+    [ObservableProperty] private UsbDeviceDetails? _usbDeviceDetails;
+    [ObservableProperty] private bool _isDeviceDisconnected = false;
+    [ObservableProperty] private string? _disconnectedDeviceName = null;
+
+    // ===== Task 3.7: Available options =====
+    [ObservableProperty] private ObservableCollection<MediaFormat> _availableFormats = new();
+    [ObservableProperty] private ObservableCollection<string> _availableFpsOptions = new();
+
+    // FPS dropdown bound to Selection — string selection ไม่พังเมื่อ fps ไม่ตรง options (int index เดิม crash)
+    [ObservableProperty] private string? _selectedFpsOption;
+
+    // Cancellation token source for current capture session's frame loop
+    // Fixes race condition where old frame loops work with new device
+    private CancellationTokenSource? _deviceSwitchCts;
+    /// <summary>
+    /// An int counter that wraps on overflow. Compare epochs only for equality; never treat a
+    /// larger value as newer.
+    /// </summary>
+    private int _deviceSwitchEpoch;
+    private DeviceSwitchOperation? _currentDeviceSwitchOperation;
+    /// <summary>
+    /// When set, the next format change must not restart capture. Clear it right after the change,
+    /// or later user format picks will do nothing.
+    /// </summary>
+    private bool _suppressFormatRestart = false;   // Guard to prevent infinite restart loop
+    /// <summary>
+    /// Without this guard, a restart that changes format could fire another restart and loop.
+    /// </summary>
+    private bool _isRestarting = false;            // Guard to prevent recursive restarts
+
+    // Format pending from a capture-reported actual format (populated by PopulateFormatOptions).
+    // Applied after CaptureEngine is open — ApplyAutoResolutionIfNeeded updates SelectedFormat
+    // before open, but the auto-decision path never calls UpdateCaptureCardFormat, so the
+    // pending format was lost and the engine opened with a stale format's frame-rate target.
+    // Held here and drained by the first DeviceInfoUpdated handler (which runs AFTER OpenAsync).
+    private MediaFormat? _pendingRestartFormat;
+
+    // Set once the capture engine has applied a format (EnsureMediaTypeAsync). Before this,
+    // DeviceInfoUpdated's freshly-OPENED report describes the stale REQUESTED format (below
+    // the actual one) and must not override the SelectedFormat the device resolver just
+    // forced — pending must keep winning. Only post-mode-switch reads reflect reality.
+    private bool _hasUpdatedFormatFromCapture;
+
+    // ===== Task 3.7: Capture state =====
+    [ObservableProperty] private bool _isCapturing;
+    [ObservableProperty] private double _measuredFps;
+    [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(StatusText))]
+    [NotifyPropertyChangedFor(nameof(CaptureSignalStatusText))]
+    private CaptureSignalHealthState _signalHealthState = CaptureSignalHealthState.NoFrame;
+    /// <summary>
+    /// Bumped when a new capture session starts. Health samples tagged with an older generation are
+    /// ignored.
+    /// </summary>
+    private long _signalHealthGeneration;
+    private long _signalHealthSequence;
+    /// <summary>
+    /// Counts healthy samples in a row, so one good frame isn't enough to report that the signal
+    /// has recovered.
+    /// </summary>
+    private int _consecutiveHealthySignalSamples;
+    // Content truth is intentionally separate from signal health: the device
+    // can deliver a perfectly healthy frame stream while the producer is showing
+    // a genuine NO SIGNAL card. Never promote this to a general "check signal
+    // or disk" recording warning.
+    [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(IsFrameContentWarningVisible))]
+    [NotifyPropertyChangedFor(nameof(FrameContentWarningText))]
+    private CaptureFrameContentState _frameContentState = CaptureFrameContentState.Sampling;
+    /// <summary>
+    /// Tracked separately from the signal-health counters, because content state is meant to stay
+    /// independent of signal health.
+    /// </summary>
+    private long _frameContentGeneration;
+    private long _frameContentSequence;
+    /// <summary>
+    /// Counts near-black samples in a row, so one dark frame doesn't raise the warning.
+    /// </summary>
+    private int _consecutiveNearBlackContentSamples;
+    [ObservableProperty] private double _latencyMs;
+    [ObservableProperty] private string? _pixelFormat;
+    [ObservableProperty] private string? _colorSpace;
+
+    // ===== v1.6.5 Issue #4: Resolution sync from actual frame =====
+    [ObservableProperty] private int _actualFrameWidth = 0;
+    [ObservableProperty] private int _actualFrameHeight = 0;
+    /// <summary>
+    /// Reset whenever a capture session starts, so the mismatch toast can show once per session.
+    /// </summary>
+    private bool _hasShownResolutionMismatchToast = false;  // Only show once per capture session
+
+    // ===== Task 3.7: Recording state =====
+    [ObservableProperty] private bool _isRecording;
+    [ObservableProperty] private bool _isRecordingPaused;
+    [ObservableProperty] private string? _recordingDuration;
+    [ObservableProperty] private string? _recordingFileSize;
+
+    // ===== Task 3.7: Audio state =====
+    [ObservableProperty] private bool _isAudioEnabled;
+    [ObservableProperty] private bool _isAudioMuted;
+    [ObservableProperty] private bool _isAudioPassthroughEnabled;
+    [ObservableProperty] private float _audioLevel;
+    [ObservableProperty] private int _passthroughVolumePercent;
+
+    // ===== Task 3.7: Game mode state =====
+    [ObservableProperty] private bool _isGameMode;
+
+    // ===== Task 3.7: Filter state =====
+    [ObservableProperty] private FilterPreset _activeFilter = FilterPreset.None;
+    [ObservableProperty] private int _activeFilterIndex = 0;
+    // v1.9.1 — console colour preset (Settings page composes sharpen + saturation + black lock
+    // + G/B channel damping and applies as a Custom LUT; None clears the Custom overlay)
+    [ObservableProperty] private ConsolePreset _activeConsolePreset = ConsolePreset.None;
+
+    // ===== Task 3.7: Toast/Notification state =====
+    [ObservableProperty] private string? _toastMessage;
+    [ObservableProperty] private bool _isToastVisible;
+    [ObservableProperty] private string? _toastFilePath;
+    [ObservableProperty] private string? _toastActionText;  // Action button text (e.g., "เปิดโฟลเดอร์", "Open folder")
+    private MembershipGateNotice? _toastGateNotice;
+
+
+    // ===== Task 3.7: Game Mode Timer state =====
+    [ObservableProperty] private bool _isGameTimerRunning = false;
+    [ObservableProperty] private int _highlightCount = 0;
+
+    // ===== v1.9.0-beta.12 Issue #4: companion-driven dynamic status chip =====
+    // เมื่อ connection share-code ของ device เปิด (Pririlia firmware V2+ advertise) chip เปลี่ยน
+    // สี blue + icon access tower เปลี่ยนเป็น phone → user รู้ทันทีว่าเชื่อมมือถือแล้ว
+    [ObservableProperty] private bool _isPririliaDevice;
+    // v1.9.1 F1/F2: removed _jdCompanionName / _jdCompanionIp — releases
+    // assigned but were never bound to any UI.
+
+    // จำ connection code ที่เราเห็น เพื่อตรวจ change → trigger auto-start (first connect)
+    // และ grace period 3s เพื่อกัน Wi-Fi reconnect จะ yank capture ขาด
+    private int _connectionGeneration;
+    /// <summary>
+    /// The companion state is applied only when this differs from _connectionGeneration, so one
+    /// connection change takes effect once.
+    /// </summary>
+    private int _appliedCompanionGeneration;
+    private string? _companionDeviceKey;
+
+    // ===== v1.6.0-PREVIEW: Highlight Detection (Goal Detection) =====
+    [ObservableProperty] private bool _isHighlightDetectionEnabled = false;
+
+    // ===== v1.8.0: Instant Replay State =====
+    [ObservableProperty] private bool _isInstantReplayEnabled = false;
+    [ObservableProperty] private bool _isInstantReplayRunning = false;
+    [ObservableProperty] private bool _isHlHourlyLimitEnabled = false;
+    [ObservableProperty] private int _hlHourlyLimitCount = 5;
+    [ObservableProperty] private RecordingMode _recordingMode = RecordingMode.HighlightHero;
+
+    // ===== v1.9.0-cycle-c: Direct Signal Sleep — backed by SignalSleepDetectionService =====
+    [ObservableProperty] private bool _isSignalSleeping;
+
+    // ===== v1.6.2: HL First-Run Tooltip Tour =====
+    [ObservableProperty] private bool _showHighlightGuide = false;
+    [ObservableProperty] private int _highlightGuideStep = 0;
+
+    // ===== v1.9.0-beta.15: Fullscreen recovery nudge (B5) =====
+    // Auto-shows the FullScreenRecoveryNudge if user enters fullscreen and stays there
+    // for >30s without recording (likely unaware of the F11 exit path).
+    [ObservableProperty] private bool _showFullscreenNudge = false;
+    private DispatcherTimer? _fullscreenNudgeTimer;
+
+    // ===== v1.6.0-PREVIEW: Language =====
+    // ===== v1.6.2: Language change tracking =====
+    // (HasLanguageChanged removed — never bound in XAML, caused perpetual dead code)
+    [ObservableProperty] private int _selectedLanguageIndex = 0;
+
+    // ===== v1.6.0+: HL detail settings =====
+    [ObservableProperty] private bool _hlAudioEnabled = true;
+    [ObservableProperty] private bool _hlVisualEnabled = true;
+    [ObservableProperty] private bool _hlAutoSave = false;
+    // v1.9.1 F9: OCR backend removed end-to-end (xml + SettingsPage DataContext).
+    // Field still bindable for legacy XAML attached properties but no-op.
+    [ObservableProperty] private bool _hlOcrEnabled;
+    [ObservableProperty] private int _hlCooldownSeconds = 30;  // 0=off, 10/15/30/60/120
+    [ObservableProperty] private int _hlExtendSeconds = 0;  // 0=OFF, 30/60/120, apply to next HL only
+    [ObservableProperty] private int _hlExtendCountdown = 0;
+    private CancellationTokenSource? _hlExtendCts;
+
+    // ===== v1.6.0+: Feature Attribute System =====
+    // Issue #9 #124: Preview scale mode — 0=Fit, 1=WhenNeeded, 2=Native(1:1)
+    [ObservableProperty] private int _previewScaleMode = 0;  // 0=Fit, 1=WhenNeeded, 2=Native (1:1) — default Fit so 720p preview fills the view (removes the black bars the "WhenNeeded" default left visible)
+    /// <summary>
+    /// A persisted key that records whether the user picked a scale mode. Without it, the default
+    /// could overwrite a user's choice.
+    /// </summary>
+    private const string PreviewScaleModeUserOverrideKey = "PreviewScaleModeUserOverride";
+    [ObservableProperty] private bool _isAlwaysOnTop = false;
+
+    // ===== v1.6.0-PREVIEW: PUP Partial Inspection Settings =====
+    // v1.9.1 F4: HUD already in Settings — `_hudPinMode` and `_skipModeSwitchConfirm`
+    // (default OFF after v1.9.1 F6).
+    // 0=Auto, 1=Off, 2=On. Default Auto (changed from On in v1.9.1 F6 — less bloat).
+    [ObservableProperty] private int _hudPinMode = 0;
+    // true = skip confirmation dialog, switch ใหม่ทันที (Issue B)
+    [ObservableProperty] private bool _skipModeSwitchConfirm = false;
+
+    // ===== Save/Export Options (v1.6.0+) =====
+    [ObservableProperty] private bool _organizeMediaByDate = false;
+
+    /// <summary>Single timer that owns the UI toast lifetime.</summary>
+    private DispatcherTimer? _toastDismissTimer;
+    // Hovering/focusing actionable toasts pauses timeout; copy-only hover does not.
+    private bool _toastInteractionActive;
+    /// <summary>
+    /// Update checker result — set by StartupService local version marker.
+    /// StartupService parses the marker once at app startup.
+    /// </summary>
+    [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(HasUpdateBadge))]
+    [NotifyPropertyChangedFor(nameof(UpdateBadgeVersion))]
+    private bool _hasUpdate = false;
+
+    [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(UpdateBadgeVersion))]
+    private string? _latestVersion = null;
+
+    [ObservableProperty] private string? _updateUrl = null;
+
+    [ObservableProperty] private string? _updateArtifactUrl = null;
+
+    [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(HasUpdateBadge))]
+    [NotifyPropertyChangedFor(nameof(UpdateBadgeVersion))]
+    private bool _forceUpdate = false;
+
+    [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(HasUpdateBadge))]
+    [NotifyPropertyChangedFor(nameof(UpdateBadgeVersion))]
+    private bool _isDeprecated = false;
+
+    [ObservableProperty] private string? _updateMessage = null;
+
+    // v1.9.1 F2: removed unbound `IsUpdateAvailable` and `HasValidUpdateVersion`
+    // (never referenced from XAML). Live update signal is HasUpdateBadge below.
+
+    [ObservableProperty] private string? _updateReleaseNotes = null;  // Release notes from update.xml
+    [ObservableProperty] private bool _isUpdatePreviewMode = false;
+    /// <summary>
+    /// Persisted setting keys. Renaming either one resets the stored value for existing installs.
+    /// </summary>
+    private const string AutomaticUpdateCheckEnabledSetting = "update.autoCheck";
+    private const string LastAutomaticUpdateCheckUtcSetting = "update.lastCheckedUtc";
+    [ObservableProperty] private bool _isAutomaticUpdateCheckEnabled = true;
+    [ObservableProperty] private string? _updateSha256 = null;
+    [ObservableProperty] private long _updateSize = 0;
+
+    // Device Default Resolution dialog flag — now App-scoped (app-level metadata, NOT user settings).
+    // Dismissal persists across sign-out and reinstall via the installation's App-scoped store —
+    // parents/coaches want a clean app state per user but shouldn't see this dialog repeatedly.
+    public const string DeviceDefaultModeFlag = "device_default_resolution_mode";
+
+    // ===== v1.8.0+: First-frame watchdog =====
+    // Background: AverMedia BR313 11. ss04 repro (forcereassign 4K30 USB2 → 503
+    // "First captured frame did not arrive within 3000 ms") เผย: device cap ทำให้ format ใหม่ fail
+    // แต่ Media Foundation **ไม่ trigger exception** — silently occupy host port รอ CloseAsync.
+    // ระบบ restart ตัว retry ไป "Signal recovered" spawn watchdog ใหม่ ทุก 3-5s →
+    // port ไม่เคย free → Studio freeze + need restart app.
+    //
+    // Watchdog นี้ timeboxes การ retry: ถ้า 5s แรกของ BeginCapture ไม่ deliver
+    // FrameArrived → abort + CloseAsync + UpdateDiagnostics ตีว่า Failed → user เห็น
+    // actionable message + chip x1CAB detector forceReassign path หมุน UX loop ได้
+    // ไม่มี banner retry ดังมาหลายครั้ง (ลด confusion + เพิ่ม transparency)。
+    private const int FirstFrameWatchdogMs = 5000;
+
+    // portable license migration -
+    /// <summary>
+    /// True while first instance is running so the capture Output Diagnostic card can explain the
+    /// one-PC one-session rule before the user tries to switch apps.
+    /// </summary>
+    [ObservableProperty] private bool _isObsConflictWarningVisible = false;
+
+    [ObservableProperty] private string? _obsConflictWarningMessage;
+
+    /// <summary>
+    /// Diagnostic progress — local counters updated from the watchdog/frame paths (v1.7.0).
+    /// </summary>
+    private readonly DiagnosticProgressMonitor _diagnosticVideoProgress;
+    private readonly DiagnosticProgressMonitor _diagnosticInputProgress;
+    private long _lastDiagnosticSnapshotAt;
+
+    /// <summary>v1.9.0-beta.23 (M7-X49): true when download PKG with hardware code and is_active=false (eligible for gift 14-day trial card).</summary>
+    [ObservableProperty] private bool _isHardwareGiftPromptVisible = false;
+
+    // ===== v2.0.0 Basic LUT design =====
+    private readonly LutPreviewController _lutPreviewController;
+    private readonly LutOutputTransitionGate _lutOutputTransitionGate = new();
+    private CanonicalLutPayload? _lutDraft;
+    private CanonicalLutPayload? _lutCommitted;
+    private string? _lutSelectedBuiltinId;
+    private string? _lutCommittedBuiltinId;
+    /// <summary>
+    /// The draft and committed strengths start at the same default, so a new session begins with no
+    /// unsaved change.
+    /// </summary>
+    private float _lutStrength = LutCanonicalFormat.DefaultIntensity;
+    private float _lutCommittedStrength = LutCanonicalFormat.DefaultIntensity;
+    private bool _isLutEnabled;
+    /// <summary>
+    /// True when the draft differs from the committed payload. A cancel should restore
+    /// _lutCommitted, _lutCommittedBuiltinId and _lutCommittedStrength as one set.
+    /// </summary>
+    private bool _lutDraftDirty;
+    /// <summary>
+    /// Set from a localized string when the object is built, so the status reads Off until a LUT is
+    /// applied.
+    /// </summary>
+    private string _lutStatus = T("Lut.Status.Off");
+    /// <summary>
+    /// A 0/1 flag that keeps LUT operations from overlapping, so the draft and committed payloads
+    /// aren't changed by two operations at once.
+    /// </summary>
+    private int _lutOperationInFlight;
+    /// <summary>
+    /// Bumped on each LUT intent. A result whose generation no longer matches came from an older
+    /// intent and should be dropped.
+    /// </summary>
+    private long _lutIntentGeneration;
+    /// <summary>
+    /// The login that owns the current LUT state. LUT data must not carry over when this differs
+    /// from the current login.
+    /// </summary>
+    private AccountLoginEpoch _lutLoginOwner = AccountLoginEpoch.SignedOut;
+    private AccountRegion _lutOwnerRegion;
+    private WindowsMembershipFeature? _lutRequiredFeature;
+    private string? _lutRequiredLookId;
+    /// <summary>
+    /// Holds the most recent strength requested while an update is running. Only the latest value
+    /// is kept, so quick slider moves collapse into one follow-up update.
+    /// </summary>
+    private float? _pendingLutStrength;
+    private bool _updatingLutStrength;
+    /// <summary>
+    /// The strength update that is currently running. It lets callers await the chain instead of
+    /// starting updates that run in parallel.
+    /// </summary>
+    private Task? _lutStrengthUpdateTask;
+    /// <summary>
+    /// The same latest-wins rule as _pendingLutStrength, applied to built-in look selection.
+    /// </summary>
+    private string? _pendingBuiltinLook;
+    private bool _selectingBuiltinLook;
+    // Status lookup can race with profile, product, feature, and plan-limit readers. Keep a copied
+    // policy object under one gate and publish it only after all fields of the same generation agree.
+    private WindowsPublishedMembershipPolicy _publishedMembershipPolicy = new(null, null, null, 0, 0);
+    /// <summary>
+    /// Bumped for each policy request. A result is published only if its generation still matches,
+    /// so an older request that finishes late can't overwrite a newer one.
+    /// </summary>
+    private int _policyRequestGeneration;
+    // The sidebar badge may learn a plan status in a different moment from full presentation. Keep
+    // the last status/summary pair owned by one login + region + projection and never cross it.
+    private AccountLoginEpoch _badgeLoginEpoch = AccountLoginEpoch.SignedOut;
+    private AccountRegion _badgeRegion;
+    /// <summary>
+    /// Bumped on each badge update. A status and summary are shown together only if they come from
+    /// the same revision, login epoch and region.
+    /// </summary>
+    private int _badgeSnapshotRevision;
+    private WindowsMembershipPresentationStatus? _badgePresentation;
+    private MembershipSummary? _badgeSummary;
+
+    /// <summary>Last fail-closed membership/version diagnostic code. Never maps to user guidance.</summary>
+    private string? _lastControlAdmissionDiagnostic;
+
+    // Codex round 6 — default store opens lazily so a null path falls back to the packaged
+    // store without touching LocalAppData at construction time. Tests inject an isolated store.
+    private IOfflineLeaseCache? _offlineLeaseCache;
+    /// <summary>
+    /// These VID/PID strings are matched against device paths, so they must keep this exact form.
+    /// </summary>
+    private const string Ms2130VidPid = "VID_345F&PID_2130";
+    private const string Ms2130sVidPid = "VID_345F&PID_2132";
+
+    // Codex round 2 — kiosk/playlist launch plans are validated in the PUP hook and handed to
+    // Studio through an explicit file link. A stale PlanId is an incomplete handoff, not a fresh
+    // plan, so the loaded viewmodel instantly re-reads and removes nothing until it consumes it.
+    private readonly PlannedCaptureLaunchStore _plannedCaptureLaunchStore = new();
+    /// <summary>
+    /// Holds one planned launch request. _plannedStartupExpiryRequestId ties the expiry timer to
+    /// that request, so an old timer can't expire a newer one.
+    /// </summary>
+    private PlannedCaptureLaunchRequest? _plannedStartupRequest;
+    private PlannedCaptureLaunchContext? _activePlannedCaptureLaunch;
+    private CancellationTokenSource? _plannedStartupExpiryCts;
+    private string? _plannedStartupExpiryRequestId;
+    /// <summary>
+    /// Nullable so that "no earlier generation" can be told apart from generation 0.
+    /// </summary>
+    private long? _plannedOuterPreviousGeneration;
+    private PlannedOuterValidationResult _plannedOuterValidationResult;
+
+    [ObservableProperty] private CaptureDevice? _sourceSwitchSuggestion;
+    private bool _sourceSwitchLost;
+    private bool _sourceSwitchWasPhone;
+    private bool _sourceSwitchWatchingDevices;
+    /// <summary>
+    /// Sources here are numbered from 1, which is the default selection.
+    /// </summary>
+    private int _directorSelectedSource = 1;
+    private string? _directorSelectedName;
+    /// <summary>v2-only commands/history are bound only after current DeviceWatcher member identity is active.</summary>
+    private bool _directorCommandsReady;
+    private bool _directorCanUndo;
+    private bool _directorCanRedo;
+    // Remembers the PHYSICAL camera while a Studio demo source owns the video
+    // list, so a real camera appearing later is never lost.
+    private CaptureDevice? _studioPreviousVideoDevice;
+    private string _singleViewVideoIdentity = "";
+    private string _singleViewVideoName = "";
+    private long _studioPrimaryLinkRevision;
+    private string _studioPrimaryLinkIdentity = "";
+    /// <summary>
+    /// A prefix on identity strings, used to tell link sessions apart from device identities.
+    /// Changing it breaks identities that were saved earlier.
+    /// </summary>
+    private const string StudioLinkIdentityPrefix = "pririlia-link-session:";
+    /// <summary>
+    /// A persisted settings key. The ".v1" suffix means renaming it would lose the primary identity
+    /// users have already stored.
+    /// </summary>
+    private const string DirectorPrimaryIdentityKey = "Studio.Director.PrimaryIdentity.v1";
+    private const string DirectorPrimaryNameKey = "Studio.Director.PrimaryName.v1";
+
+    // Single-PC Studio mode & expandable output panel -
+    private bool _isDirectorMode;
+    private long _studioModeEpoch;
+    private FilterPreset _singleViewFilter = FilterPreset.None;
+    private int _singleViewFilterIndex;
+    private bool _synchronizingStudioCalibration;
+    private string _studioOutputStatus = T("Director.Status.Ready");
+    private bool _studioProgramHasLive;
+    // Stop Live is active only while this view owns live output without a separate recording.
+    private bool _canStopStudioLive;
+    private string _studioLiveIndicator = T("Director.NotStreaming");
+    private string _studioCameraIndicator = T("Director.CameraWaiting");
+    private bool _singleLinkProgramAudioOwned;
+    // Success is deliberately broad phase truth, never a persisted URL or decorative label.
+    private string _studioProgramPictureStatus = T("Director.Program.Waiting");
+    private string _studioProgramResolutionText = T("Director.Program.WaitingResolution");
+    private int _studioProgramFps;
+    private string _studioProgramReplayStatus = T("Director.Program.WaitingReplay");
+    private string _studioProgramHealthStatus = T("Director.Program.WaitingHealth");
+    private int _studioProgramHealthLevel;
+    private bool _isWatchingStudioProgram;
+    private bool _studioProgramHasRecording;
+    // Giving Studio.App its own triggered cleanup is unnecessary reference churn:
+    // the owner releases every child reference, so a second reverse walker could
+    // only duplicate shutdown ordering and switch staleness that already has one
+    // centralized generation authority.
+    // Owns both validation and the single concurrent-request rejection domain for
+    // BeginDeviceSwitch, TestRestart and coordinated device-loss cleanup.
+    private readonly DeviceSessionStateCoordinator _deviceSessionCoordinator = new();
+    // Watchdog callbacks capture this before awaiting cancellation cleanup. Unlike
+    // array length, it never recycles after overflow, so every device switch gets
+    // a distinct deterministic path.
+    private long _deviceSwitchOwnerGeneration;
+
+    // 4K capability probe — one per MainViewModel lifetime (per health-check.md decision).
+    // Don't cache across MainViewModel instances — grading myth invalidates possibly mid-session.
+    [ObservableProperty]
+    private string? _fourKFallbackReason;
+
+    /// <summary>
+    /// Task 6.6 — "Verified: 1080p 60 (max detected)" text shown in panel after
+    /// HardwareScanService.Query4KCapabilitiesAsync completes.
+    /// </summary>
+    [ObservableProperty]
+    private string? _fourKVerificationSummary;
+
+    /// <summary>
+    /// Best closed-set fps tier derived from immutable typed 4K negotiation evidence.
+    /// Device-advertised 60Hz status alone cannot promote this; it is computed by
+    /// <see cref="RecalculateFourKSessionEvidence"/> after Studio applies proofs.
+    /// </summary>
+    [ObservableProperty]
+    private int _verifiedFourKFpsTier = 0;
+
+    /// <summary>
+    /// True ONLY when UAC verification succeeded AND device supports 4K — used by panel to show
+    /// red Verify-Enable disabled state per health-check.md.
+    /// </summary>
+    [ObservableProperty]
+    private bool _isFourKControlAvailable = false;
+
+    [ObservableProperty]
+    private bool _hasFourKThirtyCapability = false;
+
+    [ObservableProperty]
+    private bool _hasFourKSixtyCapability = false;
+
+    /// <summary>
+    /// v1.9.1 US-UXA-W4-026 (AC-026.4): true ONLY when 4K device is enumerated on non-USB3
+    /// (USB1/2) host AND the user enabled a 4K profile. Drives the third-guardrail banner
+    /// in Device Health / capture surfaces. Never derived from UI layout state.
+    /// </summary>
+    [ObservableProperty]
+    private bool _isFourKUsb3GuidanceVisible = false;
+    /// <summary>
+    /// Remembers which session generation has already shown the USB3 guidance, so it is shown once
+    /// per generation.
+    /// </summary>
+    private long _fourKUsb3GuidanceShownGeneration;
+
+    [ObservableProperty]
+    private bool _hasFailed4k60AndRecovered30 = false;
+
+    /// <summary>
+    /// US-20260721-FOURK-ACCURATE / AC-TP-008 — true only while preview/recording runs on the
+    /// verified 30Hz path after a confirmed 4K 60Hz mismatch. The banner affirms 30fps is
+    /// USB please use the advertised 4K 60Hz too. never claims USB can carry the probed
+    /// 4K 60Hz UVC path. Flag only — every IsRecommend4kBannerVisible read site is
+    /// binding- or test-bound, so this property needs no raise; the banner visibility raises
+    /// at its mutation sites.
+    /// </summary>
+    [ObservableProperty]
+    private bool _isRecommend4kBannerVisible = false;
+    [ObservableProperty]
+    private int _recommend4kSignalWidth = 0;
+
+    [ObservableProperty]
+    private int _recommend4kSignalHeight = 0;
+
+    // Renews the Windows identity and the file-pipe client claim independently under one
+    // owner. A stale auth result cannot become this StoreID when the account changes.
+    private readonly record struct WebStoreOwner(
+        string SessionGeneration,
+        string AuthRequestId,
+        uint ExtensionRenewalEpoch);
+    private readonly WebStoreReturnGate<WebStoreOwner> _webStoreReturn = new();
+    // Let in-flight account and Microsoft Store control work return a typed stopped
+    // result without preserving references that would keep disposed services alive.
+    private readonly CancellationTokenSource _webStoreLifetime = new();
+}

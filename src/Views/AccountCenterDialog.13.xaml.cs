@@ -1,0 +1,112 @@
+using System;
+using System.Collections.Generic;
+using System.IO.Compression;
+using System.Net.Http;
+using System.Text.Json;
+using System.Threading;
+using SelvoNor.CoreLogic;
+using SelvoNor.Entitlement;
+using SelvoNor.Localization;
+using SelvoNor.ViewModels;
+using SelvoNor.Windows;
+using Microsoft.UI;
+using Microsoft.UI.Composition;
+using Microsoft.UI.Dispatching;
+using Microsoft.UI.Text;
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Controls;
+using Microsoft.UI.Xaml.Data;
+using Microsoft.UI.Xaml.Hosting;
+using Microsoft.UI.Xaml.Input;
+using Microsoft.UI.Xaml.Media;
+using Microsoft.UI.Xaml.Media.Animation;
+using Microsoft.UI.Xaml.Media.Imaging;
+using Microsoft.UI.Xaml.Shapes;
+using Microsoft.Web.WebView2.Core;
+using QRCoder;
+using Windows.Graphics;
+using Windows.Storage.Pickers;
+using Windows.UI;
+using WinRT.Interop;
+namespace SelvoNor.Views;
+
+public partial class AccountCenterDialog : ContentDialog, IDisposable
+{
+    private bool _identityDetailsExpanded;
+    private MembershipPurchaseQuote? _purchaseQuote;
+    private AccountLoginEpoch? _purchaseQuoteEpoch;
+    private const int CodeResendSeconds = 60;
+    private int _signInGiftGeneration;
+
+    private Grid? _tierOverviewGrid;
+    private IReadOnlyList<Border> _tierOverviewCards = Array.Empty<Border>();
+
+    private readonly WindowsMembershipTier? _planFocus;
+    private WindowsMembershipTier? _selectedComparisonTier;
+    private bool _planFocusScrolled;
+
+    private bool _hardwareClaimBusy;
+    private WindowsHardwareClaimConsent? _hardwareClaimConsent;
+
+    private string _proSection = "plans";
+    private TextBlock? _proPictureDetailText;
+
+    private MembershipOfferMode? _websiteOfferMode;
+
+    private readonly MainViewModel _viewModel;
+    private readonly XamlRoot _ownerRoot;
+    private TransitionCollection _celebrationMotionTransitions;
+    private readonly TransitionCollection _noCelebrationMotionTransitions;
+    private readonly DispatcherQueue _dispatcher;
+    private MembershipPortalRouteSet? _membershipLinks;
+    private IReadOnlyList<ProPlanOption>? _plans;
+    private ProPlanOption? _selectedPlan;
+    private string? _selectedPlanTier;
+    private MembershipSummary? _membershipSummary;
+    private bool _canApplySummaryPlanDisplayName;
+    private bool _membershipSyncInFlight;
+    private int _membershipRenderGeneration;
+    private int _catalogRenderGeneration;
+    private AccountLoginEpoch? _membershipProfileEpoch;
+    private bool _isClosed;
+    private bool _catalogLoading;
+    private bool _hasLoaded;
+    private string? _avatarIdentity;
+    private BitmapImage? _avatarSource;
+    private bool _signInInFlight;
+    private bool _codeRequestInFlight;
+    private bool _useEmailLogin;
+    private AccountEndpoint? _emailCodeEndpoint;
+    private string? _emailCodeAddress;
+    private int _emailCodeRequestGeneration;
+    private string? _accountStatusMessage;
+    private bool _checkoutInFlight;
+    private readonly CancellationTokenSource _dialogCts;
+    private CancellationTokenSource? _signInAttemptCts;
+    private readonly bool _authenticationOnly;
+    private readonly AccountLoginMethods _loginMethods;
+    private long _signInAttempt;
+    private bool _authenticationCancelled;
+    private AccountLoginEpoch? _continuationEpoch;
+    private PendingMembershipAction _pendingAction;
+    private string? _pendingPlanId;
+    private bool _resumingMembershipAction;
+    private AccountRegion? _pendingRegion;
+    private RegistrationTrialPolicy? _pendingGiftPolicy;
+    private RegistrationTrialPolicy? _trialPolicy;
+    private AccountTrialStatus? _accountTrialStatus;
+    private AccountLoginEpoch? _trialStatusEpoch;
+    private int _trialStatusGeneration;
+    private bool _trialStatusBusy;
+    private readonly bool _purchaseOnly;
+    private readonly bool _reconcilePurchaseOnLoad;
+    private readonly PurchaseCompletionCallback? _purchaseCompletionCallback;
+    private Uri? _qrAccountOrigin;
+    private Uri? _qrCallback;
+    private Uri? _qrAuthorizeUri;
+    private bool _qrHandlersAttached;
+    private bool _qrInitializationInFlight;
+    private CoreWebView2Environment? _qrEnvironment;
+    private bool _emailPasswordMode;
+    private string? _emailAutoCreateNote;
+}

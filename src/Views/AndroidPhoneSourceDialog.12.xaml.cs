@@ -1,0 +1,80 @@
+using System;
+using System.Threading.Tasks;
+using SelvoNor.CoreLogic;
+using SelvoNor.Services;
+using Microsoft.UI.Dispatching;
+using Microsoft.UI.Windowing;
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Controls;
+using Microsoft.UI.Xaml.Input;
+using Microsoft.UI.Xaml.Media;
+using Windows.Foundation;
+using Windows.ApplicationModel.DataTransfer;
+using System.Threading;
+using Windows.System;
+using Windows.Graphics;
+using Windows.Storage;
+using Windows.Storage.Pickers;
+using WinRT.Interop;
+using QRCoder;
+using SelvoNor.Helpers;
+using SelvoNor.Resources;
+using SelvoNor.Controls;
+
+namespace SelvoNor.Views;
+
+public sealed partial class AndroidPhoneSourceDialog : ContentDialog, IDisposable
+{
+    private bool _segmentSyncing;
+    private bool _focusedCaptureCard;
+    private readonly XamlRoot _ownerRoot;
+    private readonly DispatcherQueue _dialogDispatcher;
+    private bool _hasLoaded;
+    private bool _presentationReady;
+    private readonly AndroidPhoneSourceService _service;
+    private readonly CaptureService _captureService;
+    private readonly Func<bool> _isRecording;
+    private readonly Func<string, int, string, PririliaLinkPendingProfile, long, CancellationToken,
+        Task<PririliaLinkQuickPairRouteLease>> _productionReceiver;
+    private readonly Func<PririliaLinkSecureInvitation, PririliaLinkQuickPairResolvedIdentity, long,
+        CancellationToken, Task<PririliaLinkQuickPairRouteLease>> _productionSecureReceiver;
+    private readonly Func<AndroidPhoneSourceStatus> _productionStatus;
+    private readonly Func<bool> _productionOwnerCurrent;
+    private readonly bool _allowPrimaryUsbSetup;
+    private readonly Func<PririliaLinkConnectionSnapshot> _productionMetrics;
+    private AndroidPhonePairingEndpoint? _trustedReconnectEndpoint;
+    private Task? _sessionTask;
+    private CancellationTokenSource? _sessionTaskCts;
+    private long _quickPairRefreshGeneration;
+    private volatile bool _isClosed;
+    private bool _refreshInFlight;
+    private bool _usbRefreshInFlight;
+    private bool _usbCardLaunchInFlight;
+    private UsbDiscoveryState _usbDiscoveryState = UsbDiscoveryState.Starting;
+    private string? _requestedUsbCardSerial;
+    private string? _usbConnectionFailureSerial;
+    private bool _sessionBusy;
+    private int _sessionLaunchInFlight;
+    private int _sessionRetryInFlight;
+    private int _sessionSwitchInFlight;
+    private int _wirelessPairInFlight;
+    private long _nextQuickPairDestinationGeneration;
+    private long _activeQuickPairDestinationGeneration;
+    private long _credentialLoadGeneration;
+    private long _credentialRouteRevision;
+    private long _credentialSnapshotRevision;
+    private long _wirelessSettingsRevision;
+    private bool _selectedUsbDeviceIsReady;
+    private WindowsDesktopSenderState? _lastDesktopSenderState;
+    private AndroidPhoneSourceState? _lastPririliaLinkState;
+    private DateTime? _desktopShareStartedAtUtc;
+    private DateTime? _pririliaAttemptStartedAtUtc;
+    private string _pririliaAttemptRoute = string.Empty;
+    private bool _pririliaWasStreaming;
+    private bool _quickPairConnected;
+    private long _desktopSecureQrGeneration;
+    private RecentEndpoint? _selectedRecentCredential;
+    private TaskCompletionSource<bool>? _sessionSwitchConfirmation;
+    private MembershipGateNotice? _membershipGateNotice;
+    private DispatcherTimer? _membershipGateTimer;
+}

@@ -1,0 +1,1 @@
+namespace SelvoNor.Views;
