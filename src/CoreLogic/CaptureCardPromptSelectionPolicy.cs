@@ -4,13 +4,6 @@ using System.Linq;
 
 namespace SelvoNor.CoreLogic;
 
-public enum CaptureCardPromptSelectionKind {
-	None,
-	Selected,
-	Ambiguous,
-	Usb2OnlyDeferred
-}
-
 public readonly record struct CaptureCardPromptSelection(
 	CaptureCardPromptSelectionKind Kind,
 	int? CandidateIndex,

@@ -1,29 +1,6 @@
 namespace SelvoNor.CoreLogic;
 
 /// <summary>
-/// Luma metrics for one sampled capture frame (luminance is normalized 0...1).
-/// </summary>
-public readonly record struct CaptureFrameContentMetrics(
-    double MeanLuma,
-    double Variance,
-    double MinimumLuma,
-    double MaximumLuma,
-    int SampleCount);
-
-/// <summary>Metrics bound to one active capture and strictly monotonic sample identity.</summary>
-public readonly record struct CaptureFrameContentEvidence(
-    long CaptureGeneration,
-    long SampleSequence,
-    double SampleAgeSeconds,
-    CaptureFrameContentMetrics Metrics);
-
-/// <summary>Connection-independent result of evaluating one fresh source sample.</summary>
-public readonly record struct CaptureFrameContentAssessment(
-    CaptureFrameContentState State,
-    long AcceptedSampleSequence,
-    int ConsecutiveNearBlackSamples);
-
-/// <summary>
 /// Converts fresh, exact capture samples into a content state.
 /// </summary>
 public static class CaptureFrameContentPolicy

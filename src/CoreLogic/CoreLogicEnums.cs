@@ -15,17 +15,6 @@ public enum AccountRegionSwitchStaleResult
     Blocked
 }
 
-/// <summary>
-/// An unset AdbDeviceConnectionState reads as Ready, the first member, not Unknown.
-/// </summary>
-public enum AdbDeviceConnectionState
-{
-    Ready,
-    Unauthorized,
-    Offline,
-    Unknown
-}
-
 public enum AdbDeviceTransport
 {
     Cable,
@@ -310,58 +299,6 @@ public enum PririliaLinkHubSecurityState
     Compatibility
 }
 
-internal enum PririliaLinkIngressDowngradeAction
-{
-    Keep,
-    Retire,
-    Pending
-}
-
-internal enum PririliaLinkIngressDowngradePlanState
-{
-    NotRequired,
-    IgnoredUntrustedSignal,
-    BlockedPoisoned,
-    Ready,
-    PendingRuntimeSafety
-}
-
-internal enum PririliaLinkIngressEntitlementChangeKind
-{
-    None,
-    Downgrade,
-    Expiry
-}
-
-/// <summary>
-/// Each flag is one bit and flags combine; KeyFrame with EndOfStream is 5. The ushort base fixes
-/// the size at two bytes.
-/// </summary>
-[Flags]
-public enum PririliaLinkPacketFlags : ushort
-{
-    None = 0,
-    KeyFrame = 1,
-    ConfigurationChanged = 2,
-    EndOfStream = 4
-}
-
-/// <summary>
-/// Kinds are fixed byte values starting at 1, so a zero byte matches no named kind.
-/// </summary>
-public enum PririliaLinkPacketKind : byte
-{
-    ClientHello = 1,
-    ServerHello = 2,
-    VideoConfiguration = 3,
-    VideoFrame = 4,
-    Ping = 5,
-    Pong = 6,
-    Error = 7,
-    AudioConfiguration = 8,
-    AudioFrame = 9
-}
-
 internal enum PririliaLinkProfilePersistenceDrainOutcome
 {
     Succeeded,
@@ -394,19 +331,6 @@ public enum PririliaLinkSessionStage
     Streaming,
     Closed,
     Failed
-}
-
-/// <summary>
-/// Flags combine bitwise: Cancelled with TimedOut is 5, and None means no flag set.
-/// </summary>
-[Flags]
-public enum LifecycleLatencyFlags
-{
-    None = 0,
-    Cancelled = 1,
-    Failed = 2,
-    TimedOut = 4,
-    Poisoned = 8
 }
 
 /// <summary>
@@ -698,17 +622,6 @@ internal enum StudioPrimarySelectionDecision
     RequestSwitch
 }
 
-/// <summary>
-/// Values are explicit uints; Fusion is 3, the same number as Audio and Visual combined bitwise.
-/// </summary>
-internal enum StudioProgramHighlightReason : uint
-{
-    None = 0u,
-    Audio = 1u,
-    Visual = 2u,
-    Fusion = 3u
-}
-
 internal enum StudioResourcePressureAction
 {
     None,
@@ -854,15 +767,6 @@ public enum WindowsMembershipPresentationStatus
     Refunded,
     Revoked,
     Expired
-}
-
-public enum WindowsMembershipSourceKind
-{
-    Paid,
-    Hardware,
-    Trial,
-    Original,
-    Other
 }
 
 public enum WindowsMembershipSourceState

@@ -3,18 +3,6 @@ namespace SelvoNor.CoreLogic;
 using System.Collections.Generic;
 using System.Linq;
 
-// One accepted diagnosis. A row holds STRING KEYS, never text; the view resolves every key
-// through the application's localised store.
-internal sealed record FaqItem(string Id, string QuestionKey, string SymptomKey,
-    string CheckKey, IReadOnlyList<string> StepKeys, string? LinkPath);
-
-/// <summary>
-/// Glyph holds a single icon character, used as given. The section title, like everything in an
-/// item, is a key rather than text.
-/// </summary>
-internal sealed record FaqSection(string Id, string TitleKey, string Glyph,
-    IReadOnlyList<FaqItem> Items);
-
 // The fixed help catalogue: the section order, each item's step keys and its link target.
 internal static class FaqCatalog
 {

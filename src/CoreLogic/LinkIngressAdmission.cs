@@ -6,14 +6,6 @@ internal readonly record struct PririliaLinkIngressAdmissionSnapshot(
     bool IsPoisoned,
     string? PoisonReason);
 
-internal enum PririliaLinkIngressEntitlementChangeKind
-{
-    Unchanged,
-    IncreaseOnly,
-    DecreaseResize,
-    Mixed
-}
-
 internal readonly record struct PririliaLinkIngressEntitlementChange(
     int PreviousLimit,
     int CurrentLimit,

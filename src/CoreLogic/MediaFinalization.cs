@@ -5,13 +5,6 @@ using System.Threading.Tasks;
 
 namespace SelvoNor.CoreLogic;
 
-public enum MediaFinalizationStatus
-{
-    Succeeded,
-    Failed,
-    TimedOut
-}
-
 public sealed record MediaFinalizationResult(
     MediaFinalizationStatus Status,
     Exception? Error = null);

@@ -20,16 +20,6 @@ public static class PhoneAIControlLabPolicy
     public static bool IsActive => false;
 }
 
-/// <summary>Target-owned transport slots admitted before an Android media task starts.</summary>
-public sealed record PhoneAIMediaBinding(
-    long Revision,
-    string Transport,
-    string Host,
-    int Port,
-    string Serial,
-    string Name,
-    long WorkspaceRevision = 0);
-
 /// <summary>Fail-closed input ownership; observation means Manual.</summary>
 public sealed class PhoneControlOwnershipPolicy
 {

@@ -16,16 +16,6 @@ using SelvoNor.Entitlement;
 namespace SelvoNor.CoreLogic;
 
 /// <summary>
-/// Backed by byte with explicit values; zero is unnamed, so a default instance matches neither
-/// version.
-/// </summary>
-public enum PririliaLinkProtocolVersion : byte
-{
-    LegacyV1 = 1,
-    SecureV2 = 2
-}
-
-/// <summary>
 /// Numbers are set explicitly, so reordering members keeps each kind's value; zero is not a defined
 /// kind.
 /// </summary>
@@ -55,35 +45,12 @@ public enum PririliaLinkPacketFlags : ushort
     EndOfStream = 1 << 2
 }
 
-public enum PririliaLinkSessionStage
-{
-    Idle,
-    Connecting,
-    Securing,
-    Authenticating,
-    AwaitingMedia,
-    Streaming,
-    Closed,
-    Failed
-}
-
-public enum PririliaLinkSecurityMode
-{
-    PairingOnly,
-    Tls13Pinned
-}
-
 public enum PririliaLinkConnectionStage
 {
     Preflight,
     ConnectTimeout,
     ConnectRefused,
     Connected
-}
-
-public enum PririliaLinkConnectionTransport
-{
-    TcpLan
 }
 
 public enum PririliaLinkDiagnosisTransport

@@ -65,27 +65,6 @@ public static class PririliaLinkDiscoveryInputPolicy
     }
 }
 
-// Bounded primary-thread handoff. The receive callback can only enqueue one
-// publication, so a flood cannot manufacture unbounded UI execution.
-internal sealed class PririliaLinkDiscoveryPublicationGate
-{
-    private bool _scheduled;
-
-    /// <summary>
-    /// Not thread-safe; callers must serialize TrySchedule and Complete, and Complete must run
-    /// after each publication or no further one is scheduled.
-    /// </summary>
-    public bool TrySchedule()
-    {
-        if (_scheduled)
-            return false;
-        _scheduled = true;
-        return true;
-    }
-
-    public void Complete() => _scheduled = false;
-}
-
 // Fixed 200-ms/64-datagram bucket. The receive caller owns serialization, so
 // this policy performs no locking and has no per-source allocation.
 internal sealed class PririliaLinkDiscoveryDatagramAdmissionPolicy
@@ -120,32 +99,5 @@ internal sealed class PririliaLinkDiscoveryDatagramAdmissionPolicy
         }
         _admitted++;
         return true;
-    }
-}
-
-public readonly record struct PririliaLinkDiscoverySelection(
-    string Host,
-    int Port,
-    string PairingCode,
-    bool RequiresExplicitPairing);
-
-public static class PririliaLinkDiscoverySelectionPolicy
-{
-    public static PririliaLinkDiscoverySelection FromAdvertisedEndpoint(string host, int port)
-    {
-        ArgumentException.ThrowIfNullOrWhiteSpace(host);
-        // Ports must fit the unsigned 16-bit range and exclude 0.
-        if (port is < 1 or > UInt16.MaxValue)
-            throw new ArgumentOutOfRangeException(nameof(port));
-        if (!IPAddress.TryParse(host.Trim(), out var address) ||
-            !PririliaLinkNetworkPolicy.IsUsablePrivateIPv4(address))
-        {
-            throw new ArgumentException(
-                "Discovery requires a private IPv4 endpoint.",
-                nameof(host));
-        }
-        // The address's own formatting replaces the advertised text, and explicit pairing is
-        // required with an empty code.
-        return new PririliaLinkDiscoverySelection(address.ToString(), port, "", true);
     }
 }

@@ -47,11 +47,3 @@ internal sealed record PririliaLinkPendingProfile(
         return !string.IsNullOrEmpty(clean) && clean.Length <= maximum && !clean.Any(char.IsControl) ? clean : null;
     }
 }
-
-internal readonly record struct PririliaLinkProfileCommitOwner(long Generation)
-{
-    /// <summary>
-    /// Generation zero or negative marks an owner that may not commit.
-    /// </summary>
-    internal bool IsValid => Generation > 0;
-}

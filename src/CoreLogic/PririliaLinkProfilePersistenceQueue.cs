@@ -4,13 +4,6 @@ using System.Threading.Tasks;
 
 namespace SelvoNor.CoreLogic;
 
-internal enum PririliaLinkProfilePersistenceDrainOutcome
-{
-    Succeeded,
-    TimedOut,
-    Failed
-}
-
 /// <summary>
 /// Snapshot of a drain: AcceptedWrites is the count admitted before acceptance closed, while the
 /// completed and failed counts are read when the result is built.

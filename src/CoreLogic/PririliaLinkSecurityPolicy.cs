@@ -1,11 +1,5 @@
 namespace SelvoNor.CoreLogic;
 
-public enum PririliaLinkProtocolVersion
-{
-    LegacyV1,
-    SecureV2
-}
-
 public static class PririliaLinkSecurityNegotiationPolicy
 {
     public static PririliaLinkProtocolVersion Select(bool hasSecureInvitation, bool explicitLegacyAction)

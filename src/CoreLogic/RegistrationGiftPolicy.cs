@@ -2,24 +2,6 @@ using SelvoNor.Entitlement;
 
 namespace SelvoNor.CoreLogic;
 
-public static class RegistrationGiftPresentation
-{
-    public static int? NoteDays(RegistrationTrialPolicy? policy)
-        => policy is { Enabled: true, StartEvent: "registration" }
-            ? policy.Days
-            : null;
-
-    /// <summary>
-    /// A signed-in user with known status gets no note; unknown status still shows the policy's
-    /// days.
-    /// </summary>
-    public static int? NoteDays(
-        RegistrationTrialPolicy? policy,
-        bool signedIn,
-        bool statusKnown)
-        => signedIn && statusKnown ? null : NoteDays(policy);
-}
-
 /// <summary>
 /// The sign-up entry's gift intent is live. Unlike the sign-in hint, it never
 /// snapshots the public registration row; only signed-out users with an enabled,

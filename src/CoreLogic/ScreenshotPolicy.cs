@@ -6,20 +6,3 @@ public enum ScreenshotRoute
     Enhanced,
     Processed
 }
-
-public enum ScreenshotSizeChoice
-{
-    Source,
-    Enhanced
-}
-
-/// <summary>
-/// None is zero, the value a default block holds.
-/// </summary>
-public enum ScreenshotEnhancedBlock
-{
-    None,
-    NativeUnsupported,
-    NotUpscaling,
-    NoSignal
-}

@@ -209,7 +209,3 @@ public static class SparklineMath
         return new SparklineInspection(sampleIndex, secondsAbsolute, value, double.IsFinite(value));
     }
 }
-
-/// <summary>游標解析結果。SecondsAbsolute 為相對「最新取樣」的時間（負值＝過去）。</summary>
-public readonly record struct SparklineInspection(
-    int SampleIndex, double SecondsAbsolute, double Value, bool HasValue);

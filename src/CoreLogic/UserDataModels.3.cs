@@ -213,17 +213,3 @@ public sealed record UserDataState(
         return state with { LegacyFavoritesChoice = importFavorites ? "imported" : "kept_on_device" };
     }
 }
-
-public static class V2OnboardingFlow
-{
-    public const int FirstStep = 1;
-    public const int TotalSteps = 1;
-    public const int FinalStep = 1;
-
-    public static V2GuideFeature SecondStepFeature(V2GuideFeature? selected) => selected == V2GuideFeature.link ? V2GuideFeature.link : V2GuideFeature.deviceSetup;
-
-    /// <summary>
-    /// Completion needs the single step and accepted terms.
-    /// </summary>
-    public static bool CanComplete(int step, bool termsAccepted) => step == 1 && termsAccepted;
-}

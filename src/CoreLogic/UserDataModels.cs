@@ -3,33 +3,6 @@ using System.Text.Json.Serialization;
 
 namespace SelvoNor.CoreLogic;
 
-public sealed record UserDataBinding(
-    [property: JsonPropertyName("account_id")] Guid AccountId,
-    [property: JsonPropertyName("home_region")] string HomeRegion
-)
-{
-    [JsonIgnore]
-    public string StorageScope
-    {
-        get
-        {
-            Validate();
-            // Validate runs on every read, so an invalid binding throws rather than producing a
-            // scope string; the Guid is in hyphenated "D" form.
-            return $"{HomeRegion}/{AccountId:D}";
-        }
-    }
-
-    public void Validate()
-    {
-        // Region matching is exact and case-sensitive: only "cn" or "global".
-        if (AccountId == Guid.Empty || HomeRegion is not ("cn" or "global"))
-        {
-            throw new InvalidDataException("INVALID_BINDING");
-        }
-    }
-}
-
 /// <summary>Decoded user data change row.</summary>
 public sealed record UserDataChange(
     [property: JsonPropertyName("kind")] string Kind,

@@ -10,11 +10,3 @@ public enum VirtualCameraModeSwitchAction
     StopWithNotice,
     Block
 }
-
-internal enum VirtualCameraPresentationState
-{
-    Off,
-    Transitioning,
-    Ready,
-    Failed
-}

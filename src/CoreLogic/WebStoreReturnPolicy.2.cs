@@ -3,30 +3,6 @@ using System;
 namespace SelvoNor.CoreLogic;
 
 /// <summary>
-/// Keeps a web-checkout pending marker while the paired account has neither a
-/// paid cross-platform tier, nor a newly-written active credential. This
-/// closes the race between Stripe's browser return and the out-of-process
-/// webhook worker; another device's entitlement is not evidence for this
-/// checkout and must not clear its state.
-/// </summary>
-public static class WebStoreReturnPolicy
-{
-    /// <summary>
-    /// Pending stays until this device synced and has Pro. If Pro was already present before, only
-    /// a credential written strictly later than the previous one proves this checkout.
-    /// </summary>
-    public static bool ShouldKeepPending(
-        bool synced,
-        bool hadPro,
-        DateTimeOffset? before,
-        bool hasPro,
-        DateTimeOffset? after) =>
-        !synced
-        || !hasPro
-        || hadPro && (!after.HasValue || before.HasValue && after <= before);
-}
-
-/// <summary>
 /// Serializes the process-wide web-checkout return check and owns its lifetime.
 /// Owner is the WebView2 that received NavigationStarted. Navigation support
 /// URLs, the callback redirect and unrelated pages therefore cannot duplicate

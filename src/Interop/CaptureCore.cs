@@ -195,6 +195,16 @@ namespace SelvoNor.Interop
             int* outputWidth, int* outputHeight
         );
 
+        /// <summary>
+        /// The callback delegate is called from native code after this returns, so the caller must keep
+        /// the delegate instance rooted until cc_desktop_sender_stop, or it may be garbage collected
+        /// while still in use.
+        /// </summary>
+        [LibraryImport(DLL)]
+        internal static partial int cc_desktop_sender_start_monitor(nint monitorHandle, int maximumWidth,
+            int maximumHeight, int fps, int bitrate, DesktopEncodedFrameCallback callback,
+            out int outputWidth, out int outputHeight);
+
         [LibraryImport("capture_core")]
         internal static partial int cc_desktop_sender_request_keyframe();
 
