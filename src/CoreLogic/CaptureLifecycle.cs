@@ -1,4 +1,3 @@
-using SelvoNor.Backend;
 using SelvoNor.Models;
 using SelvoNor.Services;
 

@@ -1,0 +1,9 @@
+namespace SelvoNor.CoreLogic;
+
+public enum AndroidControlReadinessKind
+{
+    Inconclusive,
+    Ready,
+    Unauthorized,
+    InjectionBlocked
+}

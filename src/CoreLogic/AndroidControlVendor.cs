@@ -1,0 +1,10 @@
+namespace SelvoNor.CoreLogic;
+
+public enum AndroidControlVendor
+{
+    Other,
+    Xiaomi,
+    Oppo,
+    Vivo,
+    Huawei
+}

@@ -1,0 +1,9 @@
+namespace SelvoNor.CoreLogic;
+
+public enum ConsoleScenario
+{
+    HandheldClarity,
+    ConsoleSmooth60,
+    EsportsZeroLatency,
+    CinemaHdr
+}

@@ -1,0 +1,9 @@
+namespace SelvoNor.CoreLogic;
+
+public enum EnhancementModuleDisplayState
+{
+    Off,
+    Standby,
+    Active,
+    Blocked
+}

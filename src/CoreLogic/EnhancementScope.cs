@@ -1,0 +1,12 @@
+namespace SelvoNor.CoreLogic;
+
+public enum EnhancementScope
+{
+    Preview,
+    Still,
+    OfflineVideo,
+    Record,
+    Replay,
+    Link,
+    Publish
+}

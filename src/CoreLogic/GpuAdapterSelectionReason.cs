@@ -1,0 +1,11 @@
+namespace SelvoNor.CoreLogic;
+
+public enum GpuAdapterSelectionReason
+{
+    SystemDefault,
+    UserSelected,
+    AutoHighPerformance,
+    WindowsPowerSavingPreference,
+    SavedAdapterMissing,
+    NoAdapters
+}

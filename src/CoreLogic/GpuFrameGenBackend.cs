@@ -1,0 +1,8 @@
+namespace SelvoNor.CoreLogic;
+
+public enum GpuFrameGenBackend
+{
+    Off,
+    SmoothBlend,
+    OpticalFlowCompute
+}

@@ -1,0 +1,8 @@
+namespace SelvoNor.CoreLogic;
+
+public enum GpuSrBackend
+{
+    None,
+    D3D11Shader,
+    NvidiaRtxVsr
+}

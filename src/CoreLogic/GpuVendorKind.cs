@@ -1,0 +1,12 @@
+namespace SelvoNor.CoreLogic;
+
+public enum GpuVendorKind
+{
+    Unknown,
+    Nvidia,
+    Amd,
+    Intel,
+    Qualcomm,
+    Software,
+    Other
+}

@@ -1,0 +1,9 @@
+namespace SelvoNor.CoreLogic;
+
+public enum HighlightAutoSliceGate
+{
+    WaitSource,
+    StillWaiting,
+    Slice,
+    Skip
+}

@@ -1,0 +1,10 @@
+namespace SelvoNor.CoreLogic;
+
+public enum HighlightClipCountBucket
+{
+    Zero,
+    One,
+    TwoToThree,
+    FourToSix,
+    SevenPlus
+}

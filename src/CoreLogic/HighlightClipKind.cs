@@ -1,0 +1,7 @@
+namespace SelvoNor.CoreLogic;
+
+public enum HighlightClipKind
+{
+    Auto,
+    Manual
+}

@@ -1,0 +1,9 @@
+namespace SelvoNor.CoreLogic;
+
+public enum HighlightDetectionRun
+{
+    None,
+    Stop,
+    ShadowOnly,
+    Full
+}

@@ -1,0 +1,11 @@
+namespace SelvoNor.CoreLogic;
+
+public enum HighlightFeedbackAction
+{
+    Kept,
+    Deleted,
+    SessionIgnored,
+    ReelExported,
+    GifExported,
+    PresetChanged
+}

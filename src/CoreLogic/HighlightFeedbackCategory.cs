@@ -1,0 +1,11 @@
+namespace SelvoNor.CoreLogic;
+
+public enum HighlightFeedbackCategory
+{
+    Victory,
+    Combat,
+    Achievement,
+    Clutch,
+    Manual,
+    Other
+}

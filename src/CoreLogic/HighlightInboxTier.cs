@@ -1,0 +1,7 @@
+namespace SelvoNor.CoreLogic;
+
+public enum HighlightInboxTier
+{
+    Featured,
+    More
+}

@@ -1,0 +1,10 @@
+namespace SelvoNor.CoreLogic;
+
+public enum HighlightLiveSaveRoute
+{
+    None,
+    SaveNow,
+    SaveAndRegister,
+    DeferToPostSession,
+    DeferToRolling
+}

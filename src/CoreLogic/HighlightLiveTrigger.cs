@@ -1,0 +1,11 @@
+namespace SelvoNor.CoreLogic;
+
+public enum HighlightLiveTrigger
+{
+    Manual,
+    Audio,
+    Visual,
+    Text,
+    Fusion,
+    Timed
+}

@@ -1,0 +1,9 @@
+namespace SelvoNor.CoreLogic;
+
+public enum HighlightModelVersion
+{
+    None,
+    AudioEventV1,
+    VisualSemanticV1,
+    TwoStageV1
+}
