@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using SelvoNor.Enhancement;
-using SelvoNor.Runtime;
-using SelvoNor.Runtime.Contracts;
 
 namespace SelvoNor.CoreLogic;
 
