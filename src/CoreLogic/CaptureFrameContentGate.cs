@@ -48,7 +48,7 @@ public static class CaptureFrameContentPolicy
             return new CaptureFrameContentAssessment(
                 previousBlackCount >= RequiredNearBlackSamples
                     ? CaptureFrameContentState.NearBlack
-                    : CaptureFrameContentState.Content,
+                    : CaptureFrameContentState.Normal,
                 evidence.SampleSequence,
                 previousBlackCount);
         }
@@ -62,7 +62,7 @@ public static class CaptureFrameContentPolicy
         return new CaptureFrameContentAssessment(
             blackCount >= RequiredNearBlackSamples
                 ? CaptureFrameContentState.NearBlack
-                : CaptureFrameContentState.Content,
+                : CaptureFrameContentState.Normal,
             evidence.SampleSequence,
             blackCount);
     }

@@ -511,7 +511,7 @@ public static class ConsoleScenarioPresetV22
 
         return pciVendorId switch
         {
-            0x10DE => hasRtxTensorCores ? WindowsGpuVendor.NvidiaRtx : WindowsGpuVendor.NvidiaNonRtx,
+            0x10DE => hasRtxTensorCores ? WindowsGpuVendor.NvidiaRtx : WindowsGpuVendor.NvidiaGtx,
             0x1002 => WindowsGpuVendor.AmdRdna,
             0x8086 => WindowsGpuVendor.IntelArc,
             _ => WindowsGpuVendor.Unknown,

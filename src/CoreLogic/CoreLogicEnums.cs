@@ -605,7 +605,9 @@ internal enum StudioOutputTerminalState
 {
     Stopped,
     Saved,
-    Faulted
+    Faulted,
+    Detached,
+    BudgetExceeded
 }
 
 public enum StudioPreviewContent

@@ -27,7 +27,7 @@ public static class InfoPanelBuilder
         string L(string bar, object[] args) => t(bar, args);
 
         var core = facts.Core;
-        // The resolved state gates whole sections. Idle shows no resolution, format, runtime or
+        // The resolved state gates whole sections. NoSignal shows no resolution, format, runtime or
         // preview-size rows. Running alone shows module, upscale, frame generation, degrade, P95
         // and drop rows.
         var state = SourceOutputSummary.ResolveState(core);
@@ -39,7 +39,7 @@ public static class InfoPanelBuilder
         if (!string.IsNullOrWhiteSpace(facts.SignalStatus))
             device.Add(new InfoPanelRow(L("sidebar/ia/info/signal", Array.Empty<object>()), facts.SignalStatus.Trim(), facts.SignalWarn));
 
-        if (state != SourceOutputState.Idle)
+        if (state != SourceOutputState.NoSignal)
         {
             device.Add(new InfoPanelRow(
                 L("sidebar/ia/info/resolution", Array.Empty<object>()),
@@ -75,8 +75,8 @@ public static class InfoPanelBuilder
             device.Add(new InfoPanelRow(
                 L("sidebar/ia/info/audio", Array.Empty<object>()),
                 val,
-                value: facts.AudioMuted ? 0d : facts.AudioLevel,
-                muted: facts.AudioMuted));
+                AudioLevel: facts.AudioMuted ? 0d : facts.AudioLevel,
+                AudioMuted: facts.AudioMuted));
         }
         // A NaN or infinite offset is skipped entirely. After rounding, positive offsets get an
         // explicit "+" (12.4 becomes "+12 ms"). Zero and negative values rely on the number's own
@@ -154,14 +154,14 @@ public static class InfoPanelBuilder
                 }
             }
         }
-        else if (state != SourceOutputState.Idle)
+        else if (state != SourceOutputState.NoSignal)
         {
             runtime.Add(new InfoPanelRow(L("sidebar/ia/info/state", Array.Empty<object>()),
                 text.OutputPrimary,
                 state == SourceOutputState.BudgetPaused));
         }
 
-        if (state != SourceOutputState.Idle)
+        if (state != SourceOutputState.NoSignal)
         {
             if (!string.IsNullOrWhiteSpace(facts.GpuName))
                 runtime.Add(new InfoPanelRow(L("sidebar/ia/info/gpu_device", Array.Empty<object>()), facts.GpuName.Trim()));
@@ -188,7 +188,7 @@ public static class InfoPanelBuilder
         }
 
         var preview = new List<InfoPanelRow>(8);
-        if (state != SourceOutputState.Idle)
+        if (state != SourceOutputState.NoSignal)
         {
             // The preview size follows the output only when upscaled, and otherwise the source.
             // Display refresh is appended only when valid.
@@ -231,7 +231,7 @@ public static class InfoPanelBuilder
             preview.Add(new InfoPanelRow(L("sidebar/ia/info/time", Array.Empty<object>()), facts.SessionTime));
 
         string compact;
-        if (state == SourceOutputState.Idle)
+        if (state == SourceOutputState.NoSignal)
         {
             compact = text.Compact;
         }
@@ -272,7 +272,7 @@ public static class InfoPanelBuilder
         var core = facts.Core;
         var state = SourceOutputSummary.ResolveState(core);
         var text = SourceOutputSummary.Build(core, t);
-        if (state == SourceOutputState.Idle)
+        if (state == SourceOutputState.NoSignal)
             return new CollapsedTelemetryBadges(false, L("sidebar/ia/info/pill_source", Array.Empty<object>()), text.Compact, string.Empty, string.Empty, false, false,
                 Array.Empty<string>(), null, false, null, false, null, false, false);
 

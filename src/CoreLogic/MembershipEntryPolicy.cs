@@ -9,7 +9,7 @@ public static class MembershipEntryPolicy
     /// </summary>
     public static RegistrationTrialEntry? TrialEntry(bool hasProMembership, bool signedIn)
     {
-        return hasProMembership ? null : signedIn ? RegistrationTrialEntry.Deepen : RegistrationTrialEntry.EmailRequired;
+        return hasProMembership ? null : signedIn ? RegistrationTrialEntry.Claim : RegistrationTrialEntry.SignIn;
     }
 
     public static bool CanPurchase(bool catalogReady, bool checkoutAvailable, bool busy)

@@ -35,7 +35,7 @@ public static class NativeStartAdmissionPolicy
 
         // A stop that misses the deadline or ends in a fault both fall back to software.
         return await stopCoordinator.WaitForIdleAsync(nativeStopDeadline).ConfigureAwait(false)
-            ? NativeStartPath.Native
+            ? NativeStartPath.NativeCore
             : NativeStartPath.SoftwareFallback;
     }
 }

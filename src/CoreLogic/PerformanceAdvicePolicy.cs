@@ -122,7 +122,7 @@ public static class PerformanceAdvicePolicy
         bool superResolution, bool recording, int budgetDegradeLevel,
         double runningSeconds, double gpuP95Ms, int sourceWidth, int sourceHeight) =>
         mode != PerfAdviceMode.Ignore
-        && smart != SmartPresetKind.Off
+        && smart != SmartPresetKind.None
         && !smartModified
         && superResolution
         && !recording

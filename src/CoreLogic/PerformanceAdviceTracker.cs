@@ -236,7 +236,7 @@ public sealed class PerformanceAdviceTracker
         // Banner collapses once 15 s have passed since arming, e.g. armed at 100 collapses at 115.
         if (!_bannerCollapsed && s.Seconds - _bannerShownAt >= 15) _bannerCollapsed = true;
 
-        return view with { Kind = _bannerCollapsed ? PerfAdviceKind.Collapsed : PerfAdviceKind.Banner };
+        return view with { Kind = _bannerCollapsed ? PerfAdviceKind.Chip : PerfAdviceKind.Banner };
     }
 
     /// <summary>Promote the raw verdict only after it has held for the window (3 s to Strained, 5 s to Cannot).

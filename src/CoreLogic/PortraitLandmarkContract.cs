@@ -17,11 +17,11 @@ internal static class PortraitLandmarkContract
     internal static bool IsValid(PortraitLandmarkRequest? request)
     {
         // Source may be -1 or 0 to 7, and both generations may be zero; the workspace must be
-        // Preview or Playback.
+        // SingleView or Director.
         if (request is null ||
             request.Version != Version ||
-            request.Identity.Workspace is not (PortraitBeautyAnalysisOwner.Preview
-                or PortraitBeautyAnalysisOwner.Playback) ||
+            request.Identity.Workspace is not (PortraitBeautyAnalysisOwner.SingleView
+                or PortraitBeautyAnalysisOwner.Director) ||
             request.Identity.Source is < -1 or >= 8 ||
             request.Identity.Owner == Guid.Empty ||
             request.Identity.OwnerGeneration < 0 ||

@@ -110,7 +110,7 @@ public sealed class PreviewFlowMonitor
         if (occluded) state = PreviewFlowState.Occluded;
         else if (unchecked(now - _startedAt) < 15000) state = PreviewFlowState.WarmingUp;
         else if (stalledFor >= 10000) state = PreviewFlowState.Stalled;
-        else state = PreviewFlowState.Live;
+        else state = PreviewFlowState.Flowing;
         return new PreviewFlowObservation(state, sequence, stalledFor);
     }
 }

@@ -81,7 +81,7 @@ public static class DirectorEnhancementFusionPolicy
                 ProgramPrimaryPictureChoice.Enhanced,
                 nativeRequest,
                 selectable,
-                previewOnly ? ProgramEnhancementNotice.EnhancedPreviewOnly : ProgramEnhancementNotice.EnhancedApplied,
+                previewOnly ? ProgramEnhancementNotice.EnhancedWithPreviewOnlyModules : ProgramEnhancementNotice.Enhanced,
                 false,
                 previewOnly ? KeyEnhancedPreviewOnly : KeyEnhanced);
         }

@@ -48,36 +48,36 @@ namespace SelvoNor.CoreLogic
         /// </summary>
         public static StudioEncoderHealthSnapshot Classify(StudioEncoderHealthEvidence evidence)
         {
-            // Stopped only when the output is neither requested nor active. If it is active but
-            // not requested, the method falls through to Unknown below.
+            // Idle only when the output is neither requested nor active. If it is active but
+            // not requested, the method falls through to Unverified below.
             if (!evidence.OutputRequested && evidence.Active == 0)
             {
                 return new StudioEncoderHealthSnapshot(
-                    StudioOutputHealthState.Stopped, false, false, null, null);
+                    StudioOutputHealthState.Idle, false, false, null, null);
             }
             if (!evidence.StatisticsAvailable)
             {
                 return new StudioEncoderHealthSnapshot(
-                    StudioOutputHealthState.Unknown, false, false, null, null);
+                    StudioOutputHealthState.Unverified, false, false, null, null);
             }
             if (!evidence.OutputRequested)
             {
                 return new StudioEncoderHealthSnapshot(
-                    StudioOutputHealthState.Unknown, false, false, null, null);
+                    StudioOutputHealthState.Unverified, false, false, null, null);
             }
             if (evidence.Generation == 0 || !ValidBoundary(evidence.Started100ns, evidence.Now100ns))
             {
                 return new StudioEncoderHealthSnapshot(
-                    StudioOutputHealthState.Unknown, false, false, null, null);
+                    StudioOutputHealthState.Unverified, false, false, null, null);
             }
-            // Not active yet. A failure result takes priority. Otherwise the output is Starting
+            // Not active yet. A failure result takes priority. Otherwise the output is Warming
             // for the first 3 s after start, then Stalled.
             if (evidence.Active == 0)
             {
                 return new StudioEncoderHealthSnapshot(
-                    IsFailure(evidence.LastResult) ? StudioOutputHealthState.Failed
+                    IsFailure(evidence.LastResult) ? StudioOutputHealthState.Faulted
                     : (evidence.Now100ns - evidence.Started100ns < EncoderWarmup100ns
-                        ? StudioOutputHealthState.Starting
+                        ? StudioOutputHealthState.Warming
                         : StudioOutputHealthState.Stalled),
                     false, false, null, null);
             }
@@ -87,19 +87,19 @@ namespace SelvoNor.CoreLogic
             long failureAge = evidence.Now100ns - evidence.Started100ns;
             bool videoFresh = videoAge.HasValue && videoAge.Value <= Fresh100ns;
             bool audioFresh = audioAge.HasValue && audioAge.Value <= Fresh100ns;
-            // No video since start. During warmup this stays Starting even if the last result is a
+            // No video since start. During warmup this stays Warming even if the last result is a
             // failure.
             if (!videoAge.HasValue)
             {
                 return new StudioEncoderHealthSnapshot(
-                    failureAge < EncoderWarmup100ns ? StudioOutputHealthState.Starting
-                    : (IsFailure(evidence.LastResult) ? StudioOutputHealthState.Failed : StudioOutputHealthState.Stalled),
+                    failureAge < EncoderWarmup100ns ? StudioOutputHealthState.Warming
+                    : (IsFailure(evidence.LastResult) ? StudioOutputHealthState.Faulted : StudioOutputHealthState.Stalled),
                     false, audioFresh, null, audioAge);
             }
             if (videoAge.Value >= Stalled100ns)
             {
                 return new StudioEncoderHealthSnapshot(
-                    IsFailure(evidence.LastResult) ? StudioOutputHealthState.Failed : StudioOutputHealthState.Stalled,
+                    IsFailure(evidence.LastResult) ? StudioOutputHealthState.Faulted : StudioOutputHealthState.Stalled,
                     false, audioFresh, videoAge, audioAge);
             }
             // Stale or missing audio alone is enough to degrade an otherwise flowing encoder.
@@ -114,7 +114,7 @@ namespace SelvoNor.CoreLogic
 
         /// <summary>
         /// Classifies preview health. Both contents are always reported, even when the state is
-        /// Stopped or Unknown.
+        /// Idle or Unverified.
         /// </summary>
         public static StudioPreviewHealthSnapshot Classify(StudioPreviewHealthEvidence evidence)
         {
@@ -123,26 +123,26 @@ namespace SelvoNor.CoreLogic
             if (!evidence.PreviewRequested)
             {
                 return new StudioPreviewHealthSnapshot(
-                    StudioOutputHealthState.Stopped, requested, presented, false, null);
+                    StudioOutputHealthState.Idle, requested, presented, false, null);
             }
             if (!evidence.StatisticsAvailable || evidence.PipelineGeneration == 0
                 || !ValidBoundary(evidence.PipelineStarted100ns, evidence.Now100ns))
             {
                 return new StudioPreviewHealthSnapshot(
-                    StudioOutputHealthState.Unknown, requested, presented, false, null);
+                    StudioOutputHealthState.Unverified, requested, presented, false, null);
             }
             if (evidence.PipelineActive == 0)
             {
                 return new StudioPreviewHealthSnapshot(
-                    IsFailure(evidence.LastResult) ? StudioOutputHealthState.Failed : StudioOutputHealthState.Unavailable,
+                    IsFailure(evidence.LastResult) ? StudioOutputHealthState.Faulted : StudioOutputHealthState.Unavailable,
                     requested, presented, false, null);
             }
             // Visibility and attachment are checked before the failure result. A hidden or
-            // detached preview reports Suspended or Unavailable even when the last result failed.
+            // detached preview reports Hidden or Unavailable even when the last result failed.
             if (evidence.VisibleRequested == 0)
             {
                 return new StudioPreviewHealthSnapshot(
-                    StudioOutputHealthState.Suspended, requested, presented, false, null);
+                    StudioOutputHealthState.Hidden, requested, presented, false, null);
             }
             if (evidence.AttachmentCount <= 0)
             {
@@ -153,12 +153,12 @@ namespace SelvoNor.CoreLogic
                 || !ValidBoundary(evidence.StateChanged100ns, evidence.Now100ns))
             {
                 return new StudioPreviewHealthSnapshot(
-                    StudioOutputHealthState.Unknown, requested, presented, false, null);
+                    StudioOutputHealthState.Unverified, requested, presented, false, null);
             }
             if (IsFailure(evidence.LastResult))
             {
                 return new StudioPreviewHealthSnapshot(
-                    StudioOutputHealthState.Failed, requested, presented, false, null);
+                    StudioOutputHealthState.Faulted, requested, presented, false, null);
             }
 
             // Only a present after both the pipeline start and the last selection change confirms
@@ -176,7 +176,7 @@ namespace SelvoNor.CoreLogic
             {
                 return new StudioPreviewHealthSnapshot(
                     evidence.Now100ns - selectionBoundary < PreviewWarmup100ns
-                        ? StudioOutputHealthState.Starting
+                        ? StudioOutputHealthState.Warming
                         : StudioOutputHealthState.Stalled,
                     requested, presented, false, age);
             }
@@ -210,7 +210,7 @@ namespace SelvoNor.CoreLogic
         private static bool IsFailure(int result)
         {
             // Negative results count as failures, except these two codes, which are treated as
-            // transient so that they never turn a state into Failed.
+            // transient so that they never turn a state into Faulted.
             return result < 0 && result != Pending && result != DxgiStillDrawing;
         }
 

@@ -7,7 +7,7 @@ internal readonly record struct LutNativeApplyResult(
     ulong Generation = 0)
 {
     /// <summary>
-    /// NoOp counts as success alongside Applied.
+    /// Cleared counts as success alongside Applied.
     /// </summary>
-    internal bool IsSuccess => Status is LutNativeApplyStatus.Applied or LutNativeApplyStatus.NoOp;
+    internal bool IsSuccess => Status is LutNativeApplyStatus.Applied or LutNativeApplyStatus.Cleared;
 }

@@ -181,7 +181,7 @@ internal sealed class LutPreviewController
         return new LutNativeApplyResult(
             hr >= 0 ? (clearing ? LutNativeApplyStatus.Cleared : LutNativeApplyStatus.Applied)
                 : IsSuperseded(hr) ? LutNativeApplyStatus.Superseded
-                : hr == unchecked((int)0x887a0004) ? LutNativeApplyStatus.SoftwareUnsupported
+                : hr == unchecked((int)0x887a0004) ? LutNativeApplyStatus.HardwareUnsupported
                 : LutNativeApplyStatus.Failed,
             hr,
             session,
