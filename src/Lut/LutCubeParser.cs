@@ -132,5 +132,106 @@ internal static partial class LutCubeParser
                || token.Equals("-infinity", StringComparison.OrdinalIgnoreCase);
     }
 
+    /// <summary>
+    /// Parses a .cube 3D LUT into the canonical payload handed to the renderer: a 36-byte
+    /// little-endian header (4-byte tag "JDLT", canonical version, schema version, dimension,
+    /// domain minimum and maximum as three floats each) followed by dimension^3 RGB float rows in
+    /// file order, red varying fastest. Any violation throws <see cref="LutCubeValidationException"/>
+    /// with one of the contract's validation categories.
+    /// </summary>
+    internal static CanonicalLutPayload Parse(ReadOnlySpan<byte> source)
+    {
+        if (source.Length > LutContractGenerated.MaxFileBytes) throw Error("file_too_large");
+        string text;
+        try
+        {
+            text = StrictUtf8.GetString(source);
+        }
+        catch (DecoderFallbackException)
+        {
+            throw Error("invalid_utf8");
+        }
+        // A leading byte-order mark is not part of the first line.
+        if (text.Length > 0 && text[0] == '\uFEFF') text = text[1..];
+
+        var lines = text.Split('\n');
+        if (lines.Length > LutContractGenerated.MaxLogicalLines) throw Error("too_many_lines");
+
+        string? title = null;
+        int dimension = 0;
+        float[]? domainMin = null, domainMax = null;
+        float[]? rows = null;
+        var rowCount = 0;
+        Span<float> triplet = stackalloc float[3];
+        foreach (var rawLine in lines)
+        {
+            var line = rawLine.EndsWith('\r') ? rawLine[..^1] : rawLine;
+            if (Encoding.UTF8.GetByteCount(line) > LutContractGenerated.MaxLineBytes) throw Error("line_too_long");
+            var trimmed = line.Trim();
+            if (trimmed.Length == 0 || trimmed[0] == '#') continue;
+            var hash = trimmed.IndexOf('#');
+            var parts = (hash < 0 || trimmed.StartsWith("TITLE", StringComparison.Ordinal) ? trimmed : trimmed[..hash])
+                .Split((char[]?)null, StringSplitOptions.RemoveEmptyEntries);
+            switch (parts[0])
+            {
+                case "TITLE":
+                    if (title is not null) throw Error("duplicate_directive");
+                    title = ParseTitle(trimmed);
+                    break;
+                case "LUT_3D_SIZE":
+                    if (dimension != 0) throw Error("duplicate_directive");
+                    if (parts.Length != 2 || !int.TryParse(parts[1], NumberStyles.None, CultureInfo.InvariantCulture, out dimension) || dimension <= 1)
+                        throw Error("invalid_dimension");
+                    if (!LutContractGenerated.SupportedDimensions.Contains(dimension)) throw Error("unsupported_dimension");
+                    rows = new float[dimension * dimension * dimension * 3];
+                    break;
+                case "DOMAIN_MIN":
+                    if (domainMin is not null) throw Error("duplicate_directive");
+                    ParseTriplet(parts, triplet, hasDirective: true);
+                    domainMin = triplet.ToArray();
+                    break;
+                case "DOMAIN_MAX":
+                    if (domainMax is not null) throw Error("duplicate_directive");
+                    ParseTriplet(parts, triplet, hasDirective: true);
+                    domainMax = triplet.ToArray();
+                    break;
+                default:
+                    // A data row starts with a number; any other leading word is a directive this
+                    // contract does not know.
+                    if (!(char.IsAsciiDigit(parts[0][0]) || parts[0][0] is '+' or '-' or '.') &&
+                        !IsNonFiniteToken(parts[0]))
+                        throw Error("unknown_directive");
+                    if (rows is null) throw Error("data_before_size");
+                    if (rowCount * 3 >= rows.Length) throw Error("row_count");
+                    ParseTriplet(parts, rows.AsSpan(rowCount * 3, 3), hasDirective: false);
+                    rowCount++;
+                    break;
+            }
+        }
+
+        if (rows is null) throw Error("missing_size");
+        if (rowCount * 3 != rows.Length) throw Error("row_count");
+        domainMin ??= [0f, 0f, 0f];
+        domainMax ??= [1f, 1f, 1f];
+        for (var channel = 0; channel < 3; channel++)
+            if (!(domainMax[channel] - domainMin[channel] >= LutContractGenerated.MinimumDomainSpan))
+                throw Error("invalid_domain");
+
+        var bytes = new byte[CanonicalHeaderLength + rows.Length * sizeof(float)];
+        var span = bytes.AsSpan();
+        "JDLT"u8.CopyTo(span);
+        BinaryPrimitives.WriteUInt16LittleEndian(span[4..], LutContractGenerated.CanonicalVersion);
+        BinaryPrimitives.WriteUInt16LittleEndian(span[6..], LutContractGenerated.SchemaVersion);
+        BinaryPrimitives.WriteInt32LittleEndian(span[8..], dimension);
+        for (var channel = 0; channel < 3; channel++)
+        {
+            BinaryPrimitives.WriteSingleLittleEndian(span[(12 + channel * 4)..], domainMin[channel]);
+            BinaryPrimitives.WriteSingleLittleEndian(span[(24 + channel * 4)..], domainMax[channel]);
+        }
+        for (var index = 0; index < rows.Length; index++)
+            BinaryPrimitives.WriteSingleLittleEndian(span[(CanonicalHeaderLength + index * 4)..], rows[index]);
+        return new CanonicalLutPayload(bytes, title ?? string.Empty, dimension, source.Length);
+    }
+
     private static LutCubeValidationException Error(string category) => new(category);
 }
