@@ -10,7 +10,7 @@ namespace SelvoNor.Helpers
         {
             var prefix = settings.FilePrefix;
             // Any container other than Mp4 gets the mov extension.
-            var extension = settings.Container == RecordingContainerFormat.Mp4 ? "mp4" : "mov";
+            var extension = settings.Container == ContainerFormat.MP4 ? "mp4" : "mov";
             return GenerateFileName(deviceName, prefix, extension);
         }
 
