@@ -61,7 +61,7 @@ public static class AccountEndpointConfiguration
         return (defaultRegion, new AccountEndpointResolver(
             globalHost,
             cnHost,
-            allowPrivateNetworkForDevelopment: false,
+            allowCnInDebug: false,
             artifactBoundLeaseStaging: artifactBoundStaging));
         static Uri valid(string raw, string key) => Uri.TryCreate(raw, UriKind.Absolute, out var uri)
             ? uri

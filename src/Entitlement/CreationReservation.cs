@@ -222,7 +222,7 @@ public sealed class DpapiTokenStore : ITokenStore {
 				// v2 holds five newline-separated fields: version, region, endpoint, account,
 				// token. The split limit of 5 keeps any newlines inside the token.
 				var p = s.Split('\n', 5); if (p.Length != 5 || p[1] is not ("global" or "cn") || string.IsNullOrWhiteSpace(p[3]) || string.IsNullOrWhiteSpace(p[4]) || !Uri.TryCreate(p[2], UriKind.Absolute, out var u)) return null;
-				var region = p[1] == "global" ? AccountRegion.Global : AccountRegion.MainlandChina;
+				var region = p[1] == "global" ? AccountRegion.Global : AccountRegion.Cn;
 				try { AccountEndpointResolver.ValidateEndpoint(region, u); } catch (InvalidOperationException) { return null; }
 				return new StoredAccountCredential(p[4], p[3], region, u.AbsoluteUri);
 			}

@@ -603,8 +603,8 @@ namespace SelvoNor.Entitlement;
 
         public LeaseValidationResult ApplyVerifiedLease(
             string leaseJson, string signature, string kid, DateTimeOffset now,
-            IWatermarkStore watermarkStore, ILeaseVerifier verifier, string expectedRegion,
-            string expectedAccountId)
+            IWatermarkStore watermarkStore, ILeaseVerifier? verifier = null, string expectedRegion = "",
+            string expectedAccountId = "")
         {
             bool requiresV2;
             // Watermarks already persisted are merged into memory under the schema lock. For each

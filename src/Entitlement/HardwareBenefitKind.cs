@@ -7,5 +7,6 @@ public enum HardwareBenefitKind
 {
     FreeBaseline,
     Permanent,
+    TempLicense,
     None
 }

@@ -17,4 +17,16 @@ public interface ITokenStore
     void WriteLogoutTombstone(StoredAccountCredential credential);
     bool IsLogoutPending(StoredAccountCredential credential);
     void ClearLogoutTombstone(StoredAccountCredential credential);
+
+    /// <summary>
+    /// Runs <paramref name="commit"/> only while <paramref name="expected"/> is still the stored
+    /// credential, serialised against other commits on this store.
+    /// </summary>
+    bool TryCommitIfCurrent(StoredAccountCredential expected, Func<bool> commit)
+    {
+        lock (this)
+        {
+            return Load() == expected && commit();
+        }
+    }
 }

@@ -15,7 +15,7 @@ internal static class SecureRandomSource
 {
     private const string DefaultAlphabet = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789-._~";
 
-    public static string Token(int length, string? alphabet = null)
+    public static string Token(int length = 43, string? alphabet = null)
     {
         var chars = alphabet ?? DefaultAlphabet;
         var buffer = new byte[length];

@@ -974,7 +974,7 @@ public sealed class TrialFlow
             _reconciliation?.RunAccountSwitch(
                 fromAccountId,
                 toAccountId,
-                authorityReset: false,
+                toIdentityVerified: false,
                 now: DateTimeOffset.UtcNow);
         }
         catch (Exception)
@@ -1057,8 +1057,8 @@ public sealed class TrialFlow
             }
             return new AccessTokenRefreshResult(
                 token.AccessToken,
-                token.AccountId,
-                token.ExpiresIn);
+                token.ExpiresIn,
+                token.AccountId);
         }
         catch (AccountException ex) when (ex.Kind is AccountErrorKind.ReauthRequired or AccountErrorKind.TokenReused)
         {
