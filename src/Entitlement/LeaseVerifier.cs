@@ -116,6 +116,8 @@ public sealed class SignedLease
         // signature.
         w.WriteString("kid", Kid);
         w.WriteEndObject();
+        // The writer buffers; without this flush the bytes returned would hold only the prefix.
+        w.Flush();
         return ms.ToArray();
     }
 }
