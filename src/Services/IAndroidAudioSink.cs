@@ -1,0 +1,17 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace SelvoNor.Services;
+
+/// <summary>
+/// Receives the phone's PCM audio (signed 16-bit little-endian): started with the stream's format,
+/// fed access by access, suspended between streams and stopped at the end.
+/// </summary>
+public interface IAndroidAudioSink
+{
+    Task StartAsync(int sampleRate, int bitsPerSample, int channels, CancellationToken cancellationToken);
+    void PushPcm(ReadOnlySpan<byte> pcmS16Le, long presentationTimestampUs);
+    void Suspend();
+    void Stop();
+}
