@@ -20,14 +20,22 @@ public enum AndroidPhoneSourceState
     Bootstrapping,
     WaitingForVideo,
     Streaming,
-    Error
+    Error,
+    Idle,
+    Offline,
+    Configured,
+    Pausing,
+    Paused,
+    Stopping
 }
 
 public enum AndroidPhoneSourceTransport
 {
     None,
     Usb,
-    PririliaLink
+    PririliaLink,
+    Adb,
+    Wifi
 }
 
 public enum AndroidPhoneAudioState
@@ -46,3 +54,6 @@ public enum AndroidPhoneSourceStopDecision
     StopNow,
     DeferUntilRecordingEnds
 }
+
+public sealed record AndroidPhoneSourceProbeResult(AndroidPhoneSourceProbeKind Kind,string? DeviceLabel=null,string? Detail=null);
+public sealed record AndroidPhoneSourceStatus(AndroidPhoneSourceState State,string? DeviceLabel=null,string? Detail=null,AndroidPhoneSourceTransport Transport=AndroidPhoneSourceTransport.None,AndroidPhoneAudioState AudioState=AndroidPhoneAudioState.Unknown,bool ControlAvailable=false,string? PeerPlatform=null);

@@ -7,12 +7,6 @@ using SelvoNor.Capture;
 
 namespace SelvoNor.Services;
 
-public enum AndroidPhoneSourceState{Uninitialized,Searching,NotInstalled,NotRunning,LinkAvailable,LinkUnavailableTeardownRequired,Connecting,Connected,Streaming,BackgroundPaused,Reconnecting,TeardownRequired}
-public enum AndroidPhoneSourceTransport{None,UsbTether,Wifi}
-public enum AndroidPhoneAudioState{Unknown,Downlink,MicrophoneUplink,Muted,E2eeProcessingFailed}
-public enum AndroidPhoneSourceProbeKind{Unchecked,NotInstalled,NotRunning,LinkAvailable,IdentityMismatch,LinkUnavailableTeardownRequired}
-public sealed record AndroidPhoneSourceProbeResult(AndroidPhoneSourceProbeKind Kind,string? DeviceLabel=null,string? Detail=null);
-public sealed record AndroidPhoneSourceStatus(AndroidPhoneSourceState State,string? DeviceLabel=null,string? Detail=null,AndroidPhoneSourceTransport Transport=AndroidPhoneSourceTransport.None,AndroidPhoneAudioState AudioState=AndroidPhoneAudioState.Unknown,bool ControlAvailable=false,string? PeerPlatform=null);
 
 internal sealed record PririliaLinkRetainedSession(long Generation,string StableDeviceId,string DisplayName,string Host,int Port,bool ReconnectRequiresScan,string? PeerPlatform,bool ControlEligible);
 internal readonly record struct PririliaLinkReadResult(bool EndedNormally,bool ReachedStableStreaming);
