@@ -18,9 +18,6 @@ using Windows.Graphics.Imaging;
 using Windows.Media.Core;
 using Windows.Media.MediaProperties;
 using Windows.Storage;
-using PririliaCapture.Studio.Cloud;
-using PririliaCapture.Studio.Cloud.Beauty;
-using SelvoNor.Logging;
 using Microsoft.UI.Dispatching;
 using Microsoft.UI.Xaml;
 using Windows.Media.Render;
@@ -38,7 +35,6 @@ using Microsoft.Win32;
 using Windows.Globalization;
 using Windows.Media;
 using Windows.UI;
-using PririliaCapture.Studio.Cloud.LiveKit;
 using Vortice.Direct3D;
 using System.Runtime.InteropServices.WindowsRuntime;
 
@@ -46,7 +42,7 @@ namespace SelvoNor.Services
 {
     public sealed partial class CaptureService : IDisposable
     {
-        private sealed record SafeModeRecord(int FailCount, string LastFailureAt, string Reason);
+        private sealed partial record SafeModeRecord(int FailCount, string LastFailureAt, string Reason);
 
         internal static double GetFormatFrameRate(
             Windows.Media.MediaProperties.VideoEncodingProperties format)

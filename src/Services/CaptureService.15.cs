@@ -1,9 +1,7 @@
 using Concentus.Common;
 using Concentus.Enums;
 using Concentus.Structs;
-using SelvoNor.Cameras;
 using SelvoNor.CoreLogic;
-using SelvoNor.Extensions;
 using SelvoNor.Models;
 using SelvoNor.Services;
 using NAudio.CoreAudioApi;
@@ -153,15 +151,6 @@ namespace SelvoNor.Services
             long SampleSequence,
             long SampledAtTimestamp,
             CaptureFrameContentMetrics Metrics);
-
-        // O-5: Probe4k stats — 测量返回 outcome 给调用方做策略判断 (逃逸或回退)
-        public sealed partial record Probe4kOutcome(
-            Probe4kResult Result,
-            int ProbedWidth,
-            int ProbedHeight,
-            double MeasuredFps,
-            long ElapsedMs,
-            string? FailureReason);
 
         private sealed class ManagedCaptureTimingState
         {

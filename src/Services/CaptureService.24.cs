@@ -69,7 +69,6 @@ public sealed partial class CaptureService : IDisposable
     private int _gpuBudgetRegistrationUncovered;
     private uint _dxgiResetToken;
     private bool _d3dGpuPipelineActive;
-    private byte[]? _filterPixelBuffer;
     private byte[]? _frameArrivedBuffer;
     private const int MA_SetUnknown = 27;
     private const int DM_ResetDevice = 7;

@@ -24,7 +24,6 @@ using Microsoft.UI.Xaml.Media.Imaging;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using Windows.Networking.BackgroundTransfer;
-using SDIDisplay.Services;
 using SelvoNor.CoreLogic;
 using WgcSoftwareBitmap = Windows.Graphics.Imaging.SoftwareBitmap;
 

@@ -13,12 +13,9 @@ using Windows.Media.Capture.Frames;
 using Windows.Media.MediaProperties;
 using Windows.Graphics.Imaging;
 using SelvoNor.CoreLogic;
-using SelvoNor.CoreLogic.Effects;
-using SelvoNor.CoreLogic.Models;
 using SelvoNor.Helpers;
 using SelvoNor.Interop;
 using SelvoNor.Models;
-using SelvoNor.Streaming;
 using SelvoNor.Studio;
 
 namespace SelvoNor.Services

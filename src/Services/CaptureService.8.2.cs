@@ -11,7 +11,6 @@ using SelvoNor.CoreLogic;
 using SelvoNor.Helpers;
 using SelvoNor.Interop;
 using SelvoNor.Models;
-using SelvoNor.Services.AM;
 using Windows.Graphics.Imaging;
 
 namespace SelvoNor.Services;
