@@ -121,6 +121,7 @@ public sealed partial class CaptureService : IDisposable
     private int _lastLoggedWidth;
     private int _lastLoggedHeight;
     private double _lastLoggedFps;
+    internal const string CameraEnhancementPathSettingKey = "capture.camera_enhancement_path.v1";
     private long _lastVideoFrameTicks;
     private SoftwareBitmap? _latestBitmap;
     private CaptureSessionSnapshot? _latestBitmapSession;
@@ -185,6 +186,7 @@ public sealed partial class CaptureService : IDisposable
     private PhoneAIControlService? _phoneAIControlService;
     private Task? _phoneSourceDisposeTask;
     private CaptureCorePhoneAudioSink? _phoneSourceAudioSink;
+    private CaptureCorePhoneVideoSink? _linkMirrorVideoSink;
     private Func<bool>? _phoneSourceRecordingActive;
     private long _deferredPhoneSourceStopOwnerGeneration;
     private static long _nextPhoneStartRequest;
