@@ -522,12 +522,12 @@ namespace SelvoNor.Services
                     span,
                     bitmap.PixelWidth,
                     bitmap.PixelHeight,
-                    dataOffset: 0,
-                    rowPitch: checked(bitmap.PixelWidth * 4),
-                    requestedWidth: bitmap.PixelWidth,
-                    requestedHeight: bitmap.PixelHeight,
-                    gridWidth: FrameContentSampleWidth,
-                    gridHeight: 9,
+                    planeStartIndex: 0,
+                    planeStride: checked(bitmap.PixelWidth * 4),
+                    planeWidth: bitmap.PixelWidth,
+                    planeHeight: bitmap.PixelHeight,
+                    sampleWidth: FrameContentSampleWidth,
+                    sampleHeight: 9,
                     out metrics);
             }
             catch
@@ -773,10 +773,10 @@ namespace SelvoNor.Services
                     span,
                     bitmap.PixelWidth,
                     bitmap.PixelHeight,
-                    dataOffset: 0,
-                    rowPitch: checked(bitmap.PixelWidth * 4),
-                    requestedWidth: bitmap.PixelWidth,
-                    requestedHeight: bitmap.PixelHeight,
+                    planeStartIndex: 0,
+                    planeStride: checked(bitmap.PixelWidth * 4),
+                    planeWidth: bitmap.PixelWidth,
+                    planeHeight: bitmap.PixelHeight,
                     destination,
                     out sampleSize);
             }

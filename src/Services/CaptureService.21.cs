@@ -189,7 +189,7 @@ namespace SelvoNor.Services
                 format.Width == width && format.Height == height;
 
             double FrameRateDistance(VideoEncodingProperties format) =>
-                Math.Abs(GetFrameRate(format) - fps);
+                Math.Abs(GetFormatFrameRate(format) - fps);
 
             // Within 0.5 fps counts as a match. A 29.97 format matches a 30 request (distance
             // 0.03), but 29.0 does not (distance 1.0).
@@ -210,7 +210,7 @@ namespace SelvoNor.Services
 
             bool RecordNegotiatedFormat(VideoEncodingProperties format, MediaStreamType streamType, string source)
             {
-                _negotiatedCaptureFrameRate = GetFrameRate(format);
+                _negotiatedCaptureFrameRate = GetFormatFrameRate(format);
                 _negotiatedCapturePixelFormat = format.Subtype;
                 return true;
             }
@@ -241,7 +241,7 @@ namespace SelvoNor.Services
                         .OrderBy(FrameRateDistance)
                         .ThenBy(format => format.Subtype)
                         .Take(FrameContentSampleWidth)
-                        .Select(format => $"{format.Subtype}@{GetFrameRate(format):F2}");
+                        .Select(format => $"{format.Subtype}@{GetFormatFrameRate(format):F2}");
                     Logger.Log("Capture", $"MC CAP: {width}x{height} candidates=[" + string.Join(", ", candidates) + "]");
                 }
 
@@ -262,7 +262,7 @@ namespace SelvoNor.Services
                 }
 
                 Logger.Log("Capture", $"MC: committing {selected.Width}x{selected.Height} " +
-                    $"@ {GetFrameRate(selected):F2}fps ({selected.Subtype}), " +
+                    $"@ {GetFormatFrameRate(selected):F2}fps ({selected.Subtype}), " +
                     $"requested {width}x{height}@{fps:F2}");
                 await controller.SetMediaStreamPropertiesAsync(streamType, selected);
                 EnsureCaptureSessionCurrent(captureSession, "media_capture_committed_format");
@@ -274,7 +274,7 @@ namespace SelvoNor.Services
                 if (readback is null || !MatchesRequest(readback))
                 {
                     var readbackText = readback is not null
-                        ? $"{readback.Width}x{readback.Height}@{GetFrameRate(readback):F2} {readback.Subtype}"
+                        ? $"{readback.Width}x{readback.Height}@{GetFormatFrameRate(readback):F2} {readback.Subtype}"
                         : "unavailable";
                     Logger.Log("Capture", "MC: committed format did not match the requested timing; start rejected readback=" + readbackText);
                     return false;
@@ -313,7 +313,7 @@ namespace SelvoNor.Services
                         }
 
                         var readbackText = readback is not null
-                            ? $"{readback.Width}x{readback.Height}@{GetFrameRate(readback):F2} {readback.Subtype}"
+                            ? $"{readback.Width}x{readback.Height}@{GetFormatFrameRate(readback):F2} {readback.Subtype}"
                             : "unavailable";
                         Logger.Log("Capture", "MC: set failure readback does not match the requested timing; readback=" + readbackText + "; retrying the next bounded sharing mode");
                     }

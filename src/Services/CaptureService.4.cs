@@ -203,7 +203,7 @@ namespace SelvoNor.Services
                 _requestedHeight = height;
                 _requestedFps = fps;
                 SelvoNor.Telemetry.AppSessionClock.NoteDevice();
-                captureSession = CaptureSessionGeneration.NextSnapshot(device);
+                captureSession = _captureSessionGate.Begin(GetCaptureSessionIdentity(device));
                 InstallCaptureSession(captureSession);
                 admitted = true;
             }

@@ -297,108 +297,59 @@ public sealed partial class CaptureService : IDisposable
 
         try
         {
-            MFInterop.MFStartup();
-            var attr = MFInterop.MFCreateAttributes(1);
-            try
+            long sessionGeneration;
+            // The generation is taken under the lifecycle lock, so a concurrent stop or
+            // cleanup either sees this session or bumps past it.
+            lock (_mfLifecycleLock)
             {
-                attr.Set(SourceReaderAttributeKeys.SourceReaderAsyncCallback, device.DevicePath);
-                if (!TryCreateSourceReader(attr, device.Name, out var reader, out var detectedProto))
+                _mfAudioStopRequested = false;
+                sessionGeneration = Interlocked.Increment(ref _audioSessionGeneration);
+                Volatile.Write(ref _mfAudioSessionGeneration, sessionGeneration);
+            }
+
+            var (source, reader) = ActivateAudioOnlySource(device, sessionGeneration);
+            if (source is null || reader is null)
+            {
+                Logger.Log("Capture", $"MF audio-only: failed to create source reader for {device.Name}");
+                return false;
+            }
+
+            // The session is stored before the thread starts so cleanup can always find and
+            // dispose the reader.
+            var session = new MFAudioOnlySession
+            {
+                Source = source,
+                Reader = reader,
+                Generation = sessionGeneration,
+            };
+            var readThread = new Thread(() => MFAudioReadingLoop(reader, sessionGeneration))
+            {
+                IsBackground = true,
+                Name = $"PririliaCaptureMF-Audio-{sessionGeneration}",
+                Priority = ThreadPriority.Normal
+            };
+            session.Thread = readThread;
+            lock (_mfLifecycleLock)
+            {
+                _mfAudioOnlySession = session;
+            }
+            readThread.Start();
+
+            // A short grace period lets the loop fail early. If cleanup replaced or cleared
+            // the session meanwhile, the start is reported as failed instead of activating a
+            // dead session.
+            await Task.Delay(50);
+            lock (_mfLifecycleLock)
+            {
+                if (!ReferenceEquals(_mfAudioOnlySession, session) || !IsMFAudioSessionCurrent(sessionGeneration))
                 {
-                    Logger.Log("Capture", $"MF audio-only: failed to create source reader for {device.Name}");
+                    CleanupMFAudioOnlyResources(session);
+                    Logger.Log("Capture", $"MF audio-only: read loop ended before activation generation={sessionGeneration}");
                     return false;
                 }
-
-                ResolveAudioCodecFallback();
-                DetectAudioFormat(reader);
-                // When PCM-16 is wanted but the negotiated format is not PCM, the reader is asked
-                // for PCM-16. The format is then detected again so the rate, channels and codec
-                // reflect what was actually set.
-                if (_audioCodec == "PCM-16" && !GetAudioCodeName().Contains("PCM"))
-                {
-                    TrySetPcm16AudioFormat(reader);
-                    DetectAudioFormat(reader);
-                    ResolveAudioCodecFallback();
-                }
-
-                long sessionGeneration;
-                // The generation is taken under the lifecycle lock, so a concurrent stop or
-                // cleanup either sees this session or bumps past it.
-                lock (_mfLifecycleLock)
-                {
-                    _mfAudioStopRequested = false;
-                    sessionGeneration = Interlocked.Increment(ref _audioSessionGeneration);
-                    Volatile.Write(ref _mfAudioSessionGeneration, sessionGeneration);
-                }
-                var repoRoot = ResolveRepoRoot();
-                var startedAtUtc = DateTimeOffset.UtcNow;
-                var slicer = AVFKperfSliceWriter.CreateInsideImpl(
-                    device.Name,
-                    startedAtUtc,
-                    _audioSampleRate,
-                    _audioChannels,
-                    repoRoot);
-                // The session is stored before the thread starts so cleanup can always find and
-                // dispose the reader.
-                lock (_mfLifecycleLock)
-                {
-                    _mfAudioOnlySession = new MFAudioOnlySession(reader, sessionGeneration, slicer);
-                }
-                var readThread = new Thread(() => MFAudioReadingLoop(reader, sessionGeneration))
-                {
-                    IsBackground = true,
-                    Name = $"PririliaCaptureMF-Audio-{sessionGeneration}",
-                    Priority = ThreadPriority.Normal
-                };
-                readThread.Start();
-
-                // A short grace period lets the loop fail early. If cleanup replaced or cleared
-                // the session meanwhile, the start is reported as failed instead of activating a
-                // dead session.
-                await Task.Delay(50);
-                lock (_mfLifecycleLock)
-                {
-                    if (_mfAudioOnlySession == null || _mfAudioOnlySession.Generation != sessionGeneration)
-                    {
-                        CleanupMFAudioOnlyResources();
-                        Logger.Log("Capture", $"MF audio-only: read loop ended before activation generation={sessionGeneration}");
-                        return false;
-                    }
-                    _mfAudioOnlySession.Activate();
-                    _frameDeliveryWindow.Reset();
-                    _audioSessionGeneration = sessionGeneration;
-                }
-                DetectedProtocol = detectedProto;
-                IsCapturing = true;
-                Interlocked.Increment(ref _captureGeneration);
-                // Counters are reset for the new session so statistics from a previous capture do
-                // not carry over.
-                Volatile.Write(ref _captureSessionSeq, 0);
-                Volatile.Write(ref _droppedBecauseNoCapture, 0);
-                Volatile.Write(ref _droppedAfterGenerationMismatch, 0);
-                Volatile.Write(ref _droppedBeforeRecord, 0);
-                Volatile.Write(ref _writerAppendCount, 0);
-                Volatile.Write(ref _writerAppendFrameCount, 0);
-                Volatile.Write(ref _writerAppendAudioCount, 0);
-                Volatile.Write(ref _writerAppendOtherCount, 0);
-                Volatile.Write(ref _audioWriteSuccessCount, 0);
-                Volatile.Write(ref _audioWriteDroppedCount, 0);
-                _lastAudioReceivedLogTick = 0;
-                _lastAudioWriteLogTick = 0;
-                _hasReceivedContentFrame = false;
-                MeasuredFps = 0;
-                _droppedFrameCount = 0;
-                _consecutiveDropCount = 0;
-                _isFrameDropping = false;
-                _backgroundThrottleActive = false;
-                _activeBackend = CaptureBackend.Mf;
-                Logger.Log("Capture", $"MF audio-only: attached audio-only {_audioSampleRate}Hz {_audioChannels}ch {_audioCodec} (generation={sessionGeneration})");
-                PreviewPipelineChanged?.Invoke(this, false);
-                return true;
             }
-            finally
-            {
-                attr.Dispose();
-            }
+            Logger.Log("Capture", $"MF audio-only: attached audio-only (generation={sessionGeneration})");
+            return true;
         }
         catch (Exception ex)
         {

@@ -22,14 +22,17 @@ public sealed partial class CaptureService
     public bool IsPreviewing { get; private set; }
     public bool IsStreamAlive { get; private set; }
     public DateTime CaptureStartedAt { get; private set; } = DateTime.MinValue;
-    public DateTime LastVideoFrameTime { get; private set; } = DateTime.MinValue;
     public CaptureDevice? CurrentDevice { get; private set; }
     public string? CurrentDeviceName => CurrentDevice?.Name;
     private string DeviceName => CurrentDevice?.Name ?? string.Empty;
-    public string DetectedProtocol { get; private set; } = string.Empty;
     public bool HasReceivedFrame => _hasReceivedFrame;
     public bool IsNativeCoreActive => _activeBackend == CaptureBackend.NativeCore;
     public double FilterContrast { get; set; } = 1.0;
+    public ulong SoftwareStyleSession => (ulong)Volatile.Read(ref _softwareStyleSession);
+
+    /// <summary>The managed backends feed the SinkWriter recorder; the native core records itself.</summary>
+    public bool SupportsSinkWriterRecording =>
+        _activeBackend is CaptureBackend.MFSourceReader or CaptureBackend.MediaCapture;
     public double FilterSaturation { get; set; } = 1.0;
 
     // -------- Events --------
@@ -105,28 +108,9 @@ public sealed partial class CaptureService
     private long _lastFrameInvokeTicks;
     private DateTime _fpsTimer;
     private DateTime _lastReconnectTime = DateTime.MinValue;
-    private bool _hasReceivedContentFrame;
-    private bool _isFrameDropping;
-    private bool _backgroundThrottleActive;
     private bool _startingPreview;
-    private int _consecutiveDropCount;
     private int _nativePreviewConfirmed;
     private long _deliveredCaptureSessionGeneration;
-    private long _captureSessionSeq;
-    private long _droppedBecauseNoCapture;
-    private long _droppedAfterGenerationMismatch;
-    private long _droppedBeforeRecord;
-    private long _writerAppendCount;
-    private long _writerAppendFrameCount;
-    private long _writerAppendOtherCount;
-    private long _writerAppendAudioCount;
-    private long _audioWriteSuccessCount;
-    private long _audioWriteDroppedCount;
-    private long _lastAudioReceivedLogTick;
-    private long _lastAudioWriteLogTick;
-    private int _audioSampleRate;
-    private int _audioChannels;
-    private string _audioCodec = string.Empty;
 
     private sealed record DiagnosticBackendFailure(DateTime At, string Backend, string? Hresult, string Message);
 }
