@@ -73,19 +73,6 @@ public sealed partial class HudOverlay : UserControl
         }
     }
 
-    public string HighlightStatusText
-    {
-        get
-        {
-            if (IsDirector) return ViewModel is not null ? ViewModel.StudioProgramReplayStatus : "";
-            if (!IsHighlightOn) return L10n.L("highlight/status_off");
-            if (IsHighlightDetecting) return CurrentHighlightCount > 0
-                ? string.Format(L10n.L("highlight/status_detecting_saved_only"), CurrentHighlightCount)
-                : L10n.L("highlight/status_detecting_simple");
-            return L10n.L("highlight/standby_label");
-        }
-    }
-
     public string HighlightCompactText => IsHighlightOn && IsHighlightDetecting && CurrentHighlightCount > 0
         ? CurrentHighlightCount.ToString(CultureInfo.InvariantCulture)
         : L10n.L("hud/hl");
@@ -96,11 +83,6 @@ public sealed partial class HudOverlay : UserControl
     public Visibility HighlightOnVisibility =>
         IsDirector || !IsHighlightOn ? Visibility.Collapsed : Visibility.Visible;
 
-    public string HighlightButtonIcon => !IsHighlightOn ? "\uE734" : (IsHighlightDetecting ? "\uE735" : "\uE7C6");
-
-    public SolidColorBrush HighlightButtonForeground =>
-        IsDirector || !IsHighlightOn ? JDThemeBrushes.OnVideo.TextSecondary : JDThemeBrushes.OnVideo.Highlight;
-
     public string ExtendCountdownText
     {
         get
@@ -109,9 +91,6 @@ public sealed partial class HudOverlay : UserControl
             return remaining > 0 ? string.Format(L10n.L("status/highlight_extending"), remaining) : "";
         }
     }
-
-    public Visibility ExtendCountdownVisibility =>
-        IsDirector || string.IsNullOrEmpty(ExtendCountdownText) ? Visibility.Collapsed : Visibility.Visible;
 
     private bool EnhancementOn => _preview?.Enhancement ?? PreviewVideoEnhancement.CurrentConfig.Enabled != 0;
     private bool VirtualCameraOn => _preview?.VirtualCamera ?? SinglePreviewVirtualCameraController.IsActive;
@@ -159,12 +138,6 @@ public sealed partial class HudOverlay : UserControl
             _ => L10n.L("thermal/unknown")
         }
         : "—";
-    public SolidColorBrush HealthGradeColor => Health switch
-    {
-        HealthGrade.Fair => JDThemeBrushes.OnVideo.Warning,
-        HealthGrade.Poor => JDThemeBrushes.OnVideo.Record,
-        _ => JDThemeBrushes.OnVideo.TextSecondary
-    };
 
     public string CpuText => $"{L10n.L("hud/stat/cpu")} {CpuPercent:F0}%";
     public SolidColorBrush CpuBrush => CpuOver ? JDThemeBrushes.OnVideo.Warning : JDThemeBrushes.OnVideo.TextSecondary;
@@ -198,34 +171,15 @@ public sealed partial class HudOverlay : UserControl
 
     public Visibility OverLimitVisibility =>
         string.IsNullOrEmpty(OverLimitText) ? Visibility.Collapsed : Visibility.Visible;
-
-    public string ScreenshotBtnText => L10n.L("hud/screenshot");
-    public string HighlightToggleBtnText => L10n.L("hud/highlight_toggle");
-    public string RefreshBtnText => L10n.L("hud/refresh");
-    public string MonitoringToolsText => L10n.L("guides/title");
-    public string LutStudioBtnText => ViewModel?.LightStudioEntryLabel ?? L10n.L("lut/entry_title");
     public string ExitFullscreenBtnText => L10n.L("v23_overlay/exit_fullscreen_apply");
-
-    public string RecordIconGlyph => (IsDirector ? IsProgramRecordingNow : IsRecordingNow) ? "\uE71A" : "\uE7C8";
-    public string RecordButtonText => IsProgramRecordingNow
-        ? StudioText.Key("s_3637c2c9cc")
-        : IsDirector ? StudioText.Key("s_c77a065075") : IsRecordingNow ? L10n.L("toolbar/stop") : L10n.L("toolbar/full_recording");
     public SolidColorBrush RecordCellBackground =>
         IsActiveRecording ? JDThemeBrushes.OnVideo.RecordSubtle : JDThemeBrushes.OnVideo.CellIdle;
 
     public bool CanPause => IsSingleViewMode && IsRecordingNow && !IsFinalizingNow;
-    public string PauseIconGlyph => IsPausedNow ? "\uE768" : "\uE769";
-    public string PauseButtonText => IsPausedNow
-        ? L10n.L("toolbar/resume")
-        : L10n.L("toolbar/pause");
     public SolidColorBrush PauseIconBrush =>
         IsPausedNow ? JDThemeBrushes.OnVideo.Warning : JDThemeBrushes.OnVideo.TextPrimary;
     public SolidColorBrush PauseCellBackground =>
         CanPause && IsPausedNow ? JDThemeBrushes.OnVideo.WarningSubtle : JDThemeBrushes.OnVideo.CellIdle;
-
-    public string MuteButtonText => IsDirector
-        ? (IsMutedNow ? StudioText.Key("s_880fb1826c") : StudioText.Key("s_25bed60a97"))
-        : (IsMutedNow ? L10n.L("toolbar/unmute") : L10n.L("toolbar/mute"));
     public SolidColorBrush MuteCellBackground =>
         IsMutedNow ? JDThemeBrushes.OnVideo.RecordSubtle : JDThemeBrushes.OnVideo.CellIdle;
     public SolidColorBrush HighlightCellBackground =>
@@ -248,14 +202,6 @@ public sealed partial class HudOverlay : UserControl
         ? JDThemeBrushes.OnVideo.Replay
         : JDThemeBrushes.OnVideo.Highlight;
 
-    public string SwitchModeIcon => CurrentRecordingMode == RecordingMode.FullRecording ? "\uE892" : "\uE7C8";
-    public string SwitchModeText => CurrentRecordingMode == RecordingMode.FullRecording
-        ? L10n.L("toolbar/switch_to_replay")
-        : L10n.L("toolbar/switch_to_recording");
-    public SolidColorBrush SwitchModeColor => CurrentRecordingMode == RecordingMode.FullRecording
-        ? JDThemeBrushes.OnVideo.Replay
-        : JDThemeBrushes.OnVideo.Record;
-
     private void SetupAutoHide()
     {
         _hideTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(4) };
@@ -263,116 +209,5 @@ public sealed partial class HudOverlay : UserControl
 
         HudRoot.PointerEntered += (_, __) => { _hudHover = true; _hideTimer?.Stop(); };
         HudRoot.PointerExited += (_, __) => { _hudHover = false; ScheduleAutoHide(); };
-    }
-
-    private void OnHideTimerTick(object? s, object? e)
-    {
-        _hideTimer?.Stop();
-        if (_isFullscreenMode && (_hudHover || _fullscreenMenuOpen || HasFullscreenKeyboardFocus()))
-        {
-            RestartFullscreenCommandTimer();
-            return;
-        }
-        var mode = ViewModel?.HudPinMode ?? 0;
-        switch (mode)
-        {
-            case 0:
-                HudRoot.Visibility = Visibility.Collapsed;
-                CompactStatsView.Visibility = Visibility.Collapsed;
-                EdgeIndicator.Visibility = Visibility.Collapsed;
-                CalloutCapsule.Visibility = Visibility.Visible;
-                _isHudVisible = false;
-                break;
-
-            case 1:
-                HudRoot.Visibility = Visibility.Collapsed;
-                CalloutCapsule.Visibility = Visibility.Collapsed;
-                EdgeIndicator.Visibility = Visibility.Collapsed;
-                CompactStatsView.Visibility = Visibility.Visible;
-                _isHudVisible = false;
-                break;
-
-            case 2:
-                break;
-
-            case 3:
-                HudRoot.Visibility = Visibility.Collapsed;
-                CompactStatsView.Visibility = Visibility.Collapsed;
-                CalloutCapsule.Visibility = Visibility.Collapsed;
-                EdgeIndicator.Visibility = Visibility.Visible;
-                _isHudVisible = false;
-                break;
-        }
-    }
-
-    private void ScheduleAutoHide()
-    {
-        if (_hudHover || _fullscreenMenuOpen) return;
-        var mode = ViewModel?.HudPinMode ?? 0;
-
-        if (mode == 2) return;
-        if (mode == 3) { OnHideTimerTick(null, null); return; }
-
-        _hideTimer?.Stop();
-        _hideTimer!.Interval = mode == 1 ? TimeSpan.FromSeconds(2) : TimeSpan.FromSeconds(4);
-        _hideTimer.Start();
-    }
-
-    private void ShowFullHud()
-    {
-        _hideTimer?.Stop();
-        HudRoot.Visibility = Visibility.Visible;
-        HudRoot.Opacity = 0.9;
-        CalloutCapsule.Visibility = Visibility.Collapsed;
-        CompactStatsView.Visibility = Visibility.Collapsed;
-        EdgeIndicator.Visibility = Visibility.Collapsed;
-        _isHudVisible = true;
-    }
-
-    private void UpdateHudVisibilityForPinMode()
-    {
-        var mode = ViewModel?.HudPinMode ?? 0;
-        switch (mode)
-        {
-            case 0:
-                ShowFullHud();
-                ScheduleAutoHide();
-                break;
-            case 1:
-                ShowFullHud();
-                ScheduleAutoHide();
-                break;
-            case 2:
-                _hideTimer?.Stop();
-                ShowFullHud();
-                break;
-            case 3:
-                _hideTimer?.Stop();
-                HudRoot.Visibility = Visibility.Collapsed;
-                CompactStatsView.Visibility = Visibility.Collapsed;
-                CalloutCapsule.Visibility = Visibility.Collapsed;
-                EdgeIndicator.Visibility = Visibility.Visible;
-                _isHudVisible = false;
-                break;
-        }
-    }
-
-    public void ToggleHud(bool fromKeyboard = false)
-    {
-        if (_isFullscreenMode && fromKeyboard)
-        {
-            ShowFullHud();
-            _fullscreenKeyboardMode = true;
-            var focusTarget = ViewModel?.IsDirectorMode == true ? HudDirectorToolsButton : HudLightStudioButton;
-            if (!IsVisibleInTree(focusTarget) || !focusTarget.IsEnabled || !focusTarget.Focus(FocusState.Keyboard))
-            {
-                HudExitFullscreenButton.Focus(FocusState.Keyboard);
-            }
-            RestartFullscreenCommandTimer();
-            return;
-        }
-        if (_isHudVisible) { OnHideTimerTick(null, null); return; }
-        ShowFullHud();
-        ScheduleAutoHide();
     }
 }

@@ -23,10 +23,6 @@ public sealed partial class HudOverlay : UserControl, INotifyPropertyChanged
         "MemoryBrush", "ThermalText", "ThermalBrush", "OverLimitText", "OverLimitVisibility"
     };
 
-    public static readonly DependencyProperty ViewModelProperty = DependencyProperty.Register(
-        "ViewModel", typeof(MainViewModel), typeof(HudOverlay),
-        new PropertyMetadata(null, OnViewModelChanged));
-
     internal sealed partial record PreviewState(
         bool Director = false,
         bool Capturing = true,
@@ -95,42 +91,11 @@ public sealed partial class HudOverlay : UserControl, INotifyPropertyChanged
         return false;
     }
 
-    private void RestartFullscreenCommandTimer()
-    {
-        _hideTimer?.Stop();
-        if (_hideTimer != null)
-        {
-            _hideTimer.Interval = TimeSpan.FromSeconds(4.0);
-            _hideTimer.Start();
-        }
-    }
-
-    private void OnCalloutPressed(object s, PointerRoutedEventArgs e) { ShowFullHud(); e.Handled = true; }
-    private void OnCompactPressed(object s, PointerRoutedEventArgs e)
-    {
-        ShowFullHud();
-        e.Handled = true;
-    }
-
     private void OnEdgeIndicatorPressed(object s, PointerRoutedEventArgs e)
     {
         // Tapping the edge indicator resets the pin mode to 0 before showing the full HUD.
         if (ViewModel != null) ViewModel.HudPinMode = 0;
         ShowFullHud(); e.Handled = true;
-    }
-
-    public void SetFullscreenMode(bool fullscreen)
-    {
-        // Re-entering the same mode is a no-op, so a repeated call does not reset the menu and
-        // keyboard flags or stop the hide timer.
-        if (_isFullscreenMode == fullscreen)
-            return;
-        _isFullscreenMode = fullscreen;
-        _fullscreenMenuOpen = false;
-        _fullscreenKeyboardMode = false;
-        _hideTimer?.Stop();
-        UpdateHudVisibilityForPinMode();
-        SafeUpdateBindings();
     }
 
     public void NotifyFullscreenPointerActivity()
@@ -142,13 +107,6 @@ public sealed partial class HudOverlay : UserControl, INotifyPropertyChanged
         ShowFullHud();
         ScheduleAutoHide();
     }
-
-    /// <summary>
-    /// The 250x340 fallbacks stand in for the HUD size before it has been measured, so the bounds
-    /// math never sees a zero size.
-    /// </summary>
-    private double HudWidth => HudRoot.ActualWidth > 0 ? HudRoot.ActualWidth : 250;
-    private double HudHeight => HudRoot.ActualHeight > 0 ? HudRoot.ActualHeight : 340;
 
     private void OnManipulationDelta(object sender, ManipulationDeltaRoutedEventArgs e)
     {
@@ -217,13 +175,6 @@ public sealed partial class HudOverlay : UserControl, INotifyPropertyChanged
         _translateTransform.Y = Math.Max(0, Math.Min(maxBottom, _translateTransform.Y));
     }
 
-    private void OnHudDoubleTapped(object sender, DoubleTappedRoutedEventArgs e)
-    {
-        _translateTransform.X = 0;
-        _translateTransform.Y = 0;
-        e.Handled = true;
-    }
-
     private void OnPinModeClick(object s, RoutedEventArgs e)
     {
         if (ViewModel == null) return;
@@ -268,27 +219,6 @@ public sealed partial class HudOverlay : UserControl, INotifyPropertyChanged
             return;
         }
         ViewModel?.ForceReconnectCommand.Execute(null);
-    }
-    private void OnOpenLutStudioClick(object s, RoutedEventArgs e)
-    {
-        if (s is Button b) ShowLightStudioQuick(b);
-    }
-
-    public void ShowLightStudioQuick(Button anchor)
-    {
-        if (ViewModel == null || ViewModel.IsDirectorMode)
-            return;
-        ViewModel.MarkLightStudioSeen();
-        OpenLutStudioRequested?.Invoke();
-    }
-
-    private void StopLockedLutMotion()
-    {
-        _lockedLutStoryboard?.Stop();
-        _lockedLutStoryboard = null;
-        if (_lockedLutTransform != null)
-            _lockedLutTransform.X = 0;
-        _lockedLutTransform = null;
     }
 
     private void NudgeLockedLut(Button anchor)

@@ -28,118 +28,21 @@ public sealed partial class HudOverlay : UserControl, INotifyPropertyChanged
         get => (MainViewModel?)GetValue(ViewModelProperty);
         set => SetValue(ViewModelProperty, value);
     }
-
-    private SystemMonitorService? _observedSystemMonitor;
-
-    public event PropertyChangedEventHandler? PropertyChanged;
-    private void NotifyDisplayProperties(params string[] names)
-    {
-        foreach (var name in names) PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
-    }
-    private void ObserveSystemMonitor()
-    {
-        var monitor = IsLoaded ? ViewModel?.SystemMonitor : null;
-        if (ReferenceEquals(_observedSystemMonitor, monitor)) return;
-        if (_observedSystemMonitor != null) _observedSystemMonitor.PropertyChanged -= OnSystemMonitorChanged;
-        _observedSystemMonitor = monitor;
-        if (monitor != null) monitor.PropertyChanged += OnSystemMonitorChanged;
-    }
-    private void OnSystemMonitorChanged(object? sender, PropertyChangedEventArgs args)
-    {
-        if (args.PropertyName != nameof(SystemMonitorService.HealthDisplay)) return;
-        if (DispatcherQueue.HasThreadAccess)
-        {
-            if (IsLoaded && ReferenceEquals(sender, _observedSystemMonitor))
-                NotifyDisplayProperties(nameof(HealthGradeText), nameof(HealthDetailText), nameof(HealthGradeColor));
-            return;
-        }
-        DispatcherQueue.TryEnqueue(() =>
-        {
-            if (!IsLoaded || !ReferenceEquals(sender, _observedSystemMonitor)) return;
-            NotifyDisplayProperties(nameof(HealthGradeText), nameof(HealthDetailText), nameof(HealthGradeColor));
-        });
-    }
-
-    public event Action? OpenLutStudioRequested;
-    public event Action<FrameworkElement>? OpenMonitoringToolsRequested;
-    public Geometry LightStudioIconGeometry => Icons.GetFluentGeometry(FluentMediaIcon.PictureLook);
     public Geometry FullscreenLightStudioIconGeometry => Icons.GetFluentGeometry(FluentMediaIcon.PictureLook);
     private void OnMonitoringToolsClick(object sender, RoutedEventArgs e)
     {
         if (sender is FrameworkElement element) OpenMonitoringToolsRequested?.Invoke(element);
     }
-
-    public string DirectorToolsText => StudioText.Key("s_72656c99aa");
-    public string DirectorReviewText => ViewModel?.IsWatchingStudioProgram == true ? StudioText.Key("s_414add2f69") : StudioText.Key("s_53bd37c71f");
-    public string DirectorHighlightText => StudioText.Key("s_83640e83ce");
-    public string DirectorReplayText => StudioText.Key("s_0d5a2fa6f3");
     public Visibility DirectorReviewVisibility => ViewModel?.IsDirectorMode == true ? Visibility.Visible : Visibility.Collapsed;
     public bool IsSingleViewMode => ViewModel?.IsDirectorMode != true;
-    public Visibility SingleViewVisibility => IsSingleViewMode ? Visibility.Visible : Visibility.Collapsed;
     public bool CanTakeScreenshot => IsSingleViewMode && ViewModel?.IsCapturing == true;
-    public string SingleViewToolScope => L10n.L("windows/director/single_view_only");
     public Visibility FullHudMonitoringVisibility => _isFullscreenMode ? Visibility.Collapsed : Visibility.Visible;
-
-    private void OnDirectorToolsClick(object sender, RoutedEventArgs e) => ViewModel?.ShowDirectorControls();
     private async void OnDirectorReviewClick(object sender, RoutedEventArgs e)
     {
         if (ViewModel is not null)
             await ViewModel.ToggleDirectorReviewAsync();
     }
-    private void OnDirectorHighlightClick(object sender, RoutedEventArgs e) => ViewModel?.MarkHighlightCommand.Execute(null);
-    private void OnDirectorReplayClick(object sender, RoutedEventArgs e) => ViewModel?.SaveReplayCommand.Execute(null);
-
-    private DispatcherTimer? _hideTimer;
-    private bool _isUpdatingBindings;
-    private bool _isFullscreenMode;
-    private bool _hudHover;
     private bool _fullscreenHover;
-    private bool _fullscreenMenuOpen;
-    private bool _fullscreenKeyboardMode;
-    private const double MagnetThreshold = 40;
-    private const double EdgePadding = 8;
-    private Storyboard? _lockedLutStoryboard;
-    private TranslateTransform? _lockedLutTransform;
-
-    private readonly TranslateTransform _translateTransform = new();
-    private readonly TranslateTransform _compactTranslate = new();
-    private bool _isHudVisible = true;
-    public HudOverlay()
-    {
-        InitializeComponent();
-
-        HudRoot.RenderTransform = _translateTransform;
-        CompactStatsView.RenderTransform = _compactTranslate;
-        SetupAutoHide();
-
-        Loaded += (_, _) =>
-        {
-            if (ViewModel is not null)
-            {
-                ViewModel.PropertyChanged -= OnVmChanged;
-                ViewModel.PropertyChanged += OnVmChanged;
-            }
-            ObserveSystemMonitor();
-            SafeUpdateBindings();
-        };
-        Unloaded += (_, _) =>
-        {
-            if (ViewModel is not null)
-                ViewModel.PropertyChanged -= OnVmChanged;
-            ObserveSystemMonitor();
-            _bindingsThrottleTimer?.Stop();
-            _bindingsUpdatePending = false;
-        };
-
-        L10n.LanguageChanged += () =>
-        {
-            // Language change = configuration change (less frequent, user-initiated), bypass throttle.
-            if (DispatcherQueue.HasThreadAccess)
-                SafeUpdateBindings();
-            else
-                DispatcherQueue.TryEnqueue(SafeUpdateBindings);
-        };
-    }
 
     // Re-entrancy guard: Bindings.Update() directly mutates displayed properties without firing PropertyChanged,
     // so the binding system usually won't re-write. This is a safety net for reentrant OnVmChanged.
@@ -151,137 +54,13 @@ public sealed partial class HudOverlay : UserControl, INotifyPropertyChanged
         catch (Exception ex) { SelvoNor.Helpers.Logger.Log("HUD", $"Bindings.Update error: {ex.Message}"); }
         finally { _isUpdatingBindings = false; }
     }
-
-    private static void OnViewModelChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
-    {
-        if (d is HudOverlay h)
-        {
-            h.StopLockedLutMotion();
-            if (e.OldValue is MainViewModel oldViewModel)
-                oldViewModel.PropertyChanged -= h.OnVmChanged;
-            if (h.IsLoaded && e.NewValue is MainViewModel newViewModel)
-                newViewModel.PropertyChanged += h.OnVmChanged;
-            h.ObserveSystemMonitor();
-            h.SafeUpdateBindings();
-        }
-    }
-
-    private DispatcherTimer? _bindingsThrottleTimer;
-    private bool _bindingsUpdatePending;
-
-    // Throttle Bindings.Update so it doesn't fire on every VM PropertyChanged;
-    // displayed info (FPS / RES / duration) only needs ~10Hz refresh.
-    private void ScheduleBindingsUpdate()
-    {
-        if (_bindingsUpdatePending) return;
-        _bindingsUpdatePending = true;
-        if (_bindingsThrottleTimer is null)
-        {
-            _bindingsThrottleTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(100) };
-            _bindingsThrottleTimer.Tick += (_, _) =>
-            {
-                _bindingsThrottleTimer!.Stop();
-                _bindingsUpdatePending = false;
-                SafeUpdateBindings();
-            };
-        }
-        _bindingsThrottleTimer.Stop();
-        _bindingsThrottleTimer.Start();
-    }
-
-    private void OnVmChanged(object? s, PropertyChangedEventArgs e)
-    {
-        // Telemetry PropertyChanged does not trigger binding refresh (avoid thousands of syncs during recording)
-        if (e.PropertyName is nameof(MainViewModel.AudioLevel)
-            or nameof(MainViewModel.RecordingDuration) or nameof(MainViewModel.RecordingFileSize) or nameof(MainViewModel.GameTimerDisplay) or nameof(MainViewModel.StreamResolutionDiagnosticText))
-            return;
-
-        if (!DispatcherQueue.HasThreadAccess)
-        {
-            DispatcherQueue.TryEnqueue(() => { if (s == ViewModel) OnVmChanged(s, e); });
-            return;
-        }
-
-        if (!IsLoaded || s != ViewModel)
-            return;
-
-        switch (e.PropertyName)
-        {
-            // Hit directly: skip Bindings.Update, only manually refresh the affected property
-            case nameof(MainViewModel.MeasuredFps):
-                NotifyDisplayProperties(nameof(FpsDisplay), nameof(FpsColor));
-                return;
-            case nameof(MainViewModel.LatencyMs):
-                NotifyDisplayProperties(nameof(LatencyDisplay), nameof(LatencyColor), nameof(LatencyVisibility));
-                return;
-            case nameof(MainViewModel.HlExtendCountdown):
-                NotifyDisplayProperties(nameof(ExtendCountdownText), nameof(ExtendCountdownVisibility));
-                return;
-            case nameof(MainViewModel.HighlightCount):
-                NotifyDisplayProperties(nameof(HighlightStatusText));
-                return;
-        }
-
-        // After reduceMotion turns on: stop any running border offset so the box doesn't shake
-        if (e.PropertyName == nameof(MainViewModel.EffectiveReduceMotion) && (ViewModel?.EffectiveReduceMotion ?? true))
-            StopLockedLutMotion();
-
-        // Configuration properties: immediate update (user-visible, without big recalc performance cost)
-        switch (e.PropertyName)
-        {
-            case nameof(MainViewModel.IsRecording):
-            case nameof(MainViewModel.IsDirectorMode):
-            case nameof(MainViewModel.IsWatchingStudioProgram):
-            case nameof(MainViewModel.IsStudioProgramRecording):
-            case nameof(MainViewModel.IsRecordingPaused):
-            case nameof(MainViewModel.IsAudioMuted):
-            case nameof(MainViewModel.RecordingMode):
-            case nameof(MainViewModel.IsInstantReplayEnabled):
-            case nameof(MainViewModel.IsInstantReplayRunning):
-            case nameof(MainViewModel.VerifiedFourKFpsTier):
-            case nameof(MainViewModel.HasFailed4k60AndRecovered30):
-            case nameof(MainViewModel.PreviewScaleMode):
-                SafeUpdateBindings();
-                break;
-            default:
-                ScheduleBindingsUpdate();
-                break;
-        }
-
-        if (e.PropertyName == nameof(MainViewModel.HudPinMode))
-            UpdateHudVisibilityForPinMode();
-    }
-
-    private bool HudDensityCompact => ViewModel?.UserDataHudDensity == "compact";
     public double HudSpacing3 => UserDataHudDensityPreference.Spacing(3, HudDensityCompact);
     public double HudSpacing5 => UserDataHudDensityPreference.Spacing(5, HudDensityCompact);
-    public double HudSpacing6 => UserDataHudDensityPreference.Spacing(6, HudDensityCompact);
-    public double HudSpacing8 => UserDataHudDensityPreference.Spacing(8, HudDensityCompact);
-    public Thickness CompactStatsPadding => new(
-        UserDataHudDensityPreference.Spacing(10, HudDensityCompact),
-        UserDataHudDensityPreference.Spacing(6, HudDensityCompact),
-        UserDataHudDensityPreference.Spacing(10, HudDensityCompact),
-        UserDataHudDensityPreference.Spacing(6, HudDensityCompact));
-
-    public string DeviceNameText => ViewModel?.IsDirectorMode == true ? ViewModel.StudioProgramPictureStatus : ViewModel?.SelectedVideoDevice?.Name ?? L10n.L("settings/no_device");
     public string ScreenshotBtnText => L10n.L("hud/screenshot");
     public string HighlightToggleBtnText => L10n.L("hud/highlight_toggle");
     public string RefreshBtnText => L10n.L("hud/refresh");
     public string MonitoringToolsText => L10n.L("guides/title");
     public string LutStudioBtnText => ViewModel?.LightStudioEntryLabel ?? L10n.L("lut/entry_title");
-    public string ExitFullscreenBtnText => L10n.L("");
-
-    public SolidColorBrush SignalDotColor =>
-        ViewModel?.IsDirectorMode == true ? ViewModel.StudioProgramHealthLevel switch
-        {
-            1 => new SolidColorBrush(Color.FromArgb(255, 52, 199, 89)),
-            2 => new SolidColorBrush(Color.FromArgb(255, 255, 204, 0)),
-            3 => new SolidColorBrush(Color.FromArgb(255, 255, 59, 48)),
-            _ => new SolidColorBrush(Color.FromArgb(255, 142, 142, 147))
-        } : CaptureSignalHealthPresentation.Brush(ViewModel?.SignalHealthState
-                ?? SelvoNor.CoreLogic.CaptureSignalHealthState.Waiting);
-    public string SignalStatusAutomationName =>
-        ViewModel?.IsDirectorMode == true ? ViewModel.StudioProgramHealthStatus : (ViewModel?.CaptureSignalStatusText ?? L10n.L("status/waiting_device"));
 
     public string ResolutionFourCC
     {
@@ -406,15 +185,6 @@ public sealed partial class HudOverlay : UserControl, INotifyPropertyChanged
         }
     }
 
-    public string ExtendCountdownText
-    {
-        get
-        {
-            var c = ViewModel?.HlExtendCountdown ?? 0;
-            return c <= 0 ? "" : string.Format(L10n.L("status/highlight_extending"), c);
-        }
-    }
-
     public Visibility ExtendCountdownVisibility
         => ViewModel?.IsDirectorMode == true || (ViewModel?.HlExtendCountdown ?? 0) <= 0 ? Visibility.Collapsed : Visibility.Visible;
 
@@ -445,8 +215,6 @@ public sealed partial class HudOverlay : UserControl, INotifyPropertyChanged
         ? Visibility.Visible : Visibility.Collapsed;
 
     public Visibility ReplayButtonVisibility => ViewModel?.RecordingMode == RecordingMode.SilentReplay ? Visibility.Visible : Visibility.Collapsed;
-
-    public string HealthGradeText => ViewModel?.SystemMonitor.HealthDisplay ?? "—";
     public string HealthDetailText => ViewModel?.SystemMonitor is { } monitor ? $"{monitor.ThermalDisplay} · MEM {monitor.MemoryDisplay}" : "";
     public SolidColorBrush HealthGradeColor => (ViewModel?.SystemMonitor.HealthGrade ?? HealthGrade.Unknown) switch
     {
@@ -463,15 +231,6 @@ public sealed partial class HudOverlay : UserControl, INotifyPropertyChanged
     public string PauseIconGlyph => (ViewModel?.IsRecordingPaused ?? false) ? "\uE768" : "\uE769";
     public string PauseButtonText => (ViewModel?.IsRecordingPaused ?? false) ? L10n.L("toolbar/resume") : L10n.L("toolbar/pause");
     public string MuteButtonText => ViewModel?.IsDirectorMode == true ? (ViewModel.IsAudioMuted ? StudioText.Key("s_880fb1826c") : StudioText.Key("s_25bed60a97")) : (ViewModel?.IsAudioMuted ?? false) ? L10n.L("toolbar/unmute") : L10n.L("toolbar/mute");
-    public string DirectorOutputStatusText => ViewModel?.IsDirectorMode != true
-            ? ""
-            : string.Join(" · ", new[]
-                {
-                    ViewModel.StudioProgramPictureStatus,
-                    string.IsNullOrWhiteSpace(ViewModel.StudioLiveIndicator) ? StudioText.Key("s_acb4a48af5") : ViewModel.StudioLiveIndicator,
-                    string.IsNullOrWhiteSpace(ViewModel.StudioCameraIndicator) ? StudioText.Key("s_67e8f5f108") : ViewModel.StudioCameraIndicator,
-                    ViewModel.IsAudioMuted ? StudioText.Key("s_a5417b327d") : StudioText.Key("s_0eaa0c31e2")
-                }.Where(value => !string.IsNullOrWhiteSpace(value)));
 
     public string Row3LeftIcon => ViewModel?.RecordingMode == RecordingMode.SilentReplay ? "\uE892" : (ViewModel?.IsRecordingPaused ?? false) ? "\uE768" : "\uE769";
     public string Row3LeftText => ViewModel?.RecordingMode == RecordingMode.SilentReplay
@@ -490,17 +249,6 @@ public sealed partial class HudOverlay : UserControl, INotifyPropertyChanged
         3 => "\uED1A",  // Hidden
         _ => "\uE77A"
     };
-    public string PinModeLabel => (ViewModel?.HudPinMode ?? 0) switch
-    {
-        0 => L10n.L("hud/pin_auto"),
-        1 => L10n.L("hud/pin_params"),
-        2 => L10n.L("hud/pin_full"),
-        3 => L10n.L("hud/pin_hidden"),
-        _ => L10n.L("hud/pin_auto")
-    };
-    public SolidColorBrush PinModeColor => (ViewModel?.HudPinMode ?? 0) > 0
-        ? new(Color.FromArgb(255, 255, 204, 0))
-        : new(Color.FromArgb(128, 255, 255, 255));
 
     public string FitFillIcon => (ViewModel?.PreviewScaleMode ?? 0) switch
     {
@@ -517,23 +265,6 @@ public sealed partial class HudOverlay : UserControl, INotifyPropertyChanged
         2 => L10n.L("sidebar/scale_stretch"),
         _ => L10n.L("sidebar/scale_fit")
     };
-
-    private void SetupAutoHide()
-    {
-        _hideTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(4) };
-        _hideTimer.Tick += OnHideTimerTick;
-
-        HudRoot.PointerEntered += (_, _) =>
-        {
-            _hudHover = true;
-            _hideTimer?.Stop();
-        };
-        HudRoot.PointerExited += (_, _) =>
-        {
-            _hudHover = false;
-            ScheduleAutoHide();
-        };
-    }
 
     private void OnHideTimerTick(object? s, object? e)
     {
@@ -673,25 +404,6 @@ public sealed partial class HudOverlay : UserControl, INotifyPropertyChanged
         return true;
     }
 
-    public void SetFullscreenMenuOpen(bool open)
-    {
-        _fullscreenMenuOpen = open;
-        if (open) _hideTimer?.Stop();
-        else if (_isFullscreenMode && FullscreenCommandsRoot.Visibility == Visibility.Visible) RestartFullscreenCommandTimer();
-    }
-
-    private bool HasFullscreenKeyboardFocus()
-    {
-        if (!_fullscreenKeyboardMode || XamlRoot is null) return false;
-        var focusedElement = FocusManager.GetFocusedElement(XamlRoot) as DependencyObject;
-        while (focusedElement is not null)
-        {
-            if (ReferenceEquals(focusedElement, FullscreenCommandsRoot)) return true;
-            focusedElement = VisualTreeHelper.GetParent(focusedElement);
-        }
-        return false;
-    }
-
     private void RestartFullscreenCommandTimer()
     {
         _hideTimer?.Stop();
@@ -730,13 +442,6 @@ public sealed partial class HudOverlay : UserControl, INotifyPropertyChanged
         ShowFullHud();
         e.Handled = true;
     }
-    private void OnEdgeIndicatorPressed(object s, PointerRoutedEventArgs e)
-    {
-        // Pin mode 3 Hidden: click edge indicator → switch to Pin mode 0 Auto
-        if (ViewModel is not null) ViewModel.HudPinMode = 0;
-        ShowFullHud();
-        e.Handled = true;
-    }
 
     public void SetFullscreenMode(bool fullscreen)
     {
@@ -751,74 +456,14 @@ public sealed partial class HudOverlay : UserControl, INotifyPropertyChanged
         SafeUpdateBindings();
     }
 
-    public void NotifyFullscreenPointerActivity()
-    {
-        if (!_isFullscreenMode || _fullscreenMenuOpen) return;
-        ShowFullHud();
-        ScheduleAutoHide();
-    }
-
     private double HudWidth => HudRoot.ActualWidth > 0 ? HudRoot.ActualWidth : 250;
     private double HudHeight => HudRoot.ActualHeight > 0 ? HudRoot.ActualHeight : 340;
-
-    private void OnManipulationDelta(object sender, ManipulationDeltaRoutedEventArgs e)
-    {
-        _translateTransform.X += e.Delta.Translation.X;
-        _translateTransform.Y += e.Delta.Translation.Y;
-        ClampToBounds();
-        e.Handled = true;
-        _hideTimer?.Stop();
-    }
-
-    private void OnCompactManipulationDelta(object sender, ManipulationDeltaRoutedEventArgs e)
-    {
-        _compactTranslate.X += e.Delta.Translation.X;
-        _compactTranslate.Y += e.Delta.Translation.Y;
-        // Clamp to window bounds
-        var pw = ActualWidth > 0 ? ActualWidth : 1280;
-        var ph = ActualHeight > 0 ? ActualHeight : 720;
-        _compactTranslate.X = Math.Max(-(pw - 200), Math.Min(0, _compactTranslate.X));
-        _compactTranslate.Y = Math.Max(0, Math.Min(ph - 60, _compactTranslate.Y));
-        e.Handled = true;
-    }
-
-    private void OnManipulationCompleted(object sender, ManipulationCompletedRoutedEventArgs e)
-    {
-        var pw = ActualWidth > 0 ? ActualWidth : 1280;
-        var ph = ActualHeight > 0 ? ActualHeight : 720;
-        var maxX = pw - HudWidth - EdgePadding;
-        var maxY = ph - HudHeight - EdgePadding;
-
-        if (Math.Abs(_translateTransform.X) < MagnetThreshold) _translateTransform.X = 0;
-        if (_translateTransform.X < -(maxX - MagnetThreshold)) _translateTransform.X = -maxX + 8;
-        if (Math.Abs(_translateTransform.Y) < MagnetThreshold) _translateTransform.Y = 0;
-        if (_translateTransform.Y > maxY - MagnetThreshold) _translateTransform.Y = maxY - 8;
-        e.Handled = true;
-    }
-
-    private void ClampToBounds()
-    {
-        var pw = ActualWidth > 0 ? ActualWidth : 1280;
-        var ph = ActualHeight > 0 ? ActualHeight : 720;
-        var hw = HudRoot.ActualWidth > 0 ? HudRoot.ActualWidth : 250;
-        var hh = HudRoot.ActualHeight > 0 ? HudRoot.ActualHeight : 340;
-        var minX = -(pw - hw - EdgePadding);
-        var maxY = ph - hh - EdgePadding;
-        _translateTransform.X = Math.Max(minX, Math.Min(0, _translateTransform.X));
-        _translateTransform.Y = Math.Max(0, Math.Min(maxY, _translateTransform.Y));
-    }
 
     private void OnHudDoubleTapped(object sender, DoubleTappedRoutedEventArgs e)
     {
         _translateTransform.X = 0;
         _translateTransform.Y = 0;
         e.Handled = true;
-    }
-
-    private void OnPinModeClick(object s, RoutedEventArgs e)
-    {
-        if (ViewModel is null) return;
-        ViewModel.HudPinMode = (ViewModel.HudPinMode + 1) % 4;
     }
 
     private void OnFitFillClick(object s, RoutedEventArgs e)
@@ -832,10 +477,6 @@ public sealed partial class HudOverlay : UserControl, INotifyPropertyChanged
         ViewModel.PreviewScaleMode = (ViewModel.PreviewScaleMode + 1) % 3;
         SafeUpdateBindings();
     }
-    private void OnScreenshotClick(object s, RoutedEventArgs e) => ViewModel?.TakeScreenshotCommand.Execute(null);
-    private void OnRecordClick(object s, RoutedEventArgs e) => ViewModel?.ToggleRecordingCommand.Execute(null);
-    private void OnMuteClick(object s, RoutedEventArgs e) => ViewModel?.ToggleMuteCommand.Execute(null);
-    private void OnHighlightClick(object s, RoutedEventArgs e) => ViewModel?.ToggleHighlightCommand.Execute(null);
     private void OnReplayOrPauseClick(object s, RoutedEventArgs e)
     {
         if (ViewModel?.IsDirectorMode == true)
@@ -845,12 +486,6 @@ public sealed partial class HudOverlay : UserControl, INotifyPropertyChanged
         }
         if (ViewModel?.RecordingMode == RecordingMode.SilentReplay) ViewModel.SaveReplayCommand.Execute(null);
         else ViewModel?.TogglePauseCommand.Execute(null);
-    }
-    private void OnSwitchModeClick(object s, RoutedEventArgs e) => ViewModel?.SwitchRecordingModeCommand.Execute(null);
-    private void OnRefreshClick(object s, RoutedEventArgs e)
-    {
-        if (ViewModel?.IsDirectorMode == true) { ViewModel.ShowToast(SingleViewToolScope); return; }
-        ViewModel?.ForceReconnectCommand.Execute(null);
     }
 
     private void OnOpenLutStudioClick(object s, RoutedEventArgs e)
@@ -871,27 +506,4 @@ public sealed partial class HudOverlay : UserControl, INotifyPropertyChanged
         if (_lockedLutTransform is not null) _lockedLutTransform.X = 0;
         _lockedLutTransform = null;
     }
-    private void NudgeLockedLut(Button anchor)
-    {
-        StopLockedLutMotion();
-        if (ViewModel?.EffectiveReduceMotion ?? true) return;
-        var transform = anchor.RenderTransform as TranslateTransform ?? new TranslateTransform();
-        anchor.RenderTransform = transform;
-        var animation = new DoubleAnimationUsingKeyFrames
-        {
-            Duration = TimeSpan.FromMilliseconds(320)
-        };
-        animation.KeyFrames.Add(new LinearDoubleKeyFrame { KeyTime = KeyTime.FromTimeSpan(TimeSpan.FromMilliseconds(60)), Value = -6 });
-        animation.KeyFrames.Add(new LinearDoubleKeyFrame { KeyTime = KeyTime.FromTimeSpan(TimeSpan.FromMilliseconds(140)), Value = 6 });
-        animation.KeyFrames.Add(new LinearDoubleKeyFrame { KeyTime = KeyTime.FromTimeSpan(TimeSpan.FromMilliseconds(220)), Value = -4 });
-        animation.KeyFrames.Add(new LinearDoubleKeyFrame { KeyTime = KeyTime.FromTimeSpan(TimeSpan.FromMilliseconds(320)), Value = 0 });
-        Storyboard.SetTarget(animation, transform);
-        Storyboard.SetTargetProperty(animation, "X");
-        var story = new Storyboard();
-        story.Children.Add(animation);
-        _lockedLutTransform = transform;
-        _lockedLutStoryboard = story;
-        story.Begin();
-    }
-    private void OnExitGameModeClick(object s, RoutedEventArgs e) => ViewModel?.ToggleGameModeCommand.Execute(null);
 }

@@ -122,12 +122,6 @@ public sealed partial class HudOverlay : UserControl, INotifyPropertyChanged
             vm.OpenLiveStudio();
     }
 
-    private void OnMonitoringToolsClick(object sender, RoutedEventArgs e)
-    {
-        if (sender is FrameworkElement anchor)
-            OpenMonitoringToolsRequested?.Invoke(anchor);
-    }
-
     // HUD 导播侧工具（统一为工具概念，无副标题）
     public string DirectorToolsText => StudioText.Key("s_72656c99aa");
     public string DirectorReviewText => ViewModel?.IsWatchingStudioProgram == true
@@ -136,29 +130,14 @@ public sealed partial class HudOverlay : UserControl, INotifyPropertyChanged
     public string DirectorHighlightText => StudioText.Key("s_83640e83ce");
     public string DirectorReplayText => StudioText.Key("s_0d5a2fa6f3");
 
-    /// <summary>查看录像仅指桌面录制（Program），不是回看瞬回。</summary>
-    public Visibility DirectorReviewVisibility =>
-        IsDirector ? Visibility.Visible : Visibility.Collapsed;
-
-    public bool IsSingleViewMode => !IsDirector;
-
     public Visibility SingleViewVisibility =>
         IsSingleViewMode ? Visibility.Visible : Visibility.Collapsed;
-
-    /// <summary>单一画布截图仅负责采集当前流，导播面板截图不归本窗口处理。</summary>
-    public bool CanTakeScreenshot => IsSingleViewMode && IsCapturingNow;
 
     public string SingleViewToolScope => L10n.L("windows/director/single_view_only");
 
     private void OnDirectorToolsClick(object sender, RoutedEventArgs e)
     {
         ViewModel?.ShowDirectorControls();
-    }
-
-    private async void OnDirectorReviewClick(object sender, RoutedEventArgs e)
-    {
-        if (ViewModel != null)
-            await ViewModel.ToggleDirectorReviewAsync();
     }
 
     private void OnDirectorHighlightClick(object sender, RoutedEventArgs e)
@@ -174,12 +153,6 @@ public sealed partial class HudOverlay : UserControl, INotifyPropertyChanged
         var vm = ViewModel;
         if (vm == null) return;
         vm.SaveReplayCommand.Execute(null);
-    }
-
-    public MainViewModel? ViewModel
-    {
-        get => (MainViewModel)GetValue(ViewModelProperty);
-        set => SetValue(ViewModelProperty, value);
     }
 
     // ===== 屏幕时钟显示 =====
@@ -240,29 +213,6 @@ public sealed partial class HudOverlay : UserControl, INotifyPropertyChanged
             if (DispatcherQueue.HasThreadAccess) { SafeUpdateBindings(); return; }
             DispatcherQueue.TryEnqueue(() => SafeUpdateBindings());
         };
-    }
-
-    /// <summary>
-    /// Re-entrancy guard: if Bindings.Update raises a change that leads back here, the nested call
-    /// is skipped rather than recursing. Exceptions are logged and swallowed so a binding failure
-    /// does not tear down the overlay.
-    /// </summary>
-    private void SafeUpdateBindings()
-    {
-        if (_isUpdatingBindings) return;
-        _isUpdatingBindings = true;
-        try
-        {
-            Bindings.Update();
-        }
-        catch (Exception ex)
-        {
-            Logger.Log("HUD", $"Bindings.Update error: {ex.Message}");
-        }
-        finally
-        {
-            _isUpdatingBindings = false;
-        }
     }
 
     private static void OnViewModelChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -468,18 +418,6 @@ public sealed partial class HudOverlay : UserControl, INotifyPropertyChanged
             ? ViewModel.StudioProgramHealthStatus
             : ViewModel?.CaptureSignalStatusText ?? L10n.L("status/waiting_device");
 
-    /// <summary>
-    /// Pin mode values outside 0 to 3 fall back to the auto icon and label.
-    /// </summary>
-    public string PinModeIcon => (ViewModel?.HudPinMode ?? 0) switch
-    {
-        0 => "\uE77A",   // 自动（漫游）
-        1 => "\uE718",   // 参数（钉住）
-        2 => "\uE840",   // 全屏（全屏）
-        3 => "\uED1A",   // 隐藏（眼睛 slash）
-        _ => "\uE77A"
-    };
-
     public string PinModeLabel => (ViewModel?.HudPinMode ?? 0) switch
     {
         0 => L10n.L("hud/pin_auto"),
@@ -541,8 +479,6 @@ public sealed partial class HudOverlay : UserControl, INotifyPropertyChanged
     }
 
     public Visibility FormatVisibility => !string.IsNullOrEmpty(FormatText) ? Visibility.Visible : Visibility.Collapsed;
-
-    public string AudioIcon => IsMutedNow ? "\uE74F" : "\uE767";
 
     public SolidColorBrush AudioIconBrush => IsMutedNow
         ? JDThemeBrushes.OnVideo.Record
