@@ -36,21 +36,4 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
         RefreshWorkshopCards(true);
         SafeUpdateBindings();
     }
-
-    /// <summary>
-    /// A record gives each session snapshot value equality.
-    /// </summary>
-    private sealed record LinkHubSessionProjection(
-        PririliaLinkDeviceDirectorySession Session,
-        string Destination,
-        bool IsBackgroundDirectorSession,
-        bool IsSingleSession,
-        bool CanLocateDirectorSource,
-        bool CanAddToDirectorSource,
-        bool CanConfigureControl,
-        PririliaLinkControlHealthSnapshot Control,
-        long SingleSessionGeneration,
-        PririliaLinkDirectorTarget? DirectorTarget,
-        AndroidPhoneSourceStatus Status,
-        PririliaLinkConnectionSnapshot Metrics);
 }

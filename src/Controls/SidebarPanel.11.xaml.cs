@@ -21,7 +21,6 @@ namespace SelvoNor.Controls
 {
     public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
     {
-        public V21CaptureViewModel ViewModel => V21CaptureViewModel.Shared;
 
         private Button monitoringToolsButton;
         private Border statusCard;

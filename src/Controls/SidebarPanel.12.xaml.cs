@@ -26,121 +26,6 @@ namespace SelvoNor.Controls
 			ISidebarPanel_Bindings
 		{
 			/// <summary>
-			/// Pushes every MainViewModel value this sidebar binds to into its controls. The phase
-			/// mask picks which bindings run on this pass; this method only routes values, and each
-			/// Update_ method repeats the same mask test before it writes.
-			/// </summary>
-			private void Update_ViewModel(global::SelvoNor.ViewModels.MainViewModel obj, int phase)
-			{
-				// Child listeners are moved to the new view-model before the null check, so
-				// switching to a null view-model still detaches the handlers on the old one.
-				// Moving this below the check would leave the old instance raising change events
-				// into this panel.
-				bindingsTracking.UpdateChildListeners_ViewModel(obj);
-				// On a null view-model no control is written, so every bound control keeps the
-				// last value it was given rather than being reset.
-				if (obj != null)
-				{
-					// Commands are pushed only when bit 0 or bit 31 is set, never on a bit-30
-					// pass. A refresh pass carrying only bit 30 leaves the buttons wired to the
-					// command instances they already have.
-					if ((phase & ((1 << 0) | (1 << 31))) != 0)
-					{
-						Update_ViewModel_ShowShortcutsHelpCommand(obj.ShowShortcutsHelpCommand, phase);
-					}
-					// Plain values also accept bit 30, so a bit-30 pass updates toggles, indexes
-					// and text while the command bindings stay as they are.
-					if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
-					{
-						Update_ViewModel_IsAutomaticUpdateCheckEnabled(obj.IsAutomaticUpdateCheckEnabled, phase);
-					}
-					if ((phase & ((1 << 0) | (1 << 31))) != 0)
-					{
-						Update_ViewModel_ShowAboutCommand(obj.ShowAboutCommand, phase);
-					}
-					// Language index and date-folder organisation share one mask test because both
-					// follow the same three-bit rule. Splitting them only matters if one of them
-					// ever needs a different phase.
-					if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
-					{
-						Update_ViewModel_SelectedLanguageIndex(obj.SelectedLanguageIndex, phase);
-						Update_ViewModel_OrganizeMediaByDate(obj.OrganizeMediaByDate, phase);
-					}
-					if ((phase & ((1 << 0) | (1 << 31))) != 0)
-					{
-						Update_ViewModel_PickRootDirectoryCommand(obj.PickRootDirectoryCommand, phase);
-					}
-					// This block covers the timer, highlight and replay values. The order of the
-					// calls decides the order in which the controls change during one pass.
-					if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
-					{
-						Update_ViewModel_GameTimerDisplay(obj.GameTimerDisplay, phase);
-						Update_ViewModel_IsHlHourlyLimitEnabled(obj.IsHlHourlyLimitEnabled, phase);
-						Update_ViewModel_ReplayDurationIndex(obj.ReplayDurationIndex, phase);
-						Update_ViewModel_HighlightCount(obj.HighlightCount, phase);
-						Update_ViewModel_HlAutoSliceEnabled(obj.HlAutoSliceEnabled, phase);
-						Update_ViewModel_HlAutoSave(obj.HlAutoSave, phase);
-						Update_ViewModel_HlOcrEnabled(obj.HlOcrEnabled, phase);
-						Update_ViewModel_HlAudioEnabled(obj.HlAudioEnabled, phase);
-						Update_ViewModel_HlVisualEnabled(obj.HlVisualEnabled, phase);
-						Update_ViewModel_IsHighlightDetectionEnabled(obj.IsHighlightDetectionEnabled, phase);
-						Update_ViewModel_HighlightAccessBadge(obj.HighlightAccessBadge, phase);
-					}
-					// AudioDevices is tested under the command mask, without bit 30, so the device
-					// list is not pushed on a bit-30 refresh. SelectedAudioDevice, just below, is
-					// pushed on that refresh. If the list ever needs to follow bit-30 passes,
-					// widen this mask.
-					if ((phase & ((1 << 0) | (1 << 31))) != 0)
-					{
-						Update_ViewModel_AudioDevices(obj.AudioDevices, phase);
-					}
-					// The selection is written after the device list in the same pass, so on the
-					// first pass the list is filled before a selected device is set against it.
-					if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
-					{
-						Update_ViewModel_SelectedAudioDevice(obj.SelectedAudioDevice, phase);
-						Update_ViewModel_IsAudioMuted(obj.IsAudioMuted, phase);
-						Update_ViewModel_AdjustmentAccessBadge(obj.AdjustmentAccessBadge, phase);
-						Update_ViewModel_IsImageAdjustmentUnlocked(obj.IsImageAdjustmentUnlocked, phase);
-						Update_ViewModel_FilterAccessBadge(obj.FilterAccessBadge, phase);
-						Update_ViewModel_BeautyStatusText(obj.BeautyStatusText, phase);
-						Update_ViewModel_IsBeautyEnabled(obj.IsBeautyEnabled, phase);
-						Update_ViewModel_BeautyPresetOptions(obj.BeautyPresetOptions, phase);
-						Update_ViewModel_SelectedBeautyPresetId(obj.SelectedBeautyPresetId, phase);
-						Update_ViewModel_BeautyStrength(obj.BeautyStrength, phase);
-						Update_ViewModel_BeautyLift(obj.BeautyLift, phase);
-						Update_ViewModel_BeautyWarmth(obj.BeautyWarmth, phase);
-						Update_ViewModel_BeautyContrast(obj.BeautyContrast, phase);
-						Update_ViewModel_BeautyRosiness(obj.BeautyRosiness, phase);
-						Update_ViewModel_BeautyAccessBadge(obj.BeautyAccessBadge, phase);
-						Update_ViewModel_RecordingResolutionIndex(obj.RecordingResolutionIndex, phase);
-						Update_ViewModel_Settings(obj.Settings, phase);
-						Update_ViewModel_BitrateDisplay(obj.BitrateDisplay, phase);
-					}
-					if ((phase & ((1 << 0) | (1 << 31))) != 0)
-					{
-						Update_ViewModel_SaveReplayCommand(obj.SaveReplayCommand, phase);
-					}
-					// The format and fps option lists are written before their selected values in
-					// this block. Keep each list ahead of its selection so the selector has its
-					// items before the selection is applied.
-					if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
-					{
-						Update_ViewModel_IsInstantReplayEnabled(obj.IsInstantReplayEnabled, phase);
-						Update_ViewModel_ReplayAccessBadge(obj.ReplayAccessBadge, phase);
-						Update_ViewModel_AvailableFormats(obj.AvailableFormats, phase);
-						Update_ViewModel_SelectedFormat(obj.SelectedFormat, phase);
-						Update_ViewModel_AvailableFpsOptions(obj.AvailableFpsOptions, phase);
-						Update_ViewModel_SelectedFpsOption(obj.SelectedFpsOption, phase);
-						Update_ViewModel_PreviewScaleMode(obj.PreviewScaleMode, phase);
-						Update_ViewModel_FrameContentWarningText(obj.FrameContentWarningText, phase);
-						Update_ViewModel_IsFrameContentWarningVisible(obj.IsFrameContentWarningVisible, phase);
-						Update_ViewModel_IsRecording(obj.IsRecording, phase);
-						Update_ViewModel_CaptureSignalStatusText(obj.CaptureSignalStatusText, phase);
-					}
-				}
-			}
-			/// <summary>
 			/// Each setter below writes one bound property on one named control. The objNN fields
 			/// are the control slots this binding class holds.
 			/// </summary>
@@ -149,13 +34,6 @@ namespace SelvoNor.Controls
 				if ((phase & ((1 << 0) | (1 << 31))) != 0)
 				{
 					SidebarPanel.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_Primitives_ButtonBase_Command((global::Microsoft.UI.Xaml.Controls.Button)this.obj13, obj, null);
-				}
-			}
-			private void Update_DeviceSystemHeader(global::System.String obj, int phase)
-			{
-				if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
-				{
-					SidebarPanel.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text((global::Microsoft.UI.Xaml.Controls.TextBlock)this.obj15, obj, null);
 				}
 			}
 			/// <summary>
@@ -407,27 +285,6 @@ namespace SelvoNor.Controls
 				if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
 				{
 					SidebarPanel.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ContentControl_Content((global::Microsoft.UI.Xaml.Controls.ComboBoxItem)this.obj48, obj, null);
-				}
-			}
-			private void Update_OutputDirHeader(global::System.String obj, int phase)
-			{
-				if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
-				{
-					SidebarPanel.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text((global::Microsoft.UI.Xaml.Controls.TextBlock)this.obj49, obj, null);
-				}
-			}
-			private void Update_OutputRootDisplay(global::System.String obj, int phase)
-			{
-				if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
-				{
-					SidebarPanel.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text((global::Microsoft.UI.Xaml.Controls.TextBlock)this.obj50, obj, null);
-				}
-			}
-			private void Update_MediaDateFoldersLabel(global::System.String obj, int phase)
-			{
-				if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
-				{
-					SidebarPanel.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToggleSwitch_Header((global::Microsoft.UI.Xaml.Controls.ToggleSwitch)this.obj51, obj, null);
 				}
 			}
 			private void Update_ViewModel_OrganizeMediaByDate(global::System.Boolean obj, int phase)

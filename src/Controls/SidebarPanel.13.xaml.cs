@@ -100,8 +100,6 @@ namespace SelvoNor.Controls
             };
         }
 
-        public new event PropertyChangedEventHandler? PropertyChanged;
-
         // 하이라이트·오디오·조정·LUT 섹션의 바인딩된 컨트롤 구성
         private void BuildBoundSections()
         {

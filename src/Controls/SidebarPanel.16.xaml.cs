@@ -117,24 +117,12 @@ public sealed partial class SidebarPanel : UserControl, System.ComponentModel.IN
             typeof(SidebarPanel),
             new PropertyMetadata(100.0));
 
-    public double LutStrengthValue
-    {
-        get => (double)GetValue(LutStrengthValueProperty);
-        set => SetValue(LutStrengthValueProperty, value);
-    }
-
     public static readonly DependencyProperty BrightnessValueProperty =
         DependencyProperty.Register(
             nameof(BrightnessValue),
             typeof(double),
             typeof(SidebarPanel),
             new PropertyMetadata(1.0));
-
-    public double BrightnessValue
-    {
-        get => (double)GetValue(BrightnessValueProperty);
-        set => SetValue(BrightnessValueProperty, value);
-    }
 
     public static readonly DependencyProperty ContrastValueProperty =
         DependencyProperty.Register(
@@ -168,12 +156,6 @@ public sealed partial class SidebarPanel : UserControl, System.ComponentModel.IN
             typeof(int),
             typeof(SidebarPanel),
             new PropertyMetadata(0));
-
-    public int RecordingModeIndex
-    {
-        get => (int)GetValue(RecordingModeIndexProperty);
-        set => SetValue(RecordingModeIndexProperty, value);
-    }
 
     public static readonly DependencyProperty IsVerticalModeVisibleProperty =
         DependencyProperty.Register(
@@ -218,14 +200,8 @@ public sealed partial class SidebarPanel : UserControl, System.ComponentModel.IN
         this.Bindings.Update();
     }
 
-    public SidebarPanel()
-    {
-        this.InitializeComponent();
-    }
-
     private partial class SidebarPanel_obj1_Bindings : IComponentConnector, ISidebarPanel_Bindings
     {
-        private SidebarPanel dataRoot;
         private bool initialized = false;
         private global::Microsoft.UI.Xaml.Controls.ToggleSwitch obj141;
         private global::Microsoft.UI.Xaml.Controls.ToggleSwitch obj154;

@@ -25,155 +25,24 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
     private Image? _lutDialogFilteredImage;
     private RectangleGeometry? _lutDialogClip;
     private TextBlock? _lutDialogName;
-    private bool _openFavoriteLuts;
     private GridView? _lutDialogGrid;
     private TextBlock? _lutDialogHint;
     private HashSet<string>? _lastUserDataFavorites;
     private ContentDialog? _userDataDialog;
-    private UserDataReplicaContext _userDataDialogContext;
     private int _androidPhoneSourceDialogInFlight = 0;
     private string? _workshopPinnedId;
     private DispatcherTimer? _sidebarRefreshTimer;
-    private bool _sidebarFullRefreshPending;
     private ContentDialog? _activeLutDialog;
-    private bool _openProAfterWorkshop;
     private HyperlinkButton? _lutDialogProLink;
-    private MembershipGateNotice _workshopGateNotice;
-    private WindowsMembershipTier? _workshopPlanFocus;
     private DispatcherTimer? _workshopGateTimer;
     private const string PrivacyUrl = "https://capture.example/privacy";
     private const string TermsUrl = "https://capture.example/terms";
     public double AudioLevelPercent => ViewModel?.SystemMonitor.AudioLevelPercent ?? 0;
-    public event PropertyChangedEventHandler? PropertyChanged;
-
-    private void NotifyDisplayProperties(params string[] names)
-    {
-        foreach (var n in names)
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(n));
-    }
-
-    private void ObserveSystemMonitor()
-    {
-        var next = IsLoaded ? ViewModel?.SystemMonitor : null;
-        if (ReferenceEquals(_observedSystemMonitor, next))
-            return;
-        if (_observedSystemMonitor != null)
-            _observedSystemMonitor.PropertyChanged -= OnSystemMonitorChanged;
-        _observedSystemMonitor = next;
-        if (next != null)
-            next.PropertyChanged += OnSystemMonitorChanged;
-    }
-
-    private void OnSystemMonitorChanged(object? sender, PropertyChangedEventArgs args)
-    {
-        if (args.PropertyName != nameof(SelvoNor.Services.SystemMonitorService.HealthDisplay))
-            return;
-        if (DispatcherQueue.HasThreadAccess)
-            NotifyDisplayProperties(nameof(AudioLevelPercent));
-        else
-            DispatcherQueue.TryEnqueue(() => NotifyDisplayProperties(nameof(AudioLevelPercent)));
-    }
 
     public event Action<FrameworkElement>? OpenMonitoringToolsRequested;
-
-    public Geometry PictureAdjustmentsIconGeometry =>
-        Icons.GetFluentGeometry(FluentMediaIcon.PictureAdjustments);
-    public Geometry BeautyIconGeometry =>
-        Icons.GetFluentGeometry(FluentMediaIcon.Beauty);
-
-    public string MonitoringToolsText => L10n.L("guides/title");
-    public FrameworkElement MonitoringToolsAnchor => MonitoringToolsButton;
-
-    public string BeautyTitle => L10n.L("lut/beauty_title");
-    public string BeautyScope => L10n.L("beauty/scope");
-    public string BeautyStrengthLabel => L10n.L("beauty/strength");
-    public string BeautyLiftLabel => L10n.L("beauty/lift");
-    public string BeautyWarmthLabel => L10n.L("beauty/warmth");
-    public string BeautyContrastLabel => L10n.L("beauty/contrast");
-    public string BeautyRosinessLabel => L10n.L("beauty/rosiness");
-    public Visibility BeautyProBadgeVisibility =>
-        ViewModel?.IsBeautyUnlocked != true ? Visibility.Visible : Visibility.Collapsed;
-    public Visibility BeautyTierBadgeVisibility =>
-        string.IsNullOrEmpty(ViewModel?.BeautyAccessBadge) ? Visibility.Collapsed : Visibility.Visible;
-
-    private void OnBeautyToggled(object? sender, RoutedEventArgs e)
-    {
-        if (sender is not ToggleSwitch sw || ViewModel is null || sw.IsOn == ViewModel.IsBeautyEnabled) return;
-        ViewModel.SetBeautyEnabled(sw.IsOn);
-        sw.IsOn = ViewModel.IsBeautyEnabled;
-    }
-
-
-    private void OnMonitoringToolsClick(object? sender, RoutedEventArgs e)
-    {
-        if (sender is FrameworkElement owner)
-            OpenMonitoringToolsRequested?.Invoke(owner);
-    }
-
-    public MainViewModel? ViewModel => DataContext as MainViewModel;
-    public bool IsSingleViewMode => ViewModel?.IsDirectorMode != true;
-    public Visibility SingleViewVisibility =>
-        IsSingleViewMode ? Visibility.Visible : Visibility.Collapsed;
-    public Visibility DirectorVisibility =>
-        IsSingleViewMode ? Visibility.Collapsed : Visibility.Visible;
-    public bool CanEditCapturePicture => ViewModel?.CanEditCapturePicture ?? true;
-    public string InputStatusScope => L10n.L("windows/director/input_status");
-    public string SingleViewToolScope => L10n.L("windows/director/single_view_only");
-    public string CapturePictureScope => ViewModel?.PictureControlScope ?? "";
-    public string DirectorPictureToolsScope => L10n.L("windows/director/picture/workspace_scope");
-    public string DirectorPictureToolsAction => L10n.L("windows/director/picture/workspace_action");
     private void OnDirectorPictureToolsClick(object? sender, RoutedEventArgs e)
     {
         ViewModel?.ShowDirectorControls();
-    }
-
-    private void ScheduleSidebarRefresh(bool fullBindings = true)
-    {
-        if (!IsLoaded) return;
-        _sidebarFullRefreshPending |= fullBindings;
-        if (_sidebarRefreshTimer == null)
-        {
-            _sidebarRefreshTimer = new DispatcherTimer
-            {
-                Interval = TimeSpan.FromMilliseconds(120),
-            };
-            _sidebarRefreshTimer.Tick += (_, __) =>
-            {
-                _sidebarRefreshTimer.Stop();
-                var wantsFull = _sidebarFullRefreshPending;
-                _sidebarFullRefreshPending = false;
-                if (!IsLoaded) return;
-                if (wantsFull) SafeUpdateBindings();
-                else NotifyDisplayProperties(nameof(AudioLevelPercent));
-            };
-        }
-        if (!_sidebarRefreshTimer.IsEnabled)
-            _sidebarRefreshTimer.Start();
-    }
-
-    public SidebarPanel()
-    {
-        try { InitializeComponent(); }
-        catch (Exception ex) { Program.AppendStartupFailure(nameof(SidebarPanel), ex); throw; }
-        DataContextChanged += OnDataContextChanged;
-        Loaded += (_, _) =>
-        {
-            ObserveSystemMonitor();
-            SafeUpdateBindings();
-        };
-        Unloaded += (_, _) =>
-        {
-            ObserveSystemMonitor();
-            _sidebarRefreshTimer?.Stop();
-            _sidebarFullRefreshPending = false;
-        };
-        L10n.LanguageChanged += () =>
-        {
-            if (DispatcherQueue.HasThreadAccess)
-                SafeUpdateBindings();
-            else
-                DispatcherQueue.TryEnqueue(SafeUpdateBindings);
-        };
     }
 
     private UserDataUiState _languageState = new();
@@ -374,18 +243,6 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
     public string ScaleFill => L10n.L("sidebar/scale_fill");
     public string ScaleStretch => L10n.L("sidebar/scale_stretch");
     public string MirrorLabel => L10n.L("sidebar/mirror");
-    public bool IsMirrorEnabled
-    {
-        get => ViewModel?.IsMirrored ?? false;
-        set
-        {
-            if (ViewModel != null)
-            {
-                ViewModel.SetMirror(value);
-                Bindings.Update();
-            }
-        }
-    }
     public string FullRecordingLabel => L10n.L("sidebar/full_recording");
     public string SilentReplayLabel => L10n.L("sidebar/silent_replay");
     public string RecordingModeDesc => L10n.L("sidebar/recording_mode_desc");
@@ -417,8 +274,6 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
     public string ReplayDirLabel => L10n.L("sidebar/replay_dir_label");
     public string LogDirLabel => L10n.L("sidebar/log_dir_label");
     public string ChangeRootDir => L10n.L("sidebar/change_root_dir");
-    public string BasicCorrectionTitle        => L10n.L("adjustment/basic_title");
-    public string BasicCorrectionSubtitle     => L10n.L("adjustment/basic_subtitle");
     public string BrightnessLabel             => L10n.L("adjustment/brightness");
     public string ContrastLabel               => L10n.L("adjustment/contrast");
     public string SaturationLabel             => L10n.L("adjustment/saturation");

@@ -18,17 +18,6 @@ public sealed partial class SidebarPanel : UserControl
         ? Visibility.Visible : Visibility.Collapsed;
     public Visibility HasSessionTime => ViewModel?.GameTimer.SessionDuration.TotalSeconds > 0
             ? Visibility.Visible : Visibility.Collapsed;
-    public string CumulativeTimeText
-    {
-        get
-        {
-            // The total adds the stored play time to the running session, for example 1:50:00 +
-            // 0:15:00 gives "2:05:00". Hours holds only the hour part, so 25 hours or more is
-            // shown modulo a day. Under one hour the text falls back to mm:ss.
-            var total = (ViewModel?.GameTimer.CumulativePlayTime ?? TimeSpan.Zero) + (ViewModel?.GameTimer.SessionDuration ?? TimeSpan.Zero);
-            return total.Hours > 0 ? total.ToString(@"h\:mm\:ss") : total.ToString(@"mm\:ss");
-        }
-    }
 
     // Recording mode
     public int RecordingModeIndex
@@ -58,18 +47,6 @@ public sealed partial class SidebarPanel : UserControl
         set { /* read-only display */ }
     }
 
-    public double ContrastValue
-    {
-        get => ViewModel?.ActiveFilter?.Contrast ?? 1.0;
-        set { /* read-only display */ }
-    }
-
-    public double SaturationValue
-    {
-        get => ViewModel?.ActiveFilter?.Saturation ?? 1.0;
-        set { /* read-only display */ }
-    }
-
     /// <summary>
     /// The brightness text always carries a sign, for example 0.25 gives "+0.25" and -0.1 gives
     /// "-0.10". Exactly zero gives "0.00".
@@ -77,38 +54,6 @@ public sealed partial class SidebarPanel : UserControl
     public string BrightnessDisplayText => $"{BrightnessValue:+0.00;-0.00;0.00}";
     public string ContrastDisplayText => $"{ContrastValue:F2}";
     public string SaturationDisplayText => $"{SaturationValue:F2}";
-
-    public string LutSectionLabel => L10n.L("lut/title");
-    public string LutStudioTitle => L10n.L("lut/studio_title");
-    public string LutStudioSubtitle => L10n.L("lut/studio_subtitle");
-    public string LutInfoTitle => L10n.L("lut/info_title");
-    public string LutInfoBody => L10n.L("lut/info_body");
-    public string LutInfoTip => L10n.L("lut/info_tip");
-    public string LutInfoLimit => L10n.L("lut/info_limit");
-    /// <summary>
-    /// The generic scope text is shown when the native core is active or processed software output
-    /// is supported. In every other case the Windows-specific text is used.
-    /// </summary>
-    public string LutOutputScope =>
-        ViewModel?.CaptureService.IsNativeCoreActive == true
-        || ViewModel?.CaptureService.SupportsProcessedSoftwareOutput == true
-            ? L10n.L("lut/output_scope")
-            : L10n.L("lut/output_scope_windows");
-    public string LutWorkflowTip => L10n.L("lut/workflow_tip");
-    public string StudioPresetLibraryLabel => L10n.L("preset/library");
-
-    private async void OnOpenStudioPresetsClick(object sender, Microsoft.UI.Xaml.RoutedEventArgs e)
-    {
-        if (ViewModel is null) return;
-        await StudioPresetDialog.ShowAsync(XamlRoot, ViewModel);
-    }
-
-    public string LutCategoryAll => L10n.L("lut/category_all");
-    public string LutCategoryGame => L10n.L("lut/category_game");
-    public string LutCategoryLive => L10n.L("lut/category_live");
-    public string LutCategoryEcommerce => L10n.L("lut/category_ecommerce");
-    public string LutCategoryCreative => L10n.L("lut/category_creative");
-    public string LutFavoritesLabel => L10n.L("lut/category_favorites");
 
     public IReadOnlyList<LutCardItem> LutGameCards => BuildLutCards("game");
     public IReadOnlyList<LutCardItem> LutLiveCards => BuildLutCards("live_commerce");
@@ -127,53 +72,6 @@ public sealed partial class SidebarPanel : UserControl
         }
     }
     public IReadOnlyList<LutCardItem> LutRecommendedCards => BuildLutCards("recommended");
-
-    /// <summary>
-    /// Builds the built-in look cards once and caches every list in _lutCardGroups by category key,
-    /// with null stored under "all". Later calls return the cached list, so the order, badges,
-    /// brushes and first selection are fixed on first use. The cache has to be cleared before the
-    /// cards can pick up a new ViewModel or access change.
-    /// </summary>
-    private IReadOnlyList<LutCardItem> BuildLutCards(string? category)
-    {
-        var cacheKey = category ?? "all";
-        if (_lutCardGroups.TryGetValue(cacheKey, out var cached))
-            return cached;
-        // Every category list is cut from the one "all" list, so the same LutCardItem objects
-        // appear in every list. A selection change made on one card is therefore seen in every
-        // category.
-        if (!_lutCardGroups.TryGetValue("all", out var allCards))
-        {
-            // Cards are sorted as pinned look first (0), then looks the user can use (1), then
-            // locked looks (2). OrderBy is stable, so the built-in order is kept inside each rank.
-            allCards = [.. LutContractGenerated.BuiltinLooks
-                .OrderBy(look => look.Id == _workshopPinnedId ? 0 : ViewModel?.CanUseBuiltinLook(look.Id) == true ? 1 : 2)
-                .Select(look => new LutCardItem(
-                    look.Id,
-                    L10n.L(look.DisplayNameKey.Replace('.', '/')),
-                    L10n.L(look.GoalKey.Replace('.', '/')),
-                    ViewModel?.BuiltinLookAccessBadge(look.Id) is { Length: > 0 } lockBadge ? lockBadge : ViewModel?.CanUseBuiltinLook(look.Id) == true ? L10n.L("windows/tiers/available") : L10n.L("windows/tiers/member_required"),
-                    ViewModel?.CanUseBuiltinLook(look.Id) == true ? new SolidColorBrush(Windows.UI.Color.FromArgb(255, 22, 138, 100)) : _accentBrush,
-                    look.PreviewFileName,
-                    LutCardItem.PreviewBrushFor(look.PreviewHexes),
-                    _transparentBrush,
-                    new Thickness(0)))];
-            _lutCardGroups["all"] = allCards;
-            foreach (var card in allCards)
-                card.SetSelected(card.Id == ViewModel?.SelectedBuiltinLutId, _accentBrush, _transparentBrush);
-        }
-
-        // "recommended" has no category of its own and takes the first 8 cards of the sorted list,
-        // which are pinned and usable looks first. If there are fewer than 8 looks, Take returns
-        // them all.
-        IReadOnlyList<LutCardItem> resolved = category == null
-            ? allCards
-            : category == "recommended"
-                ? [.. allCards.Take(8)]
-                : [.. allCards.Where(card => LutContractGenerated.BuiltinLooks.Any(look => look.Id == card.Id && look.Category == category))];
-        _lutCardGroups[cacheKey] = resolved;
-        return resolved;
-    }
     public string LutBuiltinSectionLabel => L10n.L("lut/builtin_section");
     public string LutGameClearLabel => L10n.L("lut/look/game_clear");
     public string LutLowLightLabel => L10n.L("lut/look/low_light");
@@ -190,19 +88,10 @@ public sealed partial class SidebarPanel : UserControl
 
     public string LutDisplayName => ViewModel?.LutDisplayName ?? L10n.L("lut/custom");
     public string LutStatus => ViewModel?.LutStatus ?? L10n.L("lut/status_neutral");
-    /// <summary>
-    /// The strength is shown with no decimals, and 100 is used when there is no ViewModel.
-    /// </summary>
-    public string LutStrengthText => $"{ViewModel?.LutStrength ?? 100:F0}%";
     public double LutStrengthValue
     {
         get => ViewModel?.LutStrength ?? 100;
         set { if (ViewModel is not null) ViewModel.LutStrength = value; }
-    }
-    public bool IsLutEnabled
-    {
-        get => ViewModel?.IsLutEnabled ?? false;
-        set => ViewModel?.SetLutEnabled(value);
     }
     public bool CanApplyLutDraft => ViewModel?.CanApplyLutDraft ?? false;
     public bool CanCancelLutDraft => ViewModel?.CanCancelLutDraft ?? false;
@@ -251,23 +140,6 @@ public sealed partial class SidebarPanel : UserControl
         get => ViewModel?.HighlightDetection.VisualSensitivity ?? 0.5f;
         set { /* read-only display */ }
     }
-
-    /// <summary>
-    /// Values under 0.33 are low, values from 0.33 up to under 0.67 are mid, and everything else is
-    /// high.
-    /// </summary>
-    public string AudioSensitivityLabel => AudioSensitivityValue switch
-    {
-        < 0.33 => L10n.L("settings/sensitivity_low"),
-        < 0.67 => L10n.L("settings/sensitivity_mid"),
-        _ => L10n.L("settings/sensitivity_high")
-    };
-    public string VisualSensitivityLabel => VisualSensitivityValue switch
-    {
-        < 0.33 => L10n.L("settings/sensitivity_low"),
-        < 0.67 => L10n.L("settings/sensitivity_mid"),
-        _ => L10n.L("settings/sensitivity_high")
-    };
 
     private SolidColorBrush CooldownChipBg(int seconds) =>
         (ViewModel?.HlCooldownSeconds ?? 60) == seconds ? _accentBrush : _subtleBgBrush;
@@ -329,39 +201,6 @@ public sealed partial class SidebarPanel : UserControl
         {
             var count = ViewModel?.SelectedVideoDevice?.SupportedFormats?.Count ?? 0;
             return L10n.L("sidebar/supported_formats_count", count);
-        }
-    }
-
-    public string FormatSummaryText
-    {
-        get
-        {
-            var formats = ViewModel?.SelectedVideoDevice?.SupportedFormats;
-            if (formats is null || formats.Count == 0)
-                return L10n.L("sidebar/no_format_info");
-
-            var resolutions = formats
-                .Select(f => (f.Width, f.Height))
-                .Distinct()
-                .OrderByDescending(r => r.Width * r.Height)
-                .ToList();
-            // resolutions is sorted from largest area to smallest, so Last() is the smallest and
-            // First() the largest. The text therefore reads smallest ~ largest, for example
-            // 640x480 ~ 1920x1080. The list cannot be empty here because formats has at least one
-            // entry.
-            var first = resolutions.Last();
-            var last = resolutions.First();
-            // Min and max rates are pooled and zero or negative values are dropped, for example 5,
-            // 30, 60 gives "5-60". If every rate is 0, the range shows "—".
-            var fpsValues = formats.SelectMany(f => new[] { f.MinFrameRate, f.MaxFrameRate })
-                .Where(f => f > 0).Distinct().OrderBy(f => f).ToList();
-            var fpsRange = fpsValues.Count == 0 ? "—" :
-                $"{fpsValues.First():F0}-{fpsValues.Last():F0}";
-            var pixelFormats = formats.Select(f => f.PixelFormat).Where(p => !string.IsNullOrEmpty(p)).Distinct().ToList();
-            var pixelFmtText = pixelFormats.Count > 0 ? string.Join("/", pixelFormats) : "";
-            var result = $"{first.Width}x{first.Height} ~ {last.Width}x{last.Height}  {fpsRange}fps";
-            if (!string.IsNullOrEmpty(pixelFmtText)) result += $"  ({pixelFmtText})";
-            return result;
         }
     }
 

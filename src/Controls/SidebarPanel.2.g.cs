@@ -448,13 +448,6 @@ namespace SelvoNor.Controls
                 global::SelvoNor.Controls.SidebarPanel.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(this.obj222, obj, null);
             }
         }
-        private void Update_BeautyIconGeometry(global::Microsoft.UI.Xaml.Media.Geometry obj, int phase)
-        {
-            if ((phase & ((1 << 0) | (1 << 31)))!=0)
-            {
-                global::SelvoNor.Controls.SidebarPanel.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_PathIcon_Data(this.obj224, obj, null);
-            }
-        }
         private void Update_DirectorPictureToolsScope(global::System.String obj, int phase)
         {
             if ((phase & ((1 << 0) | (1 << 30) | (1 << 31)))!=0)

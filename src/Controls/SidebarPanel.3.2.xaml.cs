@@ -120,19 +120,6 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
         };
     }
 
-    private void UpdateLutDialogComparison(string id)
-    {
-        // An unknown id leaves the dialog unchanged rather than clearing the images.
-        var look = LutContractGenerated.BuiltinLooks.FirstOrDefault(candidate => candidate.Id == id);
-        if (look is null) return;
-        if (_lutDialogOriginalImage is not null)
-            _lutDialogOriginalImage.Source = LutCardItem.ReferenceImageFor(_lutDialogSceneId);
-        if (_lutDialogFilteredImage is not null)
-            _lutDialogFilteredImage.Source = LutCardItem.PreviewImageForScene(look.PreviewFileName, _lutDialogSceneId);
-        if (_lutDialogName is not null)
-            _lutDialogName.Text = Helpers.L10n.L(look.DisplayNameKey.Replace('.', '/'));
-    }
-
     private void OnNeutralLutClick(object sender, RoutedEventArgs e)
     {
         ViewModel?.SelectNeutralLutCommand.Execute(null);
@@ -146,16 +133,6 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
     private void OnCancelLutClick(object sender, RoutedEventArgs e)
     {
         ViewModel?.CancelLutDraftCommand.Execute(null);
-    }
-
-    private void OnLutStrengthChanged(object sender, RangeBaseValueChangedEventArgs e)
-    {
-        if (ViewModel != null)
-        {
-            ViewModel.LutStrength = e.NewValue;
-        }
-
-        SafeUpdateBindings();
     }
 
     private void OnLutStrengthPresetChanged(object sender, SelectionChangedEventArgs e)
@@ -174,9 +151,6 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
             }
         }
     }
-
-    private void OnUpgradeAdjustmentClick(object sender, RoutedEventArgs args)
-        => ViewModel?.RequireMembershipFeature(WindowsMembershipFeature.Adjustment, "pro/adjustment_locked");
 
     private void OnBrightnessChanged(object sender, RangeBaseValueChangedEventArgs e)
     {
@@ -202,90 +176,6 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
         SafeUpdateBindings();
     }
 
-    private void OnContrastChanged(object sender, RangeBaseValueChangedEventArgs e)
-    {
-        if (ViewModel?.ActiveFilter == null) return;
-        if (!ImageAdjustmentInteractionPolicy.ShouldApply(_isUpdatingBindings, ViewModel.ActiveFilter.Contrast, e.NewValue)) return;
-        if (!ViewModel.RequireMembershipFeature(WindowsMembershipFeature.Adjustment, "pro/adjustment_locked")) return;
-        ViewModel.ActiveFilter = new FilterPreset
-        {
-            Name = "custom",
-            Brightness = ViewModel.ActiveFilter.Brightness,
-            Contrast = e.NewValue,
-            Saturation = ViewModel.ActiveFilter.Saturation
-        };
-        ViewModel.ApplyFilterToCaptureService();
-        SafeUpdateBindings();
-    }
-
-    private void OnSaturationChanged(object sender, RangeBaseValueChangedEventArgs e)
-    {
-        if (ViewModel?.ActiveFilter == null) return;
-        if (!ImageAdjustmentInteractionPolicy.ShouldApply(_isUpdatingBindings, ViewModel.ActiveFilter.Saturation, e.NewValue)) return;
-        if (!ViewModel.RequireMembershipFeature(WindowsMembershipFeature.Adjustment, "pro/adjustment_locked")) return;
-        ViewModel.ActiveFilter = new FilterPreset
-        {
-            Name = "custom",
-            Brightness = ViewModel.ActiveFilter.Brightness,
-            Contrast = ViewModel.ActiveFilter.Contrast,
-            Saturation = e.NewValue
-        };
-        ViewModel.ApplyFilterToCaptureService();
-        SafeUpdateBindings();
-    }
-
-    private void OnResetFilter(object sender, RoutedEventArgs e)
-    {
-        ViewModel?.SelectFilterCommand.Execute(0);
-        Bindings.Update();
-    }
-
-    private void OnAudioSensitivityChanged(object sender, RangeBaseValueChangedEventArgs e)
-    {
-        if (ViewModel == null) return;
-        ViewModel.HighlightDetection.AudioSensitivity = (float)e.NewValue;
-        ViewModel.NotifySensitivityChanged();
-        Bindings.Update();
-    }
-
-    private void OnVisualSensitivityChanged(object sender, RangeBaseValueChangedEventArgs e)
-    {
-        if (ViewModel == null) return;
-        ViewModel.HighlightDetection.VisualSensitivity = (float)e.NewValue;
-        ViewModel.NotifySensitivityChanged();
-        Bindings.Update();
-    }
-
-    private void OnCooldownButtonClick(object sender, RoutedEventArgs e)
-    {
-        if (sender is Button btn && btn.Tag is string tag &&
-            int.TryParse(tag, out var seconds) && ViewModel != null)
-        {
-            ViewModel.HlCooldownSeconds = seconds;
-            Bindings.Update();
-        }
-    }
-
-    private void OnHourlyLimitButtonClick(object sender, RoutedEventArgs e)
-    {
-        if (sender is Button btn && btn.Tag is string tag &&
-            int.TryParse(tag, out var count) && ViewModel != null)
-        {
-            ViewModel.HlHourlyLimitCount = count;
-            Bindings.Update();
-        }
-    }
-
-    private void OnExtendButtonClick(object sender, RoutedEventArgs e)
-    {
-        if (sender is Button btn && btn.Tag is string tag &&
-            int.TryParse(tag, out var seconds) && ViewModel != null)
-        {
-            ViewModel.HlExtendSeconds = seconds;
-            Bindings.Update();
-        }
-    }
-
     private void OnOpenOutputDir(object sender, RoutedEventArgs e)
     {
         OpenDirectory(ViewModel?.Settings.OutputDirectory);
@@ -294,36 +184,6 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
     private void OnOpenScreenshotDir(object sender, RoutedEventArgs e)
     {
         OpenDirectory(ViewModel?.Settings.ScreenshotDirectory);
-    }
-
-    private void OnCodecChanged(object sender, SelectionChangedEventArgs e)
-    {
-        if (sender is ComboBox combo && combo.SelectedIndex >= 0)
-            ViewModel?.UpdateCodecCommand.Execute(combo.SelectedIndex);
-    }
-
-    private void OnBitrateChanged(object sender, SelectionChangedEventArgs e)
-    {
-        if (sender is ComboBox combo && combo.SelectedIndex >= 0)
-            ViewModel?.UpdateBitrateCommand.Execute(combo.SelectedIndex);
-    }
-
-    private void OnRecordingResolutionChanged(object sender, SelectionChangedEventArgs e)
-    {
-        if (sender is ComboBox combo && combo.SelectedIndex >= 0)
-            ViewModel?.UpdateRecordingResolutionCommand.Execute(combo.SelectedIndex);
-    }
-
-    private void OnContainerChanged(object sender, SelectionChangedEventArgs e)
-    {
-        if (sender is ComboBox combo && combo.SelectedIndex >= 0)
-            ViewModel?.UpdateContainerCommand.Execute(combo.SelectedIndex);
-    }
-
-    private void OnReplayDurationChanged(object sender, SelectionChangedEventArgs e)
-    {
-        if (sender is ComboBox combo && combo.SelectedIndex >= 0)
-            ViewModel?.UpdateReplayDurationCommand.Execute(combo.SelectedIndex);
     }
 
     private void OnRecordingModeChanged(object sender, SelectionChangedEventArgs e)
@@ -350,12 +210,6 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
             ViewModel?.UpdateRecordingModeCommand.Execute(rb.SelectedIndex);
             SafeUpdateBindings();
         }
-    }
-
-    private async Task ShowProDialogAfterDelay()
-    {
-        await Task.Delay(150);
-        ViewModel?.RequirePro("pro/mode_locked");
     }
 
     public void CopyDiagnostics()
@@ -444,49 +298,6 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
         if (vm is null || device is null) return;
         await vm.SwitchTo1080pAsync(device);
         SafeUpdateBindings();
-    }
-
-    private async Task ConfirmFourKSwitchAsync(int tier)
-    {
-        var vm = ViewModel;
-        var device = vm?.SelectedVideoDevice;
-        // The dialog is never shown when progressive 4K is disabled or there is no device, so
-        // there is nothing to confirm.
-        if (vm is null || device is null || !MainViewModel.IsProgressive4kEnabled) return;
-        var dialog = new Microsoft.UI.Xaml.Controls.ContentDialog
-        {
-            XamlRoot = XamlRoot,
-            Title = Helpers.L10n.L(tier >= 60 ? "res4k/confirm_60_title" : "res4k/confirm_30_title"),
-            Content = new Microsoft.UI.Xaml.Controls.TextBlock
-            {
-                Text = Helpers.L10n.L(tier >= 60 ? "res4k/confirm_60_message" : "res4k/confirm_30_message"),
-                TextWrapping = Microsoft.UI.Xaml.TextWrapping.Wrap,
-                MaxWidth = 520
-            },
-            PrimaryButtonText = Helpers.L10n.L("res4k/confirm_start"),
-            CloseButtonText = Helpers.L10n.L("common/cancel"),
-            DefaultButton = Microsoft.UI.Xaml.Controls.ContentDialogButton.Primary
-        };
-        if (await DialogHelper.ShowAsync(dialog) != Microsoft.UI.Xaml.Controls.ContentDialogResult.Primary)
-            return;
-        // The device can change while the confirmation dialog is open; a switch is made only for
-        // the device that was selected when the dialog opened, otherwise it just refreshes the
-        // bindings.
-        if (!vm.IsSameSelectedVideoDevice(device))
-        {
-            const string tag = "Sidebar";
-            Logger.Log(tag, $"4K confirmation became stale; original='{device.Name}' " +
-                            $"current='{vm.SelectedVideoDevice?.Name ?? "(none)"}'");
-            SafeUpdateBindings();
-            return;
-        }
-        await vm.SwitchToFourKTierAsync(device, tier);
-        SafeUpdateBindings();
-    }
-
-    public void OpenDeviceSystem()
-    {
-        DeviceSystemExpander.IsExpanded = true;
     }
 
     public void OpenLogDirectory()

@@ -659,15 +659,6 @@ namespace SelvoNor.Controls
                     global::SelvoNor.Controls.SidebarPanel.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_Primitives_RangeBase_Value(obj154, obj);
                 }
             }
-            private void Update_LutStrengthBalancedLabel(global::System.String obj, int phase)
-            {
-
-                if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
-                {
-                    global::SelvoNor.Controls.SidebarPanel.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ComboBox_PlaceholderText(obj155, obj, null);
-                    global::SelvoNor.Controls.SidebarPanel.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ContentControl_Content(obj157, obj, null);
-                }
-            }
             private void Update_LutStrengthSoftLabel(global::System.String obj, int phase)
             {
 

@@ -286,10 +286,6 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
     // Disabled state means the whole recording surface is unavailable.
     public bool IsRecordEnabled => ViewModel?.IsCapturing == true;
     public bool IsScreenshotEnabled => ViewModel?.IsCapturing == true;
-    /// <summary>
-    /// This assumes AudioLevel is a 0–1 fraction, so for example 0.42 becomes 42.
-    /// </summary>
-    public double AudioLevelPercent => (ViewModel?.AudioLevel ?? 0) * 100;
     public string FilterValuesText
     {
         get
@@ -306,10 +302,6 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
     /// user's locale.
     /// </summary>
     public string SystemTimeText => ViewModel?.UserDataClock(DateTimeOffset.Now, includeSeconds: true) ?? DateTime.Now.ToString("MM/dd HH:mm", System.Globalization.CultureInfo.InvariantCulture);
-
-    // Game stats
-    public Visibility HasGameStats => ViewModel?.GameTimer.SessionDuration.TotalSeconds > 0 || ViewModel?.GameTimer.CumulativePlayTime.TotalSeconds > 0 ? Visibility.Visible : Visibility.Collapsed;
-    public Visibility HasSessionTime => ViewModel?.GameTimer.SessionDuration.TotalSeconds > 0 ? Visibility.Visible : Visibility.Collapsed;
     public string CumulativeTimeText
     {
         get
@@ -325,48 +317,6 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
             return total.Hours > 0 ? total.ToString(@"h\:mm\:ss") : total.ToString(@"mm\:ss");
         }
     }
-
-    // Settings
-    public int RecordingModeIndex
-    {
-        // Index 1 is SilentReplay and 0 is every other mode. The setter is empty, so a binding
-        // write does not change the mode.
-        get => ViewModel?.RecordingMode == RecordingMode.SilentReplay ? 1 : 0;
-        set { }
-    }
-    public Visibility IsSilentReplayMode => ViewModel?.RecordingMode == RecordingMode.SilentReplay ? Visibility.Visible : Visibility.Collapsed;
-    public string OutputRootDisplay => ViewModel?.Settings.RootDirectory ?? RecordingSettings.DefaultRoot;
-    public string OutputDirDisplay => ViewModel?.Settings.OutputDirectory ?? "—";
-    public string ScreenshotDirDisplay => ViewModel?.Settings.ScreenshotDirectory ?? "—";
-
-    /// <summary>
-    /// The setters here are empty, so slider writes are not stored through these properties. The
-    /// neutral defaults are brightness 0, contrast 1 and saturation 1 when no filter is active.
-    /// </summary>
-    public double BrightnessValue
-    {
-        get => (double)(ViewModel?.ActiveFilter?.Brightness ?? 0);
-        set { }
-    }
-
-    public double ContrastValue
-    {
-        get => (double)(ViewModel?.ActiveFilter?.Contrast ?? 1);
-        set { }
-    }
-
-    public double SaturationValue
-    {
-        get => (double)(ViewModel?.ActiveFilter?.Saturation ?? 1);
-        set { }
-    }
-
-    /// <summary>
-    /// The third format section makes exactly zero show as "0.00", without a sign.
-    /// </summary>
-    public string BrightnessDisplayText => $"{BrightnessValue:+0.00;-0.00;0.00}";
-    public string ContrastDisplayText => $"{ContrastValue:F2}";
-    public string SaturationDisplayText => $"{SaturationValue:F2}";
 
     public string LutSectionLabel => SelvoNor.Helpers.L10n.L("lut/title");
     public string LutStudioTitle => SelvoNor.Helpers.L10n.L("lut/studio_title");
@@ -405,24 +355,4 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
     public string LutCategoryEcommerce => SelvoNor.Helpers.L10n.L("lut/category_ecommerce");
     public string LutCategoryCreative => SelvoNor.Helpers.L10n.L("lut/category_creative");
     public string LutFavoritesLabel => SelvoNor.Helpers.L10n.L("lut/category_favorites");
-    public IReadOnlyList<LutCardItem> LutGameCards => BuildLutCards("game");
-    public IReadOnlyList<LutCardItem> LutLiveCards => BuildLutCards("live_commerce");
-    public IReadOnlyList<LutCardItem> LutEcommerceCards => BuildLutCards("ecommerce");
-    public IReadOnlyList<LutCardItem> LutCreativeCards => BuildLutCards("creative");
-    /// <summary>
-    /// Passing null requests every category. Each getter call rebuilds the list, so bindings
-    /// receive a new instance on every read.
-    /// </summary>
-    public IReadOnlyList<LutCardItem> LutAllCards => BuildLutCards(null);
-    public IReadOnlyList<LutCardItem> LutFavoriteCards
-    {
-        get
-        {
-            var favorites = FavoriteLutIds;
-            // The favourite set is read once before filtering, and the order follows LutAllCards,
-            // not the order of the favourites.
-            return LutAllCards.Where(card => favorites.Contains(card.Id)).ToArray();
-        }
-    }
-    public IReadOnlyList<LutCardItem> LutRecommendedCards => BuildLutCards("recommended");
 }

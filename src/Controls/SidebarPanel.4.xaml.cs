@@ -87,85 +87,10 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
         _lutCardGroups[key] = result;
         return result;
     }
-
-    // ===== LUT XAML 绑定（UI 文案）=====
-    public string LutBuiltinSectionLabel => L10n.L("lut/builtin_section");
-    public string LutGameClearLabel => L10n.L("lut/look/game_clear");
-    public string LutLowLightLabel => L10n.L("lut/look/low_light");
-    public string LutLiveClearLabel => L10n.L("lut/look/live_clear");
-    public string LutImportLabel => L10n.L("lut/import");
-    public string LutNeutralLabel => L10n.L("lut/neutral");
-    public string LutCompareLabel => L10n.L("lut/compare");
-    public string LutApplyLabel => L10n.L("lut/apply");
-    public string LutCancelLabel => L10n.L("lut/cancel");
-    public string LutStrengthLabel => L10n.L("lut/strength");
-    public string LutStrengthSoftLabel => L10n.L("lut/strength_soft");
-    public string LutStrengthBalancedLabel => L10n.L("lut/strength_balanced");
-    public string LutStrengthBoldLabel => L10n.L("lut/strength_bold");
-
-    // LUT 状态（转发 VM 属性）
-    public string LutDisplayName => ViewModel?.LutDisplayName ?? L10n.L("lut/custom");
-    public string LutStatus => ViewModel?.LutStatus ?? L10n.L("lut/status_neutral");
     /// <summary>
     /// F0 rounds to a whole percent, so 72.6 shows "73%". With no view model it shows "100%".
     /// </summary>
     public string LutStrengthText => $"{(ViewModel?.LutStrength ?? 100):F0}%";
-    public double LutStrengthValue { get => ViewModel?.LutStrength ?? 100; set { if (ViewModel != null) ViewModel.LutStrength = value; } }
-    public bool IsLutEnabled { get => ViewModel?.IsLutEnabled ?? false; set => ViewModel?.SetLutEnabled(value); }
-    public bool CanApplyLutDraft => ViewModel?.CanApplyLutDraft ?? false;
-    public bool CanCancelLutDraft => ViewModel?.CanCancelLutDraft ?? false;
-    public bool CanEditLut => ViewModel?.CanEditLut ?? false;
-
-    // ===== 滤镜标签 brush =====
-    private static SolidColorBrush _accentBrush => JDThemeBrushes.Accent;
-    private static SolidColorBrush _subtleBgBrush => JDThemeBrushes.SurfaceSubtle;
-    private static SolidColorBrush _whiteFgBrush => JDThemeBrushes.OnAccent;
-    private static SolidColorBrush _defaultFgBrush => JDThemeBrushes.TextPrimary;
-
-    // 按钮标签底色
-    private SolidColorBrush FilterChipBg(int index) =>
-        (ViewModel?.ActiveFilterIndex ?? 0) == index ? _accentBrush : _subtleBgBrush;
-
-    private SolidColorBrush FilterChipFg(int index) =>
-        (ViewModel?.ActiveFilterIndex ?? 0) == index ? _whiteFgBrush : _defaultFgBrush;
-
-    // 标签文字（从滤镜列表本地化）
-    public string FilterChipLabel0 => FilterPreset.Presets[0].DisplayName;
-    public string FilterChipLabel1 => FilterPreset.Presets[1].DisplayName;
-    public string FilterChipLabel2 => FilterPreset.Presets[2].DisplayName;
-    public string FilterChipLabel3 => FilterPreset.Presets[3].DisplayName;
-    public string FilterChipLabel4 => FilterPreset.Presets[4].DisplayName;
-    public string FilterChipLabel5 => FilterPreset.Presets[5].DisplayName;
-
-    // 标签底色
-    public SolidColorBrush FilterChipBackground0 => FilterChipBg(0);
-    public SolidColorBrush FilterChipBackground1 => FilterChipBg(1);
-    public SolidColorBrush FilterChipBackground2 => FilterChipBg(2);
-    public SolidColorBrush FilterChipBackground3 => FilterChipBg(3);
-    public SolidColorBrush FilterChipBackground4 => FilterChipBg(4);
-    public SolidColorBrush FilterChipBackground5 => FilterChipBg(5);
-
-    // 标签文字色
-    public SolidColorBrush FilterChipForeground0 => FilterChipFg(0);
-    public SolidColorBrush FilterChipForeground1 => FilterChipFg(1);
-    public SolidColorBrush FilterChipForeground2 => FilterChipFg(2);
-    public SolidColorBrush FilterChipForeground3 => FilterChipFg(3);
-    public SolidColorBrush FilterChipForeground4 => FilterChipFg(4);
-    public SolidColorBrush FilterChipForeground5 => FilterChipFg(5);
-
-    // ===== 灵敏度 =====
-    public double AudioSensitivityValue
-    {
-        // The float default 0.5f widens to the double 0.5.
-        get => ViewModel?.HighlightDetection.AudioSensitivity ?? 0.5f;
-        set { }
-    }
-
-    public double VisualSensitivityValue
-    {
-        get => ViewModel?.HighlightDetection.VisualSensitivity ?? 0.5f;
-        set { }
-    }
 
     public string AudioSensitivityLabel
     {
@@ -235,63 +160,6 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
         }
     }
 
-    // ===== 切片冷却芯片 =====
-    private SolidColorBrush CooldownChipBg(int seconds) =>
-        (ViewModel?.HlCooldownSeconds ?? 60) == seconds ? _accentBrush : _subtleBgBrush;
-    private SolidColorBrush CooldownChipFg(int seconds) =>
-        (ViewModel?.HlCooldownSeconds ?? 60) == seconds ? _whiteFgBrush : _defaultFgBrush;
-
-    public SolidColorBrush CooldownChipBackground30 => CooldownChipBg(30);
-    public SolidColorBrush CooldownChipBackground60 => CooldownChipBg(60);
-    public SolidColorBrush CooldownChipBackground120 => CooldownChipBg(120);
-    public SolidColorBrush CooldownChipBackground300 => CooldownChipBg(300);
-    public SolidColorBrush CooldownChipForeground30 => CooldownChipFg(30);
-    public SolidColorBrush CooldownChipForeground60 => CooldownChipFg(60);
-    public SolidColorBrush CooldownChipForeground120 => CooldownChipFg(120);
-    public SolidColorBrush CooldownChipForeground300 => CooldownChipFg(300);
-
-    // 片段延长芯片（0=不延长）
-    private SolidColorBrush ExtendChipBg(int seconds) =>
-        (ViewModel?.HlExtendSeconds ?? 0) == seconds ? _accentBrush : _subtleBgBrush;
-    private SolidColorBrush ExtendChipFg(int seconds) =>
-        (ViewModel?.HlExtendSeconds ?? 0) == seconds ? _whiteFgBrush : _defaultFgBrush;
-
-    public SolidColorBrush ExtendChipBackground0 => ExtendChipBg(0);
-    public SolidColorBrush ExtendChipBackground3 => ExtendChipBg(3);
-    public SolidColorBrush ExtendChipBackground5 => ExtendChipBg(5);
-    public SolidColorBrush ExtendChipBackground8 => ExtendChipBg(8);
-    public SolidColorBrush ExtendChipBackground10 => ExtendChipBg(10);
-    public SolidColorBrush ExtendChipForeground0 => ExtendChipFg(0);
-    public SolidColorBrush ExtendChipForeground3 => ExtendChipFg(3);
-    public SolidColorBrush ExtendChipForeground5 => ExtendChipFg(5);
-    public SolidColorBrush ExtendChipForeground8 => ExtendChipFg(8);
-    public SolidColorBrush ExtendChipForeground10 => ExtendChipFg(10);
-
-    // 每小时切片数量芯片
-    private SolidColorBrush HourlyLimitChipBg(int count) =>
-        (ViewModel?.HlHourlyLimitCount ?? 20) == count ? _accentBrush : _subtleBgBrush;
-    private SolidColorBrush HourlyLimitChipFg(int count) =>
-        (ViewModel?.HlHourlyLimitCount ?? 20) == count ? _whiteFgBrush : _defaultFgBrush;
-
-    public SolidColorBrush HourlyLimitChipBackground5 => HourlyLimitChipBg(5);
-    public SolidColorBrush HourlyLimitChipBackground10 => HourlyLimitChipBg(10);
-    public SolidColorBrush HourlyLimitChipBackground20 => HourlyLimitChipBg(20);
-    public SolidColorBrush HourlyLimitChipBackground30 => HourlyLimitChipBg(30);
-    public SolidColorBrush HourlyLimitChipBackground50 => HourlyLimitChipBg(50);
-    public SolidColorBrush HourlyLimitChipForeground5 => HourlyLimitChipFg(5);
-    public SolidColorBrush HourlyLimitChipForeground10 => HourlyLimitChipFg(10);
-    public SolidColorBrush HourlyLimitChipForeground20 => HourlyLimitChipFg(20);
-    public SolidColorBrush HourlyLimitChipForeground30 => HourlyLimitChipFg(30);
-    public SolidColorBrush HourlyLimitChipForeground50 => HourlyLimitChipFg(50);
-
-    // ===== 设备厂商 =====
-    public string ManufacturerText => ViewModel?.UsbDeviceDetails?.VendorName ?? "";
-    public Visibility HasManufacturer => string.IsNullOrEmpty(ManufacturerText) ? Visibility.Collapsed : Visibility.Visible;
-
-    // ===== 支持的格式 =====
-    public string SupportedFormatsHeader =>
-        L10n.L("sidebar/supported_formats_count", ViewModel?.SelectedVideoDevice?.SupportedFormats?.Count ?? 0);
-
     public string FormatSummaryText
     {
         get
@@ -327,33 +195,10 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
         }
     }
 
-    private void OnFilterPresetClick(object sender, RoutedEventArgs e)
-    {
-        // Only a button whose Tag is a string that parses as an int triggers selection. Other
-        // senders are ignored.
-        if (sender is Button { Tag: string tag } && int.TryParse(tag, out var index))
-        {
-            ViewModel?.SelectFilterCommand.Execute(index);
-            // The chip background and foreground getters depend on ActiveFilterIndex, so the
-            // bindings are refreshed after selecting.
-            Bindings.Update();
-        }
-    }
-
     private void OnImportLutClick(object sender, RoutedEventArgs e)
     {
         ViewModel?.ImportLutCommand.Execute(null);
     }
-
-    /// <summary>
-    /// The setting is a comma-separated list. Entries are trimmed and empty ones dropped, so "a,
-    /// ,b" gives {a, b}. The comparison is ordinal and therefore case-sensitive. A new set is read
-    /// from settings on every access.
-    /// </summary>
-    private HashSet<string> DeviceFavoriteLutIds =>
-        new((AppSettings.Instance.Get("LutFavoriteIds", "") ?? "")
-            .Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries),
-            StringComparer.Ordinal);
 
     /// <summary>
     /// Account-scoped state uses the account's favourites. Otherwise the device-local list applies.
@@ -376,19 +221,4 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
     public string UserDataRetryLabel => L10n.L("user_data/retry");
     public string UserDataImportLabel => L10n.L("user_data/import");
     public string UserDataReviewLabel => L10n.L("user_data/review");
-
-    /// <summary>
-    /// Retry is allowed only when nothing is in progress and there are no open conflicts. A null
-    /// view model fails the pattern and returns false.
-    /// </summary>
-    public bool UserDataRetryEnabled =>
-        ViewModel?.UserDataState is { Busy: false, Conflicts.Count: 0 };
-
-    /// <summary>
-    /// Import requires a finished first pull, a still-pending import choice, no conflicts, and at
-    /// least one device-local favourite to bring across.
-    /// </summary>
-    public bool UserDataImportEnabled =>
-        ViewModel?.UserDataState is { Busy: false, InitialPullComplete: true, ImportChoice: "pending", Conflicts.Count: 0 }
-        && DeviceFavoriteLutIds.Count > 0;
 }

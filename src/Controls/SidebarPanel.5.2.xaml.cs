@@ -18,20 +18,6 @@ namespace SelvoNor.Controls;
 
 public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
 {
-    private void OnHudDensitySelectionChanged(object sender, SelectionChangedEventArgs e)
-    {
-        // Index 0 maps to "compact" and 1 to "comfortable"; any other index, including -1 while
-        // the ComboBox is cleared, is ignored rather than guessed.
-        if (_isUpdatingBindings || sender is not ComboBox combo || combo.SelectedIndex is < 0 or > 1)
-        {
-            return;
-        }
-
-        var hudDensity = combo.SelectedIndex == 0 ? "compact" : "comfortable";
-        var intent = UserDataHudDensityPreference.Intent(_languageState, hudDensity);
-        // The task is discarded, so this handler returns before the preference is stored.
-        _ = ViewModel?.ChooseUserDataHudDensityAsync(intent);
-    }
 
     public string TimeFormatLabel => L10n.L("settings/time_format");
 
@@ -73,15 +59,6 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
     public bool DisplayedReduceMotion => UserDataReduceMotionPreference.Displayed(
         _languageState, AppSettings.Instance.Get<bool>("PreferredReduceMotion", false));
 
-    private void OnReduceMotionToggled(object sender, RoutedEventArgs e)
-    {
-        // Programmatic binding refreshes also raise Toggled; the _isUpdatingBindings guard keeps
-        // those from being sent back as user choices.
-        if (_isUpdatingBindings || sender is not ToggleSwitch toggle) return;
-        _ = ViewModel?.ChooseUserDataReduceMotionAsync(
-            UserDataReduceMotionPreference.Intent(_languageState, toggle.IsOn));
-    }
-
     /// <summary>
     /// When language is account-scoped, the choice stays locked until a context exists and the
     /// first pull has finished, so a local pick cannot run ahead of the account value.
@@ -93,18 +70,6 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
     /// <summary>"Follow system language" row of the language ComboBox.
     /// Changes route only to MainViewModel.ChooseUserDataLanguageAsync.</summary>
     public string FollowSystemLanguageLabel => L10n.L("language/follow_system");
-
-    private void OnLanguageSelectionChanged(object sender, SelectionChangedEventArgs e)
-    {
-        // The ComboBox rows must line up one-to-one with UserDataLanguagePreference.Codes; an
-        // index at or past Codes.Count is ignored instead of throwing.
-        if (_isUpdatingBindings || sender is not ComboBox combo
-            || combo.SelectedIndex < 0
-            || combo.SelectedIndex >= UserDataLanguagePreference.Codes.Count) return;
-        _ = ViewModel?.ChooseUserDataLanguageAsync(
-            UserDataLanguagePreference.Intent(_languageState,
-                UserDataLanguagePreference.Codes[combo.SelectedIndex]));
-    }
 
     private void OnHubFirmwareClick(object sender, RoutedEventArgs e)
     {
@@ -119,11 +84,6 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
     private void OnOpenGifDir(object sender, RoutedEventArgs e)
     {
         OpenDirectory(ViewModel?.Settings.GifDirectory);
-    }
-
-    private void OnOpenLogDir(object sender, RoutedEventArgs e)
-    {
-        OpenDirectory(Path.GetDirectoryName(Logger.FilePath));
     }
 
     private async void OpenDirectory(string? path)
@@ -185,32 +145,6 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
         Bindings.Update();
     }
 
-    private void OnLoadPresetClick(object sender, RoutedEventArgs e)
-    {
-        if (sender is not Button { Tag: string name }) return;
-        if (ViewModel is null) return;
-
-        // Presets are matched by exact, case-sensitive name; when none matches, nothing is applied
-        // and no toast appears.
-        var preset = ViewModel.HighlightDetection.SavedPresets.FirstOrDefault(p => p.Name == name);
-        if (preset is not null)
-        {
-            ViewModel.HighlightDetection.LoadPreset(preset);
-            ViewModel.ShowToast(L10n.L("toast/preset_applied", name));
-            Bindings.Update();
-        }
-    }
-
-    private void OnDeletePresetClick(object sender, RoutedEventArgs e)
-    {
-        if (sender is not Button { Tag: string name }) return;
-        if (ViewModel is null) return;
-
-        ViewModel.HighlightDetection.DeletePreset(name);
-        ViewModel.ShowToast(L10n.L("toast/preset_deleted", name));
-        Bindings.Update();
-    }
-
     private async void OnShowUserKeywords(object sender, RoutedEventArgs e)
     {
         if (ViewModel is null) return;
@@ -235,22 +169,6 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
         ViewModel?.GameTimer.Reset();
         ViewModel?.ShowToast(L10n.L("toast/cumulative_time_cleared"));
         Bindings.Update();
-    }
-
-    private void OnReplayToggled(object sender, RoutedEventArgs e)
-    {
-        if (_isUpdatingBindings) return;
-        ViewModel?.ToggleReplayCommand.Execute(null);
-        // After the command runs, bindings are refreshed so the switch reflects the actual replay
-        // state in case the command did not change it.
-        SafeUpdateBindings();
-    }
-
-    private void OnHighlightToggled(object sender, RoutedEventArgs e)
-    {
-        if (_isUpdatingBindings) return;
-        ViewModel?.ToggleHighlightCommand.Execute(null);
-        SafeUpdateBindings();
     }
 
     private async void OnPrivacyLinkClicked(object sender, RoutedEventArgs e)

@@ -25,10 +25,6 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
     /// An alpha of 15 out of 255 gives a faint black tint, about six percent opacity.
     /// </summary>
     private static readonly SolidColorBrush _subtleBgBrush = new(Windows.UI.Color.FromArgb(15, 0, 0, 0));
-    /// <summary>
-    /// Zero alpha makes this fully transparent whatever the color channels hold.
-    /// </summary>
-    private static readonly SolidColorBrush _transparentBrush = new(Windows.UI.Color.FromArgb(0, 0, 0, 0));
     private static readonly SolidColorBrush _whiteFgBrush = new(Windows.UI.Color.FromArgb(255, 255, 255, 255));
     private static readonly SolidColorBrush _defaultFgBrush = new(Windows.UI.Color.FromArgb(255, 60, 60, 67));
 

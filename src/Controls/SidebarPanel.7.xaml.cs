@@ -337,21 +337,6 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged, 
                 StringComparison.Ordinal));
     }
 
-    /// <summary>
-    /// Generation 0 never counts as current, even when the retained session also reports 0. ADB
-    /// rows are never single-link sessions here.
-    /// </summary>
-    static bool IsCurrentSingleLinkHubSession(MainViewModel viewModel, PririliaLinkHubRow row)
-    {
-        return row.AdbTarget is null && row.IsSingleSession &&
-            PririliaLinkPrimaryHubPolicy.MayUseRetainedPrimary(
-                viewModel.CaptureService.PhoneSourceService.IsRunning,
-                viewModel.CaptureService.PhoneSourceService.CurrentStatus.Transport.ToString()) &&
-            row.SingleSessionGeneration > 0 &&
-            viewModel.CaptureService.PhoneSourceService.RetainedPririliaLinkSession?.Generation ==
-                row.SingleSessionGeneration;
-    }
-
     async Task ShowMainPhoneSourceConnectionAsync(
         MainViewModel viewModel,
         XamlRoot ownerRoot,
@@ -459,45 +444,6 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged, 
         await ShowMainPhoneSourceConnectionAsync(
             viewModel, ownerRoot, endpoint, adbTarget: null, selectAdbRole: false);
     }
-
-    async Task DisconnectLinkHubRowAsync(MainViewModel viewModel, PririliaLinkHubRow row)
-    {
-        if (row.DirectorTarget is { } target)
-        {
-            // A null result means the director source no longer exists.
-            if (await StudioWindow.DisconnectLinkDirectorySourceAsync(viewModel, target) is null)
-                viewModel.ShowToast(L10n.L("windows/link_hub/source_changed"));
-            else viewModel.ShowToast(L10n.L("windows/link_hub/disconnected"));
-            return;
-        }
-        var service = viewModel.CaptureService.PhoneSourceService;
-        if (row.AdbTarget is { } adb)
-        {
-            var stopped = await service.StopExpectedAdbAsync(adb);
-            viewModel.ShowToast(L10n.L(stopped
-                ? "windows/link_hub/disconnected"
-                : "windows/link_hub/source_changed"));
-            return;
-        }
-        // A plain single-link row stops the service only when it is still the current session and
-        // the service is running.
-        if (!IsCurrentSingleLinkHubSession(viewModel, row) || !service.IsRunning)
-        {
-            viewModel.ShowToast(L10n.L("windows/link_hub/source_changed"));
-            return;
-        }
-        await service.StopAsync();
-        viewModel.ShowToast(L10n.L("windows/link_hub/disconnected"));
-    }
-
-    /// <summary>
-    /// ShowAndroidPhoneSourceAsync catches its own failures, so this async void handler does not
-    /// rethrow them.
-    /// </summary>
-    async void OnAndroidPhoneSourceClick(object sender, RoutedEventArgs e)
-    {
-        await ShowAndroidPhoneSourceAsync();
-    }
     void OnAppearanceSelectionChanged(
         object sender,
         SelectionChangedEventArgs e)
@@ -521,10 +467,6 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged, 
         // applied.
         ViewModel?.ChooseUserDataAppearanceAsync(intent);
     }
-
-    public string HudDensityLabel => L10n.L("settings/hud_density");
-    public string HudDensityCompactLabel => L10n.L("settings/hud_density_compact");
-    public string HudDensityComfortableLabel => L10n.L("settings/hud_density_comfortable");
 
     public int SelectedHudDensityIndex
     {

@@ -7,26 +7,6 @@ namespace SelvoNor.Controls
             private partial class SidebarPanel_obj1_BindingsTracking
             {
 
-                /// <summary>
-                /// Holds the view model currently subscribed to. It is used only to detect
-                /// replacement and to unsubscribe the right instance. It is null when nothing is
-                /// subscribed.
-                /// </summary>
-                private global::SelvoNor.ViewModels.MainViewModel cache_ViewModel;
-
-                /// <summary>
-                /// Holds the formats collection currently subscribed to. It must always name the
-                /// instance that owns the attached handlers, or a later unsubscribe would target
-                /// the wrong object.
-                /// </summary>
-                private global::System.Collections.ObjectModel.ObservableCollection<global::SelvoNor.Models.MediaFormat> cache_ViewModel_AvailableFormats;
-
-                /// <summary>
-                /// Holds the frame rate options collection currently subscribed to, with the same
-                /// ownership rule as the formats field.
-                /// </summary>
-                private global::System.Collections.ObjectModel.ObservableCollection<string> cache_ViewModel_AvailableFpsOptions;
-
 
                 /// <summary>
                 /// Moves the PropertyChanged subscription from the old data root to the new one.
@@ -482,19 +462,6 @@ namespace SelvoNor.Controls
                 }
 
                 /// <summary>
-                /// Raised when items are added, removed, moved or replaced. Only the presence of
-                /// the binding object is checked, and no binding is updated from here. The list
-                /// contents shown in the ComboBox are therefore not refreshed through this method.
-                /// </summary>
-                public void CollectionChanged_ViewModel_AvailableFormats(object sender, global::System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
-                {
-                    global::SelvoNor.Controls.SidebarPanel.SidebarPanel_obj1_Bindings bindings = this.TryGetBindingObject();
-                    if (bindings != null)
-                    {
-                    }
-                }
-
-                /// <summary>
                 /// Tracks the AvailableFormats collection instance. Both the PropertyChanged and
                 /// the CollectionChanged events are attached, and both are detached together. The
                 /// two handlers must therefore always be paired, so that one is never left
@@ -543,17 +510,6 @@ namespace SelvoNor.Controls
                         {
                             // No properties of ObservableCollection to update
                         }
-                    }
-                }
-
-                /// <summary>
-                /// Item changes in the frame rate list end here without updating any binding.
-                /// </summary>
-                public void CollectionChanged_ViewModel_AvailableFpsOptions(object sender, global::System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
-                {
-                    global::SelvoNor.Controls.SidebarPanel.SidebarPanel_obj1_Bindings bindings = this.TryGetBindingObject();
-                    if (bindings != null)
-                    {
                     }
                 }
 

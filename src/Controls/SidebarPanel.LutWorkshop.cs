@@ -16,9 +16,6 @@ namespace SelvoNor.Controls;
 
 public sealed partial class SidebarPanel
 {
-    private void OnImportLutClick(
-        object sender,
-        RoutedEventArgs e) => ViewModel?.ImportLutCommand.Execute(null);
 
     /// <summary>
     /// Parsed fresh on every read from a comma-separated setting, e.g. " a, ,b" yields {a, b};
@@ -29,25 +26,6 @@ public sealed partial class SidebarPanel
             (AppSettings.Instance.Get<string>("LutFavoriteIds", "") ?? "")
                 .Split(',', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries),
             StringComparer.Ordinal);
-
-    /// <summary>
-    /// Account favorites replace device favorites whenever the state is account-scoped, even while
-    /// the first pull is still running.
-    /// </summary>
-    private HashSet<string> FavoriteLutIds =>
-        ViewModel?.UserDataState.AccountScoped == true
-            ? new HashSet<string>(ViewModel.UserDataState.Favorites, StringComparer.Ordinal)
-            : DeviceFavoriteLutIds;
-
-    public Visibility UserDataVisibility =>
-        ViewModel?.UserDataState.AccountScoped == true ? Visibility.Visible : Visibility.Collapsed;
-
-    public Visibility UserDataConflictVisibility =>
-        ViewModel?.UserDataState.Conflicts.Count > 0 ? Visibility.Visible : Visibility.Collapsed;
-
-    public string UserDataRetryLabel => L10n.L("user_data/retry");
-    public string UserDataImportLabel => L10n.L("user_data/import");
-    public string UserDataReviewLabel => L10n.L("user_data/review");
 
     public bool UserDataRetryEnabled
     {
@@ -94,9 +72,6 @@ public sealed partial class SidebarPanel
             return L10n.L(key);
         }
     }
-
-    private void OnUserDataRefreshClick(object sender, RoutedEventArgs e) =>
-        ViewModel?.RefreshUserData();
 
     private async void OnUserDataImportClick(object sender, RoutedEventArgs e)
     {
@@ -178,35 +153,6 @@ public sealed partial class SidebarPanel
                 _userDataDialogContext = null;
             }
         }
-    }
-
-    private void ToggleFavoriteLut(string id)
-    {
-        // In account mode the toggle goes through sync and is not awaited; device settings are
-        // left untouched.
-        if (ViewModel?.UserDataState.AccountScoped == true)
-        {
-            if (ViewModel.UserDataState.Context is { } context)
-            {
-                _ = ViewModel.ToggleUserDataFavoriteAsync(context, id);
-            }
-
-            return;
-        }
-
-        var favorites = FavoriteLutIds;
-        // Add fails for an existing id, so the same call toggles it off.
-        if (!favorites.Add(id)) favorites.Remove(id);
-        AppSettings.Instance.Set(
-            "LutFavoriteIds",
-            string.Join(',', favorites.OrderBy(value => value, StringComparer.Ordinal)));
-        SafeUpdateBindings();
-    }
-
-    private void OnBrowseFavoriteLutsClick(object sender, RoutedEventArgs e)
-    {
-        _openFavoriteLuts = true;
-        OnBrowseAllLutsClick(sender, e);
     }
 
     private async void OnBuiltinLutClick(object sender, RoutedEventArgs e)
@@ -300,31 +246,5 @@ public sealed partial class SidebarPanel
         }
         // Restore the normal status text the notice replaced.
         if (_lutDialogHint is not null) _lutDialogHint.Text = LutStatus;
-    }
-
-    private void RefreshWorkshopCards(bool resetItems = false)
-    {
-        foreach (var card in LutAllCards)
-        {
-            card.SetSelected(
-                card.Id == ViewModel?.SelectedBuiltinLutId,
-                _accentBrush,
-                _transparentBrush);
-        }
-
-        // The grid's source is swapped only on request, to avoid rebuilding items on a mere
-        // selection change; unknown categories show all cards.
-        if (_lutDialogGrid is not null && resetItems)
-        {
-            _lutDialogGrid.ItemsSource = _lutDialogCategory switch
-            {
-                "game" => LutGameCards,
-                "creative" => LutCreativeCards,
-                "live_commerce" => LutLiveCards,
-                "ecommerce" => LutEcommerceCards,
-                "favorites" => LutFavoriteCards,
-                _ => LutAllCards
-            };
-        }
     }
 }

@@ -27,40 +27,12 @@ namespace SelvoNor.Controls
 public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
 {
     private bool _iaSlidersAttached;
-    private SystemMonitorService _observedSystemMonitor;
-    private PropertyChangedEventHandler _vmHandler;
-    private MainViewModel _prevVm;
-    private bool _isUpdatingBindings;
-    private string _selectedLutId;
-    private string _lastAppliedLutId;
-    private Action _refreshWorkshopControls;
-    private Image _lutDialogOriginalImage;
-    private Image _lutDialogFilteredImage;
-    private RectangleGeometry _lutDialogClip;
-    private TextBlock _lutDialogName;
     private bool _openFavoriteLuts;
-    private GridView _lutDialogGrid;
-    private TextBlock _lutDialogHint;
-    private HashSet<string> _lastUserDataFavorites;
-    private ContentDialog _userDataDialog;
     private UserDataReplicaContext _userDataDialogContext;
-    private int _androidPhoneSourceDialogInFlight;
-    private string _workshopPinnedId;
-    private DispatcherTimer _sidebarRefreshTimer;
     private bool _sidebarFullRefreshPending;
-    private ContentDialog _activeLutDialog;
     private bool _openProAfterWorkshop;
-    private HyperlinkButton _lutDialogProLink;
     private MembershipGateNotice _workshopGateNotice;
     private WindowsMembershipTier? _workshopPlanFocus;
-    private DispatcherTimer _workshopGateTimer;
-
-    private const string PrivacyUrl = "https://legal.example/privacy";
-    private const string TermsUrl = "https://legal.example/terms";
-
-    public event PropertyChangedEventHandler PropertyChanged;
-
-    public event Action<FrameworkElement> OpenMonitoringToolsRequested;
 
     /// <summary>
     /// Hidden only when both director mode is on and the lab hub is active.
@@ -167,24 +139,6 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
             monitor.PropertyChanged += OnSystemMonitorChanged;
     }
 
-    /// <summary>
-    /// Only the health text is relevant here. The monitor may raise events off the UI thread, so
-    /// work is marshalled to the dispatcher unless already on it.
-    /// </summary>
-    private void OnSystemMonitorChanged(object sender, PropertyChangedEventArgs args)
-    {
-        if (args.PropertyName != "HealthDisplay")
-            return;
-
-        if (DispatcherQueue.HasThreadAccess)
-        {
-            ApplySystemMonitorHealth(sender);
-            return;
-        }
-
-        DispatcherQueue.TryEnqueue(() => ApplySystemMonitorHealth(sender));
-    }
-
     public Geometry PictureAdjustmentsIconGeometry => Icons.GetFluentGeometry(FluentMediaIcon.PictureAdjustments);
 
     public Geometry BeautyIconGeometry => Icons.GetFluentGeometry(FluentMediaIcon.Beauty);
@@ -228,8 +182,6 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
             OpenMonitoringToolsRequested?.Invoke(anchor);
     }
 
-    public MainViewModel ViewModel => DataContext as MainViewModel;
-
     /// <summary>
     /// A null view model counts as single view, since only an explicit true selects director mode.
     /// </summary>
@@ -256,11 +208,6 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
     public string DirectorPictureToolsScope => L10n.L("windows/director/picture/workspace_scope");
 
     public string DirectorPictureToolsAction => L10n.L("windows/director/picture/workspace_action");
-
-    private void OnDirectorPictureToolsClick(object sender, RoutedEventArgs e)
-    {
-        ViewModel?.ShowDirectorControls();
-    }
 
     /// <summary>
     /// Coalesces refreshes: calls within the 120 ms window share one tick. A pending full refresh

@@ -10,7 +10,6 @@ namespace SelvoNor.Controls
             ISidebarPanel_Bindings
         {
             private global::SelvoNor.Controls.SidebarPanel dataRoot;
-            private bool initialized = false;
             private const int NOT_PHASED = (1 << 31);
             private global::Microsoft.UI.Xaml.Controls.Button obj3;
             private global::Microsoft.UI.Xaml.Controls.Expander obj4;
@@ -446,29 +445,6 @@ namespace SelvoNor.Controls
                 if ((phase & ((1 << 0) | NOT_PHASED | (1 << 30))) != 0)
                 {
                     global::SelvoNor.Controls.SidebarPanel.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(this.obj11, (global::System.String)obj, null);
-                }
-            }
-            private void Update_UpdateBadgeVisibility(global::Microsoft.UI.Xaml.Visibility obj, int phase)
-            {
-                if ((phase & ((1 << 0) | NOT_PHASED | (1 << 30))) != 0)
-                {
-                    global::SelvoNor.Controls.SidebarPanel.XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj12, obj);
-                    global::SelvoNor.Controls.SidebarPanel.XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj35, obj);
-                    global::SelvoNor.Controls.SidebarPanel.XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj36, obj);
-                }
-            }
-            private void Update_HasGameStats(global::Microsoft.UI.Xaml.Visibility obj, int phase)
-            {
-                if ((phase & ((1 << 0) | NOT_PHASED | (1 << 30))) != 0)
-                {
-                    global::SelvoNor.Controls.SidebarPanel.XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj13, obj);
-                }
-            }
-            private void Update_HasManufacturer(global::Microsoft.UI.Xaml.Visibility obj, int phase)
-            {
-                if ((phase & ((1 << 0) | NOT_PHASED | (1 << 30))) != 0)
-                {
-                    global::SelvoNor.Controls.SidebarPanel.XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj14, obj);
                 }
             }
             private void Update_OutputDirHeader(global::System.String obj, int phase)

@@ -5,7 +5,7 @@ using Microsoft.UI.Xaml.Automation;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
 using SelvoNor.Helpers;
-using SelvoNor.Interop.CaptureCore;
+using static SelvoNor.Interop.CaptureCore;
 using SelvoNor.ViewModels;
 
 namespace SelvoNor.Controls;

@@ -1,7 +1,7 @@
 using SelvoNor.CoreLogic;
-using SelvoNor.CoreLogic.PreviewVideoEnhancementPolicy;
-using SelvoNor.Interop.CaptureCore;
-using SelvoNor.CoreLogic.V21WindowsProPolicy;
+using static SelvoNor.CoreLogic.PreviewVideoEnhancementPolicy;
+using static SelvoNor.Interop.CaptureCore;
+using static SelvoNor.CoreLogic.V21WindowsProPolicy;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation;
 using Microsoft.UI.Xaml.Controls;

@@ -4,7 +4,7 @@ using Microsoft.UI.Xaml.Media;
 using Windows.Graphics;
 using Windows.System;
 using SelvoNor.CoreLogic;
-using SelvoNor.Interop.CaptureCore;
+using static SelvoNor.Interop.CaptureCore;
 using System.Collections.Generic;
 using Microsoft.UI.Text;
 using Microsoft.UI.Dispatching;

@@ -4,7 +4,7 @@ using System.Globalization;
 using System.Linq;
 using SelvoNor.CoreLogic;
 using SelvoNor.Helpers;
-using SelvoNor.Interop.CaptureCore;
+using static SelvoNor.Interop.CaptureCore;
 using Microsoft.UI;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation;

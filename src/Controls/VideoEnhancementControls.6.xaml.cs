@@ -330,24 +330,6 @@ public sealed partial class VideoEnhancementControls : UserControl
     }
 
     /// <summary>
-    /// May be raised off the UI thread, so the work is always queued to the dispatcher; the
-    /// IsLoaded check runs on the UI thread in case the panel unloaded before the queued work ran.
-    /// </summary>
-    private void OnLanguageChanged()
-    {
-        DispatcherQueue.TryEnqueue(() =>
-        {
-            if (!IsLoaded)
-            {
-                return;
-            }
-
-            ApplyLocalizedStrings();
-            SyncUiFromState();
-        });
-    }
-
-    /// <summary>
     /// Runs synchronously when already on the UI thread so the UI updates in the same turn, and
     /// otherwise marshals to the dispatcher; in both paths an unloaded panel skips the sync.
     /// </summary>

@@ -66,18 +66,6 @@ public sealed partial class VideoEnhancementControls : UserControl
     /// Rounds to the nearest whole percent, for example 0.305 becomes 31.
     /// </summary>
     private static int Percent(float value) => (int)MathF.Round(value * 100f);
-    /// <summary>
-    /// A null or blank-trimmed input gives the cleaned string or empty; known aliases fold into one
-    /// name and other values pass through upper-cased.
-    /// </summary>
-    private static string NormalizePixelFormat(string value) => value?.Trim().ToUpperInvariant() switch
-    {
-        "MJPG" or "JPEG" => "MJPEG",
-        "YUYV" => "YUY2",
-        "RGB32" => "RGB32",
-        { } s => s,
-        _ => string.Empty,
-    };
 
     /// <summary>Master enable, gated by the experimental setting.</summary>
     public static void SetMasterEnabled(bool enabled)
@@ -235,12 +223,6 @@ public sealed partial class VideoEnhancementControls : UserControl
         if (!PreviewVideoEnhancement.MutateUserState(edit)) SyncUiFromState();
     }
 
-    private void OnEnableToggled(object sender, RoutedEventArgs e)
-    {
-        if (_isSyncingUi) return;
-        if (!PreviewVideoEnhancement.SetGlobalEnabled(EnableToggle.IsOn)) SyncUiFromState();
-    }
-
     private void OnModuleToggled(object sender, RoutedEventArgs e)
     {
         // The module key comes from the toggle's Tag; toggles without a string Tag are ignored.
@@ -337,15 +319,6 @@ public sealed partial class VideoEnhancementControls : UserControl
         }
     }
 
-    private void OnPresetChanged(object sender, SelectionChangedEventArgs e)
-    {
-        // Out-of-range indices, including -1 while the list is cleared, are ignored rather than
-        // indexed into the preset array.
-        if (_isSyncingUi || PresetCombo.SelectedIndex < 0 || PresetCombo.SelectedIndex >= SelectablePresets.Length) return;
-        var chosen = SelectablePresets[PresetCombo.SelectedIndex];
-        SelectPreset(chosen);
-    }
-
     private void OnPresetRevertClick(object sender, RoutedEventArgs e)
     {
         var state = PreviewVideoEnhancement.CurrentUserState;
@@ -376,23 +349,6 @@ public sealed partial class VideoEnhancementControls : UserControl
         if (!PreviewVideoEnhancement.ApplyUserState(next)) SyncUiFromState();
     }
 
-    private void OnCompareChanged(object sender, SelectionChangedEventArgs e)
-    {
-        if (_isSyncingUi || CompareCombo.SelectedIndex < 0 || CompareCombo.SelectedIndex >= SelectableCompares.Length) return;
-        int mode = (int)SelectableCompares[CompareCombo.SelectedIndex];
-        Mutate(x => x with { CompareMode = mode });
-    }
-
-    private void OnSplitPositionChanged(object sender, RangeBaseValueChangedEventArgs e)
-    {
-        if (_isSyncingUi) return;
-        // The split stays between 10% and 90%, so both halves of the comparison are always
-        // visible.
-        float value = Math.Clamp((float)e.NewValue, 0.1f, 0.9f);
-        SplitPositionValueText.Text = FormatPercent(value);
-        Mutate(x => x with { SplitPosition = value });
-    }
-
     private void OnHoldComparePressed(object sender, PointerRoutedEventArgs e)
     {
         // The flag makes press and release fire once each, so repeated pointer events cannot stack
@@ -413,12 +369,6 @@ public sealed partial class VideoEnhancementControls : UserControl
         PreviewVideoEnhancement.SetHoldOriginal(false);
     }
 
-    private void OnRotateClick(object sender, RoutedEventArgs e)
-    {
-        // & 3 wraps quarter turns to 0..3, for example 3 + 1 gives 0.
-        Mutate(x => x with { RotationQuarterTurns = (x.RotationQuarterTurns + 1) & 3 });
-    }
-
     private void OnVcamEnhancedToggled(object sender, RoutedEventArgs e)
     {
         if (_isSyncingUi) return;
@@ -432,39 +382,5 @@ public sealed partial class VideoEnhancementControls : UserControl
         float value = Math.Clamp((float)e.NewValue, 0f, 2f);
         MasterStrengthValueText.Text = FormatPercent(value);
         Mutate(x => x with { StrengthMix = value });
-    }
-
-    private void OnResolutionChanged(object sender, SelectionChangedEventArgs e)
-    {
-        if (_isSyncingUi || ResolutionCombo.SelectedIndex < 0 || ResolutionCombo.SelectedIndex >= _srScaleOptions.Length) return;
-        var target = _srScaleOptions[ResolutionCombo.SelectedIndex].Target;
-        Mutate(x => x with { SrTarget = target });
-    }
-
-    private void OnDualSrChanged(object sender, SelectionChangedEventArgs e)
-    {
-        if (_isSyncingUi || DualSrCombo.SelectedIndex < 0 || DualSrCombo.SelectedIndex >= SelectableDualPass.Length) return;
-        int mode = (int)SelectableDualPass[DualSrCombo.SelectedIndex];
-        Mutate(x => x with { DualPassMode = mode });
-    }
-
-    private void OnAaPlacementChanged(object sender, SelectionChangedEventArgs e)
-    {
-        if (_isSyncingUi || AaPlacementCombo.SelectedIndex < 0 || AaPlacementCombo.SelectedIndex >= SelectableAaPlacements.Length) return;
-        int mode = (int)SelectableAaPlacements[AaPlacementCombo.SelectedIndex];
-        Mutate(x => x with { AaPlacement = mode });
-    }
-
-    private void OnHdrModeChanged(object sender, SelectionChangedEventArgs e)
-    {
-        if (_isSyncingUi || HdrModeCombo.SelectedIndex < 0) return;
-        // Only index 1 selects mode 1; any other index falls back to 0.
-        int mode = HdrModeCombo.SelectedIndex == 1 ? 1 : 0;
-        Mutate(x => x with { HdrInputMode = mode });
-    }
-
-    private void OnDenoiseChanged(object sender, RangeBaseValueChangedEventArgs e)
-    {
-        ApplyUnitSlider(e.NewValue, DenoiseValueText, (x, v) => x with { CleanDenoise = v });
     }
 }

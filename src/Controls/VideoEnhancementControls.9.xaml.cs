@@ -15,8 +15,6 @@ namespace SelvoNor.Controls;
 
 public sealed partial class VideoEnhancementControls : UserControl
 {
-    private void OnDebandChanged(object sender, RangeBaseValueChangedEventArgs e) =>
-        ApplyUnitSlider(e.NewValue, DebandValueText, (x, v) => x with { CleanDeband = v });
 
     private void OnCleanLayersChanged(object sender, SelectionChangedEventArgs e)
     {
@@ -35,27 +33,6 @@ public sealed partial class VideoEnhancementControls : UserControl
 
     private void OnCleanLayer3WeightChanged(object sender, RangeBaseValueChangedEventArgs e) =>
         ApplyUnitSlider(e.NewValue, CleanLayer3ValueText, (x, v) => x with { CleanLayer2Weight = v });
-
-    private void OnSharpnessChanged(object sender, RangeBaseValueChangedEventArgs e) => ApplyUnitSlider(e.NewValue, SharpnessValueText, (x, v) => x with { DetailSharpness = v });
-    private void OnAntiRingingChanged(object sender, RangeBaseValueChangedEventArgs e) => ApplyUnitSlider(e.NewValue, AntiRingingValueText, (x, v) => x with { DetailAntiRinging = v });
-
-    private void OnSecondPassDetailToggled(object sender, RoutedEventArgs e)
-    {
-        if (_isSyncingUi) return;
-        var on = SecondPassDetailToggle.IsOn;
-        // Turning the second pass on with its sharpness at or near zero seeds 0.24 so the switch
-        // has a visible effect; turning it off keeps the stored value for next time.
-        Mutate(x => x with
-        {
-            SecondPassDetailEnabled = on,
-            SecondPassSharpness = on && x.SecondPassSharpness <= 0.001f ? 0.24f : x.SecondPassSharpness,
-        });
-    }
-
-    private void OnSecondSharpnessChanged(object sender, RangeBaseValueChangedEventArgs e) => ApplyUnitSlider(e.NewValue, SecondSharpnessValueText, (x, v) => x with { SecondPassSharpness = v });
-    private void OnSecondAntiRingingChanged(object sender, RangeBaseValueChangedEventArgs e) => ApplyUnitSlider(e.NewValue, SecondAntiRingingValueText, (x, v) => x with { SecondPassAntiRinging = v });
-    private void OnHudProtectChanged(object sender, RangeBaseValueChangedEventArgs e) => ApplyUnitSlider(e.NewValue, HudProtectValueText, (x, v) => x with { HudTextProtection = v });
-    private void OnSkinProtectChanged(object sender, RangeBaseValueChangedEventArgs e) => ApplyUnitSlider(e.NewValue, SkinProtectValueText, (x, v) => x with { SkinProtection = v });
 
     private void OnExclusionZoneChanged(object sender, SelectionChangedEventArgs e)
     {
@@ -88,22 +65,6 @@ public sealed partial class VideoEnhancementControls : UserControl
         Mutate(x => x with { ShowExclusionOutline = on });
     }
 
-    // ---- picture decisions: auto-match toggle, amount and adopt ----
-    private void OnPictureAutoToggled(object sender, RoutedEventArgs e)
-    {
-        if (_isSyncingUi) return;
-        var auto = PictureAutoToggle.IsOn;
-        // Switching automatic off does not just flip the flag: it first copies the current
-        // automatic results into the manual values, so the picture does not jump when control
-        // passes to the user.
-        Mutate(x => auto ? x with { PictureAutomatic = true } : AdoptAutomaticPicture(x));
-    }
-
-    private void OnPictureAutoAmountChanged(object sender, RangeBaseValueChangedEventArgs e) =>
-        ApplyUnitSlider(e.NewValue, PictureAutoAmountValueText, (x, v) => x with { PictureAutoAmount = v });
-
-    private void OnAdoptAutoPictureClick(object sender, RoutedEventArgs e) => Mutate(AdoptAutomaticPicture);
-
     /// <summary>Snapshot the automatic picture chain into the manual values and hand control
     /// over, so the user can keep turning those knobs.</summary>
     private static EnhancementUserState AdoptAutomaticPicture(EnhancementUserState x)
@@ -133,37 +94,6 @@ public sealed partial class VideoEnhancementControls : UserControl
         };
     }
 
-    // ---- picture: lift / protect / clarity / vibrance / chroma keep / hue / balance / luma keep / compression / stability ----
-    private void OnShadowLiftChanged(object sender, RangeBaseValueChangedEventArgs e) =>
-        ApplySignedSlider(e.NewValue, -0.5f, 0.5f, ShadowLiftValueText, (x, v) => x with { ShadowLift = v });
-
-    private void OnHighlightProtectChanged(object sender, RangeBaseValueChangedEventArgs e) =>
-        ApplyUnitSlider(e.NewValue, HighlightProtectValueText, (x, v) => x with { HighlightProtect = v });
-
-    private void OnClarityChanged(object sender, RangeBaseValueChangedEventArgs e) =>
-        ApplySignedSlider(e.NewValue, -0.5f, 0.5f, ClarityValueText, (x, v) => x with { Clarity = v });
-
-    private void OnVibranceChanged(object sender, RangeBaseValueChangedEventArgs e) =>
-        ApplySignedSlider(e.NewValue, -0.5f, 0.5f, VibranceValueText, (x, v) => x with { Vibrance = v });
-
-    private void OnChromaKeepChanged(object sender, RangeBaseValueChangedEventArgs e) =>
-        ApplyUnitSlider(e.NewValue, ChromaKeepValueText, (x, v) => x with { ChromaKeep = v });
-
-    private void OnHueShiftChanged(object sender, RangeBaseValueChangedEventArgs e) =>
-        ApplySignedSlider(e.NewValue, -0.25f, 0.25f, HueShiftValueText, (x, v) => x with { HueShift = v });
-
-    private void OnNeutralBalanceChanged(object sender, RangeBaseValueChangedEventArgs e) =>
-        ApplyUnitSlider(e.NewValue, NeutralBalanceValueText, (x, v) => x with { NeutralBalance = v });
-
-    private void OnLumaKeepChanged(object sender, RangeBaseValueChangedEventArgs e) =>
-        ApplyUnitSlider(e.NewValue, LumaKeepValueText, (x, v) => x with { LumaKeep = v });
-
-    private void OnLocalCompressionChanged(object sender, RangeBaseValueChangedEventArgs e) =>
-        ApplyUnitSlider(e.NewValue, LocalCompressionValueText, (x, v) => x with { LocalCompression = v });
-
-    private void OnTemporalStabilityChanged(object sender, RangeBaseValueChangedEventArgs e) =>
-        ApplyUnitSlider(e.NewValue, TemporalStabilityValueText, (x, v) => x with { TemporalStability = v });
-
     /// <summary>
     /// Shared by every 0..1 slider: ignores events raised while the UI is being filled from state,
     /// clamps, refreshes the readout, then writes the state.
@@ -189,16 +119,6 @@ public sealed partial class VideoEnhancementControls : UserControl
         valueBlock.Text = FormatSigned(v);
         Mutate(x => setter(x, v));
     }
-
-    /// <summary>
-    /// Rounds before truncating, so 0.245 shows "25%" rather than "24%".
-    /// </summary>
-    private static string FormatPercent(float value) => $"{(int)MathF.Round(value * 100f)}%";
-    /// <summary>
-    /// Three sections give an explicit sign on both sides and "+0.00" for zero; invariant culture
-    /// keeps the decimal point a dot in every locale.
-    /// </summary>
-    private static string FormatSigned(float value) => value.ToString("+0.00;-0.00;+0.00", CultureInfo.InvariantCulture);
 
     private static string PresetLabel(PreviewVideoEnhancement.PresetKind preset) => preset switch
     {

@@ -55,12 +55,9 @@ public sealed partial class VideoEnhancementControls : UserControl
     /// </summary>
     readonly System.Collections.Generic.List<JDSliderAssist> _sliderAssists = new();
     bool _slidersAttached;
-    TextBlock? _masterStrengthRowLabel;
 
     static bool s_lutExpanded;
     string? _lutCategory;
-    bool _lutSyncing;
-    MainViewModel? _lutVm;
     bool _outputSyncing;
 
     /// <summary>
@@ -206,14 +203,9 @@ public sealed partial class VideoEnhancementControls : UserControl
     /// TryGetTarget.
     /// </summary>
     static WeakReference<VideoEnhancementControls>? s_lastLoaded;
-    DispatcherTimer? _telemetryTimer;
-    bool _isSyncingUi;
     bool _holdingOriginal;
     IReadOnlyDictionary<string, EnhancementModuleState>? _moduleStates;
     EnhancementLiveFacts _liveFacts;
-    EnhancementYieldCause _yieldCause;
-    WindowsOverlayModuleInspector.Snapshot _overlaySnapshot;
-    DateTime _lastOverlayInspectionUtc;
     string? _lastLoggedOverlayModulesKey;
     SrScaleOption[]? _srScaleOptions;
     string? _srScaleKey;
