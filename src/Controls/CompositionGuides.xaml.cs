@@ -41,15 +41,6 @@ public sealed partial class CompositionGuides : UserControl
     /// </summary>
     private static event Action<GuideConfiguration>? CurrentChanged;
     internal static event Action? StateChanged;
-    /// <summary>
-    /// Re-broadcasts the stored configuration to every loaded overlay and to state listeners, for
-    /// example after settings are replaced from outside this control.
-    /// </summary>
-    internal static void ReloadAll()
-    {
-        CurrentChanged?.Invoke(CurrentConfig);
-        StateChanged?.Invoke();
-    }
 
     internal static void NotifyStateChanged() => StateChanged?.Invoke();
 
@@ -104,18 +95,6 @@ public sealed partial class CompositionGuides : UserControl
     public static readonly DependencyProperty IsProUnlockedProperty =
         DependencyProperty.Register(nameof(IsProUnlocked), typeof(bool), typeof(CompositionGuides),
             new PropertyMetadata(false, Changed));
-    /// <summary>
-    /// Instance copy of the configuration that Draw renders. It is kept in sync through
-    /// CurrentChanged.
-    /// </summary>
-    private GuideConfiguration _config;
-    /// <summary>
-    /// These brushes are reused across redraws and recoloured in Draw. _white carries the chosen
-    /// line colour, not always white.
-    /// </summary>
-    private readonly SolidColorBrush _white = new(Colors.White);
-    private readonly SolidColorBrush _black = new(Colors.Black);
-    private readonly SolidColorBrush _mask = new(Color.FromArgb(128, 0, 0, 0));
 
     public CompositionGuides()
     {
@@ -605,130 +584,6 @@ public sealed partial class CompositionGuides : UserControl
     {
         int index = Array.IndexOf(GuideAnalysisSetup.Thresholds, threshold);
         return index >= 0 ? index : 1;
-    }
-
-    /// <summary>
-    /// Instance version of the transfer dialog. It uses this control's XamlRoot and DataContext,
-    /// and applies guides through ApplyViaSource.
-    /// </summary>
-    private async Task ShowTransferAsync(bool importing)
-    {
-        if (!CanEditGuides()) return;
-        var input = new TextBox
-        {
-            Text = importing ? "" : new GuideTransfer(_config,
-                AppSettings.Instance.Get(ScanlinesKey, false),
-                AppSettings.Instance.Get(LcdGridKey, false),
-                new GuideAnalysisSetup(
-                    Math.Clamp(AppSettings.Instance.Get("monitor.analysis.scope.v1", 0), 0, 4),
-                    AppSettings.Instance.Get("monitor.analysis.zebra.v1", false),
-                    AppSettings.Instance.Get("monitor.analysis.peaking.v1", false),
-                    ThresholdIndex(AppSettings.Instance.Get("monitor.analysis.threshold.v1", 230)),
-                    PreviewFXAA.Enabled)).Code,
-            IsReadOnly = !importing,
-            Header = L10n.L("guides/code"),
-            AcceptsReturn = true,
-            TextWrapping = TextWrapping.Wrap,
-            MaxHeight = 160,
-        };
-        var error = new TextBlock
-        {
-            Text = L10n.L("guides/invalid_code"),
-            TextWrapping = TextWrapping.Wrap,
-            Visibility = Visibility.Collapsed,
-        };
-        input.TextChanged += (_, _) => error.Visibility = Visibility.Collapsed;
-        var content = new StackPanel { Spacing = 12 };
-        content.Children.Add(new TextBlock
-        {
-            Text = L10n.L("guides/transfer_hint"),
-            TextWrapping = TextWrapping.Wrap,
-        });
-        content.Children.Add(input);
-        content.Children.Add(error);
-        var dialog = new ContentDialog
-        {
-            XamlRoot = XamlRoot,
-            Title = L10n.L(importing ? "guides/import" : "guides/export"),
-            Content = content,
-            PrimaryButtonText = L10n.L(importing ? "guides/apply_code" : "guides/copy_code"),
-            CloseButtonText = L10n.L("guides/cancel"),
-            DefaultButton = ContentDialogButton.Primary,
-        };
-        dialog.PrimaryButtonClick += (_, args) =>
-        {
-            // Membership is checked again at click time, since it can change while the dialog is
-            // open.
-            if (!CanEditGuides())
-            {
-                args.Cancel = true;
-                return;
-            }
-            if (importing)
-            {
-                var decoded = GuideTransfer.Decode(input.Text);
-                if (decoded is null)
-                {
-                    error.Text = L10n.L("guides/invalid_code");
-                    error.Visibility = Visibility.Visible;
-                    args.Cancel = true;
-                    return;
-                }
-                var analysis = decoded.Analysis;
-                if (analysis is not null)
-                {
-                    // The exposure gate applies only when the import would turn on an analysis
-                    // feature. A refusal leaves every setting as it was.
-                    if ((analysis.Scope != 0 || analysis.Zebra || analysis.Peaking) &&
-                        !CanEditFeature(WindowsMembershipFeature.ExposureMonitor))
-                    {
-                        args.Cancel = true;
-                        return;
-                    }
-                    // Presentation availability is read from the DataContext when the button is
-                    // clicked, not when the dialog opened.
-                    var vm = DataContext as MainViewModel;
-                    bool presentation = vm is not null && vm.IsNativeSpatialPreviewAvailable;
-                    if (analysis.Fxaa && !presentation ||
-                        presentation && !PreviewFXAA.Set(analysis.Fxaa))
-                    {
-                        error.Text = L10n.L("guides/fxaa_unavailable");
-                        error.Visibility = Visibility.Visible;
-                        args.Cancel = true;
-                        return;
-                    }
-                    // Stored FXAA is forced off when native spatial preview is unavailable.
-                    if (!presentation) AppSettings.Instance.Set("preview.fxaa.v1", false);
-                    AppSettings.Instance.Set("monitor.analysis.scope.v1", analysis.Scope);
-                    AppSettings.Instance.Set("monitor.analysis.zebra.v1", analysis.Zebra);
-                    AppSettings.Instance.Set("monitor.analysis.peaking.v1", analysis.Peaking);
-                    AppSettings.Instance.Set("monitor.analysis.threshold.v1",
-                        GuideAnalysisSetup.Thresholds[analysis.ThresholdIndex]);
-                    MonitorAnalysisOverlay.NotifySettingsChanged();
-                }
-                AppSettings.Instance.Set(ScanlinesKey, decoded.Scanlines);
-                AppSettings.Instance.Set(LcdGridKey, decoded.Lcd);
-                // ApplyViaSource checks Composition membership again and returns silently if it is
-                // refused. In that case the analysis and filter settings above stay written.
-                ApplyViaSource(decoded.Config);
-            }
-            else
-            {
-                try
-                {
-                    var package = new DataPackage();
-                    package.SetText(input.Text);
-                    Clipboard.SetContent(package);
-                }
-                catch (Exception)
-                {
-                    error.Text = L10n.L("guides/copy_failed");
-                    error.Visibility = Visibility.Visible;
-                    args.Cancel = true;
-                }
-            }
-        };
-        await DialogHelper.ShowAsync(dialog);
     }
 
     private void OpenMenu(object sender, RoutedEventArgs e)
@@ -1294,24 +1149,6 @@ public sealed partial class CompositionGuides : UserControl
         return DataContext is MainViewModel vm &&
             vm.RequireMembershipFeature(feature, feature == WindowsMembershipFeature.ExposureMonitor
                 ? "pro/exposure_locked" : "pro/composition_locked");
-    }
-
-    /// <summary>
-    /// feature defaults to Composition. Passing null removes both the badge and the gate.
-    /// </summary>
-    private void AddToggle(IList<MenuFlyoutItemBase> items, string text, bool selected, Action action, string? automationId = null, WindowsMembershipFeature? feature = WindowsMembershipFeature.Composition)
-    {
-        string badge = feature is { } badgeFeature && DataContext is MainViewModel vm ? vm.FeatureAccessBadge(badgeFeature) : "";
-        var item = new ToggleMenuFlyoutItem { Text = text + (badge.Length == 0 ? "" : " · " + badge), IsChecked = selected };
-        if (automationId is not null) AutomationProperties.SetAutomationId(item, automationId);
-        item.Click += (_, _) =>
-        {
-            // When access is refused, the check mark reverts to the state it had when the menu was
-            // built, and the action does not run.
-            if (feature is { } requiredFeature && !CanEditFeature(requiredFeature)) { item.IsChecked = selected; return; }
-            action();
-        };
-        items.Add(item);
     }
 
     private void AddAction(IList<MenuFlyoutItemBase> items, string key, Action action, bool enabled = true)

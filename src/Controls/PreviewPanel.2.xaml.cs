@@ -13,38 +13,8 @@ namespace SelvoNor.Controls;
 
 public sealed partial class PreviewPanel : Microsoft.UI.Xaml.Controls.UserControl
 {
-    public static readonly DependencyProperty StretchProperty =
-        DependencyProperty.Register(nameof(Stretch), typeof(Stretch),
-            typeof(PreviewPanel), new PropertyMetadata(Stretch.Uniform, OnStretchChanged));
-
-    public Stretch Stretch
-    {
-        get => (Stretch)GetValue(StretchProperty);
-        set => SetValue(StretchProperty, value);
-    }
-
-    private static void OnStretchChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
-    {
-        if (d is PreviewPanel panel)
-        {
-            // The Stretch property is pushed to both surfaces, so a swap never changes the scaling
-            // mode.
-            panel.PreviewImage.Stretch = (Stretch)e.NewValue;
-            panel.BackPreviewImage.Stretch = (Stretch)e.NewValue;
-        }
-    }
-
-    private readonly SoftwareBitmapSource _bitmapSource;
-    private readonly SoftwareBitmapSource _backBitmapSource;
-    private bool _displayingFirstSurface = true;
-    private bool _hasShownFirstFrame;
-    private bool _isDisconnected;
-    private bool _suppressNoSignalForInterruptedLink;
-    private bool _waitingForFirstNativeFrame;
-    private (int Width, int Height, double ScaleX, double ScaleY) _lastReportedResize;
 
     private (int Width, int Height, float ScaleX, float ScaleY)? _pendingResize;
-    private readonly Microsoft.UI.Dispatching.DispatcherQueueTimer _resizeDebounceTimer;
 
     /// <summary>
     /// Two entries share the OpenAndroidPhoneSource tag, so QuickAction cannot tell the link and
@@ -57,46 +27,6 @@ public sealed partial class PreviewPanel : Microsoft.UI.Xaml.Controls.UserContro
         ("OpenAndroidPhoneSource", "empty/quick/usb", "empty/quick/usb_hint", false),
         ("ShowTroubleshooting", "empty/quick/faq", "empty/quick/faq_hint", false),
     };
-
-    public PreviewPanel()
-    {
-        InitializeComponent();
-
-        _bitmapSource = new SoftwareBitmapSource();
-        _backBitmapSource = new SoftwareBitmapSource();
-        PreviewImage.Source = _bitmapSource;
-        BackPreviewImage.Source = _backBitmapSource;
-
-        NativeSwapChainPanel.SizeChanged += (_, _) => RequestNativeResize();
-        NativeSwapChainPanel.CompositionScaleChanged += (_, _) => RequestNativeResize();
-        NativeSwapChainPanel.Loaded += (_, _) => RequestNativeResize();
-
-        _resizeDebounceTimer = DispatcherQueue.CreateTimer();
-        _resizeDebounceTimer.Interval = TimeSpan.FromMilliseconds(80);
-        _resizeDebounceTimer.IsRepeating = false;
-        _resizeDebounceTimer.Tick += (_, _) => FlushNativeResize();
-
-        ApplyLocalization();
-    }
-
-    public void ApplyLocalization()
-    {
-        // Any failure leaves the previous text and empty state in place. Because the body is
-        // caught here too, a failure in BuildEmptyState can leave the quick grid partly built.
-        try
-        {
-            NoSignalTitle.Text = Helpers.L10n.L("empty/connect_title");
-            NoSignalHint.Text = Helpers.L10n.L("empty/connect_body");
-            BuildEmptyState();
-        }
-        catch
-        {
-            // localization is best-effort
-        }
-    }
-
-    public event EventHandler<(int Width, int Height, float ScaleX, float ScaleY)>? NativePhysicalSizeChanged;
-    public event EventHandler<string>? QuickAction;
 
     private void BuildEmptyState()
     {
@@ -215,8 +145,6 @@ public sealed partial class PreviewPanel : Microsoft.UI.Xaml.Controls.UserContro
         }
     }
 
-    public void UpdateSourceAspectRatio(int srcWidth, int srcHeight) { }
-
     private void RequestNativeResize()
     {
         var logicalW = NativeSwapChainPanel.ActualWidth;
@@ -244,34 +172,6 @@ public sealed partial class PreviewPanel : Microsoft.UI.Xaml.Controls.UserContro
         {
             _resizeDebounceTimer.Start();
         }
-    }
-
-    private void FlushNativeResize()
-    {
-        // This is null when nothing changed since the last flush, including when a direct flush
-        // already consumed the value before the timer ticked.
-        if (_pendingResize is not { } pending)
-        {
-            return;
-        }
-
-        _pendingResize = null;
-        // A report is dropped when the size matches the last one exactly and the scales are within
-        // 0.01. This stops repeated SizeChanged/CompositionScaleChanged/Loaded events for the same
-        // geometry from re-raising NativePhysicalSizeChanged.
-        if (pending.Width == _lastReportedResize.Width &&
-            pending.Height == _lastReportedResize.Height &&
-            Math.Abs(pending.ScaleX - _lastReportedResize.ScaleX) <= 0.01 &&
-            Math.Abs(pending.ScaleY - _lastReportedResize.ScaleY) <= 0.01)
-        {
-            return;
-        }
-
-        Helpers.Logger.Log("Preview", $"RequestNativeResize: physical={pending.Width}x{pending.Height} scale={pending.ScaleX:F2}x{pending.ScaleY:F2} (debounced)");
-        // This is recorded before raising, so a handler that triggers another resize compares
-        // against the new value.
-        _lastReportedResize = (pending.Width, pending.Height, pending.ScaleX, pending.ScaleY);
-        NativePhysicalSizeChanged?.Invoke(this, pending);
     }
 
     /// <summary>
@@ -384,13 +284,6 @@ public sealed partial class PreviewPanel : Microsoft.UI.Xaml.Controls.UserContro
         }
     }
 
-    /// <summary>Horizontal mirror for both the software and the native view.</summary>
-    public void SetMirrored(bool mirrored)
-    {
-        MirrorTransform.ScaleX = mirrored ? -1 : 1;
-        NativeMirrorTransform.ScaleX = mirrored ? -1 : 1;
-    }
-
     // MARK: - Native render path
 
     public nint GetNativeSwapChainPanelPtr()
@@ -398,28 +291,6 @@ public sealed partial class PreviewPanel : Microsoft.UI.Xaml.Controls.UserContro
         // This returns an AddRef'd IUnknown pointer, so the receiver is responsible for releasing
         // it.
         return Marshal.GetIUnknownForObject(NativeSwapChainPanel);
-    }
-
-    public void ActivateNativeRender()
-    {
-        SoftwarePreviewRoot.Visibility = Visibility.Collapsed;
-        // The panel is visible but transparent until OnFirstNativeFrame, so it can be measured and
-        // sized without showing an empty swap chain.
-        NativeSwapChainPanel.Opacity = 0;
-        NativeSwapChainPanel.Visibility = Visibility.Visible;
-        _waitingForFirstNativeFrame = true;
-        _hasShownFirstFrame = false;
-        // The resize is flushed immediately rather than waiting 80 ms, so the native renderer gets
-        // a size as soon as it is activated. It is a no-op if the panel is not yet measured.
-        RequestNativeResize();
-        FlushNativeResize();
-        // The request repeats after the current dispatcher pass, when the panel made Visible above
-        // may have been measured.
-        DispatcherQueue.TryEnqueue(() =>
-        {
-            RequestNativeResize();
-            FlushNativeResize();
-        });
     }
 
     public void HideNativeSurface()

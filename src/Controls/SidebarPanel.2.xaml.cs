@@ -112,12 +112,6 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
     public string AppearanceSystemLabel => L10n.L("appearance/system");
     public string AppearanceLightLabel => L10n.L("appearance/light");
     public string AppearanceDarkLabel => L10n.L("appearance/dark");
-    public int SelectedAppearanceIndex => (ViewModel?.EffectiveUserDataAppearance ?? AppSettings.Instance.Get("PreferredAppearance", "system")) switch
-    {
-        "light" => 1,
-        "dark" => 2,
-        _ => 0
-    };
 
     public Visibility AdjustmentUnlockedIconVisibility =>
         ViewModel?.IsImageAdjustmentUnlocked == true ? Visibility.Visible : Visibility.Collapsed;

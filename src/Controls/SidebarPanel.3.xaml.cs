@@ -28,11 +28,6 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
     public Visibility HighlightTierBadgeVisibility => string.IsNullOrEmpty(ViewModel?.HighlightAccessBadge) ? Visibility.Collapsed : Visibility.Visible;
     public Visibility HighlightSubSettingsVisibility => ViewModel?.IsHighlightDetectionEnabled == true ? Visibility.Visible : Visibility.Collapsed;
 
-    /// <summary>
-    /// Locked adjustment sliders are dimmed to 40% opacity, not hidden.
-    /// </summary>
-    public double BcsSliderOpacity => ViewModel?.IsImageAdjustmentUnlocked == true ? 1 : 0.4;
-
     public string ResolutionText => ViewModel?.SelectedFormat?.DisplayResolution ?? "—";
     public string CurrentSourceDeviceText => ViewModel?.CurrentSourceDeviceName ?? "—";
     public string StreamResolutionDiagnosticText => ViewModel?.StreamResolutionDiagnosticText ?? "REQ —  →  NEG —  →  ACT —";
@@ -55,10 +50,6 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
 
     // Actual capture resolution (display stream) — green = match, amber = mismatch
     public string ActualResolutionText => ViewModel?.ActualResolutionText ?? "—";
-    public SolidColorBrush ActualResolutionColor => ViewModel?.IsResolutionMismatch == true ? JDThemeBrushes.Warning : JDThemeBrushes.Success;
-    public string MaxCapabilityLabel => ViewModel?.MaxCapabilityText is { Length: > 0 } c
-        ? $"/ {SelvoNor.Helpers.L10n.L("sidebar/max_capability")} {c}"
-        : "";
     /// <summary>
     /// The MaxCapabilityText check is evaluated first. When it is non-empty, ViewModel is non-null,
     /// so the width test compares a real ActualFrameWidth; a width of 0 or less hides the label.
@@ -70,17 +61,6 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
     public string ResolutionMismatchText => SelvoNor.Helpers.L10n.L("sidebar/resolution_mismatch_hint");
 
     public string FpsText => ViewModel?.MeasuredFps > 0 ? $"{ViewModel.MeasuredFps:F1} FPS" : "—";
-    /// <summary>
-    /// A null ViewModel or null MeasuredFps matches no numeric arm and falls to Neutral, the same
-    /// as 0 FPS. For example, 24.9 is Danger only below 15, so it is Warning, and 25.0 is Success.
-    /// </summary>
-    public SolidColorBrush FpsColor => ViewModel?.MeasuredFps switch
-    {
-        >= 25 => JDThemeBrushes.Success,
-        >= 15 => JDThemeBrushes.Warning,
-        > 0 => JDThemeBrushes.Danger,
-        _ => JDThemeBrushes.Neutral
-    };
 
     public string LatencyText => ViewModel?.LatencyMs > 0 ? $"{ViewModel.LatencyMs:F0} ms" : string.Empty;
     public Visibility LatencyVisibility => ViewModel?.LatencyMs > 0 ? Visibility.Visible : Visibility.Collapsed;
@@ -111,21 +91,6 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
     /// </summary>
     public Visibility FourKDiscoveryDotVisibility => FourKCapabilityHintVisibility;
     public string FourKDiscoveryDotTooltip => ViewModel?.FourKCapabilityText ?? FourKControlsHint;
-
-    public SolidColorBrush LatencyColor
-    {
-        get
-        {
-            var ms = ViewModel?.LatencyMs ?? 0;
-            // Zero, negative and missing latency all fall to the Neutral brush; Success covers
-            // only 0 < ms < 50, so exactly 50 ms is Warning.
-            return ms switch
-            {
-                > 0 and < 50 => JDThemeBrushes.Success,
-                _ => ms >= 50 ? JDThemeBrushes.Warning : JDThemeBrushes.Neutral
-            };
-        }
-    }
     public string ColorSpaceText => !string.IsNullOrEmpty(ViewModel?.ColorSpace) ? ViewModel.ColorSpace : "—";
     public string MirrorText => ViewModel?.IsMirrored == true ? SelvoNor.Helpers.L10n.L("sidebar/mirror_builtin") : SelvoNor.Helpers.L10n.L("sidebar/mirror_original");
 
@@ -150,11 +115,6 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
         }
     }
 
-    public SolidColorBrush ModeStatusColor =>
-        (ViewModel?.IsRecording == true || ViewModel?.IsStudioProgramRecording == true)
-            ? JDThemeBrushes.Danger
-            : (ViewModel?.IsInstantReplayRunning == true ? JDThemeBrushes.Info : JDThemeBrushes.Neutral);
-
     // System health
     public string HealthGradeText => ViewModel?.SystemMonitor.HealthDisplay ?? "—";
     public string SysHealthDisplay => ViewModel?.SystemMonitor.HealthDisplay ?? "—";
@@ -164,19 +124,6 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
     public string SysThermalDisplay => ViewModel?.SystemMonitor.ThermalDisplay ?? "—";
     public string SysHealthAdvice => ViewModel?.SystemMonitor.HealthAdvice ?? "";
     public Visibility SysIsWarning => ViewModel?.SystemMonitor.IsWarning == true ? Visibility.Visible : Visibility.Collapsed;
-    /// <summary>
-    /// A null ViewModel maps to default(HealthGrade). Whether that equals a named grade depends on
-    /// the enum's values, so Neutral is only the fallback for values outside the four listed
-    /// grades.
-    /// </summary>
-    public SolidColorBrush HealthGradeColor => (ViewModel?.SystemMonitor.HealthGrade ?? default) switch
-    {
-        SelvoNor.Services.HealthGrade.Excellent => JDThemeBrushes.Success,
-        SelvoNor.Services.HealthGrade.Good => JDThemeBrushes.Info,
-        SelvoNor.Services.HealthGrade.Fair => JDThemeBrushes.Warning,
-        SelvoNor.Services.HealthGrade.Poor => JDThemeBrushes.Danger,
-        _ => JDThemeBrushes.Neutral
-    };
 
     /// <summary>
     /// Both keys receive the same duration argument, so the paused and running strings differ only
@@ -186,92 +133,8 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
         ? SelvoNor.Helpers.L10n.L("status/recording_paused", ViewModel?.RecordingDuration ?? "00:00:00")
         : SelvoNor.Helpers.L10n.L("status/recording_duration", ViewModel?.RecordingDuration ?? "00:00:00");
 
-    public string HighlightStatusText
-    {
-        get
-        {
-            if (ViewModel == null) return "";
-            if (!ViewModel.IsHighlightDetectionEnabled)
-                return SelvoNor.Helpers.L10n.L("highlight/status_off");
-            // Recording or Replay active — highlight detection works for both modes
-            if (ViewModel.IsRecording || ViewModel.IsInstantReplayRunning)
-            {
-                if (ViewModel.HighlightCount <= 0)
-                    return SelvoNor.Helpers.L10n.L("highlight/status_detecting_simple");
-                return SelvoNor.Helpers.L10n.L("highlight/status_detecting_saved_only", ViewModel.HighlightCount);
-            }
-            // Any mode other than FullRecording, including an unknown one, shows the replay
-            // standby text.
-            return (ViewModel.RecordingMode switch
-            {
-                RecordingMode.FullRecording => SelvoNor.Helpers.L10n.L("highlight/status_standby_recording"),
-                _ => SelvoNor.Helpers.L10n.L("highlight/status_standby_replay")
-            });
-        }
-    }
-    /// <summary>
-    /// Warning is used only while highlight detection is enabled and something is actually
-    /// capturing; being enabled while idle stays Neutral.
-    /// </summary>
-    public SolidColorBrush HighlightStatusColor => ViewModel?.IsHighlightDetectionEnabled != true
-        ? JDThemeBrushes.Neutral
-        : (ViewModel.IsRecording || ViewModel.IsInstantReplayRunning
-            ? JDThemeBrushes.Warning
-            : JDThemeBrushes.Neutral);
-
     public Visibility HasHighlightStatus => ViewModel?.IsHighlightDetectionEnabled == true
         ? Visibility.Visible : Visibility.Collapsed;
-
-    /// <summary>
-    /// This must stay in step with HighlightHeaderIcon, because both pick the icon from the same
-    /// three states: off, active and standby.
-    /// </summary>
-    public string HighlightButtonIcon =>
-        ViewModel?.IsHighlightDetectionEnabled != true ? "\uE734" :
-        (ViewModel.IsRecording || ViewModel.IsInstantReplayRunning ? "\uE735" : "\uE7C6");
-
-    public SolidColorBrush HighlightButtonBackground
-    {
-        get
-        {
-            // Unlike the header icon, the background does not separate active from standby. Any
-            // enabled state is Warning.
-            if (ViewModel?.IsHighlightDetectionEnabled != true)
-                return JDThemeBrushes.Neutral;
-            return JDThemeBrushes.Warning;
-        }
-    }
-
-    /// <summary>
-    /// This must stay in step with HighlightButtonIcon.
-    /// </summary>
-    public string HighlightHeaderIcon =>
-        ViewModel?.IsHighlightDetectionEnabled != true ? "\uE734" :
-        (ViewModel.IsRecording || ViewModel.IsInstantReplayRunning ? "\uE735" : "\uE7C6");
-
-    public SolidColorBrush HighlightHeaderColor =>
-        ViewModel?.IsHighlightDetectionEnabled != true ? JDThemeBrushes.Neutral : JDThemeBrushes.Warning;
-
-    public string ReplayStatusBadge
-    {
-        get
-        {
-            if (ViewModel == null) return "";
-            if (ViewModel.RecordingMode != RecordingMode.SilentReplay) return "";
-            if (!ViewModel.IsInstantReplayRunning) return "";
-
-            // A Duration value not listed here shows 30 seconds. A new ReplayDuration member needs
-            // its own arm, or the badge will state the wrong length.
-            int seconds = ViewModel.InstantReplay.Duration switch
-            {
-                ReplayDuration.Seconds15 => 15,
-                ReplayDuration.Seconds30 => 30,
-                ReplayDuration.Seconds60 => 60,
-                _ => 30
-            };
-            return SelvoNor.Helpers.L10n.L("status/replay_ready", seconds);
-        }
-    }
     /// <summary>
     /// The badge text is rebuilt here just to test for emptiness, so it is visible only in
     /// SilentReplay while replay is running.
@@ -280,9 +143,6 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
 
     public string RecordIcon => ViewModel?.IsRecording == true ? "\uE71A" : "\uE7C8";
     public string PauseIcon => ViewModel?.IsRecordingPaused == true ? "\uE768" : "\uE769";
-    public SolidColorBrush RecordButtonBackground => ViewModel?.IsRecording == true
-        ? JDThemeBrushes.RecordActive
-        : JDThemeBrushes.Record;
     // Disabled state means the whole recording surface is unavailable.
     public bool IsRecordEnabled => ViewModel?.IsCapturing == true;
     public bool IsScreenshotEnabled => ViewModel?.IsCapturing == true;

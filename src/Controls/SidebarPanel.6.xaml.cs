@@ -34,13 +34,6 @@ namespace SelvoNor.Controls
             if (_lutDialogName is not null) _lutDialogName.Text = L10n.L(look.DisplayNameKey.Replace('.', '/'));
         }
 
-        private void OnLutStrengthChanged(object sender, Microsoft.UI.Xaml.Controls.Primitives.RangeBaseValueChangedEventArgs e)
-        {
-            if (ViewModel is not null)
-                ViewModel.LutStrength = e.NewValue;
-            SafeUpdateBindings();
-        }
-
         private void OnUpgradeAdjustmentClick(object sender, RoutedEventArgs args)
         {
             ViewModel?.RequireMembershipFeature(WindowsMembershipFeature.Adjustment, "pro/adjustment_locked");

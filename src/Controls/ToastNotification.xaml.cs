@@ -23,12 +23,6 @@ public sealed partial class ToastNotification : UserControl
     public static readonly DependencyProperty ActionTextProperty =
         DependencyProperty.Register(nameof(ActionText), typeof(string), typeof(ToastNotification), new PropertyMetadata(null, OnActionTextChanged));
 
-    public string ActionText
-    {
-        get => (string)GetValue(ActionTextProperty);
-        set => SetValue(ActionTextProperty, value);
-    }
-
     public string OpenActionText => Helpers.L10n.L("toast/open_action");
 
     public event Action? ActionInvoked;
@@ -51,12 +45,6 @@ public sealed partial class ToastNotification : UserControl
 
     public static readonly DependencyProperty IsOpenProperty =
         DependencyProperty.Register(nameof(IsOpen), typeof(bool), typeof(ToastNotification), new PropertyMetadata(false, OnIsOpenChanged));
-
-    public string FilePath
-    {
-        get => (string)GetValue(FilePathProperty);
-        set => SetValue(FilePathProperty, value);
-    }
 
     public static readonly DependencyProperty FilePathProperty =
         DependencyProperty.Register(nameof(FilePath), typeof(string), typeof(ToastNotification), new PropertyMetadata(null, OnFilePathChanged));
@@ -106,18 +94,6 @@ public sealed partial class ToastNotification : UserControl
                 toast._isHovered = toast._hasFocus = false;
                 toast.NotifyInteraction();
             }
-        }
-    }
-
-    /// <summary>
-    /// The open link is shown only for a non-empty path; the path is not checked to exist.
-    /// </summary>
-    private static void OnFilePathChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
-    {
-        if (d is ToastNotification toast)
-        {
-            string? path = e.NewValue as string;
-            toast.OpenButton.Visibility = string.IsNullOrEmpty(path) ? Visibility.Collapsed : Visibility.Visible;
         }
     }
 
