@@ -28,11 +28,6 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
     public Visibility HighlightTierBadgeVisibility => string.IsNullOrEmpty(ViewModel?.HighlightAccessBadge) ? Visibility.Collapsed : Visibility.Visible;
     public Visibility HighlightSubSettingsVisibility => ViewModel?.IsHighlightDetectionEnabled == true ? Visibility.Visible : Visibility.Collapsed;
 
-    /// <summary>
-    /// Locked adjustment sliders are dimmed to 40% opacity, not hidden.
-    /// </summary>
-    public double BcsSliderOpacity => ViewModel?.IsImageAdjustmentUnlocked == true ? 1 : 0.4;
-
     public string ResolutionText => ViewModel?.SelectedFormat?.DisplayResolution ?? "—";
     public string CurrentSourceDeviceText => ViewModel?.CurrentSourceDeviceName ?? "—";
     public string StreamResolutionDiagnosticText => ViewModel?.StreamResolutionDiagnosticText ?? "REQ —  →  NEG —  →  ACT —";
@@ -55,10 +50,6 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
 
     // Actual capture resolution (display stream) — green = match, amber = mismatch
     public string ActualResolutionText => ViewModel?.ActualResolutionText ?? "—";
-    public SolidColorBrush ActualResolutionColor => ViewModel?.IsResolutionMismatch == true ? JDThemeBrushes.Warning : JDThemeBrushes.Success;
-    public string MaxCapabilityLabel => ViewModel?.MaxCapabilityText is { Length: > 0 } c
-        ? $"/ {SelvoNor.Helpers.L10n.L("sidebar/max_capability")} {c}"
-        : "";
     /// <summary>
     /// The MaxCapabilityText check is evaluated first. When it is non-empty, ViewModel is non-null,
     /// so the width test compares a real ActualFrameWidth; a width of 0 or less hides the label.
@@ -70,17 +61,6 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
     public string ResolutionMismatchText => SelvoNor.Helpers.L10n.L("sidebar/resolution_mismatch_hint");
 
     public string FpsText => ViewModel?.MeasuredFps > 0 ? $"{ViewModel.MeasuredFps:F1} FPS" : "—";
-    /// <summary>
-    /// A null ViewModel or null MeasuredFps matches no numeric arm and falls to Neutral, the same
-    /// as 0 FPS. For example, 24.9 is Danger only below 15, so it is Warning, and 25.0 is Success.
-    /// </summary>
-    public SolidColorBrush FpsColor => ViewModel?.MeasuredFps switch
-    {
-        >= 25 => JDThemeBrushes.Success,
-        >= 15 => JDThemeBrushes.Warning,
-        > 0 => JDThemeBrushes.Danger,
-        _ => JDThemeBrushes.Neutral
-    };
 
     public string LatencyText => ViewModel?.LatencyMs > 0 ? $"{ViewModel.LatencyMs:F0} ms" : string.Empty;
     public Visibility LatencyVisibility => ViewModel?.LatencyMs > 0 ? Visibility.Visible : Visibility.Collapsed;
@@ -111,21 +91,6 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
     /// </summary>
     public Visibility FourKDiscoveryDotVisibility => FourKCapabilityHintVisibility;
     public string FourKDiscoveryDotTooltip => ViewModel?.FourKCapabilityText ?? FourKControlsHint;
-
-    public SolidColorBrush LatencyColor
-    {
-        get
-        {
-            var ms = ViewModel?.LatencyMs ?? 0;
-            // Zero, negative and missing latency all fall to the Neutral brush; Success covers
-            // only 0 < ms < 50, so exactly 50 ms is Warning.
-            return ms switch
-            {
-                > 0 and < 50 => JDThemeBrushes.Success,
-                _ => ms >= 50 ? JDThemeBrushes.Warning : JDThemeBrushes.Neutral
-            };
-        }
-    }
     public string ColorSpaceText => !string.IsNullOrEmpty(ViewModel?.ColorSpace) ? ViewModel.ColorSpace : "—";
     public string MirrorText => ViewModel?.IsMirrored == true ? SelvoNor.Helpers.L10n.L("sidebar/mirror_builtin") : SelvoNor.Helpers.L10n.L("sidebar/mirror_original");
 
@@ -150,11 +115,6 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
         }
     }
 
-    public SolidColorBrush ModeStatusColor =>
-        (ViewModel?.IsRecording == true || ViewModel?.IsStudioProgramRecording == true)
-            ? JDThemeBrushes.Danger
-            : (ViewModel?.IsInstantReplayRunning == true ? JDThemeBrushes.Info : JDThemeBrushes.Neutral);
-
     // System health
     public string HealthGradeText => ViewModel?.SystemMonitor.HealthDisplay ?? "—";
     public string SysHealthDisplay => ViewModel?.SystemMonitor.HealthDisplay ?? "—";
@@ -164,19 +124,6 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
     public string SysThermalDisplay => ViewModel?.SystemMonitor.ThermalDisplay ?? "—";
     public string SysHealthAdvice => ViewModel?.SystemMonitor.HealthAdvice ?? "";
     public Visibility SysIsWarning => ViewModel?.SystemMonitor.IsWarning == true ? Visibility.Visible : Visibility.Collapsed;
-    /// <summary>
-    /// A null ViewModel maps to default(HealthGrade). Whether that equals a named grade depends on
-    /// the enum's values, so Neutral is only the fallback for values outside the four listed
-    /// grades.
-    /// </summary>
-    public SolidColorBrush HealthGradeColor => (ViewModel?.SystemMonitor.HealthGrade ?? default) switch
-    {
-        SelvoNor.Services.HealthGrade.Excellent => JDThemeBrushes.Success,
-        SelvoNor.Services.HealthGrade.Good => JDThemeBrushes.Info,
-        SelvoNor.Services.HealthGrade.Fair => JDThemeBrushes.Warning,
-        SelvoNor.Services.HealthGrade.Poor => JDThemeBrushes.Danger,
-        _ => JDThemeBrushes.Neutral
-    };
 
     /// <summary>
     /// Both keys receive the same duration argument, so the paused and running strings differ only
@@ -186,92 +133,8 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
         ? SelvoNor.Helpers.L10n.L("status/recording_paused", ViewModel?.RecordingDuration ?? "00:00:00")
         : SelvoNor.Helpers.L10n.L("status/recording_duration", ViewModel?.RecordingDuration ?? "00:00:00");
 
-    public string HighlightStatusText
-    {
-        get
-        {
-            if (ViewModel == null) return "";
-            if (!ViewModel.IsHighlightDetectionEnabled)
-                return SelvoNor.Helpers.L10n.L("highlight/status_off");
-            // Recording or Replay active — highlight detection works for both modes
-            if (ViewModel.IsRecording || ViewModel.IsInstantReplayRunning)
-            {
-                if (ViewModel.HighlightCount <= 0)
-                    return SelvoNor.Helpers.L10n.L("highlight/status_detecting_simple");
-                return SelvoNor.Helpers.L10n.L("highlight/status_detecting_saved_only", ViewModel.HighlightCount);
-            }
-            // Any mode other than FullRecording, including an unknown one, shows the replay
-            // standby text.
-            return (ViewModel.RecordingMode switch
-            {
-                RecordingMode.FullRecording => SelvoNor.Helpers.L10n.L("highlight/status_standby_recording"),
-                _ => SelvoNor.Helpers.L10n.L("highlight/status_standby_replay")
-            });
-        }
-    }
-    /// <summary>
-    /// Warning is used only while highlight detection is enabled and something is actually
-    /// capturing; being enabled while idle stays Neutral.
-    /// </summary>
-    public SolidColorBrush HighlightStatusColor => ViewModel?.IsHighlightDetectionEnabled != true
-        ? JDThemeBrushes.Neutral
-        : (ViewModel.IsRecording || ViewModel.IsInstantReplayRunning
-            ? JDThemeBrushes.Warning
-            : JDThemeBrushes.Neutral);
-
     public Visibility HasHighlightStatus => ViewModel?.IsHighlightDetectionEnabled == true
         ? Visibility.Visible : Visibility.Collapsed;
-
-    /// <summary>
-    /// This must stay in step with HighlightHeaderIcon, because both pick the icon from the same
-    /// three states: off, active and standby.
-    /// </summary>
-    public string HighlightButtonIcon =>
-        ViewModel?.IsHighlightDetectionEnabled != true ? "\uE734" :
-        (ViewModel.IsRecording || ViewModel.IsInstantReplayRunning ? "\uE735" : "\uE7C6");
-
-    public SolidColorBrush HighlightButtonBackground
-    {
-        get
-        {
-            // Unlike the header icon, the background does not separate active from standby. Any
-            // enabled state is Warning.
-            if (ViewModel?.IsHighlightDetectionEnabled != true)
-                return JDThemeBrushes.Neutral;
-            return JDThemeBrushes.Warning;
-        }
-    }
-
-    /// <summary>
-    /// This must stay in step with HighlightButtonIcon.
-    /// </summary>
-    public string HighlightHeaderIcon =>
-        ViewModel?.IsHighlightDetectionEnabled != true ? "\uE734" :
-        (ViewModel.IsRecording || ViewModel.IsInstantReplayRunning ? "\uE735" : "\uE7C6");
-
-    public SolidColorBrush HighlightHeaderColor =>
-        ViewModel?.IsHighlightDetectionEnabled != true ? JDThemeBrushes.Neutral : JDThemeBrushes.Warning;
-
-    public string ReplayStatusBadge
-    {
-        get
-        {
-            if (ViewModel == null) return "";
-            if (ViewModel.RecordingMode != RecordingMode.SilentReplay) return "";
-            if (!ViewModel.IsInstantReplayRunning) return "";
-
-            // A Duration value not listed here shows 30 seconds. A new ReplayDuration member needs
-            // its own arm, or the badge will state the wrong length.
-            int seconds = ViewModel.InstantReplay.Duration switch
-            {
-                ReplayDuration.Seconds15 => 15,
-                ReplayDuration.Seconds30 => 30,
-                ReplayDuration.Seconds60 => 60,
-                _ => 30
-            };
-            return SelvoNor.Helpers.L10n.L("status/replay_ready", seconds);
-        }
-    }
     /// <summary>
     /// The badge text is rebuilt here just to test for emptiness, so it is visible only in
     /// SilentReplay while replay is running.
@@ -280,16 +143,9 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
 
     public string RecordIcon => ViewModel?.IsRecording == true ? "\uE71A" : "\uE7C8";
     public string PauseIcon => ViewModel?.IsRecordingPaused == true ? "\uE768" : "\uE769";
-    public SolidColorBrush RecordButtonBackground => ViewModel?.IsRecording == true
-        ? JDThemeBrushes.RecordActive
-        : JDThemeBrushes.Record;
     // Disabled state means the whole recording surface is unavailable.
     public bool IsRecordEnabled => ViewModel?.IsCapturing == true;
     public bool IsScreenshotEnabled => ViewModel?.IsCapturing == true;
-    /// <summary>
-    /// This assumes AudioLevel is a 0–1 fraction, so for example 0.42 becomes 42.
-    /// </summary>
-    public double AudioLevelPercent => (ViewModel?.AudioLevel ?? 0) * 100;
     public string FilterValuesText
     {
         get
@@ -306,10 +162,6 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
     /// user's locale.
     /// </summary>
     public string SystemTimeText => ViewModel?.UserDataClock(DateTimeOffset.Now, includeSeconds: true) ?? DateTime.Now.ToString("MM/dd HH:mm", System.Globalization.CultureInfo.InvariantCulture);
-
-    // Game stats
-    public Visibility HasGameStats => ViewModel?.GameTimer.SessionDuration.TotalSeconds > 0 || ViewModel?.GameTimer.CumulativePlayTime.TotalSeconds > 0 ? Visibility.Visible : Visibility.Collapsed;
-    public Visibility HasSessionTime => ViewModel?.GameTimer.SessionDuration.TotalSeconds > 0 ? Visibility.Visible : Visibility.Collapsed;
     public string CumulativeTimeText
     {
         get
@@ -325,48 +177,6 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
             return total.Hours > 0 ? total.ToString(@"h\:mm\:ss") : total.ToString(@"mm\:ss");
         }
     }
-
-    // Settings
-    public int RecordingModeIndex
-    {
-        // Index 1 is SilentReplay and 0 is every other mode. The setter is empty, so a binding
-        // write does not change the mode.
-        get => ViewModel?.RecordingMode == RecordingMode.SilentReplay ? 1 : 0;
-        set { }
-    }
-    public Visibility IsSilentReplayMode => ViewModel?.RecordingMode == RecordingMode.SilentReplay ? Visibility.Visible : Visibility.Collapsed;
-    public string OutputRootDisplay => ViewModel?.Settings.RootDirectory ?? RecordingSettings.DefaultRoot;
-    public string OutputDirDisplay => ViewModel?.Settings.OutputDirectory ?? "—";
-    public string ScreenshotDirDisplay => ViewModel?.Settings.ScreenshotDirectory ?? "—";
-
-    /// <summary>
-    /// The setters here are empty, so slider writes are not stored through these properties. The
-    /// neutral defaults are brightness 0, contrast 1 and saturation 1 when no filter is active.
-    /// </summary>
-    public double BrightnessValue
-    {
-        get => (double)(ViewModel?.ActiveFilter?.Brightness ?? 0);
-        set { }
-    }
-
-    public double ContrastValue
-    {
-        get => (double)(ViewModel?.ActiveFilter?.Contrast ?? 1);
-        set { }
-    }
-
-    public double SaturationValue
-    {
-        get => (double)(ViewModel?.ActiveFilter?.Saturation ?? 1);
-        set { }
-    }
-
-    /// <summary>
-    /// The third format section makes exactly zero show as "0.00", without a sign.
-    /// </summary>
-    public string BrightnessDisplayText => $"{BrightnessValue:+0.00;-0.00;0.00}";
-    public string ContrastDisplayText => $"{ContrastValue:F2}";
-    public string SaturationDisplayText => $"{SaturationValue:F2}";
 
     public string LutSectionLabel => SelvoNor.Helpers.L10n.L("lut/title");
     public string LutStudioTitle => SelvoNor.Helpers.L10n.L("lut/studio_title");
@@ -405,24 +215,4 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
     public string LutCategoryEcommerce => SelvoNor.Helpers.L10n.L("lut/category_ecommerce");
     public string LutCategoryCreative => SelvoNor.Helpers.L10n.L("lut/category_creative");
     public string LutFavoritesLabel => SelvoNor.Helpers.L10n.L("lut/category_favorites");
-    public IReadOnlyList<LutCardItem> LutGameCards => BuildLutCards("game");
-    public IReadOnlyList<LutCardItem> LutLiveCards => BuildLutCards("live_commerce");
-    public IReadOnlyList<LutCardItem> LutEcommerceCards => BuildLutCards("ecommerce");
-    public IReadOnlyList<LutCardItem> LutCreativeCards => BuildLutCards("creative");
-    /// <summary>
-    /// Passing null requests every category. Each getter call rebuilds the list, so bindings
-    /// receive a new instance on every read.
-    /// </summary>
-    public IReadOnlyList<LutCardItem> LutAllCards => BuildLutCards(null);
-    public IReadOnlyList<LutCardItem> LutFavoriteCards
-    {
-        get
-        {
-            var favorites = FavoriteLutIds;
-            // The favourite set is read once before filtering, and the order follows LutAllCards,
-            // not the order of the favourites.
-            return LutAllCards.Where(card => favorites.Contains(card.Id)).ToArray();
-        }
-    }
-    public IReadOnlyList<LutCardItem> LutRecommendedCards => BuildLutCards("recommended");
 }
