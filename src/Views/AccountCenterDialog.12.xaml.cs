@@ -1,11 +1,9 @@
 using System;
 using System.Net.Http;
 using System.Threading.Tasks;
-using SelvoNor.About;
 using SelvoNor.CoreLogic;
 using SelvoNor.Entitlement;
 using SelvoNor.Helpers;
-using SelvoNor.Payment;
 using SelvoNor.ViewModels;
 using Microsoft.UI.Dispatching;
 using Microsoft.UI.Windowing;

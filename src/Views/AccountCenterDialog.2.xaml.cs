@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using SelvoNor.Accounts;
 using SelvoNor.CoreLogic;
 using SelvoNor.Entitlement;
 using SelvoNor.Helpers;

@@ -490,14 +490,6 @@ namespace SelvoNor.Views
             if (_emailPasswordMode) EmailPasswordBox.Focus(FocusState.Programmatic);
         }
 
-        private void OnEmailPasswordKeyDown(object sender, KeyRoutedEventArgs e)
-        {
-            if (e.Key != global::Windows.System.VirtualKey.Enter) return;
-            // Marking Enter handled keeps it from also reaching the dialog's default button.
-            e.Handled = true;
-            OnPasswordSignInClick(sender, new RoutedEventArgs());
-        }
-
         private async void OnPasswordSignInClick(object sender, RoutedEventArgs e)
         {
             // The IsEnabled check blocks a second Enter press while the first attempt runs.

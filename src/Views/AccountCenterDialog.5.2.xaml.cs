@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using SelvoNor.CoreLogic;
-using SelvoNor.Error;
 using SelvoNor.Entitlement;
 using SelvoNor.Helpers;
 using SelvoNor.Studio;

@@ -24,34 +24,6 @@ using WinRT.Interop;
 
 public sealed partial class AccountCenterDialog : ContentDialog, IDisposable
 {
-    private readonly CancellationTokenSource _dialogCts = new();
-    private readonly XamlRoot _ownerRoot;
-    private readonly DispatcherQueue _dispatcher;
-    private readonly bool _purchaseOnly;
-    private readonly bool _authenticationOnly;
-    private readonly WindowsMembershipTier? _planFocus;
-    private readonly bool _reconcilePurchaseOnLoad;
-    private Border[] _tierOverviewCards = Array.Empty<Border>();
-    private string _proSection = "website";
-    private bool _hasLoaded;
-    private LoginMethods _loginMethods;
-    private readonly PurchaseCompletionCallback? _purchaseCompletionCallback;
-    private long _continuationEpoch;
-    private PendingMembershipAction _pendingAction = PendingMembershipAction.None;
-    private AccountRegion? _pendingRegion;
-    private string _pendingPlanId;
-    private GiftEligibility _pendingGiftPolicy;
-    private bool _useEmailLogin;
-    private bool _isClosed;
-    private CancellationTokenSource? _signInAttemptCts;
-    private int _membershipRenderGeneration;
-    private int _catalogRenderGeneration;
-    private long _membershipProfileEpoch;
-    private SelvoNor.Entitlement.MembershipPortalRouteSet? _membershipLinks;
-    private readonly TransitionCollection _noCelebrationMotionTransitions = new();
-    private TransitionCollection? _celebrationMotionTransitions;
-    private ProPlanOption[] _plans = [];
-    private string _selectedPlanTier = "pro";
 
     public AccountCenterDialog(
         XamlRoot xamlRoot,

@@ -1,5 +1,4 @@
 using SelvoNor.Models;
-using SelvoNor.Resources;
 using Microsoft.UI;
 using Microsoft.UI.Text;
 using Microsoft.UI.Windowing;

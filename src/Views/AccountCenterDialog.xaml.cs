@@ -12,14 +12,12 @@ using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Media.Animation;
 using Microsoft.UI.Xaml.Media.Imaging;
 using SelvoNor.CoreLogic;
-using SelvoNor.Validation;
 using Windows.ApplicationModel.DataTransfer;
 using Windows.Foundation;
 using Windows.System;
 using Windows.UI;
 using Microsoft.Web.WebView2.Core;
 using QRCoder;
-using SelvoNor.Support;
 using SelvoNor.ViewModels;
 
 using Entitlement = SelvoNor.Entitlement;
@@ -89,7 +87,6 @@ public partial class AccountCenterDialog : ContentDialog, IDisposable
 
     private bool _signInInFlight;
     private bool _codeRequestInFlight;
-    private bool _useEmailLogin;
     private Entitlement.AccountEndpoint _emailCodeEndpoint;
     private string? _emailCodeAddress;
     private int _emailCodeRequestGeneration;

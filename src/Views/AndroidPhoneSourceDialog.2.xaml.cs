@@ -10,15 +10,6 @@ namespace SelvoNor.Views
 {
     public sealed partial class AndroidPhoneSourceDialog : ContentDialog
     {
-        private void BindSegments()
-        {
-            BindSegments(RoleSelectorBar, RoleTabView, FocusedRoleText,
-                (ShareRoleSegment, ShareDesktopTab), (WifiRoleSegment, WifiTab), (UsbRoleSegment, UsbTab));
-            BindSegments(ReceiveRouteSelectorBar, ReceiveRouteTabView, null,
-                (QuickPairSegment, QuickPairTab), (ManualSegment, ManualTab));
-            QuickPairErrorText.RegisterPropertyChangedCallback(TextBlock.TextProperty, (_, _) => UpdateQuickPairErrorPresentation());
-            UpdateQuickPairErrorPresentation();
-        }
 
         private void BindSegments(SelectorBar bar, TabView tabs, TextBlock? focusedTitle, params (SelectorBarItem Nav, TabViewItem Tab)[] pairs)
         {
@@ -48,55 +39,5 @@ namespace SelvoNor.Views
             // Sync once at bind time so the initial state matches the current selection.
             UpdateRolePresentation();
         }
-
-        public bool AIControlRequested { get; private set; }
-        internal bool PrimaryUsbSetupRequested { get; private set; }
-        /// <summary>
-        /// Role selection is ignored while a production receiver is attached.
-        /// </summary>
-        internal void SelectAdbRole()  { if (!IsProductionReceiver) FocusRole(UsbTab); }
-        internal void SelectShareRole() { if (!IsProductionReceiver) FocusRole(ShareDesktopTab); }
-        internal void SelectReceiveRole()  { if (!IsProductionReceiver) FocusRole(WifiTab); }
-        internal void SelectCaptureCardRole()
-        {
-            if (IsProductionReceiver) return;
-            // Set before FocusRole so the phone control button is hidden for capture-card mode.
-            _focusedCaptureCard = true;
-            FocusRole(WifiTab);
-            WifiTab.Header = L10n.L("pririlia_link/role_capture_card");
-            // The header changes after focusing, so the accessible name is refreshed to match it.
-            AutomationProperties.SetName(WifiTab, WifiTab.Header?.ToString() ?? "");
-            if (WifiTab.Content is UIElement receiveContent) receiveContent.Visibility = Visibility.Collapsed;
-            CompatibilityGuideExpander.Header = L10n.L("pririlia_link/capture_card_title");
-            CompatibilityGuideExpander.IsExpanded = true;
-            CaptureCardPanel.Visibility = Visibility.Visible;
-            CaptureCardPanel.IsExpanded = true;
-            foreach (var element in new UIElement[] { NewFeatureGuideText, StepsText, CompatibilityGuideSubtitleText,
-                CompatibilityWirelessTitleText, CompatibilityWirelessText, CompatibilityDesktopTitleText, CompatibilityDesktopText,
-                CompatibilityAndroidTitleText, CompatibilityAndroidText, CompatibilityAppleTitleText, CompatibilityAppleText,
-                CompatibilityControlTitleText, CompatibilityControlText, CompatibilityMatrixNoteText })
-                element.Visibility = Visibility.Collapsed;
-            UpdateRolePresentation();
-        }
-        private void FocusRole(TabViewItem selected)
-        {
-            // Only the chosen role's tab stays visible; the others collapse.
-            foreach (var tab in new[] { ShareDesktopTab, WifiTab, UsbTab }) ((UIElement)tab).Visibility = ReferenceEquals(tab, selected) ? Visibility.Visible : Visibility.Collapsed;
-            PhoneAIButton.Visibility = ReferenceEquals(selected, ShareDesktopTab) || _focusedCaptureCard ? Visibility.Collapsed : Visibility.Visible;
-            RoleTabView.SelectedItem = selected;
-            UpdateRolePresentation();
-        }
-
-        /// <summary>
-        /// Callers read this flag after the dialog closes to start remote phone control.
-        /// </summary>
-        private void OnPhoneAI(object sender, RoutedEventArgs e) { AIControlRequested = true; Hide(); }
-        private bool IsProductionReceiver => _productionReceiver != null || _productionSecureReceiver != null;
-        /// <summary>
-        /// With a production receiver but no status callback, report a stopped, transport-less
-        /// status.
-        /// </summary>
-        private AndroidPhoneSourceStatus DestinationStatus => IsProductionReceiver ? _productionStatus?.Invoke() ?? new AndroidPhoneSourceStatus(AndroidPhoneSourceState.Stopped, null, null, AndroidPhoneSourceTransport.None, AndroidPhoneAudioState.Unknown, false, null, null) : _service.CurrentStatus;
-        private PririliaLinkConnectionSnapshot CurrentConnectionMetrics => IsProductionReceiver ? _productionMetrics?.Invoke() ?? new PririliaLinkConnectionSnapshot() : _service.CurrentConnectionMetrics;
     }
 }

@@ -21,20 +21,6 @@ namespace SelvoNor.Views;
 
 public sealed partial class AndroidPhoneSourceDialog : ContentDialog, IDisposable
 {
-    private sealed record UsbDeviceChoice(string Serial, string Label, bool IsReady);
-    private sealed record PersistedDialogSettings(
-        AndroidPhonePairingCredentials? PairingCredentials,
-        string WirelessPairAddress,
-        string WirelessConnectAddress);
-    private sealed record DesktopDisplayOption(DesktopDisplayChoice Display, string Label)
-    {
-        public override string ToString() => Label;
-    }
-    private sealed record RecentEndpoint(string Host, int Port, string PairingCode, string DeviceId, string DeviceName, string Platform)
-    {
-        public string Label
-            => string.IsNullOrWhiteSpace(DeviceName) ? $"{Host}:{Port}" : $"{DeviceName} · {Host}:{Port}";
-    }
     private void UpdateQuickPairErrorLayout() => QuickPairErrorText.Height = string.IsNullOrWhiteSpace(QuickPairErrorText.Text) ? 0 : double.NaN;
     private (string Invitation, byte[] QrPng) BuildInvitationAndQr()
     {

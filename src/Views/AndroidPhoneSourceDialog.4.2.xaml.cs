@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using SelvoNor.CoreLogic;
 using SelvoNor.Helpers;
 using SelvoNor.Services;
-using SelvoNor.Services.PririliaLink;
 using Microsoft.UI;
 using Microsoft.UI.Dispatching;
 using Microsoft.UI.Xaml;

@@ -76,19 +76,6 @@ private string? CurrentUsbCardSerial => _service.CurrentStatus.Transport == Andr
         // disabled while this is a production receiver or the dialog is busy.
         UsbDevicesPanel.SetState(_usbCardDevices, _usbDiscoveryState, activeSerial, frame, activeUsb && !frame, IsProductionReceiver || IsEffectiveBusy, _usbConnectionFailureSerial);
     }
-    private async Task ConnectUsbCardAsync(string serial)
-    {
-        // The serial must match a listed device exactly (ordinal). An unknown serial only redraws
-        // the cards.
-        var target = _usbCardDevices.FirstOrDefault(device => string.Equals(device.Serial, serial, StringComparison.Ordinal));
-        if (!CanStart || _isClosed || target is null || IsPririliaLinkStreaming)
-        {
-            if (!_isClosed) UpdateUsbCards();
-            return;
-        }
-        var quality = ReadPendingQuality();
-        await StartUsbWithRetryAsync(serial, quality, CancellationToken.None);
-    }
 /// <summary>
 /// The serial comes from the button Tag. A missing or empty Tag does nothing.
 /// </summary>

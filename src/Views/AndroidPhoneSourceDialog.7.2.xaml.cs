@@ -118,21 +118,6 @@ public sealed partial class AndroidPhoneSourceDialog : ContentDialog, IDisposabl
             "pairing_started", "receiver", route);
     }
 
-    private void ResetPririliaLinkAttempt()
-    {
-        _pririliaAttemptStartedAtUtc = null;
-        _pririliaAttemptRoute = null;
-        _pririliaWasStreaming = false;
-    }
-
-    /// <summary>
-    /// Clamped at zero so a clock that moved backwards never yields a negative duration; null means
-    /// no attempt is in progress.
-    /// </summary>
-    private static int? DurationSince(DateTime? startedAtUtc) => startedAtUtc is { } t
-        ? Math.Max(0, (int)(DateTime.UtcNow - t).TotalMilliseconds)
-        : null;
-
     private static string LocalizePririliaLinkDetail(string detail)
     {
         // Known keys and the receiver-limit and pairing-code cases map to localized text; any
@@ -149,70 +134,6 @@ public sealed partial class AndroidPhoneSourceDialog : ContentDialog, IDisposabl
             _ => detail,
         };
     }
-
-
-    private static string FormatAudioState(AndroidPhoneAudioState state) => state switch
-    {
-        AndroidPhoneAudioState.Receiving => L10n.L("android_source/audio_receiving"),
-        AndroidPhoneAudioState.Unavailable => L10n.L("android_source/audio_unavailable"),
-        AndroidPhoneAudioState.Waiting => L10n.L("android_source/audio_waiting"),
-        _ => L10n.L("android_source/audio_unknown"),
-    };
-
-    private void UpdateSourceVerification()
-    {
-        UpdateUsbCards();
-        // A production receiver shows the destination status instead of the local service status,
-        // and it is not applied once the dialog has closed.
-        if (IsProductionReceiver)
-        {
-            if (!_isClosed)
-                ApplyStatus(DestinationStatus);
-            return;
-        }
-        var status = _service.CurrentStatus;
-        var isStreaming = status.State is AndroidPhoneSourceState.Ready or AndroidPhoneSourceState.Streaming;
-        // The card is shown only when the active transport matches the tab selected in the role
-        // tabs; a Wi-Fi tab with a USB session, or the reverse, hides it.
-        var selectedTransportIsActive = isStreaming && RoleTabView.SelectedItem == WifiTab
-            ? status.Transport == AndroidPhoneSourceTransport.PririliaLink
-            : isStreaming && RoleTabView.SelectedItem == UsbTab
-                && status.Transport == AndroidPhoneSourceTransport.Usb;
-        SourceVerificationCard.Visibility = isStreaming && selectedTransportIsActive
-            ? Visibility.Visible
-            : Visibility.Collapsed;
-        if (!isStreaming)
-            return;
-        var modeLabel = status.Transport == AndroidPhoneSourceTransport.Usb
-            ? L10n.L("android_source/mode_usb")
-            : L10n.L("android_source/mode_link");
-        VerificationDeviceText.Text = $"{status.DeviceLabel ?? "Android"} · {modeLabel}";
-        VerificationVideoText.Text =
-            $"{_captureService.CurrentWidth}×{_captureService.CurrentHeight} · {_captureService.MeasuredFps:F1} FPS · H.264";
-        VerificationAudioText.Text = FormatAudioState(status.AudioState);
-        UsbAudioStatusText.Text = FormatAudioState(status.AudioState);
-        VerificationLinkText.Text = modeLabel;
-    }
-
-    /// <summary>
-    /// The in-flight markers are ints read with Volatile.Read because they can be set off the UI
-    /// thread; any nonzero value counts as busy.
-    /// </summary>
-    private bool IsWirelessPairInFlight => Volatile.Read(ref _wirelessPairInFlight) != 0;
-    private bool IsSessionSwitchInFlight => Volatile.Read(ref _sessionSwitchInFlight) != 0;
-    private bool IsSessionLaunchInFlight => Volatile.Read(ref _sessionLaunchInFlight) != 0;
-    private bool IsSessionRetryInFlight => Volatile.Read(ref _sessionRetryInFlight) != 0;
-
-    private bool IsEffectiveBusy =>
-        _usbCardLaunchInFlight || _refreshInFlight || _sessionBusy || IsSessionLaunchInFlight ||
-        IsSessionRetryInFlight || IsSessionSwitchInFlight || IsWirelessPairInFlight;
-
-    /// <summary>
-    /// Streaming is left out so an established stream does not keep the controls locked.
-    /// </summary>
-    private static bool IsBusyStatus(AndroidPhoneSourceState state) =>
-        state is AndroidPhoneSourceState.Binding or AndroidPhoneSourceState.Connecting
-            or AndroidPhoneSourceState.Ready;
 
     private void UpdateBusyState()
     {

@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 using SelvoNor;
 using SelvoNor.Controls;
 using SelvoNor.CoreLogic;
-using SelvoNor.Diagnostics;
 using SelvoNor.Entitlement;
 using SelvoNor.Helpers;
 using SelvoNor.Services;
@@ -184,101 +183,6 @@ public sealed partial class AndroidPhoneSourceDialog : ContentDialog, IDisposabl
         DestinationStatus.State == AndroidPhoneSourceState.Streaming &&
         DestinationStatus.Transport == AndroidPhoneSourceTransport.PririliaLink;
 
-    private void UpdateQuickPairConnectionState(AndroidPhoneSourceStatus status)
-    {
-        var phoneConnecting = status.Transport == AndroidPhoneSourceTransport.PririliaLink &&
-                              status.State is AndroidPhoneSourceState.Connecting
-                                  or AndroidPhoneSourceState.WaitingForVideo
-                                  or AndroidPhoneSourceState.Streaming;
-        var selectedRouteTab = ReceiveRouteTabView.SelectedItem;
-        // While a wireless phone is connecting or streaming, only the route tab already selected
-        // stays usable, so the route cannot be switched under a live session.
-        QuickPairTab.IsEnabled = !phoneConnecting || selectedRouteTab == QuickPairTab;
-        ManualTab.IsEnabled = !phoneConnecting || selectedRouteTab == ManualTab;
-
-        if (status.State == AndroidPhoneSourceState.Streaming &&
-            status.Transport == AndroidPhoneSourceTransport.PririliaLink)
-        {
-            // QR scanning has succeeded: stop advertising/refreshing this receive
-            // session, but keep the dialog open so the streaming quality can be observed.
-            if (!_quickPairConnected)
-            {
-                _quickPairConnected = true;
-                _quickPairRefreshGeneration++;
-                _quickPairRefreshTimer.Stop();
-            }
-
-            QuickPairProgress.IsActive = false;
-            QuickPairProgress.Visibility = Visibility.Collapsed;
-            QuickPairTitleText.Visibility = Visibility.Collapsed;
-            QuickPairHintText.Visibility = Visibility.Collapsed;
-            QuickPairNetworkHintText.Visibility = Visibility.Collapsed;
-            QuickPairQRCode.Source = null;
-            // The QR image is cleared before presence is stopped, so a scannable code never stays
-            // visible after the session has ended.
-            StopReceiverPresence();
-            QuickPairQRCode.Visibility = Visibility.Collapsed;
-            QuickPairQrPanel.Visibility = Visibility.Collapsed;
-            QuickPairRefreshButton.IsEnabled = false;
-            QuickPairRefreshButton.Visibility = Visibility.Collapsed;
-            QuickPairErrorText.Text = "";
-            QuickPairErrorText.Visibility = Visibility.Collapsed;
-            QuickPairConnectedPanel.Visibility = Visibility.Visible;
-            QuickPairConnectedDeviceText.Text = status.DeviceLabel ?? L10n.L("settings/device");
-            QuickPairConnectedSecurityText.Text = CurrentConnectionMetrics.SecurityMode == PririliaLinkSecurityMode.Tls13Pinned
-                ? L10n.L("pririlia_link/end_to_end_encryption_active")
-                : L10n.L("pririlia_link/legacy_security_notice");
-            QuickPairConnectedSecurityText.Style = CurrentConnectionMetrics.SecurityMode == PririliaLinkSecurityMode.Tls13Pinned
-                ? (Style)Application.Current.Resources["PririliaLinkSuccessTextStyle"]
-                : (Style)Application.Current.Resources["PririliaLinkSecondaryTextStyle"];
-            if (IsProductionReceiver)
-            {
-                QuickPairConnectedVideoText.Text = StudioText.Key("s_35f3f6cab0");
-            }
-            else
-            {
-                var width = _captureService.CurrentWidth;
-                var height = _captureService.CurrentHeight;
-                // Measured FPS is preferred; the configured FPS is used only while nothing has
-                // been measured yet, for example 0 measured and 30 configured shows "30.0 FPS".
-                var fps = _captureService.MeasuredFps > 0
-                    ? _captureService.MeasuredFps
-                    : _captureService.CurrentFps;
-                // With no size the line falls back to FPS alone, and to a dash when FPS is zero
-                // too, for example 1920×1080 at 0 FPS shows "1920×1080 · — FPS".
-                QuickPairConnectedVideoText.Text = width > 0 && height > 0
-                    ? $"{width}×{height} · {(fps > 0 ? $"{fps:F1} FPS" : "— FPS")}"
-                    : fps > 0 ? $"{fps:F1} FPS" : "—";
-            }
-            return;
-        }
-
-        // Any state other than wireless streaming resets the connected flag, so a later stream
-        // runs the one-time teardown above again.
-        _quickPairConnected = false;
-        QuickPairConnectedPanel.Visibility = Visibility.Collapsed;
-        QuickPairTitleText.Visibility = Visibility.Visible;
-        QuickPairHintText.Visibility = Visibility.Visible;
-        // The network hint appears only beside an error message; otherwise it stays hidden.
-        QuickPairNetworkHintText.Visibility = string.IsNullOrWhiteSpace(QuickPairErrorText.Text)
-            ? Visibility.Collapsed
-            : Visibility.Visible;
-        QuickPairQRCode.Visibility = Visibility.Visible;
-        QuickPairQrPanel.Visibility = Visibility.Visible;
-        QuickPairRefreshButton.Visibility = Visibility.Visible;
-        QuickPairRefreshButton.IsEnabled = true;
-        QuickPairErrorText.Visibility = Visibility.Visible;
-    }
-
-    private void StartPririliaLinkAttempt(string route)
-    {
-        _pririliaAttemptRoute = route;
-        _pririliaAttemptStartedAtUtc = DateTime.UtcNow;
-        _pririliaWasStreaming = false;
-        _ = TelemetryService.ReportPririliaLinkEventAsync(
-            "pairing_started", "receiver", route);
-    }
-
     private void ResetPririliaLinkAttempt()
     {
         _pririliaAttemptStartedAtUtc = null;
@@ -392,21 +296,4 @@ public sealed partial class AndroidPhoneSourceDialog : ContentDialog, IDisposabl
         state is AndroidPhoneSourceState.Connecting
             or AndroidPhoneSourceState.Listening
             or AndroidPhoneSourceState.WaitingForVideo;
-
-    private void UpdateBusyState()
-    {
-        var busy = IsEffectiveBusy;
-        var phoneConnecting = DestinationStatus.Transport == AndroidPhoneSourceTransport.PririliaLink &&
-                              DestinationStatus.State is AndroidPhoneSourceState.Connecting
-                                  or AndroidPhoneSourceState.WaitingForVideo
-                                  or AndroidPhoneSourceState.Streaming;
-        StatusProgress.IsActive = busy;
-        RefreshButton.IsEnabled = !busy;
-        // USB connect also needs the bundled resources and a ready selected device, on top of the
-        // dialog not being busy.
-        UsbConnectButton.IsEnabled = !busy && _service.HasBundledResources && _selectedUsbDeviceIsReady;
-        LinkConnectButton.IsEnabled = !busy && !phoneConnecting;
-        if (!IsProductionReceiver) UpdateWirelessPairAvailability();
-        UpdateUsbCards();
-    }
 }

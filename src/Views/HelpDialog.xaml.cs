@@ -1,4 +1,3 @@
-using SelvoNor.Views.Preferences;
 using SelvoNor.Lut;
 using SelvoNor.Studio;
 using Microsoft.UI.Xaml;

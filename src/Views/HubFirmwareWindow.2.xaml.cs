@@ -78,28 +78,6 @@ public sealed partial class HubFirmwareWindow : Window
         }
         RecheckButton.Visibility = _client.RecoveryRequired ? Visibility.Visible : Visibility.Collapsed;
     }
-    private async void OnRecheck(object sender, RoutedEventArgs args)
-    {
-        // An empty operation id means there is nothing to recheck, so the request is never sent.
-        string operationId = HubFirmwareClient.RecoveryRecheckOperationId(_status);
-        if (!_client.RecoveryRequired || !ObservationConfirmed || string.IsNullOrWhiteSpace(operationId) ||
-            _interaction || _client.IsBusy || _closed) return;
-        _interaction = true; SetBusy(true); _activePhase = "verify_device";
-        try
-        {
-            var payload = new Dictionary<string, object?> { ["operation_id"] = operationId,
-                ["device_id"] = HubFirmwareClient.Text(Array(_status, "devices")[0], "device_id"),
-                ["product_id"] = SelectedProduct, ["physical_model_confirmed"] = true };
-            payload[_client.TrialMode ? "trial_risk_accepted" : "risk_accepted"] = true;
-            await _client.RequestAsync("verify_device", payload);
-            _hasFreshStatus = false;
-            StatusText.Text = L("phase/version_confirmed");
-        }
-        catch (HubFirmwareException ex) { ShowError(ex); }
-        catch (Exception ex) { SelvoNor.Helpers.Logger.Error("HubFirmware", ex, "Read-only recheck failed"); StatusText.Text = L("error"); }
-        finally { _interaction = false; SetBusy(false); }
-        if (!_client.RecoveryRequired) await RefreshAsync();
-    }
     private void RenderOperations(JsonElement status)
     {
         OperationsPanel.Children.Clear();
@@ -137,11 +115,6 @@ public sealed partial class HubFirmwareWindow : Window
         // the retained authority so invalid guidance is removed immediately instead of
         // waiting for an unrelated firmware/device refresh.
         if (_hasFreshStatus) Render(_status);
-    }
-    private void OnConfirmationChanged(object sender, RoutedEventArgs args)
-    {
-        // Re-running SetBusy lets the recheck button's state follow the checkbox values.
-        if (RecheckButton != null) SetBusy(_client.IsBusy || _interaction);
     }
     /// <summary>
     /// Makes the main window the owner of the hub firmware window so that both stay grouped.

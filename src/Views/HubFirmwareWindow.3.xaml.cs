@@ -557,45 +557,12 @@ private static string ActionKey(string action) => action switch {
     "recover" => "recover",
     _ => "upgrade"
 };
-
-private static string SafeDeviceField(JsonElement device, string key) {
-    // Control characters are removed and the length is capped at 128 before trimming, so
-    // device-supplied text cannot break the layout. Empty text shows as a dash.
-    string value = new string(HubFirmwareClient.Text(device, key).Where(character => !char.IsControl(character)).Take(128).ToArray()).Trim();
-    return value.Length > 0 ? value : "—";
-}
-
-private void ShowError(HubFirmwareException error) {
-        _activePhase = _client.RecoveryRequired ? "recovery_required" : "failed";
-        Logger.Log("HubFirmware", "Worker result: " + error.Code);
-        StatusText.Text = L(HubFirmwarePresentationPolicy.ErrorKey(error.Code));
-}
-
-private static string L(string key) => L10n.L("hub_firmware/" + key);
 private static string LF(string key, params object[] args) {
     string template = L(key);
     // A translation with bad placeholders shows the raw template instead of throwing.
     try { return string.Format(CultureInfo.CurrentCulture, template, args); }
     catch { return template; }
 }
-
-private static IReadOnlyList<string> Notes(JsonElement root, string key) {
-        string language = L10n.GetCurrentLanguage();
-        IReadOnlyList<string> notes = root.TryGetProperty(key, out JsonElement value)
-            ? HubFirmwarePresentationPolicy.ReleaseNotes(value, language ?? "en")
-            : new List<string>();
-        // An empty or missing notes list is replaced with a single "notes missing" line, so
-        // callers always get at least one entry.
-        return notes.Count > 0 ? notes : new[] { L("notes_missing") };
-}
-
-/// <summary>
-/// Elements are cloned so they stay valid after the source JsonDocument is disposed. A non-object
-/// root or a missing or non-array key gives an empty list.
-/// </summary>
-private static List<JsonElement> Array(JsonElement root, string key) =>
-    (root.ValueKind != JsonValueKind.Object || !root.TryGetProperty(key, out JsonElement value) || value.ValueKind != JsonValueKind.Array) ? new List<JsonElement>() : value.EnumerateArray().Select(item => item.Clone()).ToList();
-private static TextBlock Text(string text) => new() { Text = text, TextWrapping = TextWrapping.Wrap, IsTextSelectionEnabled = true };
 private StackPanel Card() => new() {
     Style = (Style)Root.Resources["HubFirmwareCardStyle"]
 };

@@ -1,6 +1,4 @@
-using SelvoNor.Capture;
 using SelvoNor.Controls;
-using SelvoNor.Diagnostics;
 using SelvoNor.Models;
 using SelvoNor.ViewModels;
 using Microsoft.UI.Input;

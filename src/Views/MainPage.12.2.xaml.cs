@@ -27,7 +27,6 @@ using Windows.Media.Core;
 using Windows.Media.Effects;
 using Windows.Media.MediaProperties;
 using Windows.Media.Playback;
-using Windows.Media.Rendering;
 using Windows.Storage;
 using Windows.Storage.Pickers;
 using Microsoft.UI;
@@ -44,7 +43,6 @@ using SelvoNor.Services;
 using SelvoNor.Studio;
 using VirtualKey = Windows.System.VirtualKey;
 using VirtualKeyModifiers = Windows.System.VirtualKeyModifiers;
-using AdaptiveDeviceSelectionService = SelvoNor.Services.DeviceSelectionService;
 using DirectXRgbPixelFormat = global::Windows.Graphics.DirectX.DirectXPixelFormat;
 using WinVisibility = Microsoft.UI.Xaml.Visibility;
 

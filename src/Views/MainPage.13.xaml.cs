@@ -403,33 +403,5 @@ namespace SelvoNor.Views
                 }
             }
         }
-
-        private async Task ShowNativeCoreFailureDialogAsync()
-        {
-            try
-            {
-                // The dialog needs a XamlRoot; before the page is in the visual tree there is
-                // none, and the diagnosis stays in the log only.
-                var xamlRoot = Content?.XamlRoot;
-                if (xamlRoot == null)
-                {
-                    Logger.Log("MainPage", "ShowNativeCoreFailureDialog: XamlRoot not ready — skipping dialog, diagnosis stays in log");
-                    return;
-                }
-                var dialog = new ContentDialog
-                {
-                    Title = L10n.L("dialog/native_core_failed_title"),
-                    Content = NativeCoreHealth.Diagnosis,
-                    CloseButtonText = L10n.L("common/ok"),
-                    DefaultButton = ContentDialogButton.Close,
-                    XamlRoot = xamlRoot
-                };
-                await dialog.ShowAsync();
-            }
-            catch (Exception ex)
-            {
-                Logger.Error("MainPage", ex, "ShowNativeCoreFailureDialog");
-            }
-        }
     }
 }

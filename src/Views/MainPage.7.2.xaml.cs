@@ -1,6 +1,5 @@
 using System.Runtime;
 using System.Runtime.InteropServices;
-using SelvoNor.Audio;
 using SelvoNor.CoreLogic;
 using SelvoNor.Controls;
 using SelvoNor.Helpers;
@@ -472,18 +471,6 @@ public sealed partial class MainPage : Microsoft.UI.Xaml.Controls.Page
 
         _fullscreenNudgeStoryboard = storyboard;
         storyboard.Begin();
-    }
-
-    private async Task ShowNativeCoreFailureDialogAsync()
-    {
-        await DialogHelper.ShowAsync(new ContentDialog
-        {
-            Title = L10n.L("startup/native_core_error_dialog_title"),
-            Content = L10n.L("startup/native_core_error_dialog_content"),
-            CloseButtonText = L10n.L("common/close"),
-            DefaultButton = ContentDialogButton.Close,
-            XamlRoot = Content.XamlRoot,
-        });
     }
 
     private async Task ShowOptionalUpdateDialogAsync(string version, string url)

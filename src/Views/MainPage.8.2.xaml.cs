@@ -1,7 +1,6 @@
 using System.Security.Cryptography;
 using System.Text.Json;
 using Microsoft.UI.Dispatching;
-using SelvoNor.Capture;
 using SelvoNor.Helpers;
 using SelvoNor.ViewModels;
 using Microsoft.UI;
@@ -24,19 +23,6 @@ namespace SelvoNor.Views;
 
 public sealed partial class MainPage
 {
-    /// <summary>
-    /// Each tour stop pairs a step key with the element names highlighted for it; order here is the
-    /// tour order, and one stop may focus several controls.
-    /// </summary>
-    internal static readonly (string TargetId, string[] FocusIds)[] TourStops =
-    [
-        ("source", ["TourDeviceComboBox"]),
-        ("mode", ["PreviewModeTabs"]),
-        ("record", ["RecordToolbarButton", "ReplayToolbarButton", "ToolbarScreenshotButton"]),
-        ("atelier", ["ToolbarLutStudioButton"]),
-        ("link", ["TitlePririliaLinkButton"]),
-        ("more", ["ToolbarMoreButton", "TitleAccountButton"]),
-    ];
 
     private void UpdateBindings()
     {
@@ -54,6 +40,4 @@ public sealed partial class MainPage
     /// </summary>
     private void RequestStudioAppearanceRefresh() =>
         DispatcherQueue.TryEnqueue(ApplyStudioAppearance);
-
-    private void ApplyStudioAppearance() => StudioAppearance.Apply(this, ToolbarBorder, SidebarGrid);
 }

@@ -513,45 +513,6 @@ namespace SelvoNor.Views
                     XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj21, obj);
                 }
             }
-            private void Update_PreviewStretch(global::Microsoft.UI.Xaml.Media.Stretch obj, global::System.Int32 phase)
-            {
-                if ((phase & ((1 << 0) | NOT_PHASED | DATA_CHANGED)) != 0)
-                {
-                    XamlBindingSetters.Set_SelvoNor_Controls_PreviewPanel_Stretch(obj23, obj);
-                    XamlBindingSetters.Set_SelvoNor_Controls_MonitorAnalysisOverlay_PreviewStretch(obj24, obj);
-                    XamlBindingSetters.Set_SelvoNor_Controls_CompositionGuides_PreviewStretch(obj25, obj);
-                }
-            }
-            private void Update_ViewModel_IsExposureMonitorUnlocked(global::System.Boolean obj, global::System.Int32 phase)
-            {
-                if ((phase & ((1 << 0) | NOT_PHASED | DATA_CHANGED)) != 0)
-                {
-                    XamlBindingSetters.Set_SelvoNor_Controls_MonitorAnalysisOverlay_IsProUnlocked(obj24, obj);
-                }
-            }
-            private void Update_ViewModel_IsMirrored(global::System.Boolean obj, global::System.Int32 phase)
-            {
-                if ((phase & ((1 << 0) | NOT_PHASED | DATA_CHANGED)) != 0)
-                {
-                    XamlBindingSetters.Set_SelvoNor_Controls_MonitorAnalysisOverlay_IsMirrored(obj24, obj);
-                }
-            }
-            private void Update_ViewModel_ActualFrameWidth(global::System.Int32 obj, global::System.Int32 phase)
-            {
-                if ((phase & ((1 << 0) | NOT_PHASED | DATA_CHANGED)) != 0)
-                {
-                    XamlBindingSetters.Set_SelvoNor_Controls_MonitorAnalysisOverlay_SourceWidth(obj24, obj);
-                    XamlBindingSetters.Set_SelvoNor_Controls_CompositionGuides_SourceWidth(obj25, obj);
-                }
-            }
-            private void Update_ViewModel_ActualFrameHeight(global::System.Int32 obj, global::System.Int32 phase)
-            {
-                if ((phase & ((1 << 0) | NOT_PHASED | DATA_CHANGED)) != 0)
-                {
-                    XamlBindingSetters.Set_SelvoNor_Controls_MonitorAnalysisOverlay_SourceHeight(obj24, obj);
-                    XamlBindingSetters.Set_SelvoNor_Controls_CompositionGuides_SourceHeight(obj25, obj);
-                }
-            }
         }
     }
 }
