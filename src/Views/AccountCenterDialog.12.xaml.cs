@@ -14,7 +14,7 @@ using Microsoft.UI.Xaml.Media.Imaging;
 
 namespace SelvoNor.Views
 {
-    public sealed partial class AccountCenterDialog : ContentDialog, IDisposable
+    public partial class AccountCenterDialog : ContentDialog, IDisposable
     {
         private enum PendingMembershipAction
         {

@@ -13,7 +13,7 @@ using Windows.System;
 
 namespace SelvoNor.Views;
 
-public sealed partial class AccountCenterDialog : ContentDialog
+public partial class AccountCenterDialog : ContentDialog
 {
     private static bool SiteOwnsMembershipActions => true;
 

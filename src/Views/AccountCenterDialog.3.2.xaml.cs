@@ -16,7 +16,7 @@ using System.Threading.Tasks;
 
 namespace SelvoNor.Views;
 
-public sealed partial class AccountCenterDialog
+public partial class AccountCenterDialog
 {
     private async Task RefreshPlanCatalogAsync()
     {

@@ -15,7 +15,7 @@ using Windows.Foundation;
 
 namespace SelvoNor.Views
 {
-    public sealed partial class AccountCenterDialog : ContentDialog, IDisposable
+    public partial class AccountCenterDialog : ContentDialog, IDisposable
     {
         private async Task SignInForPurchaseAsync(
             AccountRegion? targetRegion = null,

@@ -15,7 +15,7 @@ using SelvoNor.ViewModels;
 
 namespace SelvoNor.Views;
 
-public sealed partial class AccountCenterDialog : ContentDialog, IDisposable
+public partial class AccountCenterDialog : ContentDialog, IDisposable
 {
     /// <summary>
     /// Checks a completed web purchase through a fixed series of polled checks and shows the

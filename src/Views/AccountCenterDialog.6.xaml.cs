@@ -22,7 +22,7 @@ using Windows.Storage;
 using Windows.System;
 using WinRT.Interop;
 
-public sealed partial class AccountCenterDialog : ContentDialog, IDisposable
+public partial class AccountCenterDialog : ContentDialog, IDisposable
 {
 
     public AccountCenterDialog(

@@ -27,7 +27,7 @@ using UI = Microsoft.UI;
 
 namespace SelvoNor.Views;
 
-public sealed partial class AccountCenterDialog
+public partial class AccountCenterDialog
 {
     private void ApplyPlanCatalog(IReadOnlyList<ProPlanOption> plans)
     {

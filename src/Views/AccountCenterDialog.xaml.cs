@@ -63,7 +63,7 @@ public partial class AccountCenterDialog : ContentDialog, IDisposable
     /// wherever motion is turned off.
     /// </summary>
     private readonly TransitionCollection _noCelebrationMotionTransitions = [];
-    private readonly DispatcherQueue _dispatcher;
+    private readonly Microsoft.UI.Dispatching.DispatcherQueue _dispatcher;
     private Entitlement.MembershipPortalRouteSet? _membershipLinks;
     private IReadOnlyList<Entitlement.ProPlanOption>? _plans;
     private Entitlement.ProPlanOption? _selectedPlan;

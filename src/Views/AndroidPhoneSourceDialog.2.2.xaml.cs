@@ -35,27 +35,6 @@ public sealed partial class AndroidPhoneSourceDialog : ContentDialog
         SyncQuickPairErrorVisibility();
     }
 
-    private void BindSegments(SelectorBar bar, TabView tabs, TextBlock? focusedTitle,
-        params (SelectorBarItem Segment, TabViewItem Tab)[] pairs)
-    {
-        foreach (var pair in pairs)
-        {
-            // A change to a tab's visibility, enabled state or header has to re-sync its paired
-            // segment, or the bar would keep showing a segment for a hidden or renamed tab.
-            pair.Tab.RegisterPropertyChangedCallback(UIElement.VisibilityProperty,
-                (_, _) => OnConfiguredTabPresentationChanged());
-            pair.Tab.RegisterPropertyChangedCallback(Control.IsEnabledProperty,
-                (_, _) => OnConfiguredTabPresentationChanged());
-            pair.Tab.RegisterPropertyChangedCallback(TabViewItem.HeaderProperty,
-                (_, _) => OnConfiguredTabPresentationChanged());
-        }
-        tabs.SelectionChanged += (_, _) => SelectConfiguredSegmentFromTab();
-        bar.SelectionChanged += (_, _) => SelectConfiguredTabFromSegment();
-        // This brings bar and tabs into agreement once at bind time, before any selection event
-        // has fired.
-        SynchronizeConfiguredTabs();
-    }
-
     public bool AIControlRequested { get; private set; }
 
     internal bool PrimaryUsbSetupRequested { get; private set; }

@@ -346,7 +346,7 @@ public sealed partial class MainPage : Page, IComponentConnector
             ((Microsoft.UI.Xaml.Controls.Primitives.FlyoutBase)this.ToolbarPririliaLinkStatsFlyout).Opening += this.OnPririliaLinkStatsFlyoutOpening;
             break;
         case 163:
-            this.ToolbarPririliaLinkStatistics = target.As<SelvoNor.Controls.PririliaLinkConnectionStatistics>();
+            this.ToolbarPririliaLinkStatistics = target.As<SelvoNor.Views.PririliaLinkConnectionStatistics>();
             break;
         case 164:
             this.PririliaLinkStatsSummaryText = target.As<Microsoft.UI.Xaml.Controls.TextBlock>();

@@ -1,0 +1,269 @@
+#pragma warning disable 1591
+
+namespace SelvoNor.Views
+{
+    partial class MainPage
+    {
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.Grid RootLayout; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.StackPanel BannersStack; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.Border ToolbarBorder; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.TextBlock CaptureFpsStatusTextBlock; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.TextBlock CaptureSystemClockTextBlock; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Shapes.Ellipse CaptureHealthStatusDot; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.TextBlock CaptureHealthStatusTextBlock; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.ColumnDefinition SidebarColumn; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.Grid PreviewColumn; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.Grid SidebarGrid; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::SelvoNor.Controls.SidebarPanel SettingsSidebar; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::SelvoNor.Controls.V21HighlightGuideSidebarPanel V21HighlightSidebar; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::SelvoNor.Controls.V21PictureSidebarPanel V21PictureSidebar; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.Grid PreviewStage; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::SelvoNor.Controls.SourceOutputBar SourceOutputOverlay; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::SelvoNor.Controls.PreviewPanel PreviewPanel; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::SelvoNor.Controls.CompositionGuides MonitoringTools; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.Border PhoneControlStatusBadge; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.Border PhoneWifiWarning; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.Border PhoneControlDock; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.Border PhoneControlToast; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.Grid CompactDragRegion; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.Border CompactWindowControls; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::SelvoNor.Controls.SleepOverlay SleepOverlay; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.Grid DisconnectedOverlay; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::SelvoNor.Controls.HudOverlay HudOverlay; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.Grid CountdownOverlay; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::SelvoNor.Controls.ToastNotification Toast; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Shapes.Ellipse GuideDot0; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Shapes.Ellipse GuideDot1; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Shapes.Ellipse GuideDot2; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.TextBlock CountdownText; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.Button RescanButton; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.TextBlock DisconnectedHint; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.TextBlock RescanButtonText; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.TextBlock DisconnectedTitle; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.TextBlock DisconnectedMessage; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.Primitives.ToggleButton CompactPinButton; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.Grid ToolbarLayoutGrid; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.StackPanel ToolbarPrimaryPanel; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.StackPanel ToolbarActionPanel; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.StackPanel ToolbarWindowPanel; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.TextBlock ModeStatusToolbarText; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.TextBlock GameTimerToolbarTextBlock; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.Button FitFillButton; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.Primitives.ToggleButton ToolbarAlwaysOnTopToggle; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.Primitives.ToggleButton SidebarToggle; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.Button CompactPreviewEntryButton; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.Button ToolbarMoreButton; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.Button ToolbarUpgradeMembershipButton; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.Button ToolbarAccountButton; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.TextBlock ToolbarAccountText; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.Border ToolbarMembershipBadge; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.Grid ToolbarAccountAvatar; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Media.ScaleTransform FullscreenNudgeScale; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.TextBlock FullscreenToolbarText; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.TextBlock FitFillToolbarText; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.Button ToolbarDirectorProgramToolsButton; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.Button AudioToolbarButton; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.TextBlock RefreshToolbarText; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.TextBlock VolumeToolbarText; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.TextBlock HighlightToolbarText; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.TextBlock DirectorProgramToolsToolbarText; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.TextBlock ModeSwitchToolbarText; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.TextBlock ReplayToolbarText; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.TextBlock PauseToolbarText; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.Button StopSingleSourceButton; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.Border PreviewModeTabsHost; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.Button BrandBadgeButton; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.SplitButton TourRecordButton; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.SplitButton ToolbarScreenshotButton; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.Button ToolbarGifButton; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.Button ToolbarPririliaLinkButton; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.Button ToolbarPririliaLinkStatsButton; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::SelvoNor.Controls.V21ToolbarPill ToolbarV21Pill; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.Flyout ToolbarPririliaLinkStatsFlyout; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::SelvoNor.Views.PririliaLinkConnectionStatistics ToolbarPririliaLinkStatistics; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.TextBlock PririliaLinkStatsSummaryText; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.TextBlock PririliaLinkToolbarText; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.Border ToolbarPririliaLinkStatusBadge; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.TextBlock GifToolbarText; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.TextBlock ScreenshotToolbarText; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.TextBlock ToolbarScreenshotSourceTag; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.RadioMenuFlyoutItem ToolbarShotSizeEnhancedItem; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.RadioMenuFlyoutItem ToolbarShotSizeSourceItem; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.RadioMenuFlyoutItem ToolbarShotFmtPngItem; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.RadioMenuFlyoutItem ToolbarShotFmtJpgItem; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.TextBlock RecordToolbarText; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.TextBlock ToolbarRecordSourceTag; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.RadioMenuFlyoutItem ToolbarRecSourceMatchItem; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.RadioMenuFlyoutItem ToolbarRecSourceEnhancedItem; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.RadioMenuFlyoutItem ToolbarRecSourceOriginalItem; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.StackPanel BrandBadgePanel; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.FontIcon BrandBadgeIcon; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.TextBlock BrandBadgeTextBlock; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.Primitives.ToggleButton SingleViewModeTab; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.Primitives.ToggleButton DirectorModeTab; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.ComboBox DeviceComboBox; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.Button PhoneSourceIdentityButton; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::SelvoNor.Controls.PerformanceAdviceBanner PerfAdviceBanner; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.Border ObsConflictBanner; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.Button PreemptObsButton; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.Button ObsConflictDismissButton; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private bool _contentLoaded;
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private IMainPage_Bindings Bindings;
+
+        /// <summary>
+        /// InitializeComponent()
+        /// </summary>
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        public void InitializeComponent()
+        {
+            if (_contentLoaded)
+                return;
+
+            _contentLoaded = true;
+
+            global::System.Uri resourceLocator = new global::System.Uri("ms-appx:///Views/MainPage.xaml");
+            global::Microsoft.UI.Xaml.Application.LoadComponent(this, resourceLocator, global::Microsoft.UI.Xaml.Controls.Primitives.ComponentResourceLocation.Application);
+        }
+
+        private interface IMainPage_Bindings
+        {
+            void Initialize();
+            void Update();
+            void StopTracking();
+            void DisconnectUnloadedObject(int connectionId);
+        }
+
+        /// <summary>
+        /// GetBindingConnector(int connectionId, object target)
+        /// </summary>
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        public global::Microsoft.UI.Xaml.Markup.IComponentConnector GetBindingConnector(int connectionId, object target)
+        {
+            global::Microsoft.UI.Xaml.Markup.IComponentConnector returnValue = null;
+            switch(connectionId)
+            {
+            case 1: // Views/MainPage.xaml
+                {
+                    global::Microsoft.UI.Xaml.Controls.Page element1 = (global::Microsoft.UI.Xaml.Controls.Page)target;
+                    MainPage_obj1_Bindings bindings = new MainPage_obj1_Bindings();
+                    returnValue = bindings;
+                    bindings.SetDataRoot(this);
+                    bindings.SetConverterLookupRoot(this);
+                    this.Bindings = bindings;
+                    element1.Loading += bindings.Loading;
+                }
+                break;
+            }
+            return returnValue;
+        }
+    }
+}
+
+#pragma warning restore 1591
