@@ -50,7 +50,7 @@ internal sealed record StudioSingleViewAppearance(StudioPrimaryAdjustments Adjus
 {
     internal StudioSceneLayer ApplyTo(StudioSceneLayer primary)
     {
-        if (primary.Source != StudioMediaRoles.CameraPrimary || primary.Kind != StudioMediaKind.Video)
+        if (primary.Source != StudioSceneSource.Camera || primary.Kind != StudioSourceKind.Primary)
             throw new ArgumentException("Single-view appearance belongs to the primary picture.");
         PortraitBeautyRecipeV2? beauty = BeautyRecipe;
         // BeautyAmount is range-checked (0 to 0.6) only when there is no recipe. With a valid

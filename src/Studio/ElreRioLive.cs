@@ -1,6 +1,4 @@
 using Concentus;
-using SelvoNor.Api;
-using SelvoNor.Capture;
 using System.Buffers;
 using System.Buffers.Binary;
 using System.Collections.Concurrent;

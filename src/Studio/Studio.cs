@@ -131,7 +131,7 @@ static class StudioSceneAudioPolicy {
     internal static bool CanEditPending(Guid selectedId, Guid appliedId, bool draftOnly) =>
         draftOnly || selectedId == appliedId;
     internal static bool HasAudio(StudioSceneLayer layer) =>
-        layer.Kind is StudioSourceKind.AppAudio or StudioSourceKind.Microphone;
+        layer.Kind is StudioSourceKind.Link or StudioSourceKind.VideoFile;
     internal static bool IsAppliedLink(StudioScene applied, StudioSceneLayer layer) =>
         HasAudio(layer) && applied.Layers.Any(onAir =>
             onAir.Kind == layer.Kind && onAir.RuntimeId == layer.RuntimeId

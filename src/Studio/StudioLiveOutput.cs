@@ -47,8 +47,8 @@ internal sealed class StudioLiveOutput : IAsyncDisposable
         var queued = _queue.NonBlockingSnapshot();
         var run = _run;
         return new StudioLiveDiagnosticSnapshot(
-            State, Sent, _queue.Dropped, queued.Count, queued.Bytes,
-            queued.NeedsKeyFrame, _stop.IsCancellationRequested, run?.IsFaulted is true);
+            State, Sent, _queue.Dropped, queued.Packets, queued.Bytes,
+            queued.WaitingForKeyframe, _stop.IsCancellationRequested, run?.IsFaulted is true);
     }
     internal Task StartAsync()
     {

@@ -97,7 +97,7 @@ internal static class StudioReplayTargetPolicy
             || layer is null
             || !layer.Visible
             || layer.Layout.Opacity <= 0
-            || !runtimesBySource.TryGetValue(layer.Source, out StudioReplaySourceOwner? runtime)
+            || !runtimesBySource.TryGetValue(layer.Source, out StudioReplaySourceOwner runtime)
             || !runtime.Matches(layer))
         {
             return false;

@@ -6,6 +6,7 @@ namespace SelvoNor.Studio;
 /// <summary>
 /// Audio role a scene source plays.
 /// </summary>
+[System.Text.Json.Serialization.JsonConverter(typeof(System.Text.Json.Serialization.JsonStringEnumConverter))]
 internal enum StudioSceneAudioRole
 {
     Capture,

@@ -4,15 +4,6 @@ using System.Text.Json.Serialization;
 
 namespace SelvoNor.Studio;
 
-[JsonConverter(typeof(JsonStringEnumConverter))]
-internal enum StudioSceneAudioRole
-{
-    Output,
-    Microphone,
-    Mix,
-    Source
-}
-
 internal sealed record StudioSceneAudio
 {
     public StudioSceneAudioRole Role { get; init; }
