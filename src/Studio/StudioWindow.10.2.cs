@@ -32,109 +32,6 @@ using Windows.Storage.Streams;
 
 internal sealed partial class StudioWindow : UserControl
 {
-    void RebuildLinkMixerRows()
-    {
-        SynchronizeAudioChannelOrder();
-        var byGuid = new Dictionary<StudioAudioChannelIdentity, FrameworkElement>();
-        for (var groupIndex = 2; groupIndex < 9; groupIndex++) _trackMeters.Remove(groupIndex);
-        foreach (var layer in _scene.Draft.Layers.Concat(_scene.Applied.Layers).Where(StudioSceneAudioPolicy.HasAudio).DistinctBy(layer => layer.RuntimeId))
-        {
-            var captured = layer;
-            var source = SceneSourceAudio(layer);
-            byGuid[AudioIdentity(layer.Source + 1, layer)] = BuildAudioRow(DisplayLinkName(layer.Name) + (layer.Kind == StudioSourceKind.VideoFile ? " · MP4/MOV" : " · " + L10n.L("pririlia_link/title")), layer.Source + 1, (gain, mute) => ConfigureLinkMixer(captured, gain, mute), source.Gain, source.Mute, true, layer);
-        }
-        _audioMixerRows.Children.Clear();
-        foreach (var identity in _audioChannelOrder)
-        {
-            FrameworkElement row = null;
-            if (identity.Role == StudioSceneAudioRole.Source) byGuid.TryGetValue(identity, out row);
-            else
-            {
-                var groupIndex = identity.Role == StudioSceneAudioRole.Program ? 0 : identity.Role == StudioSceneAudioRole.Microphone ? 1 : 9;
-                if (_trackMeters.TryGetValue(groupIndex, out var meter)) row = meter.Card;
-            }
-            if (row != null) _audioMixerRows.Children.Add(row);
-        }
-        RefreshAudioOrderButtons();
-        UpdateAudioChannelVisibility();
-    }
-
-    void UpdateMixerMeters()
-    {
-        RefreshAudioRestartRequiredState();
-        UpdateMonitorRoutes();
-        RefreshRuntimeDisplayNames();
-        if (!_closed && _started && !_primaryAudioNamePending && Environment.TickCount64 >= _primaryAudioNameRefreshAt)
-            RefreshPrimaryAudioNameAsync();
-        UpdateAudioChannelVisibility();
-        var newlyUnavailable = new List<StudioAudioChannelIdentity>();
-        foreach (var (index, view) in _trackMeters)
-        {
-            if (index == 0)
-            {
-                view.Heading.Text = _primaryAudioName ?? T("directorChannelPrimaryName");
-                ToolTipService.SetToolTip(view.Heading, view.Heading.Text);
-            }
-            var notInAppliedScene = view.Source != null && !StudioSceneAudioPolicy.IsAppliedLink(_scene.Applied, view.Source);
-            var notStarted = view.Source == null ? index switch
-            {
-                9 => _systemSound == null,
-                1 => _microphone == null || _microphoneUsesPrimary,
-                0 => _session.AudioError != null,
-                _ => false,
-            } : RuntimeEpoch(view.Source) == 0;
-            var peak = notStarted ? 0d : Math.Clamp(StudioNative.cc_studio_audio_input_peak(index), 0f, 1f);
-            var meter = peak > 0.001 ? Math.Clamp((20d * Math.Log10(peak) + 60d) / 60d, 0d, 1d) : 0d;
-            for (var i = 0; i < view.Segments.Length; i++)
-            {
-                var threshold = (i + 1d) / view.Segments.Length;
-                var color = meter < threshold ? Windows.UI.Color.FromArgb(0x24, 0x80, 0x80, 0x80) : threshold > 0.92 ? Windows.UI.Color.FromArgb(0xff, 0xef, 0x44, 0x44) : threshold > 0.78 ? Windows.UI.Color.FromArgb(0xff, 0xea, 0xb3, 0x08) : Windows.UI.Color.FromArgb(0xff, 0x22, 0xc5, 0x5e);
-                if (view.Segments[i].Background is SolidColorBrush brush && brush.Color != color) brush.Color = color;
-            }
-            view.Level.Text = peak > 0.001 ? $"{(20d * Math.Log10(peak)):F0} dB" : "−∞ dB";
-            var activity = StudioNative.cc_studio_audio_activity(index);
-            var videoStatus = view.Source is { Kind: StudioSourceKind.VideoFile } layer && _videos.TryGetValue(layer.Source, out var playback) ? playback.Status() : (StudioVideoStatus?)null;
-            var sourceUnavailable = videoStatus is { State: >= 1 and <= 3, HasAudio: 0 };
-            var identity = AudioIdentity(index, view.Source);
-            var present = notStarted is false && sourceUnavailable is false;
-            if (StudioAudioChannelAvailabilityPolicy.ShouldMoveUnavailableToEnd(_audioChannelAvailability.TryGetValue(identity, out var wasPresent) ? wasPresent : (bool?)null, present)) newlyUnavailable.Add(identity);
-            _audioChannelAvailability[identity] = present;
-            view.Listen.IsEnabled = !sourceUnavailable && index != 9;
-            if (view.Source != null) view.Include.IsEnabled = view.Gain.IsEnabled = !sourceUnavailable;
-            view.State.Text = !_started ? T("directorStateStopping") : index == 0 && _session.AudioError != null ? T("directorStateFailed")
-                : notInAppliedScene ? T("directorStateAppliedVideo")
-                : notStarted ? index == 1 && _microphoneUsesPrimary ? T("directorChannelMicrophoneStatusShared") : T("directorStateReady")
-                : sourceUnavailable ? T("directorChannelUnplugged")
-                : videoStatus is { State: 2 } ? T("directorMediaVideoPreparing")
-                : videoStatus is { State: 0 or 3 or 4 } ? T("directorChannelUnplugged")
-                : activity switch { 3 => T("directorStateConfigured"), 2 => T("directorStateContinuous"), 1 => T("directorStateSilenceRestored"), _ => T("directorStateStarted") };
-            if (view.Listen.IsOn && _vm.IsDirectorMode && (_session.MonitorError != null || _session.AudioRestartRequired))
-            {
-                if (_session.AudioRestartRequired)
-                {
-                    view.State.Text += T("directorStateRestartRequired");
-                    ToolTipService.SetToolTip(view.Listen, AudioRestartRequiredMessage());
-                }
-                else
-                {
-                    view.State.Text += T("directorAlertDeviceUnplugged");
-                    ToolTipService.SetToolTip(view.Listen, T("directorStateRestartRequired"));
-                }
-            }
-        }
-        // Move after enumeration.
-        foreach (var identity in newlyUnavailable.Distinct()) MoveUnavailableAudioChannelToEnd(identity);
-        if (newlyUnavailable.Count != 0) RebuildLinkMixerRows();
-    }
-
-    void RefreshSystemAudioState()
-    {
-        if (_systemStart == null || _systemPlayback == null) return;
-        _systemStart.IsChecked = _systemSound != null;
-        _systemStart.Content = _systemSound != null ? T("directorStop") : T("directorSysAudioStart");
-        _systemPlayback.IsEnabled = _systemSound == null;
-        UpdateAudioChannelVisibility();
-    }
 
     void UpdateAudioChannelVisibility()
     {
@@ -143,20 +40,6 @@ internal sealed partial class StudioWindow : UserControl
         if (_trackMeters.TryGetValue(9, out var system))
             system.Card.Visibility = _systemSound != null ? Visibility.Visible : Visibility.Collapsed;
         foreach (var view in _trackMeters.Values.Where(view => view.Source != null)) view.Card.Visibility = Visibility.Visible;
-    }
-
-    async Task RefreshPrimaryAudioNameAsync()
-    {
-        _primaryAudioNamePending = true; _primaryAudioNameRefreshAt = Environment.TickCount64 + 5000;
-        try
-        {
-            if (_primaryIdentityQuery == null || _primaryIdentityQuery.IsCompleted) _primaryIdentityQuery = Task.Run(ReadActualPrimaryEndpoint);
-            var actualEndpoint = await _primaryIdentityQuery.WaitAsync(TimeSpan.FromSeconds(1));
-            if (!_closed) _primaryAudioName = actualEndpoint != null && _audioEndpointNames.TryGetValue(actualEndpoint, out var name) ? name : null;
-        }
-        catch
-        { if (!_closed) _primaryAudioName = null; }
-        finally { _primaryAudioNamePending = false; }
     }
 
     string PrimaryPhoneControlScope(int selectedSource) =>
@@ -219,57 +102,6 @@ internal sealed partial class StudioWindow : UserControl
                 : null
             : PrimaryPhoneControlScope(0);
 
-    /// <summary>
-    /// Retained-only PhoneControl scope. It requires a started studio, a control-ready link
-    /// and a streaming phone source.
-    /// </summary>
-    string RetainedLinkPhoneControlScope(int source)
-    {
-        if (!_started || _closed || _previewFailed || _programReviewPending || !_epochs.TryGetValue(source, out var epoch) ||
-            !TryResolveRetainedLinkTarget(new(source, epoch), out var link, out var layer) ||
-            link == null || layer == null || !link.ControlReady ||
-            _linkStatus.GetValueOrDefault(source).State != AndroidPhoneSourceState.Streaming)
-            return null;
-        return FormattableString.Invariant($"retained-link:{source}:{epoch}:{layer.RuntimeId:N}:{link.RouteRevision}");
-    }
-
-    // Phone AI remains available after selection moves.
-    async Task<bool> ShowRetainedLinkPhoneControlAsync(PririliaLinkDirectorTarget target, PhoneControlOwner initialMode = PhoneControlOwner.None)
-    {
-        if (_busy || _dragging || _pickerOpen || XamlRoot == null ||
-            !TryResolveRetainedLinkTarget(target, out var link, out var layer) || link == null || layer == null ||
-            !link.ControlReady || _linkStatus.GetValueOrDefault(target.Source).State != AndroidPhoneSourceState.Streaming) return false;
-        _pickerOpen = true;
-        _phoneControlDialogTarget = target;
-        var opened = false;
-        try
-        {
-            UpdatePhoneControlScope();
-            if (RetainedLinkPhoneControlScope(target.Source) == null) return false;
-            if (!TryResolveRetainedLinkTarget(target, out var resolvedLink, out var currentLayer) || !ReferenceEquals(resolvedLink, link) ||
-                currentLayer?.RuntimeId != layer.RuntimeId) return false;
-            await DialogHelper.ShowAsync(new PhoneAIControlDialog(
-                XamlRoot, link.PhoneSource, link.PhoneControl,
-                () => _vm.RefreshMembershipAccessAsync(),
-                _vm.PhoneAIAccessMessage,
-                initialMode, null, false)
-            {
-                Title = L10n.L(initialMode == PhoneControlOwner.Manual ? "phone_ai_control/manual_mode" : "phone_ai_control/control_center") + " · " + DisplayLinkName(string.IsNullOrWhiteSpace(layer.Name) ? "PRIRILIA Link" : layer.Name)
-            }, this);
-            opened = true;
-        }
-        catch { _draftStatus.Text = StudioText.Failed; }
-        finally
-        {
-            _phoneControlDialogTarget = null;
-            _pickerOpen = false;
-            UpdatePhoneControlScope();
-            UpdateDraftAction();
-            UpdateSourceButtons();
-        }
-        return opened;
-    }
-
     async Task<bool> ShowPicturePhoneControlAsync(int source)
     {
         if (_busy || _dragging || _pickerOpen || !_vm.IsDirectorMode || XamlRoot == null ||
@@ -306,35 +138,4 @@ internal sealed partial class StudioWindow : UserControl
     }
 
     private static string PictureText(string key) => L10n.L("windows/director/picture/" + key);
-
-    private void ResetAllPictureColors()
-    {
-        var trial = new StudioSceneEditor();
-        trial.Edit(_scene.Draft);
-        if (!trial.ResetAllPictureColors()) return;
-        PushScene(trial.Draft, false);
-        _scene.Edit(trial.Draft);
-        ShowDraft();
-        RefreshDraft(true);
-    }
-
-    private static string PictureLookName(StudioSceneLayer layer)
-    {
-        var look = layer.Look;
-        if (look is not null && LutContractGenerated.BuiltinLooks.FirstOrDefault(item => item.Id == look.Id) is { } builtin) return L10n.L(builtin.DisplayNameKey.Replace(".", "/"));
-        return look is null ? L10n.L("lut/neutral") : string.IsNullOrWhiteSpace(look.DisplayName) ? L10n.L("lut/entry_title") : look.DisplayName;
-    }
-
-    private byte[] PictureLutBytes(StudioPictureLook look)
-    {
-        if (_pictureLutPayloads.TryGetValue(look.Id, out var cached)) return cached;
-        if (StudioLookStore.IsStored(look.Id)) return _pictureLutPayloads[look.Id] = StudioLookStore.Default.Read(look.Id);
-        var builtin = LutContractGenerated.BuiltinLooks.SingleOrDefault(item => item.Id == look.Id) ?? throw new InvalidDataException("Unknown scene look.");
-        var path = Path.Combine(AppContext.BaseDirectory, "LUTPreviews", builtin.CanonicalFileName);
-        var length = new FileInfo(path).Length;
-        if (length is < 36 or > 3145764) throw new InvalidDataException("Invalid scene look length.");
-        var bytes = File.ReadAllBytes(path);
-        if (!Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(bytes)).Equals(builtin.CanonicalSHA256, StringComparison.OrdinalIgnoreCase)) throw new InvalidDataException("Scene look content changed.");
-        return _pictureLutPayloads[look.Id] = bytes;
-    }
 }

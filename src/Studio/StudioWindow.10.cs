@@ -406,60 +406,6 @@ internal sealed partial class StudioWindow : UserControl
             UpdateAudioChannelVisibility();
         }
     }
-    private unsafe string? ReadActualPrimaryEndpoint()
-    {
-        var value = stackalloc char[512];
-        *value = '\0';
-        try { if (StudioNative.cc_get_audio_endpoint(value, 512) == 0 && *value != '\0') return new string(value); }
-        catch { }
-        return _vm.StudioAudioService.ActualCaptureEndpoint;
-    }
-
-    private void SynchronizeMixerWidgets()
-    {
-        _syncingMixerControls = true;
-        try
-        {
-            foreach (var (track, widgets) in _mixerControls)
-            {
-                widgets.Item1.Value = StudioGainControl.ToPosition(_mixerGains[track]);
-                widgets.Item2.IsOn = !_mixerMutes[track];
-            }
-        }
-        finally { _syncingMixerControls = false; }
-    }
-
-    private void ConfigureLinkMixer(StudioSceneLayer layer, float gain, bool mute)
-    {
-        if (!StudioSceneAudioPolicy.IsAppliedLink(_scene.Applied, layer))
-        {
-            RememberPendingAudio(StudioSceneAudioRole.Source, layer.RuntimeId, gain, mute, true);
-            return;
-        }
-        RememberSourceMixer(MixerIdentity(layer), (gain, mute));
-        if (RuntimeEpoch(layer) != 0) StudioNative.cc_studio_audio_config(layer.Source + 1, gain, mute ? 1 : 0);
-        UpdateMonitorRoutes();
-        ScheduleAudioPersistence();
-    }
-    private void MoveAudioChannel(StudioAudioChannelIdentity identity, int direction)
-    {
-        SynchronizeAudioChannelOrder(null);
-        var requested = StudioAudioChannelOrder.MoveOne(_audioChannelOrder, identity, direction);
-        if (requested.SequenceEqual(_audioChannelOrder)) return;
-        _audioChannelOrder.Clear();
-        _audioChannelOrder.AddRange(requested);
-        RememberAudioChannelOrderChange();
-        RebuildLinkMixerRows();
-    }
-    private void MoveUnavailableAudioChannelToEnd(StudioAudioChannelIdentity identity)
-    {
-        SynchronizeAudioChannelOrder(null);
-        var requested = StudioAudioChannelOrder.MoveUnavailableToEnd(_audioChannelOrder, identity);
-        if (requested.SequenceEqual(_audioChannelOrder)) return;
-        _audioChannelOrder.Clear();
-        _audioChannelOrder.AddRange(requested);
-        RememberAudioChannelOrderChange();
-    }
     private void RememberAudioChannelOrderChange()
     {
         if (_sceneLibrary?.SelectedId != _appliedSceneId)
@@ -468,15 +414,5 @@ internal sealed partial class StudioWindow : UserControl
             return;
         }
         ScheduleAudioPersistence();
-    }
-    private void RefreshAudioOrderButtons()
-    {
-        foreach (var (track, view) in _trackMeters)
-        {
-            var identity = AudioIdentity(track, view.Source);
-            var index = _audioChannelOrder.IndexOf(identity);
-            view.MoveEarlier.IsEnabled = index > 0;
-            view.MoveLater.IsEnabled = index >= 0 && index + 1 < _audioChannelOrder.Count;
-        }
     }
 }

@@ -122,13 +122,6 @@ internal sealed partial class StudioWindow : UserControl
         UpdateAudioChannelVisibility();
     }
 
-    private void UpdateAudioChannelVisibility()
-    {
-        if (_trackMeters.TryGetValue(1, out var mic)) mic.Card.Visibility = _microphone is null || _microphoneUsesPrimary ? Visibility.Collapsed : Visibility.Visible;
-        if (_trackMeters.TryGetValue(9, out var system)) system.Card.Visibility = _systemSound is null ? Visibility.Collapsed : Visibility.Visible;
-        foreach (var view in _trackMeters.Values.Where(view => view.Source is not null)) view.Card.Visibility = Visibility.Visible;
-    }
-
     private async Task RefreshPrimaryAudioNameAsync()
     {
         _primaryAudioNamePending = true;
@@ -144,40 +137,6 @@ internal sealed partial class StudioWindow : UserControl
         catch { if (!_closed) _primaryAudioName = null; }
         finally { _primaryAudioNamePending = false; }
     }
-
-    private string? PrimaryPhoneControlScope(int selectedSource) => _started && !_closed && !_previewFailed && !_programReviewPending
-        ? StudioPhoneControlScope.Resolve(_scene.Draft, _sceneLibrary?.SelectedId ?? Guid.Empty, selectedSource, _previewPresented, _showingCurrent, _vm.StudioHasConnectedPrimaryLink, _vm.CurrentStudioPrimaryDescriptor().Id) : null;
-
-    private PririliaLinkDirectorTarget? ActiveLinkPhoneControlTarget()
-    {
-        if (_phoneControlDialogTarget is { } exact)
-            return TryResolveRetainedLinkTarget(exact, out _, out _) ? exact : null;
-        if (!_vm.IsDirectorMode)
-            return IsSingleLinkProgramPresented && _singleLinkRoute is { } route ? new PririliaLinkDirectorTarget(route.Source, route.Epoch) : null;
-        return _selectedSource > 0 && _epochs.TryGetValue(_selectedSource, out var epoch)
-            && TryResolveLinkDirectorLayer(new(_selectedSource, epoch), out _) ? new(_selectedSource, epoch) : null;
-    }
-
-    private void UpdatePhoneControlScope()
-    {
-        if (_vm.IsDirectorMode)
-            _vm.SetDirectorPhoneControlScope(_phoneControlDialogTarget is null && _selectedSource == 0 ? PrimaryPhoneControlScope(0) : null);
-        else
-            _vm.SetSingleViewPhoneControlScope(_phoneControlDialogTarget is null && !_singleLinkPresentationPending && !_singleLinkPresentationVisible
-                ? "single-view" : null);
-        var activeLink = ActiveLinkPhoneControlTarget();
-        foreach (var (source, link) in _links)
-        {
-            var scope = activeLink is { } active && source == active.Source
-                ? (_vm.IsDirectorMode && _phoneControlDialogTarget != active ? PicturePhoneControlScope(source) : RetainedLinkPhoneControlScope(source))
-                : null;
-            link.PhoneControl.SetWorkspaceScope(scope, link.PhoneSource.AIControlRevision);
-        }
-    }
-
-    private string? PicturePhoneControlScope(int source) => source == 0 ? PrimaryPhoneControlScope(0) : (_started && !_closed && !_previewFailed && !_programReviewPending
-        ? StudioPhoneControlScope.ResolveLink(_scene.Draft, _sceneLibrary?.SelectedId ?? Guid.Empty, source, _previewPresented, _showingCurrent,
-            _links.TryGetValue(source, out var link) && link.ControlReady, _runtimes.GetValueOrDefault(source), _epochs.GetValueOrDefault(source)) : null);
 
     private string? RetainedLinkPhoneControlScope(int source)
         => _started && !_closed && !_previewFailed && !_programReviewPending && _epochs.TryGetValue(source, out var epoch)
@@ -225,30 +184,6 @@ internal sealed partial class StudioWindow : UserControl
         }
         return opened;
     }
-
-    private async Task<bool> ShowPicturePhoneControlAsync(int source)
-    {
-        if (_busy || _dragging || _pickerOpen || !_vm.IsDirectorMode || XamlRoot is null || !_scene.Draft.Layers.Any(layer => layer.Source == source && layer.Kind == StudioSourceKind.Link)) return false;
-        _selectedSource = source; RefreshPictureBeautySchedule(false); ShowDraft(); DrawHandles(); BuildLayerRows(); UpdatePhoneControlScope();
-        if (PicturePhoneControlScope(source) is null) return false;
-        _pickerOpen = true;
-        var opened = false;
-        try
-        {
-            var layer = _scene.Draft.Layers.Single(layer => layer.Source == source);
-            await DialogHelper.ShowAsync(source == 0
-                ? new Views.PhoneAIControlDialog(XamlRoot, _vm.CaptureService, () => _vm.RefreshMembershipAccessAsync(), _vm.PhoneAIAccessMessage)
-                { Title = L10n.L("phone_ai_control/control_center") + " · " + DisplayLayerName(layer) }
-                : new Views.PhoneAIControlDialog(XamlRoot, _links[source].PhoneSource, _links[source].PhoneControl, () => _vm.RefreshMembershipAccessAsync(), _vm.PhoneAIAccessMessage)
-                { Title = L10n.L("phone_ai_control/control_center") + " · " + DisplayLayerName(layer) }, this);
-            opened = true;
-        }
-        catch { _draftStatus.Text = StudioText.Failed; }
-        finally { _pickerOpen = false; UpdateDraftAction(); UpdateSourceButtons(); }
-        return opened;
-    }
-
-    private static string PictureText(string key) => L10n.L("windows/director/picture/" + key);
 
     private void ResetAllPictureColors()
     {

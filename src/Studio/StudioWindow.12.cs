@@ -138,27 +138,6 @@ namespace SelvoNor.Studio
                 nextDraftVisible, nextProgramActive);
         }
 
-        private StackPanel BuildPictureTools()
-        {
-            var tools = new StackPanel { Orientation = Orientation.Vertical, Spacing = 3 };
-            AutomationProperties.SetAutomationId(tools, "StudioPictureTools");
-            AddPictureTool("StudioPictureFill", Icons.CreateFluent(FluentMediaIcon.StretchToCanvas, 20), T("pictureFill"), button => ExecutePictureCommand(PortraitAdjustment.FillCanvas));
-            AddPictureTool("StudioPictureFit", Icons.CreateFluent(FluentMediaIcon.FitCanvas, 20), T("pictureFit"), button => ExecutePictureCommand(PortraitAdjustment.ResetGeometry));
-            AddPictureTool("StudioPictureMirror", Icons.CreateFluent(FluentMediaIcon.FlipHorizontal, 20), T("pictureMirror"), button => ExecutePictureCommand(PortraitAdjustment.Mirror));
-            AddPictureTool("StudioPictureFlipVertical", Icons.CreateFluent(FluentMediaIcon.FlipVertical, 20), T("pictureFlipVertical"), button => ExecutePictureCommand(PortraitAdjustment.FlipVertical));
-            AddPictureTool("StudioPictureRotate", Icons.CreateFluent(FluentMediaIcon.RotateClockwise, 20), T("pictureRotate"), button => StepPictureRotation(button));
-            _cropPictureButton = AddPictureTool("StudioCropPictureButton", Icons.CreateFluent(FluentMediaIcon.Crop, 20), T("pictureCrop"), button => ExecutePictureCommand(PortraitAdjustment.Crop));
-            AddPictureTool("StudioPictureAdjustmentsButton", Icons.CreateFluent(FluentMediaIcon.PictureAdjustments, 20), PictureText("title"), button => OpenPictureAdjustments(button), false);
-            AddPictureTool("StudioPictureLookButton", Icons.CreateFluent(FluentMediaIcon.PictureLook, 20), L10n.L("lut/entry_title"), button => OpenPictureLook(button), false);
-            AddPictureTool("StudioPictureBeautyButton", Icons.CreateFluent(FluentMediaIcon.Beauty, 20), L10n.L("beauty/title"), button => OpenPictureBeauty(button), false);
-            AddPictureTool("StudioPictureFront", Icons.CreateSegoe("\uE7FD", 17), T("pictureFront"), button => ExecutePictureCommand(PortraitAdjustment.FrontLayer));
-            AddPictureTool("StudioPictureBack", Icons.CreateSegoe("\uE7FE", 17), T("pictureBack"), button => ExecutePictureCommand(PortraitAdjustment.BackLayer));
-            AddPictureTool("StudioPictureReset", Icons.CreateSegoe("\uE777", 17), T("pictureReset"), button => ExecutePictureCommand(PortraitAdjustment.ResetAll));
-            AddPictureTool("StudioPictureDelete", Icons.CreateSegoe("\uE74D", 17), T("pictureDelete"), button => ExecutePictureCommand(PortraitAdjustment.DeletePortrait), allowLocked: false, allowFrame: true);
-            tools.Children.Add(BuildVideoControls());
-            return tools;
-        }
-
         private void UpdatePictureTools(StudioSceneLayer? layer)
         {
             foreach (var (button, allowLocked, allowFrame) in _pictureTools)

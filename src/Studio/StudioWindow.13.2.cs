@@ -54,73 +54,6 @@ namespace SelvoNor.Studio;
 
 internal sealed partial class StudioWindow
 {
-    private void InitializeSceneLibrary()
-    {
-try
-{
-        var currentPrimary = _vm.CurrentStudioPrimaryDescriptor();
-        var primary = _vm.StudioPrimaryVideoDevice ?? _vm.SelectedVideoDevice;
-        var alignLegacyBuiltInMirror = primary?.IsBuiltInCamera == true
-            && !string.IsNullOrWhiteSpace(currentPrimary.DeviceId);
-        StudioScene AlignLegacySceneMirror(StudioScene scene)
-            => !alignLegacyBuiltInMirror
-                ? scene
-                : scene.AlignLegacyPrimaryMirror(currentPrimary.DeviceId, _initialSingleViewAppearance.Mirrored);
-        StudioSceneLibrary AlignLegacyLibraryMirror(StudioSceneLibrary sceneLibrary)
-            => !alignLegacyBuiltInMirror
-                ? sceneLibrary
-                : sceneLibrary.AlignLegacyPrimaryMirror(
-                    currentPrimary.DeviceId,
-                    _initialSingleViewAppearance.Mirrored);
-        var libraryJson = ReadSceneSetting(SceneLibraryKey, "Studio.Director.SceneLibrary.v1");
-        if (libraryJson.Length > 0)
-        {
-            _sceneLibrary = AlignLegacyLibraryMirror(StudioSceneLibrary.Decode(libraryJson)
-                .CanonicalizeCameras(_scene.Applied, Array.Empty<(int PictureId, StudioSourceRuntime Runtime)>()));
-            var selected = _sceneLibrary.Scenes.First(item => item.Id == _sceneLibrary.SelectedId);
-            _scene.Edit(selected.Scene);
-            _pendingSceneAudio = selected.Audio?.ToArray();
-        }
-        else
-        {
-            var legacy = ReadSceneSetting(SceneKey, "Studio.Director.Scene.v1");
-            if (legacy.Length > 0)
-            {
-                _scene.Edit(AlignLegacySceneMirror(StudioScene.Decode(legacy)));
-            }
-            else
-            {
-                var storedLook = _initialSingleViewAppearance.StoredLookBytes;
-                if (storedLook is not null
-                    && _initialSingleViewAppearance.Look is { } appearanceLook
-                    && StudioLookStore.Default.Save(
-                        storedLook,
-                        appearanceLook.Id.StartsWith("online.", StringComparison.Ordinal),
-                        appearanceLook.Id.StartsWith("monitor.", StringComparison.Ordinal)) != appearanceLook.Id)
-                {
-                    throw new InvalidDataException("Scene look snapshot changed.");
-                }
-                _scene.Update(_initialSingleViewAppearance.ApplyTo(
-                    _scene.Draft.Layers.Single(layer => layer.Source == 0)));
-                if (_initialSingleViewAppearance.LookPermissionMissing)
-                {
-                    _vm.ShowToast(T("s_ca2266107c"), null);
-                }
-            }
-            _sceneLibrary = StudioSceneLibrary.FromLegacy(_scene.Draft, T("studio.scene.default"))
-                .CanonicalizeCameras(_scene.Applied, Array.Empty<(int PictureId, StudioSourceRuntime Runtime)>());
-        }
-}
-catch
-{
-_sceneLibrary = StudioSceneLibrary.FromLegacy(_scene.Draft, T("studio.scene.default"));
-_automaticScenePersistenceAllowed = false;
-_draftStatus.Text = T("studio.scene.blocked");
-}
-RefreshSceneButtons();
-        UpdateQuotaStatus();
-        UpdateProgramReplay();
-    }
 
     private void RefreshSceneButtons()
     {
@@ -608,31 +541,6 @@ _sceneSaveIssue = T("studio.scene.save_failed");
         await SaveNamedSceneAsync();
         UpdateCollectionActions();
     }
-    private void UpdateQuotaStatus()
-    {
-        _lastVisualLimit = VisualLimit;
-        _quotaStatus.Text = $"{_vm.BrandBadgeText} · {T("review.pictures")} {_scene.Draft.Layers.Length}/{_lastVisualLimit} · {T("s_a24dfd7057")}";
-        if (_sceneLibrary is not null)
-        {
-            _quotaStatus.Text += "\n" + L10n.L("windows/membership/scene_quota", _sceneLibrary.Scenes.Length, _vm.CreationAllowance.Scenes);
-        }
-        if (_scene.Draft.Layers.Length > _lastVisualLimit)
-        {
-            _quotaStatus.Text += "\n" + L10n.L("windows/membership/picture_over_limit");
-        }
-    }
-
-    private void ExplainSceneQuota()
-    {
-        _draftStatus.Text = L10n.L("windows/membership/scene_limit", _vm.CreationAllowance.Scenes);
-    }
-
-    private void ExplainQuota(int count)
-    {
-        _draftStatus.Text = L10n.L("windows/membership/picture_limit", VisualLimit, count);
-        UpdateQuotaStatus();
-        _vm.ShowMembershipQuotaTip("studio_inputs", "studio.input_quota", _draftStatus.Text);
-    }
 
     private bool AdmitNewOutput()
     {
@@ -664,12 +572,6 @@ _sceneSaveIssue = T("studio.scene.save_failed");
         _singleLinkPresentationVisible &&
         _singleLinkRoute is { } ownedLease &&
         IsSingleLinkLeaseCurrent(ownedLease, requireVisible: true);
-
-    internal static bool HasSingleLinkProgramSelection(MainViewModel vm)
-        => _current is { _closed: false } current &&
-            current._singleLinkOnlyRuntime &&
-            current._singleLinkRoute is not null &&
-            ReferenceEquals(current._vm, vm);
 
     internal static bool TryGetSingleLinkProgramPresentation(
         MainViewModel vm,
@@ -710,45 +612,6 @@ _sceneSaveIssue = T("studio.scene.save_failed");
                 layer.CropWidth,
                 layer.CropHeight));
         return true;
-    }
-
-    internal static async Task<bool> ShowLinkDirectorySourceInSingleViewAsync(
-        MainViewModel vm,
-        PririliaLinkDirectorTarget target)
-    {
-        if (_current is not { _closed: false } workspace || !ReferenceEquals(workspace._vm, vm))
-        {
-            return false;
-        }
-        return await workspace.ShowLinkDirectorySourceInSingleViewCoreAsync(target);
-    }
-
-    internal static async Task<bool> DetachSingleLinkProgramAsync(MainViewModel vm)
-    {
-        if (_current is not { _closed: false } workspace || !ReferenceEquals(workspace._vm, vm)
-            || workspace._singleLinkRoute is null)
-        {
-            return true;
-        }
-        await workspace._singleLinkRouteGate.WaitAsync();
-        try
-        {
-            if (workspace._singleLinkRoute is null)
-            {
-                return true;
-            }
-            if (workspace.HasSingleViewOutputOwner())
-            {
-                vm.ShowToast(T("studio.watch.link.stop_before_detach"), null);
-                return false;
-            }
-            workspace.DetachSingleLinkProgramUnderGate();
-            return true;
-        }
-        finally
-        {
-            workspace._singleLinkRouteGate.Release();
-        }
     }
 
     private async Task<bool> ShowLinkDirectorySourceInSingleViewCoreAsync(PririliaLinkDirectorTarget target)
@@ -844,77 +707,6 @@ _sceneSaveIssue = T("studio.scene.save_failed");
                 }
                 return false;
             }
-        }
-        finally
-        {
-            _singleLinkRouteGate.Release();
-        }
-    }
-
-    private async Task<bool> WaitForSingleLinkProgramPresentAsync(SingleLinkProgramLease lease)
-    {
-        if (FindMainPage(App.MainWindow?.Content) is not MainPage page
-            || !page.IsLoaded
-            || !IsSingleLinkLeaseCurrent(lease, requireVisible: true))
-        {
-            return false;
-        }
-        var handle = StudioNative.cc_studio_request_program_preview();
-        if (handle == 0)
-        {
-            return false;
-        }
-        var deadline = Stopwatch.StartNew();
-        while (StudioNative.cc_studio_program_preview_ready(handle) != 1)
-        {
-            if (!page.IsLoaded || !IsSingleLinkLeaseCurrent(lease, requireVisible: true))
-            {
-                return false;
-            }
-            if (deadline.Elapsed > TimeSpan.FromSeconds(2))
-            {
-                return false;
-            }
-            await Task.Delay(16);
-        }
-        return IsSingleLinkLeaseCurrent(lease, requireVisible: true)
-            && StudioNative.cc_studio_program_preview_ready(handle) == 1;
-    }
-
-    private async Task<SingleLinkProgramLease?> BeginSingleLinkRecordingStartAsync()
-    {
-        await _singleLinkRouteGate.WaitAsync();
-        try
-        {
-            if (_singleLinkRecordingStartLease is not null
-                || _singleLinkRoute is not { } ownedLease
-                || !_singleLinkPresentationVisible || !IsSingleLinkLeaseCurrent(ownedLease, requireVisible: true))
-            {
-                return null;
-            }
-            Volatile.Write(ref _singleLinkRecordingStartLease, ownedLease);
-            return ownedLease;
-        }
-        finally
-        {
-            _singleLinkRouteGate.Release();
-        }
-    }
-
-    private async Task<StudioLinkSource?> CompleteSingleLinkRecordingStartAsync(SingleLinkProgramLease lease)
-    {
-        await _singleLinkRouteGate.WaitAsync();
-        try
-        {
-            if (ReferenceEquals(Volatile.Read(ref _singleLinkRecordingStartLease), lease))
-            {
-                Volatile.Write(ref _singleLinkRecordingStartLease, null);
-            }
-            return _singleLinkRoute is { } currentLease
-                && ReferenceEquals(currentLease, lease)
-                && !IsSingleLinkLeaseCurrent(currentLease, requireVisible: true)
-                    ? currentLease.Instance
-                    : null;
         }
         finally
         {

@@ -49,34 +49,6 @@ namespace SelvoNor.Studio
                    ReferenceEquals(workspace._vm, vm);
         }
 
-        internal static bool TryGetSingleLinkProgramPresentation(
-            MainViewModel vm, out SingleLinkProgramPresentation presentation)
-        {
-            presentation = default;
-            var workspace = _current;
-            if (workspace is null || workspace._closed ||
-                !ReferenceEquals(workspace._vm, vm) ||
-                !workspace.IsSingleLinkProgramPresented)
-            {
-                return false;
-            }
-            var lease = workspace._singleLinkRoute;
-            if (lease is null) return false;
-            var (phoneWidth, phoneHeight) = lease.Instance.PhoneSource.VideoSize;
-            var output = workspace._session.OutputSettings;
-            var layer = lease.Layer;
-            presentation = new SingleLinkProgramPresentation(
-                lease.DisplayName, lease.Instance.CurrentStatus,
-                lease.Instance.PhoneSource, lease.Instance.PhoneControl,
-                new SingleLinkProgramTransformSnapshot(
-                    output.Width, output.Height, phoneWidth, phoneHeight,
-                    layer.Layout.X, layer.Layout.Y, layer.Layout.Width, layer.Layout.Height,
-                    layer.Fit == StudioFit.Fill, layer.Stretched,
-                    layer.Mirrored, layer.VerticallyMirrored, layer.QuarterTurns,
-                    layer.CropX, layer.CropY, layer.CropWidth, layer.CropHeight));
-            return true;
-        }
-
         internal static async Task<bool> ShowLinkDirectorySourceInSingleViewAsync(
             MainViewModel vm, PririliaLinkDirectorTarget target)
         {
@@ -105,85 +77,6 @@ namespace SelvoNor.Studio
             finally
             {
                 workspace._singleLinkRouteGate.Release();
-            }
-        }
-
-        private async Task<bool> ShowLinkDirectorySourceInSingleViewCoreAsync(PririliaLinkDirectorTarget target)
-        {
-            await _singleLinkRouteGate.WaitAsync();
-            try
-            {
-                if (_closed || !_started || !_singleLinkOnlyRuntime || _vm.IsDirectorMode ||
-                    _workspacePreparationPending || _singleLinkTransitionPending || _busy ||
-                    _audioBusy || _pickerOpen || _vm.IsMainSourceReplacementBusy ||
-                    HasSingleViewOutputOwner() ||
-                    !TryResolveRetainedLinkTarget(target, out var link, out var layer) || link is null ||
-                    layer is null ||
-                    _linkStatus.GetValueOrDefault(target.Source).State !=
-                        AndroidPhoneSourceState.Streaming)
-                {
-                    return false;
-                }
-                var existing = _singleLinkRoute;
-                if (existing is not null && existing.Source == target.Source &&
-                    existing.Epoch == target.Epoch && ReferenceEquals(existing.Instance, link) &&
-                    existing.InstanceRevision == link.RouteRevision && _singleLinkPresentationVisible)
-                {
-                    return true;
-                }
-                if (_singleLinkRoute is not null) DetachSingleLinkProgramUnderGate();
-                if (!TryResolveRetainedLinkTarget(target, out link, out layer) || link is null ||
-                    layer is null ||
-                    _linkStatus.GetValueOrDefault(target.Source).State !=
-                        AndroidPhoneSourceState.Streaming)
-                {
-                    return false;
-                }
-                var draft = StudioSingleLinkProgramScene.Create(
-                    _scene.Applied.Layers.Single(candidate => candidate.Source == 0), layer);
-                var phoneLayer = draft.Layers.Single(candidate => candidate.Source == target.Source);
-                var generation = Interlocked.Increment(ref _singleLinkRouteGeneration);
-                var directoryName = _linkDirectoryIdentities
-                    .GetValueOrDefault(target.Source).Item2;
-                if (string.IsNullOrWhiteSpace(directoryName)) directoryName = layer.Name;
-                if (string.IsNullOrWhiteSpace(directoryName)) directoryName = "PRIRILIA Link";
-                var lease = new SingleLinkProgramLease(
-                    target.Source, target.Epoch, link, link.RouteRevision, generation,
-                    phoneLayer, draft, directoryName, _showingCurrent);
-                _singleLinkRoute = lease;
-                _singleLinkPresentationPending = true;
-                _singleLinkPresentationVisible = false;
-                try
-                {
-                    SetFullscreenPresentation(true);
-                    NotifySingleLinkProgramPresentationChanged();
-                    ConfirmAppliedReplayRevision(PushScene(draft, true));
-                    ConfigureSingleLinkProgramAudio(lease);
-                    if (!await WaitForSingleLinkProgramPresentAsync(lease))
-                    {
-                        throw new InvalidOperationException(
-                            "Single View Link first presentation did not complete.");
-                    }
-                    _singleLinkPresentationPending = false;
-                    _singleLinkPresentationVisible = true;
-                    _showingCurrent = true;
-                    _editCanvas.Visibility = Visibility.Collapsed;
-                    StudioNative.cc_studio_preview_current(1);
-                    RefreshPictureBeautySchedule(true);
-                    NotifySingleLinkProgramPresentationChanged();
-                    return true;
-                }
-                catch (Exception ex)
-                {
-                    Logger.Error("Studio", new InvalidOperationException(ex.GetType().Name),
-                        "Single View auxiliary Link presentation failed");
-                    if (ReferenceEquals(_singleLinkRoute, lease)) DetachSingleLinkProgramUnderGate();
-                    return false;
-                }
-            }
-            finally
-            {
-                _singleLinkRouteGate.Release();
             }
         }
 
@@ -317,49 +210,6 @@ namespace SelvoNor.Studio
             }
             _vm.SetSingleLinkProgramAudioOwned(false);
             UpdateMonitorRoutes();
-        }
-
-        private void DetachSingleLinkProgramUnderGate()
-        {
-            var lease = _singleLinkRoute;
-            if (lease is null) return;
-            Interlocked.Increment(ref _singleLinkRouteGeneration);
-            _singleLinkPresentationPending = false;
-            _singleLinkPresentationVisible = false;
-            _singleLinkRoute = null;
-            NotifySingleLinkProgramPresentationChanged();
-            try
-            {
-                ConfirmAppliedReplayRevision(PushScene(_scene.Applied, true));
-                PushScene(_scene.Draft, false);
-                _showingCurrent = lease.RestoreShowingCurrent;
-                StudioNative.cc_studio_preview_current(_showingCurrent ? 1 : 0);
-                _vm.IsWatchingStudioProgram = _vm.IsDirectorMode && _showingCurrent;
-            }
-            catch (Exception ex)
-            {
-                Logger.Error("Studio", new InvalidOperationException(ex.GetType().Name),
-                    "Program scene restoration after Single View Link failed");
-            }
-            finally
-            {
-                RestoreProgramAudioAfterSingleLink(lease);
-                SetFullscreenPresentation(false);
-                RefreshPictureBeautySchedule(true);
-                NotifySingleLinkProgramPresentationChanged();
-            }
-        }
-
-        private void NotifySingleLinkProgramPresentationChanged()
-        {
-            UpdatePhoneControlScope();
-            if (FindMainPage(App.MainWindow?.Content) is MainPage page)
-                page.RefreshSingleLinkProgramPresentation();
-        }
-
-        private void QueueSingleLinkProgramLeaseReconciliation(StudioLinkSource exactSource)
-        {
-            _ = ReconcileSingleLinkProgramLeaseAsync(exactSource);
         }
 
         private async Task ReconcileSingleLinkProgramLeaseAsync(
@@ -568,19 +418,6 @@ namespace SelvoNor.Studio
                 }
                 _captureAffinities[handle] = previous;
             }
-        }
-
-        private void RestoreOwnCaptureWindows()
-        {
-            foreach (var exclusion in _captureAffinities)
-            {
-                if (StudioDesktopNative.GetWindowDisplayAffinity(exclusion.Key, out var current) &&
-                    current == StudioDesktopNative.WdaExcludeFromCapture)
-                {
-                    StudioDesktopNative.SetWindowDisplayAffinity(exclusion.Key, exclusion.Value);
-                }
-            }
-            _captureAffinities.Clear();
         }
     }
 }

@@ -317,51 +317,8 @@ internal sealed partial class StudioWindow : UserControl
         return completion.Task;
     }
 
-    private async Task RunWorkspacePreparationAttemptAsync(
-        TaskCompletionSource<bool> completion)
-    {
-        try
-        {
-            if (_previewFailed)
-                await RetryProgramAsync();
-            else
-                await PrepareAsync();
-            if (_started)
-                await EnumerateCamerasAsync();
-        }
-        catch (Exception ex)
-        {
-            Logger.Error("Studio", new InvalidOperationException(
-                ex.GetType().Name),
-                "Background Link workspace preparation attempt failed");
-        }
-        finally
-        {
-            bool prepared = _started;
-            lock (_workspacePreparationGate)
-            {
-                if (ReferenceEquals(_workspacePreparation, completion))
-                {
-                    _workspacePreparationPending = false;
-                    _workspacePreparationAttemptRunning = false;
-                }
-            }
-            completion.TrySetResult(prepared);
-            UpdateSourceButtons();
-        }
-    }
-
     internal static SelvoNor.Views.MainPage? FindHostPage(
         DependencyObject? node) => FindMainPage(node) as SelvoNor.Views.MainPage;
-
-    private bool HasSingleViewOutputOwner() => Volatile.Read(
-        in _singleLinkRecordingStartLease) is not null
-        || _session.HasEncodedOutputs || _session.HasVirtualCamera
-        || _session.HasNativeOutputOwnership
-        || _session.ReplaySaving || _session.ProgramHighlightsEnabled
-        || _programHighlightStarting != 0
-        || Volatile.Read(ref _replayStartingEpoch) != 0
-        || _session.RecordState == "finalizing";
 
     private long CaptureDirectorWorkspaceEpoch()
     {
@@ -561,50 +518,6 @@ internal sealed partial class StudioWindow : UserControl
         if (!DispatcherQueue.TryEnqueue(async () =>
             await RestoreDirectorOnlyRuntimesOnceAsync(epoch, retirement)))
             _pendingDirectorRestoreEpoch = 0;
-    }
-
-    private async Task RestoreDirectorOnlyRuntimesOnceAsync(long epoch,
-        Task exactRetirement)
-    {
-        if (_pendingDirectorRestoreEpoch != epoch
-            || !IsDirectorWorkspaceCurrent(epoch))
-            return;
-        if (!_started)
-            return;
-
-        _pendingDirectorRestoreEpoch = 0;
-        try
-        {
-            await exactRetirement.WaitAsync(AuxiliaryCleanupDeadline);
-            if (!IsDirectorWorkspaceCurrent(epoch) || _busy || _audioBusy
-                || _pickerOpen)
-                return;
-
-            _busy = true;
-            bool restored;
-            try
-            {
-                restored = await RestoreKnownDraftInputsAsync();
-            }
-            finally
-            {
-                _busy = false;
-            }
-            if (!IsDirectorWorkspaceCurrent(epoch))
-                return;
-            RefreshDraft();
-            UpdateMonitorRoutes();
-            if (!restored)
-                _draftStatus.Text = T(
-                    "s_338583fd48");
-        }
-        catch (Exception ex)
-        {
-            Logger.Error("Studio", ex,
-                "Director source restoration after Single View failed");
-            if (IsDirectorWorkspaceCurrent(epoch))
-                _draftStatus.Text = T("");
-        }
     }
 
 }

@@ -42,8 +42,6 @@ namespace SelvoNor.Studio;
 // into the recording).
 internal sealed partial class StudioWindow : UserControl
 {
-    private bool _qualityBusy;
-    private bool _pickerOpen;
 
     private void RefreshVirtualCamera()
     {
@@ -152,14 +150,6 @@ internal sealed partial class StudioWindow : UserControl
         }
     }
 
-    internal static async Task StopCameraFromMainAsync(MainViewModel vm)
-    {
-        var current = _current;
-        if (current is not null && !current._closed && ReferenceEquals(current._vm, vm)
-            && current._session!.HasVirtualCamera)
-            await current.ToggleVirtualCameraAsync();
-    }
-
     /// <summary>Activity owner used by start availability checks.</summary>
     private bool HasOutputActivity =>
         _session!.HasEncodedOutputs || !_session.CanStartRecording || _session.HasNativeOutputOwnership;
@@ -171,6 +161,4 @@ internal sealed partial class StudioWindow : UserControl
         !_session.CanStartRecording,
         _qualityBusy, _dragging,
         _busy || _audioBusy || _pickerOpen || _reservedLinkSlots.Count != 0);
-    private bool CanOfferNewOutput => StudioWorkspacePolicy.CanOfferOutputStart(_started, _closed, _busy,
-        HasDirectorChanges, HasOutputActivity, CanSynchronizeIdle, _session!.EncoderRecoveryRequired);
 }

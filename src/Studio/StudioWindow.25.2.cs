@@ -27,22 +27,6 @@ namespace SelvoNor.Studio;
 
 internal sealed partial class StudioWindow : UserControl
 {
-    private async Task RefreshCamerasAsync()
-    {
-        try
-        {
-            var devices = await DeviceInformation.FindAllAsync(DeviceClass.VideoCapture);
-            if (_closed) return;
-            _cameraPicker.ItemsSource = devices
-                .Where(IsSelectableCamera)
-                .ToArray();
-            _cameraPicker.SelectedIndex = 0;
-        }
-        catch
-        {
-            _status.Text = StudioText.Failed;
-        }
-    }
 
     private async Task<bool> RestoreNamedSceneRuntimeAsync(string plannedPrimaryIdentity)
     {

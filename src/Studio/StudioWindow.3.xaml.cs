@@ -35,13 +35,6 @@ namespace SelvoNor.Studio;
 
 internal sealed partial class StudioWindow : Microsoft.UI.Xaml.Controls.UserControl
 {
-    private static readonly TimeSpan AuxiliaryCleanupDeadline = TimeSpan.FromSeconds(5);
-
-    private string PreviewHealthLabel()
-    {
-        var content = _previewHealth.RequestedContent == StudioPreviewContent.Applied ? T("windows/studio/preview/applied") : T("windows/studio/preview/draft");
-        return content + " · " + OutputHealthLabel(_previewHealth.State);
-    }
 
     private static string OutputHealthLabel(StudioOutputHealthState state) => state switch
     {
@@ -123,15 +116,6 @@ internal sealed partial class StudioWindow : Microsoft.UI.Xaml.Controls.UserCont
         args.Handled = true;
     }
 
-    private void RemoveAuxiliary(int source)
-    {
-        if (source == 0 || _busy || _dragging || !_scene.Draft.Layers.Any(layer => layer.Source == source)) return;
-        _linkOwners.TryRemove(source, out _);
-        ShowDraft();
-        _scene.Remove(source);
-        RefreshDraft(true);
-    }
-
     private async void OnCameraCapture(object sender, RoutedEventArgs args)
     {
         await StartOrJoinWorkspacePreparationAsync();
@@ -182,19 +166,4 @@ internal sealed partial class StudioWindow : Microsoft.UI.Xaml.Controls.UserCont
         AutomationProperties.SetAccessibilityView(wrapper, AccessibilityView.Control);
         return wrapper;
     }
-
-    private static readonly string[] BitrateChoices = ["1000", "2000", "3000", "4000", "6000", "8000", "9000", "10000", "12000", "16000", "20000"];
-
-    private sealed record CanvasHandle(int Source, int Horizontal, int Vertical)
-    {
-        internal bool Resize => Horizontal != 0 || Vertical != 0;
-    }
-
-    private sealed record ImageSnapshot(SoftwareBitmap Bitmap, StudioSourceRuntime Owner);
-    private sealed record MicrophoneChoice(string Id, string Name, bool IsDefault = false);
-
-    private sealed partial record AudioChannelView(
-        Border Card, TextBlock Heading, Border[] Segments, TextBlock Level,
-        TextBlock State, Slider Gain, ToggleSwitch Include, ToggleSwitch Listen,
-        StudioSceneLayer Source, Button MoveEarlier, Button MoveLater);
 }

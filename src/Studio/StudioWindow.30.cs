@@ -222,18 +222,4 @@ internal sealed partial class StudioWindow : UserControl
 		retry.Failure = retry.Failure ?? cleanup.Failure;
 		return retry;
 	}
-
-	internal enum SingleLinkRuntimeTransitionBlock
-	{
-		None,
-		OutputOwner,
-		SourceTransition
-	}
-
-	internal enum SingleViewTransitionBlock
-	{
-		None,
-		ProgramReplay,
-		ProgramAutoHighlight
-	}
 }

@@ -32,7 +32,6 @@ internal sealed partial class StudioWindow : UserControl
     private static long _nextWindowOwnerEpoch;
     private readonly MainViewModel _vm;
     private readonly StudioSingleViewAppearance _initialSingleViewAppearance;
-    private StudioSession _session;
     private readonly SwapChainPanel _panel;
     private readonly TextBlock _status;
     private readonly TextBlock _previewStatus;
@@ -46,56 +45,26 @@ internal sealed partial class StudioWindow : UserControl
     private readonly ComboBox _bitrate;
     private readonly ComboBox _cameraPicker;
     private readonly StackPanel _layers;
-    private Button? _start;
-    private Button? _stop;
-    private Button? _addCamera;
-    private Button? _addImage;
-    private Button? _recordStart;
-    private Button? _recordStop;
     private readonly DispatcherQueueTimer _timer;
-    private readonly Dictionary<int, StudioCameraSource> _cameras;
-    private readonly ConcurrentDictionary<int, ulong> _epochs;
-    private readonly HashSet<int> _occupied;
-    private readonly object _closeGate;
     private Task? _closeTask;
     private volatile bool _closed;
-    private bool _busy;
-    private bool _started;
-    private bool _previewFailed;
-    private bool _directorInitialized;
-    private Task? _retiringSession;
     private Task? _directorOnlyRetirement;
-    private readonly object _sourceRetirementGate;
     private Task? _sourceRetirement;
     private long _workspaceLifecycleEpoch;
     private readonly long _linkWorkspaceEpoch;
     private long _pendingDirectorRestoreEpoch;
     private bool _singleLinkOnlyRuntime;
     private bool _singleLinkTransitionPending;
-    private readonly object _workspacePreparationGate;
     private bool _workspacePreparationAttemptRunning;
     private bool _workspacePreparationPending;
     private TaskCompletionSource<bool>? _workspacePreparation;
     private Button? _retryPreview;
-    private bool _reportedError;
-    private bool _reportedRecordError;
-    private bool _encoderRecoveryReported;
     private int _ticks;
-    private StudioEncoderHealthSnapshot _encoderHealth;
-    private StudioPreviewHealthSnapshot _previewHealth;
     private static ulong _epochCounter;
     private static bool _modeAdmissionPending;
-    private readonly StudioSceneEditor _scene;
     private readonly Canvas _editCanvas;
     private readonly TextBlock _draftStatus;
-    private readonly Dictionary<int, StudioSourceRuntime> _runtimes;
-    private readonly Dictionary<int, ulong> _appliedEpochs;
-    private readonly Dictionary<string, (float, bool)> _sourceMixer;
-    private readonly Dictionary<int, bool> _sourceHealth;
     private int _selectedSource;
-    private bool _dragging;
-    private bool _showingCurrent;
-    private bool _programReviewPending;
     private bool _lastDirectorApplyRollbackFailed;
     private string? _lastDirectorApplyFailureCode;
     private string? _lastDirectorApplyFailureMessage;
@@ -103,12 +72,7 @@ internal sealed partial class StudioWindow : UserControl
     private bool _keepAspect;
     private bool _previewPresented;
     private readonly TextBlock _selectedPictureLabel;
-    private Button? _cropPictureButton;
-    private readonly Dictionary<InputSystemCursorShape, InputCursor> _canvasCursors;
     private readonly string _sourceDragFormat;
-    private Button? _applyDraft;
-    private Button? _undoDraft;
-    private Button? _redoDraft;
     private StudioMicrophoneSource? _microphone;
     private StudioMicrophoneSource? _systemSound;
     private bool _audioBusy;
@@ -122,31 +86,15 @@ internal sealed partial class StudioWindow : UserControl
     private int _guideFocusAttempts;
     private Control? _guideWaitingControl;
     private DependencyPropertyChangedEventHandler? _guideEnabledChanged;
-    private readonly Dictionary<int, ImageSnapshot> _imageSnapshots;
-    private readonly bool?[] _mixerListens;
-    private readonly Dictionary<Guid, bool?> _sourceListens;
-    private readonly Dictionary<int, AudioChannelView> _trackMeters;
     private readonly StackPanel _audioMixerRows;
     private readonly TextBlock _microphoneState;
     private bool _microphoneUsesPrimary;
-    private Task<string>? _primaryIdentityQuery;
-    private ToggleButton? _systemStart;
-    private ComboBox? _systemPlayback;
-    private readonly Dictionary<string, string> _audioEndpointNames;
     private string? _primaryAudioName;
     private bool _primaryAudioNamePending;
     private long _primaryAudioNameRefreshAt;
     private int _microphoneCheckRevision;
-    private Button? _retryMonitor;
-    private TextBlock? _audioRestartNotice;
-    private Button? _soundStatus;
     private bool _audioRestartPresented;
     private PririliaLinkDirectorTarget? _phoneControlDialogTarget;
-    private readonly Dictionary<string, byte[]> _pictureLutPayloads;
-    private readonly StudioPortraitBeautyService _pictureBeauty;
-    private bool _pictureBeautyDraftVisible;
-    private bool _pictureBeautyProgramActive;
-    private readonly List<(Button, bool, bool)> _pictureTools;
     private TextBlock? _replayStatus;
     private Button? _replayToggle;
     private Button? _replaySave;
@@ -154,14 +102,9 @@ internal sealed partial class StudioWindow : UserControl
     private Flyout? _programToolsFlyout;
     private bool _replayBusy;
     private ToggleSwitch? _programHighlightToggle;
-    private long _programHighlightIntent;
-    private long _programHighlightStarting;
-    private long _replayIntentEpoch;
-    private long _replayStartingEpoch;
     private long _appliedReplayRevision;
     private int _appliedReplayRevisionReady;
     private bool _programReplayCleanupFailed;
-    private readonly StudioReplayPressureGate _resourcePressureReplayStop;
     private StudioSession? _resourcePressureReplayOwner;
     private long _resourcePressureWindowEpoch;
     private long _resourcePressureSessionEpoch;
@@ -169,108 +112,36 @@ internal sealed partial class StudioWindow : UserControl
     private RadioButtons? _replayTargetChoice;
     private TextBlock? _replayScope;
     private StudioSceneAudio[]? _pendingSceneAudio;
-    private readonly List<StudioAudioChannelIdentity> _audioChannelOrder;
-    private readonly Dictionary<StudioAudioChannelIdentity, bool> _audioChannelAvailability;
-    private readonly Dictionary<int, (Slider, ToggleSwitch)> _mixerControls;
     private bool _syncingMixerControls;
-    private readonly StudioScenePersistenceCoordinator _scenePersistence;
     private long _audioSaveAfter;
-    private bool _audioSaveQueued;
-    private bool _audioSaveFailed;
-    private bool _applyingSceneAudio;
-    private Button? _retryAudioSave;
     private const string SceneLibraryKey = "Studio.Director.SceneLibrary.v4";
-    private StudioSceneLibrary _sceneLibrary;
-    private readonly StudioSceneCollectionHistory _collectionHistory;
-    private Button? _removeScene;
-    private Button? _undoCollection;
-    private Button? _redoCollection;
     private readonly Grid _sceneButtons;
     private readonly TextBlock _quotaStatus;
     private readonly TextBox _sceneName;
-    private bool _sceneSelectionNeedsApply;
-    private bool _refreshingSceneQuick;
-    private bool _automaticScenePersistenceAllowed;
     private string? _sceneSaveIssue;
     private bool _sceneSaveConfirmed;
     private int _lastVisualLimit;
-    private readonly SemaphoreSlim _singleLinkRouteGate;
     private long _singleLinkRouteGeneration;
     private SingleLinkProgramLease? _singleLinkRoute;
     private SingleLinkProgramLease? _singleLinkRecordingStartLease;
     private bool _singleLinkPresentationPending;
     private bool _singleLinkPresentationVisible;
-    private readonly Dictionary<int, StudioDesktopSource> _desktops;
-    private readonly Dictionary<int, string> _desktopNames;
-    private readonly Dictionary<nint, uint> _captureAffinities;
-    private readonly Dictionary<int, AndroidPhoneSourceStatus> _linkStatus;
-    private readonly Dictionary<int, StudioLinkSource> _links;
-    private readonly ConcurrentDictionary<int, Guid> _linkOwners;
-    private readonly HashSet<int> _reservedLinkSlots;
-    private readonly Dictionary<int, (string, int)> _linkEndpoints;
-    private readonly Dictionary<int, (string, string)> _linkDirectoryIdentities;
-    private readonly Dictionary<int, StudioSceneLayer> _linkTransportDescriptors;
-    private readonly Dictionary<int, bool> _linkReconnectRequiresScan;
     private readonly TextBlock _linkConnection;
-    private Button? _addDesktop;
-    private Button? _addLink;
-    private readonly Dictionary<int, StudioVideoFileSource> _videos;
-    private Button? _addVideo;
-    private Button? _videoControls;
-    private Button? _videoPause;
-    private Button? _videoReplay;
-    private ToggleSwitch? _videoLoop;
-    private NumberBox? _videoSeekPosition;
-    private Button? _videoSeekButton;
-    private Guid _videoSeekRuntimeId;
     private bool _videoSeekEditing;
     private bool _videoSeekDirty;
     private readonly TextBlock _videoState;
     private bool _syncingVideo;
-    private Button? _cameraOutputButton;
-    private TextBlock? _cameraOutputLabel;
-    private TextBlock? _cameraOutputStatus;
-    private TextBlock? _cameraOutputTier;
     private bool _cameraBusy;
-    private bool _autoSyncRequested;
-    private bool _autoSyncQueued;
-    private bool _qualityBusy;
-    private bool _syncingQuality;
-    private bool _pickerOpen;
     private bool _canvasHasFocus;
     private bool _controlsInitialized;
-    private bool _liveStopPending;
-    private bool _recordStopPending;
-    private bool _liveStopInProgress;
-    private bool _recordStopInProgress;
-    private long _recordStartedAt;
-    private long _liveStartedAt;
-    private readonly TextBlock _outputSpecs;
-    private readonly TextBlock _recordDirectoryLabel;
     private readonly StudioEncodedRate _encodedRate;
     private string? _activeRecordingDirectory;
-    private readonly TextBlock _outputBadge;
-    private readonly TextBlock _liveFeedback;
     private readonly CheckBox _separateAudioCheck;
     private readonly ComboBox _sceneQuick;
     private string? _appliedSceneName;
-    private Guid _appliedSceneId;
     private readonly Grid _dock;
-    private readonly List<Border> _dockPanels;
-    private Flyout? _addSourceFlyout;
-    private double _dockHeight;
     private FullscreenPresentationSnapshot? _fullscreenPresentation;
     private bool? _compactPresentationRestoreShowingCurrent;
-    private ColumnDefinition? _sceneRailColumn;
-    private Border? _sceneRail;
-    private Border? _dockSplitter;
-    private StackPanel? _directorControls;
-    private Button? _dockFold;
-    private ToggleButton? _previewPictureButton;
-    private ToggleButton? _editPictureButton;
-    private StackPanel? _liveSettings;
-    private StackPanel? _qualitySettings;
-    private Viewbox? _programView;
     internal static async Task ExecuteDirectorCommandAsync(
         MainViewModel vm,
         AppCommandId command)
@@ -341,9 +212,6 @@ internal sealed partial class StudioWindow : UserControl
 
     private static string T(string id) => StudioText.Key(id);
 
-    private static string DisplayLinkName(string name) => name is "Pririlia Link" or "PRIRILIA Link" or "Single PRIRILIA Link"
-        ? L10n.L("pririlia_link/title") : name;
-
     private readonly long _windowOwnerEpoch;
     private long _sessionOwnerEpoch;
     internal static bool IsApplicationClosing => Volatile.Read(ref _applicationClosing) != 0;
@@ -410,25 +278,6 @@ internal sealed partial class StudioWindow : UserControl
 
     internal static bool HasWorkspace(MainViewModel vm) => _current is not null && !_current._closed
         && ReferenceEquals(_current._vm, vm);
-
-    internal static SingleLinkRuntimeTransitionBlock GetSingleLinkRuntimeTransitionBlock(MainViewModel vm)
-    {
-        var window = _current;
-        if (window is null || window._closed || !ReferenceEquals(window._vm, vm) || !vm.IsDirectorMode)
-            return SingleLinkRuntimeTransitionBlock.None;
-        if (window.HasSingleViewOutputOwner()) return SingleLinkRuntimeTransitionBlock.OutputOwner;
-        if (!StudioDirectorRetirementPolicy.BlocksSingleLinkDemotion(window._directorOnlyRetirement)
-            && !StudioDirectorRetirementPolicy.BlocksSingleLinkDemotion(window.CaptureSourceRetirement())
-            && !StudioDirectorRetirementPolicy.BlocksSingleLinkDemotion(
-                window._retiringSession ?? Task.CompletedTask)
-            && !window._workspacePreparationPending
-            && !window._singleLinkTransitionPending && !window._busy && !window._audioBusy
-            && !window._pickerOpen && window._reservedLinkSlots.Count == 0 && !window._qualityBusy
-            && !window._dragging && !window._programReviewPending && !window._cameraBusy
-            && !window._replayBusy && !window._autoSyncRequested && !window._autoSyncQueued)
-            return SingleLinkRuntimeTransitionBlock.None;
-        return SingleLinkRuntimeTransitionBlock.SourceTransition;
-    }
 
     internal static string? DirectorModeSwitchDisplayName(MainViewModel vm)
     {
@@ -524,15 +373,4 @@ internal sealed partial class StudioWindow : UserControl
         else await window.RecordProgramAsync();
         return true;
     }
-
-    internal static async Task<bool> StopProgramRecordingFromMainAsync(MainViewModel vm)
-    {
-        if (_current is not { _closed: false } window || window._busy ||
-            !ReferenceEquals(window._vm, vm) || !window._session.HasRecording) return false;
-        await window.StopRecordingAsync(false);
-        return true;
-    }
-
-    internal static void EndApplicationCloseAttempt()
-        => Volatile.Write(ref _applicationClosing, 0);
 }

@@ -29,26 +29,6 @@ namespace SelvoNor.Studio
             string DisplayName,
             bool RestoreShowingCurrent);
 
-        /// <summary>
-        /// Captured so video playback can be put back afterwards; Stopped and Restored stay mutable
-        /// while the record's other fields are fixed.
-        /// </summary>
-        private sealed record VideoQualitySnapshot(
-            int Source,
-            string Path,
-            StudioSourceRuntime Owner,
-            StudioVideoStatus Status,
-            bool Loop,
-            StudioVideoFileSource Video)
-        {
-            /// <summary>
-            /// Set once this source's playback has been halted.
-            /// </summary>
-            internal bool Stopped { get; set; }
-
-            internal bool Restored { get; set; }
-        }
-
         private sealed partial record FullscreenPresentationSnapshot(
             Thickness RootPadding,
             double RootRowSpacing,

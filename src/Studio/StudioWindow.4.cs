@@ -81,26 +81,6 @@ internal sealed partial class StudioWindow : UserControl
             _busy = false;
         }
     }
-    private void ShowEncoderRecoveryRequired(Exception? error, string operation)
-    {
-        if (error is not null)
-            Helpers.Logger.Error("Studio", error, $"Program encoder recovery required after {operation}");
-        if (_closed) return;
-        string message = L10n.L("toast/studio_encoder_recovery_required");
-        _status.Text = message;
-        _recordStatus.Text = message;
-        _start.IsEnabled = false;
-        _recordStart.IsEnabled = false;
-        _stop.IsEnabled = false;
-        _recordStop.IsEnabled = _session.HasRecording;
-        _endpoint.IsEnabled = _key.IsEnabled = true;
-        ShowLiveFeedback(message);
-        if (!_encoderRecoveryReported)
-        {
-            _encoderRecoveryReported = true;
-            _vm.ShowToast(message);
-        }
-    }
     private void Tick(DispatcherQueueTimer sender, object args)
     {
         if (!_closed && _started) _pictureBeauty.ReconcileAdmission();
@@ -306,58 +286,6 @@ internal sealed partial class StudioWindow : UserControl
             completion.TrySetException(exception);
         }
     }
-
-    private async Task CloseWorkspaceCoreAsync()
-    {
-        _timer.Stop();
-        _pictureBeauty.Dispose();
-        _key.Password = ""; _endpoint.Text = "";
-        _singleLinkPresentationPending = _singleLinkPresentationVisible = false;
-        _singleLinkRoute = null;
-        _vm.SetSingleLinkProgramAudioOwned(false);
-        ProtectedCursor = null;
-        foreach (var canvasCursor in _canvasCursors.Values) canvasCursor.Dispose();
-        _canvasCursors.Clear();
-        if (_themeSource is not null)
-        {
-            _themeSource.ActualThemeChanged -= MainThemeChanged;
-            _themeSource = null;
-        }
-        if (App.MainWindow is not null) App.MainWindow.Closed -= MainClosed;
-        if (ReferenceEquals(_current, this)) _current = null;
-        foreach (int source in _epochs.Keys.ToArray()) InvalidateSource(source);
-        var microphoneDispose = _microphone?.DisposeAsync().AsTask() ?? Task.CompletedTask;
-        _microphone = null;
-        var systemDispose = _systemSound?.DisposeAsync().AsTask() ?? Task.CompletedTask;
-        _systemSound = null;
-        var sessionDispose = _session.DisposeAsync().AsTask();
-        var sourceDisposals = _occupied.ToArray()
-            .Select(source => DisposeSourceAsync(source, true)).ToArray();
-        try { await Task.WhenAll(sourceDisposals.Append(microphoneDispose).Append(systemDispose).Append(sessionDispose)); }
-        finally
-        {
-            _cameras.Clear(); _desktops.Clear(); _links.Clear();
-            _linkDirectoryIdentities.Clear(); _runtimes.Clear(); RestoreOwnCaptureWindows();
-        }
-        SelvoNor.Helpers.Logger.Log("Studio", "Studio closed; capture session retained");
-    }
-    private async Task StopFailedAudioInputsAsync()
-    {
-        if (_audioBusy || _closed) return;
-        _audioBusy = true;
-        try
-        {
-            if (_microphone?.Error is not null) { var failed = _microphone; _microphone = null; await failed.DisposeAsync(); }
-            if (_systemSound?.Error is not null) { var failed = _systemSound; _systemSound = null; await failed.DisposeAsync(); }
-            _draftStatus.Text = T("toast/studio_audio_input_stopped");
-        }
-        finally { _audioBusy = false; RefreshSystemAudioState(); }
-    }
-    private Grid BuildDraftSurface()
-    {
-        return new Grid { Width = 1920, Height = 1080,
-            Children = { _panel, _editCanvas } };
-    }
     private void BuildDirectorControls(StackPanel controls, StackPanel mixerControls)
     {
         Grid pictureRow = new() { ColumnSpacing = 6, MinHeight = 34 };
@@ -457,15 +385,5 @@ internal sealed partial class StudioWindow : UserControl
         if (_started) StudioNative.cc_studio_audio_config(track, gain, mute ? 1 : 0);
         UpdateMonitorRoutes();
         ScheduleAudioPersistence();
-    }
-    private void InitializeDirectorScene()
-    {
-        InitializeSceneLibrary();
-        AdoptCurrentPrimaryLinkInDraft(true);
-        foreach (var layer in _scene.Draft.Layers.Where(layer => layer.Source != 0)) _occupied.Add(layer.Source);
-        foreach (int track in new[] { 0, 1, 9 })
-            if (_started) StudioNative.cc_studio_audio_config(track, _mixerGains[track], _mixerMutes[track] ? 1 : 0);
-        ConfirmAppliedReplayRevision(PushScene(_scene.Applied, true));
-        RefreshDraft(true);
     }
 }

@@ -24,18 +24,6 @@ namespace SelvoNor.Studio;
 
 internal sealed partial class StudioWindow : UserControl
 {
-    private bool AdoptCurrentPrimaryLinkInDraft(bool seedEmptyPrimary = false)
-    {
-        var current = _vm.CurrentStudioPrimaryDescriptor();
-        var draft = _scene.Draft;
-        var adopted = draft.AdoptWorkspacePrimary(
-            current.Item1, current.Item2,
-            _vm.RetainsStudioPrimaryLinkDescriptor(current.Item1),
-            _vm.StudioPrimaryOwnerHealthy, _vm.StudioPrimaryMirror, seedEmptyPrimary);
-        if (ReferenceEquals(adopted, draft)) return false;
-        _scene.Update(adopted.Layers.Single(layer => layer.Source == 0));
-        return true;
-    }
 
     private void AddSceneLayer(int source, StudioSourceKind kind, string identity,
         string name, bool mirrorNewCamera = false)
@@ -118,14 +106,6 @@ internal sealed partial class StudioWindow : UserControl
         return revision;
     }
 
-    private bool RejectDirectorApply(string code, string message)
-    {
-        _lastDirectorApplyFailureCode = code;
-        _lastDirectorApplyFailureMessage = string.IsNullOrWhiteSpace(message) ? StudioText.Failed : message;
-        _draftStatus.Text = _lastDirectorApplyFailureMessage;
-        return false;
-    }
-
     private int[] ActiveDraftRuntimeSources() =>
         _scene.Draft.Layers.Where(layer => layer.Source != 0 &&
             RuntimeEpoch(layer) != 0).Select(layer => layer.Source).Distinct().ToArray();
@@ -167,32 +147,6 @@ internal sealed partial class StudioWindow : UserControl
             _draftStatus.Text = T("s_a98a786412");
         }
         return restored;
-    }
-
-    private async Task PromoteToMainPictureAndSwitchAsync(int source)
-    {
-        if (!_started || _closed || _busy || _dragging || _pickerOpen) return;
-        var checkpoint = _scene.CaptureCheckpoint();
-        int selectedBefore = _selectedSource;
-        bool showingCurrentBefore = _showingCurrent;
-        if (!_scene.PromoteToMainPicture(source)) return;
-        _selectedSource = source;
-        ShowDraft();
-        RefreshDraft(false);
-        if (await ApplyDirectorAsync()) return;
-        _scene.RestoreCheckpoint(checkpoint);
-        _selectedSource = selectedBefore;
-        _showingCurrent = showingCurrentBefore;
-        if (showingCurrentBefore)
-        {
-            _editCanvas.Visibility = Visibility.Collapsed;
-            ResumeCurrentView();
-            RefreshReviewTabs();
-        }
-        else ShowDraft();
-        RefreshDraft(false);
-        if (_lastDirectorApplyRollbackFailed)
-            _draftStatus.Text = T("s_a98a786412");
     }
 
     private void RefreshDraft(bool requestAutoSync = true)
@@ -254,44 +208,6 @@ internal sealed partial class StudioWindow : UserControl
         _applyDraft.Visibility = HasDirectorChanges && (HasOutputActivity || idle)
             ? Visibility.Visible : Visibility.Collapsed;
         _applyDraft.IsEnabled = _started && !_busy && !_dragging;
-    }
-
-    private void RefreshReviewTabs()
-    {
-        if (_editPictureButton is not null) _editPictureButton.IsChecked = !_showingCurrent;
-        if (_previewPictureButton is not null) _previewPictureButton.IsChecked = _showingCurrent;
-    }
-
-    private void ShowDraft()
-    {
-        _programReviewRevision++;
-        _showingCurrent = false;
-        _editCanvas.Visibility = Visibility.Visible;
-        _vm.IsWatchingStudioProgram = false;
-        if (_editPictureButton is not null) _editPictureButton.IsChecked = true;
-        if (_previewPictureButton is not null) _previewPictureButton.IsChecked = false;
-        if (_started) StudioNative.cc_studio_preview_current(0);
-        RefreshPictureBeautySchedule(true);
-        UpdatePhoneControlScope();
-    }
-
-    internal void ResumeCurrentView()
-    {
-        if (!_started) return;
-        StudioNative.cc_studio_preview_visible(_previewPresented ? 1 : 0);
-        if (!_programReviewPending) StudioNative.cc_studio_preview_current(_showingCurrent ? 1 : 0);
-        _vm.IsWatchingStudioProgram = _showingCurrent;
-        UpdatePhoneControlScope();
-    }
-
-    internal void SetPreviewPresented(bool presented)
-    {
-        if (_previewPresented == presented) return;
-        _previewPresented = presented;
-        RefreshPictureBeautySchedule(true);
-        UpdatePhoneControlScope();
-        _timer.Interval = !presented && !HasOutputActivity ? TimeSpan.FromSeconds(1) : TimeSpan.FromMilliseconds(200);
-        if (_started && !_closed) StudioNative.cc_studio_preview_visible(presented ? 1 : 0);
     }
 
     private async Task ViewProgramOnMainAsync()

@@ -140,19 +140,6 @@ internal sealed partial class StudioWindow : UserControl
             picturePopup.Content=pictureTabs;
             picturePopup.ShowAt(anchor);
         }
-        void RememberSourceMixer(string identity,(float Volume,bool Monitor)value)
-        {
-            _sourceMixer[identity]=value;
-            var editedLayer=_scene.Draft.Layers.FirstOrDefault(layer=>
-                StudioSceneAudioPolicy.HasAudio(layer) && MixerIdentity(layer)==identity);
-            if(editedLayer is not null) RememberPendingAudio(StudioSceneAudioRole.Source,editedLayer.RuntimeId,value.Volume,value.Monitor);
-            if(_sourceMixer.Count<=128) return;
-            var retained=_scene.Draft.Layers.Concat(_scene.Applied.Layers)
-                .Concat(_sceneLibrary?.Scenes.SelectMany(scene=>scene.Scene.Layers)??Array.Empty<StudioSceneLayer>())
-                .Select(MixerIdentity).ToHashSet(StringComparer.Ordinal);
-            foreach(var item in _sourceMixer.Keys.Where(key=>!retained.Contains(key)).Take(_sourceMixer.Count-128).ToArray())
-                _sourceMixer.Remove(item);
-        }
         bool CanRestoreSceneSource(StudioSceneLayer layer)
         {
             return !_scene.Applied.Layers.Any(applied=>
@@ -173,47 +160,6 @@ internal sealed partial class StudioWindow : UserControl
             if(_linkStatus.TryGetValue(layer.Source,out var link) &&
                link.State is AndroidPhoneSourceState.Waiting or AndroidPhoneSourceState.Error) return true;
             return _cameras.TryGetValue(layer.Source,out var camera) && camera.IsMissing;
-        }
-        void PublishGesture() { UpdatePhoneControlScope(); PushScene(false);
-            _draftStatus.Text=HasDirectorChanges?T("s_8531c53157"):T(""); }
-        async Task RestoreSceneSourceAsync(StudioSceneLayer layer, bool applying=false)
-        {
-            if(applying){foreach(var applied in _scene.Applied.Layers.Where(item=>item.Source==layer.Source)) applied.Visible=false;ApplyTransition();}
-            switch(layer.Kind)
-            {
-                case StudioSceneLayerKind.ConfiguredCamera: OpenCameraForScene(null,layer.Source,layer.Identity); break;
-                case StudioSceneLayerKind.VideoFile: OpenVideoForScene(layer.Identity,layer.Source); break;
-                case StudioSceneLayerKind.Desktop: AttachDesktopSource(await StudioDesktopSource.OpenAsync((nint)ulong.Parse(layer.Identity,System.Globalization.NumberStyles.HexNumber),layer.Source)); break;
-                case StudioSceneLayerKind.ProgramFeed: ConnectProgram(); break;
-            }
-            if(applying && CanRestoreSceneSource(layer)) StartAppliedWhenViable(()=>SourceUnavailable(layer));
-            PushScene();
-        }
-        void DrawHandles()
-        {
-            UpdatePhoneControlScope();
-            var selected=_scene.Draft.Layers.FirstOrDefault(layer=>layer.Source==_selectedSource);
-            _vm.SetDirectorSelection(_selectedSource,selected is null?"":DisplayLayerName(selected));
-            _editCanvas.Children.Clear();
-            var layer=_scene.Draft.Layers.FirstOrDefault(layer=>layer.Source==_selectedSource);
-            _selectedPictureLabel.Text=layer is null ? ""
-                : T("u5F53u524Du753Bu9762 ")+DisplayLayerName(layer)+" · "+PictureLookName(layer);
-            ToolTipService.SetToolTip(_selectedPictureLabel,_selectedPictureLabel.Text);
-            if(_cropPictureButton is not null) _cropPictureButton.IsEnabled=layer is not null && !layer.Locked && !_busy;
-            UpdatePictureTools(layer);
-            foreach(var item in _scene.Draft.Layers.Where(layer=>layer.Visible)){var shape=new Rectangle{Width=item.Layout.Width*1920,Height=item.Layout.Height*1080,Tag=new CanvasHandle(item.Source,0,0),Fill=new SolidColorBrush(Colors.Transparent),Stroke=new SolidColorBrush(item.Source==_selectedSource?Colors.Orange:Colors.Transparent),StrokeThickness=3};Canvas.SetLeft(shape,item.Layout.X*1920);Canvas.SetTop(shape,item.Layout.Y*1080);_editCanvas.Children.Add(shape);BindDrag(shape,item.Source,0,0);if(!item.Locked && item.Source==_selectedSource){foreach((int h,int v)in new[]{(-1,-1),(0,-1),(1,-1),(-1,0),(1,0),(-1,1),(0,1),(1,1)}){var handle=new Rectangle{Width=h==0?110:54,Height=v==0?110:54,Fill=new SolidColorBrush(Colors.Orange),RadiusX=8,RadiusY=8,Tag=new CanvasHandle(item.Source,h,v)};ToolTipService.SetToolTip(handle,h==0?T("u62D6u52A8u79FBu52A8u753Bu9762"):v==0?T("s_ffe079fee4"):T("s_2ddef382fc"));PositionHandle(handle,item.Layout,h,v);_editCanvas.Children.Add(handle);BindDrag(handle,item.Source,h,v);}}}
-        }
-        static void PositionHandle(Rectangle shape,StudioLayout layout,int horizontal,int vertical){Canvas.SetLeft(shape,Math.Clamp((layout.X+layout.Width*(horizontal+1)/2)*1920-shape.Width/2,0,1920-shape.Width));Canvas.SetTop(shape,Math.Clamp((layout.Y+layout.Height*(vertical+1)/2)*1080-shape.Height/2,0,1080-shape.Height));}
-        void UpdateCanvasGesture(int source,StudioLayout layout)
-        {
-            foreach(var shape in _editCanvas.Children.OfType<Rectangle>())
-            {
-                if(shape.Tag is not CanvasHandle handle) continue;
-                shape.Stroke=new SolidColorBrush(!handle.Resize && handle.Source==_selectedSource?Colors.Orange:Colors.Transparent);
-                if(handle.Source!=source) continue;
-                if(handle.Resize) PositionHandle(shape,layout,handle.Horizontal,handle.Vertical);
-                else{shape.Width=layout.Width*1920;shape.Height=layout.Height*1080;Canvas.SetLeft(shape,layout.X*1920);Canvas.SetTop(shape,layout.Y*1080);}
-            }
         }
         void ShowEditCursor(InputSystemCursorShape shape)
         {

@@ -149,18 +149,9 @@ internal sealed partial class StudioWindow : UserControl
         }
         if (renamed) { DrawHandles(); BuildLayerRows(); RebuildLinkMixerRows(); }
     }
-    private void UpdateLayer(int source, Func<StudioSceneLayer, StudioSceneLayer> change) { var layer = _scene.Draft.Layers.FirstOrDefault(item => item.Source == source); if (layer != null) _scene.Update(change(layer)); }
     private void EditLayer(int source, Func<StudioSceneLayer, StudioSceneLayer> change)
     {
         if (_busy || _dragging || _closed) return;
         ShowDraft(); UpdateLayer(source, change); RefreshDraft(true);
-    }
-    private async Task InspectLayerAsync(int source)
-    {
-        var layer = _scene.Draft.Layers.FirstOrDefault(item => item.Source == source); if (layer == null || _closed) return;
-        var dialog = new ContentDialog { XamlRoot = XamlRoot, Title = layer.Name, Content = new TextBlock { Text = (SourceUnavailable(layer) ? T("s_ab2a39a9a1") : T("s_03afa73003")) + "\n" + (layer.Kind is StudioSourceKind.Desktop or StudioSourceKind.Window ? _desktopNames.GetValueOrDefault(source, "") : layer.Kind.ToString()), TextWrapping = TextWrapping.Wrap }, CloseButtonText = T("s_bde5f56078") };
-        _pickerOpen = true;
-        try { await DialogHelper.ShowAsync(dialog, null); }
-        finally { _pickerOpen = false; }
     }
 }

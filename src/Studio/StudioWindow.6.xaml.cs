@@ -41,25 +41,6 @@ namespace SelvoNor.Studio
             return item!;
         }
 
-        /// <summary>
-        /// Decodes a selected still image after validating its dimensions and
-        /// pixel count, scaling it down to fit within 1920x1080.
-        /// </summary>
-        /// <param name="file">The selected image file.</param>
-        /// <returns>A ready premultiplied BGRA software bitmap.</returns>
-        private static async Task<SoftwareBitmap> LoadImageAsync(StorageFile file)
-        {
-            using IRandomAccessStreamWithContentType stream = await file.OpenReadAsync();
-            BitmapDecoder decoder = await BitmapDecoder.CreateAsync(stream);
-            if (decoder.PixelWidth < 1 || decoder.PixelHeight < 1 ||
-                decoder.PixelWidth > 16384 || decoder.PixelHeight > 16384 ||
-                (long)decoder.PixelWidth * decoder.PixelHeight > 100000000)
-                throw new ArgumentException("Image exceeds source bounds.");
-            double scale = Math.Min(1, Math.Min(1920d / decoder.PixelWidth, 1080d / decoder.PixelHeight));
-            BitmapTransform transform = new() { ScaledWidth = Math.Max(1, (uint)(decoder.PixelWidth * scale)), ScaledHeight = Math.Max(1, (uint)(decoder.PixelHeight * scale)) };
-            return await decoder.GetSoftwareBitmapAsync(BitmapPixelFormat.Bgra8, BitmapAlphaMode.Premultiplied, transform, ExifOrientationMode.RespectExifOrientation, ColorManagementMode.DoNotColorManage);
-        }
-
         private async Task RefreshCamerasAsync()
         {
             try

@@ -22,31 +22,6 @@ namespace SelvoNor.Studio;
 
 internal sealed partial class StudioWindow : UserControl
 {
-    private void RequestGuideFocus(V2GuideFeature feature)
-    {
-        _pendingGuideFocus = feature;
-        _guideFocusAttempts = 0;
-        StopWaitingForGuideTarget();
-        RevealEditingControls();
-        if (_root.IsLoaded)
-        {
-            QueuePendingGuideFocus();
-            return;
-        }
-        _root.Loaded += OnGuideRootLoaded;
-    }
-
-    private void OnGuideRootLoaded(object sender, RoutedEventArgs args)
-    {
-        _root.Loaded -= OnGuideRootLoaded;
-        QueuePendingGuideFocus();
-    }
-
-    private void QueuePendingGuideFocus()
-    {
-        if (_pendingGuideFocus is null || _closed) return;
-        _ = DispatcherQueue.TryEnqueue(TryFocusPendingGuideTarget);
-    }
 
     private void TryFocusPendingGuideTarget()
     {
@@ -79,40 +54,12 @@ internal sealed partial class StudioWindow : UserControl
             QueuePendingGuideFocus();
     }
 
-    private void WaitForGuideTarget(Control control)
-    {
-        if (ReferenceEquals(_guideWaitingControl, control)) return;
-        StopWaitingForGuideTarget();
-        _guideWaitingControl = control;
-        _guideEnabledChanged = (_, _) =>
-        {
-            if (!control.IsEnabled || _pendingGuideFocus is null) return;
-            StopWaitingForGuideTarget();
-            _guideFocusAttempts = 0;
-            QueuePendingGuideFocus();
-        };
-        control.IsEnabledChanged += _guideEnabledChanged;
-    }
-
     private void StopWaitingForGuideTarget()
     {
         if (_guideWaitingControl is not null && _guideEnabledChanged is not null)
             _guideWaitingControl.IsEnabledChanged -= _guideEnabledChanged;
         _guideWaitingControl = null;
         _guideEnabledChanged = null;
-    }
-
-    // The v2 manual is specified by recognizable controls, not by aliases that
-    // merely happen to name a property. Keep explicit targets so a guide failure
-    // is a real UI regression rather than silently highlighting the wrong area.
-    private static FrameworkElement? FindAutomationElement(DependencyObject node, string id)
-    {
-        if (node is FrameworkElement element && AutomationProperties.GetAutomationId(element) == id)
-            return element;
-        for (var i = 0; i < VisualTreeHelper.GetChildrenCount(node); i++)
-            if (FindAutomationElement(VisualTreeHelper.GetChild(node, i), id) is { } found)
-                return found;
-        return null;
     }
 
     private static string[] GuideTargetIds(V2GuideFeature feature) => feature switch
@@ -217,33 +164,6 @@ internal sealed partial class StudioWindow : UserControl
             : _mixerListens[track] == true;
     }
 
-    private void ConfigureListen(int track, StudioSceneLayer? layer, bool listen)
-    {
-        if (_syncingMixerControls || track == 9) return;
-        if (layer is not null)
-        {
-            if (!StudioSceneAudioPolicy.IsAppliedLink(_scene.Applied, layer))
-            {
-                RememberPendingAudio(StudioSceneAudioRole.Source, layer.RuntimeId,
-                    SceneSourceAudio(layer).Gain, SceneSourceAudio(layer).Mute,
-                    true, listen);
-                return;
-            }
-            RememberSourceListen(layer.RuntimeId, listen);
-            RememberPendingAudio(StudioSceneAudioRole.Source, layer.RuntimeId,
-                SceneSourceAudio(layer).Gain, SceneSourceAudio(layer).Mute, false, listen);
-        }
-        else
-        {
-            _mixerListens[track] = listen;
-            RememberPendingAudio(track == 0 ? StudioSceneAudioRole.PrimaryMicrophone :
-                StudioSceneAudioRole.SystemAudio, Guid.Empty, _mixerGains[track],
-                _mixerMutes[track], false, listen);
-        }
-        UpdateMonitorRoutes();
-        ScheduleAudioPersistence();
-    }
-
     private void UpdateMonitorRoutes()
     {
         if (!_started || _closed) return;
@@ -282,8 +202,6 @@ internal sealed partial class StudioWindow : UserControl
             _syncingMixerControls = false;
         }
     }
-
-    private string AudioRestartRequiredMessage() => T("s_e2a68f1d3e");
 
     private void RefreshAudioRestartRequiredState()
     {

@@ -133,12 +133,6 @@ internal sealed partial class StudioWindow : UserControl
         }
     }
 
-    private int NextLayer() => CanAddSceneLayer
-        ? Enumerable.Range(1, 7).FirstOrDefault(i =>
-        !_occupied.Contains(i)
-        && !_scene.Draft.Layers.Any(layer => layer.Source == i)
-        && !_scene.Applied.Layers.Any(layer => layer.Source == i)) : 0;
-
     private ulong NewEpoch(int source)
     {
         var value = ++_epochCounter;
@@ -546,47 +540,6 @@ internal sealed partial class StudioWindow : UserControl
                 _vm.ShowToast(L10n.L("studio/toast_recording_saved") + savedPath,
                     savedPath);
         });
-    }
-
-    private async Task StopLiveAsync()
-    {
-        if (_closed) return;
-        if (_busy)
-        {
-            _liveStopPending = true;
-            _session.RequestLiveStop();
-            return;
-        }
-        _liveStopPending = false;
-        _liveStopInProgress = true;
-        _busy = true; _stop.IsEnabled = false;
-        bool failed = _session.LiveState == "failed";
-        try
-        {
-            await _session.StopLiveAsync();
-            if (!_closed) { _start.IsEnabled = true;
-                _endpoint.IsEnabled = _key.IsEnabled = true;
-                _status.Text = failed ? L10n.L("studio/live_failed")
-                    : L10n.L("studio/status_preview"); }
-        }
-        catch (StudioEncoderRetirementException ex)
-        {
-            ShowEncoderRecoveryRequired(ex, "live-stop");
-        }
-        catch (Exception ex)
-        {
-            Logger.Error("Studio", ex,
-                "Program live stop did not complete cleanly");
-            if (_session.EncoderRecoveryRequired)
-                ShowEncoderRecoveryRequired(ex, "live-cleanup");
-            else if (!_closed)
-            {
-                _status.Text = L10n.L("studio/status_live_stop_failed");
-                ShowLiveFeedback(_status.Text);
-            }
-        }
-        finally { _liveStopInProgress = false;
-            _busy = false; }
     }
 
     private void ShowEncoderRecoveryRequired(Exception? error, string operation)

@@ -9,25 +9,6 @@ namespace SelvoNor.Studio;
 
 internal sealed partial class StudioWindow
 {
-    private static Grid BuildScopeHeader(
-        string title,
-        string scope,
-        CoreLogic.V2GuideFeature? feature = null)
-    {
-        var header = new Grid();
-        var label = new TextBlock
-        {
-            Text = title,
-            FontWeight = FontWeights.SemiBold,
-            TextWrapping = TextWrapping.Wrap,
-            VerticalAlignment = VerticalAlignment.Center
-        };
-        ToolTipService.SetToolTip(label, scope);
-        Microsoft.UI.Xaml.Automation.AutomationProperties.SetName(label, title);
-        Microsoft.UI.Xaml.Automation.AutomationProperties.SetHelpText(label, scope);
-        header.Children.Add(label);
-        return header;
-    }
 
     private void UpdateDockLayout(double width, double height)
     {
@@ -56,13 +37,6 @@ internal sealed partial class StudioWindow
         }
     }
 
-    private void ApplyDockHeight(Grid owner, double desiredHeight, bool persist)
-    {
-        _dockHeight = StudioWorkspaceSizing.ClampDesiredDockHeight(desiredHeight);
-        UpdateDockLayout(owner.ActualWidth, owner.ActualHeight);
-        if (persist) AppSettings.Instance.Set("Studio.Dock.Height.v3", _dockHeight);
-    }
-
     private static void ApplyOutputActionColors(Button button, bool recording)
     {
         // WinUI AccentButton is shared by every control using the theme style.
@@ -81,35 +55,6 @@ internal sealed partial class StudioWindow
             + Theme("HighContrast", "{ThemeResource SystemColorHighlightColor}", "{ThemeResource SystemColorHighlightTextColor}")
             + "</ResourceDictionary.ThemeDictionaries></ResourceDictionary>";
         button.Resources.MergedDictionaries.Add((ResourceDictionary)Microsoft.UI.Xaml.Markup.XamlReader.Load(xaml));
-    }
-
-    private void SelectOutputSettings(bool quality)
-    {
-        if (_liveSettings is null || _qualitySettings is null) return;
-        _liveSettings.Visibility = _qualitySettings.Visibility = Visibility.Visible;
-    }
-
-    private void RevealDock()
-    {
-        if (_fullscreenPresentation is not null) return;
-        _dock.Visibility = Visibility.Visible;
-        if (_dockSplitter is not null) _dockSplitter.Visibility = Visibility.Visible;
-        UpdateDockLayout(_root.ActualWidth, _root.ActualHeight);
-    }
-
-    // Explicit edit controls are part of the composite. They leave the dedicated
-    // Program-clean presentation before revealing Scenes, Sources and Mixer so
-    // StudioWindow itself remains the focused surface and accounts its own draft.
-    internal void RevealEditingControls()
-    {
-        if (App.MainWindow?.IsCompactPreviewMode == true) App.MainWindow.ExitCompactPreview();
-        if (_fullscreenPresentation is not null)
-        {
-            if (_vm.IsGameMode) _vm.ToggleGameModeCommand.Execute(null);
-            if (_fullscreenPresentation is not null) SetFullscreenPresentation(false);
-        }
-        RevealDock();
-        ShowDraft();
     }
 
     /// <summary>
@@ -143,76 +88,6 @@ internal sealed partial class StudioWindow
         return true;
     }
 
-    internal void RestoreCompactPresentation()
-    {
-        if (_compactPresentationRestoreShowingCurrent is not { } restoreShowingCurrent) return;
-        _compactPresentationRestoreShowingCurrent = null;
-        SetFullscreenPresentation(false);
-        if (_closed || !_started) return;
-        if (restoreShowingCurrent) ResumeCurrentView(); else ShowDraft();
-    }
-
-    internal void SetFullscreenPresentation(bool fullscreen)
-    {
-        if (fullscreen)
-        {
-            if (_fullscreenPresentation is not null) return;
-            _fullscreenPresentation = new FullscreenPresentationSnapshot(
-                _root.Padding,
-                _root.RowSpacing,
-                _root.ColumnSpacing,
-                _sceneRailColumn?.Width ?? new GridLength(0),
-                _sceneRail?.Visibility ?? Visibility.Collapsed,
-                _directorControls?.Visibility ?? Visibility.Collapsed,
-                _dock.Visibility,
-                _dockSplitter?.Visibility ?? Visibility.Collapsed,
-                _editCanvas.Opacity,
-                _editCanvas.IsHitTestVisible,
-                _dockPanels.Select(panel => panel.Height).ToArray());
-            _root.Padding = new Thickness(0);
-            _root.RowSpacing = 0;
-            _root.ColumnSpacing = 0;
-            if (_sceneRailColumn is not null) _sceneRailColumn.Width = new GridLength(0);
-            if (_sceneRail is not null) _sceneRail.Visibility = Visibility.Collapsed;
-            if (_directorControls is not null) _directorControls.Visibility = Visibility.Collapsed;
-            _dock.Visibility = Visibility.Collapsed;
-            if (_dockSplitter is not null) _dockSplitter.Visibility = Visibility.Collapsed;
-            _editCanvas.Opacity = 0;
-            _editCanvas.IsHitTestVisible = false;
-            return;
-        }
-        var snapshot = _fullscreenPresentation;
-        if (snapshot is null) return;
-        _fullscreenPresentation = null;
-        _root.Padding = snapshot.RootPadding;
-        _root.RowSpacing = snapshot.RootRowSpacing;
-        _root.ColumnSpacing = snapshot.RootColumnSpacing;
-        if (_sceneRailColumn is not null) _sceneRailColumn.Width = snapshot.SceneRailWidth;
-        if (_sceneRail is not null) _sceneRail.Visibility = snapshot.SceneRailVisibility;
-        if (_directorControls is not null) _directorControls.Visibility = snapshot.DirectorControlsVisibility;
-        _dock.Visibility = snapshot.DockVisibility;
-        if (_dockSplitter is not null) _dockSplitter.Visibility = snapshot.DockSplitterVisibility;
-        _editCanvas.Opacity = snapshot.EditCanvasOpacity;
-        _editCanvas.IsHitTestVisible = snapshot.EditCanvasIsHitTestVisible;
-        _editCanvas.Visibility = _showingCurrent ? Visibility.Collapsed : Visibility.Visible;
-        for (var index = 0; index < Math.Min(_dockPanels.Count, snapshot.DockPanelHeights.Length); index++)
-        {
-            _dockPanels[index].Height = snapshot.DockPanelHeights[index];
-        }
-        if (_root.ActualWidth > 0 && _root.ActualHeight > 0)
-        {
-            UpdateDockLayout(_root.ActualWidth, _root.ActualHeight);
-        }
-    }
-
-    private StudioOutputSettings SelectedOutputSettings(string? bitrate = null)
-    {
-        var width = StudioOutputSettings.Widths[Math.Clamp(_resolution.SelectedIndex, 0, 2)];
-        return new StudioOutputSettings(width, width * 9 / 16,
-            StudioOutputSettings.FrameRates[Math.Clamp(_fps.SelectedIndex, 0, 4)],
-            StudioOutputSettings.ParseKilobits(bitrate ?? _bitrate.SelectedItem as string ?? "6000"));
-    }
-
     private void SetQualityControls(StudioOutputSettings settings)
     {
         _syncingQuality = true;
@@ -233,13 +108,6 @@ internal sealed partial class StudioWindow
         {
             _syncingQuality = false;
         }
-    }
-
-    private void UpdateQualityControls()
-    {
-        var enabled = StudioWorkspacePolicy.CanChangeQuality(
-            HasOutputActivity, !_session.CanStartRecording, _qualityBusy, _busy);
-        _resolution.IsEnabled = _fps.IsEnabled = _bitrate.IsEnabled = enabled;
     }
 
     private async Task ChangeOutputQualityAsync(string? bitrate = null)
@@ -294,85 +162,6 @@ internal sealed partial class StudioWindow
             UpdateQualityControls();
             UpdateSourceButtons();
         }
-    }
-
-    private async Task<bool> EnsureAppliedOutputReadyAsync(Action<string>? showFailure = null)
-    {
-        if (_session.EncoderRecoveryRequired)
-        {
-            ShowEncoderRecoveryRequired(null, "output-admission");
-            return false;
-        }
-        if (_singleLinkOnlyRuntime)
-        {
-            if (SingleLinkProgramOutputIsCurrent()) return true;
-            var label = T("s_cfae06e129");
-            _draftStatus.Text = label;
-            if (showFailure is not null) showFailure(label);
-            else _vm.ShowToast(label);
-            return false;
-        }
-        if (!HasOutputActivity && HasDirectorChanges)
-        {
-            if (!CanSynchronizeIdle || !_started || _closed || _session.HasNativeOutputOwnership)
-            {
-                var message = T("s_ca6ba1e9aa");
-                _draftStatus.Text = message;
-                if (showFailure is not null) showFailure(message);
-                else _vm.ShowToast(message);
-                return false;
-            }
-            _autoSyncRequested = false;
-            var applied = await ApplyDirectorAsync();
-            if (!applied || HasDirectorChanges)
-            {
-                if (HasDirectorChanges) _autoSyncRequested = true;
-                var message = _lastDirectorApplyFailureMessage ?? T("s_8872d77bca");
-                var reason = _lastDirectorApplyFailureMessage is null
-                    ? applied ? "changes_remain" : "apply_returned_false"
-                    : _lastDirectorApplyFailureCode;
-                Logger.Log("Studio", $"Director output admission rejected code={reason} applied={applied} changesRemain={HasDirectorChanges} rollbackFailed={_lastDirectorApplyRollbackFailed}");
-                _draftStatus.Text = message;
-                if (showFailure is not null) showFailure(message);
-                else _vm.ShowToast(message);
-                UpdateDraftAction();
-                UpdateSourceButtons();
-                return false;
-            }
-        }
-        return true;
-    }
-
-    /// <summary>
-    /// Requests a Draft synchronization after the current UI interaction returns.
-    /// Only one queued drain exists at a time; it re-checks the pending request
-    /// so overlapping edits fold into it instead of reentering ApplyDirectorAsync
-    /// before the current interaction finishes.
-    /// </summary>
-    private void QueueIdleSynchronization()
-    {
-        if (!_autoSyncRequested || _autoSyncQueued || !_started || _closed
-            || !CanSynchronizeIdle || _session.HasNativeOutputOwnership) return;
-        _autoSyncQueued = true;
-        var scheduled = DispatcherQueue.TryEnqueue(async () =>
-        {
-            try
-            {
-                if (_autoSyncRequested && CanSynchronizeIdle
-                    && !_closed && !_session.HasNativeOutputOwnership)
-                {
-                    _autoSyncRequested = false;
-                    await ApplyDirectorAsync();
-                }
-            }
-            finally
-            {
-                _autoSyncQueued = false;
-                UpdateDraftAction();
-                UpdateSourceButtons();
-            }
-        });
-        if (!scheduled) _autoSyncQueued = false;
     }
 
     private void RefreshOutputState()
@@ -476,13 +265,6 @@ internal sealed partial class StudioWindow
             _ => ""
         };
         RefreshPictureBeautySchedule(true);
-    }
-
-    private void ShowLiveFeedback(string message)
-    {
-        _liveFeedback.Text = message;
-        ToolTipService.SetToolTip(_liveFeedback, message);
-        _liveFeedback.Visibility = string.IsNullOrEmpty(message) ? Visibility.Collapsed : Visibility.Visible;
     }
 
     private string RecordingDirectory() => CoreLogic.MediaFolderStorage.OutputDirectory(

@@ -58,92 +58,6 @@ internal sealed partial class StudioWindow : UserControl
         }
     }
 
-    private async Task SaveAutomaticProgramHighlightAsync(
-        StudioProgramHighlightAcceptedEvent accepted,
-        StudioProgramHighlightPendingToken pending,
-        StudioReplayMediaLease mediaLease)
-    {
-        if (_replayBusy || _closed || _session.ReplaySaving)
-        {
-            _session.CancelProgramHighlight(pending);
-            return;
-        }
-        _replayBusy = true;
-        UpdateProgramReplay();
-        try
-        {
-            var settings = _vm.Settings;
-            string root = MediaFolderStorage.OutputDirectory(
-                settings.ReplayDirectory, settings.OrganizeMediaByDate);
-            Directory.CreateDirectory(root);
-            string directory = Path.GetFullPath(root);
-            string destination = Path.Combine(
-                directory,
-                $"Pririlia-{(ReplayTarget == StudioReplayTarget.MainPicture ? "Main" : "Program")}-" +
-                $"Highlight-{DateTime.Now:yyyyMMdd-HHmmss}-{Guid.NewGuid():N}.mp4");
-            _replayStatus.Text = T("s_f99877d406");
-            await _session.SaveAutomaticHighlightAsync(
-                destination, accepted, mediaLease, pending);
-            _replayStatus.Text = T("s_fb753fc880") + destination;
-            _vm.ShowToast(_replayStatus.Text, destination);
-        }
-        catch (Exception exception)
-        {
-            Logger.Error("Studio", exception,
-                $"Automatic Program highlight failed reason={accepted.Reason} sequence={accepted.Sequence}");
-            _replayStatus.Text = T("s_a79722e84c");
-        }
-        finally
-        {
-            _replayBusy = false;
-            UpdateProgramReplay();
-        }
-    }
-
-    private void ScheduleAudioPersistence()
-    {
-        if (_syncingMixerControls || _applyingSceneAudio || _closed
-            || _appliedSceneId == Guid.Empty
-            || _sceneLibrary?.Scenes.Any(entry => entry.Id == _appliedSceneId) != true) return;
-        _scenePersistence.DiscardDeletedAudio(_sceneLibrary.Scenes.Select(entry => entry.Id));
-        _scenePersistence.RememberAudio(_appliedSceneId, CaptureAppliedAudio());
-        _audioSaveAfter = Environment.TickCount64 + 500;
-        _audioSaveFailed = false;
-        UpdateAudioSaveRetry();
-    }
-
-    private async void QueueAudioPersistence()
-    {
-        if (_closed || _audioSaveQueued || _audioSaveFailed || _busy
-            || !_automaticScenePersistenceAllowed || !_scenePersistence.HasPendingAudio
-            || Environment.TickCount64 < _audioSaveAfter) return;
-        _audioSaveQueued = true;
-        var batch = _scenePersistence.SnapshotAudio();
-        try
-        {
-            await _scenePersistence.RunAsync(async () =>
-            {
-                var record = _sceneLibrary.Scenes.First(entry => entry.Id == batch.Id);
-                _sceneLibrary.ReplaceAudio(
-                    batch.Id, batch.Audio,
-                    record.Audio.Select(StudioAudioChannelIdentity.From).ToArray());
-                await SaveSceneLibraryAsync(StudioScenePersistenceDomain.Preferences);
-                _scenePersistence.CommitAudio(batch);
-            });
-        }
-        catch (Exception exception)
-        {
-            _audioSaveFailed = true;
-            Logger.Error("Studio", exception, "Sound-only metadata save failed; previous scene bytes retained");
-            if (!_closed) _draftStatus.Text = T("s_16273a59cd");
-        }
-        finally
-        {
-            _audioSaveQueued = false;
-            UpdateAudioSaveRetry();
-        }
-    }
-
     private void UpdateAudioSaveRetry()
     {
         if (_retryAudioSave == null || _closed) return;
@@ -196,18 +110,6 @@ internal sealed partial class StudioWindow : UserControl
             .Where(value => !retained.Contains(value)).ToArray())
             _audioChannelAvailability.Remove(identity);
     }
-
-    private int? TrackForAudioIdentity(StudioAudioChannelIdentity identity) =>
-        identity.Role switch
-        {
-            StudioSceneAudioRole.Capture => 0,
-            StudioSceneAudioRole.Microphone => 1,
-            StudioSceneAudioRole.System => 9,
-            _ => _scene.Applied.Layers.FirstOrDefault(layer =>
-                StudioSceneAudioPolicy.HasAudio(layer) &&
-                layer.RuntimeId == identity.SourceId) is { } source
-                    ? source.Source + 1 : null
-        };
 
     private (int Track, string Id)[] FreezeIndependentAudioTrackOrder(uint mask)
     {
@@ -311,24 +213,6 @@ internal sealed partial class StudioWindow : UserControl
             MixerIdentity(layer), (1f, false)) : (audio.Gain, audio.Muted);
     }
 
-    private void RememberPendingAudio(StudioSceneAudioRole role, Guid id,
-        float gain, bool mute, bool draftOnly = false, bool? listen = null)
-    {
-        if (_applyingSceneAudio || !StudioSceneAudioPolicy.CanEditPending(
-            _sceneLibrary?.SelectedId ?? Guid.Empty, _appliedSceneId, draftOnly)) return;
-        _pendingSceneAudio ??= draftOnly ? CaptureSceneAudio() : null;
-        if (_pendingSceneAudio is null) return;
-        var before = _pendingSceneAudio.FirstOrDefault(before =>
-            before.Role == role && before.SourceId == id);
-        var audio = new StudioSceneAudio { Role = role, SourceId = id, Gain = gain, Muted = mute,
-            Listen = listen ?? before?.Listen ?? (role == StudioSceneAudioRole.Source
-                ? _sourceListens.GetValueOrDefault(id)
-                : _mixerListens[role switch { StudioSceneAudioRole.Capture => 0,
-                    StudioSceneAudioRole.Microphone => 1, _ => 9 }]) };
-        _pendingSceneAudio = StudioSceneAudioPolicy.ReplacePreservingOrder(
-            _pendingSceneAudio, audio);
-    }
-
     private void ApplySceneAudioPreferences()
     {
         var preferences = _pendingSceneAudio;
@@ -374,12 +258,6 @@ internal sealed partial class StudioWindow : UserControl
         UpdateMonitorRoutes();
     }
 
-    private bool RejectUnrestoredDraftInput()
-    {
-        _draftStatus.Text = T("s_f247351602");
-        return false;
-    }
-
     private async Task<bool> RestoreKnownDraftInputsAsync()
     {
         foreach (var layer in _scene.Draft.Layers.Where(layer => layer.Visible &&
@@ -395,23 +273,7 @@ internal sealed partial class StudioWindow : UserControl
             RuntimeEpoch(layer) == 0) || RejectUnrestoredDraftInput();
     }
 
-    private int VisualLimit => StudioCapacity.VisualLimit(_vm.CreationAllowance);
-
     private bool CanAddSceneLayer => _scene.Draft.Layers.Length +
         _reservedLinkSlots.Count(source => !_scene.Draft.Layers.Any(
             layer => layer.Source == source)) < VisualLimit;
-
-    private static string ReadSceneSetting(string key, string legacyKey)
-    {
-        var settings = AppSettings.Instance;
-        string persisted = new[]
-        {
-            key, key.Replace(".v4", ".v3"), key.Replace(".v4", ".v2"), legacyKey
-        }.FirstOrDefault(settings.ContainsKey) ?? key;
-        if (!settings.ContainsKey(persisted)) return "";
-        string value = settings.Get<string>(persisted);
-        if (string.IsNullOrWhiteSpace(value))
-            throw new ArgumentException("Invalid saved scene setting.");
-        return value;
-    }
 }
