@@ -78,7 +78,7 @@ internal sealed class StudioMicrophoneSource : IDisposable, IAsyncDisposable
                 })
                 .ToArray();
             return (defaultId, devices);
-        }, playback ? "studio-system-endpoint-query" : "studio-microphone-endpoint-query").ConfigureAwait(false);
+        }, playback ? "studio-system-endpoint-query" : "studio-microphone-endpoint-query", ManagedAudioGraphHost.DefaultInvokeDeadline).ConfigureAwait(false);
         OwnerDomain.ThrowIfNotCurrent(domainGeneration);
         return result;
     }
@@ -119,7 +119,7 @@ internal sealed class StudioMicrophoneSource : IDisposable, IAsyncDisposable
         if (!IsRequestCurrent(generation)) return;
         OwnerDomain.ThrowIfNotCurrent(domainGeneration);
         var result = await host.InvokeAsync(() =>
-            StartGraphCore(host, generation, domainGeneration, deviceId), _loopback ? "studio-system-audio-start" : "studio-microphone-start").ConfigureAwait(false);
+            StartGraphCore(host, generation, domainGeneration, deviceId), _loopback ? "studio-system-audio-start" : "studio-microphone-start", ManagedAudioGraphHost.DefaultInvokeDeadline).ConfigureAwait(false);
         var publish = false;
         lock (_lifecycleGate)
         {

@@ -57,7 +57,7 @@ internal sealed class StudioMonitorPlayer : IWaveProvider, IAsyncDisposable
             if (!active || !IsRequestCurrent(generation, active: true)) return;
             OwnerDomain.ThrowIfNotCurrent(domainGeneration);
             var result = await host.InvokeAsync(
-                () => StartGraphCore(host, generation, domainGeneration), "studio-monitor-start").ConfigureAwait(false);
+                () => StartGraphCore(host, generation, domainGeneration), "studio-monitor-start", ManagedAudioGraphHost.DefaultInvokeDeadline).ConfigureAwait(false);
             var published = false;
             lock (_lifecycleGate)
             {

@@ -5,7 +5,6 @@ using System.Text.Json;
 using System.Threading.Tasks;
 using CommunityToolkit.WinUI.Controls;
 using SelvoNor.CoreLogic;
-using SelvoNor.Localization;
 using SelvoNor.Studio;
 using SelvoNor.Services;
 using SelvoNor.ViewModels;

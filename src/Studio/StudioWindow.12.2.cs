@@ -1,6 +1,5 @@
 using SelvoNor.Helpers;
 using SelvoNor.CoreLogic;
-using SelvoNor.Plugins.OptionalTools;
 using SelvoNor.Services;
 using Microsoft.UI;
 using Microsoft.UI.Dispatching;

@@ -1,12 +1,8 @@
 using System.Collections.Concurrent;
 using System.Text.Json;
-using SelvoNor.AudioCapture;
 using SelvoNor.Capture; using WinRT.Interop;
 using SelvoNor.CoreLogic;
 using SelvoNor.Helpers;
-using SelvoNor.Licensing;
-using SelvoNor.Network;
-using SelvoNor.Rendering;
 using SelvoNor.ViewModels;
 using SelvoNor.Views;
 using Microsoft.UI;

@@ -4,8 +4,6 @@ using System.Threading.Tasks;
 using Windows.Devices.Enumeration;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
-using SelvoNor.Client;
-using SelvoNor.Client.Models;
 using SelvoNor.Helpers;
 using SelvoNor.Models;
 using SelvoNor.Services;

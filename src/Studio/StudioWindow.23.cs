@@ -13,7 +13,6 @@ using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Media;
 using WinRT.Interop;
 using SelvoNor.Helpers;
-using SelvoNor.Services.Link;
 using SelvoNor.Studio;
 using SelvoNor.ViewModels;
 using SelvoNor.Views;

@@ -16,11 +16,9 @@ using Windows.Storage;
 using WinRT.Interop;
 
 using CaptureCore;
-using SelvoNor.Audio;
 using SelvoNor.Helpers;
 using SelvoNor.Models;
 using SelvoNor.Services;
-using SelvoNor.Voice;
 using static SelvoNor.Studio.StudioWindow;
 
 namespace SelvoNor.Studio;

@@ -11,7 +11,6 @@ using System.Runtime.InteropServices.WindowsRuntime;
 using System.Security.Cryptography;
 using System.Text.Json;
 using System.Threading.Tasks;
-using SelvoNor.Capture;
 using SelvoNor.Helpers;
 using Microsoft.UI;
 using Microsoft.UI.Dispatching;

@@ -1,7 +1,5 @@
-using SelvoNor.Capture;
 using SelvoNor.CoreLogic;
 using SelvoNor.Helpers;
-using SelvoNor.Settings;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation;
 using Microsoft.UI.Xaml.Controls;

@@ -14,13 +14,10 @@ using Windows.Storage.Pickers;
 using Windows.System;
 using SelvoNor.CoreLogic;
 using SelvoNor.Helpers;
-using SelvoNor.Infrastructure.Rendering;
-using SelvoNor.Infrastructure.Media;
 using SelvoNor.ViewModels;
 using SelvoNor.Views;
 using SelvoNor.Services;
 using WinRT.Interop;
-using SelvoNor.Resources;
 
 namespace SelvoNor.Studio;
 

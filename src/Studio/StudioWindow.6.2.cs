@@ -7,7 +7,6 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
 using SelvoNor.CoreLogic;
-using SelvoNor.Localization;
 using SelvoNor.Services;
 using SelvoNor.ViewModels;
 using SelvoNor.Views;

@@ -1,6 +1,5 @@
 using CommunityToolkit.WinUI.Controls;
 using SelvoNor.CoreLogic;
-using SelvoNor.Media;
 using SelvoNor.Services;
 using SelvoNor.ViewModels;
 using SelvoNor.Views;

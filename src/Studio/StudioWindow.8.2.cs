@@ -10,7 +10,6 @@ using Microsoft.UI.Xaml.Media.Imaging;
 using Microsoft.UI.Xaml.Shapes;
 using System.Runtime.InteropServices;
 using Microsoft.Graphics.Display;
-using SelvoNor.Cast;
 using SelvoNor.CoreLogic;
 using SelvoNor.CoreLogic.V2;
 using Windows.Graphics;
