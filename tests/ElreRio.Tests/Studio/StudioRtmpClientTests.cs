@@ -51,7 +51,8 @@ public class StudioRtmpClientTests
         await stream.WriteAsync(payload);
     }
 
-    private static async Task<List<Message>> ServeAsync(TcpListener listener, bool refusePublish)
+    private static async Task<List<Message>> ServeAsync(TcpListener listener, bool refusePublish,
+        Func<List<Message>, bool>? done = null, Task? holdOpen = null)
     {
         using var socket = await listener.AcceptTcpClientAsync();
         var stream = socket.GetStream();
@@ -72,7 +73,15 @@ public class StudioRtmpClientTests
             var message = await ReadMessageAsync(stream, chunkSize);
             received.Add(message);
             if (message.Type == 1) { chunkSize = BinaryPrimitives.ReadInt32BigEndian(message.Payload); continue; }
-            if (message.Type != 20) return received;
+            if (message.Type != 20)
+            {
+                if (done is null || done(received))
+                {
+                    if (holdOpen is not null) await holdOpen;
+                    return received;
+                }
+                continue;
+            }
             var command = StudioAmf.Decode(message.Payload);
             switch (command[0])
             {
@@ -139,6 +148,47 @@ public class StudioRtmpClientTests
             await Assert.ThrowsAnyAsync<Exception>(() =>
                 client.ConnectAsync(destination, CancellationToken.None).WaitAsync(TimeSpan.FromSeconds(10)));
             await server;
+        }
+        finally { listener.Stop(); }
+    }
+
+    [Fact]
+    public async Task Live_output_goes_live_with_configuration_ahead_of_media()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        try
+        {
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            var release = new TaskCompletionSource();
+            var server = ServeAsync(listener, refusePublish: false,
+                received => received.Any(message => message.Type == 8 && message.Payload[1] == 1), release.Task);
+            var queue = new StudioPacketQueue();
+            byte[] sps = [0x67, 0x64, 0x00, 0x1f, 0xac], pps = [0x68, 0xee, 0x3c, 0x80], idr = [0x65, 0x88, 0x84];
+            long time = 1_000_000;
+            void Keyframe()
+            {
+                queue.TryOffer(new StudioPacket([0, 0, 0, 1, .. sps, 0, 0, 0, 1, .. pps], 2, 0, false));
+                queue.TryOffer(new StudioPacket([0x11, 0x90], 3, 0, false));
+                queue.TryOffer(new StudioPacket([0, 0, 0, 1, .. idr], 0, time, true));
+                queue.TryOffer(new StudioPacket([0x21, 0x10], 1, time + 10_000, false));
+                time += 100_000;
+            }
+            var destination = StudioDestination.Parse($"rtmp://127.0.0.1:{port}/live", "key");
+            await using var output = new StudioLiveOutput(destination, queue, 30, Keyframe, 1280, 720);
+
+            await output.StartAsync().WaitAsync(TimeSpan.FromSeconds(10));
+
+            Assert.Equal("live", output.State);
+            release.SetResult();
+            var media = (await server.WaitAsync(TimeSpan.FromSeconds(10)))
+                .Where(message => message.Type is 8 or 9 or 18).ToList();
+            Assert.Equal("onMetaData", StudioAmf.Decode(media[0].Payload)[0]);
+            Assert.Equal(new byte[] { 0x17, 0, 0, 0, 0, 1 }, media[1].Payload[..6]);
+            Assert.Equal(new byte[] { 0x17, 1 }, media[2].Payload[..2]);
+            Assert.Equal(new byte[] { 0xaf, 0, 0x11, 0x90 }, media[3].Payload);
+            Assert.Equal(new byte[] { 0xaf, 1, 0x21, 0x10 }, media[4].Payload);
+            Assert.Equal(10u, media[4].Timestamp);
         }
         finally { listener.Stop(); }
     }
