@@ -25,7 +25,7 @@ using SelvoNor.ViewModels;
 using Windows.Graphics;
 using Windows.Graphics.DirectX;
 using Windows.Graphics.Imaging;
-using UiColor = Microsoft.UI.Color;
+using UiColor = Windows.UI.Color;
 using UiPoint = Windows.Foundation.Point;
 using UiRect = Windows.Foundation.Rect;
 using UiSize = Windows.Foundation.Size;

@@ -1,6 +1,6 @@
 using System.Collections.Concurrent;
 using System.Text.Json;
-using SelvoNor.Capture; using WinRT.Interop;
+using WinRT.Interop;
 using SelvoNor.CoreLogic;
 using SelvoNor.Helpers;
 using SelvoNor.ViewModels;

@@ -11,7 +11,6 @@ using SelvoNor.Helpers;
 using SelvoNor.Services;
 using SelvoNor.ViewModels;
 using SelvoNor.Views;
-using static SelvoNor.Localization.Loc;
 using SelvoNor.Controls;
 
 namespace SelvoNor.Studio;

@@ -13,7 +13,6 @@ using SelvoNor.ViewModels;
 using Windows.Storage;
 using Windows.UI;
 using WinRT;
-using static SelvoNor.Helpers.StateBrushes;
 
 namespace SelvoNor.Studio;
 

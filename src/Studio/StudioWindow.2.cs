@@ -2,7 +2,6 @@ using Microsoft.UI;
 using Microsoft.UI.Composition;
 using Microsoft.UI.Dispatching;
 using Microsoft.UI.Input;
-using Microsoft.UI.Interop;
 using Microsoft.UI.Windowing;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
@@ -29,7 +28,6 @@ using SelvoNor.Services;
 using SelvoNor.ViewModels;
 using Windows.Storage.Pickers;
 using Windows.UI;
-using static SelvoNor.Helpers.LocalizationStore;
 using Visibility = Microsoft.UI.Xaml.Visibility;
 using Point = Windows.Foundation.Point;
 

@@ -18,7 +18,6 @@ using SelvoNor.ViewModels;
 using SelvoNor.Views;
 using Color = Windows.UI.Color;
 using PointerPoint = Microsoft.UI.Input.PointerPoint;
-using MouseButton = Windows.UI.Input.MouseButton;
 
 namespace SelvoNor.Studio;
 

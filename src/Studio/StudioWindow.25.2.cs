@@ -15,7 +15,6 @@ using Windows.Graphics.Imaging;
 using Windows.Storage;
 using WinRT.Interop;
 
-using CaptureCore;
 using SelvoNor.Helpers;
 using SelvoNor.Models;
 using SelvoNor.Services;

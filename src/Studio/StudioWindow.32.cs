@@ -42,7 +42,7 @@ internal sealed partial class StudioWindow : UserControl
     private readonly ComboBox _bitrate;
     private readonly ComboBox _cameraPicker;
     private readonly StackPanel _layers;
-    private readonly DispatcherQueueTimer _timer;
+    private readonly Microsoft.UI.Dispatching.DispatcherQueueTimer _timer;
     private Task? _closeTask;
     private volatile bool _closed;
     private Task? _directorOnlyRetirement;

@@ -11,7 +11,6 @@ using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Media.Imaging;
 using Microsoft.Web.WebView2.Core;
-using Vortice.DirectX;
 using Vortice.Direct3D11;
 using Vortice.DXGI;
 using Windows.Graphics;

@@ -30,7 +30,6 @@ using Windows.Storage;
 using Windows.Storage.Pickers;
 using Windows.Storage.Streams;
 using WinRT.Interop;
-using VkKey = SelvoNor.Services.AndroidInputTarget.VirtualKey;
 
 namespace SelvoNor.Studio;
 

@@ -11,7 +11,6 @@ using Microsoft.UI.Xaml.Shapes;
 using System.Runtime.InteropServices;
 using Microsoft.Graphics.Display;
 using SelvoNor.CoreLogic;
-using SelvoNor.CoreLogic.V2;
 using Windows.Graphics;
 using Windows.Graphics.Imaging;
 using Windows.Media.Core;
