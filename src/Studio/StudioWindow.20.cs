@@ -604,4 +604,135 @@ internal sealed partial class StudioWindow : UserControl
             return string.Equals(camera.DeviceId, device.Id, StringComparison.OrdinalIgnoreCase);
         }
     }
+
+    private sealed partial class LayerGesture
+    {
+        public StudioWindow lpv;
+        public int horizontal;
+        public int vertical;
+        public bool resize;
+        public bool active;
+        public int source;
+        public StudioSceneLayer origin;
+        public Point press;
+        public Rectangle control;
+        public bool changed;
+
+        internal void OnPointerEntered(object sender, PointerRoutedEventArgs e)
+        {
+            // Pure edge handles get a straight cursor, the move handle gets SizeAll, and corners
+            // get a diagonal. Equal horizontal and vertical values pick the northwest–southeast
+            // diagonal.
+            lpv.ShowEditCursor(
+                horizontal == 0 && vertical != 0 ? InputSystemCursorShape.SizeNorthSouth
+                : vertical == 0 && horizontal != 0 ? InputSystemCursorShape.SizeWestEast
+                : !resize ? InputSystemCursorShape.SizeAll
+                : horizontal == vertical ? InputSystemCursorShape.SizeNorthwestSoutheast
+                : InputSystemCursorShape.SizeNortheastSouthwest);
+        }
+
+        internal void OnPointerExited(object sender, PointerRoutedEventArgs e)
+        {
+            // While a drag is active, the cursor stays when the pointer leaves the handle.
+            if (!active)
+            {
+                lpv.ProtectedCursor = null;
+            }
+        }
+
+        internal void OnPointerPressed(object sender, PointerRoutedEventArgs args)
+        {
+            // Presses are ignored before start, while busy, during another drag, or when
+            // _showingCurrent is set.
+            if (!lpv._started || lpv._busy || lpv._dragging || lpv._showingCurrent)
+            {
+                return;
+            }
+
+            // Selection changes before the lock check, so pressing a locked layer still selects
+            // it. It then redraws handles and rows instead of starting a drag.
+            lpv._canvasHasFocus = true;
+            lpv.Focus(FocusState.Programmatic);
+            lpv._selectedSource = source;
+            lpv.UpdatePhoneControlScope();
+            lpv.RefreshPictureBeautySchedule(false);
+            origin = lpv._scene.Draft.Layers.FirstOrDefault(IsSource);
+            if (origin == null)
+            {
+                return;
+            }
+
+            if (origin.Locked)
+            {
+                lpv.DrawHandles();
+                lpv.BuildLayerRows();
+                return;
+            }
+
+            // Every move is measured from this press point against the origin snapshot, not added
+            // up step by step.
+            press = args.GetCurrentPoint(lpv._editCanvas).Position;
+            // The drag only becomes active if capture succeeds. _dragging and Handled follow that
+            // result, so a failed capture leaves no drag state behind.
+            active = control.CapturePointer(args.Pointer);
+            changed = false;
+            lpv._dragging = active;
+            args.Handled = active;
+            lpv.UpdateCanvasGesture(source, origin.Layout);
+        }
+
+        internal bool IsSource(StudioSceneLayer layer)
+        {
+            return layer.Source == source;
+        }
+
+        internal void OnPointerMoved(object sender, PointerRoutedEventArgs args)
+        {
+            if (!active || origin == null)
+            {
+                return;
+            }
+
+            Point point = args.GetCurrentPoint(lpv._editCanvas).Position;
+            // Pointer offsets become layout fractions by dividing by 1920 and 1080. For example,
+            // 96 px right gives dx = 0.05.
+            float dx = (float)(point.X - press.X) / 1920f;
+            float dy = (float)(point.Y - press.Y) / 1080f;
+            // Dead zone on the first move: the summed offset must reach 0.001 before a drag
+            // counts. A 1 px nudge is 1/1920 ≈ 0.00052 and is ignored, while 2 px is ≈ 0.00104 and
+            // starts the drag. After that, every move counts.
+            if (!changed && Math.Abs(dx) + Math.Abs(dy) < 0.001f)
+            {
+                return;
+            }
+
+            if (!changed)
+            {
+                // The first real move calls Edit with the current draft once per drag. Later moves
+                // only preview.
+                lpv._scene.Edit(lpv._scene.Draft);
+                changed = true;
+            }
+
+            StudioLayout layout;
+            if (!resize)
+            {
+                layout = origin.Layout;
+                // Keeps the layer inside the frame. For example, with Width 0.4, X moving to 0.8
+                // clamps to 0.6.
+                layout.X = Math.Clamp(origin.Layout.X + dx, 0f, 1f - origin.Layout.Width);
+                layout.Y = Math.Clamp(origin.Layout.Y + dy, 0f, 1f - origin.Layout.Height);
+            }
+            else
+            {
+                layout = origin.Layout.Resize(dx, dy, horizontal, vertical,
+                    lpv._keepAspect != args.KeyModifiers.HasFlag(VirtualKeyModifiers.Shift));
+            }
+
+            lpv._scene.Preview(origin with { Layout = layout });
+            lpv.PublishGesture();
+            lpv.UpdateCanvasGesture(source, layout);
+            args.Handled = true;
+        }
+    }
 }
