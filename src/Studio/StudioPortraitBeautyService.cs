@@ -152,10 +152,10 @@ internal sealed class StudioPortraitBeautyService : IDisposable
     {
         lock (_gate)
         {
-            // Out-of-range sources report Preparing instead of throwing.
+            // Out-of-range sources report NoSource instead of throwing.
             return source >= 0 && source < _states.Length
                 ? _states[source]
-                : PortraitBeautyState.Preparing;
+                : PortraitBeautyState.NoSource;
         }
     }
 
