@@ -1,12 +1,8 @@
 using System.Collections.Concurrent;
 using System.Text.Json;
-using SelvoNor.AudioCapture;
-using SelvoNor.Capture; using WinRT.Interop;
+using WinRT.Interop;
 using SelvoNor.CoreLogic;
 using SelvoNor.Helpers;
-using SelvoNor.Licensing;
-using SelvoNor.Network;
-using SelvoNor.Rendering;
 using SelvoNor.ViewModels;
 using SelvoNor.Views;
 using Microsoft.UI;
@@ -160,102 +156,6 @@ internal sealed partial class StudioWindow : UserControl
                Volatile.Read(ref _appliedReplayRevision) == revision &&
                session.TryCaptureReplaySessionGeneration(out var currentSessionGeneration) &&
                currentSessionGeneration == sessionGeneration;
-    }
-
-    private bool ResourcePressureOwnerIsCurrent(StudioSession owner) =>
-        !_closed && _vm.IsDirectorMode && _vm.StudioModeEpoch == _resourcePressureModeEpoch &&
-        _windowOwnerEpoch == _resourcePressureWindowEpoch &&
-        _sessionOwnerEpoch == _resourcePressureSessionEpoch && ReferenceEquals(owner, _session);
-
-    private bool ApplyResourcePressure(StudioResourcePressureAction action, StudioSession owner, long modeEpoch)
-    {
-        if (action == StudioResourcePressureAction.None) return false;
-        _programHighlightIntent++;
-        _programHighlightStarting = 0;
-        owner.SetProgramHighlights(false);
-        if (_programHighlightToggle is not null) _programHighlightToggle.IsOn = false;
-        if (action == StudioResourcePressureAction.PauseAutomaticHighlights)
-        {
-            var text = L10n.L("toast/studio_smart_degrade_highlight");
-            if (_replayStatus is not null) _replayStatus.Text = text;
-            _vm.ShowToast(text);
-            Logger.Log("SmartDegrade", "Paused Program automatic audio highlights; replay and active outputs continue");
-            UpdateProgramReplay();
-            return true;
-        }
-        if (!_resourcePressureReplayStop.RequestStop()) return false;
-        _resourcePressureReplayOwner = owner;
-        _resourcePressureWindowEpoch = _windowOwnerEpoch;
-        _resourcePressureSessionEpoch = _sessionOwnerEpoch;
-        _resourcePressureModeEpoch = modeEpoch;
-        if (owner.ReplaySaving)
-        {
-            var saveText = L10n.L("toast/studio_smart_degrade_replay_pending");
-            if (_replayStatus is not null) _replayStatus.Text = saveText;
-            _vm.ShowToast(saveText);
-        }
-        Logger.Log("SmartDegrade", $"Queued Program replay stop saving={owner.ReplaySaving}; starting={Volatile.Read(ref _replayStartingEpoch) != 0}; busy={_replayBusy}; recording={owner.HasRecording}; live={owner.LiveState}");
-        UpdateProgramReplay();
-        return true;
-    }
-
-    private async Task ApplyPendingResourcePressureAsync()
-    {
-        var owner = _resourcePressureReplayOwner;
-        if (owner is null || !ResourcePressureOwnerIsCurrent(owner))
-        {
-            _resourcePressureReplayStop.CompleteStop();
-            _resourcePressureReplayOwner = null;
-            return;
-        }
-        var starting = Volatile.Read(ref _replayStartingEpoch) != 0;
-        if (!_resourcePressureReplayStop.TryBeginStop(
-                owner.HasReplay, starting, owner.ReplaySaving, _replayBusy))
-        {
-            if (!_resourcePressureReplayStop.IsActive) _resourcePressureReplayOwner = null;
-            return;
-        }
-        _replayBusy = true;
-        var stopConfirmed = false;
-        try
-        {
-            var result = await StopProgramReplayWithBoundedCleanupRetryAsync(
-                owner, "resource-pressure");
-            stopConfirmed = result.IsConfirmed;
-            _programReplayCleanupFailed = !stopConfirmed;
-            if (!ResourcePressureOwnerIsCurrent(owner))
-            {
-                Logger.Log("SmartDegrade", "Program replay pressure stop completed for a retired owner; stale UI feedback suppressed");
-                return;
-            }
-            var text = L10n.L(result.IsConfirmed
-                ? "toast/studio_smart_degrade_replay_stopped"
-                : "toast/studio_smart_degrade_replay_failed");
-            if (_replayStatus is not null) _replayStatus.Text = text;
-            _vm.ShowToast(text);
-            Logger.Log("SmartDegrade", $"Program replay pressure stop detached={result.BufferDetached}; active={result.BufferWasActive}; encoder={result.Encoder}; recording={owner.HasRecording}; live={owner.LiveState}; virtualCamera={owner.HasVirtualCamera}");
-            if (result.Failure is not null)
-                Logger.Error("SmartDegrade", result.Failure, "Program replay pressure cleanup was not confirmed");
-        }
-        catch (Exception ex)
-        {
-            _programReplayCleanupFailed = true;
-            if (ResourcePressureOwnerIsCurrent(owner))
-            {
-                var text = L10n.L("toast/studio_smart_degrade_replay_failed");
-                if (_replayStatus is not null) _replayStatus.Text = text;
-                _vm.ShowToast(text);
-            }
-            Logger.Error("SmartDegrade", ex, "Program replay pressure stop did not reach a confirmed terminal state");
-        }
-        finally
-        {
-            if (stopConfirmed) _resourcePressureReplayStop.CompleteStop();
-            else _resourcePressureReplayStop.FailStop();
-            if (ReferenceEquals(_resourcePressureReplayOwner, owner)) _resourcePressureReplayOwner = null;
-            _replayBusy = false;
-            if (!_closed) UpdateProgramReplay();
-        }
     }
 
     private async Task<StudioReplayStopResult> StopProgramReplayWithBoundedCleanupRetryAsync(
@@ -419,55 +319,6 @@ internal sealed partial class StudioWindow : UserControl
         ToolTipService.SetToolTip(replayButton, T("Program tools"));
         UpdateProgramReplay();
         return replayButton;
-    }
-    internal void ShowProgramTools(FrameworkElement anchor)
-    {
-        if (_closed || !_started || _programToolsFlyout is null) return;
-        UpdateProgramReplay();
-        _programToolsFlyout.ShowAt(anchor);
-    }
-
-    private void UpdateProgramReplay()
-    {
-        _session.RefreshProgramHighlightConfiguration();
-        if (_replayToggle is null) return;
-        if (_resourcePressureReplayStop.IsActive && !_resourcePressureReplayStop.RequiresRestart &&
-            !_replayBusy && !_session.ReplaySaving)
-        {
-            _ = ApplyPendingResourcePressureAsync();
-            return;
-        }
-        _replayToggle.Content = _session.HasReplay ? T("s_14966ec531") : T("Start replay");
-        var stopping = _resourcePressureReplayStop.IsActive;
-        if (_replayTargetChoice is not null)
-        {
-            _replayTargetChoice.IsEnabled = CanChangeReplayTarget;
-            _replayTargetChoice.SelectedIndex = (int)ReplayTarget;
-        }
-        if (_replayScope is not null)
-            _replayScope.Text = L10n.L(ReplayTarget == StudioReplayTarget.Program
-                ? "studio/replay/scope/program"
-                : "studio/replay/scope/main");
-        _replayToggle.IsEnabled = (_session.HasReplay || ReplayTargetAvailable) &&
-            !stopping && !_programReplayCleanupFailed && !_replayBusy &&
-            !_session.ReplaySaving && !_busy && _started && !_closed &&
-            (_session.HasReplay || CanOfferNewOutput);
-        _replaySave.IsEnabled = _programHighlight.IsEnabled = ReplayTargetAvailable && !stopping && !_replayBusy &&
-            !_session.ReplaySaving && _session.HasReplay && _session.ReplayAdmitted &&
-            _session.ReplaySeconds >= 1;
-        if (_session.HasReplay && !_session.ReplayAdmitted && !_replayBusy)
-            _ = ToggleProgramReplayAsync();
-        if (_programHighlightToggle is not null)
-        {
-            _programHighlightToggle.IsEnabled = ReplayTargetAvailable && !stopping && !_replayBusy &&
-                !_closed && _started && !_session.EncoderRecoveryRequired;
-            if (_programHighlightStarting == 0 && !_replayBusy &&
-                !_session.ProgramHighlightsEnabled && _programHighlightToggle.IsOn)
-                _programHighlightToggle.IsOn = false;
-        }
-        if (!_replayBusy && !_session.ReplaySaving &&
-            _session.TryBeginProgramHighlight(out var evt, out var pending, out var media))
-            _ = SaveAutomaticProgramHighlightAsync(evt, pending, media);
     }
 
     private async Task ToggleProgramReplayAsync()

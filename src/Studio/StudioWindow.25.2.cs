@@ -15,34 +15,15 @@ using Windows.Graphics.Imaging;
 using Windows.Storage;
 using WinRT.Interop;
 
-using CaptureCore;
-using SelvoNor.Audio;
 using SelvoNor.Helpers;
 using SelvoNor.Models;
 using SelvoNor.Services;
-using SelvoNor.Voice;
 using static SelvoNor.Studio.StudioWindow;
 
 namespace SelvoNor.Studio;
 
 internal sealed partial class StudioWindow : UserControl
 {
-    private async Task RefreshCamerasAsync()
-    {
-        try
-        {
-            var devices = await DeviceInformation.FindAllAsync(DeviceClass.VideoCapture);
-            if (_closed) return;
-            _cameraPicker.ItemsSource = devices
-                .Where(IsSelectableCamera)
-                .ToArray();
-            _cameraPicker.SelectedIndex = 0;
-        }
-        catch
-        {
-            _status.Text = StudioText.Failed;
-        }
-    }
 
     private async Task<bool> RestoreNamedSceneRuntimeAsync(string plannedPrimaryIdentity)
     {
