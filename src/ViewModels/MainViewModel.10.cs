@@ -100,36 +100,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         }
     }
 
-    private DeviceSwitchOperation RequestStudioDeviceSwitchOperation(CaptureDevice target)
-    {
-        var current = Volatile.Read(ref _currentDeviceSwitchOperation);
-        // A switch that is still running for the same device is reused rather than restarted.
-        if (current is { Completion.IsCompleted: false } && IsSameCaptureDevice(current.Target, target))
-            return current;
-        // Assigning SelectedVideoDevice can queue a switch for this target. An operation whose
-        // epoch is newer than the one read here, with the same target, is returned instead of
-        // queuing a duplicate.
-        var observedEpoch = Volatile.Read(ref _deviceSwitchEpoch);
-        SelectedVideoDevice = target;
-        current = Volatile.Read(ref _currentDeviceSwitchOperation);
-        if (current is not null
-            && current.SwitchEpoch > observedEpoch
-            && IsSameCaptureDevice(current.Target, target))
-        {
-            return current;
-        }
-        // A new switch is queued only when nothing is recording, the studio does not own output,
-        // and the selection still equals the target. Otherwise null is returned and the caller
-        // gets no operation.
-        if (!IsRecording
-            && !Studio.StudioSession.HasOutputOwnership
-            && IsSameCaptureDevice(SelectedVideoDevice, target))
-        {
-            return QueueDeviceSwitchOperation(target, isExplicitUserSelection: true);
-        }
-        return null;
-    }
-
     private void InvalidateStudioDeviceSwitchOperation(
         DeviceSwitchOperation operation,
         string reason)

@@ -221,15 +221,6 @@ namespace SelvoNor.ViewModels
         }
 
         /// <summary>
-        /// Public entry: no explicit device, no forced start, and audio-reboot or readiness
-        /// failures never request a process restart.
-        /// </summary>
-        public async Task<bool> TrySoftReconnectAsync()
-        {
-            return await TrySoftReconnectAsync(null, false, false, false);
-        }
-
-        /// <summary>
         /// Polls until the watcher's RefreshGeneration passes the given minimum, then looks for a
         /// matching capture card. The previous selection's identity is used only if it was a
         /// capture card, with the remembered card as fallback. If the generation advances but
@@ -319,41 +310,6 @@ namespace SelvoNor.ViewModels
                         ToCaptureDeviceIdentity(device)))
                 .ToList();
             return candidates.Count == 1 ? candidates[0] : null;
-        }
-
-        /// <summary>
-        /// Generation, device key and selection intent are snapshotted before waiting on the
-        /// transition gate. If another selection or device session started while this call was
-        /// queued, the stale reconnect is dropped instead of acting on a newer session.
-        /// </summary>
-        private async Task<bool> TrySoftReconnectAsync(
-            CaptureDevice? explicitDevice,
-            bool forceExplicitStart,
-            bool allowAudioRebootProcessRestart = false,
-            bool deferOverlayClear = false)
-        {
-            var triggerDevice = explicitDevice ?? SelectedVideoDevice;
-            long triggerGeneration = _deviceSessionCoordinator.CurrentGeneration;
-            string triggerKey = _deviceSessionCoordinator.CurrentDeviceKey;
-            long triggerIntent = _captureSelectionIntentGate.CurrentGeneration;
-            await _captureTransitionGate.WaitAsync();
-            try
-            {
-                if (triggerIntent != _captureSelectionIntentGate.CurrentGeneration ||
-                    !ContinueCurrentDeviceSession(triggerGeneration, triggerKey, "queued-soft-reconnect"))
-                {
-                    return false;
-                }
-                return await TrySoftReconnectCoreAsync(
-                    triggerDevice, forceExplicitStart,
-                    allowAudioRebootProcessRestart, deferOverlayClear);
-            }
-            finally
-            {
-                // Released in finally, so a throwing or early-returning core cannot leave later
-                // transitions blocked.
-                _captureTransitionGate.Release();
-            }
         }
 
         private async Task<bool> TrySoftReconnectCoreAsync(

@@ -362,37 +362,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         RearmManagedAudioFallback(selectedVideoIsCaptureCard);
     }
 
-    // Source resolution as reported by the capture service; empty until known.
-    public string CurrentResolution =>
-        _captureService.CurrentWidth > 0 && _captureService.CurrentHeight > 0
-            ? $"{_captureService.CurrentWidth}x{_captureService.CurrentHeight}"
-            : "";
-
-    /// <summary>
-    /// Rendering surface geometry as "WxH", or "—" when no frame size is known yet.
-    /// </summary>
-    public string ActualResolutionText => ActualFrameWidth > 0 && ActualFrameHeight > 0
-        ? $"{ActualFrameWidth}x{ActualFrameHeight}"
-        : "—";
-
-
-    /// <summary>
-    /// Always-available resolution context for StatusTab, taken from the capture format evidence.
-    /// </summary>
-    public string StreamResolutionDiagnosticText =>
-        _captureService.ReadCaptureFormatEvidence().ToCompactString();
-
-    /// <summary>
-    /// The capture card's advertised maximum resolution — first entry of AvailableFormats,
-    /// which BuildResolutionFormats() sorts descending by pixel count. Shown in the same
-    /// panel as the actually-delivered frame size so the user can tell, at a glance, whether
-    /// the sink really is delivering the capture card's full advertised capability or
-    /// quietly negotiating something smaller. "" when no formats are known.
-    /// </summary>
-    public string MaxCapabilityText => AvailableFormats.Count > 0
-        ? $"{AvailableFormats[0].Width}x{AvailableFormats[0].Height}"
-        : "";
-
     /// <summary>
     /// True once a real frame has been observed AND it's smaller than the card's advertised
     /// maximum — the silent-negotiation signal the status help popover warns about.
@@ -416,14 +385,12 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     // === PRO Status ===
 
     public GameTimerService GameTimer => _gameTimer;
-    public string GameTimerDisplay => _gameTimer.SessionDisplay;
 
     /// <summary>
     /// Check if Instant Replay feature is unlocked.
     /// Only PRO entitlements are accepted; IsDevUnlocked is always false.
     /// </summary>
     public bool IsProUnlocked => _entitlementStore.IsFeatureUnlocked("capture.instant_replay", IsPririliaDevice) || IsDevUnlocked;
-    public bool HasProMembership => _entitlementStore.IsFeatureUnlocked("membership.pro", IsPririliaDevice) || IsDevUnlocked;
 
     // Companion link membership is independent of PRO.
     public bool HasPririliaLinkAccess => CanUseMembershipFeature(CoreLogic.WindowsMembershipFeature.LinkBasic);
@@ -435,8 +402,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
 
     // Capture-card companion access is promised without a separate product PRO purchase.
     public bool HasVerifiedPririliaDevice => IsPririliaDevice;
-
-    public DateTimeOffset? ProMembershipValidUntil => _entitlementStore.CommercialValidUntil("membership.pro");
     public CoreLogic.EntitlementStatus? ProMembershipStatus => _entitlementStore.CommercialStatus("membership.pro");
 
     /// <summary>Watermark removal — PRO membership does not include watermark removal.</summary>
@@ -460,33 +425,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         ShowToast(Helpers.L10n.L("windows/tiers/unavailable"));
         return false;
     }
-
-    /// <summary>Refresh signed membership and enable evidence-backed offline creation.</summary>
-    public async Task<bool> SyncEntitlementsAsync(CancellationToken cancellationToken = default)
-    {
-        // Serializes refreshes so overlapping sync calls cannot interleave; the gate is always
-        // released in finally, and cancellation while waiting throws before the gate is taken.
-        await _entitlementSyncGate.WaitAsync(cancellationToken);
-        try
-        {
-            var refreshed = OfflineLeaseAfterRefresh(
-                await _entitlementSync.RefreshAsync("windows", cancellationToken));
-            Helpers.Logger.Log("Account", "Signed entitlement sync: " + _entitlementSync.LastRefreshStatus);
-            // Presentation is refreshed only when the result counts as refreshed; otherwise the
-            // current state is left as shown.
-            if (refreshed) RefreshEntitlementPresentation();
-            return refreshed;
-        }
-        finally
-        {
-            _entitlementSyncGate.Release();
-        }
-    }
-
-    // === BRAND UI ===
-
-    /// <summary>Tier-derived badge text (PRO); Pririlia-device unlocks do not show a separate badge.</summary>
-    public string BrandBadgeText => MembershipTier.ToString().ToUpperInvariant();
     public string UpgradeBannerText => Helpers.L10n.L("brand/upgrade_banner");
     public string LearnMoreText => Helpers.L10n.L("brand/learn_more");
 
@@ -558,13 +496,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     }
 
     /// <summary>
-    /// Opaque identity of the connected companion device: the DevicePath, falling back to
-    /// the device Id when no path is known.
-    /// </summary>
-    private static string? CompanionDeviceKey(CaptureDevice device)
-        => string.IsNullOrEmpty(device?.DevicePath) ? device?.Id : device.DevicePath;
-
-    /// <summary>
     /// Gather the device identity for the pure evaluator: the device name (brand string)
     /// plus a VID:PID pair extracted from the PnP paths.
     /// </summary>
@@ -625,9 +556,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         foreach (var c in s) if (!Uri.IsHexDigit(c)) return false;
         return true;
     }
-
-    private void OnEntitlementStoreChanged(object? sender, PropertyChangedEventArgs e)
-        => RefreshEntitlementPresentation();
 
     // === v2.1 Unified Video Enhancements ===
 
@@ -787,12 +715,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         }
         catch (Exception ex) { Helpers.Logger.Error("Entitlement", ex, "Failed to downgrade active PRO features"); }
     }
-
-    // === Exposed services (for future UI) ===
-    public HighlightDetectionService HighlightDetection => _highlightDetection;
-    public InstantReplayService InstantReplay => _instantReplay;
-    public SystemMonitorService SystemMonitor => _systemMonitor;
-    public SignalSleepDetectionService SignalSleep => _signalSleep;
     public string HlAnalysisPreset
     {
         // Bridge the preset enum to the stable XAML RawValue strings.
@@ -808,16 +730,4 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         }
     }
     public bool IsV21HighlightPipelineEnabled => HighlightDetectionService.ShadowV21Enabled;
-    public int HlExtendSecondsIndex
-    {
-        // Maps seconds to list index 3→1, 5→2, 8→3, 10→4; any other value, 0 included, maps to
-        // index 0.
-        get => HlExtendSeconds switch { 3 => 1, 5 => 2, 8 => 3, 10 => 4, _ => 0 };
-        set
-        {
-            // Reverse map; index 0 or an unknown index sets 0 seconds.
-            HlExtendSeconds = value switch { 1 => 3, 2 => 5, 3 => 8, 4 => 10, _ => 0 };
-            OnPropertyChanged(nameof(HlExtendSecondsIndex));
-        }
-    }
 }

@@ -516,65 +516,6 @@ namespace SelvoNor.ViewModels
             }
         }
 
-        public void ApplyFilterToCaptureService()
-        {
-            // While studio calibration is being synchronized, neither the studio nor the capture
-            // service receives the change.
-            if (_synchronizingStudioCalibration) return;
-            if (IsDirectorMode)
-            {
-                // Director mutations are intentionally non-blocking: while one
-                // native publish is settling, we keep the newest UI state in
-                // ActiveFilter and only show a busy toast when it is rejected.
-                if (!StudioWindow.TrySetPrimaryAdjustments(this,
-                        new StudioPrimaryAdjustments(
-                            (float)ActiveFilter.Brightness,
-                            (float)ActiveFilter.Contrast,
-                            (float)ActiveFilter.Saturation)))
-                    ShowToast(StudioText.Busy);
-                return;
-            }
-            // The managed filter values are set before the native call, so they stay applied even
-            // when the native core DLL is missing. Only DllNotFoundException is swallowed; other
-            // exceptions propagate.
-            _captureService.FilterBrightness = ActiveFilter.Brightness;
-            _captureService.FilterContrast = ActiveFilter.Contrast;
-            _captureService.FilterSaturation = ActiveFilter.Saturation;
-
-            if (_captureService.UseNativeCore)
-            {
-                try
-                {
-                    CaptureCore.cc_set_bcs(
-                        (float)ActiveFilter.Brightness,
-                        (float)ActiveFilter.Contrast,
-                        (float)ActiveFilter.Saturation
-                    );
-                }
-                catch (DllNotFoundException)
-                {
-                    // NOP
-                }
-            }
-        }
-
-        public void SetMirror(bool mirrored)
-        {
-            if (IsDirectorMode)
-            {
-                // Director's mirror goes through the studio window and does not
-                // read or write the production NativeCaptureService.IsMirrored.
-                if (!StudioWindow.TrySetPrimaryMirror(this, mirrored))
-                    ShowToast(StudioText.Busy);
-                // The notification is raised even when the studio rejects the change, so bindings
-                // re-read the actual value.
-                OnPropertyChanged(nameof(IsMirrored));
-                return;
-            }
-            _captureService.IsMirrored = mirrored;
-            OnPropertyChanged(nameof(IsMirrored));
-        }
-
         // ── Highlight / Replay ──
 
         [RelayCommand]
@@ -754,32 +695,6 @@ namespace SelvoNor.ViewModels
             }
         }
 
-        [RelayCommand]
-        private void AdvanceHighlightGuide()
-        {
-            // Guide steps run 0 to 2. Further advances stay at 2.
-            if (HighlightGuideStep < 2) HighlightGuideStep++;
-        }
-
-        [RelayCommand]
-        private void CompleteHighlightGuide()
-        {
-            // The completed flag is stored before ToggleHighlight runs, so that call goes past the
-            // guide instead of reopening it.
-            AppSettings.Instance.Set("HighlightGuideCompleted", true);
-            ShowHighlightGuide = false;
-            HighlightGuideStep = 0;
-            ToggleHighlight();
-        }
-
-        [RelayCommand]
-        private void DismissHighlightGuide()
-        {
-            AppSettings.Instance.Set("HighlightGuideCompleted", true);
-            ShowHighlightGuide = false;
-            HighlightGuideStep = 0;
-        }
-
         // ToggleReplayAsync is a simple buffer-level toggle (rolling ring buffer).
         [RelayCommand]
         private async Task ToggleReplayAsync()
@@ -874,45 +789,6 @@ namespace SelvoNor.ViewModels
             {
                 _singleViewReplayTransition.Release();
             }
-        }
-
-        [RelayCommand]
-        private void ToggleGameTimer()
-        {
-            // The timer's own IsRunning is the source of truth. IsGameTimerRunning is only kept in
-            // step with it.
-            if (_gameTimer.IsRunning)
-            {
-                _gameTimer.Stop();
-                IsGameTimerRunning = false;
-            }
-            else
-            {
-                _gameTimer.Start();
-                IsGameTimerRunning = true;
-            }
-        }
-
-        // ── Dialogs ──
-
-        [RelayCommand]
-        private async Task ShowAboutAsync()
-        {
-            var xamlRoot = App.MainWindow?.Content.XamlRoot;
-            // Without a main window or XamlRoot, no dialog is shown.
-            if (xamlRoot is null) return;
-
-            await DialogHelper.ShowAsync(new AboutDialog { XamlRoot = xamlRoot });
-        }
-
-        /// <summary>Keyboard-shortcut cheat-sheet (help button in the header).</summary>
-        [RelayCommand]
-        private async Task ShowShortcutsHelpAsync()
-        {
-            var xamlRoot = App.MainWindow?.Content.XamlRoot;
-            if (xamlRoot is null) return;
-
-            await DialogHelper.ShowAsync(new Views.ShortcutsHelpDialog { XamlRoot = xamlRoot });
         }
 
 

@@ -20,12 +20,6 @@ namespace SelvoNor.ViewModels;
 
 public partial class MainViewModel
 {
-    /// <summary>
-    /// Used when the response has no usable download_page_url; whitespace-only values also fall
-    /// back.
-    /// </summary>
-    private static string? GetDownloadPageUrl(JsonElement root, string fallback = "https://updates.example/download")
-        => root.TryGetProperty("download_page_url", out var p) && !string.IsNullOrWhiteSpace(p.GetString()) ? p.GetString() : fallback;
 
     public async Task TriggerInAppUpdateAsync(bool force = false)
     {
@@ -180,27 +174,6 @@ public partial class MainViewModel
 
 public partial class MainViewModel
 {
-    private async Task ReleaseSingleRecordingReservationAsync(
-        CreationReservation owner,
-        Task finalization)
-    {
-        try
-        {
-            // Finalization failures are swallowed so the reservation is always disposed; only its
-            // release matters here.
-            await finalization.ConfigureAwait(false);
-        }
-        catch
-        {
-        }
-        finally
-        {
-            await owner.DisposeAsync().ConfigureAwait(false);
-            // Clears the shared slot only if it still holds this owner; a newer reservation stored
-            // meanwhile is left in place.
-            Interlocked.CompareExchange(ref _singleRecordingReservation, null, owner);
-        }
-    }
 
     private async Task ReleaseSingleRecordingReservationForShutdownAsync(
         CreationReservation owner)
@@ -219,40 +192,6 @@ public partial class MainViewModel
             Helpers.Logger.Log("VM",
                 "Recording finalization still owns its reservation after shutdown deadline");
         }
-    }
-
-    /// <summary>
-    /// Synchronous Dispose does not block; a failure is logged by the observer instead of thrown.
-    /// </summary>
-    public void Dispose()
-        => ObserveDisposeTask(GetOrStartDisposeTask());
-
-    /// <summary>
-    /// Idempotently stops every DispatcherQueue/COM/native owner before releasing native
-    /// users. A user-data timeout or failure is awaited before its transport is disposed.
-    /// </summary>
-
-
-    public ValueTask DisposeAsync()
-        => new(GetOrStartDisposeTask());
-
-    private Task GetOrStartDisposeTask()
-    {
-        TaskCompletionSource completion;
-        lock (_disposeGate)
-        {
-            // Every caller after the first gets the same task, so Dispose and DisposeAsync run the
-            // shutdown only once.
-            if (_disposeTask is not null) return _disposeTask;
-            // Continuations run asynchronously so callers awaiting this task do not resume inline
-            // on the thread that completes the shutdown.
-            completion = new(TaskCreationOptions.RunContinuationsAsynchronously);
-            _disposeTask = completion.Task;
-            Volatile.Write(ref _disposeStarted, 1);
-        }
-        // Started outside the lock so no shutdown step runs while _disposeGate is held.
-        _ = CompleteDisposeAsync(completion);
-        return completion.Task;
     }
 
     private async Task CompleteDisposeAsync(TaskCompletionSource completion)

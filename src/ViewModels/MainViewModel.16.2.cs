@@ -243,63 +243,14 @@ namespace SelvoNor.ViewModels
             return snapshot;
         }
 
-        private void RefreshRuntimeDiagnosticEvidence(bool force = false)
-        {
-            long now = Environment.TickCount64;
-            // The unchecked difference keeps the 10 second throttle correct even if the tick count
-            // wraps; force bypasses it entirely.
-            if (!force && unchecked(now - _lastDiagnosticSnapshotAt) < 10_000)
-                return;
-            // The timestamp is stamped before the snapshot is built, so a snapshot that throws
-            // still counts as the attempt and is not retried until the next window.
-            _lastDiagnosticSnapshotAt = now;
-            try
-            {
-                var snapshot = GetRuntimeDiagnosticSnapshot();
-                ApprovedDiagnosticContext.Shared.Update(snapshot,
-                    TelemetryService.IsEnabled && AppSettings.Instance
-                        .Get("CrashReportingEnabled", true), now);
-                Logger.Log("RuntimeEvidence",
-                    snapshot.ToJsonString());
-            }
-            catch (Exception ex) {
-                Logger.Log("RuntimeEvidence",
-                    "snapshot unavailable type=" + ex.GetType().Name);
-            }
-        }
-
-        internal void EvaluateHardwareGiftPrompt()
-        {
-            bool hardwareGift = _entitlementStore.TryGetMembershipV2(
-                    out var membership, out _)
-                && membership.Sources.Any(source =>
-                    HardwareGiftPromptPolicy.IsHardwareOrderGift(
-                        source.Source, source.SourceId));
-            bool shown = AppSettings.Instance.Get(
-                "hardware_gift_prompt_shown_v3", false);
-            if (!HardwareGiftPromptPolicy.ShouldShow(IsPririliaDevice, hardwareGift, shown))
-                return;
-            // The prompt is marked shown before it becomes visible, so it appears at most once
-            // even if the app exits before dismissal.
-            AppSettings.Instance.Set("hardware_gift_prompt_shown_v3", true);
-            IsHardwareGiftPromptVisible = true;
-        }
-
         internal void DismissHardwareGiftPrompt()
         {
             IsHardwareGiftPromptVisible = false;
         }
 
-        internal Uri HardwareGiftClaimUri =>
-            MembershipPortalLinks.TryForRegion(
-                AccountEndpoint.Region, UsesStagingWebsite)?.Activate;
-
         public bool IsNativeSpatialPreviewAvailable =>
             _captureService.IsNativeCoreActive &&
             Helpers.PreviewFXAA.Supported;
-
-        public string LutDisplayName => _lutDraft?.Title
-            ?? L10n.L("lut/neutral");
 
         public string LutStatus
         {
@@ -311,9 +262,6 @@ namespace SelvoNor.ViewModels
             }
         }
 
-        public bool HasLutDraft => _lutDraft != null;
-        public string SelectedBuiltinLutId => _lutSelectedBuiltinId;
-
         public string LightStudioEntryLabel =>
             HasLutDraft && IsLutEnabled
                 ? LutDisplayName
@@ -324,9 +272,6 @@ namespace SelvoNor.ViewModels
         public bool CanEditLut => !IsDirectorMode &&
             Volatile.Read(ref _lutOperationInFlight) == 0 &&
             !IsLutMutationLocked;
-
-        public bool CanApplyLutDraft => _lutDraftDirty &&
-            CanEditLut && _captureService.IsCapturing;
 
         public bool CanCancelLutDraft => _lutDraftDirty && CanEditLut;
         public bool IsLutEnabled => _isLutEnabled;
@@ -383,9 +328,6 @@ namespace SelvoNor.ViewModels
                 omittedLookCapture,
                 ActiveBeautyRecipe.Enabled ? ActiveBeautyRecipe : null);
         }
-
-        public bool IsLightStudioNew =>
-            !AppSettings.Instance.Get("LightStudioFeatureSeenV2", false);
         public double LightStudioNewOpacity => IsLightStudioNew ? 1 : 0;
 
         public void MarkLightStudioSeen()
@@ -398,25 +340,6 @@ namespace SelvoNor.ViewModels
             OnPropertyChanged(nameof(IsLightStudioNew));
             OnPropertyChanged(nameof(LightStudioNewOpacity));
         }
-        public double LutStrength
-        {
-            get => _lutStrength * 100.0;
-            set
-            {
-                // Edits are silently ignored while director mode holds the look.
-                if (IsLutMutationLocked)
-                    return;
-                // The slider works in percent; 75 becomes 0.75, clamped to 0..1, and changes under
-                // 0.0001 are ignored to avoid queuing redundant strength updates.
-                var next = Math.Clamp((float)value / 100f, 0f, 1f);
-                if (Math.Abs(next - _lutStrength) < 0.0001f)
-                    return;
-                QueueLutStrength(next);
-            }
-        }
-
-        private bool IsLutMutationLocked =>
-            IsDirectorMode;
         private bool RequiresNeutralLutPreview => false;
         private bool HasFrozenLutOutput =>
             _recordingService.IsRecording ||
@@ -425,24 +348,6 @@ namespace SelvoNor.ViewModels
             StudioSession.HasOutputOwnership ||
             !StudioRecordingLifetime.CanStart;
 
-        private void PauseLutPreviewUnderGate()
-        {
-            var r = ClearColorRecipe();
-            // A missing renderer is treated like a successful clear, since there is nothing to
-            // render a look; other failures keep the enabled state and report the result.
-            if (r.IsSuccess ||
-                r.Status == LutNativeApplyStatus.RendererUnavailable)
-            {
-                _isLutEnabled = false;
-                _lutStatus = L10n.L("lut/status_neutral");
-            }
-            else
-            {
-                PublishLutResult(r, false);
-            }
-            NotifyLutStateChanged();
-        }
-
         private bool PrepareLutPreviewForRawOutputUnderGate()
         {
             // A disabled LUT or an allowed draft needs no change before raw output.
@@ -450,41 +355,6 @@ namespace SelvoNor.ViewModels
                     _lutDraft, _lutSelectedBuiltinId))
                 return true;
             return ReportLutAccessDenied(_lutSelectedBuiltinId, null);
-        }
-
-        internal Func<bool> CaptureLutOutputAdmission()
-        {
-            bool enabled = _isLutEnabled;
-            var recipe = _lutDraft;
-            string lookId = _lutSelectedBuiltinId;
-            // The first clause judges the state captured when admission was requested and the
-            // second the state when the closure runs, so output is admitted only if the look was
-            // allowed at both moments.
-            return () => (!enabled || LutRecipeAllowed(recipe, lookId))
-                && (!_isLutEnabled || LutRecipeAllowed(
-                    _lutDraft, _lutSelectedBuiltinId));
-        }
-
-        private bool LutRecipeAllowed(
-            CanonicalLutPayload payload, string id)
-        {
-            // No recipe means neutral output, which never needs an entitlement.
-            if (payload == null)
-                return true;
-            if (id == null)
-                return IsCustomLutUnlocked;
-            if (LutContractGenerated.BuiltinLooks.Any(
-                    look => look.Id == id))
-                return CanUseBuiltinLook(id);
-            if (MonitorColorChecks.Looks.Any(
-                    look => look.Id == id))
-                return IsExposureMonitorUnlocked;
-            // An unknown id falls under the online LUT gate; without membership v2 it is always
-            // allowed, and with v2 an unreadable membership denies it.
-            return !_entitlementStore.UsesMembershipV2
-                || _entitlementStore.TryGetMembershipV2(
-                    out var gate, out var generation)
-                && gate.Allows("image.online_luts", generation);
         }
 
         public bool RequireBuiltinLook(string id,

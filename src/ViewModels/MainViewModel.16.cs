@@ -117,73 +117,6 @@ namespace SelvoNor.ViewModels
         }
 
         /// <summary>
-        /// Waits for the audio list to catch up with a newly chosen capture card. It polls six
-        /// times at 500 ms, about 3 seconds in all, and gives up as soon as the selection or the
-        /// session no longer targets this device.
-        /// </summary>
-        private async Task UpdateSelectedAudioDeviceAsync(CaptureDevice? videoDevice)
-        {
-            if (videoDevice == null)
-            {
-                return;
-            }
-            if (!videoDevice.IsCaptureCard)
-            {
-                return;
-            }
-            string videoDeviceName = videoDevice.Name;
-            // The session and the selection generation are taken once, before any wait. A later
-            // selection or session change then makes every check below fail instead of applying
-            // audio for a device that is no longer current.
-            CaptureSessionSnapshot session = CaptureActiveSessionSnapshot();
-            long selectionIntent = _captureSelectionIntentGate.CurrentGeneration;
-            for (int i = 0; i < 6; i++)
-            {
-                await Task.Delay(500);
-                if (!IsCurrentAudioSyncTarget(videoDevice, session, selectionIntent))
-                {
-                    Logger.Log("VM", "UI audio sync cancelled for stale video device: " + videoDeviceName);
-                    return;
-                }
-                CaptureDevice? match = FindMatchingAudioDevice(videoDevice);
-                // Nothing is enqueued when the match is already selected, so the loop keeps
-                // polling until a different device is found or time runs out.
-                if (match != null && AudioDevices.Contains(match) && match != SelectedAudioDevice)
-                {
-                    // The match is found again on the UI thread because AudioDevices may have
-                    // changed between this check and the moment the queued work runs.
-                    _dispatcherQueue?.TryEnqueue(delegate
-                        {
-                            if (IsCurrentAudioSyncTarget(videoDevice, session, selectionIntent))
-                            {
-                                CaptureDevice? current = FindMatchingAudioDevice(videoDevice);
-                                if (current != null && AudioDevices.Contains(current))
-                                {
-                                    // The flag marks this assignment as programmatic, so
-                                    // property-change handling can tell it apart from a user pick.
-                                    // The finally block clears it even when the setter throws.
-                                    _isUpdatingAudioUI = true;
-                                    try
-                                    {
-                                        SelectedAudioDevice = current;
-                                        Logger.Log("VM", "UI audio device synced: " + current.Name);
-                                    }
-                                    finally
-                                    {
-                                        _isUpdatingAudioUI = false;
-                                    }
-                                }
-                            }
-                        });
-                    // The loop ends once work is queued, whether or not the queued check later
-                    // applies it. It is not retried.
-                    return;
-                }
-            }
-            Logger.Log("VM", videoDevice.IsCaptureCard ? ("UI capture-card audio sync timeout for: " + videoDeviceName + "; no arbitrary fallback selected") : ("UI audio device sync timeout for: " + videoDeviceName));
-        }
-
-        /// <summary>
         /// A sync target stays current only while the selection generation is unchanged and the
         /// same device, by reference or by IsSameCaptureDevice, is still selected. Capture cards
         /// must also still be the target of the captured session.
@@ -224,49 +157,6 @@ namespace SelvoNor.ViewModels
                 return false;
             }
             return SessionTargetsDevice(session, device);
-        }
-
-        /// <summary>
-        /// The snapshot and generation are captured before the await, so details for a device that
-        /// was deselected in the meantime are dropped instead of published.
-        /// </summary>
-        private async Task QueryUsbDetailsAsync()
-        {
-            CaptureDevice? device = SelectedVideoDevice;
-            if (device == null)
-            {
-                return;
-            }
-            CaptureSessionSnapshot session = CaptureActiveSessionSnapshot();
-            long selectionIntent = _captureSelectionIntentGate.CurrentGeneration;
-            try
-            {
-                UsbDeviceDetails? result = await UsbDeviceInfoService.GetDeviceDetailsAsync(device.Id, device.WinRTDeviceId);
-                UsbDeviceDetails? usbDetails = result;
-                // Publishing runs inline when already on the UI thread. Otherwise it is queued,
-                // and if no dispatcher exists or enqueue fails the result is discarded and logged.
-                if (_dispatcherQueue?.HasThreadAccess ?? false)
-                {
-                    PublishUi();
-                }
-                else if (_dispatcherQueue?.TryEnqueue(PublishUi) != true)
-                {
-                    Logger.Log("VM", "USB details publication skipped — dispatcher unavailable for '" + device.Name + "'");
-                }
-                // The target is checked again when publishing, because the selection may change
-                // between the fetch and the queued run.
-                void PublishUi()
-                {
-                    if (IsCurrentUsbDetailsQueryTarget(device, session, selectionIntent))
-                    {
-                        UsbDeviceDetails = usbDetails;
-                    }
-                }
-            }
-            catch (Exception exception)
-            {
-                Logger.Error("VM", exception, "QueryUsbDetailsAsync");
-            }
         }
 
         /// <summary>
@@ -356,16 +246,6 @@ namespace SelvoNor.ViewModels
             }
         }
 
-        public void ShowToast(string message, string? filePath = null)
-        {
-            ShowToastSafe(message, filePath);
-        }
-
-        public void ShowMembershipGateTip(MembershipGateNotice notice)
-        {
-            ShowToastSafe(notice.Message, null, notice);
-        }
-
         /// <summary>
         /// The action is attached only if this call's message is the one now showing. If
         /// ShowToastSafe failed or deferred to the UI thread, no action is attached.
@@ -432,37 +312,6 @@ namespace SelvoNor.ViewModels
                     TryOpenV21HighlightInbox(theme);
                 });
             });
-        }
-
-        /// <summary>
-        /// HRESULT 0x8001010E means the toast was touched from the wrong thread. Only that case is
-        /// retried by queuing to the UI thread; other failures are logged and dropped.
-        /// </summary>
-        private void ShowToastSafe(string message, string? filePath = null, MembershipGateNotice? gate = null)
-        {
-            try
-            {
-                ShowToastCore(message, filePath, gate);
-            }
-            catch (COMException ex) when (ex.HResult == -2147417842)
-            {
-                Logger.Log("VM", "ShowToast HRESULT 0x8001010E — redispatching to UI thread: '" + message + "'");
-                _dispatcherQueue?.TryEnqueue(delegate
-                {
-                    try
-                    {
-                        ShowToastCore(message, filePath, gate);
-                    }
-                    catch (Exception exception2)
-                    {
-                        Logger.Error("VM", exception2, "ShowToast redispatch");
-                    }
-                });
-            }
-            catch (Exception ex2)
-            {
-                Logger.Error("VM", ex2, "ShowToast '" + message + "'");
-            }
         }
 
         public void DismissToast()
@@ -549,57 +398,6 @@ namespace SelvoNor.ViewModels
             }
             _lastAutoRecoveredToastUtc = utcNow;
             ShowToast(L10n.L("toast/auto_recovered"));
-        }
-
-        private void ShowDisconnectedToastDedup(string deviceName, string source)
-        {
-            // While the disconnected overlay is showing, no toast is raised and any existing one
-            // is removed so they are not both displayed.
-            if (IsDeviceDisconnected)
-            {
-                Logger.Log("VM", $"Disconnected toast suppressed by authoritative overlay (source='{source}', device='{deviceName}')");
-                DismissToast();
-                return;
-            }
-            DateTime utcNow = DateTime.UtcNow;
-            string deviceKey = (string.IsNullOrWhiteSpace(deviceName) ? "(unknown)" : deviceName.Trim());
-            bool shouldShow;
-            int elapsedMs;
-            lock (_disconnectedToastGate)
-            {
-                elapsedMs = (int)(utcNow - _lastDisconnectedToastUtc).TotalMilliseconds;
-                // A different device always shows. The same device shows again only after the
-                // dedupe window. Whitespace-only names share the "(unknown)" key.
-                shouldShow = deviceKey != _lastDisconnectedToastDeviceKey || utcNow - _lastDisconnectedToastUtc >= DisconnectedToastDedupe;
-                // The timestamp and device key are claimed inside the lock, so concurrent callers
-                // cannot both pass the check.
-                if (shouldShow)
-                {
-                    _lastDisconnectedToastUtc = utcNow;
-                    _lastDisconnectedToastDeviceKey = deviceKey;
-                }
-            }
-            if (!shouldShow)
-            {
-                Logger.Log("VM", $"Disconnected toast deduped ({elapsedMs}ms since last; source='{source}')");
-                return;
-            }
-            try
-            {
-                DispatcherQueue? dispatcherQueue = _dispatcherQueue;
-                if (dispatcherQueue?.HasThreadAccess == true)
-                {
-                    ShowDeviceDisconnectedToast();
-                }
-                else if (dispatcherQueue != null && !dispatcherQueue.TryEnqueue(ShowDeviceDisconnectedToast))
-                {
-                    Logger.Log("VM", "Disconnected toast UI dispatch unavailable");
-                }
-            }
-            catch (Exception ex)
-            {
-                Logger.Error("VM", ex, "ShowDisconnectedToastDedup dispatch");
-            }
         }
 
         /// <summary>

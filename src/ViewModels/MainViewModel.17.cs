@@ -155,21 +155,6 @@ public partial class MainViewModel
         _isLoading = false;
     }
 
-    private static void TrackLaunch()
-    {
-        var s = SelvoNor.Helpers.AppSettings.Instance;
-        // Each call adds one to the launch count. The install date is written only on the first
-        // call, in round-trip "O" format and UTC.
-        var count = s.Get("LaunchCount", 0) + 1;
-        s.Set("LaunchCount", count);
-        if (!s.ContainsKey("InstallDate"))
-            s.Set("InstallDate", DateTime.UtcNow.ToString("O"));
-    }
-
-    public bool HasUpdateBadge => UpdateCheckPolicy.ShouldShowUpdateBadge(HasUpdate, ForceUpdate, IsDeprecated);
-
-    public string UpdateBadgeVersion => HasUpdateBadge ? LatestVersion : "";
-
     private static async Task<string> FetchWindowsVersionJsonAsync(HttpClient http)
     {
         Exception? lastError = null;
@@ -306,55 +291,6 @@ public partial class MainViewModel
             Logger.Log("Update", "Check failed (non-critical): " + ex.Message);
         }
     }
-
-    private static (string Url, string Sha256, long Size) GetWindowsUpdateArtifact(JsonElement root, string legacyUrl)
-    {
-        // 优先按宿主架构匹配资产,仅在声明为不区分架构时回退到通用更新包地址
-        var arch = System.Runtime.InteropServices.RuntimeInformation.ProcessArchitecture
-                   == System.Runtime.InteropServices.Architecture.Arm64 ? "arm64" : "x64";
-        // An artifact for the process architecture wins. Arm64 processes look up "arm64", and
-        // every other architecture uses "x64".
-        if (root.TryGetProperty("artifacts", out var artifacts) &&
-            artifacts.ValueKind == JsonValueKind.Object &&
-            artifacts.TryGetProperty(arch, out var assetElement))
-        {
-            var assetUrl = assetElement.TryGetProperty("url", out var u) ? u.GetString() ?? "" : "";
-            var assetSha256 = assetElement.TryGetProperty("sha256", out var s) ? s.GetString() ?? "" : "";
-            var assetSize = assetElement.TryGetProperty("size", out var sz) && sz.ValueKind == JsonValueKind.Number
-                ? sz.GetInt64() : 0L;
-            // An architecture entry with an empty URL falls through to the generic artifact
-            // instead of returning blanks.
-            if (!string.IsNullOrWhiteSpace(assetUrl))
-                return (assetUrl, assetSha256, assetSize);
-        }
-
-        // The generic artifact is used only when the manifest marks it as architecture "any".
-        // Otherwise the empty triple makes the package incomplete, which leads to the browser
-        // fallback.
-        if (!(root.TryGetProperty("artifact_architecture", out var architecture) &&
-              string.Equals(architecture.GetString(), "any", StringComparison.OrdinalIgnoreCase)))
-            return ("", "", 0);
-
-        var url = root.TryGetProperty("artifact_url", out var ar) ? ar.GetString() ?? "" : "";
-        // The legacy url is reused as the artifact only when it points at an .exe, so a plain
-        // download page is never treated as an installer.
-        if (string.IsNullOrWhiteSpace(url) && legacyUrl.EndsWith(".exe", StringComparison.OrdinalIgnoreCase))
-            url = legacyUrl;
-        var sha256 = root.TryGetProperty("sha256", out var hash) ? hash.GetString() ?? "" : "";
-        var size = root.TryGetProperty("size", out var bytes) && bytes.ValueKind == JsonValueKind.Number
-            ? bytes.GetInt64() : 0L;
-        return (url, sha256, size);
-    }
-
-    private static string GetLocalizedMessage(JsonElement root) => UpdatePackageValidator.GetLocalizedText(
-        root,
-        "message",
-        L10n.GetCurrentLanguage());
-
-    private static string GetLocalizedReleaseNotes(JsonElement root) => UpdatePackageValidator.GetLocalizedText(
-        root,
-        "release_notes",
-        L10n.GetCurrentLanguage());
 
     private static string GetDownloadPageUrl(JsonElement root, string fallback = "https://updates.example/download")
         => root.TryGetProperty("download_page_url", out var page) && !string.IsNullOrWhiteSpace(page.GetString())
@@ -549,22 +485,6 @@ public partial class MainViewModel
         }
     }
 
-    private async Task ReleaseSingleRecordingReservationForShutdownAsync(
-        CreationReservation owner)
-    {
-        // The current media finalization task is used as the release gate, so the reservation is
-        // held until the written media is finished.
-        var release = ReleaseSingleRecordingReservationAsync(owner, _recordingService.MediaFinalizationCompletion);
-        // Shutdown waits at most 3 seconds. After that the release keeps running in the background
-        // and is not cancelled, so the reservation is freed whenever finalization ends.
-        try { await release.WaitAsync(TimeSpan.FromSeconds(3)); }
-        catch (TimeoutException)
-        {
-            // The finalization keeps its reservation until the media is actually finished.
-            Logger.Log("VM", "Recording finalization still owns its reservation after shutdown deadline");
-        }
-    }
-
     public void Dispose()
     {
         // Synchronous and asynchronous callers share the same idempotent cleanup.
@@ -597,24 +517,5 @@ public partial class MainViewModel
         // and DisposeAsync idempotent.
         _ = CompleteDisposeAsync(completion);
         return completion.Task;
-    }
-
-    private async Task CompleteDisposeAsync(TaskCompletionSource completion)
-    {
-        try
-        {
-            await DisposeCoreAsync().ConfigureAwait(false);
-            completion.TrySetResult();
-        }
-        catch (OperationCanceledException oce)
-        {
-            // Cancellation is kept as a cancelled task instead of a fault, so awaiting callers see
-            // OperationCanceledException with the original token.
-            completion.TrySetCanceled(oce.CancellationToken);
-        }
-        catch (Exception ex)
-        {
-            completion.TrySetException(ex);
-        }
     }
 }

@@ -123,17 +123,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
             (owner is null ? !_accessTokenProvider.TryCaptureLoginEpoch(out _) : _accessTokenProvider.IsCurrentLoginEpoch(owner));
     }
 
-    private bool CompleteLutNativeOperation(long intent, bool extraAllowed = true)
-    {
-        // On failure the preview is paused unless output is locked or frozen, so a native result
-        // that is no longer wanted does not stay visible.
-        if (ContinueLutOperation(intent) && extraAllowed) return true;
-        if (!IsLutMutationLocked && !HasFrozenLutOutput)
-            PauseLutPreviewUnderGate();
-        NotifyLutStateChanged();
-        return false;
-    }
-
     private void EndLutOperation(long intent)
     {
         // Only the operation that still owns the current generation clears the in-flight flag; a
@@ -158,25 +147,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         if (!capturePublication.IsCurrent && _instantReplay.IsRunning)
             await _instantReplay.StopAsync();
         NotifyLutStateChanged();
-    }
-
-    private static async Task<(byte[] Buffer, int Count)> ReadBoundedLutSourceAsync(IO.Stream stream)
-    {
-        // Holds one byte more than the 16 MiB limit, so a source of exactly 1 << 24 bytes passes
-        // while anything longer fills the extra byte and is rejected below, without reading the
-        // whole stream.
-        var buffer = new byte[(1 << 24) + 1];
-        int total = 0;
-        // Keeps reading until end of stream or a full buffer, because a single ReadAsync may
-        // return fewer bytes than requested.
-        while (total < buffer.Length)
-        {
-            int read = await stream.ReadAsync(buffer.AsMemory(total, buffer.Length - total));
-            if (read == 0) break;
-            total += read;
-        }
-        if (total > 1 << 24) throw new LutCubeValidationException("file_too_large");
-        return (buffer, total);
     }
 
     /// <summary>
@@ -355,19 +325,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         finally { EndLutOperation(intent); }
     }
 
-    public async Task RefreshMembershipAccessAsync(CancellationToken cancellationToken = default)
-    {
-        await SyncEntitlementsAsync(cancellationToken);
-        // Each stage is skipped once cancellation is requested; a stage already running gets the
-        // token itself.
-        if (cancellationToken.IsCancellationRequested) return;
-        await RefreshMembershipPolicyAsync(cancellationToken);
-        if (cancellationToken.IsCancellationRequested) return;
-        await RefreshAccountProfileAsync(cancellationToken);
-        if (cancellationToken.IsCancellationRequested) return;
-        await GetMembershipSummaryAsync(cancellationToken);
-    }
-
     public string PhoneAIAccessMessage(WindowsMembershipFeature feature)
     {
         if (CanUseMembershipFeature(feature)) return "";
@@ -411,8 +368,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
                 "link_senders" => 1,
                 _ => 0
             };
-    public IReadOnlyList<WindowsPublishedMembershipFeature> PublishedMembershipFeatures =>
-        _publishedMembershipPolicy?.Features ?? [];
 
     private void UpdateMembershipPresentation(
         MembershipSummary summary,
@@ -439,17 +394,5 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         }
         // Notified outside the lock so property-change handlers do not run while the gate is held.
         NotifyMembershipPresentation();
-    }
-
-    public bool IsCurrentMembershipSummary(MembershipSummary summary)
-    {
-        // The summary is current only if it is the same instance recorded for the badge and the
-        // login, region and snapshot revision recorded with it all still match.
-        lock (_membershipRequestGate)
-            return ReferenceEquals(summary, _badgeSummary) && _badgeLoginEpoch is not null &&
-                _accessTokenProvider.IsCurrentLoginEpoch(_badgeLoginEpoch) &&
-                _badgeRegion == AccountEndpoint.Region && _badgeSnapshotRevision == _entitlementStore.SnapshotRevision &&
-                WindowsMembershipReconciliationPolicy.IsSummaryCurrent(
-                    summary.EntitlementRevision, _entitlementStore.SnapshotRevision, _entitlementStore.Verified);
     }
 }

@@ -181,27 +181,6 @@ public partial class MainViewModel
         return ReportMembershipAccessDenied(messageKey, MinimumFeatureTier(feature), WindowsMembershipAccess.V2Key(feature), present);
     }
 
-    private bool ReportMembershipAccessDenied(string messageKey, WindowsMembershipTier requiredTier,
-        string? featureKey = null, Action<MembershipGateNotice>? present = null) {
-        string key = featureKey ?? messageKey;
-        // When the required tier is Free, or the policy says a refresh is due, the denial is shown
-        // as pending authorization rather than as an upsell.
-        if (requiredTier == WindowsMembershipTier.Free ||
-            WindowsMembershipPresentationPolicy.ResolveDeniedAction(
-                UsesMembershipV2, MembershipTier, requiredTier) ==
-                WindowsMembershipDeniedAction.RefreshAuthorization) {
-            PresentMembershipNotice(new MembershipGateNotice(key,
-                L10n.L("windows/membership/feature_pending"), null, null), present);
-            Logger.Log("Account", $"Feature admission pending key={key} tier={MembershipTier}; no purchase requested");
-            return false;
-        }
-        string tierId = WindowsMembershipPlanComparison.TierId(requiredTier);
-        Logger.Log("Membership", "Gate tip key=" + key + " tier=" + tierId);
-        PresentMembershipNotice(new MembershipGateNotice(key, L10n.L("membership/gate/requires_" + tierId),
-            requiredTier, L10n.L("membership/gate/learn_" + tierId)), present);
-        return false;
-    }
-
     /// <summary>
     /// A caller-supplied presenter takes precedence. Otherwise, notices with an upgrade tier use
     /// the gate tip and the rest use a plain toast.
@@ -216,29 +195,6 @@ public partial class MainViewModel
             return;
         }
         ShowToast(notice.Message, null);
-    }
-
-    public void ShowMembershipQuotaTip(string quotaId, string featureKey, string message) {
-        var row = MembershipPlanComparison.Quotas.FirstOrDefault(candidate => candidate.Id == quotaId);
-        var current = MembershipTier;
-        WindowsMembershipTier? target = null;
-        // Finds the lowest tier above the current one whose quota value is strictly larger. Values
-        // are indexed by tier ordinal. If there is no such tier, or the quota row is unknown, only
-        // the message toast is shown.
-        for (var tier = current + 1; row is not null && tier <= WindowsMembershipTier.Ultra; ++tier) {
-            if (row.Values[(int)tier] > row.Values[(int)current]) {
-                target = tier;
-                break;
-            }
-        }
-        if (target is not { } requiredTier) {
-            ShowToast(message, null);
-            return;
-        }
-        string tierId = WindowsMembershipPlanComparison.TierId(requiredTier);
-        Logger.Log("Membership", "Gate tip key=" + featureKey + " tier=" + tierId);
-        ShowMembershipGateTip(new MembershipGateNotice(featureKey, message, requiredTier,
-            L10n.L("membership/gate/learn_" + tierId)));
     }
 
     public WindowsMembershipTier? OpenPlanPageFromGate(MembershipGateNotice? notice) {
@@ -265,69 +221,18 @@ public partial class MainViewModel
             ? WindowsMembershipPlanComparison.Project(published, WindowsMembershipPlanComparison.DeliveredByThisBuild)
             : WindowsMembershipPlanComparison.Fallback;
 
-    /// <summary>
-    /// Uses the published minimum tier only when the policy lists the key. Unrecognised tier
-    /// strings map to Free.
-    /// </summary>
-    private WindowsMembershipTier MinimumPublishedTier(string key, WindowsMembershipTier fallback) =>
-        _publishedMembershipPolicy?.TierBits.ContainsKey(key) == true
-            ? _publishedMembershipPolicy.MinimumTier(key) switch {
-                "ULTRA" => WindowsMembershipTier.Ultra,
-                "PRO" => WindowsMembershipTier.Pro,
-                _ => WindowsMembershipTier.Free
-            }
-            : fallback;
-
     private WindowsMembershipTier MinimumFeatureTier(WindowsMembershipFeature feature) {
         string? key = WindowsMembershipAccess.V2Key(feature);
         return key is null
             ? WindowsMembershipLabels.RequiredTier(feature)
             : MinimumPublishedTier(key, WindowsMembershipPlanComparison.FallbackMinimumTier(key));
     }
-
-    /// <summary>
-    /// Tier, status and expiry are shown only when Pro. An active legacy full-Pro source adds an
-    /// extra line in either case.
-    /// </summary>
-    public string MembershipStatusDetail =>
-        (HasProMembership ?
-            $"{MembershipTier.ToString().ToUpperInvariant()} · {L10n.L(MembershipBadge == MembershipBadgeKind.Trial ? "membership/pro_trial" : MembershipBadge == MembershipBadgeKind.Grace ? "membership/pro_grace" : "account/membership/status/active")} · {L10n.L("account/membership/valid_until")} {ProMembershipValidUntil?.ToLocalTime().ToString("yyyy-MM-dd HH:mm") ?? "—"}"
-            : "FREE")
-            + (MembershipSourceDetails.Any(source => source.IsActive && source.IsLegacyFullPro)
-               ? "\n" + L10n.L("membership/status/legacy_pro")
-               : "");
-
-    /// <summary>
-    /// Delivered features the user's tier should already cover show the pending badge instead of a
-    /// tier name. Undelivered features show no badge.
-    /// </summary>
-    public string FeatureAccessBadge(WindowsMembershipFeature feature) => CanUseMembershipFeature(feature) ? "" :
-        !WindowsMembershipAccess.IsDelivered(feature) ? "" :
-        UsesMembershipV2 && MembershipTier >= MinimumFeatureTier(feature) ? L10n.L("windows/membership/pending_badge") :
-        MinimumFeatureTier(feature) switch {
-            WindowsMembershipTier.Pro => "PRO",
-            WindowsMembershipTier.Ultra => "ULTRA",
-            _ => ""
-        };
     private WindowsMembershipTier MinimumBuiltinLookTier(string id) =>
         _publishedMembershipPolicy?.MinimumLookTier(id) ??
         WindowsMembershipLabels.Look(id, false) switch {
             "ULTRA" => WindowsMembershipTier.Ultra,
             "PRO" => WindowsMembershipTier.Pro,
             _ => WindowsMembershipTier.Free
-        };
-    /// <summary>
-    /// Mirrors FeatureAccessBadge, but uses the denied-action policy to choose the pending badge.
-    /// </summary>
-    public string BuiltinLookAccessBadge(string id) =>
-        CanUseBuiltinLook(id) ? "" :
-        WindowsMembershipPresentationPolicy.ResolveDeniedAction(
-            UsesMembershipV2, MembershipTier, MinimumBuiltinLookTier(id)) ==
-            WindowsMembershipDeniedAction.RefreshAuthorization ? L10n.L("windows/membership/pending_badge") :
-        MinimumBuiltinLookTier(id) switch {
-            WindowsMembershipTier.Pro => "PRO",
-            WindowsMembershipTier.Ultra => "ULTRA",
-            _ => ""
         };
     public string ReplayAccessBadge => FeatureAccessBadge(WindowsMembershipFeature.Replay);
     public string GifAccessBadge => FeatureAccessBadge(WindowsMembershipFeature.Gif);
@@ -343,34 +248,16 @@ public partial class MainViewModel
         "windows/tiers/hardware_recognized" : "windows/tiers/hardware_generic");
 
     public bool IsCompositionUnlocked => CanUseMembershipFeature(WindowsMembershipFeature.Composition);
-    public bool IsExposureMonitorUnlocked => CanUseMembershipFeature(WindowsMembershipFeature.ExposureMonitor);
 
     public bool IsCustomLutUnlocked => CanUseMembershipFeature(WindowsMembershipFeature.CustomLut);
 
     public bool IsBuiltinLutUnlocked => CanUseMembershipFeature(WindowsMembershipFeature.BuiltinLut);
     public bool IsAndroidControlUnlocked => CanUseMembershipFeature(WindowsMembershipFeature.AndroidControl);
-    public bool IsCurrentAndroidControlUnlocked => CanUseMembershipFeature(
-        WindowsMembershipAccess.AndroidControlFeature(_captureService.PhoneSourceService.ActiveControlSerial));
     public string CurrentAndroidControlAccessBadge => FeatureAccessBadge(
         WindowsMembershipAccess.AndroidControlFeature(_captureService.PhoneSourceService.ActiveControlSerial));
 
     public bool IsLinkQualityUnlocked => CanUseMembershipFeature(WindowsMembershipFeature.LinkQuality);
 
     public bool IsBeautyUnlocked => CanUseMembershipFeature(WindowsMembershipFeature.Beauty);
-
-    /// <summary>
-    /// Returns a check to run later, not a result now. The login epoch and region are captured at
-    /// call time. The check fails once disposal has started, the region has changed, or the login
-    /// is no longer the one captured. With no login captured, it stays valid only while there is
-    /// still no login. After those checks it asks for the feature again, so a tier change in
-    /// between is also respected.
-    /// </summary>
-    public Func<bool> CaptureMembershipAdmission(WindowsMembershipFeature feature) {
-        var owner = _accessTokenProvider.TryCaptureLoginEpoch(out var epoch) ? epoch : null;
-        var region = AccountEndpoint.Region;
-        return () => Volatile.Read(ref _disposeStarted) == 0 && region == AccountEndpoint.Region &&
-            (owner is null ? !_accessTokenProvider.TryCaptureLoginEpoch(out _) :
-             _accessTokenProvider.IsCurrentLoginEpoch(owner)) && CanUseMembershipFeature(feature);
-    }
 }
 }

@@ -74,8 +74,6 @@ public partial class MainViewModel
         IsHardwareGiftPromptVisible = true;
     }
 
-    internal void DismissHardwareGiftPrompt() => IsHardwareGiftPromptVisible = false;
-
     internal Uri? HardwareGiftClaimUri
         => MembershipPortalLinks.TryForRegion(AccountEndpoint.Region, UsesStagingWebsite)?.Activate;
 
@@ -92,78 +90,16 @@ public partial class MainViewModel
             HighlightDetectionService.Shadow.ForceFinalizeCurrentSession();
     }
 
-    public bool IsNativeSpatialPreviewAvailable
-        => _captureService.IsNativeCoreActive && PreviewFXAA.Supported;
-
-    public string LutDisplayName
-        => _lutDraft?.Title ?? L10n.L("lut/neutral");
-
-    public string LutStatus
-        => string.IsNullOrEmpty(_lutStatus) ? L10n.L("lut/status_neutral") : _lutStatus;
-
     public bool HasLutDraft => _lutDraft is not null;
 
     public string? SelectedBuiltinLutId => _lutSelectedBuiltinId;
-
-    public string LightStudioEntryLabel
-        => HasLutDraft && IsLutEnabled ? LutDisplayName : L10n.L("lut/entry_title");
-
-    public bool IsLutDraftDirty => _lutDraftDirty;
-
-    public bool CanEditLut
-        => !IsDirectorMode && Volatile.Read(ref _lutOperationInFlight) == 0
-            && !IsLutMutationLocked;
 
     /// <summary>
     /// Applying also requires active capture.
     /// </summary>
     public bool CanApplyLutDraft => _lutDraftDirty && CanEditLut && _captureService.IsCapturing;
 
-    public bool CanCancelLutDraft => _lutDraftDirty && CanEditLut;
-
-    public bool IsLutEnabled => _isLutEnabled;
-
-    internal StudioSingleViewAppearance CaptureSingleViewAppearance()
-    {
-        StudioPictureLook? look = null;
-        byte[]? cube = null;
-        bool policyDenied = false;
-        if (_isLutEnabled && _lutCommitted is CanonicalLutPayload payload
-            && LutRecipeAllowed(payload, _lutCommittedBuiltinId))
-        {
-            string? id = _lutCommittedBuiltinId;
-            // Built-in looks travel by id alone. Custom, monitor and unknown looks are sent with
-            // their cube bytes and an id from StudioLookStore.
-            if (id is null || !LutContractGenerated.BuiltinLooks.Any(item => item.Id == id))
-            {
-                // This makes a copy of the payload bytes for the appearance.
-                cube = payload.Bytes.ToArray();
-                id = StudioLookStore.Address(cube, id is not null,
-                    MonitorColorChecks.Looks.Any(item => item.Id == id));
-            }
-            // The display name drops control characters and is capped at 128 characters. A null
-            // title becomes empty.
-            look = new(id, _lutCommittedStrength) { DisplayName = new string((payload.Title ?? "").Where(c => !char.IsControl(c)).Take(128).ToArray()) };
-            // A policy denial clears both the look and the cube, and raises the denied flag
-            // instead.
-            if (!CanUseDirectorLook(id)) { look = null; cube = null; policyDenied = true; }
-        }
-        return new(new((float)ActiveFilter.Brightness, (float)ActiveFilter.Contrast, (float)ActiveFilter.Saturation),
-            look, ActiveBeautyRecipe.Smoothing, IsMirrored, cube, policyDenied,
-            ActiveBeautyRecipe.Enabled ? ActiveBeautyRecipe : null);
-    }
-
     public bool IsLightStudioNew => !AppSettings.Instance.Get<bool>("LightStudioFeatureSeenV2", false);
-
-    public double LightStudioNewOpacity => IsLightStudioNew ? 1 : 0;
-
-    public void MarkLightStudioSeen()
-    {
-        if (!IsLightStudioNew) return;
-        AppSettings.Instance.Set("LightStudioFeatureSeenV2", true);
-        OnPropertyChanged(nameof(IsLightStudioNew));
-        OnPropertyChanged(nameof(LightStudioNewOpacity));
-    }
 
     /// <summary>UI slider range is 0-100; the native strength is clamped to 0-1.</summary>
     public double LutStrength
@@ -181,15 +117,6 @@ public partial class MainViewModel
         }
     }
 
-    private bool IsLutMutationLocked => IsDirectorMode;
-
-    private bool RequiresNeutralLutPreview => false;
-
-    private bool HasFrozenLutOutput =>
-        _recordingService.IsRecording || _recordingService.HasPendingMediaFinalization
-            || _instantReplay.HasPendingMediaFinalization || StudioSession.HasOutputOwnership
-            || !StudioRecordingLifetime.CanStart;
-
     private void PauseLutPreviewUnderGate()
     {
         var result = ClearColorRecipe();
@@ -202,15 +129,6 @@ public partial class MainViewModel
         }
         else PublishLutResult(result, expectRgb24: false);
         NotifyLutStateChanged();
-    }
-
-    internal Task ReconcileLutEntitlementAtBoundaryAsync(Task? completion = null)
-        => ReconcileMembershipEntitlementAsync(completion);
-
-    private bool PrepareLutPreviewForRawOutputUnderGate()
-    {
-        if (!_isLutEnabled || LutRecipeAllowed(_lutDraft, _lutSelectedBuiltinId)) return true;
-        return ReportLutAccessDenied(_lutSelectedBuiltinId);
     }
 
     internal Func<bool> CaptureLutOutputAdmission()
@@ -238,10 +156,6 @@ public partial class MainViewModel
                 && membership.Allows("image.online_luts", now));
     }
 
-    public bool RequireBuiltinLook(string id, Action<MembershipGateNotice>? present = null)
-        => ((MonitorColorChecks.Looks.Any(look => look.Id == id) ? IsExposureMonitorUnlocked : CanUseBuiltinLook(id))
-            || ReportLutAccessDenied(id, present));
-
     private bool ReportLutAccessDenied(string? id, Action<MembershipGateNotice>? present = null)
     {
         if (id is null) return ReportMembershipAccessDenied(
@@ -255,33 +169,6 @@ public partial class MainViewModel
         return ReportMembershipAccessDenied(
             "lut/pro_required", MinimumPublishedTier("image.online_luts",
                 WindowsMembershipTier.Free), "image.online_luts", present);
-    }
-
-    private Task<LutNativeApplyResult> ApplyColorRecipeAsync(byte[] bytes, float strength, float smoothing = 0)
-    {
-        ulong softwareSession = _captureService.SoftwareStyleSession;
-        // A zero software session with no native core means no renderer, so the controller is not
-        // called.
-        if (softwareSession == 0 && !_captureService.IsNativeCoreActive)
-            return Task.FromResult(new LutNativeApplyResult(LutNativeApplyStatus.RendererUnavailable, 0));
-        return Task.Run(() =>
-            _lutPreviewController.Apply(bytes, strength, smoothing, softwareSession));
-    }
-
-    private LutNativeApplyResult ClearColorRecipe()
-    {
-        ulong softwareSession = _captureService.SoftwareStyleSession;
-        if (softwareSession == 0 && !_captureService.IsNativeCoreActive)
-            return new(LutNativeApplyStatus.RendererUnavailable, 0);
-        return _lutPreviewController.Clear(softwareSession);
-    }
-
-    private LutNativeApplyResult SetColorRecipeStrength(float strength)
-    {
-        ulong softwareSession = _captureService.SoftwareStyleSession;
-        if (softwareSession == 0 && !_captureService.IsNativeCoreActive)
-            return new(LutNativeApplyStatus.RendererUnavailable, 0);
-        return _lutPreviewController.SetStrength(strength, softwareSession);
     }
 
     private async Task ReconcileLutPreviewAfterOutputUnderGateAsync()
@@ -325,12 +212,6 @@ public partial class MainViewModel
         using var transition = await _lutOutputTransitionGate
             .EnterAsync(CancellationToken.None);
         await ReconcileLutPreviewAfterOutputUnderGateAsync();
-    }
-
-    public void SetLutEnabled(bool enabled)
-    {
-        if (enabled == _isLutEnabled) return;
-        _ = SetLutEnabledAsync(enabled);
     }
 
     private async Task SetLutEnabledAsync(bool enabled)
@@ -426,26 +307,6 @@ public partial class MainViewModel
         }
         catch (Exception ex) { Logger.Error("ColorStyle", ex, "strength update failed"); }
         finally { _updatingLutStrength = false; }
-    }
-
-    public async Task SelectBuiltinLutAsync(string id)
-    {
-        // Selections coalesce like strength: only the most recently requested id gets applied.
-        _pendingBuiltinLook = id;
-        if (_selectingBuiltinLook) return;
-        _selectingBuiltinLook = true;
-        try
-        {
-            while (_pendingBuiltinLook is { } next)
-            {
-                _pendingBuiltinLook = null;
-                while (Volatile.Read(ref _lutOperationInFlight) != 0) await Task.Delay(16);
-                next = _pendingBuiltinLook ?? next;
-                _pendingBuiltinLook = null;
-                await SelectBuiltinLutCoreAsync(next);
-            }
-        }
-        finally { _selectingBuiltinLook = false; }
     }
 
     private async Task SelectBuiltinLutCoreAsync(string id)

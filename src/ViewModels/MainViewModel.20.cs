@@ -33,61 +33,25 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     // Domain state is owned by explicit coordinators; the view model keeps thin
     // bindings, command entry points, and UI window composition.
     private readonly CaptureService _captureService;
-
-    /// <summary>Latches release-time admission poisoning before cleanup awaits.</summary>
-    private int _captureOutputAdmissionClosed;
-    private readonly InstantReplayService _instantReplay;
-    private readonly EntitlementStore _entitlementStore;
     private readonly SessionAccessTokenProvider _accessTokenProvider;
-    private int _disposeStarted;
-    private readonly LutOutputTransitionGate _lutOutputTransitionGate = new();
     
     // LUT color-style UI state.
     private CanonicalLutPayload? _lutDraft;
     private CanonicalLutPayload? _lutCommitted;
     private string? _lutSelectedBuiltinId;
     private string? _lutCommittedBuiltinId;
-    private float _lutStrength;
-    private float _lutCommittedStrength;
     private bool _isLutEnabled;
-    private bool _lutDraftDirty;
     private string _lutStatus = L10n.L("lut/status_choose");
-    private int _lutOperationInFlight;
-    private long _lutIntentGeneration;
-    private AccountLoginEpoch? _lutLoginOwner;
     private AccountRegion _lutOwnerRegion = AccountRegion.TW;
     private WindowsMembershipFeature? _lutRequiredFeature;
     private string? _lutRequiredLookId;
-    private Task? _lutStrengthUpdateTask;
-    public UserDataUiState UserDataState { get; }
     public string LutDisplayName => _lutDraft?.DisplayName ?? L10n.L("lut/neutral_name");
-    public string LutStatus => _lutStatus;
-    public bool HasLutDraft => _lutDraft is not null;
-    public string? SelectedBuiltinLutId => _lutSelectedBuiltinId; public string LightStudioEntryLabel => _isLutEnabled ? LutDisplayName : L10n.L("lut/open_menu"); public bool IsLutDraftDirty => _lutDraftDirty;
-    // LUT configuration follows capture, not renderer probe success.
-    public bool CanEditLut => !IsLutMutationLocked && _captureService.IsCapturing;
-    public bool CanApplyLutDraft => _lutDraftDirty && CanEditLut;
-    public bool CanCancelLutDraft => _lutDraftDirty && CanEditLut;
-    public bool IsLutEnabled => _isLutEnabled;
-    public double LutStrength
-    {
-        get => _lutStrength;
-        set => _ = SetLutStrengthAsync((float)value);
-    }
 
     /// <summary>LUT intent is allowed while preview runs, but native renderer mutation needs its gate.</summary>
     private bool IsLutMutationLocked => IsDirectorMode || IsRecording;
-
-    /// <summary>A selected LUT freezes its recipe snapshot at a frame boundary when transport age is fail-closed.</summary>
-    private bool HasFrozenLutOutput => _lutSelectedBuiltinId is not null || _lutDraft is not null;
-
-    public bool UsesMembershipV2 => _entitlementStore.UsesMembershipV2;
     public bool IsExposureMonitorUnlocked => AccessCatalog.IsMonitorAssistAvailable(BuildMembershipUiState());
 
     #region Filter Properties
-    public bool IsCapturing { get; set; }
-
-    public FilterPreset ActiveFilter { get; set; } = new() { Name = L10n.L("filter/normal") };
     #endregion
 
     #region LUT Color Style
@@ -170,47 +134,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     }
 
     [RelayCommand]
-    private async Task ApplyLutDraftAsync()
-    {
-        await _lutStrengthUpdateTask;
-        // Nothing to apply means no gate entry and no native call.
-        if (!_lutDraftDirty) return;
-        if (!LutRecipeAllowed(_lutDraft, _lutSelectedBuiltinId))
-        {
-            ReportLutAccessDenied(_lutSelectedBuiltinId);
-            return;
-        }
-        if (!TryBeginLutOperation(out var intent, requireCapturing: true,
-                lookId: _lutSelectedBuiltinId, recipe: _lutDraft)) return;
-            try
-            {
-                using var transition = await _lutOutputTransitionGate.EnterAsync();
-                if (!ContinueLutOperation(intent, requireCapturing: true)) return;
-                var target = _lutDraft;
-                var targetStrength = _lutStrength;
-                // A null draft means neutral, so applying clears the renderer instead of uploading
-                // bytes.
-                var result = target is null ? ClearColorRecipe()
-                    : await ApplyColorRecipeAsync(target.Bytes, targetStrength, target.SkinSmoothingAmount);
-                if (!CompleteLutNativeOperation(intent) || !PublishLutResult(result, showFailureToast: true)) return;
-                // Committed state changes only after the renderer accepted the result and the
-                // intent is still current.
-                _lutCommitted = target;
-                _lutCommittedBuiltinId = _lutSelectedBuiltinId;
-                _lutCommittedStrength = targetStrength;
-                _captureService.CommitSoftwareOutput(target?.Bytes, targetStrength,
-                    target?.SkinSmoothingAmount ?? 0.0f);
-                _isLutEnabled = target is not null;
-                _lutDraftDirty = false;
-                _lutStatus = target is null ? L10n.L("lut/status_neutral") : L10n.L("lut/status_applied");
-            }
-            finally
-            {
-                EndLutOperation(intent);
-            }
-    }
-
-    [RelayCommand]
     private async Task CancelLutDraftAsync()
     {
         await _lutStrengthUpdateTask;
@@ -251,60 +174,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
             {
                 EndLutOperation(intent);
             }
-    }
-
-    [RelayCommand]
-    private async Task SelectNeutralLut()
-    {
-        await _lutStrengthUpdateTask;
-        if (!TryBeginLutOperation(out var intent, showLockedToast: true, requireCapturing: false)) return;
-            try
-            {
-                using var transition = await _lutOutputTransitionGate.EnterAsync();
-                if (!ContinueLutOperation(intent)) return;
-                if (_captureService.IsCapturing)
-                {
-                    var result = ClearColorRecipe();
-                    if (!CompleteLutNativeOperation(intent) || !PublishLutResult(result, showFailureToast: true)) return;
-                }
-                else
-                {
-                    _lutStatus = L10n.L("lut/status_neutral");
-                }
-                _lutDraft = null; _lutSelectedBuiltinId = null; _isLutEnabled = false;
-                // Choosing neutral is a pending change only when something non-neutral is
-                // committed.
-                _lutDraftDirty = _lutCommitted is not null;
-            }
-            finally
-            {
-                EndLutOperation(intent);
-            }
-    }
-
-    private bool PublishLutResult(LutNativeApplyResult result, bool showFailureToast)
-    {
-        _lutStatus = result.Status switch
-        {
-            LutNativeApplyStatus.Applied => L10n.L("lut/status_preview"),
-            LutNativeApplyStatus.Cleared => L10n.L("lut/status_neutral"),
-            LutNativeApplyStatus.HardwareUnsupported => L10n.L("lut/status_hardware_unavailable"),
-            LutNativeApplyStatus.RendererUnavailable => L10n.L("lut/status_start_preview"),
-            LutNativeApplyStatus.Superseded => L10n.L("lut/status_retry"),
-            LutNativeApplyStatus.NativeUnavailable => L10n.L("lut/status_update_required"),
-            _ => L10n.L("lut/status_failed")
-        };
-        // Success is logged without a toast; failures always log the HRESULT and toast only when
-        // asked.
-        if (result.IsSuccess)
-        {
-            Logger.Log("LUT", $"renderer accepted status={result.Status} session_or_epoch={result.RendererEpoch} generation={result.Generation}");
-            return true;
-        }
-        Logger.Log("LUT", $"native mutation rejected status={result.Status} hr=0x{result.HResult:X8} " +
-            $"epoch={result.RendererEpoch} generation={result.Generation}");
-        if (showFailureToast) ShowToast(_lutStatus);
-        return false;
     }
 
     /// <summary>Reapply the enabled LUT once capture output has started.</summary>
@@ -348,77 +217,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
             EndLutOperation(intent);
         }
     }
-    /// <summary>
-    /// Serialise LUT mutations across capture restarts and render-profile
-    /// reconfiguration. A unique intent generation lets an old suspended
-    /// operation discover that an epoch/capture shutdown superseded it.
-    /// </summary>
-    private bool TryBeginLutOperation(out long intent, bool showLockedToast = true,
-        bool requireCapturing = true,
-        WindowsMembershipFeature? feature = null, string? lookId = null,
-        CanonicalLutPayload? recipe = null)
-    {
-        intent = 0;
-        if (requireCapturing && !_captureService.IsCapturing)
-        {
-            _lutStatus = L10n.L("lut/status_start_preview");
-            if (showLockedToast) ShowToast(_lutStatus);
-            NotifyLutStateChanged();
-            return false;
-        }
-
-        if (IsDirectorMode || IsLutMutationLocked)
-        {
-            if (showLockedToast) ShowToast(IsDirectorMode ? StudioText.Key("s_ce765d2156") : L10n.L("lut/stop_output_first"));
-            return false;
-        }
-        // Only one LUT operation may hold the in-flight flag; a second caller returns false at
-        // once rather than queueing, so a busy tap is simply dropped.
-        if (Interlocked.CompareExchange(ref _lutOperationInFlight, 1, 0) != 0) return false;
-        // Each admitted operation gets a fresh generation; any await that later sees a different
-        // value knows it was superseded and must not publish.
-        intent = Interlocked.Increment(ref _lutIntentGeneration);
-        // The login epoch and region are captured at admission so ContinueLutOperation can reject
-        // a result that finishes after a sign-out, account swap or region change.
-        _lutLoginOwner = _accessTokenProvider.TryCaptureLoginEpoch(out var owner) ? owner : null;
-        _lutOwnerRegion = AccountEndpoint.Region;
-        // A recipe without a look id is treated as a custom LUT and gated on the CustomLut
-        // feature; an explicit feature argument overrides this.
-        _lutRequiredFeature = feature ?? (recipe is not null && lookId is null ? WindowsMembershipFeature.CustomLut : null);
-        _lutRequiredLookId = lookId;
-        NotifyLutStateChanged();
-        return true;
-    }
-    private bool ContinueLutOperation(long intent, bool requireCapturing = false)
-    => Volatile.Read(in _disposeStarted) == 0 &&
-       Volatile.Read(in _lutOperationInFlight) == 1 &&
-       Interlocked.Read(in _lutIntentGeneration) == intent &&
-       _lutOwnerRegion == AccountEndpoint.Region &&
-       (_lutLoginOwner is null
-            ? !_accessTokenProvider.TryCaptureLoginEpoch(out _)
-            : _accessTokenProvider.IsCurrentLoginEpoch(_lutLoginOwner)) &&
-       (!_lutRequiredFeature.HasValue || CanUseMembershipFeature(_lutRequiredFeature.Value)) &&
-       (_lutRequiredLookId is null ||
-        (MonitorColorChecks.Looks.Any(look => look.Id == _lutRequiredLookId)
-            ? IsExposureMonitorUnlocked
-            : LutContractGenerated.BuiltinLooks.Any(look => look.Id == _lutRequiredLookId)
-                ? CanUseBuiltinLook(_lutRequiredLookId)
-                : !_entitlementStore.UsesMembershipV2 ||
-                  (_entitlementStore.TryGetMembershipV2(out var customMembership, out var customNow) &&
-                   customMembership.Allows("image.online_luts", customNow)))) &&
-       !IsDirectorMode &&
-       !IsLutMutationLocked &&
-       (!requireCapturing || _captureService.IsCapturing);
-
-    private Func<bool> CaptureLutIdentity()
-    {
-        var owner = _accessTokenProvider.TryCaptureLoginEpoch(out var captured) ? captured : null;
-        var region = AccountEndpoint.Region;
-        return () => region == AccountEndpoint.Region &&
-            (owner is null
-                 ? !_accessTokenProvider.TryCaptureLoginEpoch(out _)
-                 : _accessTokenProvider.IsCurrentLoginEpoch(owner));
-    }
 
     private bool CompleteLutNativeOperation(long intent, bool extraAllowed = true)
     {
@@ -428,33 +226,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         if (!IsLutMutationLocked && !HasFrozenLutOutput) PauseLutPreviewUnderGate();
         NotifyLutStateChanged();
         return false;
-    }
-    /// <summary>Release LUT intent only if no user dispose or login swap superseded it.</summary>
-    private void EndLutOperation(long intent)
-    {
-        // Only the operation that still owns the current generation clears the flag; a superseded
-        // operation leaves it set for whoever replaced it.
-        if (Interlocked.Read(in _lutIntentGeneration) == intent)
-            Interlocked.Exchange(ref _lutOperationInFlight, 0);
-        NotifyLutStateChanged();
-    }
-    private async Task StartInstantReplayWithLutTransitionAsync()
-    {
-        // The admission latch is checked before and after the gate because release can close it
-        // while this call waits.
-        if (Volatile.Read(in _captureOutputAdmissionClosed) != 0) return;
-        var capturePublication = _captureService.CaptureCurrentPublication();
-        if (capturePublication is null) return;
-        using var transition = await _lutOutputTransitionGate.EnterAsync();
-        // Replay is not started when the studio session owns output or the capture publication has
-        // been replaced.
-        if (StudioSession.HasOutputOwnership || Volatile.Read(in _captureOutputAdmissionClosed) != 0 ||
-            !capturePublication.IsCurrent) return;
-        await _instantReplay.StartAsync(capturePublication);
-        // Stop a replay that was started for a capture superseded in the meantime.
-        if (!capturePublication.IsCurrent && _instantReplay.IsRunning)
-            await _instantReplay.StopAsync();
-        NotifyLutStateChanged();
     }
 
     private static async Task<(byte[] Bytes, int Length)> ReadBoundedLutSourceAsync(Stream stream)
@@ -497,56 +268,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         catch (Exception ex) { Logger.Log("ColorStyle", "recent store failed: " + ex.GetType().Name); }
     }
 
-    private void NotifyLutStateChanged()
-    {
-        OnPropertyChanged(nameof(LutDisplayName));
-        OnPropertyChanged(nameof(SelectedBuiltinLutId));
-        OnPropertyChanged(nameof(LightStudioEntryLabel));
-        OnPropertyChanged(nameof(LutStatus));
-        OnPropertyChanged(nameof(HasLutDraft));
-        OnPropertyChanged(nameof(IsLutDraftDirty));
-        OnPropertyChanged(nameof(CanApplyLutDraft));
-        OnPropertyChanged(nameof(CanCancelLutDraft));
-        OnPropertyChanged(nameof(CanEditLut));
-        OnPropertyChanged(nameof(IsLutEnabled));
-        OnPropertyChanged(nameof(LutStrength));
-    }
     #endregion
-
     #region Monitor Assist Profiles (5.2.0-33, UI-layer only)
-
-    /// <summary>把當下 AppSettings 已收齊的剪裁/輔助/LUT 鍵整包摺成一份可攜預設，純記憶體；
-    /// 輸出使用中一律拒絕。</summary>
-    internal StudioPreset SnapshotStudioPreset(string name)
-    {
-        // A snapshot is refused while LUT editing is locked or capture is not running.
-        if (!CanEditLut) throw new InvalidOperationException("output active");
-        var s = AppSettings.Instance;
-        var transfer = GuideConfiguration.Decode(s.Get("compositionGuides.current.v1", "")) ?? GuideConfiguration.Off;
-        // The stored threshold is mapped to its index in Thresholds; an unknown value falls back
-        // to index 1.
-        var legacyThreshold = Array.IndexOf(GuideAnalysisSetup.Thresholds, s.Get("monitor.analysis.threshold.v1", 230));
-        return new StudioPreset
-        {
-            Name = name,
-            LookId = _isLutEnabled ? (_lutSelectedBuiltinId ?? "") : "",
-            LookName = LutDisplayName,
-            Canonical = _isLutEnabled ? _lutDraft?.Bytes.ToArray() ?? Array.Empty<byte>() : Array.Empty<byte>(),
-            Strength = _lutStrength,
-            GuideCode = new GuideTransfer(transfer,
-                s.Get("preview.scanlines.v1", false),
-                s.Get("preview.lcdGrid.v1", false),
-                new GuideAnalysisSetup(
-                    s.Get("monitor.analysis.scope.v1", 0),
-                    s.Get("monitor.analysis.zebra.v1", false),
-                    s.Get("monitor.analysis.peaking.v1", false),
-                    legacyThreshold < 0 ? 1 : legacyThreshold,
-                    PreviewFXAA.Enabled)).Code,
-            Cas = PreviewCAS.Amount,
-            Bcs = new[] { ActiveFilter.Brightness, ActiveFilter.Contrast, ActiveFilter.Saturation },
-            Accent = StudioAppearance.Accent,
-            Skin = StudioAppearance.Skin
-        };
-    }
     #endregion
 }

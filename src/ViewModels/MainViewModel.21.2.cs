@@ -175,38 +175,6 @@ namespace SelvoNor.ViewModels
             return false;
         }
 
-        private void RestoreSelectionAfterStudioCameraConflict(CaptureDevice rejected)
-        {
-            void restore()
-            {
-                // Only undo the selection if it still points at the rejected device; a newer
-                // choice made meanwhile must win.
-                if (!ReferenceEquals(SelectedVideoDevice, rejected)) return;
-                // Reverting the selection must not trigger a device restart, so the flag is raised
-                // around the assignment and always cleared in finally.
-                _suppressDeviceRestart = true;
-                try
-                {
-                    SelectedVideoDevice = CurrentVideoDevice;
-                }
-                finally
-                {
-                    _suppressDeviceRestart = false;
-                }
-            }
-            // With no dispatcher queue the restore runs inline on the calling thread.
-            if (_dispatcherQueue?.HasThreadAccess ?? true)
-            {
-                restore();
-            }
-            else
-            {
-                // The queued restore re-checks SelectedVideoDevice, so a selection changed before
-                // it runs is left alone.
-                _dispatcherQueue.TryEnqueue(() => restore());
-            }
-        }
-
         internal long StudioModeEpoch => Volatile.Read(ref _studioModeEpoch);
 
         internal void SynchronizeStudioCalibration(
@@ -236,78 +204,15 @@ namespace SelvoNor.ViewModels
             }
             finally { _synchronizingStudioCalibration = false; }
         }
-
-        public bool CanStopStudioLive { get => _canStopStudioLive;
-            internal set { if (_canStopStudioLive != value) { _canStopStudioLive = value; OnPropertyChanged(nameof(CanStopStudioLive)); } } }
         public string StopStudioLiveLabel =>
             Studio.StudioText.Key("s_153646b231");
-        public string StudioLiveIndicator { get => _studioLiveIndicator;
-            internal set { if (_studioLiveIndicator != value) { _studioLiveIndicator = value; OnPropertyChanged(nameof(StudioLiveIndicator)); OnPropertyChanged(nameof(ShowStudioLiveIndicator)); } } }
         public bool ShowStudioLiveIndicator => StudioLiveIndicator.Length != 0;
-        public string StudioCameraIndicator { get => _studioCameraIndicator;
-            internal set { if (_studioCameraIndicator != value) {
-                    _studioCameraIndicator = value; OnPropertyChanged(nameof(StudioCameraIndicator));
-                    OnPropertyChanged(nameof(ShowStudioCameraIndicator)); } } }
         public bool ShowStudioCameraIndicator => StudioCameraIndicator.Length != 0;
         public string StopStudioCameraLabel =>
             Studio.StudioText.Key("s_51479610ff");
         public async Task StopStudioCameraAsync() =>
             await Studio.StudioWindow.StopCameraFromMainAsync(this);
         public async Task StopStudioLiveAsync() => await Studio.StudioWindow.StopLiveFromMainAsync(this);
-
-        public bool IsDirectorMode
-        {
-            get => _isDirectorMode;
-            internal set
-            {
-                if (_isDirectorMode == value) return;
-                if (value)
-                {
-                    // The single-view filter is saved before the mode flips so leaving director
-                    // mode can put it back.
-                    _singleViewFilter = ActiveFilter;
-                    _singleViewFilterIndex = ActiveFilterIndex;
-                    // Entering director mode bumps the LUT intent generation and clears the
-                    // in-flight marker, so a LUT operation started in single view cannot land on
-                    // the director workspace.
-                    Interlocked.Increment(ref _lutIntentGeneration);
-                    Interlocked.Exchange(ref _lutOperationInFlight, 0);
-                }
-                _isDirectorMode = value;
-                // Every mode change advances the epoch, so work that captured StudioModeEpoch
-                // earlier can tell the mode has changed since.
-                Interlocked.Increment(ref _studioModeEpoch);
-                ReconcilePortraitBeautyWorkspace();
-                // A null scope in director mode and "single-view" otherwise; the -1 is passed
-                // through unchanged.
-                _captureService.PhoneAIControl.SetWorkspaceScope(
-                    value ? null : "single-view", -1);
-                OnPropertyChanged(nameof(IsDirectorMode));
-                OnPropertyChanged(nameof(PreviewModeLabel));
-                OnPropertyChanged(nameof(LiveStudioEntryLabel));
-                OnPropertyChanged(nameof(CaptureSignalStatusText));
-                // Audio ownership follows the new mode, so this runs after _isDirectorMode is
-                // assigned.
-                ApplyStudioProgramAudioOwnership();
-                // The saved filter is restored only on leaving director mode and then dropped, so
-                // a later entry captures a fresh one.
-                if (!value && _singleViewFilter != null)
-                {
-                    ActiveFilter = _singleViewFilter;
-                    ActiveFilterIndex = _singleViewFilterIndex;
-                    _singleViewFilter = null;
-                }
-                else if (value)
-                {
-                    Studio.StudioWindow.SynchronizePrimaryControls(this);
-                }
-                OnPropertyChanged(nameof(IsStudioProgramRecording));
-                OnPropertyChanged(nameof(IsMirrored));
-                OnPropertyChanged(nameof(CanEditLut));
-                OnPropertyChanged(nameof(CanEditCapturePicture));
-                OnPropertyChanged(nameof(PictureControlScope));
-            }
-        }
 
         internal void SetSingleLinkProgramAudioOwned(bool owned)
         {
@@ -316,54 +221,8 @@ namespace SelvoNor.ViewModels
             ApplyStudioProgramAudioOwnership();
         }
 
-        private void ApplyStudioProgramAudioOwnership()
-        {
-            // Program audio is owned in director mode or while a single-view Link program holds
-            // it; either one is enough.
-            var owned = IsDirectorMode || _singleLinkProgramAudioOwned;
-            _audioService.SetDirectorMonitorOwned(owned);
-            try
-            {
-                // A failure in the native call is only logged, so the managed monitor state and
-                // the local monitor update still go ahead.
-                CaptureCore.cc_set_director_audio_owned(owned ? 1 : 0);
-            }
-            catch { Logger.Log("Studio", "Local audio ownership could not update"); }
-            Studio.StudioWindow.UpdateLocalMonitor(this);
-        }
-
         public string PreviewModeLabel => Studio.StudioText.Key(
             IsDirectorMode ? "s_546af6d77e" : "s_0fed71b7dd");
-
-        public string StudioOutputStatus { get => _studioOutputStatus;
-            internal set { if (_studioOutputStatus != value) { _studioOutputStatus = value; OnPropertyChanged(nameof(StudioOutputStatus)); } } }
-
-        public string StudioProgramPictureStatus { get => _studioProgramPictureStatus;
-            internal set { if (_studioProgramPictureStatus != value) { _studioProgramPictureStatus = value; OnPropertyChanged(nameof(StudioProgramPictureStatus)); } } }
-
-        public string StudioProgramResolutionText { get => _studioProgramResolutionText;
-            internal set { if (_studioProgramResolutionText != value) { _studioProgramResolutionText = value; OnPropertyChanged(nameof(StudioProgramResolutionText)); } } }
-
-        public int StudioProgramFps { get => _studioProgramFps;
-            internal set { if (_studioProgramFps != value) { _studioProgramFps = value; OnPropertyChanged(nameof(StudioProgramFps)); } } }
-
-        public string StudioProgramReplayStatus { get => _studioProgramReplayStatus;
-            internal set { if (_studioProgramReplayStatus != value) { _studioProgramReplayStatus = value; OnPropertyChanged(nameof(StudioProgramReplayStatus)); } } }
-
-        public string StudioProgramHealthStatus { get => _studioProgramHealthStatus;
-            internal set { if (_studioProgramHealthStatus != value) { _studioProgramHealthStatus = value; OnPropertyChanged(nameof(StudioProgramHealthStatus)); } } }
-
-        public int StudioProgramHealthLevel { get => _studioProgramHealthLevel;
-            internal set { if (_studioProgramHealthLevel != value) { _studioProgramHealthLevel = value; OnPropertyChanged(nameof(StudioProgramHealthLevel)); } } }
-
-        internal bool StudioProgramHasLive { get => _studioProgramHasLive;
-            set { if (_studioProgramHasLive != value) { _studioProgramHasLive = value; OnPropertyChanged(nameof(StudioProgramHasLive)); } } }
-
-        internal bool IsWatchingStudioProgram { get => _isWatchingStudioProgram;
-            set { if (_isWatchingStudioProgram != value) { _isWatchingStudioProgram = value; OnPropertyChanged(nameof(IsWatchingStudioProgram)); OnPropertyChanged(nameof(IsStudioProgramRecording)); } } }
-
-        internal bool StudioProgramHasRecording { get => _studioProgramHasRecording;
-            set { if (_studioProgramHasRecording != value) { _studioProgramHasRecording = value; OnPropertyChanged(nameof(StudioProgramHasRecording)); OnPropertyChanged(nameof(IsStudioProgramRecording)); } } }
 
         /// <summary>
         /// Recording state reflects only StudioProgramHasRecording, whatever the watching state.
@@ -388,14 +247,6 @@ namespace SelvoNor.ViewModels
         internal CaptureDevice? StudioPrimaryVideoDevice => _captureService.CurrentDevice;
         internal bool StudioNeedsWatermark => !IsWatermarkRemovalUnlocked;
         internal bool StudioCanPreview => !_isDeviceSwitching && !_recoveryInProgress && !_streamingLostInProgress;
-        /// <summary>
-        /// Entering needs everything preview needs, plus no recording, replay or pending media
-        /// finalization.
-        /// </summary>
-        internal bool StudioCanEnter => StudioCanPreview && !IsRecording &&
-            !_recordingService.IsRecording &&
-            !_recordingService.HasPendingMediaFinalization &&
-            !_instantReplay.IsRunning && !_instantReplay.HasPendingMediaFinalization;
         /// <summary>
         /// Replacing the main source is also blocked while the studio owns output or a studio
         /// recording cannot start.
@@ -479,26 +330,7 @@ namespace SelvoNor.ViewModels
             return await Task.Run(start);
         }
 
-        internal async Task<int> StartStudioUnderOutputAdmissionAsync(
-            Func<int> start, Func<bool> colorAdmission)
-        {
-            using var transition = await _lutOutputTransitionGate.EnterAsync();
-            if (!StudioCanEnter) throw new InvalidOperationException(
-                "Capture output is busy.");
-            // Colour admission is checked before and after start, because it can change while
-            // start runs; either failure throws.
-            if (!colorAdmission()) throw new UnauthorizedAccessException(
-                "Program style admission changed.");
-            var result = await Task.Run(start);
-            if (!colorAdmission()) throw new UnauthorizedAccessException(
-                "Program style admission changed.");
-            return result;
-        }
-
-        public static bool IsProgressive4kEnabled => AppSettings.Instance.Get("v1_1_progressive_4k", false);
-
         public bool IsSwitchingTo4k { get; private set; }
-        public bool IsFourKVerified => VerifiedFourKFpsTier > 0;
         /// <summary>
         /// Always false here.
         /// </summary>
@@ -524,36 +356,6 @@ namespace SelvoNor.ViewModels
                 Services.CaptureDeviceIdentityResolver.Resolve(device));
         }
 
-        private CoreLogic.DeviceSessionTransition BeginDeviceSession(CaptureDevice device)
-        {
-            var identity = Services.CaptureDeviceIdentityResolver.Resolve(device);
-            // The coordinator calls ResetDeviceScopedRuntimeEvidence as part of starting the
-            // session, so evidence from the previous device is cleared.
-            var transition = _deviceSessionCoordinator.BeginSession(identity, ResetDeviceScopedRuntimeEvidence);
-            // The capture service gets the same generation and key, so its work can be checked
-            // against the current session.
-            _captureService.BindDeviceSession(transition.Generation, transition.DeviceKey);
-            PnpTrace.Event("VM", "device-session.begin",
-                $"generation={transition.Generation} " +
-                $"changed={transition.DeviceChanged} " +
-                $"key='{transition.DeviceKey ?? "unresolved"}' " +
-                $"{Services.CaptureDeviceIdentityResolver.Describe(identity)} " +
-                $"reportedName='{device.Name}'");
-            Services.TestHarnessExporter.Instance.BeginArrivalEvidenceSession(
-                device, identity, transition.Generation, transition.DeviceChanged);
-            return transition;
-        }
-
-        private CoreLogic.DeviceSessionTransition DisconnectDeviceSession()
-        {
-            var transition = _deviceSessionCoordinator.Disconnect(ResetDeviceScopedRuntimeEvidence);
-            _captureService.BindDeviceSession(transition.Generation, transition.DeviceKey);
-            PnpTrace.Event("VM", "device-session.disconnected",
-                $"generation={transition.Generation} " +
-                $"previousKey='{transition.PreviousDeviceKey ?? "unresolved"}'");
-            return transition;
-        }
-
         private bool IsCurrentDeviceSession(long generation, string? exactDeviceKey)
         {
             return _deviceSessionCoordinator.IsCurrent(generation, exactDeviceKey);
@@ -570,22 +372,6 @@ namespace SelvoNor.ViewModels
                 $"current={_deviceSessionCoordinator.CurrentGeneration} " +
                 $"key='{exactDeviceKey ?? "unresolved"}'");
             return false;
-        }
-
-        private bool ContinueCurrentDeviceOperation(CaptureDevice device, long generation, string? exactDeviceKey, string stage)
-        {
-            var identityKey = GetDeviceFourKPreferenceKey(device);
-            // An operation whose device key differs from the session key is dropped; when either
-            // key is unresolved only the generation is compared.
-            if (exactDeviceKey != null && identityKey != null &&
-                !string.Equals(exactDeviceKey, identityKey, StringComparison.Ordinal))
-            {
-                PnpTrace.Event("VM", "device-session.device-mismatch-discarded",
-                    $"stage={stage} generation={generation} " +
-                    $"sessionKey='{exactDeviceKey}' operationKey='{identityKey}'");
-                return false;
-            }
-            return ContinueCurrentDeviceSession(generation, exactDeviceKey, stage);
         }
 
         private void ResetDeviceScopedRuntimeEvidence()
@@ -644,39 +430,5 @@ namespace SelvoNor.ViewModels
         private static System.Collections.Generic.IReadOnlyDictionary<string, int> LoadDeviceFourKPreferences()
             => CoreLogic.DeviceFourKPreferencePolicy.Deserialize(
                 AppSettings.Instance.Get("device_four_k_preferences_v1", "{}"));
-
-        private static void RememberVerifiedFourKPreference(
-            CaptureDevice device, int tier, bool userExplicitlyConfirmed)
-        {
-            var deviceKey = GetDeviceFourKPreferenceKey(device);
-            // A device with no supported formats passes an empty list for the availability check.
-            var availability = CoreLogic.CaptureDeviceIdentityPolicy.GetFourKControlAvailability(
-                device.SupportedFormats.Count > 0
-                    ? device.SupportedFormats
-                    : new System.Collections.Generic.List<MediaFormat>());
-            // Preferences are read, changed and written back as a whole; the literal true is
-            // passed through to the policy unchanged.
-            var preferences = CoreLogic.DeviceFourKPreferencePolicy.RememberVerified(
-                LoadDeviceFourKPreferences(), deviceKey, tier,
-                userExplicitlyConfirmed, true, availability);
-            AppSettings.Instance.Set(
-                "device_four_k_preferences_v1", CoreLogic.DeviceFourKPreferencePolicy.Serialize(preferences));
-            Logger.Log("Switch4k",
-                $"device preference persisted key={deviceKey ?? "unresolved"} tier={tier} " +
-                $"explicit={userExplicitlyConfirmed}");
-        }
-
-        private static void ForgetDeviceFourKPreference(
-            CaptureDevice device, string reason)
-        {
-            var deviceKey = GetDeviceFourKPreferenceKey(device);
-            // The policy receives the key even when it is unresolved (null).
-            var preferences = CoreLogic.DeviceFourKPreferencePolicy.Forget(
-                LoadDeviceFourKPreferences(), deviceKey);
-            AppSettings.Instance.Set(
-                "device_four_k_preferences_v1", CoreLogic.DeviceFourKPreferencePolicy.Serialize(preferences));
-            Logger.Log("Switch4k",
-                $"device preference cleared key={deviceKey ?? "unresolved"} reason={reason}");
-        }
     }
 }

@@ -56,25 +56,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         return false;
     }
 
-    private void PresentMembershipNotice(MembershipGateNotice notice, Action<MembershipGateNotice>? present)
-    {
-        // A caller-supplied presenter takes over display entirely; otherwise notices with a tier
-        // get the gate tip and the rest a plain toast.
-        if (present is not null)
-        {
-            present(notice);
-            return;
-        }
-        if (notice.LearnTier is not null)
-        {
-            ShowMembershipGateTip(notice);
-        }
-        else
-        {
-            ShowToast(notice.Message);
-        }
-    }
-
     public void ShowMembershipQuotaTip(string quotaId, string featureKey, string message)
     {
         var quota = MembershipPlanComparison.Quotas.FirstOrDefault(candidate => candidate.Id == quotaId);
@@ -105,36 +86,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
             L10n.L("membership/gate/learn_" + tierId)));
     }
 
-    public WindowsMembershipTier? OpenPlanPageFromGate(MembershipGateNotice? notice)
-    {
-        if (notice?.LearnTier is not { } tier)
-        {
-            return null;
-        }
-        Logger.Log("Membership",
-            "Plan page opened from gate key=" + notice.FeatureKey + " tier="
-            + WindowsMembershipPlanComparison.TierId(tier));
-        return tier;
-    }
-
-    public WindowsMembershipTier? TakeMembershipGateTipAction()
-    {
-        // The stored notice is cleared before use so one tip can open the plan page at most once.
-        var notice = _toastGateNotice;
-        _toastGateNotice = null;
-        var tier = OpenPlanPageFromGate(notice);
-        if (tier is not null)
-        {
-            DismissToast();
-        }
-        return tier;
-    }
-
-    public WindowsPlanComparison MembershipPlanComparison =>
-        _publishedMembershipPolicy is { } policy
-            ? WindowsMembershipPlanComparison.Project(policy, WindowsMembershipPlanComparison.DeliveredByThisBuild)
-            : WindowsMembershipPlanComparison.Fallback;
-
     private WindowsMembershipTier MinimumPublishedTier(string key, WindowsMembershipTier fallback)
     {
         // A key present in the published policy takes precedence; an unrecognised tier string
@@ -149,16 +100,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
             };
         }
         return fallback;
-    }
-
-    private WindowsMembershipTier MinimumFeatureTier(WindowsMembershipFeature feature)
-    {
-        var key = WindowsMembershipAccess.V2Key(feature);
-        // Features without a V2 key always use the built-in label tier and ignore the published
-        // policy.
-        return key is null
-            ? WindowsMembershipLabels.RequiredTier(feature)
-            : MinimumPublishedTier(key, WindowsMembershipPlanComparison.FallbackMinimumTier(key));
     }
 
     public string MembershipStatusDetail
@@ -204,15 +145,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         };
     }
 
-    private WindowsMembershipTier MinimumBuiltinLookTier(string id) =>
-        _publishedMembershipPolicy?.MinimumLookTier(id) ??
-            WindowsMembershipLabels.Look(id) switch
-            {
-                "PRO" => WindowsMembershipTier.Pro,
-                "ULTRA" => WindowsMembershipTier.Ultra,
-                _ => WindowsMembershipTier.Free
-            };
-
     public string BuiltinLookAccessBadge(string id)
     {
         if (CanUseBuiltinLook(id))
@@ -232,26 +164,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
             _ => ""
         };
     }
-
-    public string ReplayAccessBadge => FeatureAccessBadge(WindowsMembershipFeature.Replay);
-
-    public string GifAccessBadge => FeatureAccessBadge(WindowsMembershipFeature.Gif);
-
-    public string HighlightAccessBadge => FeatureAccessBadge(WindowsMembershipFeature.Highlight);
-
-    public string SilentReplayAccessBadge => FeatureAccessBadge(WindowsMembershipFeature.SilentReplay);
-
-    public string AdjustmentAccessBadge => FeatureAccessBadge(WindowsMembershipFeature.Adjustment);
-
-    public string BeautyAccessBadge => FeatureAccessBadge(WindowsMembershipFeature.Beauty);
-
-    public string StreamingAccessBadge => FeatureAccessBadge(WindowsMembershipFeature.StudioStreaming);
-
-    public string FilterAccessBadge => FeatureAccessBadge(WindowsMembershipFeature.Filter);
-
-    public string LinkQualityAccessBadge => FeatureAccessBadge(WindowsMembershipFeature.LinkQuality);
-
-    public string SeparateAudioAccessBadge => FeatureAccessBadge(WindowsMembershipFeature.SeparateAudioTracks);
 
     public Visibility ToolbarUpgradeVisibility =>
         MembershipTier == WindowsMembershipTier.Ultra
@@ -370,39 +282,10 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         });
     }
 
-    public string HardwareMembershipDetail => L10n.L(IsPririliaDevice
-        ? "windows/tiers/hardware_recognized"
-        : "windows/tiers/hardware_generic");
-
-    public bool IsCompositionUnlocked =>
-        CanUseMembershipFeature(WindowsMembershipFeature.Composition);
-
-    public bool IsExposureMonitorUnlocked =>
-        CanUseMembershipFeature(WindowsMembershipFeature.ExposureMonitor);
-
-    public bool IsCustomLutUnlocked =>
-        CanUseMembershipFeature(WindowsMembershipFeature.CustomLut);
-
-    public bool IsBuiltinLutUnlocked =>
-        CanUseMembershipFeature(WindowsMembershipFeature.BuiltinLut);
-
-    public bool IsAndroidControlUnlocked =>
-        CanUseMembershipFeature(WindowsMembershipFeature.AndroidControl);
-
     public bool IsCurrentAndroidControlUnlocked =>
         CanUseMembershipFeature(
             WindowsMembershipAccess.AndroidControlFeature(
                 _captureService.PhoneSourceService.ActiveControlSerial));
-
-    public string CurrentAndroidControlAccessBadge =>
-        FeatureAccessBadge(WindowsMembershipAccess.AndroidControlFeature(
-            _captureService.PhoneSourceService.ActiveControlSerial));
-
-    public bool IsLinkQualityUnlocked =>
-        CanUseMembershipFeature(WindowsMembershipFeature.LinkQuality);
-
-    public bool IsBeautyUnlocked =>
-        CanUseMembershipFeature(WindowsMembershipFeature.Beauty);
 
     /// Captures the current login epoch and account region; the returned check
     /// fails once disposal starts, the region or login changes, or the feature
@@ -425,90 +308,5 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     private bool RequiresCommercialCreationAllowance(WindowsMembershipFeature feature) =>
         WindowsMembershipAccess.RequiresCommercialReservation(
             _entitlementStore.UsesMembershipV2, feature);
-
-    internal bool StudioConcurrentOutputAllowed =>
-        !_entitlementStore.UsesMembershipV2
-            || CanUseMembershipFeature(WindowsMembershipFeature.SimultaneousOutputs);
-
-    public async Task<CreationReservation?> ReserveCreationAsync(
-        WindowsMembershipFeature feature,
-        CreationReservationKind kind = CreationReservationKind.Workstation,
-        CancellationToken cancellationToken = default)
-    {
-        if (!RequiresCommercialCreationAllowance(feature))
-        {
-            return null;
-        }
-
-        var current = CaptureMembershipAdmission(feature);
-        var endpoint = AccountEndpoint;
-        if (!current())
-        {
-            throw new CreationReservationException("QUOTA_UNAVAILABLE");
-        }
-
-        // The token call can refresh or change the signed-in session, so admission is checked
-        // again after it returns before a session is captured.
-        _ = await _accessTokenProvider.GetAccessTokenAsync(cancellationToken);
-        if (!current()
-            || !_accessTokenProvider.TryCaptureAuthenticatedSession(out var session))
-        {
-            throw new OperationCanceledException("Creation identity changed");
-        }
-
-        // Link senders get a fresh identity per reservation, while workstation reservations reuse
-        // the stable install id so repeated reservations from this machine share one identity.
-        var identity = kind == CreationReservationKind.LinkSender
-            ? Guid.NewGuid().ToString("N")
-            : AppSettings.Instance.GetOrCreateInstallId();
-        // The admit callback combines the captured admission with cancellation, so the reservation
-        // can stop admitting once the login, region or feature access changes.
-        return await CreationReservation.AcquireAsync(
-            endpoint, session, identity, kind,
-            () => current() && !cancellationToken.IsCancellationRequested,
-            cancellationToken,
-            refreshingAccessTokenProvider: _accessTokenProvider);
-    }
-
-    private async Task<T?> ExecuteReservedCreationAsync<T>(
-        WindowsMembershipFeature feature,
-        Func<bool> current,
-        Func<Task<T?>> create)
-    {
-        if (!current())
-        {
-            throw new OperationCanceledException("Creation owner changed");
-        }
-
-        // A recording or an owned studio output already holds a commercial slot, so a second
-        // creation is refused locally without contacting the account service.
-        if (RequiresCommercialCreationAllowance(feature)
-            && (IsRecording || Studio.StudioSession.HasOutputOwnership))
-        {
-            throw new CreationReservationException("CREATION_LIMIT_REACHED");
-        }
-
-        // The reservation is disposed when creation finishes or throws, so the slot is held only
-        // for the duration of create(); a null reservation means no reservation is required.
-        await using var reservation = await ReserveCreationAsync(feature);
-        // CanAdmit false means the reservation was obtained but may no longer admit; null, meaning
-        // no reservation was needed, passes.
-        if (!current() || reservation?.CanAdmit == false)
-        {
-            throw new OperationCanceledException("Creation admission changed");
-        }
-
-        return await create();
-    }
-
-    private void ShowCreationAdmissionFailure(CreationReservationException error)
-    {
-        // CREATION_LIMIT_REACHED and QUOTA_BUSY both mean a slot is held elsewhere and get the
-        // busy message; every other code falls back to the unavailable message.
-        var busy = error.Code is "CREATION_LIMIT_REACHED" or "QUOTA_BUSY";
-        ShowToast(L10n.L(busy ? "windows/tiers/quota_busy" : "windows/tiers/quota_unavailable"));
-    }
-
-    public DateTimeOffset? LastHardwareClaimProUntil { get; private set; }
 
 }

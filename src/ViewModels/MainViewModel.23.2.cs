@@ -454,67 +454,6 @@ public partial class MainViewModel : ObservableObject
         }
     }
 
-    private void MarkVerifiedFourK(
-        CaptureDevice device,
-        MediaFormat? format,
-        int tier,
-        double measuredFps,
-        double maxPtsGapMs = 0,
-        long frameCount = 0,
-        bool persistDevicePreference = false)
-    {
-        long sessionGeneration = _deviceSessionCoordinator.CurrentGeneration;
-        string sessionDeviceKey = _deviceSessionCoordinator.CurrentDeviceKey;
-        if (!ContinueCurrentDeviceOperation(
-            device, sessionGeneration, sessionDeviceKey, $"mark-4k{tier}-verified"))
-            return;
-
-        VerifiedFourKFpsTier = tier;
-        // A tier below 60 keeps the earlier failure reason. A 60 tier clears it.
-        FourKFallbackReason = tier >= 60 ? "—" : FourKFallbackReason;
-        FourKVerificationSummary = $"{L10n.L("toast/4k_switch_succeeded", _captureService.CurrentWidth, _captureService.CurrentHeight)} · {tier} FPS";
-
-        CaptureService.MarkProbeSuccess(device.DevicePath, device.Name);
-
-        Logger.Log("Switch4k",
-            $"delivery evidence DEV/CAP={_captureService.CurrentWidth}x{_captureService.CurrentHeight}@{tier} " +
-            $"ACT=verified PTS={measuredFps:F2} maxGap={maxPtsGapMs:F1}ms " +
-            $"frames={frameCount} releaseCertified=false");
-
-        if (format is not null)
-        {
-            // Only a displayed format with the same size and a frame rate within 1 fps is
-            // selected.
-            if (AvailableFormats.FirstOrDefault(x => x.Width == format.Width && x.Height == format.Height && Math.Abs(x.MaxFrameRate - format.MaxFrameRate) < 1) is { } displayedFormat)
-            {
-                // The selection change runs later on the UI dispatcher, so the session is checked
-                // again inside it.
-                App.MainWindow?.DispatcherQueue.TryEnqueue(() =>
-                {
-                    if (!ContinueCurrentDeviceOperation(
-                        device, sessionGeneration, sessionDeviceKey,
-                        "deferred-verified-format"))
-                        return;
-                    // Restart is suppressed while the selection changes, so setting SelectedFormat
-                    // does not restart capture on a format that was just verified.
-                    _suppressFormatRestart = true;
-                    try { SelectedFormat = displayedFormat; }
-                    catch (Exception ex) { Logger.Error("Switch4k", ex, "Deferred SelectedFormat update after verified 4K"); }
-                    finally { _suppressFormatRestart = false; }
-                });
-            }
-        }
-
-        Logger.Log("Switch4k",
-            $"★ 4K VERIFIED tier={tier} ACT={_captureService.CurrentWidth}x{_captureService.CurrentHeight}@{measuredFps:F1}");
-
-        if (persistDevicePreference)
-            RememberVerifiedFourKPreference(device, tier, persist: true);
-
-        try { ShowToast(FourKVerificationSummary); }
-        catch (Exception ex) { Logger.Error("Switch4k", ex, "ShowToast verified 4K"); }
-    }
-
     /// <summary>The ACT-verified format becomes the displayed selection. FormatSwitched
     /// projection must not restart a lower rebind candidate after success.</summary>
     private void PinVerifiedFormatSelection(MediaFormat format)

@@ -50,9 +50,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         if (synced && receipt.GrantId is { } grantId && MembershipSources.Any(grant => grant.GrantId == grantId)) return HardwareClaimDisplayResult.VerifiedActiveSource;
         return receipt.AlreadyClaimed ? HardwareClaimDisplayResult.AlreadyClaimed : HardwareClaimDisplayResult.Claimed;
     }
-
-    public bool IsImageAdjustmentUnlocked => CanUseMembershipFeature(WindowsMembershipFeature.Adjustment);
-    public bool IsGifExportUnlocked => CanUseMembershipFeature(WindowsMembershipFeature.Gif);
     public bool IsCaptureReferralEntryVisible => CurrentAccountId is not null && _captureReferralAvailability.IsOpen;
 
     public async Task RefreshCaptureReferralAvailabilityAsync(CancellationToken cancellationToken = default)
@@ -87,12 +84,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
 	            MembershipPortalLinks.InviteWebLocale(L10n.GetCurrentLanguage()),
 	            summary.LinkPath,
 	            summary.Code);
-
-    public bool IsHighlightUnlocked => CanUseMembershipFeature(WindowsMembershipFeature.Highlight);
-    public bool IsReplayUnlocked => CanUseMembershipFeature(WindowsMembershipFeature.Replay);
-    public bool IsSilentReplayUnlocked => CanUseMembershipFeature(WindowsMembershipFeature.SilentReplay);
-
-    private bool IsCapabilityUnlocked(string key) => _entitlementStore.IsFeatureUnlocked(key, IsPririliaDevice) || IsDevUnlocked;
 
     private void NotifyMembershipPresentation()
     {
@@ -153,60 +144,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         OnPropertyChanged(nameof(SignUpGiftSuffix));
         OnPropertyChanged(nameof(TrialDaysLeft));
     }
-
-    private IOfflineLeaseCache OfflineLeaseCache =>
-        _offlineLeaseCache ??= new FileOfflineLeaseCache(Path.Combine(DistributionChannel.LocalDataRoot, "entitlement-offline-lease.json"));
-
-    private bool OfflineLeaseAfterRefresh(bool refreshed)
-    {
-        var now = DateTimeOffset.UtcNow;
-        var account = _accountTokenStore.Load();
-        if (refreshed)
-        {
-            // A fresh proof is cached for offline use only when it belongs to the account stored
-            // on disk, so a later offline start cannot restore another account's lease.
-            if (_entitlementSync.LastVerifiedProof is { } proof && account?.AccountId == proof.AccountId)
-                OfflineLeaseCache.Save(new(proof, OfflineLeasePolicy.NextFloor(OfflineLeaseCache.Load()?.TrustedFloor, now)));
-            return true;
-        }
-        // Offline restore is attempted only when the refresh failed for an offline-type reason;
-        // any other failure leaves the app without a restored lease.
-        if (!OfflineLeasePolicy.IsOfflineFailure(_entitlementSync.LastRefreshStatus)) return false;
-        var cache = OfflineLeaseCache.Load();
-        var account1 = AccountEndpoint;
-        var apiLabel = account1.ApiBaseUri.ToString().TrimEnd('/');
-        var reject = OfflineLeasePolicy.RejectReason(
-            cache, account, account is not null && _accountTokenStore.IsLogoutPending(account), !string.IsNullOrEmpty(_accessTokenProvider.AccessToken),
-            _entitlementStore.Verified, account1.ExpectedLeaseRegion, apiLabel, now);
-        // Runs only once every other policy check has passed, so cache is known to be non-null at
-        // this point.
-        if (reject is null && !OfflineLeasePolicy.ArtifactShapeAccepted(cache!.Proof.LeaseJson, apiLabel, ArtifactBoundLeaseEvidence.TryLoadDefault))
-            reject = "artifact_binding_mismatch";
-        if (reject is not null)
-        {
-            // "no_cache" and "online_session" are expected, ordinary outcomes and are not logged;
-            // every other rejection reason is.
-            if (reject is not ("no_cache" or "online_session")) Logger.Log("Membership", "Offline lease not restored: " + reject);
-            return false;
-        }
-        var proof1 = cache!.Proof;
-        var r = _entitlementStore.ApplyVerifiedLease(proof1.LeaseJson, proof1.Signature, proof1.Kid, now, new FileWatermarkStore(),
-            expectedRegion: proof1.Region, expectedAccountId: proof1.AccountId);
-        Logger.Log("Membership", $"Offline lease restore: {r.Status}");
-        // A cached lease the store refuses is deleted so it is not retried on the next start.
-        if (!r.Granted) { OfflineLeaseCache.Clear(); return false; }
-        // A successful restore also advances the trusted floor, so the same cached lease is
-        // checked against a later floor next time.
-        OfflineLeaseCache.Save(cache with { TrustedFloor = OfflineLeasePolicy.NextFloor(cache.TrustedFloor, now) });
-        return true;
-    }
-    private static bool IsExactMs2130s(CaptureDevice? device) =>
-        device is { IsCaptureCard: true }
-        && !string.IsNullOrWhiteSpace(device.DevicePath)
-        && string.Equals(
-            CaptureDeviceIdentityPolicy.ExtractVidPid(ToCaptureDeviceIdentity(device)),
-            Ms2130sVidPid,
-            StringComparison.OrdinalIgnoreCase);
 
     private string? ResolvePhysicalSwitchSourceVidPid(CaptureDevice target)
     {
@@ -324,23 +261,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         return PhysicalDeviceColdHandoffResult.Failed;
     }
 
-    private void SchedulePlannedStartupExpiryFallback(PlannedCaptureLaunchRequest request)
-    {
-        if (Volatile.Read(ref _disposeStarted) != 0) return;
-        // Re-arming for the same request id is a no-op; any other request replaces the timer that
-        // is currently armed.
-        if (_plannedStartupExpiryCts is not null &&
-            string.Equals(_plannedStartupExpiryRequestId, request.RequestId, StringComparison.Ordinal))
-            return;
-        CancelPlannedStartupExpiryFallback("request-replaced");
-        var owner = new CancellationTokenSource();
-        _plannedStartupExpiryRequestId = request.RequestId;
-        _plannedStartupExpiryCts = owner;
-        Logger.Log("PlannedLaunch", $"armed exact-device expiry fallback request={request.RequestId} " +
-            $"ttlMs={(int)PlannedCaptureLaunchStore.ClaimTtl.TotalMilliseconds}");
-        _ = RecheckPlannedStartupAfterExpiryAsync(request, owner);
-    }
-
     private void CancelPlannedStartupExpiryFallback(string reason)
     {
         var active = Interlocked.Exchange(ref _plannedStartupExpiryCts, null);
@@ -349,56 +269,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         try { active.Cancel(); }
         catch (ObjectDisposedException) { }
         Logger.Log("PlannedLaunch", $"cancelled exact-device expiry fallback reason='{reason}'");
-    }
-
-    private void ReleasePlannedStartupExpiryOwner(CancellationTokenSource owner)
-    {
-        // Clears the shared slot only when this owner still holds it, so a timer that was already
-        // replaced cannot remove its successor.
-        if (ReferenceEquals(Interlocked.CompareExchange(ref _plannedStartupExpiryCts, null, owner), owner))
-            _plannedStartupExpiryRequestId = null;
-        owner.Dispose();
-    }
-
-    private async Task RecheckPlannedStartupAfterExpiryAsync(
-        PlannedCaptureLaunchRequest request,
-        CancellationTokenSource owner)
-    {
-        try
-        {
-            // Waits 500 ms past the claim lifetime so the claim has surely expired before the
-            // fallback looks at it.
-            await Task.Delay(PlannedCaptureLaunchStore.ClaimTtl + TimeSpan.FromMilliseconds(500), owner.Token)
-                .ConfigureAwait(false);
-        }
-        catch (OperationCanceledException) { ReleasePlannedStartupExpiryOwner(owner); return; }
-        // Settling must run on the UI thread. If it cannot be queued, the owner is released here,
-        // since otherwise nothing would release it.
-        if (_dispatcherQueue?.HasThreadAccess == true)
-            SettleExpiredPlannedStartupOnUiThread();
-        else if (_dispatcherQueue is null ||
-                 !_dispatcherQueue.TryEnqueue(SettleExpiredPlannedStartupOnUiThread))
-            ReleasePlannedStartupExpiryOwner(owner);
-
-        void SettleExpiredPlannedStartupOnUiThread()
-        {
-            var selected = SelectedVideoDevice;
-            // Nothing is done when the planned launch is still the active one, the card is not
-            // ready, or the selection is now a different physical device.
-            if (Volatile.Read(ref _disposeStarted) != 0 || ReferenceEquals(_activePlannedCaptureLaunch, request) ||
-                !IsCaptureCardReady || selected is null ||
-                !IsSamePhysicalCaptureDevice(selected, DeviceProfile.From(request.Device.DevicePath, request.Device.DisplayName)))
-            {
-                ReleasePlannedStartupExpiryOwner(owner);
-                return;
-            }
-            // The tier-0 bootstrap is tried only when the startup fallback ran and the card still
-            // did not become ready.
-            if (TryAttemptStartupFallbackIfNeeded(selected, "exact_path_claim_expired", true) &&
-                !IsCaptureCardReady)
-                TryAttemptTier0BootstrapIfNeeded(selected, "exact_path_claim_expired", true, false);
-            ReleasePlannedStartupExpiryOwner(owner);
-        }
     }
 
     private bool IsPlannedTierZeroDeliveryHealthy(
@@ -437,26 +307,5 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         if (!healthy)
             failureReason = $"tier0_actual_not_safe:{actualWidth}x{actualHeight}@{measuredFps:F1}";
         return healthy;
-    }
-
-    private async Task HandleClaimedCaptureStartFailureAsync(
-        CaptureDevice device,
-        PlannedCaptureLaunchClaim claim,
-        long previousGeneration,
-        Exception exception)
-    {
-        Logger.Error("PlannedLaunch", exception,
-            $"claimed generic start failed request={claim.RequestId} tier={claim.TargetTier}");
-        var active = _activePlannedCaptureLaunch;
-        // Only the planned launch that matches both this device object and this request id is
-        // failed, so a newer launch is never torn down.
-        if (active is not null && ReferenceEquals(active.Device, device) &&
-            string.Equals(active.Claim.RequestId, claim.RequestId, StringComparison.Ordinal))
-            await FailClaimedPlannedCaptureLaunchAsync(active, "start_exception:" + exception.GetType().Name)
-                .ConfigureAwait(true);
-        // Recorded even when no matching launch was active, so outer validation still sees this
-        // generation as failed.
-        _plannedOuterValidationResult = new PlannedOuterValidationResult(
-            device.DevicePath ?? string.Empty, previousGeneration, false);
     }
 }

@@ -23,33 +23,6 @@ namespace SelvoNor.ViewModels;
 
 public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDisposable
 {
-    [ObservableProperty] private CaptureDevice? _sourceSwitchSuggestion;
-
-    // 4K failure UI projection from the channel-neutral service (primitives
-    // only — never a raw CaptureResult; WinRT-safe). Drives the fallback
-    // reason banner, the verified activity-evidence disclosure, the 4K
-    // capability badge, and the USB 3.0/Thunderbolt guidance row.
-    [ObservableProperty] private string _fourKFallbackReason = "";
-    [ObservableProperty] private string _fourKVerificationSummary = "";
-    [ObservableProperty] private int _verifiedFourKFpsTier;
-    // Only the live 4K tier is surfaced (3840-wide exactly): at 2160p there is
-    // no "current format", and the generic 4K label must never render over the
-    // unchanged 1080p path after a plausibility rejection.
-    [ObservableProperty] private bool _isFourKControlAvailable;
-    // Device 4K capability badge: verified 4K pipeline only — entitlement and
-    // hardware ceiling do NOT light it up (they are independently tracked).
-    [ObservableProperty] private bool _hasFourKThirtyCapability;
-    [ObservableProperty] private bool _hasFourKSixtyCapability;
-    [ObservableProperty] private bool _isFourKUsb3GuidanceVisible;
-    // Persisted once by claim_recover_recommend_4k_setting (also suppresses
-    // every future in-app 4K failure surface for this physical device).
-    [ObservableProperty] private bool _hasFailed4k60AndRecovered30;
-
-    // D-10: one-time prompt card when a resolution drop escapes the per-device
-    // 2160p throttle (Mac/iPad/API Limit only — localized client-side).
-    [ObservableProperty] private bool _isRecommend4kBannerVisible;
-    [ObservableProperty] private int _recommend4kSignalWidth;
-    [ObservableProperty] private int _recommend4kSignalHeight;
     private bool _highlightConfigInitialized;
     private IDisposable? _displayRequest;
 
@@ -243,172 +216,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         }
     }
 
-    partial void OnSelectedFormatChanged(MediaFormat? value)
-    {
-        if (value == null || SelectedVideoDevice == null) return;
-
-        // 録画中なら切り替えない
-        if (IsRecording)
-        {
-            ShowToast(L10n.L("error/cannot_switch_format_recording"));
-            return;
-        }
-
-        // Update FPS options for the selected resolution
-        var fpsOptions = SelectedVideoDevice.SupportedFormats
-            .Where(f => f.Width == value.Width && f.Height == value.Height)
-            .Select(f => f.DisplayFrameRate)
-            .Distinct()
-            .OrderByDescending(f =>
-            {
-                // "60 fps" または "24-30 fps" 形式から数値を抽出
-                var clean = f.Replace("fps", "").Trim();
-                // FPS labels come as "60 fps" or as a range "24-30 fps"; a range sorts by its
-                // upper bound, so "24-30 fps" ranks as 30, below "60 fps". Unparseable labels rank
-                // as 0 and sort last.
-                if (clean.Contains('-'))
-                {
-                    // 範囲形式 "24-30" → 上限値 30 で降順ソート（高FPSを優先）
-                    var parts = clean.Split('-');
-                    return parts.Length == 2 && double.TryParse(parts[1].Trim(), out var max) ? max : 0;
-                }
-                return double.TryParse(clean, out var num) ? num : 0;
-            })
-            .ToList();
-
-        AvailableFpsOptions = new ObservableCollection<string>(fpsOptions);
-        // The highest rate is preselected; an empty list leaves SelectedFpsOption unchanged.
-        if (fpsOptions.Count > 0)
-            SelectedFpsOption = fpsOptions[0];
-
-        // キャプチャ中、プログラマティックでない変更ならパイプラインを再起動
-        if (IsCapturing && !_suppressFormatRestart)
-        {
-            Logger.Log("VM", $"Format changed to {value.DisplayResolution}, restarting capture...");
-            // Fire-and-forget: this handler is synchronous and the restart is not awaited.
-            RestartCaptureWithFormatAsync(value);
-        }
-    }
-
-    [ObservableProperty] private bool _isDeviceDisconnected;
-    partial void OnIsDeviceDisconnectedChanged(bool value) => OnPropertyChanged(nameof(IsCaptureSourceDisconnected));
-
-    partial void OnSelectedFpsOptionChanged(string? value)
-    {
-        if (string.IsNullOrEmpty(value)) return;
-
-        // "60 fps" → 60, "24-30 fps" → 30 (上限値)
-        var clean = value.Replace("fps", "").Trim();
-        double parsed = 0;
-        if (clean.Contains('-'))
-        {
-            var parts = clean.Split('-');
-            if (parts.Length == 2 && double.TryParse(parts[1].Trim(), out var max))
-                parsed = max;
-        }
-        else if (double.TryParse(clean, out var num))
-        {
-            parsed = num;
-        }
-        // A change smaller than half a frame per second (e.g. 29.97 vs 30) updates SelectedFps
-        // without restarting capture; an unparsed or zero label changes nothing.
-        if (parsed > 0 && Math.Abs(parsed - SelectedFps) > 0.5)
-        {
-            SelectedFps = parsed;
-            // キャプチャ中なら再起動
-            if (IsCapturing && SelectedFormat != null && !_suppressFormatRestart)
-            {
-                Logger.Log("VM", $"FPS changed to {parsed}, restarting capture...");
-                RestartCaptureWithFormatAsync(SelectedFormat);
-            }
-        }
-        else if (parsed > 0)
-        {
-            SelectedFps = parsed;
-        }
-    }
-
-    partial void OnIsCapturingChanged(bool value)
-    {
-        // A fresh capture start clears the lost-source flag before the switch suggestion is
-        // recomputed.
-        if (value) _sourceSwitchLost = false;
-        RefreshSourceSwitchSuggestion();
-    }
-
-    // Push the recording state to the phone source and reconcile
-    // highlight detection whenever we enter/leave REC.
-    partial void OnIsRecordingChanged(bool value)
-    {
-        _captureService.NotifyPhoneSourceRecordingStateChanged();
-        ReconcileHighlightDetectionState();
-    }
-
-    partial void OnIsAudioEnabledChanged(bool value)
-    {
-        if (IsPhoneSourceActive)
-        {
-            // Phone Source owns audio: only its toggle is applied, and a failure is logged and not
-            // rethrown, so the standard microphone pipeline is never touched here.
-            _ = _captureService.SetPhoneSourceAudioEnabledAsync(value).ContinueWith(task =>
-            {
-                if (task.Exception != null)
-                    Logger.Error("VM", task.Exception.GetBaseException(), "Phone Source audio toggle failed");
-            }, TaskContinuationOptions.OnlyOnFaulted);
-            Logger.Log("VM", $"Phone Source audio toggle={value}; standard microphone route remains isolated");
-            SaveSettings();
-            return;
-        }
-
-        ObserveManagedAudioTask(ApplyManagedAudioEnabledAsync(value, SelectedAudioDevice, SelectedVideoDevice), "audio-enabled-change");
-        SaveSettings();
-    }
-
-    partial void OnIsAudioPassthroughEnabledChanged(bool value)
-    {
-        _audioService.SetPassthroughEnabled(value);
-        // The Program local monitor follows the passthrough state.
-        StudioWindow.UpdateLocalMonitor(this);
-        // The native core is muted when passthrough is off or the user mute is on; 1 means muted.
-        try { CaptureCore.cc_set_muted(!value || IsAudioMuted ? 1 : 0); }
-        catch (Exception ex) { Logger.Error("VM", ex, "cc_set_muted (passthrough toggle) failed"); }
-        SaveSettings();
-    }
-
-    partial void OnPassthroughVolumePercentChanged(int value)
-    {
-        var clamped = Math.Clamp(value, 0, 100);
-        // Out-of-range values are written back clamped; that assignment re-enters this handler
-        // with a valid value, which applies and saves it, so this pass returns early. For example
-        // 130 becomes 100, applied as volume 1.00.
-        if (clamped != value) { PassthroughVolumePercent = clamped; return; }
-        var v = clamped / 100f;
-        _audioService.SetPassthroughVolume(v);
-        // Refresh the local monitor for the new volume.
-        StudioWindow.UpdateLocalMonitor(this);
-        // Logging only on multiples of 10 keeps slider drags from flooding the log.
-        try { CaptureCore.cc_set_audio_volume(v); if (clamped % 10 == 0) Logger.Log("VM", $"cc_set_audio_volume({v:F2}) [UI slider={clamped}%]"); }
-        catch (Exception ex) { Logger.Error("VM", ex, "cc_set_audio_volume failed"); }
-        SaveSettings();
-    }
-
-    partial void OnIsPririliaDeviceChanged(bool value)
-    {
-        // IsPririliaDevice is the hardware swimlane; apply the hardware grant
-        // for the active device key.
-        _entitlementStore.ApplyHardwareGrant(value, _companionDeviceKey);
-        OnPropertyChanged(nameof(IsProUnlocked));
-        OnPropertyChanged(nameof(HasProMembership));
-        OnPropertyChanged(nameof(HasPririliaLinkAccess));
-        OnPropertyChanged(nameof(HasVerifiedPririliaDevice));
-        OnPropertyChanged(nameof(BrandBadgeText));
-        OnPropertyChanged(nameof(UpgradeBannerText));
-        OnPropertyChanged(nameof(LearnMoreText));
-        NotifyMembershipPresentation();
-        EvaluateHardwareGiftPrompt();
-        Logger.Log("Brand", $"IsPririliaDevice={value}, IsProUnlocked={IsProUnlocked}");
-    }
-
     partial void OnIsHighlightDetectionEnabledChanged(bool value)
     {
         // During settings load the stored value is applied elsewhere; no work, toast or save
@@ -489,12 +296,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         if (!_isLoading) SaveSettings();
     }
 
-    partial void OnHlAutoSaveChanged(bool value)
-    {
-        _highlightDetection.HlAutoSave = value;
-        if (!_isLoading) SaveSettings();
-    }
-
     partial void OnHlOcrEnabledChanged(bool value)
     {
         _highlightDetection.HlOcrEnabled = value;
@@ -506,12 +307,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     {
         _highlightDetection.CooldownSeconds = value;
         StudioWindow.UpdateProgramHighlightConfiguration(this);
-        if (!_isLoading) SaveSettings();
-    }
-
-    partial void OnHlExtendSecondsChanged(int value)
-    {
-        // Only persisted here; no detector property is updated from this handler.
         if (!_isLoading) SaveSettings();
     }
 }

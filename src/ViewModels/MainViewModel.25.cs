@@ -222,114 +222,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         return await SelectStudioWorkspaceDeviceAsync(_singleViewVideoIdentity, _singleViewVideoName, "return-single-view");
     }
 
-    internal async Task<bool> SelectSingleViewPhysicalSourceAsync(CaptureDevice target)
-    {
-        ArgumentNullException.ThrowIfNull(target);
-        if (!await StudioWindow.DetachSingleLinkProgramAsync(this)) return false;
-        if (IsDirectorMode || IsMainSourceReplacementBusy)
-        {
-            ShowToast(StudioText.Key("s_654dafdc2e"));
-            return false;
-        }
-        // Either flag counts as an interrupted Link, so a transport still running without an
-        // active source is also stopped.
-        var interruptedLink = _captureService.IsPhoneSourceActive ||
-            _captureService.PhoneSourceService.IsRunning;
-        if (interruptedLink)
-        {
-            try { await _captureService.PhoneSourceService.StopAsync(); }
-            catch (NativeRestartRequiredException ex)
-            {
-                Logger.Error("Studio", ex, "Single-view source picker could not safely stop PRIRILIA Link");
-                // If stopping needs a native restart, the restart is requested and the picker
-                // aborts without switching.
-                RequestNativeProcessRestart("single-source-picker-link-stop",
-                    _captureService.PhoneSourceService.CurrentStatus.DeviceLabel);
-                return false;
-            }
-            catch (Exception ex)
-            {
-                Logger.Log("Studio", "Single-view source picker Link stop failed (" +
-                    ex.GetType().Name + ")");
-                ShowToast(StudioText.Key("s_1ce0603a1f"));
-                return false;
-            }
-        }
-        // This is checked again after the stop, since a Link can remain the active source even
-        // after a successful stop.
-        if (_captureService.IsPhoneSourceActive)
-        {
-            ShowToast(StudioText.Key("s_83e4cd4a1c"));
-            return false;
-        }
-        var selected = await SelectStudioWorkspaceDeviceAsync(
-            StudioDeviceIdentity(target), target.Name, "single-source-picker");
-        // The toast differs depending on whether a Link was stopped along the way.
-        if (!selected)
-            ShowToast(interruptedLink
-                ? StudioText.Key("s_e503027a5c")
-                : StudioText.Key("s_37abedc5b1"));
-        return selected;
-    }
-
-    internal (string Identity, string Name) CurrentStudioPrimaryDescriptor()
-    {
-        if (_captureService.IsPhoneSourceActive && _captureService.PhoneSourceService.IsRunning)
-        {
-            var link = _captureService.PhoneSourceService;
-            // The Link identity is a fresh random value for each AIControlRevision. It stays
-            // stable while the revision holds and changes when it moves, so any identity saved
-            // under an older revision no longer matches here or in
-            // RetainsStudioPrimaryLinkDescriptor.
-            if (_studioPrimaryLinkRevision != link.AIControlRevision)
-            {
-                _studioPrimaryLinkRevision = link.AIControlRevision;
-                _studioPrimaryLinkIdentity = StudioLinkIdentityPrefix + Guid.NewGuid().ToString("N");
-            }
-            // Control characters are dropped, and the label is cut to 110 characters. For example,
-            // a 150-character label keeps its first 110 non-control characters.
-            var deviceLabel = new string((link.CurrentStatus.DeviceLabel ?? StudioText.Key("s_2455c004d1"))
-                .Where(value => !char.IsControl(value)).Take(110).ToArray());
-            return (_studioPrimaryLinkIdentity,
-                L10n.L("windows/link_hub/connected_source", deviceLabel));
-        }
-        var device = _captureService.CurrentDevice ?? SelectedVideoDevice;
-        // With no device at all, both values are empty strings.
-        return device == null ? ("", "") : (StudioDeviceIdentity(device), device.Name);
-    }
-
-    internal async Task<bool> SelectDirectorScenePrimaryAsync(string identity, string name)
-    {
-        if (!await SelectStudioWorkspaceDeviceAsync(identity, name, "apply-director-scene")) return false;
-        // Link scenes do not overwrite the saved Production primary. Only physical cameras are
-        // persisted.
-        if (identity.StartsWith(StudioLinkIdentityPrefix, StringComparison.Ordinal)) return true;
-        var current = _captureService.CurrentDevice ?? SelectedVideoDevice;
-        if (current != null)
-        {
-            AppSettings.Instance.Set(DirectorPrimaryIdentityKey, StudioDeviceIdentity(current));
-            AppSettings.Instance.Set(DirectorPrimaryNameKey, current.Name);
-        }
-        return true;
-    }
-
-    private bool RejectStudioAuxiliaryCameraSelection(CaptureDevice device)
-    {
-        if (!StudioVirtualCamera.IsOwnDevice(device.Name) &&
-            !StudioCameraOwnership.HasAuxiliary(StudioCameraIdentities(device)))
-            return false;
-        RestoreSelectionAfterStudioCameraConflict(device);
-        return true;
-    }
-
-    private bool TryReserveStudioRawCamera(CaptureDevice device, out IDisposable reservation)
-    {
-        if (StudioCameraOwnership.TryReserveRaw(StudioCameraIdentities(device), out reservation!))
-            return true;
-        RestoreSelectionAfterStudioCameraConflict(device);
-        return false;
-    }
-
     private void RestoreSelectionAfterStudioCameraConflict(CaptureDevice rejected)
     {
         void restore()
@@ -347,24 +239,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         if (_dispatcherQueue?.HasThreadAccess ?? true) restore();
         else _dispatcherQueue.TryEnqueue(restore);
     }
-internal long StudioModeEpoch => Volatile.Read(ref _studioModeEpoch);
-
-    internal void SynchronizeStudioCalibration(StudioPrimaryAdjustments value)
-    {
-        // Nothing is written outside Production, for invalid values, or when the three values
-        // already match.
-        if (!IsDirectorMode || !value.IsValid ||
-            (ActiveFilter.Brightness == value.Brightness && ActiveFilter.Contrast == value.Contrast && ActiveFilter.Saturation == value.Saturation))
-            return;
-        _synchronizingStudioCalibration = true;
-        try
-        {
-            ActiveFilterIndex = 0;
-            ActiveFilter = new FilterPreset { Name = "custom", Brightness = value.Brightness, Contrast = value.Contrast, Saturation = value.Saturation };
-            OnPropertyChanged(nameof(IsMirrored));
-        }
-        finally { _synchronizingStudioCalibration = false; }
-    }
 
     public bool CanStopStudioLive
     {
@@ -377,8 +251,6 @@ internal long StudioModeEpoch => Volatile.Read(ref _studioModeEpoch);
         }
     }
 
-    public string StopStudioLiveLabel => StudioText.Key("s_153646b231");
-
     public string StudioLiveIndicator
     {
         get => _studioLiveIndicator;
@@ -390,7 +262,6 @@ internal long StudioModeEpoch => Volatile.Read(ref _studioModeEpoch);
             OnPropertyChanged(nameof(ShowStudioLiveIndicator));
         }
     }
-    public bool ShowStudioLiveIndicator => StudioLiveIndicator.Length != 0;
 
     public string StudioCameraIndicator
     {
@@ -403,14 +274,6 @@ internal long StudioModeEpoch => Volatile.Read(ref _studioModeEpoch);
             OnPropertyChanged(nameof(ShowStudioCameraIndicator));
         }
     }
-    public bool ShowStudioCameraIndicator => StudioCameraIndicator.Length != 0;
-    public string StopStudioCameraLabel => StudioText.Key("s_51479610ff");
-
-    public async Task StopStudioCameraAsync()
-        => await StudioWindow.StopCameraFromMainAsync(this);
-
-    public async Task StopStudioLiveAsync()
-        => await StudioWindow.StopLiveFromMainAsync(this);
 
     public bool IsDirectorMode
     {
@@ -459,13 +322,6 @@ internal long StudioModeEpoch => Volatile.Read(ref _studioModeEpoch);
         }
     }
 
-    internal void SetSingleLinkProgramAudioOwned(bool owned)
-    {
-        if (_singleLinkProgramAudioOwned == owned) return;
-        _singleLinkProgramAudioOwned = owned;
-        ApplyStudioProgramAudioOwnership();
-    }
-
     private void ApplyStudioProgramAudioOwnership()
     {
         // Program audio is owned in Production, or in single view while a single Link program
@@ -476,8 +332,6 @@ internal long StudioModeEpoch => Volatile.Read(ref _studioModeEpoch);
         try { CaptureCore.cc_set_director_audio_owned(available ? 1 : 0); } catch { Logger.Log("Studio", "Local audio ownership could not update"); }
         StudioWindow.UpdateLocalMonitor(this);
     }
-
-    public string PreviewModeLabel => StudioText.Key(IsDirectorMode ? "s_546af6d77e" : "s_0fed71b7dd");
 
     public string StudioOutputStatus
     {
@@ -590,23 +444,6 @@ internal long StudioModeEpoch => Volatile.Read(ref _studioModeEpoch);
             OnPropertyChanged(nameof(IsStudioProgramRecording));
         }
     }
-
-    internal bool IsStudioProgramRecording => StudioProgramHasRecording;
-    internal async Task<bool> RouteStudioProgramRecordingAsync()
-    {
-        // This returns false only when there is no program recording to route to. A failed toggle
-        // still returns true, after showing a toast.
-        if (!IsDirectorMode && !StudioProgramHasRecording && !StudioWindow.HasSingleLinkProgramSelection(this))
-            return false;
-        if (await StudioWindow.ToggleProgramRecordingFromMainAsync(this)) return true;
-        ShowToast(StudioText.Key("s_1b27fe1981"));
-        return true;
-    }
-
-    internal AudioService StudioAudioService => _audioService;
-    internal CaptureDevice? StudioPrimaryVideoDevice => _captureService.CurrentDevice;
-    internal bool StudioNeedsWatermark => !IsWatermarkRemovalUnlocked;
-    internal bool StudioCanPreview => !_isDeviceSwitching && !_recoveryInProgress && !_streamingLostInProgress;
     /// <summary>
     /// Entering also requires no recording, replay, or pending media finalization. Previewing alone
     /// does not.
@@ -614,78 +451,4 @@ internal long StudioModeEpoch => Volatile.Read(ref _studioModeEpoch);
     internal bool StudioCanEnter => StudioCanPreview && !IsRecording && !_recordingService.IsRecording &&
         !_recordingService.HasPendingMediaFinalization && !_instantReplay.IsRunning &&
         !_instantReplay.HasPendingMediaFinalization;
-    /// <summary>
-    /// Replacement is also busy while Studio owns output or a recording cannot start.
-    /// </summary>
-    internal bool IsMainSourceReplacementBusy =>
-        _isDeviceSwitching || _recoveryInProgress || _streamingLostInProgress ||
-        IsRecording || _recordingService.IsRecording ||
-        _recordingService.HasPendingMediaFinalization ||
-        _instantReplay.IsRunning || _instantReplay.HasPendingMediaFinalization ||
-        StudioSession.HasOutputOwnership || !StudioRecordingLifetime.CanStart;
-    internal async Task EnterStudioModeUnderAdmissionAsync(
-        Action<StudioSingleViewAppearance> enter)
-    {
-        // The gate is held across preparing the primary and entering, so other transitions behind
-        // the same gate cannot interleave.
-        using var transition = await _lutOutputTransitionGate.EnterAsync();
-        var singleViewAppearance = CaptureSingleViewAppearance();
-        if (!await PrepareDirectorPrimaryAsync())
-            throw new InvalidOperationException("The saved Production primary source is unavailable or busy.");
-        enter(singleViewAppearance);
-    }
-
-    internal async Task EnterRetainedLinkWorkspaceUnderAdmissionAsync(
-        Action<StudioSingleViewAppearance> enter)
-    {
-        using var transition = await _lutOutputTransitionGate.EnterAsync();
-        if (!StudioCanPreview)
-            throw new InvalidOperationException("Capture preview is unavailable.");
-        enter(CaptureSingleViewAppearance());
-    }
-
-    public string LiveStudioEntryLabel => StudioText.Key("s_cd0871edd0");
-
-    /// <summary>
-    /// Since this is async void, exceptions from ReturnToRawPreviewAsync are not observed by any
-    /// caller.
-    /// </summary>
-    public async void OpenLiveStudio()
-    {
-        if (IsDirectorMode)
-        {
-            if (App.MainWindow?.Content is DependencyObject root
-                && StudioWindow.FindHostPage(root) is { } page)
-                await page.ReturnToRawPreviewAsync();
-            return;
-        }
-        // The busy state blocks opening only when no workspace exists yet.
-        if (!StudioCanPreview && !StudioWindow.HasWorkspace(this))
-        {
-            ShowToast(StudioText.Busy);
-            return;
-        }
-        StudioWindow.Open(this);
-    }
-
-    public void ShowDirectorControls()
-    {
-        if (!StudioCanPreview && !StudioWindow.HasWorkspace(this))
-        {
-            ShowToast(StudioText.Busy);
-            return;
-        }
-        StudioWindow.Open(this, showController: true);
-    }
-
-    public async Task ToggleDirectorReviewAsync()
-        => await StudioWindow.ToggleReviewFromMainAsync(this);
-
-    internal async Task<int> StartStudioPreviewUnderAdmissionAsync(Func<int> start)
-    {
-        using var transition = await _lutOutputTransitionGate.EnterAsync();
-        if (!StudioCanPreview) throw new InvalidOperationException("Capture preview is unavailable.");
-        // The start delegate runs on the thread pool while the gate is still held.
-        return await Task.Run(start);
-    }
 }

@@ -12,17 +12,9 @@ namespace SelvoNor.ViewModels;
 
 public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDisposable
 {
-    private static readonly TimeSpan NewCaptureCardPromptStabilization = TimeSpan.FromSeconds(2);
     private static readonly TimeSpan ManualRescanEnumerationPoll = TimeSpan.FromMilliseconds(250);
     private static readonly TimeSpan AutoRecoveredToastDedupe = TimeSpan.FromSeconds(10);
     private static readonly TimeSpan DisconnectedToastDedupe = TimeSpan.FromSeconds(5);
-    private static readonly string DiagnosticAppSession = Guid.NewGuid().ToString("N");
-    /// <summary>
-    /// Falls back to "unknown" when the build carries no source commit metadata.
-    /// </summary>
-    internal static readonly string DiagnosticSourceCommit = Assembly.GetExecutingAssembly()
-        .GetCustomAttributes<AssemblyMetadataAttribute>()
-        .FirstOrDefault(value => value.Key == "PririliaSourceCommit")?.Value ?? "unknown";
     private static readonly TimeSpan ManagedUhdStartDeadline = TimeSpan.FromSeconds(12);
 
 private bool HasLinkAccess() => HasPririliaLinkAccess;
@@ -87,48 +79,6 @@ private bool HasLinkAccess() => HasPririliaLinkAccess;
         }
     }
 
-    partial void OnIsAlwaysOnTopChanged(bool value)
-    {
-        var window = App.MainWindow;
-        if (window != null)
-        {
-            // Compact preview mode manages its own presenter, so only the setting is saved here
-            // and the overlapped presenter is left untouched.
-            if (window.IsCompactPreviewMode)
-            {
-                if (!_isLoading)
-                {
-                    SaveSettings();
-                }
-                return;
-            }
-            // Switching to the default presenter resets the window size, so the size is captured
-            // first and restored after, keeping the user's window dimensions.
-            if (window.AppWindow.Presenter is not OverlappedPresenter)
-            {
-                var size = window.AppWindow.Size;
-                window.AppWindow.SetPresenter(AppWindowPresenterKind.Default);
-                window.AppWindow.Resize(size);
-            }
-            if (window.AppWindow.Presenter is OverlappedPresenter presenter)
-            {
-                presenter.IsAlwaysOnTop = value;
-            }
-        }
-        if (!_isLoading)
-        {
-            SaveSettings();
-        }
-    }
-
-    partial void OnHudPinModeChanged(int value)
-    {
-        if (!_isLoading)
-        {
-            SaveSettings();
-        }
-    }
-
     partial void OnOrganizeMediaByDateChanged(bool value)
     {
         // The in-memory setting is updated even during loading so media paths match the loaded
@@ -164,8 +114,4 @@ private bool HasLinkAccess() => HasPririliaLinkAccess;
         OnPropertyChanged(nameof(CanTestFourK30));
         OnPropertyChanged(nameof(CanTestFourK60));
     }
-
-    partial void OnHasFourKThirtyCapabilityChanged(bool value) => OnPropertyChanged(nameof(CanTestFourK30));
-
-    partial void OnHasFourKSixtyCapabilityChanged(bool value) => OnPropertyChanged(nameof(CanTestFourK60));
 }

@@ -110,67 +110,10 @@ namespace SelvoNor.ViewModels
             return false;
         }
         public sealed record BeautyPresetOption(string Id, string Name);
-        private sealed record UserDataSessionProjection(
-            UserDataBinding Binding,
-            AccountLoginEpoch Login,
-            long Epoch);
 
         private readonly record struct MembershipSummaryRequest(
             WindowsMembershipRequestIdentity Identity,
             CancellationToken CancellationToken);
-        private sealed class DeviceSwitchOperation
-        {
-            internal DeviceSwitchOperation(
-                CaptureDevice target,
-                int switchEpoch,
-                long sessionGeneration,
-                string sessionDeviceKey,
-                CancellationTokenSource cancellation,
-                CaptureSelectionIntentGate.CaptureSelectionIntentLease? selectionLease,
-                CaptureStartPublicationOwner publicationOwner)
-            {
-                Target = target;
-                SwitchEpoch = switchEpoch;
-                SessionGeneration = sessionGeneration;
-                SessionDeviceKey = sessionDeviceKey;
-                Cancellation = cancellation;
-                SelectionLease = selectionLease;
-                PublicationOwner = publicationOwner;
-            }
-
-            internal CaptureDevice Target { get; }
-            internal int SwitchEpoch { get; }
-            internal long SessionGeneration { get; }
-            internal string SessionDeviceKey { get; }
-            internal CancellationTokenSource Cancellation { get; }
-            internal CaptureSelectionIntentGate.CaptureSelectionIntentLease? SelectionLease { get; }
-            internal CaptureStartPublicationOwner PublicationOwner { get; }
-            /// <summary>
-            /// Continuations run asynchronously so completing the switch does not run awaiting code
-            /// inline on the completing thread.
-            /// </summary>
-            internal TaskCompletionSource<bool> CompletionSource { get; } =
-                new(TaskCreationOptions.RunContinuationsAsynchronously);
-            internal Task<bool> Completion => CompletionSource.Task;
-
-            /// <summary>
-            /// Invalidates publication and releases the selection lease before cancelling, so work
-            /// woken by the cancel cannot publish or keep the lease.
-            /// </summary>
-            internal void InvalidateAndCancel()
-            {
-                PublicationOwner.TryInvalidate();
-                SelectionLease?.Dispose();
-                // The token source may already be disposed; cancelling it then is treated as done.
-                try
-                {
-                    Cancellation.Cancel();
-                }
-                catch (ObjectDisposedException)
-                {
-                }
-            }
-        }
 
         private readonly record struct AudioReadinessBaseline(
             long NativeRenderWrites,

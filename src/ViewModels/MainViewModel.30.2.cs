@@ -137,54 +137,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         }
     }
 
-    private async Task<bool> OpenMembershipWebsiteAsync(MembershipWebsiteDestination destination, string planId)
-    {
-        if (Volatile.Read(ref _disposeStarted) != 0)
-        {
-            return false;
-        }
-
-        AccountRegion region = AccountEndpoint.Region;
-        Uri uri = MembershipPortalLinks.WebsiteDestination(region, destination, planId, UsesStagingWebsite, true, null, L10n.GetCurrentLanguage());
-        if (uri == null)
-        {
-            return false;
-        }
-
-        // A store return token is armed only when a login epoch can be captured. Anonymous
-        // launches get no token.
-        AccountLoginEpoch loginEpoch = _accessTokenProvider.TryCaptureLoginEpoch(out AccountLoginEpoch capturedEpoch) ? capturedEpoch : null;
-        long? storeReturnToken = loginEpoch == null ? null : _webStoreReturn.Arm(new WebStoreOwner(capturedEpoch, region, HasProMembership, ProMembershipValidUntil));
-
-        try
-        {
-            bool launched = await Launcher.LaunchUriAsync(uri);
-            // The launch await can outlast disposal, a region switch or a login change. In any of
-            // those cases the armed token is cancelled and the launch counts as failed.
-            bool stillCurrent = Volatile.Read(ref _disposeStarted) == 0 && AccountEndpoint.Region == region && (loginEpoch == null || _accessTokenProvider.IsCurrentLoginEpoch(capturedEpoch));
-            if (!launched || !stillCurrent)
-            {
-                if (storeReturnToken.HasValue)
-                {
-                    _webStoreReturn.Cancel(storeReturnToken.Value);
-                }
-
-                return false;
-            }
-
-            return true;
-        }
-        catch
-        {
-            if (storeReturnToken.HasValue)
-            {
-                _webStoreReturn.Cancel(storeReturnToken.Value);
-            }
-
-            throw;
-        }
-    }
-
     private async Task PickOutputDirectoryAsync()
     {
         FolderPicker folderPicker = new FolderPicker
@@ -262,59 +214,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
             Settings.ScreenshotDirectory = folder.Path;
             ShowToast(L10n.L("toast/screenshot_dir_set", folder.Path));
             SaveSettings();
-        }
-    }
-
-    private async Task ReconcileLutEntitlementAtBoundaryAsync(Task completion)
-    {
-        try
-        {
-            if (completion != null)
-            {
-                try
-                {
-                    // Only the order matters here. Faults in the awaited task are ignored, and
-                    // ConfigureAwait(false) may resume off the UI thread.
-                    await completion.ConfigureAwait(false);
-                }
-                catch
-                {
-                }
-            }
-
-            if (Volatile.Read(ref _disposeStarted) != 0)
-            {
-                return;
-            }
-
-            // Off the UI thread, the check is queued again on the dispatcher with null, so the
-            // awaited task is not waited on twice.
-            if (_dispatcherQueue?.HasThreadAccess != true)
-            {
-                _dispatcherQueue?.TryEnqueue(() => _ = ReconcileLutEntitlementAtBoundaryAsync(null));
-                return;
-            }
-
-            using (await _lutOutputTransitionGate.EnterAsync())
-            {
-                // Disposal may have begun while this call waited for the gate.
-                if (Volatile.Read(ref _disposeStarted) != 0)
-                {
-                    return;
-                }
-
-                // Pause only when an enabled draft is no longer allowed by the membership and no
-                // frozen output is already shown.
-                if (_isLutEnabled && _lutDraft != null && !LutRecipeAllowed(_lutDraft, _lutSelectedBuiltinId) && !HasFrozenLutOutput)
-                {
-                    PauseLutPreviewUnderGate();
-                }
-            }
-        }
-        catch (Exception exception)
-        {
-            // This method runs fire-and-forget, so errors are logged instead of thrown.
-            Logger.Error("LUT", exception, "Entitlement preview reconciliation failed");
         }
     }
 }

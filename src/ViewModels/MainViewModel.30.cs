@@ -29,9 +29,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     [ObservableProperty]
     private bool _isFinalizingRecording;
 
-    [ObservableProperty]
-    private bool _isRecordingPaused;
-
     /// <summary>
     /// Starts as zero time in hours:minutes:seconds text, so the display has a value before any
     /// recording begins.
@@ -46,9 +43,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     private bool _isAudioEnabled = true;
 
     [ObservableProperty]
-    private bool _isAudioMuted;
-
-    [ObservableProperty]
     private bool _isAudioPassthroughEnabled;
 
     [ObservableProperty]
@@ -56,18 +50,12 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
 
     [ObservableProperty]
     private int _passthroughVolumePercent = 100;
-
-    [ObservableProperty]
-    private bool _isGameMode;
     /// <summary>
     /// Field initializers run before any constructor body, so this registry lookup happens as soon
     /// as the view model is created.
     /// </summary>
     [ObservableProperty]
     private FilterPreset _activeFilter = FilterRegistry.Get("normal");
-
-    [ObservableProperty]
-    private int _activeFilterIndex;
 
     /// <summary>
     /// Also resolved at construction, like the active filter.
@@ -88,54 +76,5 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     private string _toastActionText = "";
 
     [ObservableProperty]
-    private bool _isGameTimerRunning;
-
-    // Highlight properties
-    [ObservableProperty]
-    private int _highlightCount;
-
-    [ObservableProperty]
-    private bool _isPririliaDevice;
-
-    [ObservableProperty]
-    private bool _isHighlightDetectionEnabled;
-
-    [ObservableProperty]
-    private bool _isInstantReplayEnabled;
-
-    [ObservableProperty]
-    private bool _isInstantReplayRunning;
-
-    [ObservableProperty]
-    private bool _isHlHourlyLimitEnabled;
-
-    [ObservableProperty]
     private int _hlHourlyLimitCount = 3;
-
-    [ObservableProperty]
-    private RecordingMode _recordingMode;
-
-    [ObservableProperty]
-    private bool _isSignalSleeping;
-
-    [ObservableProperty]
-    private bool _showHighlightGuide;
-
-    [ObservableProperty]
-    private int _highlightGuideStep;
-
-    [ObservableProperty]
-    private bool _showFullscreenNudge;
-
-    [ObservableProperty]
-    private int _selectedLanguageIndex;
-
-    [ObservableProperty]
-    private bool _hlAudioEnabled = true;
-
-    [ObservableProperty]
-    private bool _hlVisualEnabled = true;
-
-    [ObservableProperty]
-    private bool _hlAutoSave = true;
 }

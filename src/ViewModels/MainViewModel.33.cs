@@ -41,86 +41,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         Logger.Log("Brand", $"IsPririliaDevice={value}, IsProUnlocked={IsProUnlocked}");
     }
 
-    partial void OnIsHighlightDetectionEnabledChanged(bool value)
-    {
-        if (_isLoading) return;
-        // While the resource monitor is switching optional features off, only the detection work
-        // is stopped: no toast, no frame-demand update and no save, so an automatic downgrade
-        // leaves the stored choice as the user set it.
-        if (Volatile.Read(ref _smartDegradePropertyUpdate) != 0)
-        {
-            StopHighlightDetectionWork();
-            return;
-        }
-        if (value)
-        {
-            // Enabling by hand tells the system monitor the user wants this consumer again, which
-            // is skipped for changes the monitor made itself.
-            _systemMonitor.NotifyOptionalConsumerEnabled(StudioResourcePressureAction.PauseAutomaticHighlights);
-            ReconcileHighlightDetectionState();
-            if (IsRecording || IsInstantReplayRunning)
-                ShowToast(L10n.L("toast/highlight_on"));
-            else if (RecordingMode == RecordingMode.Standard)
-                ShowToast(L10n.L("toast/highlight_standby_recording"));
-            else
-                ShowToast(L10n.L("toast/highlight_standby_replay"));
-        }
-        else
-        {
-            StopHighlightDetectionWork();
-            ShowToast(L10n.L("toast/highlight_off"));
-        }
-        UpdateHighlightFrameDemand();
-        SaveSettings();
-    }
-
-    partial void OnIsInstantReplayEnabledChanged(bool value)
-    {
-        _instantReplay.IsEnabled = value;
-        // The monitor is notified only for a change the user made, never for one raised during a
-        // resource-pressure downgrade.
-        if (value && Volatile.Read(ref _smartDegradePropertyUpdate) == 0)
-            _systemMonitor.NotifyOptionalConsumerEnabled(StudioResourcePressureAction.StopReplayAfterCurrentSave);
-        // Highlight detection depends on replay being on, so its state is reconciled whenever
-        // replay toggles, including during loading.
-        ReconcileHighlightDetectionState();
-    }
-
-    partial void OnIsHlHourlyLimitEnabledChanged(bool value)
-    {
-        _highlightDetection.HlHourlyLimitEnabled = value;
-        StudioWindow.UpdateProgramHighlightConfiguration(this);
-        if (!_isLoading) SaveSettings();
-    }
-
-    partial void OnHlHourlyLimitCountChanged(int value)
-    {
-        _highlightDetection.HlHourlyLimitCount = value;
-        StudioWindow.UpdateProgramHighlightConfiguration(this);
-        if (!_isLoading) SaveSettings();
-    }
-
-    partial void OnHlAudioEnabledChanged(bool value)
-    {
-        _highlightDetection.HlAudioEnabled = value;
-        StudioWindow.UpdateProgramHighlightConfiguration(this);
-        if (!_isLoading) SaveSettings();
-    }
-
-    partial void OnHlVisualEnabledChanged(bool value)
-    {
-        _highlightDetection.HlVisualEnabled = value;
-        StudioWindow.UpdateProgramHighlightConfiguration(this);
-        UpdateHighlightFrameDemand();
-        if (!_isLoading) SaveSettings();
-    }
-
-    partial void OnHlAutoSaveChanged(bool value)
-    {
-        _highlightDetection.HlAutoSave = value;
-        if (!_isLoading) SaveSettings();
-    }
-
     partial void OnHlAutoSliceEnabledChanged(bool value)
     {
         // Loading only restores the value; autoslicing starts just on a live change, and only when
@@ -133,95 +53,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
             HighlightAutoSlicer.Shared.Start();
             HighlightAutoSlicer.Shared.ProcessPending();
         }
-    }
-
-    partial void OnHlOcrEnabledChanged(bool value)
-    {
-        _highlightDetection.HlOcrEnabled = value;
-        UpdateHighlightFrameDemand();
-        if (!_isLoading) SaveSettings();
-    }
-
-    partial void OnHlCooldownSecondsChanged(int value)
-    {
-        _highlightDetection.CooldownSeconds = value;
-        StudioWindow.UpdateProgramHighlightConfiguration(this);
-        if (!_isLoading) SaveSettings();
-    }
-
-    partial void OnHlExtendSecondsChanged(int value)
-    {
-        if (!_isLoading) SaveSettings();
-    }
-
-    partial void OnPreviewScaleModeChanged(int value)
-    {
-        StudioWindow.UpdatePreviewScale(this, value);
-        if (!_isLoading)
-        {
-            // A scale mode chosen by the user is marked as an override so later defaults do not
-            // replace it; values applied while loading are not marked.
-            AppSettings.Instance.Set(PreviewScaleModeUserOverrideKey, true);
-            SaveSettings();
-        }
-        try
-        {
-            if (_captureService.UseNativeCore)
-            {
-                // The native core may be absent, so a missing DLL is ignored and the preview scale
-                // still changes in managed code.
-                CaptureCore.cc_set_scale_mode(value);
-            }
-        }
-        catch (DllNotFoundException) { }
-    }
-
-    partial void OnIsAlwaysOnTopChanged(bool value)
-    {
-        var window = App.MainWindow;
-        if (window != null)
-        {
-            // In compact preview the window manages its own presenter, so the setting is only
-            // saved and applied later.
-            if (window.IsCompactPreviewMode)
-            {
-                if (!_isLoading)
-                    SaveSettings();
-                return;
-            }
-            // Only the overlapped presenter has IsAlwaysOnTop; the size is kept across the
-            // presenter switch so the window does not jump in size.
-            if (window.AppWindow.Presenter is not OverlappedPresenter)
-            {
-                var size = window.AppWindow.Size;
-                window.AppWindow.SetPresenter(AppWindowPresenterKind.Overlapped);
-                window.AppWindow.Resize(size);
-            }
-            if (window.AppWindow.Presenter is OverlappedPresenter op)
-                op.IsAlwaysOnTop = value;
-        }
-        if (!_isLoading)
-            SaveSettings();
-    }
-
-    partial void OnHudPinModeChanged(int value)
-    {
-        if (!_isLoading) SaveSettings();
-    }
-
-
-    partial void OnOrganizeMediaByDateChanged(bool value)
-    {
-        Settings.OrganizeMediaByDate = value;
-        if (!_isLoading)
-            AppSettings.Instance.Set("media.organizeByDate.v1", value);
-    }
-
-
-    partial void OnIsAutomaticUpdateCheckEnabledChanged(bool value)
-    {
-        if (!_isLoading)
-            AppSettings.Instance.Set(AutomaticUpdateCheckEnabledSetting, value);
     }
 
 
@@ -415,19 +246,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         AppSettings.Instance.Set("v21_pro_audio_record_delay_ms", clamped);
         try { CaptureCore.cc_set_audio_record_delay_ms(clamped); }
         catch { }
-    }
-
-    partial void OnVerifiedFourKFpsTierChanged(int value)
-    {
-        OnPropertyChanged(nameof(IsFourKVerified));
-        OnPropertyChanged(nameof(CanRestore1080p));
-        OnPropertyChanged(nameof(CanTestFourK60));
-    }
-
-    partial void OnIsFourKControlAvailableChanged(bool value)
-    {
-        OnPropertyChanged(nameof(CanTestFourK30));
-        OnPropertyChanged(nameof(CanTestFourK60));
     }
 
     partial void OnHasFourKThirtyCapabilityChanged(bool value)

@@ -35,10 +35,6 @@ namespace SelvoNor.ViewModels
 {
     public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDisposable
     {
-        private static readonly TimeSpan NewCaptureCardPromptStabilization = TimeSpan.FromSeconds(2);
-        private static readonly TimeSpan ManualRescanEnumerationPoll = TimeSpan.FromMilliseconds(250);
-        private static readonly TimeSpan AutoRecoveredToastDedupe = TimeSpan.FromSeconds(10);
-        private static readonly TimeSpan DisconnectedToastDedupe = TimeSpan.FromSeconds(5);
         private static readonly string[] WindowsVersionEndpoints =
         {
             "https://capture.example/api/version?platform=windows",
@@ -56,21 +52,6 @@ namespace SelvoNor.ViewModels
         internal static readonly string DiagnosticSourceCommit = Assembly.GetExecutingAssembly()
             .GetCustomAttributes<AssemblyMetadataAttribute>()
             .FirstOrDefault(value => value.Key == "PririliaSourceCommit")?.Value ?? "unknown";
-        private static readonly TimeSpan ManagedUhdStartDeadline = TimeSpan.FromSeconds(12);
-
-        [RelayCommand]
-        private void ToggleGameTimer()
-        {
-            GameTimerEnabled = !GameTimerEnabled;
-        }
-
-        [RelayCommand]
-        private async Task ShowAboutAsync()
-        {
-            await ShowDialog(L("about/title"),
-                L("about/tagline"),
-                L("common/close"));
-        }
 
         [RelayCommand]
         private async Task ShowShortcutsHelpAsync()
@@ -262,36 +243,6 @@ namespace SelvoNor.ViewModels
         }
 
         [RelayCommand]
-        private void OpenToastFile()
-        {
-            if (!_shellServices.ActiveOwnerRuntimeCurrent(_lifecycleEpoch, IsDirectorMode))
-                return;
-            string filePath = ToastFilePath;
-            if (!string.IsNullOrEmpty(filePath))
-                openProductArtifactPathForMode(false, filePath);
-        }
-
-        [RelayCommand]
-        private async Task OpenOutputFolderAsync()
-        {
-            if (!_shellServices.ActiveOwnerRuntimeCurrent(_lifecycleEpoch, IsDirectorMode))
-                return;
-            try
-            {
-                var folder = await ObtainArtifactRootFolderAsync(false);
-                if (!_shellServices.ActiveOwnerRuntimeCurrent(_lifecycleEpoch, IsDirectorMode))
-                    return;
-                // The folder launch is started without awaiting it, so the command returns before
-                // Explorer opens.
-                folder.Path.LaunchFolderAsync().FireAndForget();
-            }
-            catch (Exception ex)
-            {
-                Logger.Warn($"[OpenOutputFolder] Failed: {ex.Message}");
-            }
-        }
-
-        [RelayCommand]
         private async Task ShowGifMakerAsync()
         {
             if (!_shellServices.ActiveOwnerRuntimeCurrent(_lifecycleEpoch, IsDirectorMode))
@@ -477,17 +428,6 @@ namespace SelvoNor.ViewModels
             }
         }
 
-        [RelayCommand]
-        private async Task UpdateRecordingModeAsync(int index) => await SelectRecordingMode(index, true);
-
-        [RelayCommand]
-        private async Task SwitchRecordingMode()
-        {
-            if (!_shellServices.ActiveOwnerRuntimeCurrent(_lifecycleEpoch, IsDirectorMode)) return;
-            ToggleRecordingModeInternal();
-            await AutoConnectOnModeSwitchAsync();
-        }
-
         /// <summary>
         /// v2.4.0: decouple "reconnect" from "refresh device list". Caller wants
         /// to reattach capture to the current capture card — re-running
@@ -536,43 +476,12 @@ namespace SelvoNor.ViewModels
         }
 
         [RelayCommand]
-        private void UpdateCodec(int index)
-        {
-            // The index is cast straight to the enum, so the list order in the UI must match the
-            // CodecType declaration order. The same holds for the other index-based setters below.
-            CodecType codec = (CodecType)index;
-            SelectedCodec = codec;
-            var opts = _captureService.CurrentOptions;
-            // Without current options, only the selection changes. It reaches capture when options
-            // are next built.
-            if (opts != null) opts.Codec = codec;
-        }
-
-        [RelayCommand]
         private void UpdateRateControl(int index)
         {
             RateControlMode mode = (RateControlMode)index;
             SelectedRateControl = mode;
             var opts = _captureService.CurrentOptions;
             if (opts != null) opts.RateControl = mode;
-        }
-
-        [RelayCommand]
-        private void UpdateMaxRecordingFps(double fps)
-        {
-            ApplyMaxRecordingFps(fps);
-        }
-
-        [RelayCommand]
-        private void UpdateAudioBitrate(int bitrate)
-        {
-            ApplyAudioBitrate(bitrate);
-        }
-
-        [RelayCommand]
-        private void UpdateScreenshotFormat(int index)
-        {
-            ApplyScreenshotFormat((ImageFormat)index);
         }
 
         [RelayCommand]
@@ -592,70 +501,6 @@ namespace SelvoNor.ViewModels
             SelectedContainer = container;
             var opts = _captureService.CurrentOptions;
             if (opts != null) opts.Container = container;
-        }
-
-        [RelayCommand]
-        private void UpdateRecordingResolution(int index)
-        {
-            ApplyRecordingResolution((QualityPreset)index);
-        }
-
-        [RelayCommand]
-        private void UpdateHighlightSensitivity(int index)
-        {
-            // Apply writes the backing field by ref, so the generated property's change
-            // notification is not raised here.
-            HighlightFeatureControlPolicy.Apply(ref _highlightSensitivityIndex, index);
-        }
-
-        [RelayCommand]
-        private void UpdateReplayDuration(int index)
-        {
-            HighlightFeatureControlPolicy.Apply(ref _highlightReplayDurationIndex, index);
-        }
-
-        [RelayCommand]
-        private void UpdateCooldown(int index)
-        {
-            HighlightFeatureControlPolicy.Apply(ref _highlightCooldownIndex, index);
-        }
-
-        [RelayCommand]
-        private async Task PickOutputDirectoryAsync()
-        {
-            await PickArtifactDirectoryAsync(false);
-        }
-
-        [RelayCommand]
-        private async Task PickRootDirectoryAsync()
-        {
-            if (!_shellServices.ActiveOwnerRuntimeCurrent(_lifecycleEpoch, IsDirectorMode))
-                return;
-            var path = await PickFolderAsync();
-            if (!_shellServices.ActiveOwnerRuntimeCurrent(_lifecycleEpoch, IsDirectorMode))
-                return;
-            if (!string.IsNullOrEmpty(path))
-            {
-                // The picked path is classified against the sync root. On acceptance the checked
-                // root is stored, not the raw picker path.
-                var policy = ArtifactRootAdmissionPolicy.Classify(path, _syncRoot.Value);
-                if (policy.DecisionKind != ArtifactRootAdmissionDecision.Accept)
-                {
-                    RejectArtifactRootSelection(policy.CheckedRoot);
-                    return;
-                }
-                RootDir.Value = policy.CheckedRoot;
-                // Storage info and the recordings list are refreshed only after RootDir changes,
-                // so both read the new root.
-                RefreshStorageInfo();
-                _ = RefreshRecordingsAsync();
-            }
-        }
-
-        [RelayCommand]
-        private async Task PickScreenshotDirectoryAsync()
-        {
-            await PickArtifactDirectoryAsync(true);
         }
 
         [RelayCommand]
@@ -712,32 +557,6 @@ namespace SelvoNor.ViewModels
             }
         }
 
-        [RelayCommand]
-        private async Task ApplyLutDraftAsync()
-        {
-            // Without a selected source there is nothing to apply, so only the error toast is
-            // shown.
-            if (string.IsNullOrEmpty(LutDraftSource))
-            {
-                ShowToast(L("error/no_file_selected"));
-                return;
-            }
-
-            ApplyMutableLutDraftOnlyAsync(transaction =>
-                ConfigureLutDraft(transaction, ColorLutMutationKind.Draft));
-            _ = await SyncEntitlementsAsync();
-
-            ShowToast(L("color/import_applied", LutDraftName ?? "LUT"));
-        }
-
-        [RelayCommand]
-        private async Task CancelLutDraftAsync()
-        {
-            ApplyMutableLutDraftOnlyAsync(transaction =>
-                ConfigureLutDraft(transaction, ColorLutMutationKind.Cancel));
-            _ = await SyncEntitlementsAsync();
-        }
-
         /// <summary>
         /// Walks the active directory and selects the neutral LUT it ships, or
         /// clears the selection when the directory has none. The neutral LUT is
@@ -780,12 +599,5 @@ namespace SelvoNor.ViewModels
                     ct).ConfigureAwait(false);
             }).ConfigureAwait(false);
         }
-
-        public sealed record BeautyPresetOption(string Id, string Name);
-
-        private sealed partial record UserDataSessionProjection(
-            SelvoNor.CoreLogic.UserDataBinding Binding,
-            SelvoNor.Entitlement.AccountLoginEpoch Login,
-            long Epoch);
     }
 }

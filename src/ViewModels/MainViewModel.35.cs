@@ -19,9 +19,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
             Epoch = this.Epoch;
         }
     }
-    private readonly record struct MembershipSummaryRequest(
-        WindowsMembershipRequestIdentity Identity,
-        CancellationToken CancellationToken);
     private sealed class DeviceSwitchOperation
     {
         internal DeviceSwitchOperation(
@@ -75,21 +72,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
             }
         }
     }
-    private readonly record struct AudioReadinessBaseline(
-        long NativeRenderWrites,
-        long ManagedCallbacks,
-        long ManagedSessionGeneration,
-        long MfCallbacks,
-        long MfSessionGeneration,
-        bool NativeTelemetryAvailable);
-    private sealed record PlannedCaptureLaunchContext(
-        PlannedCaptureLaunchRequest Request,
-        PlannedCaptureLaunchClaim Claim,
-        CaptureDevice Device);
-    private sealed record PlannedOuterValidationResult(
-        string DevicePath,
-        long PreviousGeneration,
-        bool Succeeded);
     /// <summary>
     /// Derives from OperationCanceledException so existing cancellation handlers also treat a
     /// mid-transaction device change as a cancel rather than a failure.

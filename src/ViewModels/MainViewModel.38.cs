@@ -39,28 +39,18 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
 
     // Services
     private readonly DeviceWatcherService _deviceWatcher;
-    private readonly CaptureService _captureService;
-    private readonly RecordingService _recordingService;
-    private CreationReservation? _singleRecordingReservation;
     /// <summary>
     /// An int rather than a bool, so it can be used as a 0/1 flag with atomic compare-and-set. Any
     /// value other than 0 should be read as closed.
     /// </summary>
     private int _captureOutputAdmissionClosed;
-    private readonly ScreenshotService _screenshotService;
-    private readonly AudioService _audioService;
     private readonly GifMakerService _gifMakerService;
-    private readonly GameTimerService _gameTimer;
     private readonly HighlightDetectionService _highlightDetection;
-    private readonly InstantReplayService _instantReplay;
     private readonly SystemMonitorService _systemMonitor;
-    private readonly WatermarkService _watermarkService;
-    private readonly SignalSleepDetectionService _signalSleep;
 
     // ===== Entitlement (portable license — iron rule, docs/_product/decisions/windows-downloadable-app.md) =====
     private readonly EntitlementStore _entitlementStore;
     private readonly EntitlementReconciliationService _entitlementReconciliation;
-    private readonly SessionAccessTokenProvider _accessTokenProvider;
     private readonly EntitlementSync _entitlementSync;
     /// <summary>
     /// FIFO gate for entitlement/membership sync. Creation can race with the background startup
@@ -73,11 +63,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     private readonly SemaphoreSlim _purchaseRecoveryGate = new(1, 1);
     private readonly DpapiTokenStore? _accountTokenStore;
     private readonly AccountEndpointResolver? _accountEndpointResolver;
-    /// <summary>
-    /// Bumped per profile request. A response from an older generation is thrown away after its CTS
-    /// is cancelled.
-    /// </summary>
-    private int _profileRefreshGeneration;
     private CancellationTokenSource? _profileRequestCts;
     /// <summary>
     /// Same rule as _profileRefreshGeneration. Change it together with _membershipRequestCts while
@@ -96,11 +81,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     /// earlier session and must not be applied.
     /// </summary>
     private long _userDataEpoch;
-    /// <summary>
-    /// Volatile, so background callbacks that finish after disposal see the flag and stop without
-    /// taking a lock.
-    /// </summary>
-    private volatile bool _userDataDisposed;
     private readonly UserDataCoordinator? _userDataCoordinator;
     private readonly UserDataPreviewFrameHealth _userDataFrameHealth = new();
     private bool _userDataWindowActive;
@@ -110,30 +90,15 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     /// handle that case.
     /// </summary>
     private readonly Lazy<UserDataHttpTransport?> _userDataTransport;
-    private UserDataUiState _userDataState;
-    private readonly UISettings _motionSettings;
     private bool _systemReduceMotion;
-    /// <summary>
-    /// Cached by the bool key, so there are at most two entries: one per clock style. Reusing the
-    /// formatter avoids rebuilding it on every tick.
-    /// </summary>
-    private readonly Dictionary<bool, (string Pattern, Windows.Globalization.DateTimeFormatting.DateTimeFormatter Formatter)> _userDataClockFormatters = [];
 
     // Track last capture card name for disconnect detection
     private string? _lastCaptureCardName = null;
-    // Present-set notifications arrive without a device ID; keep the exact set rather
-    // than passing a count and letting the coordinator infer which device remains.
-    private volatile IReadOnlyList<CaptureDeviceIdentity>? _presentCaptureDevices;
     /// <summary>
     /// This is kept apart from the list, so an empty list that is known to be empty can be told
     /// from a list that hasn't been read yet. Writers should set the list before setting this flag.
     /// </summary>
     private volatile bool _presentCaptureDevicesSnapshotKnown;
-    /// <summary>
-    /// At most one automatic rescan is allowed in any 3-second window, so a burst of device events
-    /// causes only one rescan.
-    /// </summary>
-    private readonly MinimumIntervalGate _automaticRescanGate = new(TimeSpan.FromSeconds(3));
 
     // Track last capture card path for robust reconnect detection
     private string? _lastCaptureCardDevicePath = null;
@@ -158,29 +123,14 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     // Debounce window for transient hot-unplug / unstable enumeration
     private CancellationTokenSource? _disconnectDebounceCts = null;
     private CancellationTokenSource? _newCaptureCardPromptCts;
-    /// <summary>
-    /// Bumped for each new-card prompt. A delayed prompt whose generation is stale gets dropped
-    /// instead of being shown late.
-    /// </summary>
-    private long _newCaptureCardPromptGeneration;
 
     // Anti-reentry guard for streaming loss event.
     private bool _streamingLostInProgress = false;
-    private bool _recoveryInProgress;
     /// <summary>
     /// A 0/1 in-flight flag that lets only one native audio fallback run at a time. It must be
     /// reset on both the success and the failure path, or the fallback can never run again.
     /// </summary>
     private int _nativeAudioFallbackInFlight;
-    /// <summary>
-    /// Allows managed audio recovery at most once per 30 seconds, so a device that keeps failing
-    /// can't cause a constant loop of retries.
-    /// </summary>
-    private readonly BoundedRecoveryGate _managedAudioRecoveryGate = new(TimeSpan.FromSeconds(30));
-    /// <summary>
-    /// Applies the same 30-second limit to native audio reconnects.
-    /// </summary>
-    private readonly BoundedRecoveryGate _nativeAudioReconnectGate = new(TimeSpan.FromSeconds(30));
     private readonly CaptureSessionRecoveryEpochGate _captureSessionRecoveryEpochGate = new();
     /// <summary>
     /// A SemaphoreSlim created with an initial and maximum count of 1, so at most one capture
@@ -190,10 +140,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     private readonly SemaphoreSlim _captureTransitionGate = new(1, 1);
     private readonly CaptureSelectionIntentGate _captureSelectionIntentGate = new();
     /// <summary>
-    /// Records a duplicate capture failure in telemetry at most once every 5 minutes.
-    /// </summary>
-    private readonly DuplicateEventThrottle _captureFailureTelemetryThrottle = new(TimeSpan.FromMinutes(5));
-    /// <summary>
     /// Stops automatic recovery after 3 attempts in a cycle.
     /// </summary>
     private readonly CaptureAutoRecoveryCycle _captureAutoRecoveryCycle = new(maxAttempts: 3);
@@ -202,7 +148,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     /// both still match may finish.
     /// </summary>
     private long _managedAudioRecoveryGeneration;
-    private string? _managedAudioRecoveryDeviceIdentity;
 
     /// <summary>
     /// true ขณะ RefreshDeviceList กำลัง enumerate — binding ใช้ ProgressRing วงหมุน
@@ -224,15 +169,11 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     /// and later Dispose or DisposeAsync calls should wait on _disposeTask instead.
     /// </summary>
     private int _disposeStarted;
-    private readonly object _disposeGate = new();
     /// <summary>
     /// Set under _disposeGate, so the synchronous and asynchronous dispose paths share one teardown
     /// task instead of running it twice.
     /// </summary>
     private Task? _disposeTask;
-
-    // ===== Diagnostics capacity cooldown =====
-    private readonly Func<bool> _desktopLinkAccessProvider;
     /// <summary>
     /// A 0/1 flag that makes a second manual refresh during an active one a no-op. It must be
     /// cleared when the refresh ends, including when it ends with an exception.
@@ -243,20 +184,11 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     /// changing can't keep the scan looping without end.
     /// </summary>
     private const int ManualRescanEnumerationMaxAttempts = 32;
-    /// <summary>
-    /// Stops a recovery device reassignment from starting again while one is still running.
-    /// </summary>
-    private int _recoveryReassignInProgress;
 
     // ===== Auto-recovery toast throttle (30s window) =====
     private DateTime _lastAutoRecoveredToastUtc = DateTime.MinValue;
     private DateTime _lastDisconnectedToastUtc = DateTime.MinValue;
     private string? _lastDisconnectedToastDeviceKey = null;
-    /// <summary>
-    /// Guards the time and device key together, so two threads can't both pass the window check for
-    /// the same device.
-    /// </summary>
-    private readonly object _disconnectedToastGate = new();
 
     // ===== Issue A2: defer WASAPI passthrough until after fixups after startup video auto-select =====
     private bool _startupVideoSelectionPending = false;
@@ -266,7 +198,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
 
     // Timer
     private readonly DispatcherTimer _statusTimer;
-    private int _smartDegradePropertyUpdate;
     /// <summary>
     /// Allows only one replay transition at a time. _singleViewReplayUserIntent is bumped so that a
     /// transition can find out it was overtaken by a newer user request.
@@ -286,18 +217,12 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     // ===== Task 3.6: Properties for XAML bindings =====
     [ObservableProperty] private CaptureDevice? _selectedVideoDevice;
     [ObservableProperty] private CaptureDevice? _selectedAudioDevice;
-    [ObservableProperty] private MediaFormat? _selectedFormat;
-    [ObservableProperty] private double _selectedFps = 60;
-    [ObservableProperty] private UsbDeviceDetails? _usbDeviceDetails;
     [ObservableProperty] private bool _isDeviceDisconnected = false;
     [ObservableProperty] private string? _disconnectedDeviceName = null;
 
     // ===== Task 3.7: Available options =====
     [ObservableProperty] private ObservableCollection<MediaFormat> _availableFormats = new();
     [ObservableProperty] private ObservableCollection<string> _availableFpsOptions = new();
-
-    // FPS dropdown bound to Selection — string selection ไม่พังเมื่อ fps ไม่ตรง options (int index เดิม crash)
-    [ObservableProperty] private string? _selectedFpsOption;
 
     // Cancellation token source for current capture session's frame loop
     // Fixes race condition where old frame loops work with new device
@@ -368,7 +293,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     /// </summary>
     private int _consecutiveNearBlackContentSamples;
     [ObservableProperty] private double _latencyMs;
-    [ObservableProperty] private string? _pixelFormat;
     [ObservableProperty] private string? _colorSpace;
 
     // ===== v1.6.5 Issue #4: Resolution sync from actual frame =====
@@ -379,34 +303,9 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     /// </summary>
     private bool _hasShownResolutionMismatchToast = false;  // Only show once per capture session
 
-    // ===== Task 3.7: Recording state =====
-    [ObservableProperty] private bool _isRecording;
-    [ObservableProperty] private bool _isRecordingPaused;
-    [ObservableProperty] private string? _recordingDuration;
-    [ObservableProperty] private string? _recordingFileSize;
-
-    // ===== Task 3.7: Audio state =====
-    [ObservableProperty] private bool _isAudioEnabled;
-    [ObservableProperty] private bool _isAudioMuted;
-    [ObservableProperty] private bool _isAudioPassthroughEnabled;
-    [ObservableProperty] private float _audioLevel;
-    [ObservableProperty] private int _passthroughVolumePercent;
-
     // ===== Task 3.7: Game mode state =====
     [ObservableProperty] private bool _isGameMode;
-
-    // ===== Task 3.7: Filter state =====
-    [ObservableProperty] private FilterPreset _activeFilter = FilterPreset.None;
     [ObservableProperty] private int _activeFilterIndex = 0;
-    // v1.9.1 — console colour preset (Settings page composes sharpen + saturation + black lock
-    // + G/B channel damping and applies as a Custom LUT; None clears the Custom overlay)
-    [ObservableProperty] private ConsolePreset _activeConsolePreset = ConsolePreset.None;
-
-    // ===== Task 3.7: Toast/Notification state =====
-    [ObservableProperty] private string? _toastMessage;
-    [ObservableProperty] private bool _isToastVisible;
-    [ObservableProperty] private string? _toastFilePath;
-    [ObservableProperty] private string? _toastActionText;  // Action button text (e.g., "เปิดโฟลเดอร์", "Open folder")
     private MembershipGateNotice? _toastGateNotice;
 
 
@@ -438,80 +337,33 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     [ObservableProperty] private bool _isInstantReplayEnabled = false;
     [ObservableProperty] private bool _isInstantReplayRunning = false;
     [ObservableProperty] private bool _isHlHourlyLimitEnabled = false;
-    [ObservableProperty] private int _hlHourlyLimitCount = 5;
     [ObservableProperty] private RecordingMode _recordingMode = RecordingMode.HighlightHero;
 
     // ===== v1.9.0-cycle-c: Direct Signal Sleep — backed by SignalSleepDetectionService =====
     [ObservableProperty] private bool _isSignalSleeping;
-
-    // ===== v1.6.2: HL First-Run Tooltip Tour =====
-    [ObservableProperty] private bool _showHighlightGuide = false;
     [ObservableProperty] private int _highlightGuideStep = 0;
 
     // ===== v1.9.0-beta.15: Fullscreen recovery nudge (B5) =====
     // Auto-shows the FullScreenRecoveryNudge if user enters fullscreen and stays there
     // for >30s without recording (likely unaware of the F11 exit path).
     [ObservableProperty] private bool _showFullscreenNudge = false;
-    private DispatcherTimer? _fullscreenNudgeTimer;
 
     // ===== v1.6.0-PREVIEW: Language =====
     // ===== v1.6.2: Language change tracking =====
     // (HasLanguageChanged removed — never bound in XAML, caused perpetual dead code)
     [ObservableProperty] private int _selectedLanguageIndex = 0;
-
-    // ===== v1.6.0+: HL detail settings =====
-    [ObservableProperty] private bool _hlAudioEnabled = true;
-    [ObservableProperty] private bool _hlVisualEnabled = true;
-    [ObservableProperty] private bool _hlAutoSave = false;
-    // v1.9.1 F9: OCR backend removed end-to-end (xml + SettingsPage DataContext).
-    // Field still bindable for legacy XAML attached properties but no-op.
-    [ObservableProperty] private bool _hlOcrEnabled;
-    [ObservableProperty] private int _hlCooldownSeconds = 30;  // 0=off, 10/15/30/60/120
-    [ObservableProperty] private int _hlExtendSeconds = 0;  // 0=OFF, 30/60/120, apply to next HL only
     [ObservableProperty] private int _hlExtendCountdown = 0;
-    private CancellationTokenSource? _hlExtendCts;
-
-    // ===== v1.6.0+: Feature Attribute System =====
-    // Issue #9 #124: Preview scale mode — 0=Fit, 1=WhenNeeded, 2=Native(1:1)
-    [ObservableProperty] private int _previewScaleMode = 0;  // 0=Fit, 1=WhenNeeded, 2=Native (1:1) — default Fit so 720p preview fills the view (removes the black bars the "WhenNeeded" default left visible)
     /// <summary>
     /// A persisted key that records whether the user picked a scale mode. Without it, the default
     /// could overwrite a user's choice.
     /// </summary>
     private const string PreviewScaleModeUserOverrideKey = "PreviewScaleModeUserOverride";
     [ObservableProperty] private bool _isAlwaysOnTop = false;
-
-    // ===== v1.6.0-PREVIEW: PUP Partial Inspection Settings =====
-    // v1.9.1 F4: HUD already in Settings — `_hudPinMode` and `_skipModeSwitchConfirm`
-    // (default OFF after v1.9.1 F6).
-    // 0=Auto, 1=Off, 2=On. Default Auto (changed from On in v1.9.1 F6 — less bloat).
-    [ObservableProperty] private int _hudPinMode = 0;
     // true = skip confirmation dialog, switch ใหม่ทันที (Issue B)
     [ObservableProperty] private bool _skipModeSwitchConfirm = false;
 
-    // ===== Save/Export Options (v1.6.0+) =====
-    [ObservableProperty] private bool _organizeMediaByDate = false;
-
     /// <summary>Single timer that owns the UI toast lifetime.</summary>
     private DispatcherTimer? _toastDismissTimer;
-    // Hovering/focusing actionable toasts pauses timeout; copy-only hover does not.
-    private bool _toastInteractionActive;
-    /// <summary>
-    /// Update checker result — set by StartupService local version marker.
-    /// StartupService parses the marker once at app startup.
-    /// </summary>
-    [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(HasUpdateBadge))]
-    [NotifyPropertyChangedFor(nameof(UpdateBadgeVersion))]
-    private bool _hasUpdate = false;
-
-    [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(UpdateBadgeVersion))]
-    private string? _latestVersion = null;
-
-    [ObservableProperty] private string? _updateUrl = null;
-
-    [ObservableProperty] private string? _updateArtifactUrl = null;
 
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(HasUpdateBadge))]
@@ -522,13 +374,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     [NotifyPropertyChangedFor(nameof(HasUpdateBadge))]
     [NotifyPropertyChangedFor(nameof(UpdateBadgeVersion))]
     private bool _isDeprecated = false;
-
-    [ObservableProperty] private string? _updateMessage = null;
-
-    // v1.9.1 F2: removed unbound `IsUpdateAvailable` and `HasValidUpdateVersion`
-    // (never referenced from XAML). Live update signal is HasUpdateBadge below.
-
-    [ObservableProperty] private string? _updateReleaseNotes = null;  // Release notes from update.xml
     [ObservableProperty] private bool _isUpdatePreviewMode = false;
     /// <summary>
     /// Persisted setting keys. Renaming either one resets the stored value for existing installs.
@@ -536,7 +381,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     private const string AutomaticUpdateCheckEnabledSetting = "update.autoCheck";
     private const string LastAutomaticUpdateCheckUtcSetting = "update.lastCheckedUtc";
     [ObservableProperty] private bool _isAutomaticUpdateCheckEnabled = true;
-    [ObservableProperty] private string? _updateSha256 = null;
     [ObservableProperty] private long _updateSize = 0;
 
     // Device Default Resolution dialog flag — now App-scoped (app-level metadata, NOT user settings).
@@ -563,14 +407,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     /// one-PC one-session rule before the user tries to switch apps.
     /// </summary>
     [ObservableProperty] private bool _isObsConflictWarningVisible = false;
-
-    [ObservableProperty] private string? _obsConflictWarningMessage;
-
-    /// <summary>
-    /// Diagnostic progress — local counters updated from the watchdog/frame paths (v1.7.0).
-    /// </summary>
-    private readonly DiagnosticProgressMonitor _diagnosticVideoProgress;
-    private readonly DiagnosticProgressMonitor _diagnosticInputProgress;
     private long _lastDiagnosticSnapshotAt;
 
     /// <summary>v1.9.0-beta.23 (M7-X49): true when download PKG with hardware code and is_active=false (eligible for gift 14-day trial card).</summary>
@@ -578,28 +414,17 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
 
     // ===== v2.0.0 Basic LUT design =====
     private readonly LutPreviewController _lutPreviewController;
-    private readonly LutOutputTransitionGate _lutOutputTransitionGate = new();
-    private CanonicalLutPayload? _lutDraft;
-    private CanonicalLutPayload? _lutCommitted;
-    private string? _lutSelectedBuiltinId;
-    private string? _lutCommittedBuiltinId;
     /// <summary>
     /// The draft and committed strengths start at the same default, so a new session begins with no
     /// unsaved change.
     /// </summary>
     private float _lutStrength = LutCanonicalFormat.DefaultIntensity;
     private float _lutCommittedStrength = LutCanonicalFormat.DefaultIntensity;
-    private bool _isLutEnabled;
     /// <summary>
     /// True when the draft differs from the committed payload. A cancel should restore
     /// _lutCommitted, _lutCommittedBuiltinId and _lutCommittedStrength as one set.
     /// </summary>
     private bool _lutDraftDirty;
-    /// <summary>
-    /// Set from a localized string when the object is built, so the status reads Off until a LUT is
-    /// applied.
-    /// </summary>
-    private string _lutStatus = T("Lut.Status.Off");
     /// <summary>
     /// A 0/1 flag that keeps LUT operations from overlapping, so the draft and committed payloads
     /// aren't changed by two operations at once.
@@ -615,28 +440,15 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     /// from the current login.
     /// </summary>
     private AccountLoginEpoch _lutLoginOwner = AccountLoginEpoch.SignedOut;
-    private AccountRegion _lutOwnerRegion;
-    private WindowsMembershipFeature? _lutRequiredFeature;
-    private string? _lutRequiredLookId;
     /// <summary>
     /// Holds the most recent strength requested while an update is running. Only the latest value
     /// is kept, so quick slider moves collapse into one follow-up update.
     /// </summary>
     private float? _pendingLutStrength;
-    private bool _updatingLutStrength;
-    /// <summary>
-    /// The strength update that is currently running. It lets callers await the chain instead of
-    /// starting updates that run in parallel.
-    /// </summary>
-    private Task? _lutStrengthUpdateTask;
     /// <summary>
     /// The same latest-wins rule as _pendingLutStrength, applied to built-in look selection.
     /// </summary>
     private string? _pendingBuiltinLook;
-    private bool _selectingBuiltinLook;
-    // Status lookup can race with profile, product, feature, and plan-limit readers. Keep a copied
-    // policy object under one gate and publish it only after all fields of the same generation agree.
-    private WindowsPublishedMembershipPolicy _publishedMembershipPolicy = new(null, null, null, 0, 0);
     /// <summary>
     /// Bumped for each policy request. A result is published only if its generation still matches,
     /// so an older request that finishes late can't overwrite a newer one.
@@ -645,7 +457,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     // The sidebar badge may learn a plan status in a different moment from full presentation. Keep
     // the last status/summary pair owned by one login + region + projection and never cross it.
     private AccountLoginEpoch _badgeLoginEpoch = AccountLoginEpoch.SignedOut;
-    private AccountRegion _badgeRegion;
     /// <summary>
     /// Bumped on each badge update. A status and summary are shown together only if they come from
     /// the same revision, login epoch and region.
@@ -682,12 +493,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     /// Nullable so that "no earlier generation" can be told apart from generation 0.
     /// </summary>
     private long? _plannedOuterPreviousGeneration;
-    private PlannedOuterValidationResult _plannedOuterValidationResult;
-
-    [ObservableProperty] private CaptureDevice? _sourceSwitchSuggestion;
-    private bool _sourceSwitchLost;
-    private bool _sourceSwitchWasPhone;
-    private bool _sourceSwitchWatchingDevices;
     /// <summary>
     /// Sources here are numbered from 1, which is the default selection.
     /// </summary>
@@ -702,7 +507,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     private CaptureDevice? _studioPreviousVideoDevice;
     private string _singleViewVideoIdentity = "";
     private string _singleViewVideoName = "";
-    private long _studioPrimaryLinkRevision;
     private string _studioPrimaryLinkIdentity = "";
     /// <summary>
     /// A prefix on identity strings, used to tell link sessions apart from device identities.
@@ -728,7 +532,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     private bool _canStopStudioLive;
     private string _studioLiveIndicator = T("Director.NotStreaming");
     private string _studioCameraIndicator = T("Director.CameraWaiting");
-    private bool _singleLinkProgramAudioOwned;
     // Success is deliberately broad phase truth, never a persisted URL or decorative label.
     private string _studioProgramPictureStatus = T("Director.Program.Waiting");
     private string _studioProgramResolutionText = T("Director.Program.WaitingResolution");
@@ -749,26 +552,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     // array length, it never recycles after overflow, so every device switch gets
     // a distinct deterministic path.
     private long _deviceSwitchOwnerGeneration;
-
-    // 4K capability probe — one per MainViewModel lifetime (per health-check.md decision).
-    // Don't cache across MainViewModel instances — grading myth invalidates possibly mid-session.
-    [ObservableProperty]
-    private string? _fourKFallbackReason;
-
-    /// <summary>
-    /// Task 6.6 — "Verified: 1080p 60 (max detected)" text shown in panel after
-    /// HardwareScanService.Query4KCapabilitiesAsync completes.
-    /// </summary>
-    [ObservableProperty]
-    private string? _fourKVerificationSummary;
-
-    /// <summary>
-    /// Best closed-set fps tier derived from immutable typed 4K negotiation evidence.
-    /// Device-advertised 60Hz status alone cannot promote this; it is computed by
-    /// <see cref="RecalculateFourKSessionEvidence"/> after Studio applies proofs.
-    /// </summary>
-    [ObservableProperty]
-    private int _verifiedFourKFpsTier = 0;
 
     /// <summary>
     /// True ONLY when UAC verification succeeded AND device supports 4K — used by panel to show
@@ -814,13 +597,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
 
     [ObservableProperty]
     private int _recommend4kSignalHeight = 0;
-
-    // Renews the Windows identity and the file-pipe client claim independently under one
-    // owner. A stale auth result cannot become this StoreID when the account changes.
-    private readonly record struct WebStoreOwner(
-        string SessionGeneration,
-        string AuthRequestId,
-        uint ExtensionRenewalEpoch);
     private readonly WebStoreReturnGate<WebStoreOwner> _webStoreReturn = new();
     // Let in-flight account and Microsoft Store control work return a typed stopped
     // result without preserving references that would keep disposed services alive.

@@ -152,31 +152,6 @@ namespace SelvoNor.ViewModels
                 .Replace('+', '-')
                 .Replace('/', '_');
         }
-        private MembershipSummaryRequest BeginMembershipRequest(
-            string accessToken,
-            CancellationToken cancellationToken)
-        {
-            // Each new request cancels and disposes the previous source under the lock, so only
-            // the latest membership request holds a live token. The generation bump also marks
-            // older results stale if they ignore cancellation.
-            var linked = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
-            CancellationTokenSource? previous;
-            lock (_membershipRequestGate)
-            {
-                previous = _membershipRequestCts;
-                _membershipRequestCts = linked;
-                previous?.Cancel();
-                previous?.Dispose();
-                var generation = ++_membershipRefreshGeneration;
-                return new(
-                    new(
-                        generation,
-                        accessToken,
-                        AccountEndpoint.Region,
-                        AccountProfile.Profile?.AccountId),
-                    linked.Token);
-            }
-        }
         private bool IsCurrentMembershipRequest(MembershipSummaryRequest request)
         {
             lock (_membershipRequestGate)
@@ -192,95 +167,10 @@ namespace SelvoNor.ViewModels
                         AccountProfile.Profile?.AccountId);
             }
         }
-        private void InvalidateMembershipRequests()
-        {
-            lock (_membershipRequestGate)
-            {
-                // Bumping the generation without starting a request makes every in-flight
-                // membership result stale. Badge state is cleared inside the lock, and listeners
-                // are notified after it is released.
-                _membershipRefreshGeneration++;
-                _badgeLoginEpoch = null;
-                _badgePresentation = null;
-                var cts = _membershipRequestCts;
-                _membershipRequestCts = null;
-                cts?.Cancel();
-                cts?.Dispose();
-            }
-            NotifyMembershipPresentation();
-        }
-        private static MembershipSummaryRefreshResult StaleMembershipResult()
-        {
-            return new(null, false, false, false);
-        }
-        public async Task<bool> SelectAccountAvatarPresetAsync(
-            string presetId,
-            CancellationToken cancellationToken = default)
-        {
-            if (string.IsNullOrWhiteSpace(_accessTokenProvider.AccessToken))
-            {
-                return false;
-            }
-            // Starting a profile request cancels any earlier one, so a late response from a
-            // superseded call cannot overwrite this result.
-            var (generation, requestCancellationToken) = BeginProfileRequest(cancellationToken);
-            AccountProfile.IsLoading = true;
-            AccountProfile.ErrorMessage = null;
-            try
-            {
-                var profile = await _accountProfileClient
-                    .SelectAvatarPresetAsync(presetId, _accessTokenProvider, requestCancellationToken);
-                if (!IsCurrentProfileRequest(generation, requestCancellationToken))
-                {
-                    return false;
-                }
-                AccountProfile.Update(profile);
-                return true;
-            }
-            catch (Exception exception)
-            {
-                // Only the current request reports an error. Non-account exceptions surface as
-                // "NETWORK", and a superseded call returns false silently.
-                if (IsCurrentProfileRequest(generation, requestCancellationToken))
-                {
-                    AccountProfile.ErrorMessage = exception is AccountException account
-                        ? account.ErrorCode : "NETWORK";
-                }
-                return false;
-            }
-            finally
-            {
-                // Only the newest request clears IsLoading, so a superseded call that finishes
-                // late does not hide the loading state of the one still running.
-                if (generation == _profileRefreshGeneration)
-                    AccountProfile.IsLoading = false;
-            }
-        }
-        private (int Generation, CancellationToken Token) BeginProfileRequest(
-            CancellationToken cancellationToken)
-        {
-            var linked = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
-            var previous = Interlocked.Exchange(ref _profileRequestCts, linked);
-            previous?.Cancel();
-            previous?.Dispose();
-            return (Interlocked.Increment(ref _profileRefreshGeneration), linked.Token);
-        }
         private bool IsCurrentProfileRequest(int generation, CancellationToken cancellationToken)
         {
             return !cancellationToken.IsCancellationRequested &&
                 generation == _profileRefreshGeneration;
-        }
-        public async Task LogoutAccountAsync(CancellationToken cancellationToken = default)
-        {
-            await TrialFlow.LogoutAsync(cancellationToken);
-            // Keep login/return-from-payment on the configured endpoint even if
-            // the signed-in account later switched its operational region.
-            if (!SwitchAccountRegion(LoginMarketRegion))
-            {
-                Logger.Log(
-                    "Account",
-                    "Signed-out login entry could not return to the configured market");
-            }
         }
 
         // ====== Phone source (Android / iPhone — see Services/AndroidPhoneSourceService.cs) ======

@@ -22,44 +22,11 @@ namespace SelvoNor.ViewModels
 {
     public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDisposable
     {
-        private readonly DeviceWatcherService _deviceWatcher;
-        private readonly CaptureService _captureService;
-
-        // === Capture card presence tracking ===
-        // The friendly name of the most recently-known capture card.
-        private string? _lastCaptureCardName;
-        /// <summary>
-        /// Replaced as a whole by RefreshCaptureDevicePresenceSnapshot and never mutated, so
-        /// readers on other threads see a complete list.
-        /// </summary>
-        private volatile IReadOnlyList<CaptureDeviceIdentity>? _presentCaptureDevices;
-        /// <summary>
-        /// False until the first snapshot, so an empty list can be told apart from "never taken".
-        /// </summary>
-        private volatile bool _presentCaptureDevicesSnapshotKnown;
-        private string? _lastCaptureCardDevicePath;
-
-        // === Device switching state ===
-        private bool _isDeviceSwitching;
-        private bool _isShowingDeviceDialog;
-        private string? _declinedDeviceName;    // User said "no" - don't ask again this session
-        private string? _declinedDevicePath;
-        // === Session-level dismiss ===
-        private bool _switchPromptDismissedThisSession;
-        private CancellationTokenSource? _newCaptureCardPromptCts;
         /// <summary>
         /// Bumped on every schedule. Pending prompt tasks compare their own value to this one to
         /// detect that they have been superseded.
         /// </summary>
         private long _newCaptureCardPromptGeneration;
-        private readonly CaptureSelectionIntentGate _captureSelectionIntentGate = new();
-        /// <summary>
-        /// Nonzero once disposal has begun, read with Volatile.Read. The 0/1 fields below are
-        /// claimed or read the same way.
-        /// </summary>
-        private int _disposeStarted;
-        private int _manualRefreshInProgress;
-        private int _recoveryReassignInProgress;
         // A DBT_DEVICEARRIVAL can be delivered before Windows has fully settled
         // the USB-audio function. Opening a fresh COM/DirectShow enumerator from
         // inside that add event can therefore freeze the WinUI thread. Keep the
@@ -67,24 +34,6 @@ namespace SelvoNor.ViewModels
         // instance (including DirectShow path) after a short quiet period.
         private static readonly TimeSpan NewCaptureCardPromptStabilization =
             TimeSpan.FromMilliseconds(1500);
-
-        /// <summary>True if the current capture source is the iPhone App Camera.</summary>
-        public bool IsPhoneSourceActive { get; }
-
-        /// <summary>Supported video capture devices (ObservableCollection for live updates).</summary>
-        public ObservableCollection<CaptureDevice> VideoDevices { get; }
-
-        /// <summary>Currently selected video device (updated on device switch).</summary>
-        public CaptureDevice? SelectedVideoDevice { get; set; }
-
-        /// <summary>True if the current video device is unplugged until a replacement is chosen.</summary>
-        public bool IsDeviceDisconnected { get; set; }
-
-        /// <summary>True while a preview session is actually active.</summary>
-        public bool IsCapturing { get; set; }
-
-        /// <summary>Measured FPS; reset to 0 when capture stops.</summary>
-        public double MeasuredFps { get; set; }
 
         private void CancelStableCaptureCardPrompt(string reason)
         {

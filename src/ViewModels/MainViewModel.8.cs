@@ -135,23 +135,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         _ = ObserveManagedAudioTaskCoreAsync(task, operation);
     }
 
-    private static async Task ObserveManagedAudioTaskCoreAsync(Task task, string operation)
-    {
-        try
-        {
-            // Cancellation is expected and not logged. Any other exception is logged with the
-            // operation name.
-            await task.ConfigureAwait(false);
-        }
-        catch (OperationCanceledException)
-        {
-        }
-        catch (Exception ex)
-        {
-            Logger.Error("VM", ex, "Managed audio operation failed: " + operation);
-        }
-    }
-
     private static string GetManagedAudioRecoveryDeviceIdentity(CaptureDevice device)
     {
         // The identity preference order is DevicePath, then WinRTDeviceId, then Id, then Name.
@@ -168,27 +151,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
             _captureService.CurrentDeviceIdentity ?? string.Empty);
     }
 
-    private bool IsCurrentCaptureSession(CaptureSessionSnapshot snapshot, string context)
-    {
-        var current = CaptureSessionFence.IsCurrent(
-            snapshot,
-            _captureService.CaptureSessionGeneration,
-            _captureService.CurrentDeviceIdentity);
-        // Stale observations are traced so they can be matched against the current generation and
-        // device.
-        if (!current)
-        {
-            PnpTrace.Event(
-                "VM",
-                context + ".stale",
-                $"observed={snapshot.Generation}/'{snapshot.DeviceIdentity}' " +
-                $"current={_captureService.CaptureSessionGeneration}/" +
-                $"'{_captureService.CurrentDeviceIdentity ?? "(none)"}'");
-        }
-
-        return current;
-    }
-
     private bool SessionTargetsDevice(CaptureSessionSnapshot snapshot, CaptureDevice device)
     {
         // The device comparison runs only when the snapshot is still the current session.
@@ -197,128 +159,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
                    snapshot.DeviceIdentity,
                    GetManagedAudioRecoveryDeviceIdentity(device),
                    StringComparison.OrdinalIgnoreCase);
-    }
-
-    /// <summary>
-    /// Validation and publication run together in one dispatcher callback, so the session cannot
-    /// change between the check and the publish. Returns false for no dispatcher, a failed enqueue,
-    /// a stale session or a 2 s timeout.
-    /// </summary>
-    private async Task<bool> PublishValidatedCaptureSessionAsync(
-        CaptureSessionSnapshot snapshot,
-        string context,
-        CaptureSelectionPublicationIntent publicationIntent)
-    {
-        bool ValidateAndPublish()
-        {
-            if (!IsCurrentCaptureSession(snapshot, context))
-            {
-                return false;
-            }
-
-            // The disconnected flag is cleared only once the session is confirmed current.
-            isDeviceDisconnected = false;
-            CaptureSelectionPublisher.Publish(IsCapturing, OverlayUpdate, DisconnectOverlay, publicationIntent);
-            return true;
-        }
-
-        if (_dispatcherQueue?.HasThreadAccess == true)
-        {
-            return ValidateAndPublish();
-        }
-
-        if (_dispatcherQueue == null)
-        {
-            return false;
-        }
-
-        // RunContinuationsAsynchronously keeps the awaiting code from running inline inside the
-        // dispatcher callback.
-        var completion = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
-        if (!_dispatcherQueue.TryEnqueue(() => completion.TrySetResult(ValidateAndPublish())))
-        {
-            return false;
-        }
-
-        try
-        {
-            // The timeout stops the wait only. The queued callback can still run and publish
-            // afterwards.
-            return await completion.Task.WaitAsync(TimeSpan.FromSeconds(2));
-        }
-        catch (TimeoutException)
-        {
-            Logger.Log("VM", $"Validated overlay publication timed out context='{context}'");
-            return false;
-        }
-    }
-
-    /// <summary>
-    /// Unlike the validated publish, this publishes with no session check. Failures and timeouts
-    /// are only logged or ignored.
-    /// </summary>
-    private async Task PublishDisconnectSurfaceAsync(string deviceName, string context)
-    {
-        if (_dispatcherQueue?.HasThreadAccess == true)
-        {
-            PublishDisconnectSurface();
-            return;
-        }
-
-        if (_dispatcherQueue == null)
-        {
-            return;
-        }
-
-        var completion = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
-        if (!_dispatcherQueue.TryEnqueue(() =>
-            {
-                PublishDisconnectSurface();
-                completion.TrySetResult(true);
-            }))
-        {
-            return;
-        }
-
-        try
-        {
-            await completion.Task.WaitAsync(TimeSpan.FromSeconds(2));
-        }
-        catch (TimeoutException)
-        {
-            Logger.Log("VM", $"Disconnect overlay publication timed out context='{context}'");
-        }
-
-        void PublishDisconnectSurface()
-        {
-            isDeviceDisconnected = true;
-            CaptureSelectionPublisher.PublishDisconnect(IsCapturing, deviceName, DisconnectOverlay);
-        }
-    }
-
-    /// <summary>
-    /// Order matters. Audio recovery is invalidated first, then the epoch is claimed, so a physical
-    /// reattach with that epoch is treated as a duplicate. Forcing the generation advance bumps it
-    /// even when the device identity is unchanged.
-    /// </summary>
-    private long BeginManagedAudioSessionInvalidation(CaptureDevice? device, string reason)
-    {
-        _captureService.InvalidateAudioRecovery("session-invalidation:" + reason);
-        var gate = _captureSessionRecoveryEpochGate.BeginAndClaimInvalidation();
-        _nativeAudioReconnectGate.Reset();
-        if (device != null)
-        {
-            AdvanceManagedAudioRecoveryGeneration(device, "session-invalidation:" + reason, force: true);
-            return gate;
-        }
-
-        // With no device, the recorded identity is kept. The generation still advances so any
-        // queued stall handlers become stale.
-        _managedAudioRecoveryGate.Reset();
-        var generation = Interlocked.Increment(ref _managedAudioRecoveryGeneration);
-        Logger.Log("VM", $"managed audio recovery generation={generation} " +
-                          $"reason='session-invalidation:{reason}' device='(unbound)'");
-        return gate;
     }
 
     private void AdvanceManagedAudioRecoveryForPhysicalReattach(CaptureDevice device, string path, long observedEpoch)
@@ -343,29 +183,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         AdvanceManagedAudioRecoveryGeneration(device, "physical-reattach:" + path, force: true);
     }
 
-    private void AdvanceManagedAudioRecoveryGeneration(
-        CaptureDevice device,
-        string reason,
-        bool force = false)
-    {
-        var identity = GetManagedAudioRecoveryDeviceIdentity(device);
-        // Without force, the same device identity (ignoring case) is a no-op.
-        if (!force && string.Equals(identity, _managedAudioRecoveryDeviceIdentity, StringComparison.OrdinalIgnoreCase))
-        {
-            return;
-        }
-
-        _managedAudioRecoveryDeviceIdentity = identity;
-        // Resetting both gates gives the new generation a fresh bounded recovery budget.
-        _managedAudioRecoveryGate.Reset();
-        _nativeAudioReconnectGate.Reset();
-        // Queued handlers compare against this value. Any increment invalidates events captured
-        // before it.
-        var generation = Interlocked.Increment(ref _managedAudioRecoveryGeneration);
-        Logger.Log("VM", $"managed audio recovery generation={generation} reason='{reason}' " +
-                          $"device='{device.Name}' identity='{identity}'");
-    }
-
     private void RearmManagedAudioFallback(bool isCaptureCard)
     {
         // The handler is always removed first, so it is never subscribed twice. It is re-added
@@ -374,37 +191,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         if (isCaptureCard && _audioService.IsEnabled)
         {
             _audioService.AudioAllZeroDetected += OnAudioAllZeroDetected;
-        }
-    }
-
-    /// <summary>Render device の検出結果を Toast で通知。
-    /// NotPresent / Muted / BluetoothOffline / LowVolume を通知し、それ以外は通知しない。</summary>
-    private void OnRenderWarningDetected(object? s, RenderWarning warning)
-    {
-        var deviceName = _audioService.RenderDeviceName ?? "(unknown)";
-        var key = warning switch
-        {
-            RenderWarning.NotPresent => "toast/audio_render_not_present",
-            RenderWarning.Muted => "toast/audio_render_muted",
-            RenderWarning.BluetoothOffline => "toast/audio_render_bluetooth_offline",
-            RenderWarning.LowVolume => "toast/audio_render_low_volume",
-            _ => string.Empty,
-        };
-        // Warnings other than the four mapped ones produce an empty key and no toast.
-        if (string.IsNullOrEmpty(key)) return;
-
-        try
-        {
-            // The localized text is built before dispatch. When MainWindow is null, no toast is
-            // queued.
-            var localized = L10n.L(key) + " (" + deviceName + ")";
-            App.MainWindow?.DispatcherQueue.TryEnqueue(() =>
-                ShowToast(localized));
-            Logger.Log("VM", $"Render warning toast: {warning} — {deviceName}");
-        }
-        catch (Exception ex)
-        {
-            Logger.Log("VM", $"Render warning toast dispatch failed: {ex.Message}");
         }
     }
 
@@ -596,138 +382,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         }
     }
 
-    /// <summary>Capture-card audio callbacks stopped although the managed device was reported running.</summary>
-    private void OnManagedAudioStalled(object? s, EventArgs e)
-    {
-        // Generations are captured before queuing so the queued recovery can reject an event from
-        // an earlier session or device.
-        var queuedRecoveryGeneration = Volatile.Read(ref _managedAudioRecoveryGeneration);
-        var queuedManagedSessionGeneration = _audioService.ManagedAudioSessionGeneration;
-        var queuedCaptureAudioGeneration = _captureService.AudioSessionGeneration;
-        var queuedDeviceIdentity = _captureService.CurrentDeviceIdentity;
-
-        if (_dispatcherQueue == null || !_dispatcherQueue.TryEnqueue(async () =>
-        {
-            try
-            {
-                var activeGeneration = Volatile.Read(ref _managedAudioRecoveryGeneration);
-                if (queuedRecoveryGeneration != activeGeneration)
-                {
-                    Logger.Log("VM", $"★ Managed audio recovery skipped — stale queued event generation={queuedRecoveryGeneration}, active={activeGeneration}");
-                    return;
-                }
-                if (!IsManagedAudioStallSessionCurrent(
-                        queuedRecoveryGeneration,
-                        queuedManagedSessionGeneration,
-                        queuedCaptureAudioGeneration,
-                        queuedDeviceIdentity))
-                {
-                    Logger.Log(
-                        "VM",
-                        $"★ Managed audio recovery skipped — stale backend/session " +
-                        $"managed={queuedManagedSessionGeneration}/{_audioService.ManagedAudioSessionGeneration} " +
-                        $"capture={queuedCaptureAudioGeneration}/{_captureService.AudioSessionGeneration} " +
-                        $"identity='{queuedDeviceIdentity ?? "(none)"}' current='{_captureService.CurrentDeviceIdentity ?? "(none)"}' " +
-                        $"managedActive={_audioService.IsEnabled}");
-                    return;
-                }
-                if (_captureService.AudioRebootRequired)
-                {
-                    Logger.Log("VM", "★ Managed audio recovery skipped — Windows audio requires a system restart");
-                    return;
-                }
-
-                var device = SelectedVideoDevice;
-                if (device == null || !device.IsCaptureCard || !_captureService.IsCapturing ||
-                    _isDeviceSwitching || _recoveryInProgress || _streamingLostInProgress)
-                {
-                    Logger.Log("VM", "★ Managed audio recovery skipped — capture session or device switch changed");
-                    return;
-                }
-
-                // Recovery reconnects both video and audio, so it is skipped while recording.
-                if (IsRecording)
-                {
-                    Logger.Log("VM", "★ Managed audio recovery skipped to protect the active recording; refresh after recording ends");
-                    return;
-                }
-
-                // The gate bounds recovery attempts per generation. InFlight returns silently.
-                // Exhausted stays suppressed until a generation advance resets the gate.
-                var recoveryStart = _managedAudioRecoveryGate.TryBegin();
-                if (recoveryStart.Result == RecoveryStartResult.InFlight)
-                {
-                    return;
-                }
-
-                if (recoveryStart.Result == RecoveryStartResult.Exhausted)
-                {
-                    Logger.Log("VM", $"★ Managed audio runtime stall persists for generation={Volatile.Read(ref _managedAudioRecoveryGeneration)} after bounded recovery — " +
-                                      "automatic reconnect suppressed");
-                    return;
-                }
-
-                try
-                {
-                    // Checked again before and after waiting for the transition gate, because a
-                    // queued capture transition can replace the audio owner.
-                    if (!IsManagedAudioStallSessionCurrent(
-                            queuedRecoveryGeneration,
-                            queuedManagedSessionGeneration,
-                            queuedCaptureAudioGeneration,
-                            queuedDeviceIdentity))
-                    {
-                        Logger.Log("VM", "★ Managed audio recovery cancelled — audio owner changed before reconnect");
-                        return;
-                    }
-
-                    Logger.Log("VM", "★ Managed audio callbacks stalled for '" + device.Name + "' — running one full video+audio reconnect");
-                    await _captureTransitionGate.WaitAsync().ConfigureAwait(true);
-                    try
-                    {
-                        if (!IsManagedAudioStallSessionCurrent(
-                                queuedRecoveryGeneration,
-                                queuedManagedSessionGeneration,
-                                queuedCaptureAudioGeneration,
-                                queuedDeviceIdentity))
-                        {
-                            Logger.Log("VM", "★ Managed audio recovery cancelled — audio owner changed while waiting for transition gate");
-                            return;
-                        }
-
-                        if (SelectedVideoDevice == null || IsDeviceDisconnected)
-                        {
-                            Logger.Log("VM", "★ Managed audio recovery cancelled — device detached while waiting for transition gate");
-                            return;
-                        }
-
-                        // The return still runs both finally blocks. The transition gate is
-                        // released first, then the recovery lease.
-                        await ForceReconnectCore();
-                        return;
-                    }
-                    finally
-                    {
-                        _captureTransitionGate.Release();
-                    }
-                }
-                finally
-                {
-                    // The lease is completed on every path after TryBegin succeeded, including
-                    // cancellations, so the gate does not stay InFlight.
-                    _managedAudioRecoveryGate.Complete(recoveryStart.Lease);
-                }
-            }
-            catch (Exception ex)
-            {
-                Logger.Error("VM", ex, "Managed audio runtime stall recovery");
-            }
-        }))
-        {
-            Logger.Log("VM", "★ Managed audio recovery could not enqueue on UI dispatcher");
-        }
-    }
-
     private bool IsManagedAudioStallSessionCurrent(
         long queuedRecoveryGeneration,
         long queuedManagedSessionGeneration,
@@ -741,24 +395,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
                queuedCaptureAudioGeneration == _captureService.AudioSessionGeneration &&
                queuedRecoveryGeneration == Volatile.Read(ref _managedAudioRecoveryGeneration) &&
                string.Equals(queuedDeviceIdentity, _captureService.CurrentDeviceIdentity, StringComparison.OrdinalIgnoreCase);
-    }
-
-    private void OnNativeAudioSourceSilenceDetected(object? s, EventArgs e)
-    {
-        // The capture service's device name is preferred over the selected device.
-        var device = _captureService.CurrentDeviceName ?? SelectedVideoDevice?.Name;
-        Logger.Log("VM", "Capture-card audio source remained silent after recovery: " + (device ?? "unknown"));
-        var message = L10n.L("troubleshoot/audio_title") + ": " + L10n.L("troubleshoot/audio/step1");
-
-        try
-        {
-            App.MainWindow?.DispatcherQueue.TryEnqueue(() =>
-                ShowToast(message));
-        }
-        catch (Exception ex)
-        {
-            Logger.Error("VM", ex, "source-silence toast dispatch failed");
-        }
     }
 
 }

@@ -12,98 +12,6 @@ namespace SelvoNor.ViewModels;
 
 public partial class MainViewModel
 {
-    // ===== Dynamic 4K rollback =====
-    // When a 4K start fails, drop back to the legacy 1080p fallback
-    // and surface why, so the user always ends up with picture.
-
-    /// <summary>
-    /// Rollback after a failed 4K+ switch: stops the running capture,
-    /// reselects the legacy 1080p fallback format and restarts capture.
-    /// Optionally records the failure so the device starts in safe mode.
-    /// </summary>
-    private async Task Rollback1080pFromFailedSwitchAsync(CaptureDevice device, string reason, bool persistSafeMode = true)
-    {
-        var sessionGeneration = _deviceSessionCoordinator.CurrentGeneration;
-        var sessionDeviceKey = _deviceSessionCoordinator.CurrentDeviceKey;
-        // The session generation and device key are captured before the first await. Each later
-        // checkpoint compares against them, so a rollback that outlives a device switch stops
-        // without touching the new session.
-        if (!ContinueCurrentDeviceOperation(device, sessionGeneration, sessionDeviceKey, "rollback-1080-entry")) return;
-        Logger.Log("Switch4k", $"★ Rollback1080pFromFailedSwitchAsync: device='{device.Name}' reason='{reason}'");
-        FourKFallbackReason = reason;
-        FourKVerificationSummary = L10n.L("res4k/status/rolledback");
-        VerifiedFourKFpsTier = 0;
-        HasFailed4k60AndRecovered30 = false;
-        ForgetDeviceFourKPreference(device, "rollback:" + reason);
-
-        try
-        {
-            if (_captureService.IsCapturing)
-            {
-                try
-                {
-                    await StopCaptureWithTimeoutAsync(3000);
-                }
-                catch (NativeRestartRequiredException)
-                {
-                    // A native restart request is rethrown here and again by the outer handler, so
-                    // the caller sees it. Any other stop failure is logged, and the rollback still
-                    // tries to restart at 1080p.
-                    throw;
-                }
-                catch (Exception ex)
-                {
-                    Logger.Error("Switch4k", ex, "StopAsync during rollback (non-fatal)");
-                }
-            }
-            if (!ContinueCurrentDeviceOperation(device, sessionGeneration, sessionDeviceKey, "rollback-1080-after-stop")) return;
-
-            var target1080 = PickLegacyFallback(FourKDeliveryFormats(device), 0, 0);
-            // The flag is set around the selection changes so that setting SelectedFormat does not
-            // start its own capture restart. The only restart is the explicit
-            // StartCaptureWithDeviceAsync call below. The finally block clears the flag even if a
-            // setter throws.
-            _suppressFormatRestart = true;
-            try
-            {
-                SelectedFormat = target1080;
-                SelectedFpsOption = target1080.DisplayFrameRate;
-            }
-            finally
-            {
-                _suppressFormatRestart = false;
-            }
-
-            Logger.Log("Switch4k", $"→ StartCaptureWithDeviceAsync (legacy 1080p60 rollback)");
-            // This runs after the legacy fallback has been assigned and may overwrite it with the
-            // baseline-policy format. When that policy finds nothing, the legacy pick stays in
-            // place.
-            ApplySafe1080pSelection(device);
-            await StartCaptureWithDeviceAsync(device, null, null, 0, null);
-            if (!ContinueCurrentDeviceOperation(device, sessionGeneration, sessionDeviceKey, "rollback-1080-after-start")) return;
-
-            // The failure is recorded only after the restart returns and the session is still
-            // current. A rollback abandoned by a device switch therefore leaves no safe-mode
-            // record.
-            if (persistSafeMode)
-                CaptureService.RecordFailure(device.DevicePath, device.Name, reason);
-            else
-                Logger.Log("SafeMode", $"explicit 4K rollback did not persist safe_mode reason='{reason}'");
-            try { ShowToast(L10n.L("toast/4k_rollback_to_1080p", reason)); }
-            catch (Exception ex) { Logger.Error("Switch4k", ex, "ShowToast 4k_rollback_to_1080p"); }
-        }
-        catch (NativeRestartRequiredException)
-        {
-            throw;
-        }
-        catch (Exception ex)
-        {
-            Logger.Error("Switch4k", ex, "Rollback1080pFromFailedSwitchAsync FATAL — user may need to refresh manually");
-            // The toast is best-effort here, and any exception from it is swallowed so this
-            // handler cannot throw a second time.
-            try { ShowToast(L10n.L("toast/4k_rollback_failed_manual_required")); } catch { }
-        }
-    }
 
     /// <summary>
     /// Set safe ComboBox state without triggering a 4K recommend banner.
@@ -140,76 +48,6 @@ public partial class MainViewModel
         }
     }
 
-    public CaptureDevice? Recommend4kTargetDevice { get; private set; }
-
-    /// <summary>
-    /// Schedule the 4K-availability banner for the current device session.
-    ///
-    /// Flow:
-    ///   1. Bail if the device session changed, the feature is off (unless the
-    ///      caller allows known devices), or the user dismissed the banner
-    ///   2. Record the target device and the caller-probed signal size
-    ///   3. After <paramref name="delayMs"/>, run a side-effect-free 1080p30
-    ///      baseline probe for diagnostics
-    /// </summary>
-    public void ScheduleRecommend4kBanner(CaptureDevice device, int probedW, int probedH, int delayMs = 5000,
-        bool allowKnownDeviceWithoutFeatureFlag = false)
-
-    {
-        var sessionGeneration = _deviceSessionCoordinator.CurrentGeneration;
-        var sessionDeviceKey = _deviceSessionCoordinator.CurrentDeviceKey;
-        if (!ContinueCurrentDeviceOperation(device, sessionGeneration, sessionDeviceKey, "recommend-banner-schedule")) return;
-        if (!IsProgressive4kEnabled && !allowKnownDeviceWithoutFeatureFlag)
-        {
-            Logger.Log("Switch4k", $"ScheduleRecommend4kBanner skipped — v1_1_progressive_4k=false");
-            return;
-        }
-        // Respect the user's "don't show this again" choice. The flag is keyed
-        // by device path and name so re-plugging the same hardware keeps the
-        // suppression.
-        if (CaptureService.HasUserDismissed4kFor(device.DevicePath, device.Name))
-        {
-            Logger.Log("Switch4k", $"ScheduleRecommend4kBanner skipped — user previously dismissed for device='{device.Name}'");
-            return;
-        }
-        Recommend4kTargetDevice = device;
-        // Store the caller's probed signal dims; the caller-side probe is
-        // ground truth for the banner.
-        Recommend4kSignalWidth = probedW;
-        Recommend4kSignalHeight = probedH;
-        // The probe is fire-and-forget on the thread pool. It re-checks the captured session after
-        // the delay and again after the probe, because the device may change while it waits.
-        _ = Task.Run(async () =>
-                    {
-                        await Task.Delay(delayMs);
-                        if (!ContinueCurrentDeviceOperation(device, sessionGeneration, sessionDeviceKey, "recommend-banner-probe")) return;
-                        try
-                        {
-                            // Diagnostics only: keep this probe side-effect free.
-                            // The user must explicitly opt into high-frame rates
-                            // because prior full-4K60 experiments proved unstable
-                            // on common HDMI-to-USB capture chains.
-                            var probe = await Services.NativeMediaFoundationEngine.TryProbeAsync(
-                                device.DevicePath, 1920, 1080, 30.0, 12000, "recommend-banner");
-                            if (!ContinueCurrentDeviceOperation(device, sessionGeneration, sessionDeviceKey, "recommend-banner-after-probe")) return;
-                            if (probe.Ok)
-                            {
-                                Logger.Log("Switch4k",
-                                    $"★ 1080p30 baseline worked ({probe.Width}x{probe.Height}@{probe.ActualFps:F1}); candidate={CaptureUiPipelineDetector.PreferredResolutionLabel(device)}");
-                            }
-                            else
-                            {
-                                Logger.Log("Switch4k",
-                                    $"1080p30 baseline probe status={probe.Status} msg='{probe.Message}'; candidate remains diagnostic-only");
-                            }
-                        }
-                        catch (Exception ex)
-                        {
-                            Logger.Log("Switch4k", $"diagnostic baseline probe crashed: {ex.Message}");
-                        }
-                    });
-    }
-
     /// <summary>
     /// User clicked the × on the 4K-upgrade banner. The dismissal is persisted
     /// for this device (keyed by device path and name) so a re-plug of the same
@@ -221,12 +59,6 @@ public partial class MainViewModel
         Logger.Log("Switch4k", $"★ DismissRecommend4kForever: device='{device.Name}' (persisting dismissal)");
         CaptureService.MarkUserDismissed4k(device.DevicePath, device.Name);
         IsRecommend4kBannerVisible = false;
-    }
-
-    public void DismissFourKUsb3Guidance()
-    {
-        Logger.Log("Switch4k", "User dismissed USB 3.x guidance for this device session");
-        IsFourKUsb3GuidanceVisible = false;
     }
 
     /// <summary>
