@@ -1,7 +1,6 @@
 using SelvoNor.Services;
 using SelvoNor.Models;
 using SelvoNor.CoreLogic;
-using SelvoNor.Native;
 using SelvoNor.Helpers;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
@@ -27,6 +26,40 @@ namespace SelvoNor.ViewModels
         public async Task<bool> TrySoftReconnectAsync()
         {
             return await TrySoftReconnectAsync(null, forceExplicitStart: false, allowAudioRebootProcessRestart: false);
+        }
+
+        /// <summary>
+        /// Returns a card only when exactly one enumerated capture card matches the active session
+        /// identity. With zero matches or several, it returns null rather than guess.
+        /// </summary>
+        private CaptureDevice? FindStreamingReattachedCard(string? streamingName)
+        {
+            var activeIdentity = _captureService.CurrentDeviceIdentity;
+            // With no active identity there is nothing stable to match on, and matching by name
+            // alone is ruled out below.
+            if (string.IsNullOrWhiteSpace(activeIdentity))
+            {
+                return null;
+            }
+
+            // A same-process reattach restores the full stable identity. The frozen
+            // name is only a cross-process restart fallback; matching by name alone
+            // would incorrectly merge two cards from the same manufacturer.
+            var expectedIdentity = new CaptureDeviceIdentity(
+                streamingName,
+                true,
+                activeIdentity,
+                null,
+                activeIdentity);
+            var candidates = VideoDevices
+                .Where(device => device.IsCaptureCard &&
+                    CaptureDeviceIdentityPolicy.IsSameCaptureDevice(
+                        expectedIdentity,
+                        ToCaptureDeviceIdentity(device)))
+                .ToList();
+            // More than one match means the identity is ambiguous, so null is returned and the
+            // caller does not merge the two cards.
+            return candidates.Count == 1 ? candidates[0] : null;
         }
 
 

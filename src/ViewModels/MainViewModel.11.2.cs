@@ -144,9 +144,37 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         }
     }
 
+    private void UpdateHighlightFrameDemand()
+    {
+        // Frames are requested only while there is something to save: an active recording or a
+        // running replay buffer.
+        bool demand = _highlightDetection.IsEnabled &&
+            IsHighlightDetectionEnabled &&
+            IsCapturing &&
+            (IsRecording || _instantReplay.IsRunning);
+        _captureService.UpdateHighlightFrameDemand(
+            _highlightDetection.CurrentDetectionRunGeneration,
+            demand && HlVisualEnabled,
+            demand && HlOcrEnabled);
+    }
+
     private void StopHighlightDetectionWork()
     {
         _highlightDetection.Stop();
+        UpdateHighlightFrameDemand();
+    }
+
+    private void ReconcileHighlightDetectionState()
+    {
+        // During loading, settings are still being applied, so the start/stop decision is
+        // deferred.
+        if (_isLoading)
+            return;
+        if (IsHighlightDetectionEnabled && IsCapturing &&
+            (IsRecording || _instantReplay.IsRunning))
+            _highlightDetection.Start();
+        else
+            _highlightDetection.Stop();
         UpdateHighlightFrameDemand();
     }
 

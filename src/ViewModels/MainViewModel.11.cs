@@ -284,34 +284,6 @@ namespace SelvoNor.ViewModels
             return null;
         }
 
-        /// <summary>
-        /// The cached identity string stands in for both the hardware and the transport identity. A
-        /// match is returned only when exactly one card matches. None or several gives null, so an
-        /// ambiguous reattach is never picked. An empty or whitespace identity gives null.
-        /// </summary>
-        private CaptureDevice? FindStreamingReattachedCard(string streamingName)
-        {
-            string? cachedSelectedIdentity = _captureService.CurrentDeviceIdentity;
-            if (string.IsNullOrWhiteSpace(cachedSelectedIdentity))
-            {
-                return null;
-            }
-
-            var expected = new CoreLogic.CaptureDeviceIdentity(
-                streamingName,
-                isCaptureCard: true,
-                hardwareIdentity: cachedSelectedIdentity,
-                deviceUid: null,
-                transportIdentity: cachedSelectedIdentity);
-            var candidates = VideoDevices
-                .Where(device => device.IsCaptureCard &&
-                    CoreLogic.CaptureDeviceIdentityPolicy.IsSameCaptureDevice(
-                        expected,
-                        ToCaptureDeviceIdentity(device)))
-                .ToList();
-            return candidates.Count == 1 ? candidates[0] : null;
-        }
-
         private async Task<bool> TrySoftReconnectCoreAsync(
             CaptureDevice? explicitDevice = null,
             bool forceExplicitStart = false,

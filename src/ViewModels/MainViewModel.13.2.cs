@@ -16,16 +16,11 @@ using Windows.Graphics.Imaging;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Sentry;
-using SelvoNor.CaptureOwnership;
 using SelvoNor.CoreLogic;
 using SelvoNor.Helpers;
-using SelvoNor.Licensing;
 using SelvoNor.Models;
-using SelvoNor.Native;
-using SelvoNor.Native.Services;
 using SelvoNor.Services;
 using SelvoNor.Studio;
-using SelvoNor.Updates;
 using SelvoNor.Views;
 
 namespace SelvoNor.ViewModels;
@@ -95,6 +90,137 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         OnPropertyChanged(nameof(IsMirrored));
     }
 
+    /// <summary>
+    /// Manually mark a highlight point
+    /// </summary>
+    [RelayCommand]
+    private void MarkHighlight()
+    {
+        if (IsDirectorMode)
+        {
+            // In director mode the save is started without awaiting it, and the Pro check below
+            // does not apply.
+            _ = StudioWindow.SaveProgramClipFromMainAsync(this, true);
+            return;
+        }
+        if (!RequirePro("pro/highlight_locked")) return;
+        TelemetryService.ReportFeatureActionAsync("highlight", "triggered");
+        _highlightDetection.MarkHighlight("Manual mark");
+        ShowToast(L10n.L("toast/highlight_marked"));
+    }
+
+    /// <summary>
+    /// Save the last N seconds of replay
+    /// </summary>
+    [RelayCommand]
+    private async Task SaveReplayAsync()
+    {
+        if (IsDirectorMode)
+        {
+            await StudioWindow.SaveProgramClipFromMainAsync(this, false);
+            return;
+        }
+        if (!RequirePro("pro/replay_locked")) return;
+        // Admission is taken before the optional delay. The same authority is then used for the
+        // reserved creation below.
+        var reservationAuthority = CaptureMembershipAdmission(WindowsMembershipFeature.Replay);
+
+        TelemetryService.ReportFeatureActionAsync("replay", "triggered");
+        // A positive value delays the save by that many seconds, counting down once per second.
+        // For example, 3 shows 3, 2, 1 over about 3 s. Storing the source in _hlExtendCts lets it
+        // be cancelled from elsewhere, which aborts without saving.
+        var extendDelay = HlExtendSeconds;
+        if (extendDelay > 0)
+        {
+            var cts = new CancellationTokenSource();
+            _hlExtendCts = cts;
+            Logger.Log("Replay", $"Manual save: post-capture delay {extendDelay}s");
+            try
+            {
+                for (var i = extendDelay; i > 0; i--)
+                {
+                    cts.Token.ThrowIfCancellationRequested();
+                    HlExtendCountdown = i;
+                    ShowToast(string.Format(L10n.L("status/highlight_extending"), i));
+                    await Task.Delay(1000, cts.Token);
+                }
+            }
+            catch (OperationCanceledException)
+            {
+                Logger.Log("Replay", "Manual save: post-capture delay cancelled");
+                HlExtendCountdown = 0;
+                _hlExtendCts = null;
+                cts.Dispose();
+                return;
+            }
+            finally
+            {
+                HlExtendCountdown = 0;
+                _hlExtendCts = null;
+                cts.Dispose();
+            }
+        }
+
+        ShowToast(L10n.L("toast/replay_saving"));
+        string? path;
+        try
+        {
+            // The reservation occupies the focus engine's replay lane until the file-specific
+            // work validates the complete output BEFORE the owning job activates it. Highlight
+            // maintenance, watermark lists, and success analytics all wait for that owner-bound
+            // completion instead of briefly raising the engine's new-highlight ceiling first.
+            path = await ExecuteReservedCreationAsync<string?>(
+                WindowsMembershipFeature.Replay,
+                reservationAuthority,
+                () => _instantReplay.SaveReplayAsync(MediaFolderStorage.OutputDirectory(
+                    Settings.ReplayDirectory, OrganizeMediaByDate)));
+        }
+        catch (SelvoNor.Entitlement.CreationReservationException ex)
+        {
+            ShowCreationAdmissionFailure(ex);
+            return;
+        }
+        catch (OperationCanceledException)
+        {
+            return;
+        }
+        if (path != null)
+        {
+            // The watermark step may return a different path, and the toast, highlight label and
+            // file link all use that returned path.
+            if (!IsWatermarkRemovalUnlocked)
+                path = await _watermarkService.ApplyWatermarkAsync(path);
+
+            if (IsHighlightDetectionEnabled)
+            {
+                _highlightDetection.MarkHighlight("Manual replay save: " + System.IO.Path.GetFileName(path));
+                HighlightCount = _highlightDetection.HighlightCount;
+                OnPropertyChanged(nameof(HlHourlySaveCount));
+            }
+
+            ShowToast(L10n.L("toast/replay_saved_short") + " — " + System.IO.Path.GetFileName(path), path);
+            // Telemetry is reported in milliseconds. Any duration other than 30 or 60 seconds is
+            // reported as 15, so Seconds60 sends 60000.
+            var replaySeconds = _instantReplay.Duration switch
+            {
+                ReplayDuration.Seconds30 => 30,
+                ReplayDuration.Seconds60 => 60,
+                _ => 15
+            };
+            TelemetryService.ReportFeatureActionAsync("replay", "completed", replaySeconds * 1000, "success");
+        }
+        else
+        {
+            TelemetryService.ReportFeatureActionAsync("replay", "failed", null, "error");
+            // Surface the real reason instead of a generic "too little footage" (which is
+            // misleading when the buffer failed to start or was cleared by a format switch).
+            var reason = _instantReplay.StartFailed && !string.IsNullOrEmpty(_instantReplay.StartFailReason)
+                ? _instantReplay.StartFailReason
+                : L10n.L("toast/replay_save_failed_insufficient");
+            ShowToast(reason);
+        }
+    }
+
     /// <summary>Advance the highlight guide by one step</summary>
     [RelayCommand]
     private void AdvanceHighlightGuide()
@@ -152,6 +278,15 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         var root = App.MainWindow?.Content.XamlRoot;
         if (root is null) return;
         var dialog = new AboutDialog { XamlRoot = root };
+        await DialogHelper.ShowAsync(dialog, null);
+    }
+
+    [RelayCommand]
+    private async Task ShowShortcutsHelpAsync()
+    {
+        var root = App.MainWindow?.Content.XamlRoot;
+        if (root is null) return;
+        var dialog = new ShortcutsHelpDialog { XamlRoot = root };
         await DialogHelper.ShowAsync(dialog, null);
     }
 }

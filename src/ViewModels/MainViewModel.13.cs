@@ -19,8 +19,6 @@ using Sentry;
 using WinRT;
 using SelvoNor.CoreLogic;
 using SelvoNor.Entitlement;
-using SelvoNor.Entitlement.Achievements;
-using SelvoNor.Entitlement.Windows;
 using SelvoNor.Helpers;
 using SelvoNor.Interop;
 using SelvoNor.Lut;
@@ -43,42 +41,6 @@ namespace SelvoNor.ViewModels
                 HighlightDetectionService.ShadowV21Enabled,
                 IsV21HighlightUnlocked,
                 HighlightAutoSlicer.IsEnabled);
-        }
-
-        private void UpdateHighlightFrameDemand()
-        {
-            HighlightDetectionRun run = _highlightDetection.IsEnabled
-                ? DecideHighlightDetectionRun()
-                : HighlightDetectionRun.None;
-            var full = run == HighlightDetectionRun.Full;
-            var shadow = run == HighlightDetectionRun.ShadowOnly;
-            _captureService.UpdateHighlightFrameDemand(
-                _highlightDetection.CurrentDetectionRunGeneration,
-                (full && HlVisualEnabled) || shadow,
-                (full && HlOcrEnabled) || shadow);
-        }
-
-        private void ReconcileHighlightDetectionState()
-        {
-            if (_isLoading)
-            {
-                return;
-            }
-
-            switch (DecideHighlightDetectionRun())
-            {
-                case HighlightDetectionRun.Full:
-                    _highlightDetection.Start(shadowOnly: false);
-                    break;
-                case HighlightDetectionRun.ShadowOnly:
-                    _highlightDetection.Start(shadowOnly: true);
-                    break;
-                default:
-                    _highlightDetection.Stop();
-                    break;
-            }
-
-            UpdateHighlightFrameDemand();
         }
 
         /// <summary>In director mode the status is prefixed with the capture input label.</summary>
@@ -238,6 +200,89 @@ namespace SelvoNor.ViewModels
         [RelayCommand]
         private Task StartCaptureAsync() => StartCaptureWithDeviceAsync(null);
 
+        /// <summary>
+        /// Starts capture on the override device, or on the selected one when no override is given.
+        /// </summary>
+        /// <param name="exactFormatOverride">Exact format to request instead of the selected one;
+        /// its maximum frame rate replaces the selected fps.</param>
+        /// <param name="publicationOwner">When set, the start is owned by this generation; a
+        /// superseded owner cancels the rest of the start.</param>
+        private async Task StartCaptureWithDeviceAsync(
+            CaptureDevice? deviceOverride,
+            MediaFormat? exactFormatOverride = null,
+            CaptureStartPublicationOwner? publicationOwner = null,
+            long expectedDeviceSessionGeneration = 0,
+            string? expectedDeviceSessionKey = null)
+        {
+            var device = deviceOverride ?? SelectedVideoDevice;
+            if (device == null) return;
+            if (!TryReserveStudioRawCamera(device, out IDisposable? reservedCamera))
+            {
+                return;
+            }
+            using IDisposable? studioCameraOwner = reservedCamera;
+
+            var format = exactFormatOverride ?? SelectedFormat;
+            int w = format?.Width ?? 1920;
+            int h = format?.Height ?? 1080;
+            _hasUpdatedFormatFromCapture = false;
+            _hasShownResolutionMismatchToast = false;
+            _captureService.InitialScaleMode = PreviewScaleMode;
+            // The frame rate comes from the exact format when given, else from the selected fps.
+            double requestedFps = exactFormatOverride?.MaxFrameRate ?? SelectedFps;
+            // Clamp to the safe band for this resolution before asking the device.
+            double clampedFps = FpsClamp.ClampFpsToSafeBand(w, h, requestedFps);
+            if (clampedFps != requestedFps)
+            {
+                Logger.Log("VM", $"★ FPS clamped {requestedFps:F0} → {clampedFps:F0} (1080p safe band; SelectedFormat revert was probably ComboBox auto-select)");
+            }
+            Logger.Log("VM", $"StartCaptureAsync entry: device='{device.Name}' " +
+                $"override={deviceOverride != null} selected='{SelectedVideoDevice?.Name ?? "(null)"}' " +
+                $"exactCap={exactFormatOverride != null} {w}x{h}@{clampedFps:F3}fps pixel='{format?.PixelFormat ?? ""}'");
+            if (publicationOwner == null)
+            {
+                await _captureService.StartAsync(device, w, h, clampedFps, format?.PixelFormat);
+            }
+            else
+            {
+                await _captureService.StartOwnedAsync(
+                    device,
+                    w,
+                    h,
+                    clampedFps,
+                    format?.PixelFormat,
+                    publicationOwner,
+                    expectedDeviceSessionGeneration,
+                    expectedDeviceSessionKey);
+            }
+            if (publicationOwner != null && !publicationOwner.IsCurrent)
+            {
+                throw new OperationCanceledException("capture selection was superseded after service start");
+            }
+            QueryUsbDetailsAsync();
+            await SetupCaptureCardAudioPipelineAsync(device, "StartCapture", false);
+
+            // Video is established first; the replay buffer starts afterwards.
+            if (IsInstantReplayEnabled)
+            {
+                await StartInstantReplayWithLutTransitionAsync();
+                if (_instantReplay.StartFailed)
+                {
+                    ShowToast(_instantReplay.StartFailReason ?? SelvoNor.Helpers.L10n.L("error/replay_buffer_start_failed"));
+                }
+            }
+
+            ReconcileHighlightDetectionState();
+
+            _signalSleep.Start();
+            if (!_gameTimer.IsRunning)
+            {
+                _gameTimer.Start();
+                IsGameTimerRunning = true;
+            }
+            StartFullscreenNudgeTimer();
+        }
+
         [RelayCommand]
         private async Task StopCaptureAsync()
         {
@@ -390,6 +435,28 @@ namespace SelvoNor.ViewModels
                     Interlocked.Decrement(ref _captureOutputAdmissionClosed);
                 }
             }
+        }
+
+        private void StartFullscreenNudgeTimer()
+        {
+            _fullscreenNudgeTimer?.Stop();
+            if (IsGameMode) return; // 遊戲模式已在全螢幕，不需要提醒
+
+            _fullscreenNudgeTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(120) };
+            _fullscreenNudgeTimer.Tick += (s, e) =>
+            {
+                _fullscreenNudgeTimer?.Stop();
+                if (!IsGameMode && IsCapturing)
+                {
+                    ShowFullscreenNudge = true;
+                    ShowToast(L10n.L(""));
+                    // 3 秒後自動縮回
+                    var resetTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(3) };
+                    resetTimer.Tick += (_, _) => { ShowFullscreenNudge = false; resetTimer.Stop(); };
+                    resetTimer.Start();
+                }
+            };
+            _fullscreenNudgeTimer.Start();
         }
 
         // ── Recording Control ──

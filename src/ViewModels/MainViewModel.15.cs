@@ -12,7 +12,6 @@ using Microsoft.UI.Xaml.Media;
 using SelvoNor.Helpers;
 using SelvoNor.Models;
 using SelvoNor.Services;
-using SelvoNor.Setup;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Windows.Storage.Pickers;
@@ -29,6 +28,25 @@ namespace SelvoNor.ViewModels;
 /// Main view model managing all app state: capture, recording, highlights, and UI.
 /// </summary>
 public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDisposable {
+    [RelayCommand]
+    private async Task ShowTroubleshootAsync() {
+        var xamlRoot = App.MainWindow?.Content.XamlRoot;
+        if (xamlRoot == null) return;
+        var dialog = new SelvoNor.Views.TroubleshootDialog {
+            XamlRoot = xamlRoot,
+        };
+        await Helpers.DialogHelper.ShowAsync(dialog);
+    }
+
+    [RelayCommand]
+    private async Task ShowHighlightDetailAsync() {
+        var xamlRoot = App.MainWindow?.Content.XamlRoot;
+        if (xamlRoot == null) return;
+        var dialog = new SelvoNor.Views.HighlightDetailDialog(this) {
+            XamlRoot = xamlRoot,
+        };
+        await Helpers.DialogHelper.ShowAsync(dialog);
+    }
 
     [RelayCommand]
     private void OpenToastFile() {
@@ -72,54 +90,67 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     }
 
     [RelayCommand]
-    private async Task UpdateRecordingModeAsync(int index) {
+    private async Task ShowGifMakerAsync() {
         if (IsDirectorMode) {
             ShowToast(L10n.L("windows/director/single_view_only"));
             return;
         }
-        if (Studio.StudioSession.HasOutputOwnership) {
-            ShowToast(Studio.StudioText.Busy);
+        // GIF creation is a paid feature. The RequirePro gate runs before
+        // any dialog is opened.
+        if (!RequirePro("pro/gif_locked")) return;
+        var xamlRoot = App.MainWindow?.Content.XamlRoot;
+        if (xamlRoot == null) { Logger.Log("VM", "ShowGifMaker: XamlRoot is null"); return; }
+        try {
+            // Both folders are created before the dialog is constructed, which receives their
+            // paths. CreateDirectory does nothing if a folder already exists.
+            Directory.CreateDirectory(Settings.OutputDirectory);
+            Directory.CreateDirectory(Settings.GifDirectory);
+            var dialog = new GifMakerDialog(
+                Settings.OutputDirectory,
+                Settings.GifDirectory,
+                Settings.ReplayDirectory,
+                OrganizeMediaByDate,
+                CaptureMembershipAdmission(CoreLogic.WindowsMembershipFeature.Gif),
+                async () => {
+                    // This reservation callback runs when the dialog asks for it, not at open
+                    // time. When the commercial allowance applies, an active recording or studio
+                    // output ownership refuses creation with CREATION_LIMIT_REACHED before any
+                    // reservation is attempted.
+                    if (RequiresCommercialCreationAllowance(CoreLogic.WindowsMembershipFeature.Gif)) {
+                        if (IsRecording || Studio.StudioSession.HasOutputOwnership)
+                            throw new Entitlement.CreationReservationException("CREATION_LIMIT_REACHED");
+                    }
+                    return await ReserveCreationAsync(
+                        CoreLogic.WindowsMembershipFeature.Gif,
+                        Entitlement.CreationReservationKind.Workstation);
+                }) { XamlRoot = xamlRoot };
+            await DialogHelper.ShowAsync(dialog);
+        } catch (Exception ex) {
+            Logger.Error("VM", ex, "ShowGifMaker failed");
+            try { Sentry.SentrySdk.CaptureException(ex); } catch { }
+            ShowToast(L10n.L("error/gif_open_failed", ex.Message));
+        }
+    }
+
+    [RelayCommand]
+    private async Task SwitchRecordingMode() {
+        if (IsDirectorMode) {
+            ShowToast(L10n.L("windows/director/single_view_only"));
             return;
         }
-        // Index 0 selects FullRecording. Every other index, including negative ones, selects
-        // SilentReplay.
-        var newMode = index == 0
-            ? RecordingMode.FullRecording
-            : RecordingMode.SilentReplay;
-        // Reselecting the current mode returns before the Pro gate and the confirmation dialog.
-        if (newMode == RecordingMode) return;
-        // Pro gate
-        if (newMode == RecordingMode.SilentReplay && !RequirePro("pro/mode_locked")) return;
-        // Confirm if recording
-        if (IsRecording && !SkipModeSwitchConfirm) {
-            var xamlRoot = App.MainWindow?.Content.XamlRoot;
-            // If no XamlRoot is available, the switch goes ahead without asking for confirmation.
-            if (xamlRoot != null) {
-                var dlg = new ContentDialog {
-                    Title = L10n.L("mode_switch/title"),
-                    Content = L10n.L("mode_switch/confirm_stop_recording"),
-                    PrimaryButtonText = L10n.L("mode_switch/switch"),
-                    SecondaryButtonText = L10n.L("common/cancel"),
-                    DefaultButton = ContentDialogButton.Secondary,
-                    XamlRoot = xamlRoot,
-                };
-                var result = await DialogHelper.ShowAsync(dlg);
-                if (result != ContentDialogResult.Primary) return;
-            }
+        // Kept for any remaining menu items
+        var newIndex = RecordingMode == RecordingMode.FullRecording ? 1 : 0;
+        await UpdateRecordingModeAsync(newIndex);
+    }
+
+    [RelayCommand]
+    private async Task ForceReconnect() {
+        if (IsDirectorMode) {
+            ShowToast(Studio.StudioText.Key("s_9bf3d15daf"));
+            return;
         }
-        // Stop any existing recording or replay before switching
-        if (IsRecording) await StopRecordingAsync();
-        // Instant replay is stopped on every switch, including one to SilentReplay. It is
-        // restarted below only when capture is running.
-        await _instantReplay.StopAsync();
-        RecordingMode = newMode;
-        // If switching to SilentReplay and capture is running, auto-start instant replay
-        if (newMode == RecordingMode.SilentReplay && IsCapturing) {
-            IsInstantReplayEnabled = true;
-            await StartInstantReplayWithLutTransitionAsync();
-        }
-        // Note: do not auto-start FullRecording on switch — user explicitly presses Record
-        AppSettings.Instance.Set("RecordingMode", (int)RecordingMode);
+        // The manual Reconnect button is a recovery control.
+        await ForceReconnectForRecovery();
     }
 
     /// <summary>
@@ -446,6 +477,30 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         }
     }
 
+    private bool TrySkipPhysicalReconnectForPhoneSourceOwner(string caller, bool clearSleepIndicator = true) {
+        // The physical reconnect is skipped if any one of the three phone-source flags is set.
+        if (!_captureService.PhoneSourceService.IsRunning
+            && !_captureService.IsPhoneSourceActive
+            && !_audioService.IsPhoneSourceOwner)
+            return false;
+
+        // The phone source owns the session; clear the signal-lost indicator
+        // instead of treating it as a physical card loss.
+        if (clearSleepIndicator)
+            _signalSleep.ForceReconnect();
+
+        var status = PhoneSourceStatus;
+        Logger.Log(
+            "VM",
+            $"{caller}: physical reconnect skipped — PhoneSource owns the session " +
+            $"state={status.State} transport={status.Transport}");
+        Helpers.PnpTrace.Event(
+            "VM",
+            "ForceReconnect.phone-source-owner",
+            $"caller={caller} state={status.State} transport={status.Transport}");
+        return true;
+    }
+
     [RelayCommand]
     private void UpdateCodec(int index) {
         // Any index other than 1 or 2 falls back to H264.
@@ -455,6 +510,13 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
             _ => VideoCodec.H264,
         };
         OnPropertyChanged(nameof(BitrateDisplay));
+        SaveSettings();
+    }
+
+    [RelayCommand]
+    private void UpdateRateControl(int index) {
+        // Out-of-range indexes are clamped, so 5 becomes 2 and -1 becomes 0.
+        Settings.RateControl = (VideoRateControl)Math.Clamp(index, 0, 2);
         SaveSettings();
     }
 
@@ -476,6 +538,21 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     [RelayCommand]
     private void UpdateScreenshotFormat(int index) {
         Settings.ScreenshotFormat = index == 1 ? ScreenshotFileFormat.Png : ScreenshotFileFormat.Jpeg;
+        SaveSettings();
+    }
+
+    [RelayCommand]
+    private void UpdateBitrate(int index) {
+        // The index is cast directly, so the combobox order must match the BitrateLevel enum
+        // order.
+        Settings.Bitrate = (BitrateLevel)index;
+        OnPropertyChanged(nameof(BitrateDisplay));
+        SaveSettings();
+    }
+
+    [RelayCommand]
+    private void UpdateContainer(int index) {
+        Settings.Container = index == 0 ? ContainerFormat.MP4 : ContainerFormat.MKV;
         SaveSettings();
     }
 
@@ -546,6 +623,19 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         ReplayDuration.Seconds60 => 2,
         _ => 1,
     };
+
+    [RelayCommand]
+    private void UpdateReplayDuration(int index) {
+        // Index 1 and any unknown index both select 30 seconds.
+        _instantReplay.Duration = index switch {
+            0 => ReplayDuration.Seconds15,
+            2 => ReplayDuration.Seconds60,
+            _ => ReplayDuration.Seconds30,
+        };
+        OnPropertyChanged(nameof(ReplayDurationIndex));
+        OnPropertyChanged(nameof(ReplayDurationDisplay));
+        SaveSettings();
+    }
 
     [RelayCommand]
     private void UpdateCooldown(int index) {

@@ -4,7 +4,6 @@ using SelvoNor.Helpers;
 using SelvoNor.Lut;
 using SelvoNor.Models;
 using SelvoNor.Services;
-using SelvoNor.Native;
 using SelvoNor.Studio;
 using System;
 using System.Linq;
@@ -18,230 +17,6 @@ namespace SelvoNor.ViewModels
 {
     public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDisposable
     {
-        public JsonObject GetRuntimeDiagnosticSnapshot()
-        {
-            long now = Environment.TickCount64;
-            var capture = _captureService;
-            // A disconnected device counts as closed even if the capture service still reports
-            // capturing.
-            bool captureOpen = capture.IsCapturing && !IsDeviceDisconnected;
-            long captureGeneration =
-                capture.DiagnosticCaptureGeneration;
-            // Native audio is considered owned only when the native core runs, the source is not a
-            // phone and managed audio is off; every audio field below branches on this.
-            bool nativeAudioOwned = capture.IsNativeCoreActive &&
-                !capture.IsPhoneSourceActive && !_audioService.IsEnabled;
-            long audioIdentity =
-                nativeAudioOwned ? capture.DiagnosticNativeAudioGeneration
-                : _audioService.DiagnosticGeneration;
-            // Doubling and adding a low bit keeps the native and managed counters in separate
-            // identity spaces, so a switch between them always changes the identity even when both
-            // raw generations are equal; native generation 3 becomes 7, managed generation 3
-            // becomes 6.
-            audioIdentity = audioIdentity * 2 +
-                (nativeAudioOwned ? 1 : 0);
-            // Frame progress is only sampled while capture is open and a delivered frame session
-            // exists; otherwise null is passed so the monitor reports no progress rather than a
-            // stall.
-            DiagnosticProgress video = _diagnosticVideoProgress.Observe(
-                captureGeneration,
-                captureOpen && captureGeneration > 0
-                    ? capture.DeliveredFrameSequence
-                    : null,
-                now);
-            long? audioCallbacks = nativeAudioOwned
-                ? capture.NativeDiagnosticAudioCallbacks
-                : _audioService.IsEnabled
-                    ? _audioService.DiagnosticCallbackCount
-                    : null;
-            DiagnosticProgress audio = _diagnosticInputProgress.Observe(
-                audioIdentity,
-                captureOpen ? audioCallbacks : null,
-                now);
-            // Render output is not instrumented, so every render field reports unknown or null.
-            var renderOutput = new DiagnosticProgress(
-                null, null, "unknown", null);
-            double? level = captureOpen && audioCallbacks.HasValue
-                ? nativeAudioOwned
-                    ? capture.NativeDiagnosticAudioLevel
-                    : _audioService.AudioLevel
-                : null;
-            // NaN or infinite levels are dropped because JSON cannot represent them.
-            if (level.HasValue && !double.IsFinite(level.Value)) {
-                level = null;
-            }
-            var audioFormat = _audioService.IsEnabled
-                ? _audioService.ActivePcmFormat
-                : null;
-            var lastVideoFrame = capture.LastVideoFrameTime;
-            // Clamped at zero so a frame timestamp slightly ahead of the clock never produces a
-            // negative age.
-            double? frameAge = captureOpen &&
-                lastVideoFrame != DateTime.MinValue
-                    ? Math.Max(0,
-                        (DateTime.UtcNow - lastVideoFrame).TotalMilliseconds)
-                    : null;
-            var assemblyVersion = System.Reflection.Assembly
-                .GetExecutingAssembly()
-                .GetCustomAttribute<
-                    System.Reflection.AssemblyInformationalVersionAttribute>()
-                ?.InformationalVersion ?? "unknown";
-            int shaMarker = assemblyVersion.LastIndexOf(
-                ".sha.", StringComparison.Ordinal);
-            // Everything after the ".sha." marker is taken as the build hash; "1.2.0.sha.abc1234"
-            // yields "abc1234". With no marker the hash is empty and the regex check below reports
-            // "unknown".
-            string buildSha = shaMarker < 0 ? ""
-                : assemblyVersion[(shaMarker + 5)..];
-            var lifecycle = StudioSession.CaptureOutputDiagnostics(this);
-            var commandedFormat = capture.ReadCaptureFormatEvidence();
-            var managedTiming =
-                capture.ReadManagedCaptureTimingEvidence();
-            var snapshot = new JsonObject();
-            snapshot["schema_version"] = "1";
-            snapshot["snapshot_at"] =
-                DateTimeOffset.UtcNow.ToString("O");
-            snapshot["platform"] = "windows";
-            // Only 7 to 40 hex characters pass, which keeps arbitrary version suffixes out of the
-            // build_sha field.
-            snapshot["build_sha"] =
-                Regex.IsMatch(buildSha, @"\A[0-9a-fA-F]{7,40}\z")
-                    ? buildSha : "unknown";
-            snapshot["build_identity"] = assemblyVersion;
-            snapshot["full_source_sha"] = DiagnosticSourceCommit;
-            snapshot["process_id"] = Environment.ProcessId;
-            snapshot["app_session_id"] = DiagnosticAppSession;
-            snapshot["capture_state"] =
-                captureOpen ? "open" : "not_capturing";
-            snapshot["capture_generation"] = captureGeneration;
-            snapshot["capture_generation_scope"] =
-                "delivered_frame_session";
-            snapshot["backend"] = capture.DiagnosticBackend;
-            snapshot["video"] = new JsonObject {
-                ["progress"] = video.State,
-                ["frames_delta"] = video.Delta,
-                ["window_ms"] = video.WindowMs,
-                ["sample_age_ms"] = video.SampleAgeMs,
-                ["last_frame_age_ms"] = frameAge,
-                ["observed_fps"] = video.Delta is { } delta &&
-                    video.WindowMs is > 0 and { } window
-                    ? delta * 1000.0 / window : null,
-                ["callback_fps"] = managedTiming.CallbackFramesPerSecond,
-                ["source_fps"] = managedTiming.SourceFramesPerSecond,
-                ["callback_interval_ms"] =
-                    managedTiming.CallbackIntervalMilliseconds,
-                ["source_frame_interval_ms"] =
-                    managedTiming.SourceFrameIntervalMilliseconds,
-                ["latest_acquire_bitmap_ms"] =
-                    managedTiming.AcquireBitmapMilliseconds,
-                ["latest_process_total_ms"] =
-                    managedTiming.ProcessTotalMilliseconds,
-                ["latest_ui_handoff_ms"] =
-                    managedTiming.UiHandoffMilliseconds,
-                ["managed_timing_capture_generation"] =
-                    managedTiming.IsAvailable
-                        ? (JsonNode)managedTiming
-                            .CaptureSessionGeneration
-                        : null,
-                ["managed_timing_reader_generation"] =
-                    managedTiming.IsAvailable
-                        ? (JsonNode)managedTiming.ReaderGeneration
-                        : null,
-                ["source_fps_scope"] =
-                    managedTiming.SourceFramesPerSecond.HasValue
-                        ? "media_frame_reference_system_relative_time_delta"
-                        : "unavailable_no_current_managed_source_timestamp_delta",
-                ["callback_fps_scope"] =
-                    managedTiming.CallbackFramesPerSecond.HasValue
-                        ? "media_frame_reader_callback_entry_delta"
-                        : "unavailable_no_current_managed_callback_delta",
-                ["managed_timing_scope"] =
-                    "latest_samples_not_window_average; "
-                    + "source_fps_is_acquired_frame_pts_delta_not_nominal_device_rate; "
-                    + "process_total_includes_ui_handoff; "
-                    + "ui_handoff_excludes_async_texture_upload",
-                ["delivered_width"] = commandedFormat.Actual.Width,
-                ["delivered_height"] = commandedFormat.Actual.Height,
-                ["pipeline_pixel_format"] = captureOpen &&
-                    capture.HasReceivedFrame
-                        && !string.IsNullOrEmpty(capture.PixelFormat)
-                        ? capture.PixelFormat : "unknown",
-                ["native_input_pixel_format"] =
-                    "unknown_consult_native_mode_log",
-                ["stride_bytes"] = null,
-                ["orientation"] = "unknown",
-                ["color_space"] = captureOpen
-                    && !string.IsNullOrEmpty(capture.ColorSpace)
-                    ? capture.ColorSpace : "unknown",
-                ["requested_fps"] = commandedFormat.Requested.Fps,
-                ["requested_width"] = commandedFormat.Requested.Width,
-                ["requested_height"] = commandedFormat.Requested.Height,
-                ["requested_input_subtype"] =
-                    commandedFormat.Requested.InputSubtype ?? "unknown",
-                ["requested_output_subtype"] =
-                    commandedFormat.Requested.OutputSubtype ?? "unknown",
-                ["negotiated_fps"] = commandedFormat.Negotiated.Fps,
-                ["negotiated_width"] = commandedFormat.Negotiated.Width,
-                ["negotiated_height"] = commandedFormat.Negotiated.Height,
-                ["negotiated_input_subtype"] =
-                    commandedFormat.Negotiated.InputSubtype ?? "unknown",
-                ["negotiated_output_subtype"] =
-                    commandedFormat.Negotiated.OutputSubtype ?? "unknown",
-                ["format_evidence"] =
-                    commandedFormat.ToLogString(),
-                ["evidence_scope"] = captureGeneration <= 0 ? "unknown_no_active_delivered_frame_session"
-                    : capture.IsNativeCoreActive
-                    ? "native_presented_callbacks"
-                    : "managed_delivered_callbacks"
-            };
-            snapshot["audio"] = new JsonObject {
-                ["generation"] = audioIdentity,
-                ["input_source"] = nativeAudioOwned ? "native_level_callbacks"
-                    : _audioService.IsEnabled ? "managed_accepted_pcm_callbacks"
-                    : "unknown",
-                ["input_evidence_scope"] =
-                    "accepted_callback_boundary_not_physical_endpoint_proof",
-                ["input_state"] = DiagnosticProgressMonitor.DescribeAudio(audio.State, level),
-                ["input_callbacks_delta"] = audio.Delta,
-                ["input_window_ms"] = audio.WindowMs,
-                ["level"] = level,
-                ["input_sample_age_ms"] = audio.SampleAgeMs,
-                ["render_write_delta"] = renderOutput.Delta,
-                ["render_window_ms"] = renderOutput.WindowMs,
-                ["render_sample_age_ms"] = renderOutput.SampleAgeMs,
-                ["render_progress"] = renderOutput.State,
-                ["render_evidence_scope"] =
-                    nativeAudioOwned
-                        ? "unknown_no_nonblocking_native_snapshot"
-                        : "unknown_managed_output_not_instrumented",
-                ["sample_rate"] = audioFormat?.SampleRate,
-                ["bits_per_sample"] = audioFormat?.BitsPerSample,
-                ["channels"] = audioFormat?.Channels,
-                ["format_status"] = audioFormat.HasValue
-                    ? "observed" : "unknown",
-                ["app_muted"] = IsAudioMuted,
-                ["passthrough_enabled"] = IsAudioPassthroughEnabled,
-                ["system_output_volume"] = "unknown_not_measured",
-                ["render_warning"] = nativeAudioOwned ? "unknown"
-                    : _audioService.RenderDeviceWarning.ToString()
-            };
-            snapshot["program_outputs"] = lifecycle;
-            snapshot["lifecycle"] = new JsonObject {
-                ["recording"] = IsRecording,
-                ["device_switching"] = _isDeviceSwitching,
-                ["recovery_in_progress"] = _recoveryInProgress,
-                ["restart_blocked"] =
-                    ApplicationRestartCoordinator.IsRestartBlocked,
-                ["native_stop_pending"] =
-                    capture.IsNativeStopInProgress,
-                ["recent_backend_failures"] =
-                    capture.GetDiagnosticBackendFailures(),
-                ["failure_coverage"] = "bounded_last_8_exceptional_starts; false_returns_require_capture_log"
-            };
-            snapshot["lifecycle_latency_distributions"] =
-                LifecycleLatencyDiagnostics.Snapshot();
-            return snapshot;
-        }
 
         internal void DismissHardwareGiftPrompt()
         {
@@ -341,12 +116,24 @@ namespace SelvoNor.ViewModels
             OnPropertyChanged(nameof(LightStudioNewOpacity));
         }
         private bool RequiresNeutralLutPreview => false;
-        private bool HasFrozenLutOutput =>
-            _recordingService.IsRecording ||
-            _recordingService.HasPendingMediaFinalization ||
-            _instantReplay.HasPendingMediaFinalization ||
-            StudioSession.HasOutputOwnership ||
-            !StudioRecordingLifetime.CanStart;
+
+        private void PauseLutPreviewUnderGate()
+        {
+            var r = ClearColorRecipe();
+            // A missing renderer is treated like a successful clear, since there is nothing to
+            // render a look; other failures keep the enabled state and report the result.
+            if (r.IsSuccess ||
+                r.Status == LutNativeApplyStatus.RendererUnavailable)
+            {
+                _isLutEnabled = false;
+                _lutStatus = L10n.L("lut/status_neutral");
+            }
+            else
+            {
+                PublishLutResult(r, false);
+            }
+            NotifyLutStateChanged();
+        }
 
         private bool PrepareLutPreviewForRawOutputUnderGate()
         {

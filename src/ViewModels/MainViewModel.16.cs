@@ -160,75 +160,45 @@ namespace SelvoNor.ViewModels
         }
 
         /// <summary>
-        /// This is a periodic refresh of the live capture and recording figures. While not
-        /// capturing, FPS and latency are reset to zero, but the other stream fields keep their
-        /// last values.
+        /// The snapshot and generation are captured before the await, so details for a device that
+        /// was deselected in the meantime are dropped instead of published.
         /// </summary>
-        private void UpdateStatus()
+        private async Task QueryUsbDetailsAsync()
         {
-            RefreshRuntimeDiagnosticEvidence(false);
-            if (IsCapturing)
+            CaptureDevice? device = SelectedVideoDevice;
+            if (device == null)
             {
-                MeasuredFps = _captureService.MeasuredFps;
-                LatencyMs = _captureService.LatencyMs;
-                PixelFormat = _captureService.PixelFormat;
-                ColorSpace = _captureService.ColorSpace;
-                OnPropertyChanged("StreamResolutionDiagnosticText");
-                // Frame size and the follow-up notifications are updated only after the capture
-                // service reports a positive width and height, so zero values from a starting
-                // stream never overwrite them.
-                if (_captureService.CurrentWidth > 0 && _captureService.CurrentHeight > 0)
+                return;
+            }
+            CaptureSessionSnapshot session = CaptureActiveSessionSnapshot();
+            long selectionIntent = _captureSelectionIntentGate.CurrentGeneration;
+            try
+            {
+                UsbDeviceDetails? result = await UsbDeviceInfoService.GetDeviceDetailsAsync(device.Id, device.WinRTDeviceId);
+                UsbDeviceDetails? usbDetails = result;
+                // Publishing runs inline when already on the UI thread. Otherwise it is queued,
+                // and if no dispatcher exists or enqueue fails the result is discarded and logged.
+                if (_dispatcherQueue?.HasThreadAccess ?? false)
                 {
-                    ActualFrameWidth = _captureService.CurrentWidth;
-                    ActualFrameHeight = _captureService.CurrentHeight;
-                    Helpers.PreviewVideoEnhancement.NotifyPictureAvailable(_captureService.IsNativeCoreActive || _captureService.IsCapturing);
-                    SelvoNor.Controls.RecordingSourceSync.Apply(IsRecording);
-                    // The mismatch notice is logged once per flag reset. AvailableFormats[0] is
-                    // read as the device maximum here.
-                    if (!_hasShownResolutionMismatchToast && IsResolutionMismatch)
+                    PublishUi();
+                }
+                else if (_dispatcherQueue?.TryEnqueue(PublishUi) != true)
+                {
+                    Logger.Log("VM", "USB details publication skipped — dispatcher unavailable for '" + device.Name + "'");
+                }
+                // The target is checked again when publishing, because the selection may change
+                // between the fetch and the queued run.
+                void PublishUi()
+                {
+                    if (IsCurrentUsbDetailsQueryTarget(device, session, selectionIntent))
                     {
-                        _hasShownResolutionMismatchToast = true;
-                        MediaFormat mediaFormat = AvailableFormats[0];
-                        Logger.Log("VM", $"Resolution info: actual {ActualFrameWidth}x{ActualFrameHeight}, device max {mediaFormat.Width}x{mediaFormat.Height} (signal source may output lower resolution)");
+                        UsbDeviceDetails = usbDetails;
                     }
                 }
-                // The selected format is aligned to the real stream at most once. This is skipped
-                // during a 4K switch or a planned launch, whose own format choice must not be
-                // overwritten.
-                if (!_hasUpdatedFormatFromCapture && !IsSwitchingTo4k && _activePlannedCaptureLaunch == null && _captureService.CurrentWidth > 0 && _captureService.CurrentHeight > 0 && (SelectedFormat == null || SelectedFormat.Width != _captureService.CurrentWidth || SelectedFormat.Height != _captureService.CurrentHeight))
-                {
-                    MediaFormat? matchingFormat = AvailableFormats.FirstOrDefault((MediaFormat f) => f.Width == _captureService.CurrentWidth && f.Height == _captureService.CurrentHeight);
-                    if (matchingFormat != null)
-                    {
-                        // Setting SelectedFormat here only records what is already streaming. The
-                        // suppress flag stops that change from restarting capture, and finally
-                        // resets it even on failure.
-                        _suppressFormatRestart = true;
-                        try
-                        {
-                            SelectedFormat = matchingFormat;
-                        }
-                        finally
-                        {
-                            _suppressFormatRestart = false;
-                        }
-                    }
-                    // The flag is set even when no listed format matches, so the lookup does not
-                    // repeat on every tick.
-                    _hasUpdatedFormatFromCapture = true;
-                }
             }
-            else
+            catch (Exception exception)
             {
-                MeasuredFps = 0.0;
-                LatencyMs = 0.0;
-            }
-            RefreshSignalHealth();
-            // Duration and size are frozen during finalization so the last values stay on screen.
-            if (IsRecording && !IsFinalizingRecording)
-            {
-                RecordingDuration = _recordingService.RecordingDuration.ToString("hh\\:mm\\:ss");
-                RecordingFileSize = EstimatedFileSize;
+                Logger.Error("VM", exception, "QueryUsbDetailsAsync");
             }
         }
 

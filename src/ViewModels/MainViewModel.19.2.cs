@@ -2,16 +2,11 @@ using System.Collections.Concurrent;
 using System.Net.Sockets;
 using System.Text.Json;
 using CommunityToolkit.Mvvm.ComponentModel;
-using SelvoNor.Bootstrap;
-using SelvoNor.Capture;
-using SelvoNor.Capture.Archive;
 using SelvoNor.CoreLogic;
-using SelvoNor.Diagnostics;
 using SelvoNor.Entitlement;
 using SelvoNor.Helpers;
 using SelvoNor.Lut;
 using SelvoNor.Services;
-using SelvoNor.Updates;
 using Microsoft.UI.Dispatching;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Data;
@@ -248,6 +243,7 @@ public partial class MainViewModel
         "windows/tiers/hardware_recognized" : "windows/tiers/hardware_generic");
 
     public bool IsCompositionUnlocked => CanUseMembershipFeature(WindowsMembershipFeature.Composition);
+    public bool IsExposureMonitorUnlocked => CanUseMembershipFeature(WindowsMembershipFeature.ExposureMonitor);
 
     public bool IsCustomLutUnlocked => CanUseMembershipFeature(WindowsMembershipFeature.CustomLut);
 

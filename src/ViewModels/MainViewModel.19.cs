@@ -4,14 +4,12 @@ using System.Text.Json.Serialization;
 using System.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using SelvoNor.Capture;
 using SelvoNor.CoreLogic;
 using SelvoNor.Entitlement;
 using SelvoNor.Helpers;
 using SelvoNor.Lut;
 using SelvoNor.Models;
 using SelvoNor.Services;
-using SelvoNor.Signals;
 using SelvoNor.Studio;
 using Microsoft.UI;
 using Microsoft.UI.Dispatching;
@@ -29,7 +27,6 @@ using Windows.Graphics.Imaging;
 using Windows.Storage;
 using Windows.Storage.Pickers;
 using WinRT.Interop;
-using SelvoNor.Audio;
 
 namespace SelvoNor.ViewModels;
 
@@ -117,20 +114,6 @@ public partial class MainViewModel
         }
     }
 
-    private void PauseLutPreviewUnderGate()
-    {
-        var result = ClearColorRecipe();
-        // RendererUnavailable counts as cleared: with no renderer there is nothing to undo, so
-        // local state still goes neutral.
-        if (result.IsSuccess || result.Status is LutNativeApplyStatus.RendererUnavailable)
-        {
-            _isLutEnabled = false;
-            _lutStatus = L10n.L("lut/status_neutral");
-        }
-        else PublishLutResult(result, expectRgb24: false);
-        NotifyLutStateChanged();
-    }
-
     internal Func<bool> CaptureLutOutputAdmission()
     {
         bool enabled = _isLutEnabled;
@@ -214,48 +197,6 @@ public partial class MainViewModel
         await ReconcileLutPreviewAfterOutputUnderGateAsync();
     }
 
-    private async Task SetLutEnabledAsync(bool enabled)
-    {
-        // The method waits for any strength drain, so enable and disable cannot interleave with a
-        // strength update. The state is then rechecked because it may have changed during the
-        // wait.
-        await _lutStrengthUpdateTask;
-        if (enabled == _isLutEnabled) return;
-        if (enabled && !LutRecipeAllowed(_lutDraft, _lutSelectedBuiltinId))
-        {
-            ReportLutAccessDenied(_lutSelectedBuiltinId);
-            return;
-        }
-        // The look and payload are passed only when enabling, because disabling needs no
-        // entitlement check.
-        if (!TryBeginLutOperation(out long operationIntent, startNativeCaller: true,
-                revalidateEntitlement: true, lookId: enabled ? _lutSelectedBuiltinId : null,
-                payload: enabled ? _lutDraft : null))
-        { NotifyLutStateChanged(); return; }
-        try
-        {
-            // This check sits inside the try so that EndLutOperation still runs on this early
-            // return.
-            if (enabled && _lutDraft is null)
-            {
-                ShowToast(L10n.L("lut/import_first")); return;
-            }
-            LutNativeApplyResult result;
-            using (await _lutOutputTransitionGate.EnterAsync(CancellationToken.None))
-            {
-                if (!ContinueLutOperation(operationIntent, startNativeCaller: true)) return;
-                result = enabled
-                    ? await ApplyColorRecipeAsync(_lutDraft.Bytes, _lutStrength,
-                        _lutDraft.SkinSmoothingAmount)
-                    : SetColorRecipeStrength(0f);
-                if (!CompleteLutNativeOperation(operationIntent, startNativeCaller: true)) return;
-                // The enabled flag changes only when the native result published successfully.
-                if (PublishLutResult(result, expectRgb24: true)) _isLutEnabled = enabled;
-            }
-        }
-        finally { EndLutOperation(operationIntent); NotifyLutStateChanged(); }
-    }
-
     private void QueueLutStrength(double next)
     {
         // Only the latest requested strength is kept, and a single drain loop runs at a time.
@@ -263,106 +204,5 @@ public partial class MainViewModel
         if (_updatingLutStrength) return;
         _updatingLutStrength = true;
         _lutStrengthUpdateTask = DrainLutStrengthAsync();
-    }
-
-    private async Task DrainLutStrengthAsync()
-    {
-        var current = CaptureLutIdentity();
-        try
-        {
-            // The pending value is read before and after a 16 ms wait, so slider moves within one
-            // frame collapse into one native call. For example, 40, 45 and 50 arriving inside 16
-            // ms apply only 50.
-            while (_pendingLutStrength is { } requested)
-            {
-                requested = _pendingLutStrength ?? requested;
-                await Task.Delay(16);
-                requested = _pendingLutStrength ?? requested;
-                _pendingLutStrength = null;
-                using var transition = await _lutOutputTransitionGate
-                    .EnterAsync(CancellationToken.None);
-                // Any failed check under the gate discards pending values and ends the drain.
-                if (IsLutMutationLocked || !current() || !LutRecipeAllowed(_lutDraft, _lutSelectedBuiltinId)
-                    || _entitlementStore.UsesMembershipV2 && (!_entitlementStore.TryGetMembershipV2(out var membership, out var now)
-                        || !membership.Allows("image.lut_strength", now)))
-                {
-                    _pendingLutStrength = null; return;
-                }
-                // When not capturing, or when disabled, the strength is stored without a native
-                // call.
-                if (_captureService.IsCapturing && _isLutEnabled && _lutDraft is not null)
-                {
-                    var result = SetColorRecipeStrength(requested);
-                    // On a failed publish, the previous strength is kept and the loop moves on to
-                    // any newer pending value.
-                    if (!PublishLutResult(result, expectRgb24: false)) continue;
-                }
-                _lutStrength = requested;
-                // The draft is dirty when the payload differs from the committed one or the
-                // strength differs by at least 0.0001.
-                _lutDraftDirty = _lutDraft != _lutCommitted
-                    || Math.Abs(_lutStrength - _lutCommittedStrength) >= 0.0001f;
-                NotifyLutStateChanged();
-            }
-        }
-        catch (Exception ex) { Logger.Error("ColorStyle", ex, "strength update failed"); }
-        finally { _updatingLutStrength = false; }
-    }
-
-    private async Task SelectBuiltinLutCoreAsync(string id)
-    {
-        await _lutStrengthUpdateTask;
-        var look = LutContractGenerated.BuiltinLooks.FirstOrDefault(candidate => candidate.Id == id)
-            ?? MonitorColorChecks.Looks.FirstOrDefault(candidate => candidate.Id == id);
-        if (look is null) return;
-        if (!RequireBuiltinLook(id)) return;
-        if (!TryBeginLutOperation(out long operationIntent, startNativeCaller: true,
-                revalidateEntitlement: false, lookId: id)) return;
-        try
-        {
-            var bytes = await File.ReadAllBytesAsync(Path.Combine(AppContext.BaseDirectory,
-                "LUTPreviews", look.CanonicalFileName));
-            // Files shorter than 36 bytes are rejected before the 16-bit size at offset 10 is
-            // read.
-            if (bytes.Length < 36)
-                throw new FormatException("builtin LUT is truncated");
-            ushort size = BitConverter.ToUInt16(bytes, 10);
-            // Look keys use '.' separators while localisation keys use '/'.
-            string title = L10n.L(look.DisplayNameKey.Replace('.', '/'));
-            var payload = new CanonicalLutPayload(bytes, title, size, bytes.Length,
-                SkinSmoothingPolicy.AmountForBuiltin(look.Id));
-
-            LutNativeApplyResult result;
-            using (await _lutOutputTransitionGate.EnterAsync(CancellationToken.None))
-            {
-                if (!ContinueLutOperation(operationIntent, startNativeCaller: false)) return;
-                // Without capture, the selection is only stored and the status asks the user to
-                // start the preview.
-                if (_captureService.IsCapturing)
-                {
-                    result = await ApplyColorRecipeAsync(payload.Bytes, look.DefaultStrength,
-                        payload.SkinSmoothingAmount);
-                    if (!CompleteLutNativeOperation(operationIntent, startNativeCaller: true)
-                        || !PublishLutResult(result, expectRgb24: true))
-                        return;
-                }
-                else _lutStatus = L10n.L("lut/status_start_preview");
-                // The state changes only after a successful apply, or directly when not capturing.
-                // Selecting also resets the strength to the look default and enables the LUT.
-                _lutDraft = payload; _lutSelectedBuiltinId = look.Id;
-                _lutStrength = look.DefaultStrength; _isLutEnabled = true;
-                RecordRecentLut(look.Id);
-                _lutDraftDirty = _lutDraft != _lutCommitted
-                    || Math.Abs(_lutStrength - _lutCommittedStrength) >= 0.0001f;
-                Logger.Log("ColorStyle", $"builtin selection ready id={look.Id} dimension={size}");
-            }
-        }
-        catch (Exception ex)
-        {
-            Logger.Error("LUT", ex, "builtin LUT failed");
-            _lutStatus = L10n.L("lut/status_failed");
-            ShowToast(_lutStatus);
-        }
-        finally { EndLutOperation(operationIntent); }
     }
 }

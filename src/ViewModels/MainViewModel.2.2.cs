@@ -16,6 +16,7 @@ namespace SelvoNor.ViewModels
 {
     public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDisposable
     {
+        public bool IsBeautyEnabled => _beautyEnabled && IsBeautyUnlocked;
         /// <summary>
         /// A new array is built on each read, so labels follow the current language.
         /// </summary>
@@ -43,6 +44,50 @@ namespace SelvoNor.ViewModels
             }
         }
 
+        public double BeautyStrength
+        {
+            // Smoothing is stored at 0.006 per slider step, so 100 becomes 0.6 and the default 35
+            // becomes 0.21. The setter applies the inverse scale.
+            get => _beautyRecipe.Smoothing / 0.006;
+            set => SetBeautyField(value, 0, 100, recipe =>
+                recipe with { Smoothing = (float)value * 0.006f });
+        }
+
+        public double BeautyLift
+        {
+            get => _beautyRecipe.Lift * 100;
+            set => SetBeautyField(value, 0, 100, recipe =>
+                recipe with { Lift = (float)value / 100 });
+        }
+
+        public double BeautyWarmth
+        {
+            get => _beautyRecipe.Warmth * 100;
+            set => SetBeautyField(value, -100, 100, recipe =>
+                recipe with { Warmth = (float)value / 100 });
+        }
+
+        public double BeautyContrast
+        {
+            get => _beautyRecipe.Contrast * 100;
+            set => SetBeautyField(value, -100, 100, recipe =>
+                recipe with { Contrast = (float)value / 100 });
+        }
+
+        public double BeautyRosiness
+        {
+            get => _beautyRecipe.Rosiness * 100;
+            set => SetBeautyField(value, 0, 100, recipe =>
+                recipe with { Rosiness = (float)value / 100 });
+        }
+
+        /// <summary>
+        /// The setting projected through the Pro entitlement at use time. Stored
+        /// values are retained, but a locked workspace uses a neutral recipe.
+        /// </summary>
+        internal PortraitBeautyRecipeV2 ActiveBeautyRecipe =>
+            IsBeautyEnabled ? _beautyRecipe : new PortraitBeautyRecipeV2();
+
         /// <summary>
         /// Any state not listed here, including plain off, shows the off text.
         /// </summary>
@@ -69,6 +114,13 @@ namespace SelvoNor.ViewModels
             _beautyEnabled = enabled;
             AppSettings.Instance.Set("portraitBeauty.enabled.v1", enabled);
             OnPropertyChanged(nameof(IsBeautyEnabled));
+            ConfigurePortraitBeauty();
+        }
+
+        private void InitializePortraitBeauty()
+        {
+            _beautyInitialized = true;
+            PortraitBeautyService.Instance.StatusChanged += OnPortraitBeautyStatusChanged;
             ConfigurePortraitBeauty();
         }
 
@@ -134,6 +186,15 @@ namespace SelvoNor.ViewModels
             ConfigurePortraitBeauty();
         }
 
+        private void DisposePortraitBeauty()
+        {
+            // The flag is cleared before the handler is detached, so any status still queued is
+            // dropped by Publish.
+            _beautyInitialized = false;
+            PortraitBeautyService.Instance.StatusChanged -= OnPortraitBeautyStatusChanged;
+            PortraitBeautyService.Instance.Deactivate(_captureService);
+        }
+
         private void SetBeautyField(double value, double minimum, double maximum,
             Func<PortraitBeautyRecipeV2, PortraitBeautyRecipeV2> update)
         {
@@ -193,6 +254,11 @@ namespace SelvoNor.ViewModels
                 settings.Get<PortraitBeautyRecipeV2>("portraitBeauty.recipe.v2", null),
                 settings.Get("portraitBeauty.strength.v1", 35d));
         }
+
+        private static string LoadBeautyPresetId() =>
+            PortraitBeautySettingsMigration.ResolvePresetId(
+                LoadBeautyRecipe(),
+                AppSettings.Instance.Get("portraitBeauty.preset.v2", ""));
 
         public Services.CaptureService CaptureService => _captureService;
         public Entitlement.AccountProfileStore AccountProfile { get; }
@@ -343,6 +409,28 @@ namespace SelvoNor.ViewModels
                 includeDate,
                 FormatSystemUserDataClock);
 
+        private string FormatSystemUserDataClock(DateTimeOffset now, bool includeDate)
+        {
+            var languages = Windows.System.UserProfile.GlobalizationPreferences.Languages.ToArray();
+            var region = Windows.System.UserProfile.GlobalizationPreferences.HomeGeographicRegion;
+            // Only the first preferred calendar and clock are used.
+            var calendar = Windows.System.UserProfile.GlobalizationPreferences.Calendars[0];
+            var clock = Windows.System.UserProfile.GlobalizationPreferences.Clocks[0];
+            // The NUL-joined key covers every input of the formatter, so a change to language,
+            // region, calendar or clock rebuilds the cached formatter. Only one formatter is
+            // cached for each value of includeDate.
+            var locale = string.Join("\0", languages) + "\0" + region + "\0" + calendar + "\0" + clock;
+            if (!_userDataClockFormatters.TryGetValue(includeDate, out var entry) ||
+                entry.Item1 != locale)
+            {
+                entry = (locale, new Windows.Globalization.DateTimeFormatting.DateTimeFormatter(
+                    includeDate ? "shortdate shorttime" : "shorttime",
+                    languages, region, calendar, clock));
+                _userDataClockFormatters[includeDate] = entry;
+            }
+            return entry.Item2.Format(now);
+        }
+
         public Task ChooseUserDataTimeFormatAsync(Services.UserDataTimeFormatIntent intent)
         {
             if (_isLoading || _userDataDisposed) return Task.CompletedTask;
@@ -393,10 +481,55 @@ namespace SelvoNor.ViewModels
         public Entitlement.AccountEndpoint AccountEndpoint { get; private set; }
         public Entitlement.AccountRegion LoginMarketRegion { get; }
         public Entitlement.TrialFlow TrialFlow { get; }
+        private void RequestNativeProcessRestart(string reason, string deviceName = null)
+        {
+            Logger.Log("VM", $"Native capture recovery requires process restart: {reason}");
+            try
+            {
+                // Read the queue once so the thread check and the enqueue act on the same
+                // instance. With no queue, only the restart is requested.
+                var dispatch = _dispatcherQueue;
+                if (dispatch?.HasThreadAccess == true)
+                {
+                    RunNativeRestartUiState();
+                }
+                else if (dispatch is not null && !dispatch.TryEnqueue(RunNativeRestartUiState))
+                {
+                    Logger.Log("VM", "native-restart UI dispatch was unavailable");
+                }
+            }
+            catch (Exception uiEx) { Logger.Error("VM", uiEx, "queue native-restart UI state"); }
+            finally
+            {
+                // The restart request sits in finally so it is issued even when the UI update
+                // throws or cannot be queued; the UI state is only cosmetic next to the restart.
+                CoreLogic.ApplicationRestartCoordinator.Request(reason);
+            }
+
+            void RunNativeRestartUiState()
+            {
+                IsCapturing = false;
+                IsDeviceDisconnected = true;
+                StatusMessage = L10n.FormatNative("status/native_restarting",
+                    ("reason", reason));
+            }
+        }
 
         private bool HasCaptureGraphResidue =>
             _captureService.IsNativeStartInProgress ||
             _captureService.IsNativeStopInProgress;
+
+        /// <summary>
+        /// A stall counts only while the device is flagged disconnected, the service still reports
+        /// capturing, at least one frame has arrived, and the newest frame is 2 seconds old or
+        /// more. DateTime.MinValue means no frame yet, which is a startup wait and not a stall.
+        /// </summary>
+        private bool HasExplicitCaptureStall =>
+            IsDeviceDisconnected &&
+            _captureService.IsCapturing &&
+            _captureService.LastVideoFrameTime != DateTime.MinValue &&
+            DateTime.UtcNow - _captureService.LastVideoFrameTime >=
+            TimeSpan.FromSeconds(2.0);
 
         private void SetAutomaticallySelectedVideoDevice(CaptureDevice device)
         {

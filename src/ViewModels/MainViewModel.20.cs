@@ -16,12 +16,9 @@ using SelvoNor.Models;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using SelvoNor.Entitlement;
-using SelvoNor.Localization;
 using SelvoNor.Lut;
 using SelvoNor.CoreLogic;
 using SelvoNor.Services;
-using SelvoNor.Services.MobilePreview;
-using SelvoNor.Services.Update;
 using SelvoNor.Views;
 using Sentry;
 using SelvoNor.Studio;
@@ -33,15 +30,20 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     // Domain state is owned by explicit coordinators; the view model keeps thin
     // bindings, command entry points, and UI window composition.
     private readonly CaptureService _captureService;
+    private readonly InstantReplayService _instantReplay;
     private readonly SessionAccessTokenProvider _accessTokenProvider;
+    private readonly LutOutputTransitionGate _lutOutputTransitionGate = new();
     
     // LUT color-style UI state.
     private CanonicalLutPayload? _lutDraft;
     private CanonicalLutPayload? _lutCommitted;
     private string? _lutSelectedBuiltinId;
     private string? _lutCommittedBuiltinId;
+    private float _lutStrength;
+    private float _lutCommittedStrength;
     private bool _isLutEnabled;
     private string _lutStatus = L10n.L("lut/status_choose");
+    private AccountLoginEpoch? _lutLoginOwner;
     private AccountRegion _lutOwnerRegion = AccountRegion.TW;
     private WindowsMembershipFeature? _lutRequiredFeature;
     private string? _lutRequiredLookId;
@@ -49,7 +51,9 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
 
     /// <summary>LUT intent is allowed while preview runs, but native renderer mutation needs its gate.</summary>
     private bool IsLutMutationLocked => IsDirectorMode || IsRecording;
-    public bool IsExposureMonitorUnlocked => AccessCatalog.IsMonitorAssistAvailable(BuildMembershipUiState());
+
+    /// <summary>A selected LUT freezes its recipe snapshot at a frame boundary when transport age is fail-closed.</summary>
+    private bool HasFrozenLutOutput => _lutSelectedBuiltinId is not null || _lutDraft is not null;
 
     #region Filter Properties
     #endregion
@@ -134,6 +138,47 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     }
 
     [RelayCommand]
+    private async Task ApplyLutDraftAsync()
+    {
+        await _lutStrengthUpdateTask;
+        // Nothing to apply means no gate entry and no native call.
+        if (!_lutDraftDirty) return;
+        if (!LutRecipeAllowed(_lutDraft, _lutSelectedBuiltinId))
+        {
+            ReportLutAccessDenied(_lutSelectedBuiltinId);
+            return;
+        }
+        if (!TryBeginLutOperation(out var intent, requireCapturing: true,
+                lookId: _lutSelectedBuiltinId, recipe: _lutDraft)) return;
+            try
+            {
+                using var transition = await _lutOutputTransitionGate.EnterAsync();
+                if (!ContinueLutOperation(intent, requireCapturing: true)) return;
+                var target = _lutDraft;
+                var targetStrength = _lutStrength;
+                // A null draft means neutral, so applying clears the renderer instead of uploading
+                // bytes.
+                var result = target is null ? ClearColorRecipe()
+                    : await ApplyColorRecipeAsync(target.Bytes, targetStrength, target.SkinSmoothingAmount);
+                if (!CompleteLutNativeOperation(intent) || !PublishLutResult(result, showFailureToast: true)) return;
+                // Committed state changes only after the renderer accepted the result and the
+                // intent is still current.
+                _lutCommitted = target;
+                _lutCommittedBuiltinId = _lutSelectedBuiltinId;
+                _lutCommittedStrength = targetStrength;
+                _captureService.CommitSoftwareOutput(target?.Bytes, targetStrength,
+                    target?.SkinSmoothingAmount ?? 0.0f);
+                _isLutEnabled = target is not null;
+                _lutDraftDirty = false;
+                _lutStatus = target is null ? L10n.L("lut/status_neutral") : L10n.L("lut/status_applied");
+            }
+            finally
+            {
+                EndLutOperation(intent);
+            }
+    }
+
+    [RelayCommand]
     private async Task CancelLutDraftAsync()
     {
         await _lutStrengthUpdateTask;
@@ -169,6 +214,35 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
                 _lutStrength = targetStrength;
                 _isLutEnabled = target is not null;
                 _lutDraftDirty = false;
+            }
+            finally
+            {
+                EndLutOperation(intent);
+            }
+    }
+
+    [RelayCommand]
+    private async Task SelectNeutralLut()
+    {
+        await _lutStrengthUpdateTask;
+        if (!TryBeginLutOperation(out var intent, showLockedToast: true, requireCapturing: false)) return;
+            try
+            {
+                using var transition = await _lutOutputTransitionGate.EnterAsync();
+                if (!ContinueLutOperation(intent)) return;
+                if (_captureService.IsCapturing)
+                {
+                    var result = ClearColorRecipe();
+                    if (!CompleteLutNativeOperation(intent) || !PublishLutResult(result, showFailureToast: true)) return;
+                }
+                else
+                {
+                    _lutStatus = L10n.L("lut/status_neutral");
+                }
+                _lutDraft = null; _lutSelectedBuiltinId = null; _isLutEnabled = false;
+                // Choosing neutral is a pending change only when something non-neutral is
+                // committed.
+                _lutDraftDirty = _lutCommitted is not null;
             }
             finally
             {

@@ -22,8 +22,6 @@ using SelvoNor.Interop;
 using SelvoNor.Models;
 using SelvoNor.Services;
 using SelvoNor.Helpers;
-using SelvoNor.DeckLink;
-using SelvoNor.Streaming;
 using CoreLogic = SelvoNor.CoreLogic;
 using StreamingSettingsEnvelope = SelvoNor.CoreLogic.StreamingSettingsEnvelope;
 using ControlSurfaceHealthPolicy = SelvoNor.CoreLogic.ControlSurfaceHealthPolicy;

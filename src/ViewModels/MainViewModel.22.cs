@@ -9,13 +9,11 @@ using Microsoft.UI.Xaml;
 using SelvoNor.Controls;
 using SelvoNor.Helpers;
 using SelvoNor.CoreLogic;
-using SelvoNor.Diagnostics;
 using SelvoNor.Models;
 using SelvoNor.Services;
 using SelvoNor.Entitlement;
 using ObsSettings = SelvoNor.Models.ObsSettings;
 using JemCore = SelvoNor.Native.JemCore;
-using SelvoNor.Audio;
 #pragma warning disable CS8981
 
 namespace SelvoNor.ViewModels;

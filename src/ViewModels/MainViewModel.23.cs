@@ -271,6 +271,47 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         Logger.Log("PlannedLaunch", $"cancelled exact-device expiry fallback reason='{reason}'");
     }
 
+    private async Task RecheckPlannedStartupAfterExpiryAsync(
+        PlannedCaptureLaunchRequest request,
+        CancellationTokenSource owner)
+    {
+        try
+        {
+            // Waits 500 ms past the claim lifetime so the claim has surely expired before the
+            // fallback looks at it.
+            await Task.Delay(PlannedCaptureLaunchStore.ClaimTtl + TimeSpan.FromMilliseconds(500), owner.Token)
+                .ConfigureAwait(false);
+        }
+        catch (OperationCanceledException) { ReleasePlannedStartupExpiryOwner(owner); return; }
+        // Settling must run on the UI thread. If it cannot be queued, the owner is released here,
+        // since otherwise nothing would release it.
+        if (_dispatcherQueue?.HasThreadAccess == true)
+            SettleExpiredPlannedStartupOnUiThread();
+        else if (_dispatcherQueue is null ||
+                 !_dispatcherQueue.TryEnqueue(SettleExpiredPlannedStartupOnUiThread))
+            ReleasePlannedStartupExpiryOwner(owner);
+
+        void SettleExpiredPlannedStartupOnUiThread()
+        {
+            var selected = SelectedVideoDevice;
+            // Nothing is done when the planned launch is still the active one, the card is not
+            // ready, or the selection is now a different physical device.
+            if (Volatile.Read(ref _disposeStarted) != 0 || ReferenceEquals(_activePlannedCaptureLaunch, request) ||
+                !IsCaptureCardReady || selected is null ||
+                !IsSamePhysicalCaptureDevice(selected, DeviceProfile.From(request.Device.DevicePath, request.Device.DisplayName)))
+            {
+                ReleasePlannedStartupExpiryOwner(owner);
+                return;
+            }
+            // The tier-0 bootstrap is tried only when the startup fallback ran and the card still
+            // did not become ready.
+            if (TryAttemptStartupFallbackIfNeeded(selected, "exact_path_claim_expired", true) &&
+                !IsCaptureCardReady)
+                TryAttemptTier0BootstrapIfNeeded(selected, "exact_path_claim_expired", true, false);
+            ReleasePlannedStartupExpiryOwner(owner);
+        }
+    }
+
     private bool IsPlannedTierZeroDeliveryHealthy(
         CaptureDevice device,
         PlannedCaptureLaunchClaim claim,

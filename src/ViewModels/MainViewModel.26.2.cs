@@ -79,6 +79,48 @@ private bool HasLinkAccess() => HasPririliaLinkAccess;
         }
     }
 
+    partial void OnIsAlwaysOnTopChanged(bool value)
+    {
+        var window = App.MainWindow;
+        if (window != null)
+        {
+            // Compact preview mode manages its own presenter, so only the setting is saved here
+            // and the overlapped presenter is left untouched.
+            if (window.IsCompactPreviewMode)
+            {
+                if (!_isLoading)
+                {
+                    SaveSettings();
+                }
+                return;
+            }
+            // Switching to the default presenter resets the window size, so the size is captured
+            // first and restored after, keeping the user's window dimensions.
+            if (window.AppWindow.Presenter is not OverlappedPresenter)
+            {
+                var size = window.AppWindow.Size;
+                window.AppWindow.SetPresenter(AppWindowPresenterKind.Default);
+                window.AppWindow.Resize(size);
+            }
+            if (window.AppWindow.Presenter is OverlappedPresenter presenter)
+            {
+                presenter.IsAlwaysOnTop = value;
+            }
+        }
+        if (!_isLoading)
+        {
+            SaveSettings();
+        }
+    }
+
+    partial void OnHudPinModeChanged(int value)
+    {
+        if (!_isLoading)
+        {
+            SaveSettings();
+        }
+    }
+
     partial void OnOrganizeMediaByDateChanged(bool value)
     {
         // The in-memory setting is updated even during loading so media paths match the loaded

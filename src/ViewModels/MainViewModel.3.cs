@@ -210,6 +210,120 @@ namespace SelvoNor.ViewModels
             }
         }
 
+        private async Task<bool> SwitchToValidatedNewPhysicalDeviceAsync(
+            CaptureDevice device,
+            string context,
+            long selectionIntent)
+        {
+            if (!device.IsCaptureCard || Volatile.Read(ref _disposeStarted) != 0)
+                return false;
+            if (!TryReserveStudioRawCamera(
+                    device, out var reservedStudioCameraOwner))
+                return false;
+            // The using scope encloses the try, so the reserved owner is disposed after the
+            // transition gate is released, on every exit path.
+            using var studioCameraOwner = reservedStudioCameraOwner;
+            await _captureTransitionGate.WaitAsync();
+            try
+            {
+                // The switch proceeds only while this exact explicit intent is still current. A
+                // newer selection, or none in progress, means it was superseded.
+                if (!_captureSelectionIntentGate.IsExplicitSelectionInProgress ||
+                    !_captureSelectionIntentGate.IsCurrentExplicitIntent(
+                        selectionIntent))
+                {
+                    PnpTrace.Event(
+                        "VM",
+                        "physical-switch.superseded",
+                        $"context='{context}' intent={selectionIntent}");
+                    return false;
+                }
+
+                var sourceVidPid = ResolvePhysicalSwitchSourceVidPid(device);
+                await PublishDisconnectSurfaceAsync(device.Name, context);
+                var coldHandoff =
+                    await TryPlanMs2130ToMs2130sColdHandoffAsync(
+                        device, sourceVidPid, selectionIntent, context);
+                // Any result other than NotApplicable ends the switch with true, including Failed.
+                // For Failed, the toast is the only signal, and a toast exception is logged rather
+                // than raised.
+                if (coldHandoff != PhysicalDeviceColdHandoffResult.NotApplicable)
+                {
+                    if (coldHandoff == PhysicalDeviceColdHandoffResult.Failed)
+                    {
+                        try
+                        {
+                            ShowToast(L10n.L("toast/no_frame_suggest_refresh"));
+                        }
+                        catch (Exception ex)
+                        {
+                            Logger.Error(
+                                "PlannedLaunch", ex,
+                                "show MS2130-to-MS2130S cold handoff failure toast");
+                        }
+                    }
+                    return true;
+                }
+                var previousPublished = SelectedVideoDevice;
+                // The audio selection is cleared only when moving to a different device. The flag
+                // is set around the reset so code that checks _isUpdatingAudioUI can tell the
+                // change came from here.
+                if (previousPublished != null &&
+                    !IsSameCaptureDevice(previousPublished, device))
+                {
+                    _isUpdatingAudioUI = true;
+                    try
+                    {
+                        SelectedAudioDevice = null;
+                    }
+                    finally
+                    {
+                        _isUpdatingAudioUI = false;
+                    }
+                }
+                SetRecoverySelectedVideoDevice(device, context);
+                PnpTrace.Event(
+                    "VM",
+                    "physical-switch.initialize",
+                    $"context='{context}' name='{device.Name}' " +
+                    $"identity='{GetManagedAudioRecoveryDeviceIdentity(device)}'");
+                // This is captured before the start so validation can require a strictly newer
+                // session. _plannedOuterValidationResult is reset so a result left by an earlier
+                // switch cannot be consumed here.
+                var previousGeneration = _captureService.CaptureSessionGeneration;
+                _plannedOuterValidationResult = null;
+                _plannedOuterPreviousGeneration = previousGeneration;
+                var startPublication =
+                    new CaptureStartPublicationOwner(
+                        _captureSelectionIntentGate,
+                        CaptureSelectionPublicationIntent.Explicit(
+                            selectionIntent));
+                // _plannedOuterPreviousGeneration is only set while the start runs. The finally
+                // block clears it even when the start throws.
+                try
+                {
+                    await OnDeviceSelectedCoreAsync(device, startPublication);
+                }
+                finally
+                {
+                    _plannedOuterPreviousGeneration = null;
+                }
+                // The start awaits, so a newer explicit selection may now be current. In that case
+                // no validation or publication happens.
+                if (!_captureSelectionIntentGate.IsCurrentExplicitIntent(
+                        selectionIntent))
+                {
+                    return false;
+                }
+                return await ValidateAndPublishActiveCaptureDeviceAsync(
+                    device, context, previousGeneration, selectionIntent);
+            }
+            finally
+            {
+                _captureTransitionGate.Release();
+            }
+        }
+
         public bool SwitchAccountRegion(AccountRegion region)
         {
             if (region == AccountEndpoint.Region)

@@ -137,6 +137,54 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         }
     }
 
+    private async Task<bool> OpenMembershipWebsiteAsync(MembershipWebsiteDestination destination, string planId)
+    {
+        if (Volatile.Read(ref _disposeStarted) != 0)
+        {
+            return false;
+        }
+
+        AccountRegion region = AccountEndpoint.Region;
+        Uri uri = MembershipPortalLinks.WebsiteDestination(region, destination, planId, UsesStagingWebsite, true, null, L10n.GetCurrentLanguage());
+        if (uri == null)
+        {
+            return false;
+        }
+
+        // A store return token is armed only when a login epoch can be captured. Anonymous
+        // launches get no token.
+        AccountLoginEpoch loginEpoch = _accessTokenProvider.TryCaptureLoginEpoch(out AccountLoginEpoch capturedEpoch) ? capturedEpoch : null;
+        long? storeReturnToken = loginEpoch == null ? null : _webStoreReturn.Arm(new WebStoreOwner(capturedEpoch, region, HasProMembership, ProMembershipValidUntil));
+
+        try
+        {
+            bool launched = await Launcher.LaunchUriAsync(uri);
+            // The launch await can outlast disposal, a region switch or a login change. In any of
+            // those cases the armed token is cancelled and the launch counts as failed.
+            bool stillCurrent = Volatile.Read(ref _disposeStarted) == 0 && AccountEndpoint.Region == region && (loginEpoch == null || _accessTokenProvider.IsCurrentLoginEpoch(capturedEpoch));
+            if (!launched || !stillCurrent)
+            {
+                if (storeReturnToken.HasValue)
+                {
+                    _webStoreReturn.Cancel(storeReturnToken.Value);
+                }
+
+                return false;
+            }
+
+            return true;
+        }
+        catch
+        {
+            if (storeReturnToken.HasValue)
+            {
+                _webStoreReturn.Cancel(storeReturnToken.Value);
+            }
+
+            throw;
+        }
+    }
+
     private async Task PickOutputDirectoryAsync()
     {
         FolderPicker folderPicker = new FolderPicker

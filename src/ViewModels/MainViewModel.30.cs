@@ -29,6 +29,9 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     [ObservableProperty]
     private bool _isFinalizingRecording;
 
+    [ObservableProperty]
+    private bool _isRecordingPaused;
+
     /// <summary>
     /// Starts as zero time in hours:minutes:seconds text, so the display has a value before any
     /// recording begins.
@@ -43,6 +46,9 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     private bool _isAudioEnabled = true;
 
     [ObservableProperty]
+    private bool _isAudioMuted;
+
+    [ObservableProperty]
     private bool _isAudioPassthroughEnabled;
 
     [ObservableProperty]
@@ -50,18 +56,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
 
     [ObservableProperty]
     private int _passthroughVolumePercent = 100;
-    /// <summary>
-    /// Field initializers run before any constructor body, so this registry lookup happens as soon
-    /// as the view model is created.
-    /// </summary>
-    [ObservableProperty]
-    private FilterPreset _activeFilter = FilterRegistry.Get("normal");
-
-    /// <summary>
-    /// Also resolved at construction, like the active filter.
-    /// </summary>
-    [ObservableProperty]
-    private ConsolePreset _activeConsolePreset = ConsolePresetRegistry.Get("pririlia");
 
     [ObservableProperty]
     private string _toastMessage = "";
@@ -77,4 +71,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
 
     [ObservableProperty]
     private int _hlHourlyLimitCount = 3;
+
+    [ObservableProperty]
+    private bool _hlVisualEnabled = true;
 }

@@ -44,14 +44,6 @@ namespace SelvoNor.ViewModels
         private ObservableCollection<string> _availablePixelFormats = [];
 
         /// <summary>
-        /// Seeded from GetDefaultPixelFormat when the view model is built, before
-        /// AvailablePixelFormats holds any entries, so the selection can name a format that is not
-        /// in the list yet.
-        /// </summary>
-        [ObservableProperty]
-        private string? _selectedPixelFormat = GetDefaultPixelFormat();
-
-        /// <summary>
         /// Starts at 200, a percentage, so 200 means double the level.
         /// </summary>
         [ObservableProperty]

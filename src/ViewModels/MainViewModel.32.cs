@@ -31,8 +31,139 @@ namespace SelvoNor.ViewModels
         [ObservableProperty] private string _fourKVerificationSummary = string.Empty;
         [ObservableProperty] private int _verifiedFourKFpsTier = 30;
 
+        partial void OnSelectedVideoDeviceChanged(CaptureDevice? value)
+        {
+            if (_suppressDeviceSelectionStart)
+            {
+                return;
+            }
+
+            if (value != null && RejectStudioAuxiliaryCameraSelection(value))
+            {
+                return;
+            }
+
+            PnpTrace.Event("VM", "OnSelectedVideoDeviceChanged",
+                $"new='{value?.Name ?? "(null)"}' isCapturing={_captureService.IsCapturing} " +
+                $"current='{_captureService.CurrentDeviceName ?? "(none)"}' overlay={IsDeviceDisconnected}");
+
+            if (value == null)
+            {
+                // Clearing the selection cancels any in-flight switch before tearing down the
+                // session. Otherwise a pending switch could restart the device that was just
+                // disconnected.
+                Volatile.Read(ref _currentDeviceSwitchOperation)?.InvalidateAndCancel();
+                _deviceSwitchCts?.Cancel();
+                DisconnectDeviceSession();
+                return;
+            }
+
+            // A depth of zero means no automatic-selection scope is open. Each branch below keys
+            // on this, so a change that leaves a scope unbalanced flips which path runs.
+            bool isAutomaticSelection = _automaticVideoSelectionDepth == 0;
+            if (isAutomaticSelection && !IsDirectorMode &&
+                SelvoNor.Studio.StudioSession.HasOutputOwnership)
+            {
+                CaptureDevice? restoredDevice = _captureService.CurrentDevice ??
+                    _studioPreviousVideoDevice;
+                // The assignment below re-enters OnSelectedVideoDeviceChanged. The suppression
+                // flag makes that nested call return at once, so no capture restart is queued.
+                bool wasSuppressed = _suppressDeviceSelectionStart;
+                _suppressDeviceSelectionStart = true;
+                try
+                {
+                    SelectedVideoDevice = restoredDevice;
+                }
+                finally
+                {
+                    _suppressDeviceSelectionStart = wasSuppressed;
+                }
+                ShowToast(SelvoNor.Studio.StudioText.Key("s_a6f360264d"));
+                return;
+            }
+
+            if (isAutomaticSelection)
+            {
+                _startupVideoSelectionPending = false;
+                _captureAutoRecoveryCycle.Reset();
+            }
+            // A non-automatic change that arrives while an explicit selection is in progress is
+            // dropped, so the explicit choice wins.
+            if (!isAutomaticSelection && _captureSelectionIntentGate.IsExplicitSelectionInProgress)
+            {
+                PnpTrace.Event("VM", "capture-selection.superseded",
+                    "name='" + value.Name + "' reason=explicit-selection-active");
+                return;
+            }
+            if (isAutomaticSelection && _captureService.AudioRebootRequired)
+            {
+                Logger.Log("VM", "User-selected '" + value.Name +
+                    "' after audio reboot marker; starting a fresh audio session");
+                _captureService.ClearAudioRebootRequiredForNewSession();
+            }
+
+            AdvanceManagedAudioRecoveryGeneration(value, "video-selection", false);
+
+            // Skip if this device is already the active capture device AND the overlay
+            // is not stuck in a reconnect state. A device that physically disconnected
+            // mid-session leaves CurrentDeviceName populated but the overlay visible —
+            // clicking it again must force a full restart, otherwise the user sees the
+            // "Device disconnected — auto detecting" banner forever even after re-plugging.
+            if (_captureService.IsCapturing && IsSameCaptureDevice(_captureService.CurrentDevice, value))
+            {
+                string? currentKey = _deviceSessionCoordinator.CurrentDeviceKey;
+                // This is skipped only when the coordinator's key matches this device's key and
+                // the overlay is clear. A mismatched or null key falls through to a full switch.
+                if (currentKey != null &&
+                    string.Equals(currentKey, GetDeviceFourKPreferenceKey(value), StringComparison.Ordinal) &&
+                    !IsDeviceDisconnected)
+                {
+                    Logger.Log("VM", $"Same device '{value.Name}' already capturing (current={_captureService.CurrentDeviceName}), skip");
+                    return;
+                }
+            }
+            if (IsDeviceDisconnected)
+            {
+                Logger.Log("VM", $"Overlay active: forcing full reconnect for '{value.Name}' (video + audio pipelines)");
+            }
+
+            // If the user re-selects the same capture card we declined, re-enable auto-recovery
+            // for it (their manual choice overrides the earlier decline). Match by device
+            // path first, fallback to name so re-enumeration with a new PNP serial still works.
+            if (MatchesDeclinedCaptureCard(value))
+            {
+                Logger.Log("VM", $"Clearing declined flag — user manually re-selected '{value.Name}'");
+                PnpTrace.Event("VM", "declined.cleared-by-manual-select", "name='" + value.Name + "'");
+                _declinedDeviceName = null;
+                _declinedDevicePath = null;
+            }
+
+            // Remember this as the user's current capture card so future reconnects can recover to it.
+            if (value.IsCaptureCard)
+            {
+                _lastCaptureCardName = value.Name;
+                _lastCaptureCardDevicePath = value.DevicePath ?? "";
+            }
+
 #pragma warning disable CS0618 // Sequence ordering for monotonic sequence assignment
+            // The generation is bumped before the recording check. A blocked switch still
+            // invalidates older companion evaluations and pending work tied to the previous
+            // generation.
+            int gen = BumpConnectionGeneration();
 #pragma warning restore CS0618
+            EvaluateCompanionAsync(value, gen);
+            Logger.Log("VM", $"OnSelectedVideoDeviceChanged fired: {value.Name} (connectionGeneration={gen})");
+
+            // Device bookkeeping above still runs while recording. Only the actual switch is
+            // refused.
+            if (IsRecording)
+            {
+                ShowToast(L10n.L("error/cannot_switch_recording"));
+                return;
+            }
+
+            QueueDeviceSwitchOperation(value, isAutomaticSelection);
+        }
 
         partial void OnSelectedFormatChanged(MediaFormat? value)
         {
@@ -131,35 +262,6 @@ namespace SelvoNor.ViewModels
                 _sourceSwitchLost = false;
             }
             RefreshSourceSwitchSuggestion();
-        }
-
-        partial void OnIsRecordingChanged(bool value)
-        {
-            _captureService.NotifyPhoneSourceRecordingStateChanged();
-            ReconcileHighlightDetectionState();
-            if (HighlightDetectionService.ShadowV21Enabled)
-            {
-                // Shadow detection binds to a recording only when the target path is known and the
-                // feature is unlocked. A state change during finalizing is ignored so stop is not
-                // reported twice.
-                if (value && !IsFinalizingRecording && IsV21HighlightUnlocked)
-                {
-                    string? recordingPath = _recordingService.TargetFilePath;
-                    if (recordingPath is not null)
-                    {
-                        HighlightDetectionService.Shadow.NoteRecordingStarted(recordingPath);
-                        _hlShadowRecordingBound = true;
-                    }
-                }
-                else if (!value && !IsFinalizingRecording)
-                {
-                    HighlightDetectionService.Shadow.NoteRecordingStopped(null);
-                }
-            }
-            if (!value) _hlShadowRecordingBound = false;
-            // The slicer stays busy until finalizing ends, not just until recording stops.
-            // OnIsFinalizingRecordingChanged applies the same OR.
-            HighlightAutoSlicer.Shared.SetCaptureBusy(value || IsFinalizingRecording);
         }
 
         partial void OnIsFinalizingRecordingChanged(bool value)

@@ -8,7 +8,6 @@ using SelvoNor.Models;
 using SelvoNor.Services;
 using MediaFoundation = SelvoNor.Models.MediaFoundation;
 using SelvoNor.Studio;
-using SelvoNor.Studio.Views;
 using Microsoft.UI.Dispatching;
 using Microsoft.UI.Windowing;
 using System.Threading;

@@ -39,14 +39,21 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
 
     // Services
     private readonly DeviceWatcherService _deviceWatcher;
+    private readonly RecordingService _recordingService;
+    private CreationReservation? _singleRecordingReservation;
     /// <summary>
     /// An int rather than a bool, so it can be used as a 0/1 flag with atomic compare-and-set. Any
     /// value other than 0 should be read as closed.
     /// </summary>
     private int _captureOutputAdmissionClosed;
+    private readonly ScreenshotService _screenshotService;
+    private readonly AudioService _audioService;
     private readonly GifMakerService _gifMakerService;
+    private readonly GameTimerService _gameTimer;
     private readonly HighlightDetectionService _highlightDetection;
     private readonly SystemMonitorService _systemMonitor;
+    private readonly WatermarkService _watermarkService;
+    private readonly SignalSleepDetectionService _signalSleep;
 
     // ===== Entitlement (portable license — iron rule, docs/_product/decisions/windows-downloadable-app.md) =====
     private readonly EntitlementStore _entitlementStore;
@@ -75,7 +82,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     /// each keep a live token.
     /// </summary>
     private readonly object _membershipRequestGate = new();
-    private UserDataSessionProjection _userDataSession = UserDataSessionProjection.SignedOut;
     /// <summary>
     /// Bumped on each sign-in change. A user-data result that carries an older epoch belongs to an
     /// earlier session and must not be applied.
@@ -90,6 +96,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     /// handle that case.
     /// </summary>
     private readonly Lazy<UserDataHttpTransport?> _userDataTransport;
+    private UserDataUiState _userDataState;
     private bool _systemReduceMotion;
 
     // Track last capture card name for disconnect detection
@@ -99,6 +106,11 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     /// from a list that hasn't been read yet. Writers should set the list before setting this flag.
     /// </summary>
     private volatile bool _presentCaptureDevicesSnapshotKnown;
+    /// <summary>
+    /// At most one automatic rescan is allowed in any 3-second window, so a burst of device events
+    /// causes only one rescan.
+    /// </summary>
+    private readonly MinimumIntervalGate _automaticRescanGate = new(TimeSpan.FromSeconds(3));
 
     // Track last capture card path for robust reconnect detection
     private string? _lastCaptureCardDevicePath = null;
@@ -140,9 +152,9 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     private readonly SemaphoreSlim _captureTransitionGate = new(1, 1);
     private readonly CaptureSelectionIntentGate _captureSelectionIntentGate = new();
     /// <summary>
-    /// Stops automatic recovery after 3 attempts in a cycle.
+    /// Records a duplicate capture failure in telemetry at most once every 5 minutes.
     /// </summary>
-    private readonly CaptureAutoRecoveryCycle _captureAutoRecoveryCycle = new(maxAttempts: 3);
+    private readonly DuplicateEventThrottle _captureFailureTelemetryThrottle = new(TimeSpan.FromMinutes(5));
     /// <summary>
     /// Bumped for each managed audio recovery. Only a recovery whose generation and device identity
     /// both still match may finish.
@@ -174,6 +186,9 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     /// task instead of running it twice.
     /// </summary>
     private Task? _disposeTask;
+
+    // ===== Diagnostics capacity cooldown =====
+    private readonly Func<bool> _desktopLinkAccessProvider;
     /// <summary>
     /// A 0/1 flag that makes a second manual refresh during an active one a no-op. It must be
     /// cleared when the refresh ends, including when it ends with an exception.
@@ -217,6 +232,8 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     // ===== Task 3.6: Properties for XAML bindings =====
     [ObservableProperty] private CaptureDevice? _selectedVideoDevice;
     [ObservableProperty] private CaptureDevice? _selectedAudioDevice;
+    [ObservableProperty] private MediaFormat? _selectedFormat;
+    [ObservableProperty] private double _selectedFps = 60;
     [ObservableProperty] private bool _isDeviceDisconnected = false;
     [ObservableProperty] private string? _disconnectedDeviceName = null;
 
@@ -259,10 +276,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     // ===== Task 3.7: Capture state =====
     [ObservableProperty] private bool _isCapturing;
     [ObservableProperty] private double _measuredFps;
-    [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(StatusText))]
-    [NotifyPropertyChangedFor(nameof(CaptureSignalStatusText))]
-    private CaptureSignalHealthState _signalHealthState = CaptureSignalHealthState.NoFrame;
     /// <summary>
     /// Bumped when a new capture session starts. Health samples tagged with an older generation are
     /// ignored.
@@ -274,14 +287,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     /// has recovered.
     /// </summary>
     private int _consecutiveHealthySignalSamples;
-    // Content truth is intentionally separate from signal health: the device
-    // can deliver a perfectly healthy frame stream while the producer is showing
-    // a genuine NO SIGNAL card. Never promote this to a general "check signal
-    // or disk" recording warning.
-    [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(IsFrameContentWarningVisible))]
-    [NotifyPropertyChangedFor(nameof(FrameContentWarningText))]
-    private CaptureFrameContentState _frameContentState = CaptureFrameContentState.Sampling;
     /// <summary>
     /// Tracked separately from the signal-health counters, because content state is meant to stay
     /// independent of signal health.
@@ -293,6 +298,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     /// </summary>
     private int _consecutiveNearBlackContentSamples;
     [ObservableProperty] private double _latencyMs;
+    [ObservableProperty] private string? _pixelFormat;
     [ObservableProperty] private string? _colorSpace;
 
     // ===== v1.6.5 Issue #4: Resolution sync from actual frame =====
@@ -341,29 +347,64 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
 
     // ===== v1.9.0-cycle-c: Direct Signal Sleep — backed by SignalSleepDetectionService =====
     [ObservableProperty] private bool _isSignalSleeping;
+
+    // ===== v1.6.2: HL First-Run Tooltip Tour =====
+    [ObservableProperty] private bool _showHighlightGuide = false;
     [ObservableProperty] private int _highlightGuideStep = 0;
 
     // ===== v1.9.0-beta.15: Fullscreen recovery nudge (B5) =====
     // Auto-shows the FullScreenRecoveryNudge if user enters fullscreen and stays there
     // for >30s without recording (likely unaware of the F11 exit path).
     [ObservableProperty] private bool _showFullscreenNudge = false;
+    private DispatcherTimer? _fullscreenNudgeTimer;
 
     // ===== v1.6.0-PREVIEW: Language =====
     // ===== v1.6.2: Language change tracking =====
     // (HasLanguageChanged removed — never bound in XAML, caused perpetual dead code)
     [ObservableProperty] private int _selectedLanguageIndex = 0;
+
+    // ===== v1.6.0+: HL detail settings =====
+    [ObservableProperty] private bool _hlAudioEnabled = true;
+    [ObservableProperty] private bool _hlAutoSave = false;
+    // v1.9.1 F9: OCR backend removed end-to-end (xml + SettingsPage DataContext).
+    // Field still bindable for legacy XAML attached properties but no-op.
+    [ObservableProperty] private bool _hlOcrEnabled;
+    [ObservableProperty] private int _hlCooldownSeconds = 30;  // 0=off, 10/15/30/60/120
+    [ObservableProperty] private int _hlExtendSeconds = 0;  // 0=OFF, 30/60/120, apply to next HL only
     [ObservableProperty] private int _hlExtendCountdown = 0;
+    private CancellationTokenSource? _hlExtendCts;
+
+    // ===== v1.6.0+: Feature Attribute System =====
+    // Issue #9 #124: Preview scale mode — 0=Fit, 1=WhenNeeded, 2=Native(1:1)
+    [ObservableProperty] private int _previewScaleMode = 0;  // 0=Fit, 1=WhenNeeded, 2=Native (1:1) — default Fit so 720p preview fills the view (removes the black bars the "WhenNeeded" default left visible)
     /// <summary>
     /// A persisted key that records whether the user picked a scale mode. Without it, the default
     /// could overwrite a user's choice.
     /// </summary>
     private const string PreviewScaleModeUserOverrideKey = "PreviewScaleModeUserOverride";
     [ObservableProperty] private bool _isAlwaysOnTop = false;
+
+    // ===== v1.6.0-PREVIEW: PUP Partial Inspection Settings =====
+    // v1.9.1 F4: HUD already in Settings — `_hudPinMode` and `_skipModeSwitchConfirm`
+    // (default OFF after v1.9.1 F6).
+    // 0=Auto, 1=Off, 2=On. Default Auto (changed from On in v1.9.1 F6 — less bloat).
+    [ObservableProperty] private int _hudPinMode = 0;
     // true = skip confirmation dialog, switch ใหม่ทันที (Issue B)
     [ObservableProperty] private bool _skipModeSwitchConfirm = false;
 
+    // ===== Save/Export Options (v1.6.0+) =====
+    [ObservableProperty] private bool _organizeMediaByDate = false;
+
     /// <summary>Single timer that owns the UI toast lifetime.</summary>
     private DispatcherTimer? _toastDismissTimer;
+    /// <summary>
+    /// Update checker result — set by StartupService local version marker.
+    /// StartupService parses the marker once at app startup.
+    /// </summary>
+    [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(HasUpdateBadge))]
+    [NotifyPropertyChangedFor(nameof(UpdateBadgeVersion))]
+    private bool _hasUpdate = false;
 
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(HasUpdateBadge))]
@@ -415,12 +456,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     // ===== v2.0.0 Basic LUT design =====
     private readonly LutPreviewController _lutPreviewController;
     /// <summary>
-    /// The draft and committed strengths start at the same default, so a new session begins with no
-    /// unsaved change.
-    /// </summary>
-    private float _lutStrength = LutCanonicalFormat.DefaultIntensity;
-    private float _lutCommittedStrength = LutCanonicalFormat.DefaultIntensity;
-    /// <summary>
     /// True when the draft differs from the committed payload. A cancel should restore
     /// _lutCommitted, _lutCommittedBuiltinId and _lutCommittedStrength as one set.
     /// </summary>
@@ -436,11 +471,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     /// </summary>
     private long _lutIntentGeneration;
     /// <summary>
-    /// The login that owns the current LUT state. LUT data must not carry over when this differs
-    /// from the current login.
-    /// </summary>
-    private AccountLoginEpoch _lutLoginOwner = AccountLoginEpoch.SignedOut;
-    /// <summary>
     /// Holds the most recent strength requested while an update is running. Only the latest value
     /// is kept, so quick slider moves collapse into one follow-up update.
     /// </summary>
@@ -454,9 +484,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     /// so an older request that finishes late can't overwrite a newer one.
     /// </summary>
     private int _policyRequestGeneration;
-    // The sidebar badge may learn a plan status in a different moment from full presentation. Keep
-    // the last status/summary pair owned by one login + region + projection and never cross it.
-    private AccountLoginEpoch _badgeLoginEpoch = AccountLoginEpoch.SignedOut;
+    private AccountRegion _badgeRegion;
     /// <summary>
     /// Bumped on each badge update. A status and summary are shown together only if they come from
     /// the same revision, login epoch and region.
@@ -493,6 +521,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     /// Nullable so that "no earlier generation" can be told apart from generation 0.
     /// </summary>
     private long? _plannedOuterPreviousGeneration;
+    private PlannedOuterValidationResult _plannedOuterValidationResult;
     /// <summary>
     /// Sources here are numbered from 1, which is the default selection.
     /// </summary>
@@ -523,21 +552,12 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     // Single-PC Studio mode & expandable output panel -
     private bool _isDirectorMode;
     private long _studioModeEpoch;
-    private FilterPreset _singleViewFilter = FilterPreset.None;
     private int _singleViewFilterIndex;
     private bool _synchronizingStudioCalibration;
-    private string _studioOutputStatus = T("Director.Status.Ready");
     private bool _studioProgramHasLive;
     // Stop Live is active only while this view owns live output without a separate recording.
     private bool _canStopStudioLive;
-    private string _studioLiveIndicator = T("Director.NotStreaming");
-    private string _studioCameraIndicator = T("Director.CameraWaiting");
-    // Success is deliberately broad phase truth, never a persisted URL or decorative label.
-    private string _studioProgramPictureStatus = T("Director.Program.Waiting");
-    private string _studioProgramResolutionText = T("Director.Program.WaitingResolution");
     private int _studioProgramFps;
-    private string _studioProgramReplayStatus = T("Director.Program.WaitingReplay");
-    private string _studioProgramHealthStatus = T("Director.Program.WaitingHealth");
     private int _studioProgramHealthLevel;
     private bool _isWatchingStudioProgram;
     private bool _studioProgramHasRecording;

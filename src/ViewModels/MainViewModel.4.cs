@@ -1,27 +1,17 @@
 using System.Text.Json;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using SelvoNor.Capture;
-using SelvoNor.Core;
-using SelvoNor.Encoding;
 using SelvoNor.Helpers;
 using SelvoNor.Models;
-using SelvoNor.Native;
-using SelvoNor.Beauty;
 using SelvoNor.Interop;
-using SelvoNor.Digital;
-using SelvoNor.Capture.Video;
-using SelvoNor.I18n;
 using VideoCaptureDevice = SelvoNor.Models.VideoCaptureDevice;
 using VideoFormat = SelvoNor.Models.VideoFormat;
 using WindowsMediaCaptureAudioDevice = global::SelvoNor.Capture.Audio.MediaCaptureAudioDevice;
-using SelvoNor.Scenario;
 using Microsoft.Win32;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Dispatching;
 using SelvoNor.Entitlement;
 using SelvoNor.CoreLogic;
-using SelvoNor.Gaming;
 using SelvoNor.Services;
 
 namespace SelvoNor.ViewModels;

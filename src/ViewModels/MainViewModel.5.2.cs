@@ -25,13 +25,10 @@ using Concentus.Structs;
 using SelvoNor.ViewModels;
 using SelvoNor.Helpers;
 using SelvoNor.CoreLogic;
-using SelvoNor.Configuration;
 using SelvoNor.Models;
 using ElreRio.InputCapture;
 using SelvoNor.Services;
 using SelvoNor.Entitlement;
-using SelvoNor.Entitlement.Commercial;
-using SelvoNor.RemoteInput;
 using QRCoder;
 using NAudio.CoreAudioApi;
 using NAudio.Wasapi.CoreAudioApi;
@@ -41,10 +38,6 @@ using Microsoft.UI.Input;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Media.Imaging;
-using Windows.Win32;
-using Windows.Win32.Foundation;
-using Windows.Win32.Graphics.Gdi;
-using Windows.Win32.UI.WindowsAndMessaging;
 
 namespace SelvoNor.ViewModels;
 

@@ -6,7 +6,6 @@ using CommunityToolkit.Mvvm.Input;
 using SelvoNor.Entitlement;
 using SelvoNor.Helpers;
 using SelvoNor.Models;
-using SelvoNor.Rendering;
 using SelvoNor.Services;
 using SelvoNor.CoreLogic;
 using System;
@@ -33,6 +32,10 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         }
     }
 
+    private CaptureSessionSnapshot CaptureActiveSessionSnapshot()
+        => new(_captureService.CaptureSessionGeneration,
+            _captureService.CurrentDeviceIdentity ?? string.Empty);
+
     private bool IsCurrentCaptureSession(CaptureSessionSnapshot snapshot, string context)
     {
         bool current = CaptureSessionFence.IsCurrent(
@@ -45,114 +48,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
                 $"'{_captureService.CurrentDeviceIdentity ?? "(none)"}'");
         }
         return current;
-    }
-
-    private async Task<bool> PublishValidatedCaptureSessionAsync(
-        CaptureSessionSnapshot snapshot, string context,
-        CaptureSelectionPublicationIntent publicationIntent)
-    {
-        // On the dispatcher thread the publication runs inline; otherwise it is marshalled and
-        // awaited. With no dispatcher, or if enqueueing fails, nothing is published and false is
-        // returned.
-        TaskCompletionSource<bool>? completion = null;
-        if (_dispatcherQueue?.HasThreadAccess == true)
-            return PublishValidated();
-
-        if (_dispatcherQueue == null)
-            return false;
-
-        // Continuations run asynchronously so the UI thread that sets the result does not run the
-        // awaiting caller inline.
-        completion = new(TaskCreationOptions.RunContinuationsAsynchronously);
-        if (!_dispatcherQueue.TryEnqueue(() => completion.TrySetResult(PublishValidated())))
-            return false;
-        try
-        {
-            // The two-second wait bounds how long a caller blocks on a busy UI thread; on timeout
-            // the queued publication may still run later, but this call reports false.
-            return await completion.Task.WaitAsync(TimeSpan.FromSeconds(2));
-        }
-        catch (TimeoutException)
-        {
-            Logger.Log("VM", $"Validated overlay publication timed out context='{context}'");
-            return false;
-        }
-
-        bool PublishValidated()
-        {
-            CaptureService capture = _captureService;
-            DeviceDisplayProfileService display = DeviceDisplayProfileService.Instance;
-            DeviceDisplayProfileService.DisplayApplyResult displayResult = DeviceDisplayProfileService.DisplayApplyResult.NotApplicable;
-            CaptureSelectionPublicationIntent intent = publicationIntent;
-            CaptureSelectionPublicationLease? claimedLease = null;
-            if (intent.Source is CaptureSelectionPublicationSource.SelectionPublisher
-                or CaptureSelectionPublicationSource.WindowsCameraStatus)
-            {
-                // A lease passed in by the caller is reused; otherwise one is claimed only if the
-                // selection generation is still fresh. No lease means the selection drifted and
-                // nothing is published.
-                claimedLease = intent.ExpectedLease
-                    ?? capture.BeginCaptureSelectionPublicationIfFresh(intent.SelectionGeneration);
-                if (claimedLease is not { } selectionLease)
-                {
-                    Logger.Log("VM", $"Bounded overlay publication ignored; selection/session drifted context='{context}'");
-                    return false;
-                }
-                // Each failure after a lease is claimed retires that lease so it is neither
-                // committed nor left open.
-                if (!IsCurrentCaptureSession(snapshot, context))
-                {
-                    capture.RetireCaptureSelectionPublication(selectionLease);
-                    return false;
-                }
-                if (intent.RequiresQualifiedDisplayRetarget)
-                {
-                    if (!intent.SelectionTargetsDistinctMarkVideoOwner)
-                        RetireDistinctMarkVideoExternalDisplayNotification();
-                    displayResult = display.AttemptApplyPendingDistinctMarkVideoProfile(
-                        snapshot, revalidatedIden: captureIden => DistinctMarkVideoOwnershipEvidence(
-                            capture, intent, claimedLease, captureIden));
-                    if (displayResult == DeviceDisplayProfileService.DisplayApplyResult.StaleSession)
-                    {
-                        capture.RetireCaptureSelectionPublication(selectionLease);
-                        return false;
-                    }
-                }
-            }
-            // Brightness is applied only when no profile was applied above, the output is HDR10 on
-            // a DistinctMark display, and no recording is in progress.
-            if (displayResult == DeviceDisplayProfileService.DisplayApplyResult.NotApplicable
-                && snapshot.DisplayDeviceKind is DisplayDeviceKind.DistinctMark
-                && _recordingService.CurrentOutputColorSpace is OutputColorSpace.Hdr10
-                && !IsRecording && IsCurrentCaptureSession(snapshot, context))
-            {
-                displayResult = display.AttemptApplyPendingDistinctMarkBrightness(snapshot);
-                if (displayResult == DeviceDisplayProfileService.DisplayApplyResult.StaleSession)
-                {
-                    if (claimedLease is { } retiredLease)
-                        capture.RetireCaptureSelectionPublication(retiredLease);
-                    return false;
-                }
-            }
-            // A last session check after the display work, which may have taken time or changed
-            // state, before anything visible is published.
-            if (!IsCurrentCaptureSession(snapshot, context))
-            {
-                if (claimedLease is { } revokedLease)
-                    capture.RetireCaptureSelectionPublication(revokedLease);
-                return false;
-            }
-
-            SharedOverlayPresenter.Instance.BindCameraNativeBooleanShaderContext(snapshot,
-                intent.ExpectedLease);
-            _captureService.SetOverlayHost(SharedOverlayPresenter.Instance.Store);
-            SharedOverlayPresenter.Instance.PublishValidatedCaptureSession(snapshot);
-            // The lease is committed only after the overlay has been bound and published for this
-            // snapshot.
-            if (claimedLease is { } publishedLease)
-                capture.CommitCaptureSelectionPublication(publishedLease);
-            return true;
-        }
     }
 
     // Runs the publication on the UI context. The current session and selected device

@@ -7,7 +7,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using SelvoNor.Collections;
 using SelvoNor.CoreLogic;
 using SelvoNor.Helpers;
 using SelvoNor.Entitlement;
@@ -325,6 +324,47 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         }
     }
 
+    private async Task SaveHighlightClipAsync(HighlightEvent e, Func<bool> current)
+    {
+        try
+        {
+            if (!IsHighlightSessionCurrent(e))
+            {
+                return;
+            }
+            // The creation predicate rechecks membership, session and replay permission at
+            // reservation time, because all of them may have changed since detection.
+            var path = await ExecuteReservedCreationAsync(
+                WindowsMembershipFeature.Highlight,
+                () => current() && IsHighlightSessionCurrent(e)
+                    // A highlight is a replay save, even though the creation
+                    // hard gate remains the separate live-highlight feature.
+                    && CanUseMembershipFeature(WindowsMembershipFeature.Replay),
+                () => _instantReplay.SaveReplayAsync(
+                    MediaFolderStorage.OutputDirectory(Settings.ReplayDirectory, OrganizeMediaByDate)));
+            if (!string.IsNullOrEmpty(path))
+            {
+                e.ClipPath = path;
+                Logger.Log("Highlight", "Auto-saved highlight clip: " + path);
+                ShowToast(L10n.L("toast/highlight_clip_saved"), path);
+            }
+        }
+        catch (CreationReservationException ex)
+        {
+            ShowCreationAdmissionFailure(ex);
+        }
+        catch (OperationCanceledException)
+        {
+            // The captured capture-session membership changed; the operation is
+            // identity-specific, not a transient reservation conflict.
+        }
+        catch (Exception ex)
+        {
+            Logger.Error("Highlight", ex, "Auto-save highlight clip failed");
+            try { SentrySdk.CaptureException(ex); } catch { }
+        }
+    }
+
     private async Task ApplySingleViewResourcePressureAsync(
         ResourcePressureDecision decision,
         long modeEpoch,
@@ -469,6 +509,17 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         {
             Interlocked.Exchange(ref _frameWatchdogRecoveryInFlight, 0);
             Logger.Log("VM", "Frame watchdog recovery dispatch failed");
+        }
+    }
+
+    // Forward GameTimer session updates to a single dashboard string.
+    // The XAML binds to GameTimerDisplay instead of GameTimer.* to keep
+    // the template simple and avoid double PropertyChanged wiring.
+    private void OnGameTimerPropertyChanged(object? s, PropertyChangedEventArgs e)
+    {
+        if (e.PropertyName == "SessionDisplay")
+        {
+            OnPropertyChanged(nameof(GameTimerDisplay));
         }
     }
 

@@ -143,14 +143,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         return device.DevicePath ?? device.WinRTDeviceId ?? device.Id ?? device.Name;
     }
 
-    private CaptureSessionSnapshot CaptureActiveSessionSnapshot()
-    {
-        // A missing device identity is stored as an empty string.
-        return new CaptureSessionSnapshot(
-            _captureService.CaptureSessionGeneration,
-            _captureService.CurrentDeviceIdentity ?? string.Empty);
-    }
-
     private bool SessionTargetsDevice(CaptureSessionSnapshot snapshot, CaptureDevice device)
     {
         // The device comparison runs only when the snapshot is still the current session.
@@ -159,6 +151,60 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
                    snapshot.DeviceIdentity,
                    GetManagedAudioRecoveryDeviceIdentity(device),
                    StringComparison.OrdinalIgnoreCase);
+    }
+
+    /// <summary>
+    /// Validation and publication run together in one dispatcher callback, so the session cannot
+    /// change between the check and the publish. Returns false for no dispatcher, a failed enqueue,
+    /// a stale session or a 2 s timeout.
+    /// </summary>
+    private async Task<bool> PublishValidatedCaptureSessionAsync(
+        CaptureSessionSnapshot snapshot,
+        string context,
+        CaptureSelectionPublicationIntent publicationIntent)
+    {
+        bool ValidateAndPublish()
+        {
+            if (!IsCurrentCaptureSession(snapshot, context))
+            {
+                return false;
+            }
+
+            // The disconnected flag is cleared only once the session is confirmed current.
+            isDeviceDisconnected = false;
+            CaptureSelectionPublisher.Publish(IsCapturing, OverlayUpdate, DisconnectOverlay, publicationIntent);
+            return true;
+        }
+
+        if (_dispatcherQueue?.HasThreadAccess == true)
+        {
+            return ValidateAndPublish();
+        }
+
+        if (_dispatcherQueue == null)
+        {
+            return false;
+        }
+
+        // RunContinuationsAsynchronously keeps the awaiting code from running inline inside the
+        // dispatcher callback.
+        var completion = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+        if (!_dispatcherQueue.TryEnqueue(() => completion.TrySetResult(ValidateAndPublish())))
+        {
+            return false;
+        }
+
+        try
+        {
+            // The timeout stops the wait only. The queued callback can still run and publish
+            // afterwards.
+            return await completion.Task.WaitAsync(TimeSpan.FromSeconds(2));
+        }
+        catch (TimeoutException)
+        {
+            Logger.Log("VM", $"Validated overlay publication timed out context='{context}'");
+            return false;
+        }
     }
 
     private void AdvanceManagedAudioRecoveryForPhysicalReattach(CaptureDevice device, string path, long observedEpoch)

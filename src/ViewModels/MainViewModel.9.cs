@@ -97,55 +97,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         }
     }
 
-    private async Task SaveHighlightClipAsync(HighlightEvent e, Func<bool> admittedOnCaller)
-    {
-        try
-        {
-            if (!IsHighlightSessionCurrent(e))
-                return;
-            // Only the SaveAndRegister route saves here; the other routes leave the clip to the
-            // rolling pipeline so it is not saved twice.
-            var route = CurrentHighlightLiveSaveRoute();
-            if (route != HighlightLiveSaveRoute.SaveAndRegister)
-            {
-                Logger.Log("Highlight",
-                    $"Live save skipped by pipeline merge route={route}");
-                return;
-            }
-            // Inbox registration and the trigger time are read before the save awaits, so both
-            // describe the moment the highlight was handled.
-            var registerInInbox = HighlightLiveClipRegistersInInbox();
-            var triggeredAt = HighlightDetectionService.Shadow.MonotonicNow();
-            var path = await ExecuteReservedCreationAsync(
-                WindowsMembershipFeature.Highlight,
-                () => admittedOnCaller()
-                    && IsHighlightSessionCurrent(e)
-                    && CanUseMembershipFeature(WindowsMembershipFeature.Replay),
-                () => _instantReplay.SaveReplayAsync(MediaFolderStorage.OutputDirectory(
-                    Settings.ReplayDirectory, OrganizeMediaByDate)));
-            if (!string.IsNullOrEmpty(path))
-            {
-                e.ClipPath = path;
-                Logger.Log("Highlight", $"Auto-saved highlight clip: {path}");
-                ShowToast(L10n.L("toast/highlight_clip_saved"), path);
-                if (registerInInbox)
-                    await RegisterLiveHighlightClipAsync(e, path, triggeredAt);
-            }
-        }
-        catch (Entitlement.CreationReservationException ex)
-        {
-            ShowCreationAdmissionFailure(ex);
-        }
-        catch (OperationCanceledException)
-        {
-        }
-        catch (Exception ex)
-        {
-            Logger.Error("Highlight", ex, "Auto-save highlight clip failed");
-            try { Sentry.SentrySdk.CaptureException(ex); } catch { }
-        }
-    }
-
     /// <summary>
     /// Chooses how a live highlight save merges with the replay-buffer rolling pipeline.
     /// </summary>
@@ -343,13 +294,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         StudioResourcePressureAction action)
     {
         _systemMonitor.NotifyOptionalConsumerEnabled(action);
-    }
-
-    private void OnGameTimerPropertyChanged(object? s, PropertyChangedEventArgs e)
-    {
-        // Only the session display feeds GameTimerDisplay.
-        if (e.PropertyName == nameof(GameTimerService.SessionDisplay))
-            OnPropertyChanged(nameof(GameTimerDisplay));
     }
     private void OnCaptureFrameArrivedForHighlight(object? s, FrameArrivedEventArgs e)
     {

@@ -26,10 +26,6 @@ using Windows.Foundation;
 using SelvoNor.Helpers;
 using SelvoNor.Models;
 using SelvoNor.Services;
-using SelvoNor.Services.Audio;
-using SelvoNor.Services.Blm;
-using SelvoNor.Services.Management;
-using SelvoNor.Services.AiCoaching;
 using WindowsAudioSessionState = Windows.Media.Audio.AudioGraphSettings;
 using Windows.Media.Capture.Frames;
 using Windows.Media.MediaProperties;
@@ -46,7 +42,6 @@ using DXGI = Vortice.DXGI;
 using D3D = Vortice.Direct3D;
 using D3D11 = Vortice.Direct3D11;
 using MF = Vortice.MediaFoundation;
-using SelvoNor.Views.Dialogs;
 
 namespace SelvoNor.ViewModels;
 

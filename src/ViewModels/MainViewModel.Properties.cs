@@ -8,6 +8,8 @@ namespace SelvoNor.ViewModels;
 
 public partial class MainViewModel
 {
+    [ObservableProperty]
+    private bool _isSignalSleeping;
 
     /// <summary>
     /// The guide is shown until the "highlightGuideShown" preference becomes true.
@@ -16,10 +18,35 @@ public partial class MainViewModel
     private bool _showHighlightGuide = !AppSettingsService.PrefsGetBool("highlightGuideShown");
 
     [ObservableProperty]
+    private int _highlightGuideStep = 0;
+
+    [ObservableProperty]
+    private bool _showFullscreenNudge;
+
+    [ObservableProperty]
+    private int _selectedLanguageIndex;
+
+    [ObservableProperty]
     private bool _hlAudioEnabled = AppSettingsService.PrefsGetBool("hl_audio_enabled");
+
+    /// <summary>
+    /// Each highlight setting is saved first and then pushed to the sidecar, so the sidecar is sent
+    /// the value that has just been stored.
+    /// </summary>
+    partial void OnHlAudioEnabledChanged(bool value)
+    {
+        AppSettingsService.PrefsSetBool("hl_audio_enabled", value);
+        SendSidecarConfigUpdate();
+    }
 
     [ObservableProperty]
     private bool _hlVisualEnabled = AppSettingsService.PrefsGetBool("hl_visual_enabled");
+
+    partial void OnHlVisualEnabledChanged(bool value)
+    {
+        AppSettingsService.PrefsSetBool("hl_visual_enabled", value);
+        SendSidecarConfigUpdate();
+    }
 
     [ObservableProperty]
     private bool _hlAutoSave = AppSettingsService.PrefsGetBool("hl_auto_save");
@@ -33,12 +60,24 @@ public partial class MainViewModel
     [ObservableProperty]
     private bool _hlOcrEnabled = AppSettingsService.PrefsGetBool("hl_ocr_enabled");
 
+    partial void OnHlOcrEnabledChanged(bool value)
+    {
+        AppSettingsService.PrefsSetBool("hl_ocr_enabled", value);
+        SendSidecarConfigUpdate();
+    }
+
     /// <summary>
     /// Defaults to 30 seconds when nothing is stored. The value is saved as a string and read back
     /// as an int, so the same key is used in both directions.
     /// </summary>
     [ObservableProperty]
     private int _hlCooldownSeconds = AppSettingsService.PrefsGetInt("hl_cooldown_sec", 30);
+
+    partial void OnHlCooldownSecondsChanged(int value)
+    {
+        AppSettingsService.PrefsSetString("hl_cooldown_sec", value.ToString());
+        SendSidecarConfigUpdate();
+    }
 
     /// <summary>
     /// Defaults to 120 seconds when nothing is stored.
@@ -53,7 +92,18 @@ public partial class MainViewModel
     }
 
     [ObservableProperty]
+    private int _hlExtendCountdown = 0;
+
+    [ObservableProperty]
     private int _previewScaleMode = AppSettingsService.PrefsGetInt("previewScaleMode", 1);
+
+    partial void OnPreviewScaleModeChanged(int value)
+    {
+        AppSettingsService.PrefsSetInt("previewScaleMode", value);
+    }
+
+    [ObservableProperty]
+    private bool _isAlwaysOnTop = false;
 
     [ObservableProperty]
     private int _hudPinMode = AppSettingsService.PrefsGetInt("hudPinMode", 0);
@@ -107,7 +157,15 @@ public partial class MainViewModel
     }
 
     [ObservableProperty]
+    private bool _skipModeSwitchConfirm;
+
+    [ObservableProperty]
     private bool _organizeMediaByDate = AppSettingsService.PrefsGetBool("organizeMediaByDate");
+
+    partial void OnOrganizeMediaByDateChanged(bool value)
+    {
+        AppSettingsService.PrefsSetBool("organizeMediaByDate", value);
+    }
 
     /// <summary>
     /// The badge properties depend on this flag, ForceUpdate, IsDeprecated and LatestVersion, so
@@ -117,5 +175,57 @@ public partial class MainViewModel
     [NotifyPropertyChangedFor(nameof(HasUpdateBadge))]
     [NotifyPropertyChangedFor(nameof(UpdateBadgeVersion))]
     private bool _hasUpdate = false;
+
+    [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(UpdateBadgeVersion))]
+    private string _latestVersion;
+
+    [ObservableProperty]
+    private string _updateUrl;
+
+    [ObservableProperty]
+    private string _updateArtifactUrl;
+
+    [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(HasUpdateBadge))]
+    [NotifyPropertyChangedFor(nameof(UpdateBadgeVersion))]
+    private bool _forceUpdate;
+
+    [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(HasUpdateBadge))]
+    [NotifyPropertyChangedFor(nameof(UpdateBadgeVersion))]
+    private bool _isDeprecated;
+
+    [ObservableProperty]
+    private string _updateMessage;
+
+    [ObservableProperty]
+    private string _updateReleaseNotes;
+
+    [ObservableProperty]
+    private bool _isUpdatePreviewMode;
+
+    [ObservableProperty]
+    private bool _isAutomaticUpdateCheckEnabled;
+
+    partial void OnIsAutomaticUpdateCheckEnabledChanged(bool value)
+    {
+        AppUpdateService.IsAutomaticUpdateCheckEnabled = value;
+    }
+
+    [ObservableProperty]
+    private string _updateSha256;
+
+    [ObservableProperty]
+    private long _updateSize;
+
+    [ObservableProperty]
+    private bool _isObsConflictWarningVisible;
+
+    [ObservableProperty]
+    private string _obsConflictWarningMessage;
+
+    [ObservableProperty]
+    private bool _isHardwareGiftPromptVisible;
 
 }

@@ -29,12 +29,12 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     /// stale and is discarded, and the token source cancels the request it replaces.
     /// </summary>
     private int _profileRefreshGeneration;
+    private UserDataSessionProjection? _userDataSession;
     /// <summary>
     /// Volatile because background user-data callbacks read it after disposal may have started on
     /// another thread.
     /// </summary>
     private volatile bool _userDataDisposed;
-    private UserDataUiState _userDataState = UserDataUiState.Hidden;
     private readonly Windows.UI.ViewManagement.UISettings _motionSettings = new();
     private readonly Dictionary<bool, (string Timezone, Windows.Globalization.DateTimeFormatting.DateTimeFormatter Formatter)> _userDataClockFormatters = new();
     /// <summary>
@@ -42,12 +42,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     /// device list apart from a snapshot that has not been taken yet.
     /// </summary>
     private volatile IReadOnlyList<CaptureDeviceIdentity>? _presentCaptureDevices;
-    /// <summary>
-    /// Automatic rescans pass this gate at most once every 250 ms, timed on Stopwatch ticks rather
-    /// than wall-clock time.
-    /// </summary>
-    private readonly MinimumIntervalGate _automaticRescanGate =
-        new(TimeSpan.FromMilliseconds(250), System.Diagnostics.Stopwatch.GetTimestamp);
     /// <summary>
     /// Covers both the device-lost path and the streaming-disconnect path, so one physical unplug
     /// does not start two overlapping recoveries.
@@ -61,15 +55,12 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         new(BoundedRecoveryGate.DefaultMaxAttempts);
     private readonly BoundedRecoveryGate _nativeAudioReconnectGate =
         new(BoundedRecoveryGate.DefaultMaxAttempts);
-    private readonly DuplicateEventThrottle _captureFailureTelemetryThrottle =
-        new(DuplicateEventThrottle.DefaultFailureIntervalMilliseconds);
+    private readonly CaptureAutoRecoveryCycle _captureAutoRecoveryCycle = new();
     private string _managedAudioRecoveryDeviceIdentity = string.Empty;
     /// <summary>
     /// Guards creation of _disposeTask, so Dispose and DisposeAsync share a single teardown task.
     /// </summary>
     private readonly object _disposeGate = new();
-    private readonly Func<bool> _desktopLinkAccessProvider =
-        static () => DesktopAccessManager.HasPaidOrTrialDesktopAccess();
     /// <summary>
     /// Also Interlocked, so only one RecoveryReassignToNextDevice runs at a time.
     /// </summary>
@@ -94,6 +85,45 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     /// Holds either "auto" or a frame-rate string such as "60" or "59.94".
     /// </summary>
     [ObservableProperty] private string? _selectedFpsOption;           // "auto" 或 "60"/"59.94"/…/"30"
+
+    /// <summary>
+    /// Annotates one video selection transition until the capture source and
+    /// its audio companion reach a terminal success or failure state.
+    /// </summary>
+    private sealed class DeviceSwitchOperation
+    {
+        /// <summary>
+        /// Ties this operation to the switch epoch it started under.
+        /// </summary>
+        public required long Generation { get; init; }
+
+        public required string SourceName { get; init; }
+
+        public required string SourceDevicePath { get; init; }
+
+        /// <summary>
+        /// False until capture reports success, so audio follow-up for a failed switch is not
+        /// applied.
+        /// </summary>
+        public bool AudioSideEffectAccepted { get; private set; }
+
+        /// <summary>
+        /// A failure after an earlier success clears the flag again. The last result wins.
+        /// </summary>
+        public void CaptureFailed() => AudioSideEffectAccepted = false;
+
+        public void CaptureSucceeded() => AudioSideEffectAccepted = true;
+    }
+    [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(StatusText))]
+    [NotifyPropertyChangedFor(nameof(CaptureSignalStatusText))]
+    private CaptureSignalHealthState _signalHealthState;
+    [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(IsFrameContentWarningVisible))]
+    [NotifyPropertyChangedFor(nameof(FrameContentWarningText))]
+    private CaptureFrameContentState _frameContentState;
+    [ObservableProperty] private FilterPreset? _activeFilter;
+    [ObservableProperty] private ConsolePreset? _activeConsolePreset;
     /// <summary>
     /// True while the toast is hovered or its flyout is open. The dismiss timer waits until it is
     /// false again.
@@ -127,7 +157,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     // Windows 发行策略、自动登录与赠送试用重试
     private WindowsPublishedMembershipPolicy _publishedMembershipPolicy =
         WindowsPublishedMembershipPolicy.Fallback;
-    private AccountRegion _badgeRegion = AccountEndpointGeneration.DefaultRegion;
+    private AccountLoginEpoch? _badgeLoginEpoch;
     private RegistrationTrialPolicy? _registrationGiftPolicy;
     private int _registrationGiftFetch;
 
@@ -135,7 +165,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
 
     private readonly CaptureReferralAvailability _captureReferralAvailability =
         new(PromotionCatalog.WatermarkPage, PromotionCatalog.UrlChannel("watermark_promo"));
-    private PlannedOuterValidationResult _plannedOuterValidationResult = PlannedOuterValidationResult.NotRequired;
     private bool _isUpdatingPixelFormats;
     /// <summary>
     /// Same pattern for the boost slider: syncing MonitorBoostPercent must not start the
@@ -147,6 +176,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     /// not be saved as settings.
     /// </summary>
     private bool _isSyncingRenderDevices;  // 刷新输出设备列表期间抑制无意写设置
+    [ObservableProperty] private string? _selectedPixelFormat;
 
     // Advanced audio
     [ObservableProperty] private int _audioInputGainPercent;
@@ -160,6 +190,28 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     // 导播模式下"真链路 identity"的版本号与占位符文本。版本号单调递增。
     private long _studioPrimaryLinkRevision;
 
+    // 单独观看镜头
+    private FilterPreset? _singleViewFilter;
+
+    // 观看链路输出状态
+    private string? _studioOutputStatus;
+
+    // 实播状态色点 & 摄像头状态色点
+    private string? _studioLiveIndicator;
+    private string? _studioCameraIndicator;
+
     // 本设备当前是否持有单视图节目音频链路。
     private bool _singleLinkProgramAudioOwned;
+
+    // 节目画面状态文本
+    private string? _studioProgramPictureStatus;
+
+    // 节目画面分辨率
+    private string? _studioProgramResolutionText;
+
+    // 节目回放状态
+    private string? _studioProgramReplayStatus;
+
+    // 节目健康状态文本 + 级别
+    private string? _studioProgramHealthStatus;
 }

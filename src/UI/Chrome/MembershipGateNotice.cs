@@ -1,6 +1,4 @@
-using SelvoNor.CoreLogic;
-
-namespace SelvoNor.UI.Chrome;
+namespace SelvoNor.CoreLogic;
 
 /// A compact inline notice for a feature that requires membership.
 public sealed record MembershipGateNotice(
