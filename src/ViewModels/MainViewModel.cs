@@ -163,8 +163,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
 
     private const string WatermarkPromoShownKey = "promo.watermark_hint_last_shown_utc";
 
-    private readonly CaptureReferralAvailability _captureReferralAvailability =
-        new(PromotionCatalog.WatermarkPage, PromotionCatalog.UrlChannel("watermark_promo"));
+    private readonly CaptureReferralAvailability _captureReferralAvailability = new();
     private bool _isUpdatingPixelFormats;
     /// <summary>
     /// Same pattern for the boost slider: syncing MonitorBoostPercent must not start the
