@@ -7,7 +7,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using SelvoNor.Collections;
 using SelvoNor.CoreLogic;
 using SelvoNor.Helpers;
 using SelvoNor.Entitlement;
@@ -273,83 +272,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
             }
         });
     }
-    private void OnHighlightDetected(object? s, HighlightEvent e)
-    {
-        if (!IsHighlightSessionCurrent(e))
-        {
-            return;
-        }
-
-        // Membership admission is captured on the raising thread, and the returned check is
-        // re-evaluated later before anything is shown or saved.
-        var current = CaptureMembershipAdmission(WindowsMembershipFeature.Highlight);
-        if (_dispatcherQueue is not null && !_dispatcherQueue.HasThreadAccess)
-        {
-            _dispatcherQueue.TryEnqueue(() =>
-            {
-                // The session is checked again on the UI thread because it may have changed while
-                // the work was queued.
-                if (IsHighlightSessionCurrent(e))
-                {
-                    HandleHighlightOnUIThread(e, current);
-                }
-            });
-            return;
-        }
-
-        HandleHighlightOnUIThread(e, current);
-    }
-
-    /// <summary>
-    /// This is async void because it is started fire-and-forget from an event; every exception must
-    /// therefore be caught here, or it would escape to the dispatcher.
-    /// </summary>
-    private async void HandleHighlightOnUIThread(
-        HighlightEvent e,
-        Func<bool> current)
-    {
-        try
-        {
-            if (!current() || !IsHighlightSessionCurrent(e))
-            {
-                return;
-            }
-
-            HighlightCount = _highlightDetection.HighlightCount;
-            OnPropertyChanged(nameof(HlHourlySaveCount));
-            ShowToast($"{L10n.L("toast/highlight_marked")}: {e.Type}", null);
-
-            // Only automatic detections in SilentReplay mode with replay running are saved
-            // automatically; Manual highlights are only counted and shown.
-            if (HlAutoSave && IsInstantReplayRunning
-                && RecordingMode == RecordingMode.SilentReplay
-                && e.Type != HighlightType.Manual)
-            {
-                if (HlExtendSeconds > 0)
-                {
-                    // Only one extend-capture countdown runs at a time; a highlight arriving
-                    // during the countdown is logged and not saved separately.
-                    if (_hlExtendCts != null)
-                    {
-                        Logger.Log("Highlight", "Extend-capture already running, ignoring new trigger");
-                    }
-                    else
-                    {
-                        await ExtendCaptureAndSaveAsync(e, current);
-                    }
-                }
-                else
-                {
-                    await SaveHighlightClipAsync(e, current);
-                }
-            }
-        }
-        catch (Exception ex)
-        {
-            Logger.Error("VM", ex, "OnHighlightDetected failed");
-            try { SentrySdk.CaptureException(ex); } catch { }
-        }
-    }
 
     private async Task ExtendCaptureAndSaveAsync(HighlightEvent e, Func<bool> current)
     {
@@ -441,78 +363,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
             Logger.Error("Highlight", ex, "Auto-save highlight clip failed");
             try { SentrySdk.CaptureException(ex); } catch { }
         }
-    }
-
-    /// <summary>
-    /// A highlight with a generation of zero or less is not tied to a capture session and always
-    /// counts as current.
-    /// </summary>
-    private bool IsHighlightSessionCurrent(HighlightEvent highlight) =>
-        highlight.CaptureSession.Generation <= 0 ||
-        _captureService.IsCaptureSessionCurrent(highlight.CaptureSession);
-
-    private void OnSleepStateChanged(object? s, SleepStateChangedEventArgs e)
-    {
-        // Only the overlay state and activity tracking change here; recording and output are
-        // deliberately left running.
-        IsSignalSleeping = e.IsSleeping;
-        if (e.IsSleeping)
-        {
-            ObserveUserDataActivity(false);
-        }
-        Logger.Log(
-            "SignalSleep",
-            $"Overlay state sleeping={e.IsSleeping} reason={e.Reason}; output intent unchanged");
-    }
-
-    private bool OnSmartDegrade(ResourcePressureDecision decision)
-    {
-        // Decisions are applied only on the UI thread; a decision arriving off-thread is dropped,
-        // and false reports that nothing was applied.
-        if (_dispatcherQueue?.HasThreadAccess != true)
-        {
-            Logger.Log("SmartDegrade",
-                $"Dropped non-UI pressure signal action={decision.Action} reason={decision.Reason} stage={decision.Stage}");
-            return false;
-        }
-
-        // The mode epoch and capture generation are captured now so the async apply can drop
-        // itself if the mode or the capture session changes first.
-        var modeEpoch = StudioModeEpoch;
-        if (IsDirectorMode)
-        {
-            return StudioWindow.ApplyResourcePressure(this, decision.Action);
-        }
-        if (!IsCapturing)
-        {
-            return false;
-        }
-
-        // Pressure actions that would have no effect in the current state return false, so the
-        // monitor does not count them as applied.
-        if (decision.Action == StudioResourcePressureAction.PauseAutomaticHighlights &&
-            (!IsHighlightDetectionEnabled || (!IsRecording && !_instantReplay.IsRunning)))
-        {
-            return false;
-        }
-
-        if (decision.Action == StudioResourcePressureAction.StopReplayAfterCurrentSave &&
-            (!IsInstantReplayEnabled || !_instantReplay.IsRunning))
-        {
-            return false;
-        }
-
-        var captureGeneration = _captureService.DiagnosticCaptureGeneration;
-        // The user's replay intent is snapshotted; if the user toggles replay while the stop is
-        // pending, the pressure stop is abandoned.
-        var userIntent = Volatile.Read(ref _singleViewReplayUserIntent);
-        _ = ApplySingleViewResourcePressureAsync(decision, modeEpoch, captureGeneration, userIntent);
-        return true;
-    }
-
-    internal void NotifyResourcePressureConsumerEnabled(StudioResourcePressureAction action)
-    {
-        _systemMonitor.NotifyOptionalConsumerEnabled(action);
     }
 
     private async Task ApplySingleViewResourcePressureAsync(
@@ -690,150 +540,10 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         frameReady(this, frame);
     }
 
-    private void OnCaptureFrameArrivedForHighlight(object? s, FrameArrivedEventArgs e)
-    {
-        // Frames from a stale session or detection run, or arriving while detection is off or
-        // nothing is being kept, have their bitmap disposed and are dropped.
-        if (!_captureService.IsCaptureSessionCurrent(e.CaptureSession) ||
-            !_highlightDetection.IsCurrentDetectionRun(e.DetectionRunGeneration) ||
-            !IsHighlightDetectionEnabled ||
-            (!IsRecording && !_instantReplay.IsRunning))
-        {
-            e.Bitmap?.Dispose();
-            return;
-        }
-
-        // Only run detection when frame data is present.
-        if (e.FrameData.Length != 0)
-        {
-            _highlightDetection.ProcessFrame(
-                e.FrameData,
-                e.Width,
-                e.Height,
-                e.CaptureSession,
-                e.DetectionRunGeneration);
-        }
-    }
-
-    private async void OnStatusTick(object? s, object e)
-    {
-        UpdateStatus();
-        ObserveUserDataActivity();
-        // Entitlements refresh at most every 10 minutes and only while an account is signed in.
-        if (CurrentAccountId == null || DateTimeOffset.UtcNow < _nextLinkEntitlementRefresh)
-        {
-            return;
-        }
-
-        // The next due time is set before the await, so ticks that arrive during the sync do not
-        // start a second refresh, and a failed refresh waits the full 10 minutes before retrying.
-        _nextLinkEntitlementRefresh = DateTimeOffset.UtcNow.AddMinutes(10);
-        try
-        {
-            await SyncEntitlementsAsync();
-        }
-        catch (OperationCanceledException)
-        {
-        }
-        catch (Exception ex)
-        {
-            Logger.Error("Entitlement", ex, "Periodic Link entitlement refresh failed");
-        }
-    }
-
     // ── Computed / 衍生屬性 ──────────────────────────────────────
     public bool HasVideoDevices => _deviceWatcher.VideoDevices.Count > 0;
     public ObservableCollection<CaptureDevice> VideoDevices => _deviceWatcher.VideoDevices;
     public ObservableCollection<CaptureDevice> AudioDevices => _deviceWatcher.AudioDevices;
-
-    private DeviceSwitchOperation QueueDeviceSwitchOperation(
-        CaptureDevice device,
-        bool isExplicitUserSelection)
-    {
-        // For an explicit selection, a new intent lease is taken before the previous operation is
-        // cancelled; an automatic selection only cancels the previous one and publishes under the
-        // current generation.
-        var previous = Volatile.Read(ref _currentDeviceSwitchOperation);
-        CaptureSelectionIntentGate.CaptureSelectionIntentLease? selectionLease = null;
-        CaptureStartPublicationOwner owner;
-        if (isExplicitUserSelection)
-        {
-            selectionLease = _captureSelectionIntentGate.BeginExplicitSelection();
-            owner = new CaptureStartPublicationOwner(
-                _captureSelectionIntentGate,
-                CaptureSelectionPublicationIntent.Explicit(selectionLease.Generation));
-            previous?.InvalidateAndCancel();
-        }
-        else
-        {
-            previous?.InvalidateAndCancel();
-            owner = new CaptureStartPublicationOwner(
-                _captureSelectionIntentGate,
-                CaptureSelectionPublicationIntent.Automatic(
-                    _captureSelectionIntentGate.CurrentGeneration));
-        }
-        var session = BeginDeviceSession(device);
-
-        // Cancelling the old CTS stops a prior switch that is still waiting; the new token belongs
-        // to this operation alone.
-        _deviceSwitchCts?.Cancel();
-        var cancellation = new CancellationTokenSource();
-        _deviceSwitchCts = cancellation;
-        var operation = new DeviceSwitchOperation(
-            device,
-            Interlocked.Increment(ref _deviceSwitchEpoch),
-            session.Generation,
-            session.DeviceKey,
-            cancellation,
-            selectionLease,
-            owner);
-        // Publish the operation before letting it reach its first async await.
-        // A lost publication race must never leave a switch running that a
-        // later UI queue-drain cannot inspect or cancel.
-        Volatile.Write(ref _currentDeviceSwitchOperation, operation);
-        _ = RunDeviceSwitchOperationAsync(operation);
-        return operation;
-    }
-
-    private async Task RunDeviceSwitchOperationAsync(DeviceSwitchOperation operation)
-    {
-        var succeeded = false;
-        try
-        {
-            await OnDeviceSelectedAsync(
-                operation.Target,
-                operation.Cancellation.Token,
-                operation.SwitchEpoch,
-                operation.SessionGeneration,
-                operation.SessionDeviceKey,
-                operation.SelectionLease?.Generation,
-                operation.PublicationOwner);
-            // Success requires that nothing superseded the operation and that capture is actually
-            // running on the target device; simply finishing without an exception is not enough.
-            succeeded = !operation.Cancellation.IsCancellationRequested &&
-                IsCurrentDeviceSession(operation.SessionGeneration, operation.SessionDeviceKey) &&
-                operation.PublicationOwner.IsCurrent &&
-                _captureService.IsCapturing &&
-                IsSameCaptureDevice(_captureService.CurrentDevice, operation.Target);
-            return;
-        }
-        catch (OperationCanceledException)
-        {
-            succeeded = false;
-            return;
-        }
-        catch (Exception ex)
-        {
-            Logger.Error("VM", ex, $"Device switch operation failed epoch={operation.SwitchEpoch}");
-        }
-        finally
-        {
-            // The lease is released and the completion is set on every path, so awaiting callers
-            // are never left hanging.
-            operation.SelectionLease?.Dispose();
-            operation.CompletionSource.TrySetResult(succeeded);
-        }
-    }
 
     private DeviceSwitchOperation? RequestStudioDeviceSwitchOperation(CaptureDevice target)
     {
@@ -865,16 +575,5 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
             return QueueDeviceSwitchOperation(target, isExplicitUserSelection: true);
         }
         return null;
-    }
-
-    private void InvalidateStudioDeviceSwitchOperation(
-        DeviceSwitchOperation operation,
-        string reason)
-    {
-        operation.InvalidateAndCancel();
-        Logger.Log(
-            "Studio",
-            $"Primary switch invalidated reason={reason} " +
-            $"target='{operation.Target.Name}' epoch={operation.SwitchEpoch}");
     }
 }
