@@ -605,9 +605,9 @@ internal sealed partial class StudioWindow : UserControl
         }
     }
 
-    private sealed partial class CanvasHandle
+    private sealed partial class LayerGesture
     {
-        public StudioWindow window;
+        public StudioWindow lpv;
         public int horizontal;
         public int vertical;
         public bool resize;
@@ -623,7 +623,7 @@ internal sealed partial class StudioWindow : UserControl
             // Pure edge handles get a straight cursor, the move handle gets SizeAll, and corners
             // get a diagonal. Equal horizontal and vertical values pick the northwest–southeast
             // diagonal.
-            window.ShowEditCursor(
+            lpv.ShowEditCursor(
                 horizontal == 0 && vertical != 0 ? InputSystemCursorShape.SizeNorthSouth
                 : vertical == 0 && horizontal != 0 ? InputSystemCursorShape.SizeWestEast
                 : !resize ? InputSystemCursorShape.SizeAll
@@ -636,7 +636,7 @@ internal sealed partial class StudioWindow : UserControl
             // While a drag is active, the cursor stays when the pointer leaves the handle.
             if (!active)
             {
-                window.ProtectedCursor = null;
+                lpv.ProtectedCursor = null;
             }
         }
 
@@ -644,19 +644,19 @@ internal sealed partial class StudioWindow : UserControl
         {
             // Presses are ignored before start, while busy, during another drag, or when
             // _showingCurrent is set.
-            if (!window._started || window._busy || window._dragging || window._showingCurrent)
+            if (!lpv._started || lpv._busy || lpv._dragging || lpv._showingCurrent)
             {
                 return;
             }
 
             // Selection changes before the lock check, so pressing a locked layer still selects
             // it. It then redraws handles and rows instead of starting a drag.
-            window._canvasHasFocus = true;
-            window.Focus(FocusState.Programmatic);
-            window._selectedSource = source;
-            window.UpdatePhoneControlScope();
-            window.RefreshPictureBeautySchedule(false);
-            origin = window._scene.Draft.Layers.FirstOrDefault(IsSource);
+            lpv._canvasHasFocus = true;
+            lpv.Focus(FocusState.Programmatic);
+            lpv._selectedSource = source;
+            lpv.UpdatePhoneControlScope();
+            lpv.RefreshPictureBeautySchedule(false);
+            origin = lpv._scene.Draft.Layers.FirstOrDefault(IsSource);
             if (origin == null)
             {
                 return;
@@ -664,21 +664,21 @@ internal sealed partial class StudioWindow : UserControl
 
             if (origin.Locked)
             {
-                window.DrawHandles();
-                window.BuildLayerRows();
+                lpv.DrawHandles();
+                lpv.BuildLayerRows();
                 return;
             }
 
             // Every move is measured from this press point against the origin snapshot, not added
             // up step by step.
-            press = args.GetCurrentPoint(window._editCanvas).Position;
+            press = args.GetCurrentPoint(lpv._editCanvas).Position;
             // The drag only becomes active if capture succeeds. _dragging and Handled follow that
             // result, so a failed capture leaves no drag state behind.
             active = control.CapturePointer(args.Pointer);
             changed = false;
-            window._dragging = active;
+            lpv._dragging = active;
             args.Handled = active;
-            window.UpdateCanvasGesture(source, origin.Layout);
+            lpv.UpdateCanvasGesture(source, origin.Layout);
         }
 
         internal bool IsSource(StudioSceneLayer layer)
@@ -693,7 +693,7 @@ internal sealed partial class StudioWindow : UserControl
                 return;
             }
 
-            Point point = args.GetCurrentPoint(window._editCanvas).Position;
+            Point point = args.GetCurrentPoint(lpv._editCanvas).Position;
             // Pointer offsets become layout fractions by dividing by 1920 and 1080. For example,
             // 96 px right gives dx = 0.05.
             float dx = (float)(point.X - press.X) / 1920f;
@@ -710,7 +710,7 @@ internal sealed partial class StudioWindow : UserControl
             {
                 // The first real move calls Edit with the current draft once per drag. Later moves
                 // only preview.
-                window._scene.Edit(window._scene.Draft);
+                lpv._scene.Edit(lpv._scene.Draft);
                 changed = true;
             }
 
@@ -726,12 +726,12 @@ internal sealed partial class StudioWindow : UserControl
             else
             {
                 layout = origin.Layout.Resize(dx, dy, horizontal, vertical,
-                    window._keepAspect != args.KeyModifiers.HasFlag(VirtualKeyModifiers.Shift));
+                    lpv._keepAspect != args.KeyModifiers.HasFlag(VirtualKeyModifiers.Shift));
             }
 
-            window._scene.Preview(origin with { Layout = layout });
-            window.PublishGesture();
-            window.UpdateCanvasGesture(source, layout);
+            lpv._scene.Preview(origin with { Layout = layout });
+            lpv.PublishGesture();
+            lpv.UpdateCanvasGesture(source, layout);
             args.Handled = true;
         }
     }

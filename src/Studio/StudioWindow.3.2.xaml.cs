@@ -1,7 +1,5 @@
-using SelvoNor.Capture;
 using SelvoNor.CoreLogic;
 using SelvoNor.Helpers;
-using SelvoNor.Settings;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation;
 using Microsoft.UI.Xaml.Controls;
@@ -20,74 +18,6 @@ internal sealed partial class StudioWindow : UserControl
         {
             StudioPreviewContent.Draft => T("t_680f214a9c"), StudioPreviewContent.Applied => T("s_ff544b403f"), _ => T("s_3556cd0744") })
         + " · " + OutputHealthLabel(_previewHealth.State);
-
-    private static string OutputHealthLabel(StudioOutputHealthState state) => state switch
-    {
-        StudioOutputHealthState.Idle => T("t_d56396091a"),
-        StudioOutputHealthState.Unverified => T("s_ca1182ade3"),
-        StudioOutputHealthState.Warming => T("s_e315918ede"),
-        StudioOutputHealthState.Flowing => T("t_680f214a9c"),
-        StudioOutputHealthState.Degraded => T("s_8efe4baa72"),
-        StudioOutputHealthState.Stalled => T("s_71805bc417"),
-        StudioOutputHealthState.Hidden => T("t_704dfbb11f"),
-        StudioOutputHealthState.Unavailable => T("t_4c9a4457b8"),
-        StudioOutputHealthState.Faulted => T("t_7a41c70913"),
-        _ => T("s_ca1182ade3"),
-    };
-
-    // Shown values derive strictly from measured facts; until the first
-    // measured interval elapses no rate is shown.
-    private void UpdateOutputSpecifications(StudioStatisticsV2 stats)
-    {
-        string encoded = T("s_b86305a764");
-        if (!_session.HasEncodedOutputs)
-        {
-            _encodedRate.Reset();
-        }
-        else if (_encoderHealth.State is StudioOutputHealthState.Stalled or StudioOutputHealthState.Faulted)
-        {
-            _encodedRate.Reset();
-            encoded = T("t_daae677bd3");
-        }
-        else if (_encoderHealth.State is StudioOutputHealthState.Unverified or StudioOutputHealthState.Unavailable)
-        {
-            _encodedRate.Reset();
-            encoded = T("t_15979ea778");
-        }
-        else if (!_encoderHealth.VideoFlowVerified)
-        {
-            _encodedRate.Reset();
-            encoded = _encoderHealth.State == StudioOutputHealthState.Degraded
-                ? T("t_c5e2546ef4") : T("s_7299007e58");
-        }
-        else
-        {
-            long now = Environment.TickCount64;
-            double? fps = _encodedRate.Observe(now, stats.VideoEncoded);
-            encoded = fps is { } rate ? L10n.L("windows/studio/encoded_fps", rate) : T("t_698f8cad27");
-        }
-        _outputSpecs.Text = encoded;
-    }
-
-    private void OnWorkspaceKeyDown(object sender, KeyRoutedEventArgs args)
-    {
-        if (_fullscreenPresentation is not null) return;
-        if (args.Key is not (Windows.System.VirtualKey.Back or Windows.System.VirtualKey.Delete)) return;
-        var focus = FocusManager.GetFocusedElement(XamlRoot) as DependencyObject;
-        bool ownsCanvas = ReferenceEquals(focus, this) && _canvasHasFocus;
-        bool textActive = false, workspaceOwned = false, dialogActive = _pickerOpen;
-        for (var current = focus; current is not null; current = Microsoft.UI.Xaml.Media.VisualTreeHelper.GetParent(current))
-        {
-            textActive |= current is TextBox or PasswordBox or RichEditBox or ComboBox or NumberBox;
-            workspaceOwned |= ReferenceEquals(current, _layers) || ReferenceEquals(current, _editCanvas);
-            dialogActive |= current is ContentDialog;
-        }
-        if (!StudioWorkspacePolicy.CanDeleteAuxiliary(_selectedSource, _busy, _dragging,
-                ownsCanvas || workspaceOwned, textActive, dialogActive))
-            return;
-        RemoveAuxiliary(_selectedSource);
-        args.Handled = true;
-    }
 
     private void RemoveAuxiliary(int source)
     {

@@ -12,7 +12,6 @@ using Microsoft.UI.Xaml.Media;
 using SelvoNor.Helpers;
 using SelvoNor.Models;
 using SelvoNor.Services;
-using SelvoNor.Setup;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Windows.Storage.Pickers;
@@ -131,57 +130,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
             try { Sentry.SentrySdk.CaptureException(ex); } catch { }
             ShowToast(L10n.L("error/gif_open_failed", ex.Message));
         }
-    }
-
-    [RelayCommand]
-    private async Task UpdateRecordingModeAsync(int index) {
-        if (IsDirectorMode) {
-            ShowToast(L10n.L("windows/director/single_view_only"));
-            return;
-        }
-        if (Studio.StudioSession.HasOutputOwnership) {
-            ShowToast(Studio.StudioText.Busy);
-            return;
-        }
-        // Index 0 selects FullRecording. Every other index, including negative ones, selects
-        // SilentReplay.
-        var newMode = index == 0
-            ? RecordingMode.FullRecording
-            : RecordingMode.SilentReplay;
-        // Reselecting the current mode returns before the Pro gate and the confirmation dialog.
-        if (newMode == RecordingMode) return;
-        // Pro gate
-        if (newMode == RecordingMode.SilentReplay && !RequirePro("pro/mode_locked")) return;
-        // Confirm if recording
-        if (IsRecording && !SkipModeSwitchConfirm) {
-            var xamlRoot = App.MainWindow?.Content.XamlRoot;
-            // If no XamlRoot is available, the switch goes ahead without asking for confirmation.
-            if (xamlRoot != null) {
-                var dlg = new ContentDialog {
-                    Title = L10n.L("mode_switch/title"),
-                    Content = L10n.L("mode_switch/confirm_stop_recording"),
-                    PrimaryButtonText = L10n.L("mode_switch/switch"),
-                    SecondaryButtonText = L10n.L("common/cancel"),
-                    DefaultButton = ContentDialogButton.Secondary,
-                    XamlRoot = xamlRoot,
-                };
-                var result = await DialogHelper.ShowAsync(dlg);
-                if (result != ContentDialogResult.Primary) return;
-            }
-        }
-        // Stop any existing recording or replay before switching
-        if (IsRecording) await StopRecordingAsync();
-        // Instant replay is stopped on every switch, including one to SilentReplay. It is
-        // restarted below only when capture is running.
-        await _instantReplay.StopAsync();
-        RecordingMode = newMode;
-        // If switching to SilentReplay and capture is running, auto-start instant replay
-        if (newMode == RecordingMode.SilentReplay && IsCapturing) {
-            IsInstantReplayEnabled = true;
-            await StartInstantReplayWithLutTransitionAsync();
-        }
-        // Note: do not auto-start FullRecording on switch — user explicitly presses Record
-        AppSettings.Instance.Set("RecordingMode", (int)RecordingMode);
     }
 
     [RelayCommand]
@@ -699,35 +647,5 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
             3 => 300,  // index 3 = 5 min
             _ => 60,
         };
-    }
-
-    [RelayCommand]
-    private async Task PickOutputDirectoryAsync() {
-        var folder = await PickFolderAsync();
-        if (folder == null) return;
-        Settings.OutputDirectory = folder;
-        OnPropertyChanged(nameof(Settings));
-    }
-
-    [RelayCommand]
-    private async Task PickRootDirectoryAsync() {
-        var folder = await PickFolderAsync();
-        if (folder == null) return;
-        // The root is applied to the subfolders before Settings is raised and saved, so the UI
-        // shows the new paths.
-        ApplyRootToSubfolders(folder);
-        OnPropertyChanged(nameof(Settings));
-        SaveSettings();
-        ShowToast(L10n.L("toast/output_root_changed", folder));
-    }
-
-    [RelayCommand]
-    private async Task PickScreenshotDirectoryAsync() {
-        var folder = await PickFolderAsync();
-        if (folder == null) return;
-        Settings.ScreenshotDirectory = folder;
-        OnPropertyChanged(nameof(Settings));
-        SaveSettings();
-        ShowToast(L10n.L("toast/screenshot_dir_changed", folder));
     }
 }

@@ -324,152 +324,6 @@ namespace SelvoNor.ViewModels
             }
         }
 
-        private async Task<bool> ValidateAndPublishActiveCaptureDeviceAsync(
-            CaptureDevice device,
-            string context,
-            long previousGeneration = 0,
-            long? selectionIntent = null)
-        {
-            // A validation result recorded during the start for this device and generation is
-            // returned directly, so the same session is never validated twice.
-            if (TryConsumePlannedOuterValidationResult(
-                    device,
-                    previousGeneration,
-                    out var pairResult))
-            {
-                return pairResult;
-            }
-
-            return await ValidateAndPublishPlannedCaptureDeviceAsync(
-                device,
-                context,
-                previousGeneration,
-                selectionIntent);
-        }
-
-        private async Task<bool> ValidateAndPublishPlannedCaptureDeviceAsync(
-            CaptureDevice device,
-            string context,
-            long previousGeneration = 0,
-            long? selectionIntent = null)
-        {
-            // The publication intent is fixed up front. It is explicit when a selection intent is
-            // given, otherwise automatic and bound to the generation current at call time.
-            var publicationIntent = selectionIntent.HasValue
-                ? CaptureSelectionPublicationIntent.Explicit(
-                    selectionIntent.Value)
-                : CaptureSelectionPublicationIntent.Automatic(
-                    _captureSelectionIntentGate.CurrentGeneration);
-            if (selectionIntent.HasValue &&
-                !_captureSelectionIntentGate.IsCurrentExplicitIntent(
-                    selectionIntent.Value))
-            {
-                PnpTrace.Event(
-                    "VM",
-                    "capture-selection.superseded",
-                    $"name='{device.Name}' context='{context}' " +
-                    "phase=pre-validation");
-                return false;
-            }
-            if (!_captureService.IsCapturing ||
-                Volatile.Read(ref _disposeStarted) != 0)
-            {
-                PnpTrace.Event(
-                    "VM",
-                    "capture-selection.failed",
-                    "context='" + context + "' reason=not-capturing");
-                return false;
-            }
-            var session = CaptureActiveSessionSnapshot();
-
-            // The session generation must be strictly above previousGeneration. For example, with
-            // previous 7, a session at 7 is the old one and fails, while 8 passes. With the
-            // default 0, any session above 0 passes.
-            if (session.Generation <= previousGeneration ||
-                !SessionTargetsDevice(session, device))
-            {
-                PnpTrace.Event(
-                    "VM",
-                    "capture-selection.failed",
-                    $"context='{context}' reason=session-not-new-or-identity-mismatch " +
-                    $"previous={previousGeneration} current={session.Generation}");
-                return false;
-            }
-
-            // The audio baseline is taken before either wait starts, so readiness is measured
-            // against the state before this check. Both waits run concurrently, which bounds the
-            // total to about 2 s rather than 4 s.
-            var audioBaseline = CaptureAudioReadinessBaseline();
-            var framesTask = DidVideoFramesFlowAsync(
-                TimeSpan.FromSeconds(2));
-            var audioTask = DidAudioPipelineBecomeReadyAsync(
-                audioBaseline,
-                context,
-                TimeSpan.FromSeconds(2));
-            await Task.WhenAll(framesTask, audioTask);
-
-            // Intent and session identity are re-checked after the waits, because either can
-            // change during the two seconds.
-            if (!framesTask.Result ||
-                !audioTask.Result ||
-                (selectionIntent.HasValue &&
-                    !_captureSelectionIntentGate.IsCurrentExplicitIntent(
-                        selectionIntent.Value)) ||
-                !SessionTargetsDevice(session, device))
-            {
-                PnpTrace.Event(
-                    "VM",
-                    "capture-selection.failed",
-                    $"context='{context}' frames={framesTask.Result} " +
-                    $"audio={audioTask.Result} sessionCurrent={SessionTargetsDevice(session, device)}");
-                return false;
-            }
-
-            var ok = await PublishValidatedCaptureSessionAsync(
-                session,
-                context,
-                publicationIntent);
-            PnpTrace.Event(
-                "VM",
-                ok ? "capture-selection.validated" : "capture-selection.failed",
-                $"context='{context}' generation={session.Generation}");
-            return ok;
-        }
-
-        public event EventHandler<CaptureFrameReadyEventArgs>? FrameReady;
-
-        private Task ApplyResolvedAccountAuthority(
-            AccountEndpoint endpoint)
-        {
-            var dispatcher = _dispatcherQueue;
-            // A null dispatcher counts as having access, so the authority is applied inline. Only
-            // the queued path takes _accountAuthoritySync.
-            if (dispatcher?.HasThreadAccess ?? true)
-            {
-                ApplyAccountAuthorityLocked();
-                return Task.CompletedTask;
-            }
-            // Continuations run asynchronously so awaiters never resume inside the queued UI
-            // delegate.
-            var completion =
-                new TaskCompletionSource<bool>(
-                    TaskCreationOptions.RunContinuationsAsynchronously);
-            var queued = dispatcher?.TryEnqueue(() =>
-            {
-                lock (_accountAuthoritySync)
-                {
-                    ApplyAccountAuthorityLocked();
-                }
-                completion.TrySetResult(true);
-            }) == true;
-            // If the enqueue is refused, the returned task faults instead of never completing.
-            if (!queued)
-                completion.TrySetException(
-                    new InvalidOperationException(
-                        "Account authority UI dispatch failed."));
-            return completion.Task;
-        }
-
         public bool SwitchAccountRegion(AccountRegion region)
         {
             if (region == AccountEndpoint.Region)
@@ -581,40 +435,6 @@ namespace SelvoNor.ViewModels
             return true;
         }
 
-        private void OnAccessTokenChanged(object? sender, EventArgs e)
-        {
-            QueueUserDataBinding();
-            InvalidateMembershipRequests();
-
-            // The session account id becomes null when no authenticated session can be captured.
-            _entitlementStore.SetCurrentSessionAccountId(
-                _accessTokenProvider.TryCaptureAuthenticatedSession(
-                        out AuthenticatedAccountSession? currentSession)
-                    ? currentSession!.AccountId
-                    : null);
-
-            // The token and the request generation are taken at event time. The UI action drops
-            // its work if a newer profile request has started since.
-            var token = _accessTokenProvider.AccessToken;
-            var (generation, cancellationToken) =
-                BeginProfileRequest(CancellationToken.None);
-            DispatchUserDataUi(() =>
-            {
-                if (!IsCurrentProfileRequest(generation, cancellationToken)) return;
-
-                // An empty or whitespace token means signed out, so the profile is cleared and
-                // nothing is fetched.
-                if (string.IsNullOrWhiteSpace(token))
-                {
-                    AccountProfile.Clear();
-                    return;
-                }
-
-                RefreshAccountProfileAsync(token, generation, cancellationToken);
-                ReconcilePendingPurchaseAsync();
-            });
-        }
-
         private void DispatchUserDataUi(Action action)
         {
             var dispatcher = _dispatcherQueue;
@@ -626,43 +446,6 @@ namespace SelvoNor.ViewModels
                 return;
             }
             dispatcher?.TryEnqueue(() => action());
-        }
-
-        private void OnUserDataProfileChanged(
-            object? sender, PropertyChangedEventArgs e)
-        {
-            if (e.PropertyName == "Profile")
-            {
-                QueueUserDataBinding();
-            }
-        }
-
-        private UserDataBinding? CurrentUserDataBinding()
-        {
-            var session = Volatile.Read(ref _userDataSession);
-            return session is not null &&
-                IsCurrentUserDataSession(
-                    new UserDataReplicaContext(session.Binding, session.Epoch))
-                ? session.Binding : null;
-        }
-
-        /// <summary>
-        /// Every condition must hold. Disposal has not started, epoch and binding match, the login
-        /// epoch is still current, and the profile account and home region match the session. The
-        /// endpoint region must also map to the same "cn" or "global" value.
-        /// </summary>
-        private bool IsCurrentUserDataSession(UserDataReplicaContext context)
-        {
-            var session = Volatile.Read(ref _userDataSession);
-            var profile = AccountProfile.Profile;
-            return !_userDataDisposed && session is not null &&
-                profile is not null && session.Epoch == context.Epoch &&
-                session.Binding == context.Binding &&
-                _accessTokenProvider.IsCurrentLoginEpoch(session.Login) &&
-                profile.AccountId == session.Login.AccountId &&
-                profile.HomeRegion == session.Binding.HomeRegion &&
-                (AccountEndpoint.Region == AccountRegion.Cn ? "cn" : "global")
-                    == session.Binding.HomeRegion;
         }
 
         private void QueueUserDataBinding()
@@ -728,12 +511,6 @@ namespace SelvoNor.ViewModels
         public void RefreshUserData()
         {
             _userDataCoordinator.RequestSync();
-        }
-
-        public void SetUserDataWindowActive(bool active)
-        {
-            _userDataWindowActive = active;
-            if (!active) ObserveUserDataActivity(false);
         }
 
         private void ObserveUserDataActivity(bool? eligible = null)

@@ -8,7 +8,6 @@ using Microsoft.UI.Xaml.Media.Imaging;
 using Windows.Storage.Pickers;
 using Windows.UI;
 using WinRT.Interop;
-using SelvoNor.Capture;
 using SelvoNor.CoreLogic;
 using SelvoNor.Entitlement;
 using SelvoNor.Helpers;
@@ -16,7 +15,7 @@ using SelvoNor.ViewModels;
 
 namespace SelvoNor.Views;
 
-public sealed partial class AccountCenterDialog : ContentDialog, IDisposable
+public partial class AccountCenterDialog : ContentDialog, IDisposable
 {
     /// <summary>
     /// Checks a completed web purchase through a fixed series of polled checks and shows the
