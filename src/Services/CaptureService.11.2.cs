@@ -85,6 +85,92 @@ namespace SelvoNor.Services
             CancellationToken cancellationToken = default)
             => PhoneSourceService.SetAudioEnabledAsync(enabled, cancellationToken);
 
+        /// <summary>
+        /// Only a start that still owns the newest generation after each await may publish the
+        /// phone backend; any failure stops the managed phone source before rethrowing.
+        /// </summary>
+        public async Task StartPhoneSourceAsync(
+            int width,
+            int height,
+            double fps,
+            CancellationToken cancellationToken = default)
+        {
+            // Any stop or newer start advances the transition owner and invalidates
+            // this operation before its next effect.
+            long transitionOwner;
+            lock (_phoneSourceTransitionLock)
+            {
+                // Taking a new generation immediately supersedes any start still in flight, even
+                // one further along than this call.
+                transitionOwner = ++_phoneSourceTransitionGeneration;
+            }
+
+            AndroidPhoneSourceService phoneSource = null;
+            try
+            {
+                // Checked before the recording test so a start already superseded reports
+                // cancellation instead of a recording conflict.
+                EnsurePhoneSourceTransitionCurrent(transitionOwner, cancellationToken);
+                if (IsRecording())
+                { throw new InvalidOperationException("Cannot start native phone preview during recording"); }
+
+                // Callbacks are registered before the managed source starts, so no native frame or
+                // error arrives before its handler exists.
+                EnsurePhoneSourceCallbacks();
+                phoneSource = PhoneSourceService;
+                await phoneSource.StartAsync(width, height, fps, cancellationToken).ConfigureAwait(false);
+                // The managed start awaited device transport; a stop or newer start issued
+                // meanwhile must win before the native graph is opened.
+                EnsurePhoneSourceTransitionCurrent(transitionOwner, cancellationToken);
+
+                Logger.Log(
+                    "PhoneSource",
+                    $"★ adb connected, starting native H.264 receiver {phoneSource.Width}x{phoneSource.Height}@{phoneSource.Fps:0.###}");
+
+                // Width, height and fps come back from the phone source after start, so the native
+                // receiver uses what the device negotiated, not the requested values; audio is
+                // fixed at 48000 Hz with 2 channels.
+                int hr = Interop.CaptureCore.cc_start_phone_source(
+                    phoneSource.Width,
+                    phoneSource.Height,
+                    phoneSource.Fps,
+                    phoneSource.TcpPort,
+                    phoneSource.PublishedAudio ?
+                        Interop.CaptureCore.CC_AUDIO_SOURCE_PHONE_MIC :
+                        Interop.CaptureCore.CC_AUDIO_SOURCE_NONE,
+                    48000,
+                    2);
+
+                // Only negative HRESULTs count as failure; zero and positive success codes
+                // continue.
+                if (hr < 0)
+                {
+                    throw new InvalidOperationException(
+                        $"Native phone source failed hr=0x{hr:X8}");
+                }
+
+                // Last ownership check before state becomes public; if superseded here the catch
+                // stops the managed source, while the native graph just started is not stopped by
+                // this method.
+                EnsurePhoneSourceTransitionCurrent(transitionOwner, cancellationToken);
+                // Backend is set before the event and IsCapturing so handlers reading the service
+                // already see the phone backend.
+                _activeBackend = CaptureBackend.PhoneSource;
+                ActiveBackendChanged?.Invoke(this, CaptureBackend.PhoneSource);
+                IsCapturing = true;
+                PublishStateChanged(true, "Native phone source active");
+            }
+            catch
+            {
+                // phoneSource is null only when the failure happened before the managed start was
+                // attempted, so nothing needs undoing then.
+                if (phoneSource is not null)
+                { await phoneSource.StopAsync().ConfigureAwait(false); }
+                // The original exception, including the superseded OperationCanceledException,
+                // reaches the caller after cleanup.
+                throw;
+            }
+        }
 
         public void StopPhoneSource()
         {
@@ -863,7 +949,7 @@ namespace SelvoNor.Services
         }
 
         private static void WaitForCompleteOutputDrain(
-            SoftwareRecordingProcessor processor,
+            GpuProcessor processor,
             Dictionary<long, WriteItem> pending)
         {
             // Bounded at 250 ms; a timeout throws and leaves pending items in place rather than

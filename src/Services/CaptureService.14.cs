@@ -42,7 +42,7 @@ namespace SelvoNor.Services
 {
     public sealed partial class CaptureService : IDisposable
     {
-        private sealed partial record SafeModeRecord(int FailCount, string LastFailureAt, string Reason);
+        private sealed record SafeModeRecord(int FailCount, string LastFailureAt, string Reason);
 
         internal static double GetFormatFrameRate(
             Windows.Media.MediaProperties.VideoEncodingProperties format)

@@ -47,12 +47,12 @@ namespace SelvoNor.Services
             }
         }
 
-        private async Task<bool> FinalizeMediaCaptureStartAsync(
-            CaptureSessionSnapshot captureSession,
+        private async Task<bool> FinalizeMCAsync(
             int w,
             int h,
             double fps,
-            string preferredPixelFormat)
+            string preferredPixelFormat,
+            CaptureSessionSnapshot captureSession)
         {
             EnsureCaptureSessionCurrent(captureSession, "media_capture_finalize_entry");
             var mediaCapture = _mediaCapture;

@@ -14,7 +14,7 @@ namespace SelvoNor.Services
 {
     public sealed partial class CaptureService : IDisposable
     {
-        private async Task<bool> TryStartMediaCaptureByDeviceIdAsync(string deviceId, int w, int h, double fps, string? preferredPixelFormat, CaptureSessionSnapshot captureSession)
+        private async Task<bool> TryMCWithDeviceIdAsync(string deviceId, int w, int h, double fps, string? preferredPixelFormat, CaptureSessionSnapshot captureSession)
         {
             // Above 1920x1080, exclusive control is tried first and shared read-only second; at or
             // below it, shared read-only comes first. Either way both modes are attempted before
@@ -110,7 +110,7 @@ namespace SelvoNor.Services
             return false;
         }
 
-        private async Task<bool> TryStartMediaCaptureBySourceGroupAsync(CaptureDevice device, int w, int h, double fps, string? preferredPixelFormat, CaptureSessionSnapshot captureSession)
+        private async Task<bool> TryMCWithSourceGroupAsync(CaptureDevice device, int w, int h, double fps, string? preferredPixelFormat, CaptureSessionSnapshot captureSession)
         {
             try
             {

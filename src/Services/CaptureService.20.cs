@@ -64,12 +64,12 @@ namespace SelvoNor.Services
         /// and the start was published. Returns false after stopping capture on ordinary failure. A
         /// stale session throws OperationCanceledException, which is rethrown after cleanup.
         /// </summary>
-        public async Task<bool> TryStartMediaCaptureAsync(
+        private async Task<bool> FinalizeMCAsync(
             int w,
             int h,
             double fps,
-            CaptureSessionSnapshot captureSession,
-            string? preferredPixelFormat = null)
+            string? preferredPixelFormat,
+            CaptureSessionSnapshot captureSession)
         {
             EnsureCaptureSessionCurrent(captureSession, "media_capture_finalize_entry");
             // The field is read once so that the identity check before disposal compares against

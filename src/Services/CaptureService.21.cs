@@ -111,7 +111,7 @@ namespace SelvoNor.Services
             return null;
         }
 
-        private async Task<bool> TryReleaseOwnedFrameReaderAsync(
+        private async Task<bool> ReleaseMCFrameReaderAsync(
             MediaFrameReader frameReader,
             TypedEventHandler<MediaFrameReader, MediaFrameArrivedEventArgs> handler,
             string reason)
@@ -162,7 +162,7 @@ namespace SelvoNor.Services
             return true;
         }
 
-        private async Task<bool> TrySetVideoFormatAsync(
+        private async Task<bool> SetMCPreferredFormatAsync(
             int width,
             int height,
             double fps,

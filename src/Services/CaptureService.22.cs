@@ -17,7 +17,7 @@ namespace SelvoNor.Services;
 /// </summary>
 public sealed partial class CaptureService : IDisposable
 {
-    private async Task<bool> StartMCInternalBySourceGroupAsync(
+    private async Task<bool> TryMCWithSourceGroupAsync(
         SelvoNor.Models.CaptureDevice device,
         int w,
         int h,
@@ -163,7 +163,7 @@ public sealed partial class CaptureService : IDisposable
     /// Same sharing-mode order, lease scope and error policy as the SourceGroup path, but the
     /// device is opened directly by id.
     /// </summary>
-    private async Task<bool> StartMCInternalByDeviceIdStrictAsync(
+    private async Task<bool> TryMCWithDeviceIdAsync(
         string deviceId,
         int w,
         int h,

@@ -68,6 +68,128 @@ namespace SelvoNor.Services
         }
 
         /// <summary>
+        /// Runs <paramref name="publish"/> only while <paramref name="publicationContext"/> is the
+        /// installed start context. Callers hold the device-session lock.
+        /// </summary>
+        private bool TryPublishCaptureStartPublication(
+            CaptureStartPublicationContext publicationContext,
+            Action publish)
+        {
+            if (!ReferenceEquals(Volatile.Read(ref _captureStartPublicationContext), publicationContext))
+            {
+                return false;
+            }
+            publish();
+            return true;
+        }
+
+        /// <summary>
+        /// Takes the start context out of service: later publications under it are refused and
+        /// its native presentation is no longer admitted. A context that was already replaced is
+        /// only retired, never cleared over its successor.
+        /// </summary>
+        private void RetireCaptureStartPublicationContext(
+            CaptureStartPublicationContext publicationContext,
+            string reason)
+        {
+            bool wasCurrent;
+            lock (_deviceSessionPublicationSync)
+            {
+                wasCurrent = ReferenceEquals(
+                    Interlocked.CompareExchange(ref _captureStartPublicationContext, null, publicationContext),
+                    publicationContext);
+            }
+            var nativeGeneration = publicationContext.RetireNativePresentation();
+            Logger.Log(
+                "Capture",
+                $"Capture start context retired: generation={publicationContext.CaptureSessionGeneration} " +
+                $"native={nativeGeneration} current={wasCurrent} reason={reason}");
+        }
+
+        private bool TryPublishCapturedNativePresentation(
+            CaptureStartPublicationContext publicationContext,
+            ulong nativeGeneration,
+            Action publish)
+        {
+            var published = false;
+            var contextPublished = TryPublishCaptureContext(
+                publicationContext,
+                () =>
+                {
+                    if (!publicationContext.IsNativePresentationAdmitted ||
+                        publicationContext.NativePresentationGeneration != nativeGeneration)
+                    {
+                        return;
+                    }
+                    published = _captureSessionGate.TryPublish(publicationContext.CaptureSession, publish);
+                });
+            return contextPublished && published;
+        }
+
+        private bool TryPublishCapturedPhonePresentation(
+            NativeFrameSessionBinding phoneBinding,
+            Action publish)
+        {
+            lock (_deviceSessionPublicationSync)
+            {
+                if (!ReferenceEquals(Volatile.Read(ref _nativeFrameSessionBinding), phoneBinding) ||
+                    _activeBackend != CaptureBackend.PhoneSource)
+                {
+                    return false;
+                }
+                publish();
+                return true;
+            }
+        }
+
+        /// <summary>Applies <paramref name="update"/> to the format evidence without losing a concurrent write.</summary>
+        private void UpdateCaptureFormatEvidence(
+            long captureSessionGeneration,
+            Func<CaptureFormatEvidenceState, CaptureFormatEvidenceState> update)
+        {
+            while (true)
+            {
+                var current = Volatile.Read(ref _captureFormatEvidence);
+                var next = update(current);
+                if (ReferenceEquals(next, current) ||
+                    ReferenceEquals(Interlocked.CompareExchange(ref _captureFormatEvidence, next, current), current))
+                {
+                    return;
+                }
+            }
+        }
+
+        private void ClearCaptureFormatEvidenceOwner(
+            CaptureFormatEvidenceOwnerKind ownerKind,
+            long ownerGeneration)
+        {
+            UpdateCaptureFormatEvidence(
+                ownerGeneration,
+                state => CaptureFormatEvidencePolicy.ClearOwner(state, ownerKind, ownerGeneration));
+        }
+
+        /// <summary>
+        /// A native start publishes only while both its native lease and its capture session are
+        /// current.
+        /// </summary>
+        private static class CaptureStartPublicationGate
+        {
+            public static bool TryPublish(
+                NativeStartGenerationFence nativeStartFence,
+                NativeStartLease nativeLease,
+                CaptureSessionGate captureSessionGate,
+                CaptureSessionSnapshot captureSession,
+                Action publish)
+            {
+                var published = false;
+                var nativePublished = nativeStartFence.TryPublish(
+                    nativeLease,
+                    () => published = captureSessionGate.TryPublish(captureSession, publish));
+                return nativePublished && published;
+            }
+        }
+
+        /// <summary>
         /// Hands out capture session snapshots. Only the snapshot of the latest Begin is current;
         /// Invalidate leaves no session current.
         /// </summary>
@@ -96,6 +218,17 @@ namespace SelvoNor.Services
                 lock (_sync)
                 {
                     return captureSession.Generation > 0 && captureSession.Equals(_current);
+                }
+            }
+
+            /// <summary>Runs <paramref name="publish"/> only while the session is current.</summary>
+            public bool TryPublish(CaptureSessionSnapshot captureSession, Action publish)
+            {
+                lock (_sync)
+                {
+                    if (captureSession.Generation <= 0 || !captureSession.Equals(_current)) return false;
+                    publish();
+                    return true;
                 }
             }
 

@@ -1,0 +1,60 @@
+using SelvoNor.Helpers;
+using SelvoNor.Interop;
+
+namespace SelvoNor.Services;
+
+// The callbacks that the native capture core calls, in the native argument order, handed on to
+// the managed handlers.
+public sealed partial class CaptureService
+{
+    /// <summary>The last audio level the native core reported.</summary>
+    public float NativeDiagnosticAudioLevel => Volatile.Read(ref _nativeDiagnosticAudioLevel);
+
+    private void OnNativeFrame(int width, int height, long timestamp, ulong sourceGeneration)
+        => OnNativeFrameArrivedFromNative(sourceGeneration, width, height, timestamp);
+
+    private void OnNativeFrameHeartbeat(int width, int height, long timestamp, ulong sourceGeneration, int presentResult)
+        => OnNativeFrameHeartbeatFromNative(sourceGeneration, width, height, timestamp, presentResult);
+
+    private void OnNativeError(int code, string? message)
+    {
+        // Errors raised while disposal tears the core down are not logged.
+        if (Volatile.Read(ref _disposeStarted) != 0) return;
+        Logger.Log("NativeCore", $"[error#0x{code:X8}] {message}");
+    }
+
+    private void ObserveNativeAudioLevel(float level)
+    {
+        Volatile.Write(ref _nativeDiagnosticAudioLevel, level);
+        NotifyHighlightNativeAudioLevel(level);
+    }
+
+    /// <summary>
+    /// Gives the next start attempt new frame callbacks, so that a late frame of a failed attempt
+    /// is not taken for a frame of the next one.
+    /// </summary>
+    private void RecreateFrameCallbacksForStartAttempt()
+    {
+        _nativeFrameCallbackDelegate = OnNativeFrame;
+        _nativeFrameHeartbeatCallbackDelegate = OnNativeFrameHeartbeat;
+        RootNativeCallback(_nativeFrameCallbackDelegate);
+        RootNativeCallback(_nativeFrameHeartbeatCallbackDelegate);
+        if (IsDisposed) return;
+        CaptureCore.cc_set_frame_callback(_nativeFrameCallbackDelegate);
+        CaptureCore.cc_set_frame_heartbeat_callback(_nativeFrameHeartbeatCallbackDelegate);
+    }
+
+    /// <summary>
+    /// The phone preview takes over the native swap chain: the last panel size is applied to it
+    /// again.
+    /// </summary>
+    private void ResizeNativePreview(int width, int height)
+    {
+        if (_pendingResizeW <= 0 || _pendingResizeH <= 0) return;
+        int hr = CaptureCore.cc_resize_swapchain(_pendingResizeW, _pendingResizeH, _pendingScaleX, _pendingScaleY);
+        if (hr != 0)
+        {
+            Logger.Log("Capture", $"Phone preview {width}x{height}: cc_resize_swapchain hr=0x{hr:X8}");
+        }
+    }
+}
