@@ -19,8 +19,6 @@ using Sentry;
 using WinRT;
 using SelvoNor.CoreLogic;
 using SelvoNor.Entitlement;
-using SelvoNor.Entitlement.Achievements;
-using SelvoNor.Entitlement.Windows;
 using SelvoNor.Helpers;
 using SelvoNor.Interop;
 using SelvoNor.Lut;
@@ -45,60 +43,6 @@ namespace SelvoNor.ViewModels
                 HighlightAutoSlicer.IsEnabled);
         }
 
-        private void UpdateHighlightFrameDemand()
-        {
-            HighlightDetectionRun run = _highlightDetection.IsEnabled
-                ? DecideHighlightDetectionRun()
-                : HighlightDetectionRun.None;
-            var full = run == HighlightDetectionRun.Full;
-            var shadow = run == HighlightDetectionRun.ShadowOnly;
-            _captureService.UpdateHighlightFrameDemand(
-                _highlightDetection.CurrentDetectionRunGeneration,
-                (full && HlVisualEnabled) || shadow,
-                (full && HlOcrEnabled) || shadow);
-        }
-
-        private void StopHighlightDetectionWork()
-        {
-            _highlightDetection.Stop();
-            UpdateHighlightFrameDemand();
-        }
-
-        private void ReconcileHighlightDetectionState()
-        {
-            if (_isLoading)
-            {
-                return;
-            }
-
-            switch (DecideHighlightDetectionRun())
-            {
-                case HighlightDetectionRun.Full:
-                    _highlightDetection.Start(shadowOnly: false);
-                    break;
-                case HighlightDetectionRun.ShadowOnly:
-                    _highlightDetection.Start(shadowOnly: true);
-                    break;
-                default:
-                    _highlightDetection.Stop();
-                    break;
-            }
-
-            UpdateHighlightFrameDemand();
-        }
-
-        public int HlHourlySaveCount => _highlightDetection.HlHourlySaveCount;
-        public RecordingSettings Settings { get; private set; }
-
-        public string StatusText => SignalHealthState switch
-        {
-            CaptureSignalHealthState.Healthy => L10n.L("status/video_frame_flow_ok"),
-            CaptureSignalHealthState.Stalled => L10n.L("status/signal_stalled"),
-            CaptureSignalHealthState.DegradedFps => L10n.L("status/signal_degraded_fps"),
-            CaptureSignalHealthState.FlowingUnverified => L10n.L("status/signal_flowing_unverified"),
-            _ => L10n.L("status/waiting_device"),
-        };
-
         /// <summary>In director mode the status is prefixed with the capture input label.</summary>
         public string CaptureSignalStatusText =>
             IsDirectorMode
@@ -108,11 +52,6 @@ namespace SelvoNor.ViewModels
         /// <summary>Visible while the assessed frame content is near-black.</summary>
         public bool IsFrameContentWarningVisible =>
             FrameContentState == CaptureFrameContentState.NearBlack;
-
-        public string FrameContentWarningText =>
-            IsFrameContentWarningVisible
-                ? L10n.L("status/frame_content_near_black")
-                : string.Empty;
 
         private void RefreshSignalHealth()
         {

@@ -1,11 +1,9 @@
 using System;
 using System.Net.Http;
 using System.Threading.Tasks;
-using SelvoNor.About;
 using SelvoNor.CoreLogic;
 using SelvoNor.Entitlement;
 using SelvoNor.Helpers;
-using SelvoNor.Payment;
 using SelvoNor.ViewModels;
 using Microsoft.UI.Dispatching;
 using Microsoft.UI.Windowing;
@@ -16,7 +14,7 @@ using Microsoft.UI.Xaml.Media.Imaging;
 
 namespace SelvoNor.Views
 {
-    public sealed partial class AccountCenterDialog : ContentDialog, IDisposable
+    public partial class AccountCenterDialog : ContentDialog, IDisposable
     {
         private enum PendingMembershipAction
         {

@@ -15,7 +15,7 @@ using Windows.Foundation;
 
 namespace SelvoNor.Views
 {
-    public sealed partial class AccountCenterDialog : ContentDialog, IDisposable
+    public partial class AccountCenterDialog : ContentDialog, IDisposable
     {
         private async Task SignInForPurchaseAsync(
             AccountRegion? targetRegion = null,
@@ -488,14 +488,6 @@ namespace SelvoNor.Views
             EmailStatusText.Visibility = Visibility.Collapsed;
             RenderEmailPasswordMode();
             if (_emailPasswordMode) EmailPasswordBox.Focus(FocusState.Programmatic);
-        }
-
-        private void OnEmailPasswordKeyDown(object sender, KeyRoutedEventArgs e)
-        {
-            if (e.Key != global::Windows.System.VirtualKey.Enter) return;
-            // Marking Enter handled keeps it from also reaching the dialog's default button.
-            e.Handled = true;
-            OnPasswordSignInClick(sender, new RoutedEventArgs());
         }
 
         private async void OnPasswordSignInClick(object sender, RoutedEventArgs e)

@@ -27,7 +27,7 @@ using UI = Microsoft.UI;
 
 namespace SelvoNor.Views;
 
-public sealed partial class AccountCenterDialog
+public partial class AccountCenterDialog
 {
     private void ApplyPlanCatalog(IReadOnlyList<ProPlanOption> plans)
     {
@@ -78,130 +78,6 @@ public sealed partial class AccountCenterDialog
         AnnualPlanButton.IsChecked = _selectedPlan?.Period == "year";
         // RenderSelectedPlan recomputes this through CanPurchase, so this is not final.
         BuyProButton.IsEnabled = true;
-        RenderSelectedPlan();
-    }
-
-    private async Task RefreshPlanCatalogAsync()
-    {
-        // Each refresh takes a new generation, and RefreshTrialPolicyAsync bumps the same counter,
-        // so whichever refresh started last owns the result; earlier ones drop theirs.
-        var generation = Interlocked.Increment(ref _catalogRenderGeneration);
-        _catalogLoading = true;
-        var region = _viewModel.AccountEndpoint.Region;
-        var started = Stopwatch.StartNew();
-        try
-        {
-            var plans = await _viewModel.GetMembershipPlansAsync(_dialogCts.Token);
-            // Three checks after the await: the dialog is closed, a newer refresh has started, or
-            // the account region changed while loading. Any one of them discards this catalog.
-            if (_isClosed || generation != _catalogRenderGeneration || region != _viewModel.AccountEndpoint.Region) return;
-            ApplyPlanCatalog(plans);
-            RenderProfile();
-        }
-        catch (OperationCanceledException) when (_isClosed)
-        {
-        }
-        catch (Exception ex)
-        {
-            // The http field is filled only for HttpRequestException with a status code; otherwise
-            // it logs empty.
-            Logger.Log("Account", $"Membership catalog failed region={region} kind={AccountFailureCodePolicy.CatalogMessageKey(ex)} http={(int?)(ex as System.Net.Http.HttpRequestException)?.StatusCode} elapsed_ms={started.ElapsedMilliseconds}");
-            if (_isClosed || generation != _catalogRenderGeneration || region != _viewModel.AccountEndpoint.Region) return;
-            ConfigurePlanCatalog();
-            RetryPlanCatalogButton.Visibility = Visibility.Visible;
-            RenderProfile();
-            ShowMembershipStatus(L10n.L(AccountFailureCodePolicy.CatalogMessageKey(ex)));
-            // The catalog failed, but trial terms can still be shown. A failure here counts as no
-            // policy, not a second error.
-            RegistrationTrialPolicy? policy;
-            try { policy = await _viewModel.GetTrialPolicyAsync(_dialogCts.Token); }
-            catch (Exception) { policy = null; }
-            // The guards are checked again because the trial-policy await can overlap a newer
-            // refresh or a region switch.
-            if (_isClosed || generation != _catalogRenderGeneration || region != _viewModel.AccountEndpoint.Region) return;
-            _trialPolicy = policy;
-            RetryPlanCatalogButton.Visibility = Visibility.Visible;
-            RenderProfile();
-            ShowMembershipStatus(L10n.L(AccountFailureCodePolicy.CatalogMessageKey(ex)));
-        }
-        finally
-        {
-            // Only the newest generation clears _catalogLoading. A superseded run leaves the flag
-            // for the run that replaced it.
-            if (!_isClosed && generation == _catalogRenderGeneration)
-            {
-                _catalogLoading = false;
-                RenderProfile();
-                // A trial request waiting on the catalog is resumed only after loading is cleared,
-                // and only by the newest refresh.
-                if (_pendingAction == PendingMembershipAction.Trial)
-                    ResumePendingPurchaseAfterAuthenticationAsync();
-            }
-        }
-    }
-
-    private async Task RefreshTrialPolicyAsync()
-    {
-        var generation = Interlocked.Increment(ref _catalogRenderGeneration);
-        _catalogLoading = true;
-        var region = _viewModel.AccountEndpoint.Region;
-        try
-        {
-            var policy = await _viewModel.GetTrialPolicyAsync(_dialogCts.Token);
-            if (_isClosed || generation != _catalogRenderGeneration || region != _viewModel.AccountEndpoint.Region) return;
-            _trialPolicy = policy;
-        }
-        catch (OperationCanceledException) when (_isClosed)
-        {
-        }
-        catch (Exception ex)
-        {
-            Logger.Log("Account", $"Trial policy unavailable type={ex.GetType().Name}");
-            // A stale failure must not clear a policy that a newer refresh already stored.
-            if (!_isClosed && generation == _catalogRenderGeneration && region == _viewModel.AccountEndpoint.Region) _trialPolicy = null;
-        }
-        finally
-        {
-            if (!_isClosed && generation == _catalogRenderGeneration)
-            {
-                _catalogLoading = false;
-                RenderProfile();
-            }
-        }
-    }
-
-    private async void OnRetryPlanCatalogClick(object sender, RoutedEventArgs e)
-    {
-        RetryPlanCatalogButton.IsEnabled = false;
-        try { await RefreshPlanCatalogAsync(); }
-        finally { if (!_isClosed) RetryPlanCatalogButton.IsEnabled = true; }
-    }
-
-    private void OnPlanChecked(object sender, RoutedEventArgs e)
-    {
-        if (sender is not RadioButton button || button.Tag is not string period) return;
-        _selectedPlan = PlanForPeriod(period);
-        RenderSelectedPlan();
-    }
-
-    private ProPlanOption? PlanForPeriod(string period)
-        => _plans.FirstOrDefault(plan => plan.Tier == _selectedPlanTier && string.Equals(plan.Period, period, StringComparison.Ordinal));
-
-    private void OnPlanTierChanged(object sender, SelectionChangedEventArgs e)
-    {
-        // Ignores selection events raised before a catalog is applied or before the view model
-        // exists.
-        if (_plans.Count == 0 || _viewModel is null || PlanTierSelector.SelectedItem is not ComboBoxItem item || item.Tag is not string tier) return;
-        _selectedPlanTier = tier;
-        // A tier switch drops the chosen period and takes only the recommended plan. Without one,
-        // nothing is selected.
-        _selectedPlan = _plans.FirstOrDefault(item => item.Tier == tier && item.Recommended);
-        MonthlyPlanPriceText.Text = PlanForPeriod("month")?.DisplayPrice ?? "—";
-        QuarterlyPlanPriceText.Text = PlanForPeriod("quarter")?.DisplayPrice ?? "—";
-        AnnualPlanPriceText.Text = PlanForPeriod("year")?.DisplayPrice ?? "—";
-        MonthlyPlanButton.IsChecked = _selectedPlan?.Period == "month";
-        QuarterlyPlanButton.IsChecked = _selectedPlan?.Period == "quarter";
-        AnnualPlanButton.IsChecked = _selectedPlan?.Period == "year";
         RenderSelectedPlan();
     }
 
@@ -328,55 +204,6 @@ public sealed partial class AccountCenterDialog
         if (!queued) completion.TrySetResult(false);
         // WaitAsync lets the caller stop on cancellation even if the queued work never runs.
         return completion.Task.WaitAsync(token);
-    }
-
-    private void ConfigureQrWebView()
-    {
-        // Handlers are attached once per WebView; later QR attempts reuse them.
-        if (_qrHandlersAttached) return;
-        var core = WeChatQrWebView.CoreWebView2;
-        core.NavigationCompleted += (_, navigation) =>
-        {
-            // Completions that arrive after the QR panel is hidden are ignored.
-            if (_isClosed || WeChatQrPanel.Visibility != Visibility.Visible) return;
-            QrLoadingRing.IsActive = false;
-            if (navigation.IsSuccess)
-            {
-                RetryQrButton.Visibility = Visibility.Collapsed;
-                OpenQrInBrowserButton.Visibility = Visibility.Collapsed;
-                return;
-            }
-            QrScanHintText.Text = L10n.L("account/wechat/load_failed");
-            ShowQrRecoveryActions();
-        };
-        core.NavigationStarting += (_, navigation) =>
-        {
-            if (navigation.Uri == "about:blank") return;
-            // Only the account origin plus the sign-in callback may navigate
-            // inline; everything else is blocked.
-            if (_isClosed || _signInAttemptCts is not { IsCancellationRequested: false }
-                || _qrAccountOrigin is null || _qrCallback is null
-                || !Uri.TryCreate(navigation.Uri, UriKind.Absolute, out var target)
-                || !WeChatNavigationPolicy.Allows(target, _qrAccountOrigin, _qrCallback))
-                navigation.Cancel = true;
-        };
-        core.NewWindowRequested += (_, request) =>
-        {
-            // Popups never open. An allowed target loads in this same view instead.
-            request.Handled = true;
-            if (_qrAccountOrigin is not null && _qrCallback is not null
-                && Uri.TryCreate(request.Uri, UriKind.Absolute, out var target)
-                && WeChatNavigationPolicy.Allows(target, _qrAccountOrigin, _qrCallback))
-                core.Navigate(target.AbsoluteUri);
-        };
-        core.PermissionRequested += (_, request) =>
-        {
-            // Every permission request from the QR page is denied.
-            request.State = CoreWebView2PermissionState.Deny;
-        };
-        core.Settings.AreDevToolsEnabled = false;
-        core.Settings.AreDefaultContextMenusEnabled = false;
-        _qrHandlersAttached = true;
     }
 
     private void ShowQrRecoveryActions()
