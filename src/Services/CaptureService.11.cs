@@ -544,8 +544,6 @@ public sealed partial class CaptureService : IDisposable
                 // as it is.
                 _avgFrameTimeTicks = _avgFrameTimeTicks == 0 ? ticksNow
                     : (_avgFrameTimeTicks * 95 + ticksNow * 5) / 100;
-                if (_fpsSlot != null)
-                    QPC.Sample(_fpsSlot);
                 _frameCount++;
             }))
         {
@@ -572,8 +570,12 @@ public sealed partial class CaptureService : IDisposable
                         // replaces is kept in retiredCache so it is disposed only after the swap.
                         var owner = pendingCache;
                         pendingCache = null;
-                        retiredCache = _latestBitmapCache;
-                        _latestBitmapCache = owner;
+                        lock (_frameLock)
+                        {
+                            retiredCache = _latestBitmap;
+                            _latestBitmap = owner;
+                            _latestBitmapSession = captureSession;
+                        }
                         cachePublished = true;
                     });
             }

@@ -83,7 +83,7 @@ public sealed partial class CaptureService : IDisposable
     private int _managedMediaCaptureStartInFlight;
     private MediaCapture? _mediaCapture;
     private MediaFrameReader? _frameReader;
-    private readonly CaptureFramePublicationGate<MediaFrameReader> _mediaFramePublicationGate;
+    private readonly CaptureFramePublicationGate<MediaFrameReader> _mediaFramePublicationGate = new();
     private Windows.Foundation.TypedEventHandler<MediaFrameReader, MediaFrameArrivedEventArgs>? _mediaFrameArrivedHandler;
     private Windows.Foundation.TypedEventHandler<MediaFrameReader, MediaFrameArrivedEventArgs>? _mediaCaptureFrameArrivedHandler;
     private readonly LatestFramePump<CapturedSoftwareFrame> _mediaCaptureFramePump;

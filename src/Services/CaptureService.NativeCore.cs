@@ -581,7 +581,7 @@ namespace SelvoNor.Services
                     IsPreviewing = true;
                     _startingPreview = false;
                     _lastFrameInvokeTicks = 0;
-                    FrameCount = 0;
+                    _frameCount = 0;
                 });
             // The restart marking is released whether or not publication succeeded.
             _restartMarking?.Dispose();
