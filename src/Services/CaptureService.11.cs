@@ -418,10 +418,10 @@ public sealed partial class CaptureService : IDisposable
                 captureSession,
                 publicationContext,
                 () => FinalizeStartCore(
-                    captureSession.Width,
-                    captureSession.Height,
-                    captureSession.Fps,
-                    captureSession.Backend,
+                    _requestedWidth,
+                    _requestedHeight,
+                    _requestedFps,
+                    _activeBackend.ToString(),
                     publicationContext));
             displayBitmap.Dispose();
             return;

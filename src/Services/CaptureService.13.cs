@@ -482,10 +482,10 @@ namespace SelvoNor.Services
                                 Logger.Error("Probe4k", ex, "cc_stop_capture after probe (non-fatal)");
                             }
                             // Both dimensions must reach their thresholds. A frame wide enough but
-                            // short of the height threshold is Failure.
+                            // short of the height threshold is NotCapable.
                             var result = w >= k4kWidthThreshold && h >= k4kHeightThreshold
-                                ? Probe4kResult.Success
-                                : Probe4kResult.Failure;
+                                ? Probe4kResult.Capable
+                                : Probe4kResult.NotCapable;
                             Logger.Log("Probe4k", $"★ Probe4k Result.{result} ({w}x{h}; UHD requires >= {k4kWidthThreshold}x{k4kHeightThreshold})");
                             return new Probe4kOutcome(result, w, h, fps, stopwatch.ElapsedMilliseconds, null);
                         }

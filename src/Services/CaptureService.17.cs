@@ -21,7 +21,7 @@ namespace SelvoNor.Services
         /// and started again; if that does not help, managed audio fallback is requested.
         /// </summary>
         private async Task RunAudioSilenceWatchdogAsync(
-            long myGeneration,
+            int myGeneration,
             long myAudioSessionGeneration,
             CaptureDevice? watchdogDevice,
             bool allowPersistentSilence,

@@ -234,7 +234,7 @@ namespace SelvoNor.Services
         /// Polls every 200 ms until a fresh 4K frame arrives for this attempt, the attempt is no
         /// longer the active one, the token is cancelled, or the time budget runs out.
         /// </summary>
-        private async Task<FirstFrameWatchdogOutcome> Watch4kFirstFrameAsync(Guid attemptId, int? timeoutMsOverride, CancellationToken ct)
+        public async Task<FirstFrameWatchdogOutcome> Watch4kFirstFrameAsync(Guid attemptId, int? timeoutMsOverride = null, CancellationToken ct = default)
         {
             // Guid.Empty is rejected, so an attempt id can never be confused with the absence of
             // one.
@@ -278,7 +278,7 @@ namespace SelvoNor.Services
                 var classification = FourKDeliveredFrameClassifier.ClassifyForAttempt(observed, attempt.Baseline);
                 // Any fresh sample, 4K or not, records its size. The last non-4K size then decides
                 // between ActualNot4k and Timeout when time runs out.
-                if (classification != DeliveredFrameAttemptClassification.NoFreshSample)
+                if (classification != DeliveredFrameAttemptClassification.NotForAttempt)
                 {
                     observedWidth = observed.Width;
                     observedHeight = observed.Height;

@@ -111,8 +111,8 @@ internal sealed class CaptureCorePhoneVideoSink : IAndroidVideoSink
                 wait.ExpectedHeight,
                 evidence.Width,
                 evidence.Height,
-                expectedIsValid: true,
-                actualIsValid: true);
+                allowCodecPadding: true,
+                allowCodecReconfiguration: true);
     }
 
     public async Task<bool> WaitForDecodedFrameAsync(CancellationToken cancellationToken)

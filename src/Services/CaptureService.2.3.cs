@@ -398,7 +398,7 @@ public sealed partial class CaptureService : IDisposable
                 0,
                 0,
                 0,
-                Drain: drain));
+                DrainSignal: drain));
         }
         catch (InvalidOperationException)
         {

@@ -20,7 +20,7 @@ namespace SelvoNor.Services
         public async Task<MediaCapture?> GetOrCreateMediaCaptureForRecordingAsync()
         {
             // Native backends return null, so no MediaCapture is created for recording.
-            if (_activeBackend is CaptureBackend.NativeCapAV or CaptureBackend.NativeCore)
+            if (_activeBackend is CaptureBackend.NativeCore)
             {
                 Logger.Log("Capture", "GetOrCreateMediaCaptureForRecordingAsync: SKIPPED — NativeCore active (C# recording path disabled)");
                 return null;

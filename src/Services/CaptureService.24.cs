@@ -306,7 +306,7 @@ public sealed partial class CaptureService : IDisposable
             }
             var rec = new SafeModeRecord(
                 FailCount: failCount,
-                LastFailAt: DateTime.UtcNow.ToString("o"),
+                LastFailureAt: DateTime.UtcNow.ToString("o"),
                 Reason: reason
             );
             // The failure is written before the pending marker is removed. A crash between the two
@@ -350,7 +350,7 @@ public sealed partial class CaptureService : IDisposable
                 {
                     var rec = new SafeModeRecord(
                         FailCount: 1,
-                        LastFailAt: DateTime.UtcNow.ToString("o"),
+                        LastFailureAt: DateTime.UtcNow.ToString("o"),
                         Reason: "crash_during_probe"
                     );
                     AppSettings.Instance.Set(safeModeK, JsonSerializer.Serialize(rec));

@@ -684,11 +684,8 @@ public sealed partial class CaptureService : IDisposable
         Buffer.BlockCopy(data, 0, rented, 0, length);
         try
         {
-            if (!TryEnqueueWriteItem(q, new WriteItem
+            if (!TryEnqueueWriteItem(q, CreateWriteItem(rented, length, isVideo: false, pooled: true) with
             {
-                Buffer = rented,
-                Length = length,
-                IsVideo = false,
                 Timestamp = captureTimestamp > 0 ? captureTimestamp : Stopwatch.GetTimestamp()
             }))
                 ArrayPool<byte>.Shared.Return(rented);

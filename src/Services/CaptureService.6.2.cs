@@ -254,13 +254,7 @@ public sealed partial class CaptureService : IDisposable
                 if (track is null || !SoftwareOutputFramePolicy.Owns(
                         item.Generation, track.SourceGeneration, owner, track.OwnerId))
                     return;
-                track.WriteFrame(
-                    data,
-                    length,
-                    item.Timestamp,
-                    item.SpecificationVersion,
-                    item.Generation,
-                    owner);
+                track.WriteVideoFrame(data, length, item.Timestamp);
             }
             WriteTrack(item.RecordingWriter, item.RecordingOwner);
             WriteTrack(item.ReplayWriter, item.ReplayOwner);

@@ -227,7 +227,7 @@ public sealed partial class CaptureService : IDisposable
                                     // A successful enqueue hands the pooled array to the writer.
                                     // On rejection or a completed queue it must be returned here,
                                     // or the pool leaks.
-                                    if (!TryEnqueueWriteItem(q, CreateWriteItem(pooledAudio, bufferLength, isVideo: false, isAudio: true)))
+                                    if (!TryEnqueueWriteItem(q, CreateWriteItem(pooledAudio, bufferLength, isVideo: false, pooled: true)))
                                         System.Buffers.ArrayPool<byte>.Shared.Return(pooledAudio);
                                 }
                                 catch (InvalidOperationException)
@@ -454,8 +454,8 @@ public sealed partial class CaptureService : IDisposable
                 ref _nativePreviewHeartbeat,
                 new NativePreviewHeartbeat(
                     sourceGeneration,
-                    presentResult,
-                    Environment.TickCount64));
+                    Environment.TickCount64,
+                    presentResult));
             Interlocked.Increment(ref _nativeFrameHeartbeatSequence);
         }
     }
