@@ -132,16 +132,16 @@ public sealed partial class CaptureService : IDisposable
     {
         var startedAt = System.Diagnostics.Stopwatch.GetTimestamp();
         string deviceName = device?.Name ?? "(none)";
-        var transition = await BeginNativeAudioFailWithRecoveryAsync(
-            () => CaptureCore.cc_stop_capture(),
+        var transition = await BeginNativeAudioTransition(
             $"stop_capture:{reason}",
+            startedAt,
             ownedFailedStart).ConfigureAwait(false);
         try
         {
             var lease = _nativeStopCoordinator.Request(() =>
             {
+                StopNativeCaptureSynchronously(reason, deviceName);
                 _isNativeCaptureCardAudioActive = false;
-                unsafe { LastCapturedFrameData = null; }
             });
             Logger.Log("NativeCore",
                 $"[NativeStop] generation={lease.Generation} requested device='{deviceName}' " +
@@ -472,9 +472,8 @@ public sealed partial class CaptureService : IDisposable
                     return;
                 }
 
-                int recoveryHr = await BeginNativeAudioFailWithRecoveryAsync(() =>
-                    AttemptAudioSilenceRecovery(myGeneration, audioId,
-                        allowPersistentSilence, recoveryLease))
+                int recoveryHr = await AttemptAudioSilenceRecovery(myGeneration, audioId,
+                        allowPersistentSilence, recoveryLease)
                     .ConfigureAwait(false);
                 Logger.Log("NativeCore",
                     $"[CaptureAudio] audio recovery hr=0x{recoveryHr:X8} backend=wasapi allowPersistentSilence={allowPersistentSilence}");
@@ -666,7 +665,7 @@ public sealed partial class CaptureService : IDisposable
         try
         {
             int result = CaptureCore.cc_get_audio_format(
-                out int sampleRate, out int channels, out int bitsPerSample);
+                out int sampleRate, out int bitsPerSample, out int channels);
             // Only rate and bit depth are validated; a zero channel count is still returned.
             if (result != 0 || sampleRate <= 0 || bitsPerSample <= 0)
                 return null;

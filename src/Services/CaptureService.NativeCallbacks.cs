@@ -1,3 +1,4 @@
+using SelvoNor.CoreLogic;
 using SelvoNor.Helpers;
 using SelvoNor.Interop;
 
@@ -55,6 +56,52 @@ public sealed partial class CaptureService
         if (hr != 0)
         {
             Logger.Log("Capture", $"Phone preview {width}x{height}: cc_resize_swapchain hr=0x{hr:X8}");
+        }
+    }
+}
+
+public sealed partial class CaptureService
+{
+    /// <summary>
+    /// Restarts native capture-card audio after the silence watchdog found it silent: stop and
+    /// start under the audio transition gate, with the admission checked again after the pause.
+    /// A first recovery that succeeds arms the post-recovery verifier. Returns the start HRESULT,
+    /// or E_ABORT when the recovery went stale.
+    /// </summary>
+    private async Task<int> AttemptAudioSilenceRecovery(
+        int recoveryGeneration,
+        string audioId,
+        bool allowPersistentSilence,
+        AudioRecoveryLease recoveryLease)
+    {
+        const int EAbort = unchecked((int)0x80004004);
+        var recoveryDevice = _currentDevice;
+        long audioSessionGeneration = CurrentAudioSessionGeneration;
+        try
+        {
+            using var transition = await AcquireNativeAudioTransitionAsync().ConfigureAwait(false);
+            if (!IsAudioRecoveryCurrent(recoveryLease)) return EAbort;
+            await StopNativeAudioBoundedCoreAsync("silence recovery audio stop", transition).ConfigureAwait(false);
+            await Task.Delay(500).ConfigureAwait(false);
+            if (!IsAudioRecoveryCurrent(recoveryLease) || !IsCapturing) return EAbort;
+            int hr = await StartNativeAudioBoundedCoreAsync(
+                    audioId,
+                    "cc_start_audio (silence recovery)",
+                    transition)
+                .ConfigureAwait(false);
+            if (hr == 0 && !allowPersistentSilence && recoveryDevice is not null)
+            {
+                ArmPostRecoveryAudioSilenceVerifier(
+                    audioId,
+                    recoveryGeneration,
+                    audioSessionGeneration,
+                    recoveryDevice);
+            }
+            return hr;
+        }
+        finally
+        {
+            CompleteAudioRecovery(recoveryLease);
         }
     }
 }
