@@ -614,12 +614,12 @@ public sealed partial class CaptureService : IDisposable
                 // the copy receives nothing.
                 if (highlightDemand.NeedOcrBitmap && ocrFrameOffered is not null &&
                     IsCurrentHighlightFrameDemand(highlightDemand))
-                    TryPublishCaptureFrame(captureSession, publicationContext, () => ocrFrameOffered(displayBitmap));
+                    TryPublishCaptureFrame(captureSession, publicationContext, () => ocrFrameOffered(displayBitmap, captureSession, highlightDemand.DetectionRunGeneration));
                 if (hasHighlightFrame && frameArrived is not null &&
                     IsCurrentHighlightFrameDemand(highlightDemand))
                     TryPublishCaptureFrame(captureSession, publicationContext, () =>
-                        frameArrived(new FrameArrivedEventArgs(highlightFrame, frameW, frameH),
-                            captureSession.Generation));
+                        frameArrived(this, new FrameArrivedEventArgs(highlightFrame, frameW, frameH,
+                            sourceTimestamp, null, captureSession, highlightDemand.DetectionRunGeneration)));
             }
             catch { }
         }

@@ -107,11 +107,9 @@ namespace SelvoNor.Services
                 device.DevicePath, device.WinRTDeviceId, device.Id);
 
             string? preferredPixelFormat = requestedPixelFormat;
-            // CoreLogic: compose cross-cutting startup policy from DeviceProfile (existing composition method)
-            var deviceProfile = DeviceProfile.From(device.DevicePath ?? device.WinRTDeviceId ?? device.Id, device.Name);
             bool forcePreferredNativeMode = CaptureStartupPolicy.RequiresManagedMjpegStartup(
-                deviceProfile.VendorId,
-                deviceProfile.ProductId,
+                requestIdentity.VendorId,
+                requestIdentity.ProductId,
                 width, height, fps,
                 preferredPixelFormat);
 
@@ -202,7 +200,6 @@ namespace SelvoNor.Services
                 _requestedWidth = width;
                 _requestedHeight = height;
                 _requestedFps = fps;
-                SelvoNor.Telemetry.AppSessionClock.NoteDevice();
                 captureSession = _captureSessionGate.Begin(GetCaptureSessionIdentity(device));
                 InstallCaptureSession(captureSession);
                 admitted = true;
@@ -668,7 +665,7 @@ namespace SelvoNor.Services
                 // The generation above still invalidates subscriber publication
                 // and fences native callbacks, but this path has no HDMI graph,
                 // timer, audio session, or backend loop to revoke.
-                await StopMediaCaptureAsync(release: true);
+                await StopMediaCaptureAsync(requestProcessRestartOnFailure: true);
                 return;
             }
 
@@ -732,7 +729,7 @@ namespace SelvoNor.Services
             System.Threading.Interlocked.Increment(ref _audioWatchdogGeneration);
 
             // Await the managed MediaCapture source before clearing backend state.
-            await StopMediaCaptureAsync(release: true);
+            await StopMediaCaptureAsync(requestProcessRestartOnFailure: true);
 
             // Backend teardown.
             switch (prevBackend)

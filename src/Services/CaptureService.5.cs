@@ -100,7 +100,7 @@ public sealed partial class CaptureService : IDisposable
             {
                 Logger.Log("Capture", "ForceHardReconnect: calling bounded cc_shutdown()");
                 await SelvoNor.CoreLogic.NativeCaptureStartDeadline.RunAsync(
-                    () => CaptureCore.cc_shutdown(),
+                    () => { CaptureCore.cc_shutdown(); return true; },
                     TimeSpan.FromSeconds(8),
                     "cc_shutdown").ConfigureAwait(true);
             }
@@ -138,7 +138,7 @@ public sealed partial class CaptureService : IDisposable
             w,
             h,
             fps,
-            reuseInputForRecovery: !nativeIdleForShutdown);
+            skipNativeCore: !nativeIdleForShutdown);
         if (!IsDeviceSessionCurrent(expectedSessionGeneration, expectedDeviceKey))
         {
             Logger.Log("Capture", "ForceHardReconnect completed for stale session; result ignored");

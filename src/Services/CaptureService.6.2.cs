@@ -249,7 +249,7 @@ public sealed partial class CaptureService : IDisposable
         // Recording and replay are checked independently.
         void Write(WriteItem item, byte[] data, int length)
         {
-            void WriteTrack(SinkWriterRecorder? track, long owner)
+            void WriteTrack(SinkWriterRecorder? track, ulong owner)
             {
                 if (track is null || !SoftwareOutputFramePolicy.Owns(
                         item.Generation, track.SourceGeneration, owner, track.OwnerId))

@@ -209,7 +209,7 @@ namespace SelvoNor.Services
                             // The native call is admitted inside the lock after the last checks,
                             // with an 8 s deadline. It is awaited outside the lock.
                             startTask = NativeCaptureStartDeadline.RunAsync(
-                                () => CaptureCore.cc_start_phone_source(requestId, width, height, fps),
+                                () => CaptureCore.cc_start_phone_source_ex(width, height, fps, requestId),
                                 TimeSpan.FromSeconds(8),
                                 "phone source start",
                                 TrackNativeStartOperation);

@@ -117,3 +117,98 @@ internal sealed class CaptureFramePublicationGate<TSource> where TSource : class
         }
     }
 }
+
+public sealed partial class CaptureService
+{
+    // IMFAttributes::SetUnknown: the 28th entry of the IMFAttributes vtable.
+    private const int AttributesSetUnknownSlot = 27;
+
+    /// <summary>
+    /// Sets an IUnknown attribute (the DXGI device manager) on a native IMFAttributes store. A
+    /// store without a native object (no Media Foundation here) is left as it is.
+    /// </summary>
+    private static unsafe void SetAttributeUnknown(nint attributes, Guid key, nint unknown)
+    {
+        if (attributes == 0 || unknown == 0) return;
+        var setUnknown = (delegate* unmanaged[Stdcall]<nint, Guid*, nint, int>)
+            (*(nint**)attributes)[AttributesSetUnknownSlot];
+        int hr = setUnknown(attributes, &key, unknown);
+        System.Runtime.InteropServices.Marshal.ThrowExceptionForHR(hr);
+    }
+
+    /// <summary>The MF read thread must have exited before its reader is reused.</summary>
+    private static class MFReadThreadQuiescenceGate
+    {
+        public static void RequireJoined(bool joined)
+        {
+            if (!joined)
+            {
+                throw new NativeRestartRequiredException("MF read thread did not exit within its join deadline");
+            }
+        }
+    }
+}
+
+/// <summary>
+/// Writes the state of the running native preview to a small JSON file, replacing the previous
+/// one whole so that a reader never sees half a file.
+/// </summary>
+internal static class AtomicStateWriter
+{
+    private static readonly object Sync = new();
+
+    internal static string NativePreviewStatePath { get; set; } = Path.Combine(
+        Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
+        "SelvoNor",
+        "native_preview_state.json");
+
+    public static void WriteNativePreviewState(
+        string deviceName,
+        string devicePath,
+        string deviceId,
+        DateTime startedAtUtc,
+        DateTime? firstFrameAtUtc)
+    {
+        var json = System.Text.Json.JsonSerializer.Serialize(new
+        {
+            DeviceName = deviceName,
+            DevicePath = devicePath,
+            DeviceId = deviceId,
+            StartedAtUtc = startedAtUtc,
+            FirstFrameAtUtc = firstFrameAtUtc,
+        });
+        try
+        {
+            lock (Sync)
+            {
+                var path = NativePreviewStatePath;
+                Directory.CreateDirectory(Path.GetDirectoryName(path)!);
+                var temp = path + ".tmp";
+                File.WriteAllText(temp, json);
+                File.Move(temp, path, overwrite: true);
+            }
+        }
+        catch (Exception ex)
+        {
+            Logger.Log("NativeCore", $"native preview state not written: {ex.Message}");
+        }
+    }
+}
+
+public sealed partial class CaptureService
+{
+    /// <summary>
+    /// Subscribes the frame handler of a bound reader and records both, so that stop releases
+    /// this reader and detaches this handler.
+    /// </summary>
+    private void AttachMCFrameReader(
+        MediaFrameReader frameReader,
+        Windows.Foundation.TypedEventHandler<MediaFrameReader, MediaFrameArrivedEventArgs> handler,
+        CaptureSessionSnapshot captureSession)
+    {
+        frameReader.FrameArrived += handler;
+        _mediaFrameArrivedHandler = handler;
+        Volatile.Write(ref _frameReader, frameReader);
+        Logger.Log("Capture", $"MC: reader attached generation={captureSession.Generation}");
+    }
+}

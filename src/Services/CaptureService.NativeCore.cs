@@ -333,18 +333,18 @@ namespace SelvoNor.Services
                 // TimeoutException, which the handler below rethrows with no fallback.
                 hr = await CoreLogic.NativeCaptureStartDeadline
                     .RunAsync(
-                        () => NativeCaptureAbiAdapter.Start(
+                        () => CaptureCore.cc_start_capture_ex2(
+                            device.Name,
                             devicePath,
                             winRtDeviceId,
                             width,
                             height,
-                            _requestedFpsRatio,
+                            fps,
+                            requestedFpsRatio.Item1,
+                            requestedFpsRatio.Item2,
                             _requestedSubtype,
                             _requestedOutputSubtype,
-                            preferDirectShowNativeCapture,
-                            isExplicitFourKValidation
-                                ? (uint)CoreLogic.NativeAbiBoundaryContracts.StartFlags4KExplicitValidation
-                                : 0u),
+                            preferDirectShowNativeCapture ? 1 : 0),
                         TimeSpan.FromSeconds(8),
                         "native capture start",
                         TrackNativeStartOperation);
@@ -562,10 +562,7 @@ namespace SelvoNor.Services
                     // the UI thread, and only when the lease and session are still current.
                     Interlocked.Exchange(ref _deliveredCaptureSessionGeneration,
                         captureSession.Generation);
-                    var hasWinRtAlias =
-                        CaptureDeviceIdentityPolicy.HasUsableWinRtIdentifier(
-                            device.WinRTDeviceId,
-                            device.Id);
+                    var hasWinRtAlias = !string.IsNullOrWhiteSpace(device.WinRTDeviceId);
                     // Native preview is marked as confirmed only when the device has a usable
                     // WinRT identifier.
                     global::System.Threading.Volatile.Write(

@@ -242,3 +242,48 @@ namespace SelvoNor.Services
         }
     }
 }
+
+namespace SelvoNor.Services
+{
+    // The public entry points of a device start.
+    public sealed partial class CaptureService
+    {
+        public Task StartAsync(
+            CaptureDevice device,
+            int width,
+            int height,
+            double fps,
+            string? requestedPixelFormat = null)
+            => StartAsyncInternal(
+                device,
+                width,
+                height,
+                fps,
+                skipNativeCore: false,
+                requestedPixelFormat: requestedPixelFormat);
+
+        /// <summary>
+        /// A start that publishes only while <paramref name="publicationOwner"/> and the expected
+        /// device session are current.
+        /// </summary>
+        internal Task StartOwnedAsync(
+            CaptureDevice device,
+            int width,
+            int height,
+            double fps,
+            string? requestedPixelFormat,
+            CaptureStartPublicationOwner publicationOwner,
+            long expectedDeviceSessionGeneration,
+            string expectedDeviceSessionKey)
+            => StartAsyncInternal(
+                device,
+                width,
+                height,
+                fps,
+                skipNativeCore: false,
+                requestedPixelFormat: requestedPixelFormat,
+                publicationOwner: publicationOwner,
+                expectedDeviceSessionGeneration: expectedDeviceSessionGeneration,
+                expectedDeviceSessionKey: expectedDeviceSessionKey);
+    }
+}

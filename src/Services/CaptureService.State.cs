@@ -79,7 +79,7 @@ public sealed partial class CaptureService
     private readonly TaskCompletionSource<bool> _nativeSwapChainReady =
         new(TaskCreationOptions.RunContinuationsAsynchronously);
     private readonly HashSet<Task> _nativeStartOperations = new();
-    private readonly Queue<DiagnosticBackendFailure> _diagnosticBackendFailures = new();
+    private readonly Queue<System.Text.Json.Nodes.JsonObject> _diagnosticBackendFailures = new();
 
     // -------- Published snapshots --------
     private CaptureFormatEvidenceState _captureFormatEvidence = CaptureFormatEvidencePolicy.EmptyState;
@@ -112,5 +112,4 @@ public sealed partial class CaptureService
     private int _nativePreviewConfirmed;
     private long _deliveredCaptureSessionGeneration;
 
-    private sealed record DiagnosticBackendFailure(DateTime At, string Backend, string? Hresult, string Message);
 }
