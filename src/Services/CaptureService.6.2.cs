@@ -249,18 +249,12 @@ public sealed partial class CaptureService : IDisposable
         // Recording and replay are checked independently.
         void Write(WriteItem item, byte[] data, int length)
         {
-            void WriteTrack(SinkWriterRecorder? track, long owner)
+            void WriteTrack(SinkWriterRecorder? track, ulong owner)
             {
                 if (track is null || !SoftwareOutputFramePolicy.Owns(
                         item.Generation, track.SourceGeneration, owner, track.OwnerId))
                     return;
-                track.WriteFrame(
-                    data,
-                    length,
-                    item.Timestamp,
-                    item.SpecificationVersion,
-                    item.Generation,
-                    owner);
+                track.WriteVideoFrame(data, length, item.Timestamp);
             }
             WriteTrack(item.RecordingWriter, item.RecordingOwner);
             WriteTrack(item.ReplayWriter, item.ReplayOwner);
