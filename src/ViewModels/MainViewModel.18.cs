@@ -58,43 +58,43 @@ namespace SelvoNor.ViewModels
 
             CleanUp(CancelWebStoreReturn, "web store return");
             _userDataDisposed = true;
-            CleanUp(() => _motionSettings.OperationStateChanged -= OnMotionSettingsOperationStateChanged, "motion settings event");
-            CleanUp(() => _binding.ProfileStateChanged -= OnProfileStateChanged, "profile event");
-            CleanUp(() => _binding.StateChanged -= OnUserDataStateChanged, "user data event");
-            CleanUp(() => _entitlementManager.StateChanged -= OnEntitlementStateChanged, "entitlement event");
+            CleanUp(() => _motionSettings.AnimationsEnabledChanged -= OnAnimationsEnabledChanged, "motion settings event");
+            CleanUp(() => AccountProfile.PropertyChanged -= OnUserDataProfileChanged, "profile event");
+            CleanUp(() => _userDataCoordinator.StateChanged -= OnUserDataStateChanged, "user data event");
+            CleanUp(() => _entitlementStore.PropertyChanged -= OnEntitlementStoreChanged, "entitlement event");
             CleanUp(() => _deviceWatcher.DevicesChanged -= OnDevicesChanged, "device watcher event");
             CleanUp(() => _captureService.StateChanged -= OnCaptureStateChanged, "capture state event");
             CleanUp(() => _captureService.FrameReady -= OnCaptureFrameReady, "capture frame event");
-            CleanUp(() => _captureService.HighlightFrameReady -= OnHighlightFrame, "highlight frame event");
-            CleanUp(() => _captureService.ErrorOccurred -= OnCaptureError, "capture error event");
-            CleanUp(() => _captureService.AudioDeviceNotUsingNative -= OnAudioDeviceNotUsingNative, "native silence event");
-            CleanUp(() => _captureService.AudioHardRebootSuggested -= OnAudioHardRebootSuggested, "audio reboot event");
-            CleanUp(() => _captureService.SourceSilenceChanged -= OnSourceSilenceChanged, "source silence event");
-            CleanUp(() => _captureService.MfAudioDeviceFound -= name => _ = SwitchMfAudioSourceAsync(name), "MF audio event");
-            CleanUp(() => _captureService.PhoneSourceChanged -= OnPhoneSourceChanged, "phone source event");
+            CleanUp(() => _captureService.FrameArrived -= OnCaptureFrameArrivedForHighlight, "highlight frame event");
+            CleanUp(() => _captureService.DeviceError -= OnCaptureDeviceError, "capture error event");
+            CleanUp(() => _captureService.NativeAudioSilenceDetected -= OnNativeAudioSilenceDetected, "native silence event");
+            CleanUp(() => _captureService.AudioRebootRequiredDetected -= OnAudioRebootRequiredDetected, "audio reboot event");
+            CleanUp(() => _captureService.NativeAudioSourceSilenceDetected -= OnNativeAudioSourceSilenceDetected, "source silence event");
+            CleanUp(() => _captureService.MFAudioDataAvailable -= OnMFAudioData, "MF audio event");
+            CleanUp(() => _captureService.PhoneSourceService.StatusChanged -= OnPhoneSourceStatusChanged, "phone source event");
             CleanUp(() => _recordingService.StateChanged -= OnRecordingStateChanged, "recording event");
-            CleanUp(() => _instantReplay.ReplayStateChanged -= OnReplayStateChanged, "replay event");
+            CleanUp(() => _instantReplay.StateChanged -= OnReplayStateChanged, "replay event");
             CleanUp(() => _audioService.AudioLevelChanged -= OnAudioLevelChanged, "audio level event");
-            CleanUp(() => _audioService.AudioStallDetected -= OnAudioStallDetected, "managed audio stall event");
-            CleanUp(() => _audioService.RenderWarningChanged -= OnAudioRenderWarningChanged, "render warning event");
-            CleanUp(() => _audioService.ZeroAudioDetected -= msg => Logger.Log("VM", $"★ Audio stream is sending digital zero — {_lastZeroAudioSource}: {msg}"), "zero audio event");
-            CleanUp(() => _audioService.CaptureActivated -= OnCaptureActivated, "captured audio event");
+            CleanUp(() => _audioService.ManagedAudioStalled -= OnManagedAudioStalled, "managed audio stall event");
+            CleanUp(() => _audioService.RenderWarningDetected -= OnRenderWarningDetected, "render warning event");
+            CleanUp(() => _audioService.AudioAllZeroDetected -= OnAudioAllZeroDetected, "zero audio event");
+            CleanUp(() => _audioService.AudioCaptured -= OnAudioCaptured, "captured audio event");
             CleanUp(() => _highlightDetection.HighlightDetected -= OnHighlightDetected, "highlight event");
-            CleanUp(() => _gameTimer.Tick -= OnGameTimerTick, "game timer event");
-            CleanUp(() => AccessTokenChanged -= OnAccessTokenChanged, "access token event");
-            CleanUp(() => _signalSleep.StateChanged -= OnSleepStateChanged, "sleep event");
-            CleanUp(() => _signalSleep.DegradeModeChanged -= OnDegradeModeChanged, "degrade event");
-            CleanUp(() => _signalSleep.ResumeRequested -= OnResumeRequested, "frame watchdog event");
-            CleanUp(() => _statusTimer.Tick -= OnStatusTimerTick, "status timer event");
-            CleanUp(() => DesktopLinkAccessProvider.AccessTokenWriteRequested -= OnDesktopAccessTokenChanged, "desktop link access provider");
+            CleanUp(() => _gameTimer.PropertyChanged -= OnGameTimerPropertyChanged, "game timer event");
+            CleanUp(() => _accessTokenProvider.AccessTokenChanged -= OnAccessTokenChanged, "access token event");
+            CleanUp(() => _signalSleep.SleepStateChanged -= OnSleepStateChanged, "sleep event");
+            CleanUp(() => _systemMonitor.SmartDegradeTriggered -= OnSmartDegrade, "degrade event");
+            CleanUp(() => _systemMonitor.FrameStalled -= OnFrameWatchdogStalled, "frame watchdog event");
+            CleanUp(() => _statusTimer.Tick -= OnStatusTick, "status timer event");
+            CleanUp(() => { if (ReferenceEquals(WindowsDesktopSenderService.Instance.LinkAccessProvider, _desktopLinkAccessProvider)) WindowsDesktopSenderService.Instance.LinkAccessProvider = null; }, "desktop link access provider");
             CleanUp(DisposePortraitBeauty, "portrait beauty");
             CleanUp(_statusTimer.Stop, "status timer");
-            CleanUp(_fullscreenNudgeTimer.Stop, "fullscreen nudge timer");
-            CleanUp(_toastTimer.Stop, "toast timer");
-            CleanUp(_pendingPropertyPromptTimer.Stop, "capture-card prompt");
-            CleanUp(_deferredPlannedStartupTimer.Stop, "planned startup fallback");
-            CleanUp(_highlightExtensionTimer.Stop, "highlight extension");
-            CleanUp(() => _activeProfileCancellation?.Cancel(), "profile request");
+            CleanUp(() => _fullscreenNudgeTimer?.Stop(), "fullscreen nudge timer");
+            CleanUp(() => _toastDismissTimer?.Stop(), "toast timer");
+            CleanUp(() => CancelStableCaptureCardPrompt("dispose"), "capture-card prompt");
+            CleanUp(() => CancelPlannedStartupExpiryFallback("dispose"), "planned startup fallback");
+            CleanUp(() => _hlExtendCts?.Cancel(), "highlight extension");
+            CleanUp(() => _profileRequestCts?.Cancel(), "profile request");
             CleanUp(InvalidateMembershipRequests, "membership requests");
             Task userDataDispose = Task.CompletedTask;
             CleanUp(() =>
@@ -103,7 +103,7 @@ namespace SelvoNor.ViewModels
                 // The coordinator's DisposeAsync is started here but not awaited, so it keeps
                 // running while the services below shut down and is observed at the end. If
                 // starting it throws, userDataDispose stays the already completed task.
-                userDataDispose = _binding.DisposeAsync();
+                userDataDispose = _userDataCoordinator.DisposeForShutdownAsync();
             }, "user data shutdown start");
             var recordingStopped = await CleanUpAsync(
                 () => _recordingService.StopAsync(), "recording service");

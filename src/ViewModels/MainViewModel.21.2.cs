@@ -23,8 +23,6 @@ using SelvoNor.Models;
 using SelvoNor.Services;
 using SelvoNor.Helpers;
 using CoreLogic = SelvoNor.CoreLogic;
-using StreamingSettingsEnvelope = SelvoNor.CoreLogic.StreamingSettingsEnvelope;
-using ControlSurfaceHealthPolicy = SelvoNor.CoreLogic.ControlSurfaceHealthPolicy;
 
 namespace SelvoNor.ViewModels
 {

@@ -12,8 +12,6 @@ using SelvoNor.CoreLogic;
 using SelvoNor.Models;
 using SelvoNor.Services;
 using SelvoNor.Entitlement;
-using ObsSettings = SelvoNor.Models.ObsSettings;
-using JemCore = SelvoNor.Native.JemCore;
 #pragma warning disable CS8981
 
 namespace SelvoNor.ViewModels;

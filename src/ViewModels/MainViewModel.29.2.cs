@@ -34,7 +34,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     {
         // The toast is posted to the UI queue, and failures are logged inside the callback so they
         // do not escape it.
-        _queue.Post(() =>
+        _dispatcherQueue?.TryEnqueue(() =>
         {
             try { ShowToast(L10n.L("toast/device_disconnected", deviceName)); }
             catch (Exception ex) { Logger.Error("VM", ex, "ShowDisconnectedToastDedup UI publish"); }

@@ -6,7 +6,6 @@ using SelvoNor.Helpers;
 using SelvoNor.Interop;
 using SelvoNor.Models;
 using SelvoNor.Services;
-using MediaFoundation = SelvoNor.Models.MediaFoundation;
 using SelvoNor.Studio;
 using Microsoft.UI.Dispatching;
 using Microsoft.UI.Windowing;

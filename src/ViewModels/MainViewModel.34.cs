@@ -133,5 +133,10 @@ namespace SelvoNor.ViewModels
                 ShowToast(L("color/import_ready", LutDraftName ?? file.DisplayName));
             }
         }
+
+        private sealed partial record UserDataSessionProjection(
+            SelvoNor.CoreLogic.UserDataBinding Binding,
+            SelvoNor.Entitlement.AccountLoginEpoch Login,
+            long Epoch);
     }
 }

@@ -19,6 +19,59 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
             Epoch = this.Epoch;
         }
     }
+    private sealed class DeviceSwitchOperation
+    {
+        internal DeviceSwitchOperation(
+            CaptureDevice target,
+            int switchEpoch,
+            long sessionGeneration,
+            string sessionDeviceKey,
+            CancellationTokenSource cancellation,
+            CaptureSelectionIntentGate.CaptureSelectionIntentLease? selectionLease,
+            CaptureStartPublicationOwner publicationOwner)
+        {
+            Target = target;
+            SwitchEpoch = switchEpoch;
+            SessionGeneration = sessionGeneration;
+            SessionDeviceKey = sessionDeviceKey;
+            Cancellation = cancellation;
+            SelectionLease = selectionLease;
+            PublicationOwner = publicationOwner;
+        }
+
+        internal CaptureDevice Target { get; }
+        internal int SwitchEpoch { get; }
+        internal long SessionGeneration { get; }
+        internal string SessionDeviceKey { get; }
+        internal CancellationTokenSource Cancellation { get; }
+        internal CaptureSelectionIntentGate.CaptureSelectionIntentLease? SelectionLease { get; }
+        internal CaptureStartPublicationOwner PublicationOwner { get; }
+        /// <summary>
+        /// Continuations run asynchronously, so completing this source never runs an awaiting
+        /// caller inline on the thread that finishes the switch.
+        /// </summary>
+        internal TaskCompletionSource<bool> CompletionSource { get; } = new(
+            TaskCreationOptions.RunContinuationsAsynchronously);
+        internal Task<bool> Completion => CompletionSource.Task;
+
+        /// <summary>
+        /// Order matters: publication is invalidated and the selection lease released before
+        /// cancellation fires, so code reacting to the cancel already sees this operation as stale.
+        /// Safe to call more than once.
+        /// </summary>
+        internal void InvalidateAndCancel()
+        {
+            PublicationOwner.TryInvalidate();
+            SelectionLease?.Dispose();
+            try
+            {
+                Cancellation.Cancel();
+            }
+            catch (ObjectDisposedException)
+            {
+            }
+        }
+    }
     /// <summary>
     /// Derives from OperationCanceledException so existing cancellation handlers also treat a
     /// mid-transaction device change as a cancel rather than a failure.
@@ -40,22 +93,4 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         long FrameCount,
         string Reason,
         bool PersistSafeMode = true);
-    private sealed partial record WebStoreOwner
-    {
-        public WebStoreOwner(
-            AccountLoginEpoch Epoch,
-            AccountRegion Region,
-            bool HadPro,
-            DateTimeOffset? ValidUntil)
-        {
-            this.Epoch = Epoch;
-            this.Region = Region;
-            this.HadPro = HadPro;
-            this.ValidUntil = ValidUntil;
-        }
-
-        public AccountLoginEpoch Epoch { get; init; }
-        public AccountRegion Region { get; init; }
-        public bool HadPro { get; init; }
-    }
 }

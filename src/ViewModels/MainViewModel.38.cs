@@ -17,8 +17,6 @@ using System.Collections.ObjectModel;
 using System.Collections.Concurrent;
 using System.Linq;
 using System.Threading.Channels;
-using AppConfigService = SelvoNor.Services.ConfigService;
-using AppLogger = SelvoNor.Services.LogService;
 using Sentry = global::Sentry.SentrySdk;
 
 /// <summary>

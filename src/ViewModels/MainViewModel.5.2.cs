@@ -26,7 +26,6 @@ using SelvoNor.ViewModels;
 using SelvoNor.Helpers;
 using SelvoNor.CoreLogic;
 using SelvoNor.Models;
-using ElreRio.InputCapture;
 using SelvoNor.Services;
 using SelvoNor.Entitlement;
 using QRCoder;

@@ -47,7 +47,7 @@ namespace SelvoNor.ViewModels
                 }
                 PurchaseIntentStatus status;
                 try { status = await GetPurchaseIntentStatusAsync(cancellationToken: cancellationToken).ConfigureAwait(false); }
-                catch (AccountException exception) when (exception.Kind is AccountExceptionKind.Authentication or AccountExceptionKind.Expired)
+                catch (AccountException exception) when (exception.Kind is AccountErrorKind.ReauthRequired)
                 {
                     return false;
                 }

@@ -171,7 +171,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
             }
 
             // The disconnected flag is cleared only once the session is confirmed current.
-            isDeviceDisconnected = false;
+            IsDeviceDisconnected = false;
             CaptureSelectionPublisher.Publish(IsCapturing, OverlayUpdate, DisconnectOverlay, publicationIntent);
             return true;
         }

@@ -86,34 +86,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     /// </summary>
     [ObservableProperty] private string? _selectedFpsOption;           // "auto" 或 "60"/"59.94"/…/"30"
 
-    /// <summary>
-    /// Annotates one video selection transition until the capture source and
-    /// its audio companion reach a terminal success or failure state.
-    /// </summary>
-    private sealed class DeviceSwitchOperation
-    {
-        /// <summary>
-        /// Ties this operation to the switch epoch it started under.
-        /// </summary>
-        public required long Generation { get; init; }
-
-        public required string SourceName { get; init; }
-
-        public required string SourceDevicePath { get; init; }
-
-        /// <summary>
-        /// False until capture reports success, so audio follow-up for a failed switch is not
-        /// applied.
-        /// </summary>
-        public bool AudioSideEffectAccepted { get; private set; }
-
-        /// <summary>
-        /// A failure after an earlier success clears the flag again. The last result wins.
-        /// </summary>
-        public void CaptureFailed() => AudioSideEffectAccepted = false;
-
-        public void CaptureSucceeded() => AudioSideEffectAccepted = true;
-    }
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(StatusText))]
     [NotifyPropertyChangedFor(nameof(CaptureSignalStatusText))]
