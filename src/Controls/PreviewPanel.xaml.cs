@@ -5,9 +5,9 @@ using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Media.Imaging;
 using Microsoft.UI.Xaml.Shapes;
 using SelvoNor.CoreLogic;
-using SelvoNor.CoreLogic.V21WindowsProPolicy;
+using static SelvoNor.CoreLogic.V21WindowsProPolicy;
 using SelvoNor.Helpers;
-using SelvoNor.Interop.CaptureCore;
+using static SelvoNor.Interop.CaptureCore;
 using SelvoNor.Services;
 using Microsoft.UI;
 using System;
@@ -491,7 +491,6 @@ namespace SelvoNor.Controls
         private bool _isPanelLoaded = false;
         private DispatcherTimer? _overlayRefreshTimer;
         private (int W, int H, double SX, double SY) _lastReportedResize = (-1, -1, -1, -1);
-        private (int W, int H, float SX, float SY)? _pendingResize;
         private readonly Microsoft.UI.Dispatching.DispatcherQueueTimer _resizeDebounceTimer;
 
         //  Split compare drag state
@@ -628,188 +627,8 @@ namespace SelvoNor.Controls
         //  (select device / AndroidPhoneSource setup / troubleshooting).
         public event EventHandler<string>? QuickAction;
 
-        //  The connect empty state: a signal-path diagram
-        //  (source → card → device) over the quick action buttons.
-        //  Rebuilt by ApplyLocalization.
-        private static readonly (string Tag, string Title, string Body, bool Primary)[] EmptyActions =
-        {
-            ("SelectDevice", "empty/quick/source", "empty/quick/source_hint", true),
-            ("OpenAndroidPhoneSource", "pririlia_link/title", "empty/quick/link_hint", false),
-            ("OpenAndroidPhoneSource", "empty/quick/usb", "empty/quick/usb_hint", false),
-            ("ShowTroubleshooting", "empty/quick/faq", "empty/quick/faq_hint", false),
-        };
-
-        private void BuildEmptyState()
-        {
-            var accent = new SolidColorBrush(ColorHelper.FromArgb(255, 0xEA, 0x5B, 0x0C));
-            NoSignalDiagram.Children.Clear();
-            AddDiagramNode(L10n.L("firstrun/connect/node_source"), highlight: false);
-            AddDiagramWire("HDMI");
-            AddDiagramNode(L10n.L("firstrun/connect/node_card"), highlight: true);
-            AddDiagramWire("USB");
-            AddDiagramNode(L10n.L("firstrun/connect/node_device"), highlight: false);
-
-            NoSignalQuickGrid.Children.Clear();
-            NoSignalQuickGrid.ColumnDefinitions.Clear();
-            // Glyphs are indexed in parallel with EmptyActions and must stay the same length.
-            string[] glyphs = { "\uE714", "\uE71B", "\uE8EA", "\uE897" };
-            for (int i = 0; i < EmptyActions.Length; i++)
-            {
-                NoSignalQuickGrid.ColumnDefinitions.Add(
-                    new ColumnDefinition { Width = new GridLength(206) });
-                var (tag, titleKey, bodyKey, primary) = EmptyActions[i];
-
-                var badge = new Border
-                {
-                    Width = 34,
-                    Height = 34,
-                    CornerRadius = new CornerRadius(17),
-                    VerticalAlignment = VerticalAlignment.Top,
-                    Background = primary
-                        ? accent
-                        : new SolidColorBrush(ColorHelper.FromArgb(22, 255, 255, 255)),
-                    Child = new FontIcon
-                    {
-                        Glyph = glyphs[i],
-                        FontSize = 15,
-                        Foreground = primary
-                            ? new SolidColorBrush(Microsoft.UI.Colors.White)
-                            : accent,
-                    },
-                };
-                var copy = new StackPanel { Spacing = 4, MaxWidth = 128 };
-                copy.Children.Add(new TextBlock
-                {
-                    Text = L10n.L(titleKey),
-                    FontSize = 15,
-                    FontWeight = Microsoft.UI.Text.FontWeights.SemiBold,
-                });
-                copy.Children.Add(new TextBlock
-                {
-                    Text = L10n.L(bodyKey),
-                    FontSize = 13,
-                    Opacity = 0.72,
-                    TextWrapping = Microsoft.UI.Xaml.TextWrapping.Wrap,
-                });
-                var content = new StackPanel
-                {
-                    Orientation = Microsoft.UI.Xaml.Controls.Orientation.Horizontal,
-                    Spacing = 12,
-                };
-                content.Children.Add(badge);
-                content.Children.Add(copy);
-
-                var button = new Button
-                {
-                    Content = content,
-                    Tag = tag,
-                    HorizontalAlignment = HorizontalAlignment.Stretch,
-                    VerticalAlignment = VerticalAlignment.Stretch,
-                    HorizontalContentAlignment = HorizontalAlignment.Left,
-                    VerticalContentAlignment = VerticalAlignment.Top,
-                    Padding = new Thickness(16),
-                    MinHeight = 84,
-                    CornerRadius = new CornerRadius(14),
-                    BorderBrush = primary ? accent : null,
-                    Background = new SolidColorBrush(primary
-                        ? ColorHelper.FromArgb(41, 0xEA, 0x5B, 0x0C)
-                        : ColorHelper.FromArgb(14, 255, 255, 255)),
-                };
-                AutomationProperties.SetName(button, L10n.L(titleKey));
-                AutomationProperties.SetAutomationId(button, $"EmptyQuick{i}");
-                // The action string comes from the button's Tag, so both source entries raise the
-                // same action.
-                button.Click += (_, _) => QuickAction?.Invoke(
-                    this, (string)button.Tag!);
-                Grid.SetColumn(button, i);
-                NoSignalQuickGrid.Children.Add(button);
-            }
-
-            void AddDiagramNode(string label, bool highlight)
-            {
-                NoSignalDiagram.Children.Add(new Border
-                {
-                    Width = 128,
-                    Height = 60,
-                    CornerRadius = new CornerRadius(12),
-                    BorderThickness = new Thickness(1.5),
-                    BorderBrush = highlight
-                        ? accent
-                        : (Brush)Microsoft.UI.Xaml.Application.Current.Resources[
-                            "ControlStrokeColorDefaultBrush"],
-                    Background = new SolidColorBrush(highlight
-                        ? ColorHelper.FromArgb(48, 0xEA, 0x5B, 0x0C)
-                        : ColorHelper.FromArgb(12, 255, 255, 255)),
-                    Child = new TextBlock
-                    {
-                        Text = label,
-                        FontSize = 15,
-                        FontWeight = Microsoft.UI.Text.FontWeights.SemiBold,
-                        TextAlignment = TextAlignment.Center,
-                        TextWrapping = Microsoft.UI.Xaml.TextWrapping.Wrap,
-                        HorizontalAlignment = HorizontalAlignment.Center,
-                        VerticalAlignment = VerticalAlignment.Center,
-                    },
-                });
-            }
-
-            void AddDiagramWire(string label)
-            {
-                var wire = new StackPanel
-                {
-                    VerticalAlignment = VerticalAlignment.Center,
-                    Spacing = 2,
-                };
-                wire.Children.Add(new TextBlock
-                {
-                    Text = label,
-                    FontSize = 12,
-                    Opacity = 0.7,
-                    HorizontalAlignment = HorizontalAlignment.Center,
-                });
-                wire.Children.Add(new Microsoft.UI.Xaml.Shapes.Line
-                {
-                    X1 = 0,
-                    X2 = 56,
-                    StrokeThickness = 2,
-                    StrokeDashArray = new DoubleCollection { 3, 2 },
-                    Stroke = (Brush)Microsoft.UI.Xaml.Application.Current.Resources[
-                        "TextFillColorTertiaryBrush"],
-                });
-                NoSignalDiagram.Children.Add(wire);
-            }
-        }
-
         public void UpdateSourceAspectRatio(int srcWidth, int srcHeight)
         {
-        }
-
-        private void RequestNativeResize()
-        {
-            double realW = NativeSwapChainPanel.ActualWidth;
-            double realH = NativeSwapChainPanel.ActualHeight;
-            float scaleX = NativeSwapChainPanel.CompositionScaleX;
-            float scaleY = NativeSwapChainPanel.CompositionScaleY;
-            if (realW <= 0 || realH <= 0 || scaleX <= 0 || scaleY <= 0)
-            {
-                Logger.Log(
-                    "Preview",
-                    $"RequestNativeResize SKIP: logical={realW:F1}x{realH:F1} scale={scaleX:F2}x{scaleY:F2} (panel not yet measured)");
-                return;
-            }
-
-            // Round to whole physical pixels so we only resize when the
-            // visible panel actually changes size.
-            int physicalW = (int)System.Math.Round(realW * scaleX);
-            int physicalH = (int)System.Math.Round(realH * scaleY);
-            _pendingResize = (physicalW, physicalH, (float)scaleX, (float)scaleY);
-            // Rapid size or scale changes within the 80 ms window collapse into one flush that
-            // uses only the latest size.
-            Interlocked.Increment(ref _pendingResizeCount);
-            if (!_resizeDebounceTimer.IsRunning)
-            {
-                _resizeDebounceTimer.Start();
-            }
         }
 
         private void FlushNativeResize()
@@ -1109,125 +928,6 @@ namespace SelvoNor.Controls
             }
         }
 
-
-        //  Publish a decoded frame to whichever surface is currently hidden,
-        //  then swap visibility once the upload has completed. The optional
-        //  tryPublish delegate lets the caller marshal the swap and reject
-        //  the frame up front.
-        public async Task UpdateFrameAsync(
-            SoftwareBitmap bitmap,
-            Func<Action, bool>? tryPublish = null)
-        {
-            try
-            {
-                // Publish to the inactive surface, then swap visibility
-                // once that surface has finished uploading.
-                if (tryPublish is not null && !tryPublish(() => { }))
-                {
-                    return;
-                }
-                // Uploads always go to the hidden surface, so the visible image is never replaced
-                // mid-upload.
-                var backend = _displayingFirstSurface
-                    ? _backBitmapSource
-                    : _bitmapSource;
-                var uploadImage = _displayingFirstSurface
-                    ? BackPreviewImage
-                    : PreviewImage;
-                var displayedImage = _displayingFirstSurface
-                    ? PreviewImage
-                    : BackPreviewImage;
-
-                // Awaited before the swap, so the newly shown surface already holds the frame.
-                await backend.SetBitmapAsync(bitmap);
-
-                void SwapVisibility()
-                {
-                    uploadImage.Opacity = 1.0;
-                    displayedImage.Opacity = 0.0;
-                    // The flag flips only inside the swap; if tryPublish never runs it, the next
-                    // frame reuses the same hidden surface.
-                    _displayingFirstSurface = !_displayingFirstSurface;
-
-                    // Hide the NO SIGNAL overlay after the first frame
-                    // lands; subsequent frames skip the property set.
-                    if (!_hasShownFirstFrame)
-                    {
-                        _hasShownFirstFrame = true;
-                        // While disconnected, the first frame leaves the overlay alone.
-                        if (!_isDisconnected)
-                        {
-                            NoSignalOverlay.Visibility = Visibility.Collapsed;
-                        }
-                    }
-                }
-                if (tryPublish is null)
-                {
-                    SwapVisibility();
-                }
-                else
-                {
-                    tryPublish(SwapVisibility);
-                }
-            }
-            catch (ObjectDisposedException)
-            {
-                // Source bitmap disposed mid-upload during shutdown: drop the frame.
-            }
-            catch (Exception)
-            {
-                // Don't let one bad frame crash the loop; the next frame
-                // arrives with a fresh SoftwareBitmap.
-            }
-        }
-
-        public void ShowSignal()
-        {
-            // Cleared so the next frame counts as a first frame again.
-            _hasShownFirstFrame = false;
-            NoSignalOverlay.Visibility = Visibility.Collapsed;
-        }
-
-        public void SetDisconnectedState(bool disconnected)
-        {
-            _isDisconnected = disconnected;
-            if (disconnected)
-            {
-                // Disconnected state hides the connect guide. When leaving it, the guide comes
-                // back only if no frame has arrived since.
-                _hasShownFirstFrame = false;
-                NoSignalOverlay.Visibility = Visibility.Collapsed;
-            }
-            else
-            {
-                if (!_hasShownFirstFrame)
-                {
-                    NoSignalOverlay.Visibility = Visibility.Visible;
-                }
-            }
-        }
-
-        public void SetPhoneSourceConnectionState(AndroidPhoneSourceStatus status)
-        {
-            // On that transport, waiting and error states suppress the no-signal guide. Other
-            // transports clear the suppression for any state except waiting.
-            if (status.Transport == AndroidPhoneSourceTransport.PririliaLink)
-            {
-                _suppressNoSignalForInterruptedLink =
-                    status.State is AndroidPhoneSourceState.WaitingForPhone
-                        or AndroidPhoneSourceState.Error;
-            }
-            else if (status.State != AndroidPhoneSourceState.WaitingForPhone)
-            {
-                _suppressNoSignalForInterruptedLink = false;
-            }
-
-            if (_suppressNoSignalForInterruptedLink)
-            {
-                NoSignalOverlay.Visibility = Visibility.Collapsed;
-            }
-        }
-
         public void SetMirrored(bool mirrored)
         {
             // Both render paths are mirrored together, so switching paths keeps the orientation.
@@ -1237,14 +937,6 @@ namespace SelvoNor.Controls
             _mirrored = mirrored;
             PreviewVideoEnhancement.SetDisplayMirrored(mirrored);
             UpdateExclusionOverlay();
-        }
-
-        //  Hand a raw IUnknown pointer for the SwapChainPanel to the
-        //  native core.
-        public nint GetNativeSwapChainPanelPtr()
-        {
-            var raw = Marshal.GetIUnknownForObject(NativeSwapChainPanel);
-            return raw;
         }
 
         //  Switch the panel from the software bitmap path to the native
@@ -1272,56 +964,6 @@ namespace SelvoNor.Controls
                 RequestNativeResize();
                 FlushNativeResize();
             });
-        }
-
-        public void HideNativeSurface()
-        {
-            NativeSwapChainPanel.Opacity = 0.0;
-            NativeSwapChainPanel.Visibility = Visibility.Visible;
-            _waitingForFirstNativeFrame = true;
-            _hasShownFirstFrame = false;
-        }
-
-        public void OnFirstNativeFrame()
-        {
-            if (_waitingForFirstNativeFrame)
-            {
-                // Resize is sent again when the first frame arrives; the 0.01 scale check drops it
-                // if nothing changed.
-                RequestNativeResize();
-                FlushNativeResize();
-                _waitingForFirstNativeFrame = false;
-                NativeSwapChainPanel.Opacity = 1.0;
-            }
-
-            _hasShownFirstFrame = true;
-            if (!_isDisconnected)
-            {
-                NoSignalOverlay.Visibility = Visibility.Collapsed;
-            }
-            UpdateExclusionOverlay();
-            Logger.Log(
-                "Preview",
-                $"OnFirstNativeFrame: first native frame presented; SwapChainPanel Visible; " +
-                $"waitingOverlayCleared={!_isDisconnected}");
-        }
-
-        public void DeactivateNativeRender()
-        {
-            // The SwapChainPanel stays in the tree so it can be reactivated.
-            NativeSwapChainPanel.Visibility = Visibility.Collapsed;
-            SoftwarePreviewRoot.Visibility = Visibility.Visible;
-            _waitingForFirstNativeFrame = false;
-        }
-
-        public void ShowNoSignal()
-        {
-            _hasShownFirstFrame = false;
-            // Stays hidden while disconnected or while an interrupted link suppresses it.
-            if (!_isDisconnected && !_suppressNoSignalForInterruptedLink)
-            {
-                NoSignalOverlay.Visibility = Visibility.Visible;
-            }
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Microsoft.UI.Dispatching;
 using SelvoNor.Helpers;
@@ -5,85 +6,96 @@ using SelvoNor.Helpers;
 namespace SelvoNor.Services;
 
 /// <summary>
-/// Play-time timer of the game mode: the running session and the play time summed over past
-/// sessions (kept in the settings). Ticks once a second on the thread that created it.
+/// Game-mode play timer. Start and Stop run and pause the current session; the play time of earlier
+/// sessions is kept as the cumulative play time across runs, and Reset clears it.
 /// </summary>
-public sealed partial class GameTimerService : ObservableObject, IDisposable
+public sealed class GameTimerService : ObservableObject, IDisposable
 {
     private const string CumulativeSecondsKey = "game_timer.cumulative_seconds";
-    private readonly DispatcherQueue? _dispatcher = DispatcherQueue.GetForCurrentThread();
-    private readonly System.Threading.Timer _timer;
-    private DateTime _startedUtc;
+
+    private readonly Stopwatch _session = new();
+    private readonly DispatcherQueueTimer? _ticker;
+    private TimeSpan _cumulative;
+    private bool _disposed;
+
+    /// <summary>Raised once a second while the session runs.</summary>
+    public event EventHandler? Tick;
+    /// <summary>Raised when the timer starts, stops or is reset.</summary>
+    public event EventHandler? TimerChanged;
 
     public GameTimerService()
     {
-        _timer = new System.Threading.Timer(_ => OnTick(), null, Timeout.Infinite, Timeout.Infinite);
-        CumulativePlayTime = TimeSpan.FromSeconds(AppSettings.Instance.Get(CumulativeSecondsKey, 0L));
+        _cumulative = TimeSpan.FromSeconds(Math.Max(0, AppSettings.Instance.Get(CumulativeSecondsKey, 0.0)));
+        // The tick only refreshes the display, so without a dispatcher (no UI thread) the timer
+        // still counts, it just raises no ticks.
+        _ticker = DispatcherQueue.GetForCurrentThread()?.CreateTimer();
+        if (_ticker is not null)
+        {
+            _ticker.Interval = TimeSpan.FromSeconds(1);
+            _ticker.Tick += (_, _) => OnTick();
+        }
     }
 
-    public bool IsRunning { get; private set; }
-
-    public TimeSpan SessionDuration { get; private set; }
-
-    public TimeSpan CumulativePlayTime { get; private set; }
-
-    public string SessionDisplay => SessionDuration.TotalHours >= 1
-        ? SessionDuration.ToString(@"h\:mm\:ss")
-        : SessionDuration.ToString(@"mm\:ss");
+    public bool IsRunning => _session.IsRunning;
+    public TimeSpan SessionDuration => _session.Elapsed;
+    public TimeSpan CumulativePlayTime => _cumulative;
+    public string SessionDisplay => Format(SessionDuration);
 
     public void Start()
     {
-        if (IsRunning) return;
-        IsRunning = true;
-        _startedUtc = DateTime.UtcNow - SessionDuration;
-        _timer.Change(TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(1));
-        OnPropertyChanged(nameof(IsRunning));
+        if (_disposed || _session.IsRunning) return;
+        _session.Start();
+        _ticker?.Start();
+        OnTimerChanged();
     }
 
-    /// <summary>Stops the session and adds it to the cumulative play time.</summary>
     public void Stop()
     {
-        if (!IsRunning) return;
-        _timer.Change(Timeout.Infinite, Timeout.Infinite);
-        IsRunning = false;
-        CumulativePlayTime += DateTime.UtcNow - _startedUtc;
-        AppSettings.Instance.Set(CumulativeSecondsKey, (long)CumulativePlayTime.TotalSeconds);
-        SessionDuration = TimeSpan.Zero;
-        OnPropertyChanged(nameof(IsRunning));
-        OnPropertyChanged(nameof(CumulativePlayTime));
-        RaiseSession();
+        if (!_session.IsRunning) return;
+        _session.Stop();
+        _ticker?.Stop();
+        OnTimerChanged();
     }
 
-    /// <summary>Clears the cumulative play time; a running session keeps counting.</summary>
+    /// <summary>Clears the stored cumulative play time; the current session keeps counting.</summary>
     public void Reset()
     {
-        CumulativePlayTime = TimeSpan.Zero;
-        AppSettings.Instance.Set(CumulativeSecondsKey, 0L);
+        _cumulative = TimeSpan.Zero;
+        AppSettings.Instance.Set(CumulativeSecondsKey, 0.0);
         OnPropertyChanged(nameof(CumulativePlayTime));
+        OnTimerChanged();
+    }
+
+    /// <summary>The session ends here: its time is added to the stored cumulative play time.</summary>
+    public void Dispose()
+    {
+        if (_disposed) return;
+        _disposed = true;
+        _ticker?.Stop();
+        _session.Stop();
+        if (_session.Elapsed > TimeSpan.Zero)
+        {
+            _cumulative += _session.Elapsed;
+            AppSettings.Instance.Set(CumulativeSecondsKey, _cumulative.TotalSeconds);
+        }
+        _session.Reset();
     }
 
     private void OnTick()
     {
-        if (_dispatcher is null || _dispatcher.HasThreadAccess) Update();
-        else _dispatcher.TryEnqueue(Update);
-
-        void Update()
-        {
-            if (!IsRunning) return;
-            SessionDuration = DateTime.UtcNow - _startedUtc;
-            RaiseSession();
-        }
-    }
-
-    private void RaiseSession()
-    {
         OnPropertyChanged(nameof(SessionDuration));
         OnPropertyChanged(nameof(SessionDisplay));
+        Tick?.Invoke(this, EventArgs.Empty);
     }
 
-    public void Dispose()
+    private void OnTimerChanged()
     {
-        Stop();
-        _timer.Dispose();
+        OnPropertyChanged(nameof(IsRunning));
+        OnPropertyChanged(nameof(SessionDuration));
+        OnPropertyChanged(nameof(SessionDisplay));
+        TimerChanged?.Invoke(this, EventArgs.Empty);
     }
+
+    private static string Format(TimeSpan value) =>
+        value.Hours > 0 ? value.ToString(@"h\:mm\:ss") : value.ToString(@"mm\:ss");
 }

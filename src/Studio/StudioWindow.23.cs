@@ -13,13 +13,11 @@ using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Media;
 using WinRT.Interop;
 using SelvoNor.Helpers;
-using SelvoNor.Services.Link;
 using SelvoNor.Studio;
 using SelvoNor.ViewModels;
 using SelvoNor.Views;
 using Color = Windows.UI.Color;
 using PointerPoint = Microsoft.UI.Input.PointerPoint;
-using MouseButton = Windows.UI.Input.MouseButton;
 
 namespace SelvoNor.Studio;
 
