@@ -126,7 +126,7 @@ namespace SelvoNor.ViewModels
                 // after video is verified.
                 await TeardownAudioPipelineAsync();
                 await _captureService.ForceHardReconnectAsync(0,
-                    expectedGeneration: null, device);
+                    expectedDeviceKey: null, device);
                 // Disposal can begin during any await, so it is re-checked after each long step
                 // before more work or a restart request.
                 if (Volatile.Read(ref _disposeStarted) != 0)
@@ -424,9 +424,9 @@ namespace SelvoNor.ViewModels
                         }
                         await EnumerateAndApplyDeviceFormatsAsync(
                             device,
-                            establishSelectionIntent: false,
-                            minimumCaptureGeneration: deviceSession.Generation,
-                            deviceSessionKey: deviceSession.DeviceKey);
+                            allowPlannedClaim: false,
+                            sessionGeneration: deviceSession.Generation,
+                            sessionDeviceKey: deviceSession.DeviceKey);
                         if (Volatile.Read(ref _disposeStarted) != 0)
                         {
                             return false;
@@ -437,7 +437,7 @@ namespace SelvoNor.ViewModels
                     {
                         Logger.Log("VM", "TrySoftReconnectAsync: invoking CaptureService.ReconnectAsync (stage 1: soft)");
                         PnpTrace.Event("VM", "TrySoftReconnectAsync.stage1-begin", "");
-                        await _captureService.ReconnectAsync(deviceSession.Generation, deviceSession.DeviceKey, force: true);
+                        await _captureService.ReconnectAsync(deviceSession.Generation, deviceSession.DeviceKey, bypassCooldown: true);
                     }
                     Logger.Log("VM", $"TrySoftReconnectAsync: ReconnectAsync returned (capturing={_captureService.IsCapturing})");
                     PnpTrace.Event("VM", "TrySoftReconnectAsync.stage1-done", $"isCapturing={_captureService.IsCapturing}");

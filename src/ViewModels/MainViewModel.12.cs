@@ -68,7 +68,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         Helpers.Logger.Log("VM", $"VerifyRecoveryAndEscalateAsync: IsCapturing=true after {waited}ms, checking frame flow...");
         // Requires 3 frames within 1 second; IsCapturing alone stays true for a reopened session
         // that delivers nothing.
-        bool flowing = await DidVideoFramesFlowAsync(TimeSpan.FromSeconds(1), requiredFrames: 3);
+        bool flowing = await DidVideoFramesFlowAsync(TimeSpan.FromSeconds(1), minAdvances: 3);
         if (IsSwitchingTo4k)
         {
             Helpers.Logger.Log("VM", "VerifyRecoveryAndEscalateAsync: 4K tier switch began during frame check → abandon recovery");

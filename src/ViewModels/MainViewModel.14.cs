@@ -56,11 +56,11 @@ namespace SelvoNor.ViewModels
                     filePath = await _watermarkService.ApplyImageWatermarkAsync(filePath);
 
                 ShowToast(L10n.L("toast/screenshot_saved") + ": " + Path.GetFileName(filePath), filePath);
-                SelvoNor.Services.TelemetryService.ReportFeatureActionAsync("screenshot", "completed", status: "success");
+                SelvoNor.Services.TelemetryService.ReportFeatureActionAsync("screenshot", "completed", result: "success");
             }
             else
             {
-                SelvoNor.Services.TelemetryService.ReportFeatureActionAsync("screenshot", "failed", status: "error");
+                SelvoNor.Services.TelemetryService.ReportFeatureActionAsync("screenshot", "failed", result: "error");
             }
         }
 
@@ -394,7 +394,7 @@ namespace SelvoNor.ViewModels
                     if (!await SwitchToValidatedNewPhysicalDeviceAsync(
                         reboundCardForRescan ?? device,
                         "manual-rescan",
-                        expectedIntentGeneration: refreshIntent))
+                        selectionIntent: refreshIntent))
                     {
                         // CRITICAL FIX: Do NOT use SelectedVideoDevice as fallback.
                         // Recovery may have invalidated the previous value.

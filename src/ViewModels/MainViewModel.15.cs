@@ -375,7 +375,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
             {
                 // Stage 1 counts as recovered only if at least 5 frames arrive within 2 seconds.
                 var framesFlowing = await DidVideoFramesFlowAsync(
-                    TimeSpan.FromSeconds(2), expectedFrames: 5);
+                    TimeSpan.FromSeconds(2), minAdvances: 5);
                 if (!ContinueCurrentDeviceOperation(reconnectDevice, sessionGeneration, sessionDeviceKey, "force-reconnect-after-frame-check"))
                     return;
                 if (!framesFlowing)

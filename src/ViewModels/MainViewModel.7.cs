@@ -112,9 +112,9 @@ namespace SelvoNor.ViewModels
             // WinRT id is unknown.
             return CaptureDeviceIdentityPolicy.IsSameCaptureDevice(
                 _lastCaptureCardName,
-                isCaptureCard: true,
+                firstIsCaptureCard: true,
                 _lastCaptureCardDevicePath,
-                winRtDeviceId: null,
+                firstWinRtDeviceId: null,
                 _lastCaptureCardDevicePath,
                 device.Name,
                 device.IsCaptureCard,
@@ -236,9 +236,9 @@ namespace SelvoNor.ViewModels
 
             return CaptureDeviceIdentityPolicy.IsSameCaptureDevice(
                 _declinedDeviceName,
-                isCaptureCard: true,
+                firstIsCaptureCard: true,
                 _declinedDevicePath,
-                winRtDeviceId: null,
+                firstWinRtDeviceId: null,
                 _declinedDevicePath,
                 device.Name,
                 device.IsCaptureCard,
