@@ -19,6 +19,21 @@ namespace SelvoNor.ViewModels;
 
 public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDisposable
 {
+    /// <summary>
+    /// Chooses the denial message by look origin: no id means an imported LUT, then built-in looks,
+    /// then monitor checks, and anything else is treated as an online look.
+    /// </summary>
+    private bool ReportLutAccessDenied(string? id, Action<MembershipGateNotice>? present = null) =>
+        id is null
+            ? ReportMembershipAccessDenied("lut/custom_required", MinimumFeatureTier(WindowsMembershipFeature.CustomLut),
+                "image.custom_lut", present)
+            : LutContractGenerated.BuiltinLooks.Any(look => look.Id == id)
+                ? ReportMembershipAccessDenied("lut/pro_required", MinimumBuiltinLookTier(id), "image.builtin_luts", present)
+                : MonitorColorChecks.Looks.Any(look => look.Id == id)
+                    ? ReportMembershipAccessDenied("pro/exposure_locked",
+                        MinimumFeatureTier(WindowsMembershipFeature.ExposureMonitor), "monitor.exposure_color", present)
+                    : ReportMembershipAccessDenied("lut/pro_required",
+                        MinimumPublishedTier("image.online_luts", WindowsMembershipTier.Free), "image.online_luts", present);
 
     private Task<Lut.LutNativeApplyResult> ApplyColorRecipeAsync(
         byte[] bytes, float strength, float smoothing = 0f)
@@ -50,6 +65,59 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
             return new Lut.LutNativeApplyResult(
                 Lut.LutNativeApplyStatus.RendererUnavailable, 0, 0, 0);
         return _lutPreviewController.SetStrength(strength, softwareSession);
+    }
+
+    private async Task ReconcileLutPreviewAfterOutputUnderGateAsync()
+    {
+        // Once disposal has begun the renderer may be gone, so no reconcile is attempted.
+        if (Volatile.Read(ref _disposeStarted) != 0)
+            return;
+        if (RequiresNeutralLutPreview)
+        {
+            PrepareLutPreviewForRawOutputUnderGate();
+            return;
+        }
+        if (!_captureService.IsCapturing || !_isLutEnabled || _lutDraft is null)
+            return;
+        // A look the membership no longer allows is paused rather than reapplied; an output that
+        // is already frozen is left as it is.
+        if (!LutRecipeAllowed(_lutDraft, _lutSelectedBuiltinId))
+        {
+            if (!HasFrozenLutOutput)
+                PauseLutPreviewUnderGate();
+            return;
+        }
+        var current = CaptureLutIdentity();
+        var payload = _lutDraft;
+        var lookId = _lutSelectedBuiltinId;
+        var strength = _lutStrength;
+        var result = await ApplyColorRecipeAsync(payload.Bytes, strength, payload.SkinSmoothingAmount);
+        // The identity captured before the await is checked afterwards, so a result that arrives
+        // after the look, payload or permission changed is not published over the newer state.
+        if (!current() || !LutRecipeAllowed(payload, lookId))
+        {
+            if (!HasFrozenLutOutput)
+                PauseLutPreviewUnderGate();
+            NotifyLutStateChanged();
+            return;
+        }
+        // Publishes only while the same draft object is still selected and enabled, so a slow
+        // apply cannot overwrite a newer selection.
+        if (_captureService.IsCapturing && !RequiresNeutralLutPreview
+            && _isLutEnabled && ReferenceEquals(payload, _lutDraft))
+        {
+            PublishLutResult(result, false);
+            Logger.Log("LUT", $"preview restored after raw output status={result.Status}");
+            NotifyLutStateChanged();
+        }
+    }
+
+    private async Task ReconcileLutPreviewAfterOutputAsync()
+    {
+        // Holds the output transition gate for the whole reconcile, so it cannot interleave with
+        // apply, cancel or neutral changes.
+        using var transition = await _lutOutputTransitionGate.EnterAsync();
+        await ReconcileLutPreviewAfterOutputUnderGateAsync();
     }
 
     public void SetLutEnabled(bool enabled)
@@ -268,6 +336,224 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         }
     }
 
+    public async Task SelectRemoteLutAsync(string id)
+    {
+        // The online entitlement is checked before anything is downloaded or frozen.
+        if (_entitlementStore.UsesMembershipV2 &&
+            (!_entitlementStore.TryGetMembershipV2(out var membership, out var evaluatedAt) ||
+             !membership.Allows("image.online_luts", evaluatedAt)))
+        {
+            ReportLutAccessDenied(id);
+            return;
+        }
+
+        await _lutStrengthUpdateTask;
+        if (!TryBeginLutOperation(out var intent, requireIdle: true, lookId: id))
+            return;
+        try
+        {
+            // The catalog load and freeze run off the UI thread; any failure here ends in the
+            // invalid status toast.
+            var recipe = await Task.Run(() => OnlineLutCatalog.LoadConfigured().Freeze(id));
+            var payload = new Lut.CanonicalLutPayload(recipe.CanonicalBytes,
+                recipe.Asset.Title(OnlineLutLocale()), recipe.Asset.Dimension,
+                recipe.CanonicalBytes.Length, 0f);
+            using (await _lutOutputTransitionGate.EnterAsync())
+            {
+            if (!ContinueLutOperation(intent, false))
+                return;
+            if (_captureService.IsCapturing)
+            {
+                var result = await ApplyColorRecipeAsync(payload.Bytes, (float)recipe.Asset.DefaultStrength,
+                    payload.SkinSmoothingAmount);
+                if (!CompleteLutNativeOperation(intent, requireIdle: true)
+                    || !PublishLutResult(result, true))
+                    return;
+            }
+            else
+            {
+                _lutStatus = L10n.L("lut/status_start_preview");
+            }
+            _lutDraft = payload;
+            _lutSelectedBuiltinId = recipe.Asset.AssetId;
+            _lutStrength = (float)recipe.Asset.DefaultStrength;
+            _isLutEnabled = true;
+            _lutDraftDirty = _lutDraft != _lutCommitted
+                || MathF.Abs(_lutStrength - _lutCommittedStrength) >= 0.0001f;
+            }
+        }
+        catch
+        {
+            _lutStatus = L10n.L("lut/status_invalid");
+            ShowToast(_lutStatus, null);
+        }
+        finally
+        {
+            EndLutOperation(intent);
+        }
+    }
+
+    internal static string OnlineLutLocale()
+    {
+        string? ui = null;
+        // The override can throw outside a packaged app context; in that case the saved and system
+        // languages decide.
+        try { ui = Windows.Globalization.ApplicationLanguages.PrimaryLanguageOverride; }
+        catch { }
+        var ordered = LanguageResolver.Resolve(ui,
+            AppSettings.Instance.Get<string>("AppLanguage", ""),
+            System.Globalization.CultureInfo.CurrentUICulture.Name);
+        // Traditional Chinese regions map to zh-Hant, other Chinese to zh, Japanese to ja, and
+        // every other language falls back to en.
+        if (ordered.StartsWith("zh-TW", StringComparison.OrdinalIgnoreCase)
+            || ordered.StartsWith("zh-HK", StringComparison.OrdinalIgnoreCase)
+            || ordered.StartsWith("zh-Hant", StringComparison.OrdinalIgnoreCase))
+            return "zh-Hant";
+        if (ordered.StartsWith("zh", StringComparison.OrdinalIgnoreCase)) return "zh";
+        return ordered.StartsWith("ja", StringComparison.OrdinalIgnoreCase) ? "ja" : "en";
+    }
+
+    [RelayCommand]
+    private async Task ApplyLutDraftAsync()
+    {
+        await _lutStrengthUpdateTask;
+        if (!_lutDraftDirty)
+            return;
+        if (!LutRecipeAllowed(_lutDraft, _lutSelectedBuiltinId))
+        {
+            ReportLutAccessDenied(_lutSelectedBuiltinId);
+            return;
+        }
+        if (!TryBeginLutOperation(out var intent, requireIdle: true,
+                graceRendererLoss: true,
+                lookId: _lutSelectedBuiltinId,
+                payload: _lutDraft))
+            return;
+        try
+        {
+            Lut.LutNativeApplyResult result;
+            using (await _lutOutputTransitionGate.EnterAsync())
+            {
+            if (!ContinueLutOperation(intent, true))
+                return;
+            var payload = _lutDraft;
+            var strength = _lutStrength;
+            result = payload is null
+                ? ClearColorRecipe()
+                : await ApplyColorRecipeAsync(payload.Bytes, strength,
+                    payload.SkinSmoothingAmount);
+            if (!CompleteLutNativeOperation(intent, requireIdle: true)
+                || !PublishLutResult(result, true))
+                return;
+            // The committed state changes only after the renderer accepts the result, so a failed
+            // apply leaves the previous commit unchanged.
+            _lutCommitted = payload;
+            _lutCommittedBuiltinId = _lutSelectedBuiltinId;
+            _lutCommittedStrength = strength;
+            // Software output receives the same committed bytes and strength; a null payload
+            // commits neutral output with zero smoothing.
+            _captureService.CommitSoftwareOutput(payload?.Bytes, strength,
+                payload?.SkinSmoothingAmount ?? 0f);
+            _isLutEnabled = payload is not null;
+            _lutDraftDirty = false;
+            _lutStatus = payload is null ? L10n.L("lut/status_neutral") : L10n.L("lut/status_applied");
+            }
+        }
+        finally
+        {
+            EndLutOperation(intent);
+        }
+    }
+
+    [RelayCommand]
+    private async Task CancelLutDraftAsync()
+    {
+        await _lutStrengthUpdateTask;
+        if (!_lutDraftDirty)
+            return;
+        // If the committed look is no longer allowed, cancel falls back to neutral instead of
+        // restoring a look the user may not use.
+        if (!LutRecipeAllowed(_lutCommitted, _lutCommittedBuiltinId))
+        {
+            await SelectNeutralLut();
+            return;
+        }
+        if (!TryBeginLutOperation(out var intent, requireIdle: true,
+                lookId: _lutCommittedBuiltinId,
+                payload: _lutCommitted))
+            return;
+        try
+        {
+            using (await _lutOutputTransitionGate.EnterAsync())
+            {
+            if (!ContinueLutOperation(intent, false))
+                return;
+            var target = _lutCommitted;
+            var targetStrength = _lutCommittedStrength;
+            if (_captureService.IsCapturing)
+            {
+                var result = target is null
+                    ? ClearColorRecipe()
+                    : await ApplyColorRecipeAsync(target.Bytes, targetStrength,
+                        target.SkinSmoothingAmount);
+                if (!CompleteLutNativeOperation(intent, requireIdle: true)
+                    || !PublishLutResult(result, true))
+                    return;
+            }
+            else
+            {
+                _lutStatus = L10n.L("lut/status_start_preview");
+            }
+            _lutDraft = target;
+            _lutSelectedBuiltinId = _lutCommittedBuiltinId;
+            _lutStrength = targetStrength;
+            _isLutEnabled = target is not null;
+            _lutDraftDirty = false;
+            }
+        }
+        finally
+        {
+            EndLutOperation(intent);
+        }
+    }
+
+    [RelayCommand]
+    private async Task SelectNeutralLut()
+    {
+        await _lutStrengthUpdateTask;
+        if (!TryBeginLutOperation(out var intent, requireIdle: true))
+            return;
+        try
+        {
+            using (await _lutOutputTransitionGate.EnterAsync())
+            {
+            if (!ContinueLutOperation(intent, false))
+                return;
+            if (_captureService.IsCapturing)
+            {
+                var result = ClearColorRecipe();
+                if (!CompleteLutNativeOperation(intent, requireIdle: true)
+                    || !PublishLutResult(result, true))
+                    return;
+            }
+            else
+            {
+                _lutStatus = L10n.L("lut/status_neutral");
+            }
+            _lutDraft = null;
+            _lutSelectedBuiltinId = null;
+            _isLutEnabled = false;
+            // Neutral is dirty only when something else is committed, so clearing with nothing
+            // committed leaves nothing to apply.
+            _lutDraftDirty = _lutCommitted is not null;
+            }
+        }
+        finally
+        {
+            EndLutOperation(intent);
+        }
+    }
+
     private bool PublishLutResult(Lut.LutNativeApplyResult result, bool showFailureToast)
     {
         _lutStatus = result.Status switch
@@ -294,5 +580,56 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         if (showFailureToast)
             ShowToast(_lutStatus, null);
         return false;
+    }
+
+    /// <summary>
+    /// This is async void because it is started as fire-and-forget when capture starts; all
+    /// exceptions are caught here so none escape to the dispatcher.
+    /// </summary>
+    private async void ReapplyLutAfterCaptureStart()
+    {
+        if (!_isLutEnabled || _lutDraft is null)
+            return;
+        var payload = _lutDraft;
+        var lookId = _lutSelectedBuiltinId;
+        if (!TryBeginLutOperation(out var intent, requireIdle: false,
+                graceRendererLoss: true,
+                lookId: lookId, payload: payload))
+            return;
+        try
+        {
+            using (await _lutOutputTransitionGate.EnterAsync())
+            {
+            if (!ContinueLutOperation(intent, true) || !LutRecipeAllowed(payload, lookId))
+            {
+                // Permission is checked again so that a lost entitlement pauses output, while a
+                // merely superseded operation leaves it untouched.
+                if (!HasFrozenLutOutput && !LutRecipeAllowed(payload, lookId))
+                    PauseLutPreviewUnderGate();
+                return;
+            }
+            var strength = _lutStrength;
+            var result = await ApplyColorRecipeAsync(payload.Bytes, strength,
+                payload.SkinSmoothingAmount);
+            // Completion only requires idle while the recipe is still allowed, and the result is
+            // dropped if the draft changed or LUT was disabled during the apply.
+            if (!CompleteLutNativeOperation(intent, LutRecipeAllowed(payload, lookId))
+                || !_isLutEnabled || !ReferenceEquals(payload, _lutDraft))
+                return;
+            if (!PublishLutResult(result, false))
+                _isLutEnabled = false;
+            NotifyLutStateChanged();
+            }
+        }
+        catch (Exception ex)
+        {
+            Logger.Error("LUT", ex, "reapply after capture start failed");
+            _isLutEnabled = false;
+            _lutStatus = L10n.L("lut/status_failed");
+        }
+        finally
+        {
+            EndLutOperation(intent);
+        }
     }
 }

@@ -4,12 +4,14 @@ using System.Text.Json.Serialization;
 using System.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using SelvoNor.Capture;
 using SelvoNor.CoreLogic;
 using SelvoNor.Entitlement;
 using SelvoNor.Helpers;
 using SelvoNor.Lut;
 using SelvoNor.Models;
 using SelvoNor.Services;
+using SelvoNor.Signals;
 using SelvoNor.Studio;
 using Microsoft.UI;
 using Microsoft.UI.Dispatching;
@@ -27,6 +29,7 @@ using Windows.Graphics.Imaging;
 using Windows.Storage;
 using Windows.Storage.Pickers;
 using WinRT.Interop;
+using SelvoNor.Audio;
 
 namespace SelvoNor.ViewModels;
 
@@ -71,6 +74,8 @@ public partial class MainViewModel
         IsHardwareGiftPromptVisible = true;
     }
 
+    internal void DismissHardwareGiftPrompt() => IsHardwareGiftPromptVisible = false;
+
     internal Uri? HardwareGiftClaimUri
         => MembershipPortalLinks.TryForRegion(AccountEndpoint.Region, UsesStagingWebsite)?.Activate;
 
@@ -87,16 +92,78 @@ public partial class MainViewModel
             HighlightDetectionService.Shadow.ForceFinalizeCurrentSession();
     }
 
+    public bool IsNativeSpatialPreviewAvailable
+        => _captureService.IsNativeCoreActive && PreviewFXAA.Supported;
+
+    public string LutDisplayName
+        => _lutDraft?.Title ?? L10n.L("lut/neutral");
+
+    public string LutStatus
+        => string.IsNullOrEmpty(_lutStatus) ? L10n.L("lut/status_neutral") : _lutStatus;
+
     public bool HasLutDraft => _lutDraft is not null;
 
     public string? SelectedBuiltinLutId => _lutSelectedBuiltinId;
+
+    public string LightStudioEntryLabel
+        => HasLutDraft && IsLutEnabled ? LutDisplayName : L10n.L("lut/entry_title");
+
+    public bool IsLutDraftDirty => _lutDraftDirty;
+
+    public bool CanEditLut
+        => !IsDirectorMode && Volatile.Read(ref _lutOperationInFlight) == 0
+            && !IsLutMutationLocked;
 
     /// <summary>
     /// Applying also requires active capture.
     /// </summary>
     public bool CanApplyLutDraft => _lutDraftDirty && CanEditLut && _captureService.IsCapturing;
 
+    public bool CanCancelLutDraft => _lutDraftDirty && CanEditLut;
+
+    public bool IsLutEnabled => _isLutEnabled;
+
+    internal StudioSingleViewAppearance CaptureSingleViewAppearance()
+    {
+        StudioPictureLook? look = null;
+        byte[]? cube = null;
+        bool policyDenied = false;
+        if (_isLutEnabled && _lutCommitted is CanonicalLutPayload payload
+            && LutRecipeAllowed(payload, _lutCommittedBuiltinId))
+        {
+            string? id = _lutCommittedBuiltinId;
+            // Built-in looks travel by id alone. Custom, monitor and unknown looks are sent with
+            // their cube bytes and an id from StudioLookStore.
+            if (id is null || !LutContractGenerated.BuiltinLooks.Any(item => item.Id == id))
+            {
+                // This makes a copy of the payload bytes for the appearance.
+                cube = payload.Bytes.ToArray();
+                id = StudioLookStore.Address(cube, id is not null,
+                    MonitorColorChecks.Looks.Any(item => item.Id == id));
+            }
+            // The display name drops control characters and is capped at 128 characters. A null
+            // title becomes empty.
+            look = new(id, _lutCommittedStrength) { DisplayName = new string((payload.Title ?? "").Where(c => !char.IsControl(c)).Take(128).ToArray()) };
+            // A policy denial clears both the look and the cube, and raises the denied flag
+            // instead.
+            if (!CanUseDirectorLook(id)) { look = null; cube = null; policyDenied = true; }
+        }
+        return new(new((float)ActiveFilter.Brightness, (float)ActiveFilter.Contrast, (float)ActiveFilter.Saturation),
+            look, ActiveBeautyRecipe.Smoothing, IsMirrored, cube, policyDenied,
+            ActiveBeautyRecipe.Enabled ? ActiveBeautyRecipe : null);
+    }
+
     public bool IsLightStudioNew => !AppSettings.Instance.Get<bool>("LightStudioFeatureSeenV2", false);
+
+    public double LightStudioNewOpacity => IsLightStudioNew ? 1 : 0;
+
+    public void MarkLightStudioSeen()
+    {
+        if (!IsLightStudioNew) return;
+        AppSettings.Instance.Set("LightStudioFeatureSeenV2", true);
+        OnPropertyChanged(nameof(IsLightStudioNew));
+        OnPropertyChanged(nameof(LightStudioNewOpacity));
+    }
 
     /// <summary>UI slider range is 0-100; the native strength is clamped to 0-1.</summary>
     public double LutStrength
@@ -112,6 +179,38 @@ public partial class MainViewModel
             if (Math.Abs(normalized - _lutStrength) < 0.0001f) return;
             QueueLutStrength(normalized);
         }
+    }
+
+    private bool IsLutMutationLocked => IsDirectorMode;
+
+    private bool RequiresNeutralLutPreview => false;
+
+    private bool HasFrozenLutOutput =>
+        _recordingService.IsRecording || _recordingService.HasPendingMediaFinalization
+            || _instantReplay.HasPendingMediaFinalization || StudioSession.HasOutputOwnership
+            || !StudioRecordingLifetime.CanStart;
+
+    private void PauseLutPreviewUnderGate()
+    {
+        var result = ClearColorRecipe();
+        // RendererUnavailable counts as cleared: with no renderer there is nothing to undo, so
+        // local state still goes neutral.
+        if (result.IsSuccess || result.Status is LutNativeApplyStatus.RendererUnavailable)
+        {
+            _isLutEnabled = false;
+            _lutStatus = L10n.L("lut/status_neutral");
+        }
+        else PublishLutResult(result, expectRgb24: false);
+        NotifyLutStateChanged();
+    }
+
+    internal Task ReconcileLutEntitlementAtBoundaryAsync(Task? completion = null)
+        => ReconcileMembershipEntitlementAsync(completion);
+
+    private bool PrepareLutPreviewForRawOutputUnderGate()
+    {
+        if (!_isLutEnabled || LutRecipeAllowed(_lutDraft, _lutSelectedBuiltinId)) return true;
+        return ReportLutAccessDenied(_lutSelectedBuiltinId);
     }
 
     internal Func<bool> CaptureLutOutputAdmission()
@@ -139,6 +238,10 @@ public partial class MainViewModel
                 && membership.Allows("image.online_luts", now));
     }
 
+    public bool RequireBuiltinLook(string id, Action<MembershipGateNotice>? present = null)
+        => ((MonitorColorChecks.Looks.Any(look => look.Id == id) ? IsExposureMonitorUnlocked : CanUseBuiltinLook(id))
+            || ReportLutAccessDenied(id, present));
+
     private bool ReportLutAccessDenied(string? id, Action<MembershipGateNotice>? present = null)
     {
         if (id is null) return ReportMembershipAccessDenied(
@@ -152,6 +255,33 @@ public partial class MainViewModel
         return ReportMembershipAccessDenied(
             "lut/pro_required", MinimumPublishedTier("image.online_luts",
                 WindowsMembershipTier.Free), "image.online_luts", present);
+    }
+
+    private Task<LutNativeApplyResult> ApplyColorRecipeAsync(byte[] bytes, float strength, float smoothing = 0)
+    {
+        ulong softwareSession = _captureService.SoftwareStyleSession;
+        // A zero software session with no native core means no renderer, so the controller is not
+        // called.
+        if (softwareSession == 0 && !_captureService.IsNativeCoreActive)
+            return Task.FromResult(new LutNativeApplyResult(LutNativeApplyStatus.RendererUnavailable, 0));
+        return Task.Run(() =>
+            _lutPreviewController.Apply(bytes, strength, smoothing, softwareSession));
+    }
+
+    private LutNativeApplyResult ClearColorRecipe()
+    {
+        ulong softwareSession = _captureService.SoftwareStyleSession;
+        if (softwareSession == 0 && !_captureService.IsNativeCoreActive)
+            return new(LutNativeApplyStatus.RendererUnavailable, 0);
+        return _lutPreviewController.Clear(softwareSession);
+    }
+
+    private LutNativeApplyResult SetColorRecipeStrength(float strength)
+    {
+        ulong softwareSession = _captureService.SoftwareStyleSession;
+        if (softwareSession == 0 && !_captureService.IsNativeCoreActive)
+            return new(LutNativeApplyStatus.RendererUnavailable, 0);
+        return _lutPreviewController.SetStrength(strength, softwareSession);
     }
 
     private async Task ReconcileLutPreviewAfterOutputUnderGateAsync()
@@ -197,6 +327,54 @@ public partial class MainViewModel
         await ReconcileLutPreviewAfterOutputUnderGateAsync();
     }
 
+    public void SetLutEnabled(bool enabled)
+    {
+        if (enabled == _isLutEnabled) return;
+        _ = SetLutEnabledAsync(enabled);
+    }
+
+    private async Task SetLutEnabledAsync(bool enabled)
+    {
+        // The method waits for any strength drain, so enable and disable cannot interleave with a
+        // strength update. The state is then rechecked because it may have changed during the
+        // wait.
+        await _lutStrengthUpdateTask;
+        if (enabled == _isLutEnabled) return;
+        if (enabled && !LutRecipeAllowed(_lutDraft, _lutSelectedBuiltinId))
+        {
+            ReportLutAccessDenied(_lutSelectedBuiltinId);
+            return;
+        }
+        // The look and payload are passed only when enabling, because disabling needs no
+        // entitlement check.
+        if (!TryBeginLutOperation(out long operationIntent, startNativeCaller: true,
+                revalidateEntitlement: true, lookId: enabled ? _lutSelectedBuiltinId : null,
+                payload: enabled ? _lutDraft : null))
+        { NotifyLutStateChanged(); return; }
+        try
+        {
+            // This check sits inside the try so that EndLutOperation still runs on this early
+            // return.
+            if (enabled && _lutDraft is null)
+            {
+                ShowToast(L10n.L("lut/import_first")); return;
+            }
+            LutNativeApplyResult result;
+            using (await _lutOutputTransitionGate.EnterAsync(CancellationToken.None))
+            {
+                if (!ContinueLutOperation(operationIntent, startNativeCaller: true)) return;
+                result = enabled
+                    ? await ApplyColorRecipeAsync(_lutDraft.Bytes, _lutStrength,
+                        _lutDraft.SkinSmoothingAmount)
+                    : SetColorRecipeStrength(0f);
+                if (!CompleteLutNativeOperation(operationIntent, startNativeCaller: true)) return;
+                // The enabled flag changes only when the native result published successfully.
+                if (PublishLutResult(result, expectRgb24: true)) _isLutEnabled = enabled;
+            }
+        }
+        finally { EndLutOperation(operationIntent); NotifyLutStateChanged(); }
+    }
+
     private void QueueLutStrength(double next)
     {
         // Only the latest requested strength is kept, and a single drain loop runs at a time.
@@ -204,5 +382,126 @@ public partial class MainViewModel
         if (_updatingLutStrength) return;
         _updatingLutStrength = true;
         _lutStrengthUpdateTask = DrainLutStrengthAsync();
+    }
+
+    private async Task DrainLutStrengthAsync()
+    {
+        var current = CaptureLutIdentity();
+        try
+        {
+            // The pending value is read before and after a 16 ms wait, so slider moves within one
+            // frame collapse into one native call. For example, 40, 45 and 50 arriving inside 16
+            // ms apply only 50.
+            while (_pendingLutStrength is { } requested)
+            {
+                requested = _pendingLutStrength ?? requested;
+                await Task.Delay(16);
+                requested = _pendingLutStrength ?? requested;
+                _pendingLutStrength = null;
+                using var transition = await _lutOutputTransitionGate
+                    .EnterAsync(CancellationToken.None);
+                // Any failed check under the gate discards pending values and ends the drain.
+                if (IsLutMutationLocked || !current() || !LutRecipeAllowed(_lutDraft, _lutSelectedBuiltinId)
+                    || _entitlementStore.UsesMembershipV2 && (!_entitlementStore.TryGetMembershipV2(out var membership, out var now)
+                        || !membership.Allows("image.lut_strength", now)))
+                {
+                    _pendingLutStrength = null; return;
+                }
+                // When not capturing, or when disabled, the strength is stored without a native
+                // call.
+                if (_captureService.IsCapturing && _isLutEnabled && _lutDraft is not null)
+                {
+                    var result = SetColorRecipeStrength(requested);
+                    // On a failed publish, the previous strength is kept and the loop moves on to
+                    // any newer pending value.
+                    if (!PublishLutResult(result, expectRgb24: false)) continue;
+                }
+                _lutStrength = requested;
+                // The draft is dirty when the payload differs from the committed one or the
+                // strength differs by at least 0.0001.
+                _lutDraftDirty = _lutDraft != _lutCommitted
+                    || Math.Abs(_lutStrength - _lutCommittedStrength) >= 0.0001f;
+                NotifyLutStateChanged();
+            }
+        }
+        catch (Exception ex) { Logger.Error("ColorStyle", ex, "strength update failed"); }
+        finally { _updatingLutStrength = false; }
+    }
+
+    public async Task SelectBuiltinLutAsync(string id)
+    {
+        // Selections coalesce like strength: only the most recently requested id gets applied.
+        _pendingBuiltinLook = id;
+        if (_selectingBuiltinLook) return;
+        _selectingBuiltinLook = true;
+        try
+        {
+            while (_pendingBuiltinLook is { } next)
+            {
+                _pendingBuiltinLook = null;
+                while (Volatile.Read(ref _lutOperationInFlight) != 0) await Task.Delay(16);
+                next = _pendingBuiltinLook ?? next;
+                _pendingBuiltinLook = null;
+                await SelectBuiltinLutCoreAsync(next);
+            }
+        }
+        finally { _selectingBuiltinLook = false; }
+    }
+
+    private async Task SelectBuiltinLutCoreAsync(string id)
+    {
+        await _lutStrengthUpdateTask;
+        var look = LutContractGenerated.BuiltinLooks.FirstOrDefault(candidate => candidate.Id == id)
+            ?? MonitorColorChecks.Looks.FirstOrDefault(candidate => candidate.Id == id);
+        if (look is null) return;
+        if (!RequireBuiltinLook(id)) return;
+        if (!TryBeginLutOperation(out long operationIntent, startNativeCaller: true,
+                revalidateEntitlement: false, lookId: id)) return;
+        try
+        {
+            var bytes = await File.ReadAllBytesAsync(Path.Combine(AppContext.BaseDirectory,
+                "LUTPreviews", look.CanonicalFileName));
+            // Files shorter than 36 bytes are rejected before the 16-bit size at offset 10 is
+            // read.
+            if (bytes.Length < 36)
+                throw new FormatException("builtin LUT is truncated");
+            ushort size = BitConverter.ToUInt16(bytes, 10);
+            // Look keys use '.' separators while localisation keys use '/'.
+            string title = L10n.L(look.DisplayNameKey.Replace('.', '/'));
+            var payload = new CanonicalLutPayload(bytes, title, size, bytes.Length,
+                SkinSmoothingPolicy.AmountForBuiltin(look.Id));
+
+            LutNativeApplyResult result;
+            using (await _lutOutputTransitionGate.EnterAsync(CancellationToken.None))
+            {
+                if (!ContinueLutOperation(operationIntent, startNativeCaller: false)) return;
+                // Without capture, the selection is only stored and the status asks the user to
+                // start the preview.
+                if (_captureService.IsCapturing)
+                {
+                    result = await ApplyColorRecipeAsync(payload.Bytes, look.DefaultStrength,
+                        payload.SkinSmoothingAmount);
+                    if (!CompleteLutNativeOperation(operationIntent, startNativeCaller: true)
+                        || !PublishLutResult(result, expectRgb24: true))
+                        return;
+                }
+                else _lutStatus = L10n.L("lut/status_start_preview");
+                // The state changes only after a successful apply, or directly when not capturing.
+                // Selecting also resets the strength to the look default and enables the LUT.
+                _lutDraft = payload; _lutSelectedBuiltinId = look.Id;
+                _lutStrength = look.DefaultStrength; _isLutEnabled = true;
+                RecordRecentLut(look.Id);
+                _lutDraftDirty = _lutDraft != _lutCommitted
+                    || Math.Abs(_lutStrength - _lutCommittedStrength) >= 0.0001f;
+                Logger.Log("ColorStyle", $"builtin selection ready id={look.Id} dimension={size}");
+            }
+        }
+        catch (Exception ex)
+        {
+            Logger.Error("LUT", ex, "builtin LUT failed");
+            _lutStatus = L10n.L("lut/status_failed");
+            ShowToast(_lutStatus);
+        }
+        finally { EndLutOperation(operationIntent); }
     }
 }

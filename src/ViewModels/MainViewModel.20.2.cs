@@ -31,6 +31,8 @@ namespace SelvoNor.ViewModels;
 
 public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDisposable
 {
+    private bool RequiresCommercialCreationAllowance(WindowsMembershipFeature feature)
+        => WindowsMembershipAccess.RequiresCommercialReservation(_entitlementStore.UsesMembershipV2, feature);
     internal bool StudioConcurrentOutputAllowed
         => !_entitlementStore.UsesMembershipV2 || CanUseMembershipFeature(WindowsMembershipFeature.SimultaneousOutputs);
 
@@ -124,6 +126,73 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     // follows is what actually switches the tier.
     public DateTimeOffset? LastHardwareClaimProUntil { get; private set; }
 
+    /// <summary>
+    /// Claims a QR-earned hardware membership into the signed-in account and
+    /// re-verifies the session. Returns
+    /// <see cref="HardwareClaimDisplayResult.VerifiedActiveSource"/> only when
+    /// a live server grant is confirmed as an active membership source; every
+    /// other outcome is reported to the caller for honest presentation. Throws
+    /// <see cref="AccountException"/> with a stable SCREAMING_SNAKE code.
+    /// </summary>
+    public async Task<HardwareClaimDisplayResult> ClaimHardwareMembershipAsync(
+        string code,
+        WindowsHardwareClaimConsent consent,
+        CancellationToken cancellationToken = default)
+    {
+        if (!IsBoundDeviceLinkClaimCurrent(consent.Login, consent.Region))
+            throw new OperationCanceledException("Claim beneficiary changed");
+        var epoch = consent.Login;
+        var region = consent.Region;
+
+        await _accessTokenProvider.GetAccessTokenAsync(cancellationToken);
+        // The session must belong to the same account the consent named. Otherwise the grant could
+        // be credited to whoever signed in during the token await.
+        if (!IsBoundDeviceLinkClaimCurrent(epoch, region)
+            || !_accessTokenProvider.TryCaptureAuthenticatedSession(out var session)
+            || session.AccountId != epoch.AccountId)
+        {
+            throw new OperationCanceledException("Account changed");
+        }
+
+        // This is cleared before the claim call, so a failed or mismatched claim never leaves the
+        // previous receipt's date visible.
+        LastHardwareClaimProUntil = null;
+        var receipt = await _accountProfileClient.ClaimHardwareMembershipAsync(
+            code,
+            session.AccessToken,
+            cancellationToken);
+        // A receipt for a different account is treated as unconfirmed, and its expiry is not
+        // published.
+        if (receipt.AccountId != session.AccountId)
+        {
+            throw new AccountException(
+                AccountErrorKind.ServerError,
+                "CLAIM_UNCONFIRMED",
+                "claim beneficiary mismatch");
+        }
+        LastHardwareClaimProUntil = receipt.EffectiveProUntil;
+
+        // A refresh is not a restartable timer: stale identity must not
+        // resume fetching the replacement account.
+        if (region != AccountEndpoint.Region || !_accessTokenProvider.IsCurrentLoginEpoch(epoch))
+            throw new OperationCanceledException("Account changed");
+        // Sync runs only while the login epoch and region are unchanged. The check repeats
+        // afterwards because sync awaits as well.
+        var granted = await SyncEntitlementsAsync(cancellationToken);
+        if (region != AccountEndpoint.Region || !_accessTokenProvider.IsCurrentLoginEpoch(epoch))
+            throw new OperationCanceledException("Account changed");
+        // A verified result needs the sync to grant, a grant id, and a matching live
+        // hardware-claim source with an expiry. A grant id alone is not enough.
+        return granted && receipt.GrantId is not null && MembershipSources.Any(source =>
+            source.Kind == EntitlementSourceKind.DesktopHardwareClaim &&
+            source.SourceCode == receipt.GrantId &&
+            !source.Revoked && source.ProUntil is not null)
+            ? HardwareClaimDisplayResult.VerifiedActiveSource
+            : receipt.AlreadyClaimed
+                ? HardwareClaimDisplayResult.SameSessionAlreadyClaimed
+                : HardwareClaimDisplayResult.TransientOrNotSigned;
+    }
+
     // Image adjustment follows the subscription tier.
     public bool IsImageAdjustmentUnlocked => CanUseMembershipFeature(WindowsMembershipFeature.Adjustment);
 
@@ -138,6 +207,71 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         => _entitlementStore.IsFeatureUnlocked(
                key,
                IsPririliaDevice) || IsDevUnlocked;
+
+    private void NotifyMembershipPresentation()
+    {
+        // When called off the UI thread, the notification is re-posted to the dispatcher and this
+        // call returns. If enqueueing fails, nothing is raised.
+        if (_dispatcherQueue?.HasThreadAccess == false)
+        {
+            _dispatcherQueue.TryEnqueue(NotifyMembershipPresentation);
+            return;
+        }
+
+        // Every transition logs who is locally admitted to control features
+        // and the remote receiver allowance.
+        var controlAdmission =
+            $"lab={PhoneAIControlLabPolicy.IsActive} verified={_entitlementStore.Verified} tier={MembershipTier} " +
+            $"androidUsb={CanUseMembershipFeature(WindowsMembershipFeature.AndroidControl)} " +
+            $"androidWireless={CanUseMembershipFeature(WindowsMembershipFeature.AndroidWirelessControl)} " +
+            $"apple={CanUseMembershipFeature(WindowsMembershipFeature.IosControl)} " +
+            $"receivers={CreationAllowance.LinkReceivers} " +
+            $"ingress={CreationAllowance.LinkIngressSources}";
+        // The log is written only when the admission string changes, so repeated notifications
+        // with the same state don't flood it.
+        if (_lastControlAdmissionDiagnostic != controlAdmission)
+        {
+            _lastControlAdmissionDiagnostic = controlAdmission;
+            Logger.Log("ControlAdmission", controlAdmission);
+        }
+
+        OnPropertyChanged(nameof(BrandBadgeText));
+        OnPropertyChanged(nameof(MembershipTier));
+        OnPropertyChanged(nameof(UsesMembershipV2));
+        OnPropertyChanged(nameof(CreationAllowance));
+        OnPropertyChanged(nameof(MembershipSources));
+        OnPropertyChanged(nameof(MembershipSourceDetails));
+        OnPropertyChanged(nameof(VerifiedMembershipQuotaDetail));
+        OnPropertyChanged(nameof(PublishedMembershipFeatures));
+        OnPropertyChanged(nameof(MembershipPlanComparison));
+        OnPropertyChanged(nameof(HasPublishedLinkIngressQuota));
+        OnPropertyChanged(nameof(HardwareMembershipDetail));
+        OnPropertyChanged(nameof(IsCompositionUnlocked));
+        OnPropertyChanged(nameof(IsExposureMonitorUnlocked));
+        OnPropertyChanged(nameof(IsCustomLutUnlocked));
+        OnPropertyChanged(nameof(IsBuiltinLutUnlocked));
+        OnPropertyChanged(nameof(IsAndroidControlUnlocked));
+        OnPropertyChanged(nameof(IsCurrentAndroidControlUnlocked));
+        OnPropertyChanged(nameof(IsLinkQualityUnlocked));
+        OnPropertyChanged(nameof(IsBeautyUnlocked));
+        OnPropertyChanged(nameof(MembershipStatusDetail));
+        OnPropertyChanged(nameof(IsImageAdjustmentUnlocked));
+        OnPropertyChanged(nameof(IsGifExportUnlocked));
+        OnPropertyChanged(nameof(IsHighlightUnlocked));
+        OnPropertyChanged(nameof(IsReplayUnlocked));
+        OnPropertyChanged(nameof(IsSilentReplayUnlocked));
+        OnPropertyChanged(nameof(ReplayAccessBadge));
+        OnPropertyChanged(nameof(GifAccessBadge));
+        OnPropertyChanged(nameof(HighlightAccessBadge));
+        OnPropertyChanged(nameof(SilentReplayAccessBadge));
+        OnPropertyChanged(nameof(AdjustmentAccessBadge));
+        OnPropertyChanged(nameof(BeautyAccessBadge));
+        OnPropertyChanged(nameof(StreamingAccessBadge));
+        OnPropertyChanged(nameof(FilterAccessBadge));
+        OnPropertyChanged(nameof(LinkQualityAccessBadge));
+        OnPropertyChanged(nameof(SeparateAudioAccessBadge));
+        OnPropertyChanged(nameof(CurrentAndroidControlAccessBadge));
+    }
 
     private IOfflineLeaseCache OfflineLeaseCache
         => _offlineLeaseCache ??= new FileOfflineLeaseCache(
@@ -239,6 +373,147 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         return string.Equals(vidPid, Ms2130sVidPid, StringComparison.OrdinalIgnoreCase);
     }
 
+    private string? ResolvePhysicalSwitchSourceVidPid(CaptureDevice target)
+    {
+        // The service's committed stream authority must win over UI state. If
+        // it is unavailable, compare independent PnP identities rather than
+        // friendly names so duplicate devices cannot alias.
+        var committed = CaptureDeviceIdentityPolicy.ExtractVidPid(
+            _captureService.CurrentDeviceIdentity);
+        // When the service reports a committed device, its VID:PID is used even if the UI
+        // selection differs.
+        if (!string.IsNullOrWhiteSpace(committed)) return committed;
+        if (SelectedVideoDevice is not { } selected ||
+            IsSameCaptureDevice(selected, target)) return null;
+        return CaptureDeviceIdentityPolicy.ExtractVidPid(
+            ToCaptureDeviceIdentity(selected));
+    }
+
+    private async Task<PhysicalDeviceColdHandoffResult>
+        TryPlanMs2130ToMs2130sColdHandoffAsync(
+            CaptureDevice target,
+            string? sourceVidPid,
+            long selectionIntent,
+            string context)
+    {
+        // Switching from an MS2130 to an MS2130S is staged as a planned launch
+        // and completed through an application restart instead of a live switch.
+        if (!string.Equals(sourceVidPid, Ms2130VidPid, StringComparison.OrdinalIgnoreCase) ||
+            !IsExactMs2130s(target))
+        {
+            return PhysicalDeviceColdHandoffResult.NotApplicable;
+        }
+        // An explicit selection that is no longer current, or a dispose already under way, aborts
+        // before any device work.
+        if (!_captureSelectionIntentGate.IsExplicitSelectionInProgress ||
+            !_captureSelectionIntentGate.IsCurrentExplicitIntent(selectionIntent) ||
+            Volatile.Read(ref _disposeStarted) != 0)
+        {
+            return PhysicalDeviceColdHandoffResult.Failed;
+        }
+
+        var exactDevicePath = target.DevicePath;
+        var preflightMatches = VideoDevices
+            .Where(candidate => IsExactMs2130s(candidate) &&
+                string.Equals(candidate.DevicePath, exactDevicePath, StringComparison.OrdinalIgnoreCase))
+            // Detect duplicates without materializing the entire device list.
+            .Take(2)
+            .ToArray();
+        // The target path must match exactly one MS2130S entry. Zero matches or duplicates are
+        // rejected.
+        if (preflightMatches.Length != 1)
+        {
+            PnpTrace.Event("VM", "physical-switch.cold-handoff-rejected",
+                $"context='{context}' reason='exact-target-not-unique' " +
+                $"path='{exactDevicePath}' matches={preflightMatches.Length}");
+            return PhysicalDeviceColdHandoffResult.Failed;
+        }
+
+        // Formats may not be available right away; retry once after a short
+        // delay, then re-resolve the target and the active authority.
+        var exactTarget = preflightMatches[0];
+        var formats = await CaptureService.EnumerateFormatsAsync(exactTarget);
+        if (formats.Count == 0)
+        {
+            // The second enumeration is the last one. An empty list after it rejects below.
+            await Task.Delay(250);
+            formats = await CaptureService.EnumerateFormatsAsync(exactTarget);
+        }
+        // The device list and the active authority can change during the awaits, so everything is
+        // resolved again. The original target object must still be the single match.
+        var matches = VideoDevices
+            .Where(candidate => IsExactMs2130s(candidate) &&
+                string.Equals(candidate.DevicePath, exactDevicePath, StringComparison.OrdinalIgnoreCase))
+            // Detect duplicates without materializing the entire device list.
+            .Take(2)
+            .ToArray();
+        var activeVidPid = CaptureDeviceIdentityPolicy.ExtractVidPid(
+            _captureService.CurrentDeviceIdentity);
+        if (formats.Count == 0 ||
+            !_captureSelectionIntentGate.IsExplicitSelectionInProgress ||
+            !_captureSelectionIntentGate.IsCurrentExplicitIntent(selectionIntent) ||
+            Volatile.Read(ref _disposeStarted) != 0 ||
+            (activeVidPid != null &&
+             !string.Equals(activeVidPid, Ms2130VidPid, StringComparison.OrdinalIgnoreCase)) ||
+            matches.Length != 1 || !ReferenceEquals(matches[0], exactTarget))
+        {
+            PnpTrace.Event("VM", "physical-switch.cold-handoff-rejected",
+                $"context='{context}' reason='authority-changed-or-no-cap' " +
+                $"path='{exactDevicePath}' caps={formats.Count} " +
+                $"matches={matches.Length}");
+            return PhysicalDeviceColdHandoffResult.Failed;
+        }
+        // Only one planned launch may exist at a time, whether it is active in memory or staged in
+        // the store.
+        if (_activePlannedCaptureLaunch != null ||
+            _plannedCaptureLaunchStore.PeekRequested() != null)
+        {
+            PnpTrace.Event("VM", "physical-switch.cold-handoff-rejected",
+                $"context='{context}' reason='planned-intent-already-active'");
+            return PhysicalDeviceColdHandoffResult.Failed;
+        }
+
+        var profile = DeviceProfile.From(exactTarget.DevicePath, exactTarget.Name);
+        var fallback = PickLegacyFallback(formats, profile.VendorId, profile.ProductId);
+        var requestId = Guid.NewGuid().ToString("N");
+        if (!_plannedCaptureLaunchStore.Stage(
+                requestId,
+                ToCaptureDeviceIdentity(exactTarget),
+                Ms2130sVidPid,
+                0,
+                Environment.ProcessId,
+                0,
+                formats,
+                SelvoNor.Services.ChipFamily.MS2130S,
+                fallback))
+        {
+            PnpTrace.Event("VM", "physical-switch.cold-handoff-rejected",
+                $"context='{context}' reason='stage-failed' path='{exactDevicePath}'");
+            return PhysicalDeviceColdHandoffResult.Failed;
+        }
+        Logger.Log("PlannedLaunch",
+            $"MS2130->MS2130S cold handoff staged request={requestId} " +
+            $"context='{context}' path='{exactDevicePath}' caps={formats.Count}");
+        ApplicationRestartCoordinator.Request(
+            "planned-ms2130-to-ms2130s-tier0",
+            out var restart);
+        // A duplicate restart request still counts as accepted, because the restart already
+        // pending will consume the staged request.
+        if (restart == ApplicationRestartRequestResult.Accepted ||
+            restart == ApplicationRestartRequestResult.Duplicate)
+        {
+            PnpTrace.Event("VM", "physical-switch.cold-handoff-accepted",
+                $"context='{context}' request={requestId} restart={restart}");
+            return PhysicalDeviceColdHandoffResult.Accepted;
+        }
+        // When the restart is refused, the staged request is completed so the next start doesn't
+        // act on it.
+        _plannedCaptureLaunchStore.Complete(requestId);
+        PnpTrace.Event("VM", "physical-switch.cold-handoff-failed",
+            $"context='{context}' request={requestId} restart={restart}");
+        return PhysicalDeviceColdHandoffResult.Failed;
+    }
+
     private void SchedulePlannedStartupExpiryFallback(PlannedCaptureLaunchRequest request)
     {
         if (Volatile.Read(ref _disposeStarted) != 0)
@@ -263,6 +538,25 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         _ = RecheckPlannedStartupAfterExpiryAsync(request, owner);
     }
 
+    private void CancelPlannedStartupExpiryFallback(string reason)
+    {
+        var owner = Interlocked.Exchange(ref _plannedStartupExpiryCts, null);
+        _plannedStartupExpiryRequestId = null;
+        if (owner == null)
+            return;
+        try
+        {
+            owner.Cancel();
+        }
+        catch (ObjectDisposedException)
+        {
+        }
+        // No dispose here: the armed worker owns this CTS and disposes it
+        // after observing the cancelled token, avoiding a cancel/dispose race.
+        Logger.Log("PlannedLaunch",
+            $"cancelled exact-device expiry fallback reason='{reason}'");
+    }
+
     private void ReleasePlannedStartupExpiryOwner(CancellationTokenSource owner)
     {
         // The field is cleared only if it still refers to this owner, so a newer armed fallback is
@@ -274,6 +568,189 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
             _plannedStartupExpiryRequestId = null;
         }
         owner.Dispose();
+    }
+
+    private async Task RecheckPlannedStartupAfterExpiryAsync(
+        PlannedCaptureLaunchRequest request,
+        CancellationTokenSource owner)
+    {
+        try
+        {
+            // The wait runs 500 ms past the claim TTL so the claim has expired before the fallback
+            // checks.
+            await Task.Delay(
+                PlannedCaptureLaunchStore.ClaimTtl + TimeSpan.FromMilliseconds(500),
+                owner.Token).ConfigureAwait(false);
+        }
+        catch (OperationCanceledException)
+        {
+            ReleasePlannedStartupExpiryOwner(owner);
+            return;
+        }
+
+        void Apply()
+        {
+            try
+            {
+                // This runs on the UI thread after the delay. The token, the owner and the request
+                // id must all still match, or a newer arm has superseded this one.
+                if (owner.Token.IsCancellationRequested ||
+                    !ReferenceEquals(_plannedStartupExpiryCts, owner) ||
+                    !string.Equals(_plannedStartupExpiryRequestId, request.RequestId, StringComparison.Ordinal))
+                {
+                    PnpTrace.Event("VM", "planned-expiry.fallback-skipped",
+                        $"request={request.RequestId} current={IsCurrentPlannedStartupLaunch(request)}");
+                    return;
+                }
+
+                PnpTrace.Event("VM", "planned-expiry.fallback-check",
+                    $"request={request.RequestId} capturing={_captureService.IsCapturing} " +
+                    $"generation={_captureOperationGeneration}");
+                bool startedByOtherPath;
+                lock (_captureStartLock)
+                {
+                    // The same check is repeated under the start lock so it can't race a start
+                    // beginning on another path.
+                    if (owner.Token.IsCancellationRequested ||
+                        !ReferenceEquals(_plannedStartupExpiryCts, owner) ||
+                        !string.Equals(_plannedStartupExpiryRequestId, request.RequestId, StringComparison.Ordinal))
+                    {
+                        PnpTrace.Event("VM", "planned-expiry.fallback-skipped",
+                            $"request={request.RequestId} reason='superseded-under-start-lock'");
+                        return;
+                    }
+                    startedByOtherPath = _captureStartInFlight || _captureService.IsCapturing;
+                }
+                if (startedByOtherPath) return;
+
+                var capturedIdentity = _capturedSourceProfile;
+                // Use the exact target launch device rather than the selected
+                // combo, which may already contain unsubmitted UI state.
+                var device = request.Device.DevicePath.Length == 0
+                    ? null
+                    : VideoDevices.FirstOrDefault(candidate =>
+                        string.Equals(candidate.DevicePath, request.Device.DevicePath, StringComparison.OrdinalIgnoreCase) ||
+                        candidate.MatchesCaptureIdentityMetadata(request.Device));
+                // A captured profile is preferred when the device has a hardware key or a captured
+                // vendor id. Otherwise the profile comes from the device, or the default when no
+                // device is found.
+                var outerIdentity = HardwareIdentity.From(device).Key != null ||
+                                    capturedIdentity.VendorId != 0
+                    ? capturedIdentity
+                    : device == null
+                        ? DeviceProfile.Default
+                        : DeviceProfile.From(device.DevicePath, device.Name);
+                // When no exact path or metadata match was found, the fallback matches by VID and
+                // PID only.
+                device ??= VideoDevices.FirstOrDefault(candidate =>
+                {
+                    var candidateProfile = DeviceProfile.From(candidate.DevicePath, candidate.Name);
+                    return outerIdentity.VendorId == candidateProfile.VendorId &&
+                           outerIdentity.ProductId == candidateProfile.ProductId;
+                });
+                // The fallback starts only when the resolved device is still the selected one.
+                if (device == null || !IsSameSelectedVideoDevice(device)) return;
+                // Keep the same generation across the fallback so a fresh user
+                // selection still owns/cancels the replacement start.
+                var launchGeneration = _captureOperationGeneration;
+
+                // The planned Tier 0 target never ran. Install the safe
+                // fallback on the exact device.
+                SelvoNor.Services.ChipFamily? expectedFamily =
+                    outerIdentity.VendorId == 0x345F && outerIdentity.ProductId == 0x0130
+                        ? SelvoNor.Services.ChipFamily.MS2130
+                        : SelvoNor.Services.ChipFamily.Unknown;
+                _ = ControllerTransportManager.TryApply(_manager, device, outerIdentity, expectedFamily, AccountEntitlementChipAccess, out _);
+                _ = ProbeCommandControllerIdentityAsync(device, expectedFamily, launchGeneration, outerIdentity);
+                var vidpid = ExtractVidPid(device.DevicePath) ?? $"{outerIdentity.VendorId:X4}:{outerIdentity.ProductId:X4}";
+                _ = ClampExposureVsyncForVidPid(vidpid);
+
+                // The generation is checked again under the lock. A user selection made since the
+                // setup above cancels this start.
+                lock (_captureStartLock)
+                {
+                    if (owner.Token.IsCancellationRequested ||
+                        !ReferenceEquals(_plannedStartupExpiryCts, owner) ||
+                        !string.Equals(_plannedStartupExpiryRequestId, request.RequestId, StringComparison.Ordinal) ||
+                        _captureOperationGeneration != launchGeneration)
+                        return;
+                    // In-flight is marked under the lock so other start paths see this start
+                    // through startedByOtherPath.
+                    _captureStartInFlight = true;
+                    _pendingCaptureStartGeneration = launchGeneration;
+                }
+                // Expiry deliberately leaves the claimed request in place: the
+                // fallback binds to its exact token instead of a second UI
+                // selection.
+                PnpTrace.Event("VM", "planned-expiry.fallback-start",
+                    $"request={request.RequestId} generation={launchGeneration}");
+                _ = Task.Run(() => DispatchCaptureStartAsync(device));
+            }
+            finally
+            {
+                // Every exit from Apply, including the early returns, releases the owner.
+                ReleasePlannedStartupExpiryOwner(owner);
+            }
+        }
+
+        if (_dispatcherQueue?.HasThreadAccess == true)
+        {
+            Apply();
+            return;
+        }
+        // When there is no dispatcher, or the enqueue is refused, Apply never runs, so the owner
+        // is released here.
+        if (_dispatcherQueue == null ||
+            !_dispatcherQueue.TryEnqueue(Apply))
+        {
+            ReleasePlannedStartupExpiryOwner(owner);
+        }
+    }
+
+    private bool IsPlannedTierZeroDeliveryHealthy(
+        CaptureDevice device,
+        PlannedCaptureLaunchClaim claim,
+        out string failureReason)
+    {
+        failureReason = string.Empty;
+        // A Tier 0 commit is never accepted by format negotiation alone: the
+        // delivered size and measured frame rate must also match the claim.
+        if (claim.TargetTier != 0) return true;
+        var actualWidth = _captureService.CurrentWidth;
+        var actualHeight = _captureService.CurrentHeight;
+        var actualFps = _captureService.MeasuredFps;
+        var claimFps = claim.Format.MaxFrameRate;
+        // Example: a 60 fps claim gives a ceiling of min(62.5, 60 + max(2.0, 3.0)) = 62.5, and a
+        // 30 fps claim gives 32. The tolerance is at least 2 fps and the ceiling never exceeds
+        // 62.5.
+        var fpsCeiling = Math.Min(62.5, claimFps + Math.Max(2.0, claimFps * 0.05));
+        var healthy =
+            IsSameSelectedVideoDevice(device) &&
+            _captureService.IsCapturing &&
+            // Consume the service-owned device-bound commit rather than the
+            // VM's mutable selected target.
+            string.Equals(_captureService.CurrentDeviceIdentity, device.DevicePath, StringComparison.OrdinalIgnoreCase) &&
+            actualWidth > 0 &&
+            actualHeight > 0 &&
+            actualWidth <= 1920 &&
+            actualHeight <= 1080 &&
+            actualWidth == claim.Format.Width &&
+            actualHeight == claim.Format.Height &&
+            claimFps > 0d &&
+            claimFps <= 62d &&
+            actualFps > 0d &&
+            actualFps <= fpsCeiling;
+        Logger.Log("PlannedLaunch",
+            $"verify tier0 delivery request={claim.RequestId} " +
+            $"claim={claim.Format.Width}x{claim.Format.Height}@{claimFps:F3} " +
+            $"ACT={actualWidth}x{actualHeight}@{actualFps:F1} " +
+            $"ceiling={fpsCeiling:F1} healthy={healthy}");
+        if (!healthy)
+        {
+            failureReason =
+                $"tier0_actual_not_safe:{actualWidth}x{actualHeight}@{actualFps:F1}";
+        }
+        return healthy;
     }
 
     private async Task HandleClaimedCaptureStartFailureAsync(

@@ -20,10 +20,17 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         get { return SelvoNor.Helpers.AppSettings.Instance.Get<bool>("v1_1_progressive_4k", false); }
     }
 
+    public bool IsSwitchingTo4k { get; private set; }
+
     /// <summary>
     /// True for either verified tier, 30 or 60.
     /// </summary>
     public bool IsFourKVerified => VerifiedFourKFpsTier > 0;
+    public bool IsFourKReleaseCertified => false;
+
+    public bool CanTestFourK30 => IsFourKControlAvailable && HasFourKThirtyCapability && IsCapturing && !IsSwitchingTo4k;
+    public bool CanRestore1080p => IsCapturing && IsFourKVerified && !IsSwitchingTo4k;
+    public bool CanTestFourK60 => IsFourKControlAvailable && HasFourKSixtyCapability && VerifiedFourKFpsTier == 30 && !IsSwitchingTo4k;
 
     internal async Task<int> StartStudioUnderOutputAdmissionAsync(
         Func<int> start,
@@ -48,6 +55,16 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
                 "Program style admission changed.");
         return height;
     }
+
+    private static bool IsExactWindowsMs2130S(CaptureDevice device)
+        => CoreLogic.CaptureDeviceIdentityPolicy.Resolve(
+            device.DevicePath,
+            device.WinRTDeviceId,
+            device.Id).IsExactWindowsMs2130S;
+
+    private static string? GetDeviceFourKPreferenceKey(CaptureDevice device)
+        => CoreLogic.DeviceFourKPreferencePolicy.BuildDeviceKey(
+            CaptureDeviceIdentityResolver.Resolve(device));
 
     private CoreLogic.DeviceSessionTransition BeginDeviceSession(
         CaptureDevice device)
@@ -96,6 +113,24 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         return transition;
     }
 
+    private bool IsCurrentDeviceSession(long generation, string? exactDeviceKey)
+        => _deviceSessionCoordinator.IsCurrent(generation, exactDeviceKey);
+
+    private bool ContinueCurrentDeviceSession(
+        long generation,
+        string? exactDeviceKey,
+        string stage)
+    {
+        if (IsCurrentDeviceSession(generation, exactDeviceKey))
+            return true;
+
+        PnpTrace.Event("VM", "device-session.stale-operation-discarded",
+            $"stage={stage} generation={generation} " +
+            $"current={_deviceSessionCoordinator.CurrentGeneration} " +
+            $"key='{exactDeviceKey ?? "unresolved"}'");
+        return false;
+    }
+
     private bool ContinueCurrentDeviceOperation(
         CaptureDevice device,
         long generation,
@@ -117,6 +152,75 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
 
         return ContinueCurrentDeviceSession(generation, exactDeviceKey, stage);
     }
+
+    /// <summary>
+    /// Clear all UI/status proof that belongs to the previous physical USB
+    /// capture device.
+    /// </summary>
+    private void ResetDeviceScopedRuntimeEvidence()
+    {
+        IsSwitchingTo4k = false;
+        VerifiedFourKFpsTier = 0;
+        HasFailed4k60AndRecovered30 = false;
+        FourKFallbackReason = "—";
+        FourKVerificationSummary = "—";
+        IsFourKControlAvailable = false;
+        HasFourKThirtyCapability = false;
+        HasFourKSixtyCapability = false;
+        IsFourKUsb3GuidanceVisible = false;
+        IsRecommend4kBannerVisible = false;
+        Recommend4kSignalWidth = 0;
+        Recommend4kSignalHeight = 0;
+        Recommend4kTargetDevice = null;
+
+        // Clearing formats and selections must not restart capture on a device that is going away.
+        // The finally block resets the flag even if a setter throws.
+        _suppressFormatRestart = true;
+        try
+        {
+            AvailableFormats = new ObservableCollection<MediaFormat>();
+            AvailableFpsOptions = new ObservableCollection<string>();
+            SelectedFormat = null;
+            SelectedFpsOption = null;
+        }
+        finally
+        {
+            _suppressFormatRestart = false;
+        }
+
+        UsbDeviceDetails = null;
+        SelectedAudioDevice = null;
+        AudioLevel = 0;
+        ActualFrameWidth = 0;
+        ActualFrameHeight = 0;
+        MeasuredFps = 0;
+        LatencyMs = 0;
+        PixelFormat = "";
+        ColorSpace = "";
+        _hasShownResolutionMismatchToast = false;
+
+        // These are computed properties without setters, so they must be raised explicitly once
+        // their inputs are reset.
+        OnPropertyChanged(nameof(IsFourKVerified));
+        OnPropertyChanged(nameof(CanRestore1080p));
+        OnPropertyChanged(nameof(CanTestFourK30));
+        OnPropertyChanged(nameof(CanTestFourK60));
+        OnPropertyChanged(nameof(CurrentResolution));
+        OnPropertyChanged(nameof(ActualResolutionText));
+        OnPropertyChanged(nameof(StreamResolutionDiagnosticText));
+        OnPropertyChanged(nameof(MaxCapabilityText));
+        OnPropertyChanged(nameof(IsResolutionMismatch));
+    }
+
+    /// <summary>
+    /// An unset setting deserializes from "{}", giving no remembered devices.
+    /// </summary>
+    private static IReadOnlyDictionary<string, int>
+        LoadDeviceFourKPreferences()
+        => CoreLogic.DeviceFourKPreferencePolicy.Deserialize(
+            Helpers.AppSettings.Instance.Get<string>(
+                "device_four_k_preferences_v1",
+                "{}"));
 
     private static void RememberVerifiedFourKPreference(
         CaptureDevice device,
@@ -163,6 +267,148 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
             $"device preference cleared key={key ?? "unresolved"} reason={reason}");
     }
 
+    private async Task TryApplyRememberedFourKPreferenceAsync(
+        CaptureDevice device,
+        CancellationToken cancellationToken,
+        int deviceSwitchEpoch)
+    {
+        // Snapshot generation and key once at entry. Every later stage compares against this
+        // snapshot, not the live values, so a reconnect during an await is detected.
+        long sessionGeneration =
+            _deviceSessionCoordinator.CurrentGeneration;
+        string? sessionDeviceKey =
+            _deviceSessionCoordinator.CurrentDeviceKey;
+        if (!ContinueCurrentDeviceOperation(
+            device, sessionGeneration, sessionDeviceKey,
+            "remembered-4k-entry"))
+            return;
+        if (CaptureService.IsSafeModeActive(device.DevicePath, device.Name))
+        {
+            Helpers.Logger.Log(
+                "Switch4k",
+                $"remembered preference skipped: safe_mode device='{device.Name}'");
+            return;
+        }
+
+        string? key = GetDeviceFourKPreferenceKey(device);
+        CoreLogic.FourKControlAvailability availability =
+            CoreLogic.CaptureDeviceIdentityPolicy.GetFourKControlAvailability(
+                device.SupportedFormats.Count > 0
+                    ? device.SupportedFormats
+                    : new List<MediaFormat>());
+        int rememberedTier =
+            CoreLogic.DeviceFourKPreferencePolicy.ResolveStartupTier(
+                LoadDeviceFourKPreferences(),
+                key,
+                availability);
+        // Zero means no usable remembered tier for this key and its current formats.
+        if (rememberedTier == 0)
+            return;
+
+        Helpers.Logger.Log(
+            "Switch4k",
+            $"remembered preference found key={key} tier={rememberedTier}; " +
+            "warming generic 1080p baseline for 1500ms");
+        // Before any 4K step, the card runs the generic 1080p baseline for 1500 ms. The upgrade
+        // then goes ahead only if that baseline delivered a frame (checked below).
+        await Task.Delay(1500, cancellationToken).ConfigureAwait(true);
+        // Stop if the token was cancelled, another device switch bumped the audio watcher epoch,
+        // or the session captured at entry is no longer current. The same check repeats after each
+        // awaited step, since any await can span a device change.
+        if (CoreLogic.DeviceApplicationCancellationPolicy.ShouldStopAfterCancellation(
+            cancellationToken.IsCancellationRequested,
+            true,
+            deviceSwitchEpoch != Discovery.AudioDeviceWatcher.CurrentDeviceSwitchEpoch ||
+            !ContinueCurrentDeviceOperation(
+                device, sessionGeneration, sessionDeviceKey,
+                "remembered-4k-baseline"),
+            cancellationToken.IsCancellationRequested))
+            return;
+        // With no 1080p first frame there is no anchor to upgrade from. The preference is erased
+        // so the next startup does not retry it.
+        if (!_captureService.HasReceivedFrame)
+        {
+            ForgetDeviceFourKPreference(device, "remembered_upgrade_no_1080_anchor");
+            Helpers.Logger.Log(
+                "Switch4k",
+                "remembered preference aborted: no 1080p first-frame anchor");
+            return;
+        }
+
+        await SwitchTo4kAsync(
+            device, userExplicitlyConfirmed: false, targetFpsTier: 30)
+            .ConfigureAwait(true);
+        if (CoreLogic.DeviceApplicationCancellationPolicy.ShouldStopAfterCancellation(
+            cancellationToken.IsCancellationRequested,
+            false,
+            deviceSwitchEpoch != Discovery.AudioDeviceWatcher.CurrentDeviceSwitchEpoch ||
+            !ContinueCurrentDeviceOperation(
+                device, sessionGeneration, sessionDeviceKey,
+                "remembered-4k30-entry"),
+            cancellationToken.IsCancellationRequested))
+            return;
+        // 4K30 is always attempted first and must verify, even when 60 is remembered. 60 is only
+        // reached from a verified 30, as CanTestFourK60 also requires.
+        if (VerifiedFourKFpsTier != 30)
+        {
+            ForgetDeviceFourKPreference(device, "remembered_4k30_not_verified");
+            return;
+        }
+
+        if (rememberedTier == 60)
+        {
+            await SwitchTo4k60Async(device, userExplicitlyConfirmed: false)
+                .ConfigureAwait(true);
+            if (CoreLogic.DeviceApplicationCancellationPolicy.ShouldStopAfterCancellation(
+                cancellationToken.IsCancellationRequested,
+                false,
+                deviceSwitchEpoch != Discovery.AudioDeviceWatcher.CurrentDeviceSwitchEpoch ||
+                !ContinueCurrentDeviceOperation(
+                    device, sessionGeneration, sessionDeviceKey,
+                    "remembered-4k60-entry"),
+                cancellationToken.IsCancellationRequested))
+                return;
+        }
+
+        // Any shortfall clears the preference and returns to 1080p. Example: remembered 60, 4K60
+        // fails and 30 stays verified, so actual=30 and reason is
+        // "remembered_tier_60_failed_actual_30".
+        if (VerifiedFourKFpsTier != rememberedTier)
+        {
+            int actual = VerifiedFourKFpsTier;
+            string reason = $"remembered_tier_{rememberedTier}_failed_actual_{actual}";
+            // Persisted before the rollback is awaited, so an interrupted rollback still leaves no
+            // stale preference behind.
+            ForgetDeviceFourKPreference(device, reason);
+            await Rollback1080pFromFailedSwitchAsync(device, reason, userExplicitlyConfirmed: true)
+                .ConfigureAwait(true);
+            if (CoreLogic.DeviceApplicationCancellationPolicy.ShouldStopAfterCancellation(
+                cancellationToken.IsCancellationRequested,
+                false,
+                deviceSwitchEpoch != Discovery.AudioDeviceWatcher.CurrentDeviceSwitchEpoch ||
+                !ContinueCurrentDeviceOperation(
+                    device, sessionGeneration, sessionDeviceKey,
+                    "remembered-roll-back"),
+                cancellationToken.IsCancellationRequested))
+                return;
+            return;
+        }
+        Helpers.Logger.Log(
+            "Switch4k",
+            $"remembered preference ACT verified key={key} tier={rememberedTier}");
+    }
+
+    /// <summary>
+    /// A null device, or one with no formats, falls back to AvailableFormats.
+    /// </summary>
+    private IReadOnlyList<MediaFormat> FourKDeliveryFormats(CaptureDevice? device)
+        => device?.SupportedFormats.Count > 0
+            ? device.SupportedFormats
+            : AvailableFormats;
+
+    public bool IsFourKControlsVisible => IsProgressive4kEnabled &&
+        (SelectedVideoDevice?.IsCaptureCard ?? false);
+
     public bool IsFourK30Available => IsFourKControlsVisible &&
         CoreLogic.FourKDeliveryPolicy.SelectThirtyFpsBaseline(
             FourKDeliveryFormats(SelectedVideoDevice)) != null;
@@ -176,6 +422,8 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
                     SelectedVideoDevice?.Id,
                 SelectedVideoDevice?.Name ?? string.Empty).ChipFamily)
             != null;
+
+    public bool IsFourK1080Available => IsFourKControlsVisible && !IsSwitchingTo4k;
 
     public string FourKCapabilityText
     {
@@ -191,6 +439,57 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
                 return L10n.L("res4k/capability_available_30");
             return L10n.L("res4k/status/unsupported");
         }
+    }
+
+    public string FourK30Tooltip =>
+        IsFourK30Available
+        ? L10n.L("res4k/capability_available_30")
+        : L10n.L("res4k/status/unsupported");
+
+    public string FourK60Tooltip =>
+        IsFourK60Available
+        ? L10n.L("res4k/capability_available_60")
+        : L10n.L("res4k/status/unsupported");
+
+    private void SetSwitchingTo4k(bool value)
+    {
+        // Notifies only on an actual change. IsFourK1080Available depends on this flag.
+        if (IsSwitchingTo4k != value)
+        {
+            IsSwitchingTo4k = value;
+            OnPropertyChanged(nameof(IsSwitchingTo4k));
+            OnPropertyChanged(nameof(IsFourK1080Available));
+        }
+    }
+
+    public Task SwitchToFourKTierAsync(CaptureDevice device, int targetTier)
+        => SwitchTo4kAsync(device, userExplicitlyConfirmed: true, targetFpsTier: targetTier);
+
+    private bool IsCurrentFourKSwitchDevice(CaptureDevice device)
+    {
+        if (!IsSameSelectedVideoDevice(device))
+            return false;
+
+        // When nothing is streaming, matching the selection is enough. While streaming, the
+        // stream's identity must equal the device's path, WinRT id or id, ignoring case.
+        if (!_captureService.IsCapturing)
+            return true;
+
+        string streamingIdentity = _captureService.CurrentDeviceIdentity;
+        // An empty stream identity cannot be matched, so it counts as a device change.
+        if (string.IsNullOrWhiteSpace(streamingIdentity))
+            return false;
+
+        return new[]
+        {
+            device.DevicePath,
+            device.WinRTDeviceId,
+            device.Id
+        }.Where(value => !string.IsNullOrWhiteSpace(value))
+         .Any(value => string.Equals(
+             value,
+             streamingIdentity,
+             StringComparison.OrdinalIgnoreCase));
     }
 
     private void ThrowIfFourKSwitchDeviceChanged(CaptureDevice device, string stage)

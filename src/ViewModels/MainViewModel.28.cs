@@ -25,6 +25,274 @@ namespace SelvoNor.ViewModels;
 
 public partial class MainViewModel : ObservableObject, IDisposable
 {
+    /// <summary>
+    /// BUG-NATIVE-002 §6 / Stage 3b.4.5.5: outcome-aware version of the
+    /// start path. The shared <see cref="CaptureService.StartManagedFallbackAsync"/> call
+    /// is raced against <see cref="ManagedUhdStartDeadline"/> so a stuck
+    /// start can deterministically escape to RESTART_REQUIRED.
+    /// </summary>
+    private async Task StartManagedUhdWithDeadlineAsync(
+        CaptureDevice device,
+        int width,
+        int height,
+        double fps,
+        string? preferredPixelFormat)
+    {
+        var startTask = _captureService.StartManagedFallbackAsync(device, width, height, fps, preferredPixelFormat);
+        var delay = Task.Delay(ManagedUhdStartDeadline);
+        var winner = await Task.WhenAny(startTask, delay).ConfigureAwait(true);
+
+        if (ReferenceEquals(winner, startTask))
+        {
+            // Awaiting the finished task rethrows its fault (such as ManagedUhdStartException) to
+            // the retry catch blocks instead of swallowing it.
+            await startTask.ConfigureAwait(true);
+            return;
+        }
+
+        // The abandoned start keeps running because no token was passed. OnlyOnFaulted guarantees
+        // completed.Exception is non-null, and logging it here observes the fault so it is not
+        // left unobserved.
+        startTask.ContinueWith(
+            static completed => Logger.Error("Switch4k", completed.Exception!, "managed UHD start faulted after the process-restart deadline"),
+            CancellationToken.None,
+            TaskContinuationOptions.OnlyOnFaulted | TaskContinuationOptions.ExecuteSynchronously,
+            TaskScheduler.Default);
+        // The caller gets restart-required instead of a late result, even if the start completes a
+        // moment after the deadline.
+        throw new NativeRestartRequiredException("managed UHD frame-reader start", ManagedUhdStartDeadline);
+    }
+
+    /// <summary>
+    /// Start the staged 4K capture and verify it from actual delivered-frame
+    /// evidence, retrying once through the managed UHD path when the first
+    /// frame times out or is not 4K.
+    /// </summary>
+    private async Task<FourKStageResult> StartAndVerifyFourKStageAsync(CaptureDevice device, int width, int height, double fps, int tier, string? preferredPixelFormat = null)
+    {
+        // BUG-NATIVE-002 §6.2: delayed gates carry device-key + generation.
+        // Any family change invalidates the captured generation before stale
+        // state/media/device work can run.
+        var sessionGeneration = _deviceSessionCoordinator.CurrentGeneration;
+        var sessionDeviceKey = _deviceSessionCoordinator.CurrentDeviceKey;
+        // Nothing is stopped or started if the device session already moved on before entry.
+        if (!ContinueCurrentDeviceOperation(device, sessionGeneration, sessionDeviceKey, $"4k-stage-{tier}-entry"))
+        {
+            return DeviceChangedStageResult();
+        }
+
+        // Step-4.4 BLOCKER-3: per-attempt correlation ID. Every await in
+        // this method re-checks the device session so a concurrent device
+        // change can not finish physical work on old device state. The
+        // primary attempt ID is cancelled in the method-level finally block,
+        // scoping the watchdog to this attempt only.
+        var primaryAttemptId = _captureService.BeginWatchdogAttempt();
+
+        try
+        {
+            Logger.Log("Switch4k", $"→ staged start {width}x{height}@{fps:F0} tier={tier} primaryAttemptId={primaryAttemptId}");
+
+            if (_captureService.IsCapturing)
+            {
+                // Any running capture is stopped before the validation start so the two pipelines
+                // never overlap. The wait is bounded at 3000 ms.
+                await StopCaptureWithTimeoutAsync(3000).ConfigureAwait(true);
+            }
+
+            // Each await can resume after a device change, so the session is re-checked before the
+            // next physical step.
+            if (!ContinueCurrentDeviceOperation(device, sessionGeneration, sessionDeviceKey, $"4k-stage-{tier}-after-stop"))
+            {
+                return DeviceChangedStageResult();
+            }
+
+            await _captureService.StartFourKValidationAsync(device, width, height, fps, preferredPixelFormat).ConfigureAwait(true);
+
+            if (!ContinueCurrentDeviceOperation(device, sessionGeneration, sessionDeviceKey, $"4k-stage-{tier}-after-start"))
+            {
+                return DeviceChangedStageResult();
+            }
+
+            // v1.3: bring the audio-source + passthrough setup up to date for
+            // the new capture pipeline before the first-frame watchdog runs.
+            try
+            {
+                await SetupCaptureCardAudioPipelineAsync(device, $"Switch4k{tier}");
+            }
+            catch (NativeRestartRequiredException)
+            {
+                // Restart-required must escape this non-fatal catch so the whole stage aborts.
+                throw;
+            }
+            catch (Exception ex)
+            {
+                Logger.Error("Switch4k", ex, "audio pipeline restart (non-fatal)");
+            }
+
+            if (IsHighlightDetectionEnabled)
+            {
+                // A highlight failure is logged and never fails the 4K stage.
+                try { _highlightDetection.Start(); } catch (Exception ex) { Logger.Error("Switch4k", ex, "highlight restart (non-fatal)"); }
+            }
+
+            var firstFrameResult = await _captureService.Watch4kFirstFrameAsync(primaryAttemptId, CancellationToken.None).ConfigureAwait(true);
+
+            if (!ContinueCurrentDeviceOperation(device, sessionGeneration, sessionDeviceKey, $"4k-stage-{tier}-after-first-frame"))
+            {
+                return DeviceChangedStageResult();
+            }
+
+            // The pattern `or` binds tighter than `&&`, so both watchdog results need a UHD
+            // request. A 3840x2160 stage that times out retries through managed capture, while a
+            // 1920x1080 request never retries and fails straight to the check below.
+            if (firstFrameResult.Result is CaptureService.FirstFrameWatchdogResult.Timeout
+                or CaptureService.FirstFrameWatchdogResult.ActualNot4k
+                && width > 1920
+                && height > 1080)
+            {
+                var detail = firstFrameResult.Result == CaptureService.FirstFrameWatchdogResult.ActualNot4k
+                    ? $"★ NativeCore delivered {firstFrameResult.LastFrameWidth}x{firstFrameResult.LastFrameHeight} for UHD stage; retrying exact stage through managed MediaCapture"
+                    : "★ NativeCore UHD stage timed out after mode change; retrying exact stage through managed MediaCapture";
+                Logger.Log("Switch4k", detail);
+
+                // BUG-NATIVE-002 §6 / Stage 3b.4.5.5: the managed UHD
+                // start goes through StartManagedUhdWithDeadlineAsync, which
+                // re-raises a deadline overrun as
+                // NativeRestartRequiredException so the orchestrator does
+                // not falsely report this tier as VERIFIED.
+
+                // A fresh watchdog attempt scopes the managed retry's
+                // first-frame evidence.
+                var retryAttemptId = _captureService.BeginWatchdogAttempt();
+                try
+                {
+                    await StartManagedUhdWithDeadlineAsync(
+                        device, width, height, fps, preferredPixelFormat).ConfigureAwait(true);
+
+                    // Inside the retry a device change throws rather than returning, and the catch
+                    // below rethrows it to the caller.
+                    ThrowIfFourKSwitchDeviceChanged(device, $"tier-{tier}-managed-retry");
+
+                    try
+                    {
+                        // v1.1.2-beta55 Step 6: parameterised tag.
+                        await SetupCaptureCardAudioPipelineAsync(device, $"Switch4k{tier}Managed");
+                    }
+                    catch (NativeRestartRequiredException)
+                    {
+                        throw;
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger.Error("Switch4k", ex, "managed UHD audio restart (non-fatal)");
+                    }
+
+                    firstFrameResult = await _captureService.Watch4kFirstFrameAsync(retryAttemptId, CancellationToken.None).ConfigureAwait(true);
+                    ThrowIfFourKSwitchDeviceChanged(device, $"tier-{tier}-managed-first-frame");
+                    Logger.Log("Switch4k", $"★ managed UHD retry result={firstFrameResult.Result} delivered={firstFrameResult.LastFrameWidth}x{firstFrameResult.LastFrameHeight}");
+                }
+                catch (FourKDeviceChangedException)
+                {
+                    // A device change is rethrown so the generic catch below cannot turn it into a
+                    // rollback result for the old device.
+                    throw;
+                }
+                catch (NativeRestartRequiredException)
+                {
+                    throw;
+                }
+                catch (ManagedUhdStartException startEx)
+                {
+                    // Carry the precise reason and the safe-mode decision of
+                    // the failed managed start to the rollback.
+                    Logger.Error("Switch4k", startEx, $"managed UHD retry failed reason='{startEx.Reason}' (will rollback)");
+                    // Zeros mean no delivery evidence was gathered. Only the final return reports
+                    // measured fps, gap and frame count.
+                    return new FourKStageResult(false, 0, 0, 0, startEx.Reason, startEx.PersistSafeMode);
+                }
+                catch (Exception retryEx)
+                {
+                    Logger.Error("Switch4k", retryEx, "managed UHD retry failed (will rollback)");
+                    // An unexpected retry exception does not persist safe mode. A
+                    // ManagedUhdStartException above carries its own decision instead.
+                    return new FourKStageResult(false, 0, 0, 0, $"managed_retry_exception:{retryEx.GetType().Name}", false);
+                }
+                finally
+                {
+                    // Always close the retry watchdog attempt.
+                    _captureService.CancelWatchdogAttempt(retryAttemptId);
+                }
+            }
+
+            // By this point firstFrameResult holds the retry's result whenever a retry ran. Any
+            // outcome other than FrameDelivered fails the stage with a reason such as
+            // "first_frame_timeout".
+            if (firstFrameResult.Result != CaptureService.FirstFrameWatchdogResult.FrameDelivered)
+            {
+                var reason = firstFrameResult.Result == CaptureService.FirstFrameWatchdogResult.ActualNot4k
+                    ? FourKDeliveredFrameClassifier.ActualNotFourKReason(
+                        firstFrameResult.LastFrameWidth,
+                        firstFrameResult.LastFrameHeight)
+                    : $"first_frame_{firstFrameResult.Result.ToString().ToLowerInvariant()}";
+                // v1.0.2-beta31 (I-165 follow-up): mark failure as "breaking" so
+                // the caller persists `safe_mode` for UHD negotiation failures.
+                return new FourKStageResult(false, 0, 0, 0, reason, persistFailure: true);
+            }
+
+            // The first 1.5 s after the first frame are kept out of the evidence window opened
+            // below.
+            await Task.Delay(1500).ConfigureAwait(true);
+
+            if (!ContinueCurrentDeviceOperation(device, sessionGeneration, sessionDeviceKey, $"4k-stage-{tier}-after-warmup"))
+            {
+                return DeviceChangedStageResult();
+            }
+
+            _captureService.BeginFrameDeliveryEvidenceWindow();
+            // The frame floor below is absolute, so this window must be long enough to reach it.
+            // At a true 60 fps, 180 frames take 3 s.
+            await Task.Delay(FirstFrameWatchdogMs).ConfigureAwait(true);
+
+            if (!ContinueCurrentDeviceOperation(device, sessionGeneration, sessionDeviceKey, $"4k-stage-{tier}-after-evidence"))
+            {
+                return DeviceChangedStageResult();
+            }
+
+            var ptsEvidence = _captureService.GetFrameDeliveryEvidence();
+            var measuredFps = ptsEvidence.PtsFps;
+            // Judge the evidence window on the per-tier minimum frame count
+            // (180 frames for 60 fps tiers, 90 otherwise) and the shared
+            // delivery-health policy. A degraded or non-4K stream fails here.
+            var expectedFrames = tier >= 60 ? 180 : 90;
+            // Both conditions must hold. For a 60 tier, 175 frames fail even if IsHealthy accepts
+            // the measured rate.
+            var verified = ptsEvidence.FrameCount >= expectedFrames &&
+                SelvoNor.CoreLogic.FourKDeliveryPolicy.IsHealthy(
+                    _captureService.CurrentWidth,
+                    _captureService.CurrentHeight,
+                    measuredFps,
+                    tier);
+            // The 52/27 figures appear only in the label and the pass or fail decision comes from
+            // IsHealthy, e.g. "delivery_below_52fps:pts=48.3:frames=145:max_gap_ms=40.2".
+            var verificationDetail = verified
+                ? "verified"
+                : $"delivery_below_{(tier >= 60 ? 52 : 27)}fps:" +
+                  $"pts={measuredFps:F1}:" +
+                  $"frames={ptsEvidence.FrameCount}:" +
+                  $"max_gap_ms={ptsEvidence.MaxPtsGapMs:F1}";
+            Logger.Log("Switch4k", $"★ staged verification tier={tier}: ACT={_captureService.CurrentWidth}x{_captureService.CurrentHeight} " +
+                $"PTS={measuredFps:F2} frames={ptsEvidence.FrameCount} " +
+                $"maxPtsGapMs={ptsEvidence.MaxPtsGapMs:F2} " +
+                $"nonMonotonicPts={ptsEvidence.NonMonotonicPtsCount} healthy={verified}");
+            return new FourKStageResult(verified, measuredFps, ptsEvidence.MaxPtsGapMs, ptsEvidence.FrameCount, verificationDetail, persistFailure: true);
+        }
+        finally
+        {
+            // The primary attempt is closed on every exit, including early device-changed returns
+            // and rethrown exceptions.
+            _captureService.CancelWatchdogAttempt(primaryAttemptId);
+        }
+    }
 
     /// <summary>
     /// v1.3: post-verification finalization for the staged 4K path. Marks the
@@ -100,6 +368,50 @@ private void MarkVerifiedFourK(CaptureDevice device, MediaFormat format, int tie
         // A toast failure is logged and does not undo the verified state set above.
         try { ShowToast(FourKVerificationSummary, null); }
         catch (Exception ex) { Logger.Error("Switch4k", ex, "ShowToast verified 4K"); }
+    }
+
+    private void PinVerifiedFormatSelection(MediaFormat format)
+    {
+        _suppressFormatRestart = true;
+        try
+        {
+            var existing = AvailableFormats.FirstOrDefault(candidate =>
+                candidate.Width == format.Width &&
+                candidate.Height == format.Height);
+            if (existing != null && !ReferenceEquals(existing, format))
+            {
+                var existingIndex = AvailableFormats.IndexOf(existing);
+                // An entry of the same size (any frame rate) is replaced in place, so
+                // SelectedFormat is the very instance held in the list and the list order stays
+                // the same.
+                AvailableFormats[existingIndex] = format;
+            }
+            else if (existing == null)
+            {
+                AvailableFormats.Add(format);
+            }
+
+            SelectedFormat = format;
+
+            var device = SelectedVideoDevice;
+            // Distinct keeps first occurrences, so the options stay in descending frame-rate
+            // order. With no selected device the list is empty.
+            var fpsOptions = device == null
+                ? null
+                : device.SupportedFormats
+                    .Where(candidate => candidate.Width == format.Width && candidate.Height == format.Height)
+                    .OrderByDescending(candidate => candidate.MaxFrameRate)
+                    .Select(candidate => candidate.DisplayFrameRate)
+                    .Distinct()
+                    .ToList();
+            var options = fpsOptions ?? new List<string>();
+            AvailableFpsOptions = new ObservableCollection<string>(options);
+            SelectedFpsOption = format.DisplayFrameRate;
+        }
+        finally
+        {
+            _suppressFormatRestart = false;
+        }
     }
 
     /// <summary>
@@ -209,6 +521,35 @@ private void MarkVerifiedFourK(CaptureDevice device, MediaFormat format, int tie
         }
     }
 
+    /// <summary>Legacy 1080p FPS safety clamp. <see cref="FpsClamp.ClampFpsToSafeBand"/> is the single SOT.</summary>
+    private void ApplySafe1080pSelection(CaptureDevice device)
+    {
+        var sel = CaptureDeviceIdentityPolicy.Resolve(device.DevicePath, device.WinRTDeviceId, device.Id);
+        var safe = GenericUvcBaselinePolicy.SelectForDevice(device.SupportedFormats, sel);
+        // With no baseline, the current format and fps are left untouched.
+        if (safe == null)
+        {
+            Logger.Log("Switch4k",
+                $"No real safe baseline CAP for device='{device.Name}'; preserving current selection");
+            return;
+        }
+
+        _suppressFormatRestart = true;
+        try
+        {
+            SelectedFormat = safe;
+            var clampedFps = FpsClamp.ClampFpsToSafeBand(
+                safe.Width, safe.Height, safe.MaxFrameRate);
+            SelectedFps = clampedFps;
+            // The "0.#" format gives "60 fps" for 60 and "59.9 fps" for 59.94.
+            SelectedFpsOption = $"{clampedFps:0.#} fps";
+        }
+        finally
+        {
+            _suppressFormatRestart = false;
+        }
+    }
+
     /// Device that the banner is prompting the user about. Null when banner hidden.
     public CaptureDevice? Recommend4kTargetDevice { get; private set; }
 
@@ -286,6 +627,15 @@ private void MarkVerifiedFourK(CaptureDevice device, MediaFormat format, int tie
                 Logger.Error("Switch4k", ex, "ScheduleRecommend4kBanner");
             }
         });
+    }
+
+    public void DismissRecommend4kForever(CaptureDevice device)
+    {
+        Logger.Log("Switch4k", $"★ DismissRecommend4kForever: device='{device.Name}' (persisting dismissal)");
+        // The dismissal is persisted before the banner hides, so the check in
+        // ScheduleRecommend4kBanner skips this device on later calls.
+        CaptureService.MarkUserDismissed4k(device.DevicePath, device.Name);
+        IsRecommend4kBannerVisible = false;
     }
 
     // v1.0.2-beta19 (I-152 Plan A): hide the USB 3.0 guidance InfoBar.

@@ -11,6 +11,20 @@ using SelvoNor.CoreLogic;
 using SelvoNor.Entitlement;
 using SelvoNor.Helpers;
 using SelvoNor.Lut;
+using System.Diagnostics.CodeAnalysis;
+using Microsoft.UI.Dispatching;
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Media;
+using Microsoft.UI.Xaml.Media.Imaging;
+using Windows.ApplicationModel.DataTransfer;
+using System.Runtime.CompilerServices;
+using Microsoft.UI.Xaml.Data;
+using Microsoft.Win32;
+using Microsoft.Windows.ApplicationModel.Resources;
+using System.Text.Json;
+using CommunityToolkit.Mvvm.Input;
+using SelvoNor.Models;
+using SelvoNor.Services;
 namespace SelvoNor.ViewModels {
 public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDisposable {
     private async Task ImportCustomLutAsync()
@@ -264,5 +278,78 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
             SaveSettings();
         }
     }
+
+    /// <summary>
+    /// ObservableProperty makes the toolkit generate a public property (IsRecording here) that
+    /// raises change notification when set, which is why the class is partial. Assign the generated
+    /// property rather than the field, or bound views never see the change.
+    /// </summary>
+    [ObservableProperty]
+    private bool _isRecording;
+
+
+    [ObservableProperty]
+    private bool _isFinalizingRecording;
+
+
+    [ObservableProperty]
+    private bool _isRecordingPaused;
+
+
+    /// <summary>
+    /// Starts as zero time in hours:minutes:seconds text, so the display has a value before any
+    /// recording begins.
+    /// </summary>
+    [ObservableProperty]
+    private string _recordingDuration = "00:00:00";
+
+
+    [ObservableProperty]
+    private string _recordingFileSize = "0 MB";
+
+
+    [ObservableProperty]
+    private bool _isAudioEnabled = true;
+
+
+    [ObservableProperty]
+    private bool _isAudioMuted;
+
+
+    [ObservableProperty]
+    private bool _isAudioPassthroughEnabled;
+
+
+    [ObservableProperty]
+    private float _audioLevel;
+
+
+    [ObservableProperty]
+    private int _passthroughVolumePercent = 100;
+
+
+    [ObservableProperty]
+    private string _toastMessage = "";
+
+
+    [ObservableProperty]
+    private bool _isToastVisible;
+
+
+    [ObservableProperty]
+    private string _toastFilePath = "";
+
+
+    [ObservableProperty]
+    private string _toastActionText = "";
+
+
+    [ObservableProperty]
+    private int _hlHourlyLimitCount = 3;
+
+
+    [ObservableProperty]
+    private bool _hlVisualEnabled = true;
+
 }
 }

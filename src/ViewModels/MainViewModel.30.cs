@@ -58,6 +58,24 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     private int _passthroughVolumePercent = 100;
 
     [ObservableProperty]
+    private bool _isGameMode;
+    /// <summary>
+    /// Field initializers run before any constructor body, so this registry lookup happens as soon
+    /// as the view model is created.
+    /// </summary>
+    [ObservableProperty]
+    private FilterPreset _activeFilter = FilterRegistry.Get("normal");
+
+    [ObservableProperty]
+    private int _activeFilterIndex;
+
+    /// <summary>
+    /// Also resolved at construction, like the active filter.
+    /// </summary>
+    [ObservableProperty]
+    private ConsolePreset _activeConsolePreset = ConsolePresetRegistry.Get("pririlia");
+
+    [ObservableProperty]
     private string _toastMessage = "";
 
     [ObservableProperty]
@@ -70,8 +88,54 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     private string _toastActionText = "";
 
     [ObservableProperty]
+    private bool _isGameTimerRunning;
+
+    // Highlight properties
+    [ObservableProperty]
+    private int _highlightCount;
+
+    [ObservableProperty]
+    private bool _isPririliaDevice;
+
+    [ObservableProperty]
+    private bool _isHighlightDetectionEnabled;
+
+    [ObservableProperty]
+    private bool _isInstantReplayEnabled;
+
+    [ObservableProperty]
+    private bool _isInstantReplayRunning;
+
+    [ObservableProperty]
+    private bool _isHlHourlyLimitEnabled;
+
+    [ObservableProperty]
     private int _hlHourlyLimitCount = 3;
 
     [ObservableProperty]
+    private RecordingMode _recordingMode;
+
+    [ObservableProperty]
+    private bool _isSignalSleeping;
+
+    [ObservableProperty]
+    private bool _showHighlightGuide;
+
+    [ObservableProperty]
+    private int _highlightGuideStep;
+
+    [ObservableProperty]
+    private bool _showFullscreenNudge;
+
+    [ObservableProperty]
+    private int _selectedLanguageIndex;
+
+    [ObservableProperty]
+    private bool _hlAudioEnabled = true;
+
+    [ObservableProperty]
     private bool _hlVisualEnabled = true;
+
+    [ObservableProperty]
+    private bool _hlAutoSave = true;
 }

@@ -11,6 +11,46 @@ namespace SelvoNor.ViewModels
         [ObservableProperty]
         private bool _hlAutoSliceEnabled;
 
+        [ObservableProperty]
+        private bool _hlOcrEnabled;
+
+        /// <summary>
+        /// Starts at 2 seconds.
+        /// </summary>
+        [ObservableProperty]
+        private int _hlCooldownSeconds = 2;
+
+        [ObservableProperty]
+        private int _hlExtendSeconds;
+
+        [ObservableProperty]
+        private int _hlExtendCountdown;
+
+        [ObservableProperty]
+        private int _previewScaleMode = 1;
+
+        [ObservableProperty]
+        private bool _isAlwaysOnTop;
+
+        [ObservableProperty]
+        private int _hudPinMode;
+
+        [ObservableProperty]
+        private bool _skipModeSwitchConfirm;
+
+        [ObservableProperty]
+        private bool _organizeMediaByDate;
+
+        /// <summary>
+        /// Changing this flag also raises change notifications for HasUpdateBadge and
+        /// UpdateBadgeVersion, so bindings to those derived members refresh without any manual
+        /// raise.
+        /// </summary>
+        [ObservableProperty]
+        [NotifyPropertyChangedFor(nameof(HasUpdateBadge))]
+        [NotifyPropertyChangedFor(nameof(UpdateBadgeVersion))]
+        private bool _hasUpdate;
+
         /// <summary>
         /// A new version string refreshes only UpdateBadgeVersion, not HasUpdateBadge.
         /// </summary>
@@ -24,6 +64,20 @@ namespace SelvoNor.ViewModels
         [ObservableProperty]
         private string _updateArtifactUrl = string.Empty;
 
+        /// <summary>
+        /// ForceUpdate and IsDeprecated notify the same two derived members as HasUpdate, so any of
+        /// the three flipping refreshes the badge bindings.
+        /// </summary>
+        [ObservableProperty]
+        [NotifyPropertyChangedFor(nameof(HasUpdateBadge))]
+        [NotifyPropertyChangedFor(nameof(UpdateBadgeVersion))]
+        private bool _forceUpdate;
+
+        [ObservableProperty]
+        [NotifyPropertyChangedFor(nameof(HasUpdateBadge))]
+        [NotifyPropertyChangedFor(nameof(UpdateBadgeVersion))]
+        private bool _isDeprecated;
+
         [ObservableProperty]
         private string _updateMessage = string.Empty;
 
@@ -31,10 +85,25 @@ namespace SelvoNor.ViewModels
         private string _updateReleaseNotes = string.Empty;
 
         [ObservableProperty]
+        private bool _isUpdatePreviewMode;
+
+        [ObservableProperty]
+        private bool _isAutomaticUpdateCheckEnabled;
+
+        [ObservableProperty]
         private string _updateSha256 = string.Empty;
 
         [ObservableProperty]
+        private long _updateSize;
+
+        [ObservableProperty]
+        private bool _isObsConflictWarningVisible;
+
+        [ObservableProperty]
         private string _obsConflictWarningMessage = string.Empty;
+
+        [ObservableProperty]
+        private bool _isHardwareGiftPromptVisible;
 
         /// <summary>
         /// Replacing the whole collection raises a change notification, while adding or removing
@@ -42,6 +111,14 @@ namespace SelvoNor.ViewModels
         /// </summary>
         [ObservableProperty]
         private ObservableCollection<string> _availablePixelFormats = [];
+
+        /// <summary>
+        /// Seeded from GetDefaultPixelFormat when the view model is built, before
+        /// AvailablePixelFormats holds any entries, so the selection can name a format that is not
+        /// in the list yet.
+        /// </summary>
+        [ObservableProperty]
+        private string? _selectedPixelFormat = GetDefaultPixelFormat();
 
         /// <summary>
         /// Starts at 200, a percentage, so 200 means double the level.

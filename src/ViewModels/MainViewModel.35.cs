@@ -19,6 +19,9 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
             Epoch = this.Epoch;
         }
     }
+    private readonly record struct MembershipSummaryRequest(
+        WindowsMembershipRequestIdentity Identity,
+        CancellationToken CancellationToken);
     private sealed class DeviceSwitchOperation
     {
         internal DeviceSwitchOperation(
@@ -72,6 +75,21 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
             }
         }
     }
+    private readonly record struct AudioReadinessBaseline(
+        long NativeRenderWrites,
+        long ManagedCallbacks,
+        long ManagedSessionGeneration,
+        long MfCallbacks,
+        long MfSessionGeneration,
+        bool NativeTelemetryAvailable);
+    private sealed record PlannedCaptureLaunchContext(
+        PlannedCaptureLaunchRequest Request,
+        PlannedCaptureLaunchClaim Claim,
+        CaptureDevice Device);
+    private sealed record PlannedOuterValidationResult(
+        string DevicePath,
+        long PreviousGeneration,
+        bool Succeeded);
     /// <summary>
     /// Derives from OperationCanceledException so existing cancellation handlers also treat a
     /// mid-transaction device change as a cancel rather than a failure.
@@ -93,4 +111,22 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         long FrameCount,
         string Reason,
         bool PersistSafeMode = true);
+    private sealed partial record WebStoreOwner
+    {
+        public WebStoreOwner(
+            AccountLoginEpoch Epoch,
+            AccountRegion Region,
+            bool HadPro,
+            DateTimeOffset? ValidUntil)
+        {
+            this.Epoch = Epoch;
+            this.Region = Region;
+            this.HadPro = HadPro;
+            this.ValidUntil = ValidUntil;
+        }
+
+        public AccountLoginEpoch Epoch { get; init; }
+        public AccountRegion Region { get; init; }
+        public bool HadPro { get; init; }
+    }
 }

@@ -20,6 +20,19 @@ namespace SelvoNor.ViewModels;
 
 public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDisposable
 {
+    private void CancelStableCaptureCardPrompt(string reason)
+    {
+        // Swapping the field to null first means only one caller ever cancels a given source; a
+        // second cancel for the same prompt finds null and returns without tracing.
+        var cts = Interlocked.Exchange(ref _newCaptureCardPromptCts, null);
+        if (cts is null) return;
+        // The source can already be disposed by the finally block of its own settle task, so a
+        // late cancel is tolerated rather than thrown.
+        try { cts.Cancel(); }
+        catch (ObjectDisposedException) { }
+        PnpTrace.Event("VM", "prompt.candidate.cancelled",
+            $"reason='{reason}' generation={Volatile.Read(ref _newCaptureCardPromptGeneration)}");
+    }
 
     /// <summary>
     /// Each call supersedes any pending prompt: the old source is cancelled, a fresh one becomes
@@ -197,6 +210,84 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         }
     }
 
+    /// <summary>v4.6.9 — null-safe capture-device identity comparison.</summary>
+    private static bool IsSameCaptureDevice(CaptureDevice? a, CaptureDevice? b)
+    {
+        // Null never equals anything, not even another null.
+        if (a is null || b is null) return false;
+        // A known VID/PID conflict overrides every later check, so two such devices are never
+        // treated as the same card even if their names match.
+        if (CaptureDeviceIdentityPolicy.HasKnownVidPidConflict(
+            a.DevicePath, a.WinRTDeviceId, a.Id,
+            b.DevicePath, b.WinRTDeviceId, b.Id)) return false;
+        var aId = DeviceSessionStateCoordinator.BuildExactDeviceKey(
+            CaptureDeviceIdentityResolver.Resolve(a));
+        var bId = DeviceSessionStateCoordinator.BuildExactDeviceKey(
+            CaptureDeviceIdentityResolver.Resolve(b));
+        // Exact keys are compared only when both sides resolve to one; otherwise the looser
+        // name/path policy decides.
+        if (aId is not null && bId is not null)
+            return string.Equals(aId, bId, StringComparison.Ordinal);
+        return CaptureDeviceIdentityPolicy.IsSameCaptureDevice(
+            a.Name, a.IsCaptureCard, a.DevicePath, a.WinRTDeviceId, a.Id,
+            b.Name, b.IsCaptureCard, b.DevicePath, b.WinRTDeviceId, b.Id);
+    }
+
+    private bool MatchesRememberedCaptureCard(CaptureDevice device)
+    {
+        // With neither a remembered name nor path there is nothing to match, so every device
+        // counts as unremembered.
+        if (!device.IsCaptureCard ||
+            (string.IsNullOrEmpty(_lastCaptureCardName) &&
+             string.IsNullOrEmpty(_lastCaptureCardDevicePath)))
+            return false;
+
+        return CaptureDeviceIdentityPolicy.IsSameCaptureDevice(
+            _lastCaptureCardName, isCaptureCardA: true,
+            _lastCaptureCardDevicePath, null, _lastCaptureCardDevicePath,
+            device.Name, device.IsCaptureCard, device.DevicePath,
+            device.WinRTDeviceId, device.Id);
+    }
+
+    /// <summary>
+    /// True when <paramref name="device"/> is the same physical device currently
+    /// represented by <see cref="SelectedVideoDevice"/>.
+    /// </summary>
+    public bool IsSameSelectedVideoDevice(CaptureDevice? device) =>
+        IsSameCaptureDevice(SelectedVideoDevice, device);
+
+    private static CaptureDeviceIdentity ToCaptureDeviceIdentity(CaptureDevice device) =>
+        new(device.Name, device.IsCaptureCard, device.DevicePath,
+            device.WinRTDeviceId, device.Id);
+
+    private void RefreshCaptureDevicePresenceSnapshot()
+    {
+        var devices = VideoDevices;
+        // An empty list still marks the snapshot as known, so presence checks treat every device
+        // as absent rather than as unknown.
+        if (devices.Count == 0)
+        {
+            _presentCaptureDevices = Array.Empty<CaptureDeviceIdentity>();
+            _presentCaptureDevicesSnapshotKnown = true;
+            return;
+        }
+
+        var identities = new CaptureDeviceIdentity[devices.Count];
+        for (var i = 0; i < devices.Count; i++)
+            identities[i] = ToCaptureDeviceIdentity(devices[i]);
+        _presentCaptureDevices = identities;
+        _presentCaptureDevicesSnapshotKnown = true;
+    }
+
+    /// <summary>
+    /// Before the first refresh the known flag is false, and the presence policy gets that flag so
+    /// it can tell "no snapshot yet" from "not present".
+    /// </summary>
+    private bool IsCaptureDevicePresentForStart(CaptureDevice device) =>
+        CaptureDevicePresencePolicy.IsPresent(
+            ToCaptureDeviceIdentity(device), _presentCaptureDevices,
+            _presentCaptureDevicesSnapshotKnown);
+
     private CaptureCardPromptSelection SelectCaptureCardPromptCandidate(
         IReadOnlyList<CaptureDevice> devices)
     {
@@ -228,6 +319,49 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         return CaptureCardPromptSelectionPolicy.Select(
             devices.Select(ToCaptureDeviceIdentity).ToList(),
             selected, streaming, declined);
+    }
+
+    /// <summary>
+    /// Returns the single capture card in the current list when it is neither the
+    /// previous selection nor the remembered card. Zero or several cards yield null.
+    /// </summary>
+    private CaptureDevice? FindUniqueUnmatchedCaptureCard(CaptureDevice? selectedBeforeRefresh)
+    {
+        var captureCards = VideoDevices.Where(d => d.IsCaptureCard).ToList();
+        if (captureCards.Count != 1)
+            return null;
+
+        var candidate = captureCards[0];
+        // The previous selection only blocks the candidate when it was itself a capture card.
+        if (selectedBeforeRefresh is not null && selectedBeforeRefresh.IsCaptureCard &&
+            IsSameCaptureDevice(candidate, selectedBeforeRefresh))
+            return null;
+
+        if (MatchesRememberedCaptureCard(candidate))
+            return null;
+
+        return candidate;
+    }
+
+    /// <summary>Only an active UVC stream may follow the PC camera for mirroring.</summary>
+    private bool IsCurrentStreamingDevice(CaptureDevice? device) =>
+        !IsPhoneSourceActive && IsSameCaptureDevice(_captureService.CurrentDevice, device);
+
+    /// <summary>
+    /// v4.6.9 — "user declined this card's switch prompt". Direct comparison
+    /// against the remembered declined name/path.
+    /// Prevents the new-card popup from re-firing for a card they already said no to.
+    /// </summary>
+    private bool MatchesDeclinedCaptureCard(CaptureDevice device)
+    {
+        // With no declined name nothing counts as declined, even when a declined path is still
+        // stored.
+        if (string.IsNullOrEmpty(_declinedDeviceName)) return false;
+        return CaptureDeviceIdentityPolicy.IsSameCaptureDevice(
+            _declinedDeviceName, isCaptureCardA: true,
+            _declinedDevicePath, null, _declinedDevicePath,
+            device.Name, device.IsCaptureCard, device.DevicePath,
+            device.WinRTDeviceId, device.Id);
     }
 
     /// <summary>
@@ -324,5 +458,288 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         PnpTrace.Event("VM", "DirectShowIdentity.timeout",
             $"context='{context}' name='{candidate.Name}' attempts={maxAttempts}");
         return null;
+    }
+
+    private async Task ShowDeviceSwitchDialogAsync(CaptureDevice device)
+    {
+        // Re-entrancy gate — never open a second switch dialog while one is showing.
+        if (_isShowingDeviceDialog)
+        {
+            Logger.Log("VM", $"Device dialog already showing, skip: {device.Name}");
+            return;
+        }
+
+        // XamlRoot availability: MainWindow may be between init steps (e.g.,
+        // during InitializeComponent or background refresh before first activation).
+        // Calling ShowAsync without a XamlRoot throws InvalidOperationException.
+        var xamlRoot = App.MainWindow?.Content.XamlRoot;
+        if (xamlRoot is null)
+        {
+            // Without a window no prompt can be shown; while disconnected, switching without the
+            // user's consent is refused.
+            if (IsDeviceDisconnected)
+            {
+                // No XamlRoot and the previous device disappeared, so never
+                // auto-switch.
+                Logger.Log("VM", $"No XamlRoot while disconnected; deferring switch confirmation for '{device.Name}'");
+                PnpTrace.Event("VM", "prompt.switch.deferred", $"name='{device.Name}' reason='xaml-root-unavailable-disconnected'");
+                return;
+            }
+
+            // Connected but no window yet: the card is remembered and selected automatically,
+            // since no prompt can be shown.
+            Logger.Log("VM", $"No XamlRoot, auto-switching to capture card: {device.Name}");
+            _lastCaptureCardName = device.Name;
+            _lastCaptureCardDevicePath = device.DevicePath ?? "";
+            SetAutomaticallySelectedVideoDevice(device);
+            return;
+        }
+
+        // v4.4: whether the current selection is already a capture card.
+        bool currentIsCapCard = SelectedVideoDevice != null && SelectedVideoDevice.IsCaptureCard;
+
+        // v4.6.7: the three-button variant (with "don't ask again this session")
+        // is offered only when the current selection is not a capture card, the
+        // device is connected, and the prompt was not dismissed this session.
+        bool useThreeButtonPrompt = !currentIsCapCard && !IsDeviceDisconnected
+                                    && !_switchPromptDismissedThisSession;
+
+        // Session-dismissal gate (once per app session).
+        if (!currentIsCapCard && _switchPromptDismissedThisSession)
+        {
+            PnpTrace.Event("VM", "prompt.switch.skipped", $"name='{device.Name}' reason='session-dismissed'");
+            Logger.Log("VM", $"Skipping switch prompt (session-dismissed): {device.Name}");
+            return;
+        }
+
+        // Set only after the early returns, so a skipped prompt never leaves the gate closed; the
+        // finally block always reopens it.
+        _isShowingDeviceDialog = true;
+        try
+        {
+            // WinUI 3 path: native ContentDialog — returns ContentDialogResult?.
+            //   null = already-a-dialog-open (helper conflict)
+            //   Primary = switch
+            //   Secondary = don't ask again this session (three-button variant)
+            //   None = close button / Esc
+            var dialog = new ContentDialog
+            {
+                Title = L10n.L("device/detected_title"),
+                Content = L10n.L("device/detected_message", device.Name),
+                PrimaryButtonText = L10n.L("device/switch"),
+                CloseButtonText = L10n.L("common/cancel"),
+                DefaultButton = ContentDialogButton.Primary,
+                XamlRoot = xamlRoot,
+            };
+            if (useThreeButtonPrompt)
+            {
+                // v4.6.7: 3-button mode — switch + cancel + don't-ask-this-session.
+                // Only when not disconnected.
+                dialog.SecondaryButtonText = L10n.L("device/dismiss_this_session");
+                PnpTrace.Event("VM", "prompt.switch.shown", $"name='{device.Name}' variant=three-button");
+            }
+            else
+            {
+                PnpTrace.Event("VM", "prompt.switch.shown", $"name='{device.Name}' variant=two-button");
+            }
+
+            // A null result means the helper refused to open the dialog, handled below without
+            // recording a decline.
+            var result = await DialogHelper.ShowAsync(dialog);
+            Logger.Log("VM", $"Dialog result for '{device.Name}': {result?.ToString() ?? "null"} " +
+                               $"(threeButton={useThreeButtonPrompt})");
+            if (result == ContentDialogResult.Primary)
+            {
+                // The UI dialog is deliberately outside the capture lease so a
+                // publish event during modal display may open a newer request.
+                // Acquiring the lease only after confirmation keeps that older
+                // prompt from claiming the device opened by the user's decision.
+                using var selectionLease = _captureSelectionIntentGate.BeginExplicitSelection();
+                var selectionIntent = selectionLease.Generation;
+                // User approved explicitly. Refresh the capture-device list
+                // before mutating selection so a stale `device` reference is
+                // not used for the switch.
+                await _deviceWatcher.RefreshDevicesAsync();
+
+                // A failed refresh throws into the outer catch, which logs it and never switches.
+                var liveInstance = VideoDevices.FirstOrDefault(d => IsSameCaptureDevice(d, device));
+                if (liveInstance is null)
+                {
+                    Logger.Log("VM", $"User confirmed switch but '{device.Name}' is no longer in current VideoDevices; deferring stale selection");
+                    PnpTrace.Event("VM", "prompt.switch.confirmed-but-stale",
+                                   $"name='{device.Name}' path='{device.DevicePath ?? ""}'");
+                    return;
+                }
+                // The live instance is used from here on because the dialog may have been open
+                // across a list refresh that replaced the objects.
+                if (!ReferenceEquals(liveInstance, device))
+                {
+                    Logger.Log("VM", $"★ Bug F fix — rebinding '{device.Name}' from stale reference to live VideoDevices instance");
+                    PnpTrace.Event("VM", "prompt.switch.confirmed-rebound",
+                                   $"name='{device.Name}' rebound=true");
+                }
+
+                // Require the identity to stay stable with a DirectShow path
+                // before switching.
+                liveInstance = await WaitForStableDirectShowCaptureCardAsync(
+                    liveInstance, context: "user-confirmed-selection", requireDirectShow: true);
+                if (liveInstance is null)
+                {
+                    Logger.Log("VM", $"User-confirmed switch deferred: '{device.Name}' did not remain stable");
+                    PnpTrace.Event("VM", "prompt.switch.deferred",
+                                   $"name='{device.Name}' reason='hardware-identity-not-stable'");
+                    return;
+                }
+
+                Logger.Log("VM", $"User confirmed switch to: {liveInstance.Name}");
+                PnpTrace.Event("VM", "prompt.switch.confirmed", $"name='{liveInstance.Name}'");
+
+                _captureService.ClearAudioRebootRequiredForNewSession();
+                AdvanceManagedAudioRecoveryGeneration(
+                    liveInstance,
+                    "user-confirmed-selection",
+                    clearAttempt: true);
+
+                // v4.6.7: remember the chosen device so a later reconnect of the
+                // same card is recognized.
+                _lastCaptureCardName = liveInstance.Name;
+                // Cleared together with the decline, so approving a card lifts any earlier decline
+                // of it.
+                _lastCaptureCardDevicePath = liveInstance.DevicePath ?? "";
+                _declinedDeviceName = null;
+                _declinedDevicePath = null;   // user now approving this device
+
+                int recoveryOwnerWaitMs = 0;
+                bool ownsRecoverySlot = false;
+                // Wait up to 15 s for the recovery slot; if it cannot be
+                // claimed, request a native process restart instead.
+                while (recoveryOwnerWaitMs < 15000)
+                {
+                    // The slot is a 0/1 flag claimed atomically, so only one recovery or switch
+                    // reassigns the device at a time.
+                    if (Interlocked.CompareExchange(ref _recoveryReassignInProgress, 1, 0) == 0)
+                    {
+                        ownsRecoverySlot = true;
+                        break;
+                    }
+                    await Task.Delay(250);
+                    recoveryOwnerWaitMs += 250;
+                }
+                if (!ownsRecoverySlot)
+                {
+                    PnpTrace.Event("VM", "prompt.switch.recovery-owner-timeout",
+                        $"name='{liveInstance.Name}' waitedMs={recoveryOwnerWaitMs}");
+                    // On timeout the process restart is requested instead of switching without
+                    // owning the slot.
+                    RequestNativeProcessRestart(
+                        "user-confirmed-switch-recovery-owner-timeout",
+                        liveInstance.Name);
+                    return;
+                }
+
+                try
+                {
+                    // The selection intent from the lease is passed so the switch can tell whether
+                    // a newer explicit selection has replaced this one.
+                    if (!await SwitchToValidatedNewPhysicalDeviceAsync(
+                        liveInstance, "user-confirmed-selection", selectionIntent))
+                    {
+                        PnpTrace.Event("VM", "prompt.switch.recovery-failed",
+                            $"name='{liveInstance.Name}'");
+                        RequestNativeProcessRestart(
+                            "user-confirmed-switch-validation-failed",
+                            liveInstance.Name);
+                    }
+                    return;
+                }
+                finally
+                {
+                    // Released in finally so a throwing switch cannot hold the slot and make every
+                    // later confirmation wait out the 15 s.
+                    Volatile.Write(ref _recoveryReassignInProgress, 0);
+                }
+            }
+
+            // v4.6.7: dismissal options. Secondary = don't ask again this
+            // session (three-button variant only).
+            if (useThreeButtonPrompt && result == ContentDialogResult.Secondary)
+            {
+                Logger.Log("VM", $"User chose 'dismiss this session': {device.Name}");
+                PnpTrace.Event("VM", "prompt.switch.dismissed-session", $"name='{device.Name}'");
+                _switchPromptDismissedThisSession = true;
+                return;
+            }
+
+            if (result is null)
+            {
+                // Helper firewall case: dialog was rejected due to another
+                // ContentDialog already being open. Don't mark this device as
+                // declined; we haven't actually asked the user.
+                Logger.Log("VM", $"Device dialog skipped (helper conflict) for: {device.Name} — NOT marking declined");
+                PnpTrace.Event("VM", "prompt.switch.skipped-helper-conflict", $"name='{device.Name}'");
+                return;
+            }
+
+            // Primary NOT pressed (CloseButton or Esc) — user declined
+            // the switch explicitly. Remember this device (by path, since the
+            // user is choosing this particular device) so we don't re-prompt
+            // for it.
+            Logger.Log("VM", $"User declined device switch: {device.Name} (result={result})");
+            PnpTrace.Event("VM", "prompt.switch.declined", $"name='{device.Name}' result={result}");
+            // The decline falls back to the WinRT id when there is no DirectShow path, or to an
+            // empty string when neither is known.
+            _declinedDeviceName = device.Name;
+            _declinedDevicePath = device.DevicePath ?? device.WinRTDeviceId ?? "";
+        }
+        catch (Exception ex)
+        {
+            // Errors are logged and reported; never auto-switch here.
+            Logger.Log("VM", $"Device switch dialog error (ignored, NOT auto-switching): {ex.Message}");
+            // Reporting must never rethrow out of the error handler.
+            try { Sentry.SentrySdk.CaptureException(ex); } catch { }
+        }
+        finally
+        {
+            _isShowingDeviceDialog = false;
+        }
+    }
+
+    private void OnCaptureStateChanged(object? s, CaptureStateChangedEventArgs e)
+    {
+        IsCapturing = e.IsCapturing;
+        // Measured FPS is reset when capture stops so a stale rate is not shown.
+        if (!e.IsCapturing) MeasuredFps = 0;
+        RefreshSignalHealth();
+        ConfigurePortraitBeauty();
+        if (!e.IsCapturing) ObserveUserDataActivity(false);
+        ReconcileHighlightDetectionState();
+
+        NotifyLutStateChanged();
+
+        // v4.6.9: only an active local UVC stream determines mirroring. Do
+        // not apply it when capture has stopped or when the live source is phone.
+        if (e.IsCapturing && !IsPhoneSourceActive && SelectedVideoDevice is not null)
+        {
+            _captureService.IsMirrored = SelectedVideoDevice.IsBuiltInCamera;
+            OnPropertyChanged(nameof(IsMirrored));
+        }
+
+        // Reapply the LUT once capture has started.
+        if (e.IsCapturing) ReapplyLutAfterCaptureStart();
+    }
+
+    /// <summary>
+    /// Current mirror state. In Director Mode the primary studio window's mirror
+    /// setting wins when it has one; otherwise the capture service's value is used.
+    /// </summary>
+    public bool IsMirrored
+    {
+        get
+        {
+            if (!IsDirectorMode) return _captureService.IsMirrored;
+            // A null from the studio window means it has no mirror setting, so the capture service
+            // value is used.
+            return Studio.StudioWindow.PrimaryMirror(this) ?? _captureService.IsMirrored;
+        }
     }
 }

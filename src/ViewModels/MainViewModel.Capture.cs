@@ -12,6 +12,98 @@ namespace SelvoNor.ViewModels;
 
 public partial class MainViewModel
 {
+    // ===== Dynamic 4K rollback =====
+    // When a 4K start fails, drop back to the legacy 1080p fallback
+    // and surface why, so the user always ends up with picture.
+
+    /// <summary>
+    /// Rollback after a failed 4K+ switch: stops the running capture,
+    /// reselects the legacy 1080p fallback format and restarts capture.
+    /// Optionally records the failure so the device starts in safe mode.
+    /// </summary>
+    private async Task Rollback1080pFromFailedSwitchAsync(CaptureDevice device, string reason, bool persistSafeMode = true)
+    {
+        var sessionGeneration = _deviceSessionCoordinator.CurrentGeneration;
+        var sessionDeviceKey = _deviceSessionCoordinator.CurrentDeviceKey;
+        // The session generation and device key are captured before the first await. Each later
+        // checkpoint compares against them, so a rollback that outlives a device switch stops
+        // without touching the new session.
+        if (!ContinueCurrentDeviceOperation(device, sessionGeneration, sessionDeviceKey, "rollback-1080-entry")) return;
+        Logger.Log("Switch4k", $"★ Rollback1080pFromFailedSwitchAsync: device='{device.Name}' reason='{reason}'");
+        FourKFallbackReason = reason;
+        FourKVerificationSummary = L10n.L("res4k/status/rolledback");
+        VerifiedFourKFpsTier = 0;
+        HasFailed4k60AndRecovered30 = false;
+        ForgetDeviceFourKPreference(device, "rollback:" + reason);
+
+        try
+        {
+            if (_captureService.IsCapturing)
+            {
+                try
+                {
+                    await StopCaptureWithTimeoutAsync(3000);
+                }
+                catch (NativeRestartRequiredException)
+                {
+                    // A native restart request is rethrown here and again by the outer handler, so
+                    // the caller sees it. Any other stop failure is logged, and the rollback still
+                    // tries to restart at 1080p.
+                    throw;
+                }
+                catch (Exception ex)
+                {
+                    Logger.Error("Switch4k", ex, "StopAsync during rollback (non-fatal)");
+                }
+            }
+            if (!ContinueCurrentDeviceOperation(device, sessionGeneration, sessionDeviceKey, "rollback-1080-after-stop")) return;
+
+            var target1080 = PickLegacyFallback(FourKDeliveryFormats(device), 0, 0);
+            // The flag is set around the selection changes so that setting SelectedFormat does not
+            // start its own capture restart. The only restart is the explicit
+            // StartCaptureWithDeviceAsync call below. The finally block clears the flag even if a
+            // setter throws.
+            _suppressFormatRestart = true;
+            try
+            {
+                SelectedFormat = target1080;
+                SelectedFpsOption = target1080.DisplayFrameRate;
+            }
+            finally
+            {
+                _suppressFormatRestart = false;
+            }
+
+            Logger.Log("Switch4k", $"→ StartCaptureWithDeviceAsync (legacy 1080p60 rollback)");
+            // This runs after the legacy fallback has been assigned and may overwrite it with the
+            // baseline-policy format. When that policy finds nothing, the legacy pick stays in
+            // place.
+            ApplySafe1080pSelection(device);
+            await StartCaptureWithDeviceAsync(device, null, null, 0, null);
+            if (!ContinueCurrentDeviceOperation(device, sessionGeneration, sessionDeviceKey, "rollback-1080-after-start")) return;
+
+            // The failure is recorded only after the restart returns and the session is still
+            // current. A rollback abandoned by a device switch therefore leaves no safe-mode
+            // record.
+            if (persistSafeMode)
+                CaptureService.RecordFailure(device.DevicePath, device.Name, reason);
+            else
+                Logger.Log("SafeMode", $"explicit 4K rollback did not persist safe_mode reason='{reason}'");
+            try { ShowToast(L10n.L("toast/4k_rollback_to_1080p", reason)); }
+            catch (Exception ex) { Logger.Error("Switch4k", ex, "ShowToast 4k_rollback_to_1080p"); }
+        }
+        catch (NativeRestartRequiredException)
+        {
+            throw;
+        }
+        catch (Exception ex)
+        {
+            Logger.Error("Switch4k", ex, "Rollback1080pFromFailedSwitchAsync FATAL — user may need to refresh manually");
+            // The toast is best-effort here, and any exception from it is swallowed so this
+            // handler cannot throw a second time.
+            try { ShowToast(L10n.L("toast/4k_rollback_failed_manual_required")); } catch { }
+        }
+    }
 
     /// <summary>
     /// Set safe ComboBox state without triggering a 4K recommend banner.
@@ -48,6 +140,76 @@ public partial class MainViewModel
         }
     }
 
+    public CaptureDevice? Recommend4kTargetDevice { get; private set; }
+
+    /// <summary>
+    /// Schedule the 4K-availability banner for the current device session.
+    ///
+    /// Flow:
+    ///   1. Bail if the device session changed, the feature is off (unless the
+    ///      caller allows known devices), or the user dismissed the banner
+    ///   2. Record the target device and the caller-probed signal size
+    ///   3. After <paramref name="delayMs"/>, run a side-effect-free 1080p30
+    ///      baseline probe for diagnostics
+    /// </summary>
+    public void ScheduleRecommend4kBanner(CaptureDevice device, int probedW, int probedH, int delayMs = 5000,
+        bool allowKnownDeviceWithoutFeatureFlag = false)
+
+    {
+        var sessionGeneration = _deviceSessionCoordinator.CurrentGeneration;
+        var sessionDeviceKey = _deviceSessionCoordinator.CurrentDeviceKey;
+        if (!ContinueCurrentDeviceOperation(device, sessionGeneration, sessionDeviceKey, "recommend-banner-schedule")) return;
+        if (!IsProgressive4kEnabled && !allowKnownDeviceWithoutFeatureFlag)
+        {
+            Logger.Log("Switch4k", $"ScheduleRecommend4kBanner skipped — v1_1_progressive_4k=false");
+            return;
+        }
+        // Respect the user's "don't show this again" choice. The flag is keyed
+        // by device path and name so re-plugging the same hardware keeps the
+        // suppression.
+        if (CaptureService.HasUserDismissed4kFor(device.DevicePath, device.Name))
+        {
+            Logger.Log("Switch4k", $"ScheduleRecommend4kBanner skipped — user previously dismissed for device='{device.Name}'");
+            return;
+        }
+        Recommend4kTargetDevice = device;
+        // Store the caller's probed signal dims; the caller-side probe is
+        // ground truth for the banner.
+        Recommend4kSignalWidth = probedW;
+        Recommend4kSignalHeight = probedH;
+        // The probe is fire-and-forget on the thread pool. It re-checks the captured session after
+        // the delay and again after the probe, because the device may change while it waits.
+        _ = Task.Run(async () =>
+                    {
+                        await Task.Delay(delayMs);
+                        if (!ContinueCurrentDeviceOperation(device, sessionGeneration, sessionDeviceKey, "recommend-banner-probe")) return;
+                        try
+                        {
+                            // Diagnostics only: keep this probe side-effect free.
+                            // The user must explicitly opt into high-frame rates
+                            // because prior full-4K60 experiments proved unstable
+                            // on common HDMI-to-USB capture chains.
+                            var probe = await Services.NativeMediaFoundationEngine.TryProbeAsync(
+                                device.DevicePath, 1920, 1080, 30.0, 12000, "recommend-banner");
+                            if (!ContinueCurrentDeviceOperation(device, sessionGeneration, sessionDeviceKey, "recommend-banner-after-probe")) return;
+                            if (probe.Ok)
+                            {
+                                Logger.Log("Switch4k",
+                                    $"★ 1080p30 baseline worked ({probe.Width}x{probe.Height}@{probe.ActualFps:F1}); candidate={CaptureUiPipelineDetector.PreferredResolutionLabel(device)}");
+                            }
+                            else
+                            {
+                                Logger.Log("Switch4k",
+                                    $"1080p30 baseline probe status={probe.Status} msg='{probe.Message}'; candidate remains diagnostic-only");
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            Logger.Log("Switch4k", $"diagnostic baseline probe crashed: {ex.Message}");
+                        }
+                    });
+    }
+
     /// <summary>
     /// User clicked the × on the 4K-upgrade banner. The dismissal is persisted
     /// for this device (keyed by device path and name) so a re-plug of the same
@@ -59,6 +221,12 @@ public partial class MainViewModel
         Logger.Log("Switch4k", $"★ DismissRecommend4kForever: device='{device.Name}' (persisting dismissal)");
         CaptureService.MarkUserDismissed4k(device.DevicePath, device.Name);
         IsRecommend4kBannerVisible = false;
+    }
+
+    public void DismissFourKUsb3Guidance()
+    {
+        Logger.Log("Switch4k", "User dismissed USB 3.x guidance for this device session");
+        IsFourKUsb3GuidanceVisible = false;
     }
 
     /// <summary>
@@ -200,6 +368,135 @@ public partial class MainViewModel
     /// <summary>Opens the plan comparison page of the membership website.</summary>
     public Task<bool> OpenProWebStoreAsync()
         => OpenMembershipWebsiteAsync(Entitlement.MembershipWebsiteDestination.ComparePlans);
+
+    /// <summary>Opens a membership website destination. The lifetime CTS lets
+    /// navigation cancel both verification and toast handling.</summary>
+    public async Task<bool> OpenMembershipWebsiteAsync(
+        Entitlement.MembershipWebsiteDestination destination,
+        string? planId = null)
+    {
+        EntitlementAudit.Diagnostic(_licenseService.LicenseDir,
+            $"web-store/open-entry destination={destination} window={Services.MembershipWindow.ActiveWindowKind} ctsDisposed={_webStoreLifetime.IsCancellationRequested}");
+        // Any earlier return or reconcile timer is cancelled before anything else, so each open
+        // starts a fresh expiry window.
+        CancelWebStoreReturn();
+        if (System.Threading.Volatile.Read(ref _disposeStarted) != 0)
+        {
+            EntitlementAudit.Diagnostic(_licenseService.LicenseDir,
+                "web-store/open-blocked reason=dispose");
+            return false;
+        }
+        // The launch epoch is stamped with the current account epoch and Pro state. Reconciliation
+        // compares against these later to tell whether the purchase changed anything.
+        var returnEpoch = _webStoreReturn.MarkLaunching(_accountEpoch, _hasProMembership);
+        // From here on the purchase coordinator is entered, so every failing path below must call
+        // ExitAsync to release it.
+        await PurchaseMembershipCoordinator.EnterAsync(_licenseService.LicenseDir);
+        var route = new Services.MembershipWindow.PurchaseRoute(destination, planId, returnEpoch);
+        // An already-open membership window is re-routed in place instead of launching a second
+        // bridge.
+        if (Services.MembershipWindow.IsActive)
+        {
+            await Services.MembershipWindow.ApplyRouteAsync(
+                route, Microsoft.UI.Dispatching.DispatcherQueue.GetForCurrentThread());
+            return true;
+        }
+        var url = Localization.ActiveWebStoreUrl();
+        if (destination == Entitlement.MembershipWebsiteDestination.ManageAccount)
+            url = Localization.ActiveMembershipAccountUrl();
+
+        // A URL that does not match the catalogue allow-list is never opened.
+        if (!AccountEndpointResolver.IsAllowedCatalogueUri(url))
+        {
+            EntitlementAudit.Diagnostic(_licenseService.LicenseDir,
+                "web-store/open-blocked reason=catalogue-guardrail");
+            await PurchaseMembershipCoordinator.ExitAsync(_licenseService.LicenseDir, _licenseService, this);
+            return false;
+        }
+
+        var purchaseStarted = DateTime.UtcNow;
+        // Open the bridge window first, perform the launch, and only after it
+        // succeeds navigate the bridge to the destination. Failures release
+        // ownership instead.
+        if (!await Services.MembershipWindow.BridgeNavigateAsync(
+                AccountRuntime, _accountRuntimeWaitObject,
+                async (quotedOrigin, cancellationToken) =>
+                {
+                    // Seed the desktop session first.
+                    if (_hasCloudAccount &&
+                        !await EstablishDesktopLaunchSessionAsync(cancellationToken))
+                    {
+                        Services.MembershipWindow.CompleteBridgeAttempt(false);
+                        EntitlementAudit.Diagnostic(_licenseService.LicenseDir,
+                            "web-store/bridge-launch-auth-failed");
+                        await PurchaseMembershipCoordinator.ExitAsync(
+                            _licenseService.LicenseDir, _licenseService, this);
+                        return false;
+                    }
+                    var (uri, webReturn) = BuildMembershipLaunch(
+                        destination, UsesStagingWebsite, planId, returnEpoch);
+                    (bool ok, uint status) = await Services.MembershipWindow.NavigateBridgeToAsync(
+                        new Uri(uri), quotedOrigin,
+                        purchase: destination == Entitlement.MembershipWebsiteDestination.Purchase,
+                        webReturn: webReturn);
+                    // The attempt is completed whether or not navigation succeeded, so the window
+                    // never waits on an attempt that has already ended.
+                    Services.MembershipWindow.CompleteBridgeAttempt(ok);
+                    if (ok)
+                    {
+                        EntitlementAudit.Diagnostic(_licenseService.LicenseDir,
+                            $"web-store/bridge-navigated status={status}");
+                        return true;
+                    }
+                    bool replacing = await Services.MembershipWindow.ReplacementPendingAsync();
+                    EntitlementAudit.Diagnostic(_licenseService.LicenseDir,
+                        $"web-store/bridge-failed status={status:X} replacing={replacing}");
+                    if (!ok)
+                        await PurchaseMembershipCoordinator.ExitAsync(
+                            _licenseService.LicenseDir, _licenseService, this);
+                    return ok;
+                }))
+        {
+            // A false result from the bridge still counts as success while a membership window
+            // stays active. This covers a replacement window taking over the route.
+            return !Services.MembershipWindow.IsActive;
+        }
+        Logger.Log("Account", "Membership destination opened in the bounded runtime window");
+        if (destination == Entitlement.MembershipWebsiteDestination.Purchase)
+            EntitlementAudit.Diagnostic(_licenseService.LicenseDir,
+                $"web-store/purchase-open-started epoch={returnEpoch} proState={(_hasProMembership ? "pro" : "free")}");
+
+        // Presentation is marked only after navigation succeeds, so activation and deactivation
+        // notices refer to a shown page.
+        _webStoreReturn.MarkPresented();
+        try
+        {
+            // The callback runs on the captured synchronization context, so the expiry toast and
+            // the reconcile start go through the UI context rather than a thread-pool thread.
+            using var timeout = _webStoreLifetime.Token.Register(() =>
+            {
+                _webStoreReturn.ExpireOnce();
+                ShowToast(L10n.L("pro/web_store_pending"));
+                _ = ReconcileWebStoreReturnAsync();
+            }, useSynchronizationContext: true);
+            // Bounded wall-clock expiry also stops immediately if the user logs
+            // out/replaces the account or switches to another launch URL.
+            await Task.Delay(_featureFlags.WebStore.ReconcileTimeout, _webStoreLifetime.Token);
+            return true;
+        }
+        catch (OperationCanceledException)
+        {
+            // After a cancellation, a purchase with no return still pending since the current
+            // account epoch is cleared and reported as pending.
+            if (!_webStoreReturn.HasPendingSince(_accountEpoch) &&
+                destination == Entitlement.MembershipWebsiteDestination.Purchase)
+            {
+                _webStoreReturn.Clear();
+                ShowToast(L10n.L("pro/web_store_pending"));
+            }
+            return true;
+        }
+    }
 
     public void NotifyProWebStoreWindowActive(bool active)
     {
