@@ -698,7 +698,7 @@ namespace SelvoNor.ViewModels
     /// </summary>
     public bool HasProMembership => _entitlementStore.IsFeatureUnlocked(
         "membership.pro",
-        IsPririliaDevice) || IsDevUnlocked;
+        IsPririliaDevice, runtimeReady: true) || IsDevUnlocked;
 
 
     /// <summary>

@@ -396,7 +396,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     /// Check if Instant Replay feature is unlocked.
     /// Only PRO entitlements are accepted; IsDevUnlocked is always false.
     /// </summary>
-    public bool IsProUnlocked => _entitlementStore.IsFeatureUnlocked("capture.instant_replay", IsPririliaDevice) || IsDevUnlocked;
+    public bool IsProUnlocked => _entitlementStore.IsFeatureUnlocked("capture.instant_replay", IsPririliaDevice, runtimeReady: true) || IsDevUnlocked;
 
     // Companion link membership is independent of PRO.
     public bool HasPririliaLinkAccess => CanUseMembershipFeature(CoreLogic.WindowsMembershipFeature.LinkBasic);
@@ -412,7 +412,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
 
     /// <summary>Watermark removal — PRO membership does not include watermark removal.</summary>
     private bool IsWatermarkRemovalUnlocked =>
-        _entitlementStore.IsFeatureUnlocked("capture.watermark_removal", IsPririliaDevice) || IsDevUnlocked;
+        _entitlementStore.IsFeatureUnlocked("capture.watermark_removal", IsPririliaDevice, runtimeReady: true) || IsDevUnlocked;
 
     /// <summary>
     /// Constant false, so every "|| IsDevUnlocked" term leaves its expression decided by the
@@ -672,7 +672,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         ReconcilePortraitBeautyEntitlement();
         SyncV21EnhancementEntitlement();
         // Both reconciliations are fire-and-forget; the feature downgrade catches its own errors.
-        _ = ReconcileLutEntitlementAtBoundaryAsync();
+        _ = ReconcileLutEntitlementAtBoundaryAsync(null);
         _ = ReconcileActiveFeaturesWithEntitlementsAsync();
     }
 
@@ -689,7 +689,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
                 Helpers.SinglePreviewVirtualCameraController.IsActive)
                 await Helpers.SinglePreviewVirtualCameraController.StopAsync();
 
-            if (!_entitlementStore.IsFeatureUnlocked("capture.highlight_detection", IsPririliaDevice) &&
+            if (!_entitlementStore.IsFeatureUnlocked("capture.highlight_detection", IsPririliaDevice, runtimeReady: true) &&
                 !IsDevUnlocked && !IsHighlightUnlocked)
             {
                 // Both the setting and a detector that is still running are stopped, since either
@@ -697,14 +697,14 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
                 if (IsHighlightDetectionEnabled) IsHighlightDetectionEnabled = false;
                 if (_highlightDetection.IsEnabled) StopHighlightDetectionWork();
             }
-            if (!_entitlementStore.IsFeatureUnlocked("capture.instant_replay", IsPririliaDevice) &&
+            if (!_entitlementStore.IsFeatureUnlocked("capture.instant_replay", IsPririliaDevice, runtimeReady: true) &&
                 !IsDevUnlocked && IsInstantReplayEnabled)
             {
                 IsInstantReplayEnabled = false;
                 await _instantReplay.StopAsync();
             }
             // Reset the recording mode choice too, not just the engine.
-            if (!_entitlementStore.IsFeatureUnlocked("capture.silent_replay_mode", IsPririliaDevice) &&
+            if (!_entitlementStore.IsFeatureUnlocked("capture.silent_replay_mode", IsPririliaDevice, runtimeReady: true) &&
                 !IsDevUnlocked && RecordingMode == RecordingMode.SilentReplay)
                 RecordingMode = RecordingMode.FullRecording;
             // Revert to the default filter preset when filters are no longer allowed.

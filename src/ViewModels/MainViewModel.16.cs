@@ -229,7 +229,7 @@ namespace SelvoNor.ViewModels
         /// </summary>
         public void ShowActionToast(string message, string? actionText, Action<ElementTheme>? action)
         {
-            ShowToastSafe(message);
+            ShowToastSafe(message, null, null);
             if (!IsToastVisible || ToastMessage != message)
             {
                 return;

@@ -471,7 +471,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     private bool IsCapabilityUnlocked(string key)
         => _entitlementStore.IsFeatureUnlocked(
                key,
-               IsPririliaDevice) || IsDevUnlocked;
+               IsPririliaDevice, runtimeReady: true) || IsDevUnlocked;
 
 
     private IOfflineLeaseCache OfflineLeaseCache

@@ -416,7 +416,7 @@ namespace SelvoNor.ViewModels
                         try
                         {
                             await staleClient.RevokeAsync(
-                                stored.RefreshToken).ConfigureAwait(false);
+                                stored.RefreshToken, CancellationToken.None).ConfigureAwait(false);
                         }
                         catch (Exception) { /* best-effort */ }
                     });

@@ -3,6 +3,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using SelvoNor.CoreLogic;
 using SelvoNor.Helpers;
+using static SelvoNor.Helpers.L10n;
 using SelvoNor.Interop;
 using SelvoNor.Models;
 using SelvoNor.Services;

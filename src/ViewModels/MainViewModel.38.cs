@@ -738,7 +738,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     /// </summary>
     private Action<ElementTheme>? _toastAction;     // 主题切换时需要执行的操作 (如重设图标)
 
-    private readonly HighlightSliceNoticeGate _sliceNoticeGate = new();
+    private readonly HighlightSliceNoticeGate _sliceNoticeGate = new(DateTime.UtcNow);
 
     private int _sliceNoticeSubscribed;
 
