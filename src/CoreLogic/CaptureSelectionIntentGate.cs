@@ -23,6 +23,13 @@ public sealed class CaptureSelectionIntentGate
     public bool IsCurrentExplicitIntent(long generation) =>
         generation > 0 && generation == CurrentGeneration;
 
+    /// <summary>
+    /// An automatic (recovery) publication may go ahead only while no explicit selection runs and
+    /// none was made since <paramref name="observedGeneration"/> was read.
+    /// </summary>
+    public bool CanAutomaticRecoveryPublish(long observedGeneration) =>
+        !IsExplicitSelectionInProgress && observedGeneration == CurrentGeneration;
+
     public bool IsCurrent(CaptureSelectionPublicationIntent intent) =>
         intent.SelectionGeneration == CurrentGeneration;
 

@@ -802,7 +802,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         var sessionDeviceKey = _deviceSessionCoordinator.CurrentDeviceKey;
         if (!ContinueCurrentDeviceOperation(device, sessionGeneration, sessionDeviceKey, "progressive-probe-entry")) return;
 
-        var formats = device.SupportedFormats.Count > 0 ? device.SupportedFormats : AvailableFormats;
+        IReadOnlyList<MediaFormat> formats = device.SupportedFormats.Count > 0 ? device.SupportedFormats : AvailableFormats;
         // Never invent 3840×2160 without an enumerated UHD CAP.
         var fourKDecision = CaptureDeviceIdentityPolicy.DecideFourK(device.DevicePath, device.WinRTDeviceId, device.Id, formats);
         var fourKControls = CaptureDeviceIdentityPolicy.GetFourKControlAvailability(formats);

@@ -54,9 +54,9 @@ public partial class MainViewModel
             // default page further down.
             string downloadPageUrl = root.TryGetProperty("download_page_url", out var dpage) ? dpage.GetString() ?? updateUrl : updateUrl;
             var artifact = GetWindowsUpdateArtifact(root, updateUrl);
-            string installerUrl = artifact.InstallerUrl;
-            string installerSha256 = artifact.Sha256;
-            long installerSize = artifact.Size;
+            string installerUrl = artifact.releaseUrl;
+            string installerSha256 = artifact.sha256;
+            long installerSize = artifact.size;
 
             UpdateReleaseNotes = GetLocalizedReleaseNotes(root);
             UpdateSha256 = installerSha256;

@@ -119,7 +119,7 @@ namespace SelvoNor.ViewModels
                 // point.
                 var recordingOwner = Volatile.Read(ref _singleRecordingReservation);
                 if (recordingOwner is not null)
-                    await CleanUpAsync(() => recordingOwner.ReleaseAsync(), "recording reservation");
+                    await CleanUpAsync(() => ReleaseSingleRecordingReservationForShutdownAsync(recordingOwner), "recording reservation");
             }
             // The device watcher and the components after the capture block are disposed whatever
             // happened to the output owners.
@@ -132,7 +132,7 @@ namespace SelvoNor.ViewModels
                     _captureService.DisposePhoneSourceAsync, "phone source"))
                 {
                     CleanUp(_captureService.Dispose, "capture service");
-                    await CleanUpAsync(() => _audioService.DisposeAsync(), "audio service");
+                    await CleanUpAsync(() => _audioService.DisposeAsync().AsTask(), "audio service");
                 }
                 else
                 {

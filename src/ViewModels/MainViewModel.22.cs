@@ -313,6 +313,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         {
             var sessionGeneration = _deviceSessionCoordinator.CurrentGeneration;
             var sessionDeviceKey = _deviceSessionCoordinator.CurrentDeviceKey;
+            bool IsStaleSession() => IsStaleDeviceSwitch(cancellationToken, deviceSwitchEpoch, sessionGeneration, sessionDeviceKey);
             if (!ContinueCurrentDeviceOperation(device, sessionGeneration, sessionDeviceKey, "remembered-4k-entry"))
             {
                 return;

@@ -71,7 +71,7 @@ namespace SelvoNor.ViewModels
             }
             // A device that reports no formats of its own falls back to the view model's
             // AvailableFormats. The same rule is repeated after the gate and in SwitchTo4k60Async.
-            var deviceFormats = device.SupportedFormats.Count > 0
+            IReadOnlyList<MediaFormat> deviceFormats = device.SupportedFormats.Count > 0
                 ? device.SupportedFormats
                 : AvailableFormats;
             var fourKControls = CaptureDeviceIdentityPolicy.GetFourKControlAvailability(
@@ -225,7 +225,7 @@ namespace SelvoNor.ViewModels
                 HasFailed4k60AndRecovered30 = false;
                 FourKVerificationSummary = L10n.L("res4k/status/probing");
 
-                var fourKFormats = device.SupportedFormats.Count > 0
+                IReadOnlyList<MediaFormat> fourKFormats = device.SupportedFormats.Count > 0
                     ? device.SupportedFormats
                     : AvailableFormats;
                 // The diagnostic subtype override is read only for exact Windows MS2130S devices.
