@@ -203,6 +203,17 @@ namespace SelvoNor.Controls
                 }
             }
         }
+
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private ISidebarPanel_Bindings Bindings;
+
+        private interface ISidebarPanel_Bindings
+        {
+            void Initialize();
+            void Update();
+            void StopTracking();
+            void DisconnectUnloadedObject(int connectionId);
+        }
     }
 }
 
