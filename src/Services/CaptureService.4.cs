@@ -13,12 +13,9 @@ using Windows.Media.Capture.Frames;
 using Windows.Media.MediaProperties;
 using Windows.Graphics.Imaging;
 using SelvoNor.CoreLogic;
-using SelvoNor.CoreLogic.Effects;
-using SelvoNor.CoreLogic.Models;
 using SelvoNor.Helpers;
 using SelvoNor.Interop;
 using SelvoNor.Models;
-using SelvoNor.Streaming;
 using SelvoNor.Studio;
 
 namespace SelvoNor.Services
@@ -206,7 +203,7 @@ namespace SelvoNor.Services
                 _requestedHeight = height;
                 _requestedFps = fps;
                 SelvoNor.Telemetry.AppSessionClock.NoteDevice();
-                captureSession = CaptureSessionGeneration.NextSnapshot(device);
+                captureSession = _captureSessionGate.Begin(GetCaptureSessionIdentity(device));
                 InstallCaptureSession(captureSession);
                 admitted = true;
             }

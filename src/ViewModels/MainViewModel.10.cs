@@ -100,36 +100,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         }
     }
 
-    private DeviceSwitchOperation RequestStudioDeviceSwitchOperation(CaptureDevice target)
-    {
-        var current = Volatile.Read(ref _currentDeviceSwitchOperation);
-        // A switch that is still running for the same device is reused rather than restarted.
-        if (current is { Completion.IsCompleted: false } && IsSameCaptureDevice(current.Target, target))
-            return current;
-        // Assigning SelectedVideoDevice can queue a switch for this target. An operation whose
-        // epoch is newer than the one read here, with the same target, is returned instead of
-        // queuing a duplicate.
-        var observedEpoch = Volatile.Read(ref _deviceSwitchEpoch);
-        SelectedVideoDevice = target;
-        current = Volatile.Read(ref _currentDeviceSwitchOperation);
-        if (current is not null
-            && current.SwitchEpoch > observedEpoch
-            && IsSameCaptureDevice(current.Target, target))
-        {
-            return current;
-        }
-        // A new switch is queued only when nothing is recording, the studio does not own output,
-        // and the selection still equals the target. Otherwise null is returned and the caller
-        // gets no operation.
-        if (!IsRecording
-            && !Studio.StudioSession.HasOutputOwnership
-            && IsSameCaptureDevice(SelectedVideoDevice, target))
-        {
-            return QueueDeviceSwitchOperation(target, isExplicitUserSelection: true);
-        }
-        return null;
-    }
-
     private void InvalidateStudioDeviceSwitchOperation(
         DeviceSwitchOperation operation,
         string reason)
@@ -452,109 +422,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         await _audioService.StopAsync("pipeline-teardown");
     }
 
-    private async Task SetupCaptureCardAudioPipelineAsync(CaptureDevice device, string context, bool forceManagedAudio = false)
-    {
-        // When Phone Source owns audio, nothing is started here.
-        if (IsPhoneSourceActive || _audioService.IsPhoneSourceOwner)
-        {
-            Logger.Log(
-                "VM",
-                $"{context}: standard audio setup skipped — Phone Source owns audio");
-            return;
-        }
-
-        if (!IsAudioEnabled)
-        {
-            return;
-        }
-
-        if (_captureService.IsNativeCoreActive && device.IsCaptureCard && !forceManagedAudio)
-        {
-            Logger.Log("VM",
-                "★ " + context + ": NativeCore audio active — " +
-                "skipping C# WASAPI/MF/DShow chain (capture_core.dll owns audio)");
-            UpdateSelectedAudioDeviceAsync(device);
-            OnPropertyChanged(nameof(MonitorRenderDeviceDisplayName));
-            return;
-        }
-
-        // Non-NativeCore video with native UAC audio uses the native audio
-        // owner without duplicating the video owner. The generic fallback
-        // remains for devices without a native input/render pair.
-        if (!forceManagedAudio &&
-            device.IsCaptureCard &&
-            _captureService.TryStartNativeCaptureCardAudio(device, context))
-        {
-            Logger.Log("VM",
-                "★ " + context + ": native UAC audio active with " +
-                "non-native video backend — skipping C# fallback chain");
-            UpdateSelectedAudioDeviceAsync(device);
-            return;
-        }
-
-        if (forceManagedAudio && device.IsCaptureCard)
-        {
-            Logger.Log(
-                "VM",
-                $"★ {context}: forcing managed audio compatibility chain while NativeCore video remains active");
-        }
-
-        if (!device.IsCaptureCard)
-        {
-            // Non-capture-card devices: always use WASAPI directly
-            if (SelectedAudioDevice is not null)
-            {
-                // A non-capture-card device with no selected audio device starts no audio.
-                await _audioService.StartAsync(SelectedAudioDevice.Name, sourceDevicePath: null, suppressCoreWasapi: false, suppressNativeRawWasapi: false);
-                _audioService.SetPassthroughEnabled(IsAudioPassthroughEnabled);
-            }
-            return;
-        }
-
-        Logger.Log("VM", $"{context}: capture card audio (MF backend) — starting audio fallback chain");
-
-        // Capture card audio: the native UAC owner is preferred. The C#
-        // WASAPI/MF/DShow path remains the fallback for non-native video
-        // backends or devices without a discovered native audio endpoint.
-        string audioDevicePath = device.WinRTDeviceId ?? device.DevicePath;
-        var audioSelection = AudioEndpointResolver.Resolve(device);
-        if (audioSelection.IsUsable)
-        {
-            await _audioService.StartAsync(
-                audioSelection.EndpointId,
-                audioDevicePath,
-                suppressCoreWasapi: true,
-                suppressNativeRawWasapi: true);
-            _audioService.SetPassthroughEnabled(IsAudioPassthroughEnabled);
-        }
-        else
-        {
-            Logger.Log(
-                "VM",
-                $"{context}: exact capture-card audio unresolved " +
-                $"({audioSelection.Reason}); WASAPI fallback skipped");
-        }
-
-        // MF→WASAPI fallback: if WASAPI failed but MF has audio, push PCM data
-        if (!_audioService.IsEnabled && _captureService.HasMFAudioStream)
-        {
-            var (sr, bits, ch) = _captureService.MFAudioFormat;
-            Logger.Log("VM", $"★ {context}: WASAPI failed, MF audio fallback ({sr}Hz/{bits}bit/{ch}ch)");
-            await _audioService.StartFromMFStreamAsync(sr, bits, ch, suppressCoreWasapi: false);
-            _audioService.SetPassthroughEnabled(IsAudioPassthroughEnabled);
-
-            // Register callback to forward MF audio PCM to WASAPI render
-            _captureService.MFAudioDataAvailable += OnMFAudioData;
-        }
-        else
-        {
-            // When the MF route is not used, the managed fallback is rearmed with a fresh failure
-            // budget.
-            RearmManagedAudioFallback(resetFailureBudget: true);
-        }
-        UpdateSelectedAudioDeviceAsync(device);
-    }
-
     private async Task<bool> DidVideoFramesFlowAsync(
         TimeSpan window,
         int minAdvances = 5,
@@ -601,39 +468,5 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
             $"(threshold={minAdvances}) → " +
             (advances >= minAdvances ? "flowing" : "stalled"));
         return advances >= minAdvances;
-    }
-
-    private AudioReadinessBaseline CaptureAudioReadinessBaseline()
-    {
-        var renderWriteCount = 0L;
-        var hasCallbackCounters = true;
-        try
-        {
-            // A missing native library or entry point only marks callback counters as unavailable,
-            // leaving the render count at 0. Any other error is also logged.
-            renderWriteCount = Interop.CaptureCore.cc_get_audio_render_write_count();
-        }
-        catch (EntryPointNotFoundException)
-        {
-            hasCallbackCounters = false;
-        }
-        catch (DllNotFoundException)
-        {
-            hasCallbackCounters = false;
-        }
-        catch (Exception ex)
-        {
-            hasCallbackCounters = false;
-            Logger.Log("VM",
-                "Audio readiness native counter unavailable: " + ex.Message);
-        }
-
-        return new AudioReadinessBaseline(
-            renderWriteCount,
-            _audioService.DataCallbackTotalCount,
-            _audioService.ManagedAudioSessionGeneration,
-            Interlocked.Read(ref _mfAudioSequence),
-            _captureService.AudioSessionGeneration,
-            hasCallbackCounters);
     }
 }

@@ -88,91 +88,6 @@ public partial class MainViewModel
             : "UI audio device sync timeout for: " + videoDeviceName);
     }
 
-    /// <summary>
-    /// A sync target is current only while the selection generation is unchanged and the same
-    /// device, by reference or identity, is still selected. A capture card also requires that the
-    /// captured session still targets it.
-    /// </summary>
-    private bool IsCurrentAudioSyncTarget(
-        CaptureDevice videoDevice,
-        CaptureSessionSnapshot session,
-        long selectionIntent)
-    {
-        if (selectionIntent != _captureSelectionIntentGate.CurrentGeneration)
-            return false;
-
-        var currentVideo = SelectedVideoDevice;
-        if (currentVideo is null || currentVideo.IsCaptureCard != videoDevice.IsCaptureCard)
-            return false;
-        if (!ReferenceEquals(currentVideo, videoDevice) && !IsSameCaptureDevice(currentVideo, videoDevice))
-            return false;
-
-        // Non-capture devices skip the session check. UpdateSelectedAudioDeviceAsync only passes
-        // capture cards.
-        return !videoDevice.IsCaptureCard || SessionTargetsDevice(session, videoDevice);
-    }
-
-    /// <summary>
-    /// Unlike the audio check, this always requires the session to target the device, whether or
-    /// not it is a capture card.
-    /// </summary>
-    private bool IsCurrentUsbDetailsQueryTarget(
-        CaptureDevice device,
-        CaptureSessionSnapshot session,
-        long selectionIntent)
-    {
-        if (selectionIntent != _captureSelectionIntentGate.CurrentGeneration)
-            return false;
-
-        var currentVideo = SelectedVideoDevice;
-        return currentVideo is not null
-               && (ReferenceEquals(currentVideo, device) || IsSameCaptureDevice(currentVideo, device))
-               && SessionTargetsDevice(session, device);
-    }
-
-    private async Task QueryUsbDetailsAsync()
-    {
-        var device = SelectedVideoDevice;
-        if (device is null) return;
-        var session = CaptureActiveSessionSnapshot();
-        var selectionIntent = _captureSelectionIntentGate.CurrentGeneration;
-
-        try
-        {
-            var details = await UsbDeviceInfoService.GetDeviceDetailsAsync(device.Id, device.WinRTDeviceId);
-            // Runs inline on the UI thread, otherwise enqueues. With no dispatcher at all, the
-            // details are dropped and a log entry is written.
-            if (_dispatcherQueue?.HasThreadAccess == true)
-            {
-                PublishDetails();
-            }
-            else if (_dispatcherQueue?.TryEnqueue(PublishDetails) != true)
-            {
-                Helpers.Logger.Log("VM", "USB details publication skipped — dispatcher unavailable for '" + device.Name + "'");
-            }
-
-            void PublishDetails()
-            {
-                // Results from an older query arriving after a reselection are discarded, so stale
-                // details never overwrite newer ones.
-                if (!IsCurrentUsbDetailsQueryTarget(device, session, selectionIntent))
-                    return;
-                UsbDetails = details;
-                OnPropertyChanged(nameof(DetailResolutionOptions));
-                OnPropertyChanged(nameof(DetailFrameRateOptions));
-                // Option indexes are refreshed after the option lists are raised, so the indexes
-                // point into the new lists.
-                RefreshDetailOptionIndexes();
-                OnPropertyChanged(nameof(DisplayResolution));
-                OnPropertyChanged(nameof(CapabilitySource));
-            }
-        }
-        catch (Exception ex)
-        {
-            Helpers.Logger.Error("VM", ex, "QueryUsbDetailsAsync");
-        }
-    }
-
     private void UpdateStatus()
     {
         // Runtime diagnostic evidence is refreshed regardless of capture/recording state.
@@ -253,20 +168,6 @@ public partial class MainViewModel
         }
     }
 
-    /// <summary>
-    /// Gates auto-dismiss while the pointer is over the toast, so a clickable toast action
-    /// does not race the dismiss timer. Dismiss is deferred until the pointer leaves.
-    /// </summary>
-    public void SetToastInteraction(bool active)
-    {
-        _toastInteractionActive = active;
-        // The timer stops on both enter and leave. On leave it restarts for a full interval, and
-        // only while the toast is still shown.
-        _toastDismissTimer?.Stop();
-        if (!active && IsToastVisible)
-            _toastDismissTimer?.Start();
-    }
-
     public void ShowToast(string message, string? filePath = null)
     {
         ShowToastSafe(message, filePath, null);
@@ -301,78 +202,6 @@ public partial class MainViewModel
         {
             Helpers.Logger.Error("VM", ex, $"ShowToast '{message}'");
         }
-    }
-
-    public void DismissToast()
-    {
-        void HideToastCore()
-        {
-            _toastDismissTimer?.Stop();
-            IsToastVisible = false;
-            ToastFilePath = null;
-            ToastActionText = null;
-            _toastGateNotice = null;
-        }
-        try
-        {
-            var dq = _dispatcherQueue;
-            // With a dispatcher, the toast is hidden inline or queued. With no dispatcher, it is
-            // hidden directly.
-            if (dq?.HasThreadAccess == true)
-                HideToastCore();
-            else if (dq != null && !dq.TryEnqueue(HideToastCore))
-                Helpers.Logger.Log("VM", "DismissToast UI dispatch unavailable");
-            else if (dq == null)
-                HideToastCore();
-        }
-        catch (Exception ex) { Helpers.Logger.Error("VM", ex, "DismissToast"); }
-    }
-
-    private void ShowToastCore(string message, string? filePath, MembershipGateNotice? gate = null)
-    {
-        // The gate notice is kept only when it names a LearnTier. Without one, the toast gets no
-        // action text and uses the 3 s or 6 s rule as a plain toast.
-        _toastGateNotice = gate?.LearnTier.HasValue == true ? gate : null;
-        ToastMessage = message;
-        ToastFilePath = filePath;
-        ToastActionText = _toastGateNotice?.ActionText;
-        IsToastVisible = true;
-
-        // Auto-dismiss after 3s for normal toasts, 6s for toasts with a file path
-        // or a membership gate notice (longer dwell gives time to act on them).
-        if (_toastDismissTimer == null)
-        {
-            _toastDismissTimer = new Microsoft.UI.Xaml.DispatcherTimer();
-            // The handler is attached once, because the timer is created lazily and then reused.
-            // Creating it again would stack Tick handlers.
-            _toastDismissTimer.Tick += (_, __) =>
-            {
-                // Never auto-dismiss while the pointer is hovering the toast.
-                if (!_toastInteractionActive)
-                    IsToastVisible = false;
-                _toastDismissTimer?.Stop();
-            };
-        }
-        _toastDismissTimer.Stop();
-        // Gate notices and file-path toasts stay 6 s; all others stay 3 s.
-        _toastDismissTimer.Interval = TimeSpan.FromSeconds(_toastGateNotice != null ? 6 : (filePath != null ? 6 : 3));
-        if (!_toastInteractionActive)  // never even start while the pointer is already over it
-            _toastDismissTimer.Start();
-    }
-
-    private void ShowAutoRecoveredToastDedup(string source)
-    {
-        var now = DateTime.UtcNow;
-        // A second auto-recovered toast inside the AutoRecoveredToastDedupe window is dropped and
-        // logged.
-        if (now - _lastAutoRecoveredToastUtc < AutoRecoveredToastDedupe)
-        {
-            var deltaMs = (int)(now - _lastAutoRecoveredToastUtc).TotalMilliseconds;
-            Helpers.Logger.Log("VM", $"Auto-recovered toast deduped ({deltaMs}ms since last; source='{source}')");
-            return;
-        }
-        _lastAutoRecoveredToastUtc = now;
-        ShowToast(Helpers.L10n.L("toast/auto_recovered"));
     }
 
     private void ShowDisconnectedToastDedup(string deviceName, string source)
@@ -418,44 +247,6 @@ public partial class MainViewModel
                 Helpers.Logger.Log("VM", "Disconnected toast UI dispatch unavailable");
         }
         catch (Exception ex) { Helpers.Logger.Error("VM", ex, "ShowDisconnectedToastDedup dispatch"); }
-    }
-
-    private void SaveSettings()
-    {
-        var settings = Helpers.AppSettings.Instance;
-        settings.Set("Codec", (int)Settings.Codec);
-        settings.Set("Bitrate", (int)Settings.Bitrate);
-        settings.Set("Container", (int)Settings.Container);
-        settings.Set("RecordingResolutionLimit", Settings.ResolutionLimit);
-        settings.Set("RootDirectory", Settings.RootDirectory);
-        settings.Set("OutputDirectory", Settings.OutputDirectory);
-        settings.Set("ScreenshotDirectory", Settings.ScreenshotDirectory);
-        settings.Set("ReplayDirectory", Settings.ReplayDirectory);
-        settings.Set("GifDirectory", Settings.GifDirectory);
-        settings.Set("LogDirectory", Settings.LogDirectory);
-        settings.Set("FilePrefix", Settings.FilePrefix);
-        settings.Set("RecordingMode", (int)RecordingMode);
-        settings.Set("IsAudioEnabled", IsAudioEnabled);
-        settings.Set("IsAudioMuted", IsAudioMuted);
-        settings.Set("IsAudioPassthroughEnabled", IsAudioPassthroughEnabled);
-        settings.Set("PassthroughVolumePercent", PassthroughVolumePercent);
-        settings.Set("IsHighlightDetectionEnabled", IsHighlightDetectionEnabled);
-        settings.Set("HighlightSensitivity", (int)_highlightDetection.Sensitivity);
-        settings.Set("HlAudioSensitivity", _highlightDetection.AudioSensitivity);
-        settings.Set("HlVisualSensitivity", _highlightDetection.VisualSensitivity);
-        settings.Set("HlAudioEnabled", HlAudioEnabled);
-        settings.Set("HlVisualEnabled", HlVisualEnabled);
-        settings.Set("HlAutoSave", HlAutoSave);
-        settings.Set("HlOcrEnabled", HlOcrEnabled);
-        settings.Set("HlCooldownSeconds", HlCooldownSeconds);
-        settings.Set("HlExtendSeconds", HlExtendSeconds);
-        settings.Set("HlHourlyLimitEnabled", IsHlHourlyLimitEnabled);
-        settings.Set("HlHourlyLimitCount", HlHourlyLimitCount);
-        settings.Set("ReplayDuration", (int)_instantReplay.Duration);
-        settings.Set("PreviewScaleMode", PreviewScaleMode);
-        settings.Set("IsAlwaysOnTop", IsAlwaysOnTop);
-        settings.Set("HudPinMode", HudPinMode);
-        settings.Set("SkipModeSwitchConfirm", SkipModeSwitchConfirm);
     }
 
     /// <summary>

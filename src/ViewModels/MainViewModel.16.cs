@@ -117,73 +117,6 @@ namespace SelvoNor.ViewModels
         }
 
         /// <summary>
-        /// Waits for the audio list to catch up with a newly chosen capture card. It polls six
-        /// times at 500 ms, about 3 seconds in all, and gives up as soon as the selection or the
-        /// session no longer targets this device.
-        /// </summary>
-        private async Task UpdateSelectedAudioDeviceAsync(CaptureDevice? videoDevice)
-        {
-            if (videoDevice == null)
-            {
-                return;
-            }
-            if (!videoDevice.IsCaptureCard)
-            {
-                return;
-            }
-            string videoDeviceName = videoDevice.Name;
-            // The session and the selection generation are taken once, before any wait. A later
-            // selection or session change then makes every check below fail instead of applying
-            // audio for a device that is no longer current.
-            CaptureSessionSnapshot session = CaptureActiveSessionSnapshot();
-            long selectionIntent = _captureSelectionIntentGate.CurrentGeneration;
-            for (int i = 0; i < 6; i++)
-            {
-                await Task.Delay(500);
-                if (!IsCurrentAudioSyncTarget(videoDevice, session, selectionIntent))
-                {
-                    Logger.Log("VM", "UI audio sync cancelled for stale video device: " + videoDeviceName);
-                    return;
-                }
-                CaptureDevice? match = FindMatchingAudioDevice(videoDevice);
-                // Nothing is enqueued when the match is already selected, so the loop keeps
-                // polling until a different device is found or time runs out.
-                if (match != null && AudioDevices.Contains(match) && match != SelectedAudioDevice)
-                {
-                    // The match is found again on the UI thread because AudioDevices may have
-                    // changed between this check and the moment the queued work runs.
-                    _dispatcherQueue?.TryEnqueue(delegate
-                        {
-                            if (IsCurrentAudioSyncTarget(videoDevice, session, selectionIntent))
-                            {
-                                CaptureDevice? current = FindMatchingAudioDevice(videoDevice);
-                                if (current != null && AudioDevices.Contains(current))
-                                {
-                                    // The flag marks this assignment as programmatic, so
-                                    // property-change handling can tell it apart from a user pick.
-                                    // The finally block clears it even when the setter throws.
-                                    _isUpdatingAudioUI = true;
-                                    try
-                                    {
-                                        SelectedAudioDevice = current;
-                                        Logger.Log("VM", "UI audio device synced: " + current.Name);
-                                    }
-                                    finally
-                                    {
-                                        _isUpdatingAudioUI = false;
-                                    }
-                                }
-                            }
-                        });
-                    // The loop ends once work is queued, whether or not the queued check later
-                    // applies it. It is not retried.
-                    return;
-                }
-            }
-            Logger.Log("VM", videoDevice.IsCaptureCard ? ("UI capture-card audio sync timeout for: " + videoDeviceName + "; no arbitrary fallback selected") : ("UI audio device sync timeout for: " + videoDeviceName));
-        }
-
-        /// <summary>
         /// A sync target stays current only while the selection generation is unchanged and the
         /// same device, by reference or by IsSameCaptureDevice, is still selected. Capture cards
         /// must also still be the target of the captured session.
@@ -270,79 +203,6 @@ namespace SelvoNor.ViewModels
         }
 
         /// <summary>
-        /// This is a periodic refresh of the live capture and recording figures. While not
-        /// capturing, FPS and latency are reset to zero, but the other stream fields keep their
-        /// last values.
-        /// </summary>
-        private void UpdateStatus()
-        {
-            RefreshRuntimeDiagnosticEvidence(false);
-            if (IsCapturing)
-            {
-                MeasuredFps = _captureService.MeasuredFps;
-                LatencyMs = _captureService.LatencyMs;
-                PixelFormat = _captureService.PixelFormat;
-                ColorSpace = _captureService.ColorSpace;
-                OnPropertyChanged("StreamResolutionDiagnosticText");
-                // Frame size and the follow-up notifications are updated only after the capture
-                // service reports a positive width and height, so zero values from a starting
-                // stream never overwrite them.
-                if (_captureService.CurrentWidth > 0 && _captureService.CurrentHeight > 0)
-                {
-                    ActualFrameWidth = _captureService.CurrentWidth;
-                    ActualFrameHeight = _captureService.CurrentHeight;
-                    Helpers.PreviewVideoEnhancement.NotifyPictureAvailable(_captureService.IsNativeCoreActive || _captureService.IsCapturing);
-                    SelvoNor.Controls.RecordingSourceSync.Apply(IsRecording);
-                    // The mismatch notice is logged once per flag reset. AvailableFormats[0] is
-                    // read as the device maximum here.
-                    if (!_hasShownResolutionMismatchToast && IsResolutionMismatch)
-                    {
-                        _hasShownResolutionMismatchToast = true;
-                        MediaFormat mediaFormat = AvailableFormats[0];
-                        Logger.Log("VM", $"Resolution info: actual {ActualFrameWidth}x{ActualFrameHeight}, device max {mediaFormat.Width}x{mediaFormat.Height} (signal source may output lower resolution)");
-                    }
-                }
-                // The selected format is aligned to the real stream at most once. This is skipped
-                // during a 4K switch or a planned launch, whose own format choice must not be
-                // overwritten.
-                if (!_hasUpdatedFormatFromCapture && !IsSwitchingTo4k && _activePlannedCaptureLaunch == null && _captureService.CurrentWidth > 0 && _captureService.CurrentHeight > 0 && (SelectedFormat == null || SelectedFormat.Width != _captureService.CurrentWidth || SelectedFormat.Height != _captureService.CurrentHeight))
-                {
-                    MediaFormat? matchingFormat = AvailableFormats.FirstOrDefault((MediaFormat f) => f.Width == _captureService.CurrentWidth && f.Height == _captureService.CurrentHeight);
-                    if (matchingFormat != null)
-                    {
-                        // Setting SelectedFormat here only records what is already streaming. The
-                        // suppress flag stops that change from restarting capture, and finally
-                        // resets it even on failure.
-                        _suppressFormatRestart = true;
-                        try
-                        {
-                            SelectedFormat = matchingFormat;
-                        }
-                        finally
-                        {
-                            _suppressFormatRestart = false;
-                        }
-                    }
-                    // The flag is set even when no listed format matches, so the lookup does not
-                    // repeat on every tick.
-                    _hasUpdatedFormatFromCapture = true;
-                }
-            }
-            else
-            {
-                MeasuredFps = 0.0;
-                LatencyMs = 0.0;
-            }
-            RefreshSignalHealth();
-            // Duration and size are frozen during finalization so the last values stay on screen.
-            if (IsRecording && !IsFinalizingRecording)
-            {
-                RecordingDuration = _recordingService.RecordingDuration.ToString("hh\\:mm\\:ss");
-                RecordingFileSize = EstimatedFileSize;
-            }
-        }
-
-        /// <summary>
         /// While the user interacts with the toast, the dismiss timer stays stopped. It restarts
         /// with its current interval once interaction ends, if the toast is still visible.
         /// </summary>
@@ -354,16 +214,6 @@ namespace SelvoNor.ViewModels
             {
                 _toastDismissTimer?.Start();
             }
-        }
-
-        public void ShowToast(string message, string? filePath = null)
-        {
-            ShowToastSafe(message, filePath);
-        }
-
-        public void ShowMembershipGateTip(MembershipGateNotice notice)
-        {
-            ShowToastSafe(notice.Message, null, notice);
         }
 
         /// <summary>
@@ -432,37 +282,6 @@ namespace SelvoNor.ViewModels
                     TryOpenV21HighlightInbox(theme);
                 });
             });
-        }
-
-        /// <summary>
-        /// HRESULT 0x8001010E means the toast was touched from the wrong thread. Only that case is
-        /// retried by queuing to the UI thread; other failures are logged and dropped.
-        /// </summary>
-        private void ShowToastSafe(string message, string? filePath = null, MembershipGateNotice? gate = null)
-        {
-            try
-            {
-                ShowToastCore(message, filePath, gate);
-            }
-            catch (COMException ex) when (ex.HResult == -2147417842)
-            {
-                Logger.Log("VM", "ShowToast HRESULT 0x8001010E — redispatching to UI thread: '" + message + "'");
-                _dispatcherQueue?.TryEnqueue(delegate
-                {
-                    try
-                    {
-                        ShowToastCore(message, filePath, gate);
-                    }
-                    catch (Exception exception2)
-                    {
-                        Logger.Error("VM", exception2, "ShowToast redispatch");
-                    }
-                });
-            }
-            catch (Exception ex2)
-            {
-                Logger.Error("VM", ex2, "ShowToast '" + message + "'");
-            }
         }
 
         public void DismissToast()
@@ -549,57 +368,6 @@ namespace SelvoNor.ViewModels
             }
             _lastAutoRecoveredToastUtc = utcNow;
             ShowToast(L10n.L("toast/auto_recovered"));
-        }
-
-        private void ShowDisconnectedToastDedup(string deviceName, string source)
-        {
-            // While the disconnected overlay is showing, no toast is raised and any existing one
-            // is removed so they are not both displayed.
-            if (IsDeviceDisconnected)
-            {
-                Logger.Log("VM", $"Disconnected toast suppressed by authoritative overlay (source='{source}', device='{deviceName}')");
-                DismissToast();
-                return;
-            }
-            DateTime utcNow = DateTime.UtcNow;
-            string deviceKey = (string.IsNullOrWhiteSpace(deviceName) ? "(unknown)" : deviceName.Trim());
-            bool shouldShow;
-            int elapsedMs;
-            lock (_disconnectedToastGate)
-            {
-                elapsedMs = (int)(utcNow - _lastDisconnectedToastUtc).TotalMilliseconds;
-                // A different device always shows. The same device shows again only after the
-                // dedupe window. Whitespace-only names share the "(unknown)" key.
-                shouldShow = deviceKey != _lastDisconnectedToastDeviceKey || utcNow - _lastDisconnectedToastUtc >= DisconnectedToastDedupe;
-                // The timestamp and device key are claimed inside the lock, so concurrent callers
-                // cannot both pass the check.
-                if (shouldShow)
-                {
-                    _lastDisconnectedToastUtc = utcNow;
-                    _lastDisconnectedToastDeviceKey = deviceKey;
-                }
-            }
-            if (!shouldShow)
-            {
-                Logger.Log("VM", $"Disconnected toast deduped ({elapsedMs}ms since last; source='{source}')");
-                return;
-            }
-            try
-            {
-                DispatcherQueue? dispatcherQueue = _dispatcherQueue;
-                if (dispatcherQueue?.HasThreadAccess == true)
-                {
-                    ShowDeviceDisconnectedToast();
-                }
-                else if (dispatcherQueue != null && !dispatcherQueue.TryEnqueue(ShowDeviceDisconnectedToast))
-                {
-                    Logger.Log("VM", "Disconnected toast UI dispatch unavailable");
-                }
-            }
-            catch (Exception ex)
-            {
-                Logger.Error("VM", ex, "ShowDisconnectedToastDedup dispatch");
-            }
         }
 
         /// <summary>

@@ -12,17 +12,9 @@ namespace SelvoNor.ViewModels;
 
 public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDisposable
 {
-    private static readonly TimeSpan NewCaptureCardPromptStabilization = TimeSpan.FromSeconds(2);
     private static readonly TimeSpan ManualRescanEnumerationPoll = TimeSpan.FromMilliseconds(250);
     private static readonly TimeSpan AutoRecoveredToastDedupe = TimeSpan.FromSeconds(10);
     private static readonly TimeSpan DisconnectedToastDedupe = TimeSpan.FromSeconds(5);
-    private static readonly string DiagnosticAppSession = Guid.NewGuid().ToString("N");
-    /// <summary>
-    /// Falls back to "unknown" when the build carries no source commit metadata.
-    /// </summary>
-    internal static readonly string DiagnosticSourceCommit = Assembly.GetExecutingAssembly()
-        .GetCustomAttributes<AssemblyMetadataAttribute>()
-        .FirstOrDefault(value => value.Key == "PririliaSourceCommit")?.Value ?? "unknown";
     private static readonly TimeSpan ManagedUhdStartDeadline = TimeSpan.FromSeconds(12);
 
 private bool HasLinkAccess() => HasPririliaLinkAccess;
@@ -164,8 +156,4 @@ private bool HasLinkAccess() => HasPririliaLinkAccess;
         OnPropertyChanged(nameof(CanTestFourK30));
         OnPropertyChanged(nameof(CanTestFourK60));
     }
-
-    partial void OnHasFourKThirtyCapabilityChanged(bool value) => OnPropertyChanged(nameof(CanTestFourK30));
-
-    partial void OnHasFourKSixtyCapabilityChanged(bool value) => OnPropertyChanged(nameof(CanTestFourK60));
 }

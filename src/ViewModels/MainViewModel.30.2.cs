@@ -264,58 +264,5 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
             SaveSettings();
         }
     }
-
-    private async Task ReconcileLutEntitlementAtBoundaryAsync(Task completion)
-    {
-        try
-        {
-            if (completion != null)
-            {
-                try
-                {
-                    // Only the order matters here. Faults in the awaited task are ignored, and
-                    // ConfigureAwait(false) may resume off the UI thread.
-                    await completion.ConfigureAwait(false);
-                }
-                catch
-                {
-                }
-            }
-
-            if (Volatile.Read(ref _disposeStarted) != 0)
-            {
-                return;
-            }
-
-            // Off the UI thread, the check is queued again on the dispatcher with null, so the
-            // awaited task is not waited on twice.
-            if (_dispatcherQueue?.HasThreadAccess != true)
-            {
-                _dispatcherQueue?.TryEnqueue(() => _ = ReconcileLutEntitlementAtBoundaryAsync(null));
-                return;
-            }
-
-            using (await _lutOutputTransitionGate.EnterAsync())
-            {
-                // Disposal may have begun while this call waited for the gate.
-                if (Volatile.Read(ref _disposeStarted) != 0)
-                {
-                    return;
-                }
-
-                // Pause only when an enabled draft is no longer allowed by the membership and no
-                // frozen output is already shown.
-                if (_isLutEnabled && _lutDraft != null && !LutRecipeAllowed(_lutDraft, _lutSelectedBuiltinId) && !HasFrozenLutOutput)
-                {
-                    PauseLutPreviewUnderGate();
-                }
-            }
-        }
-        catch (Exception exception)
-        {
-            // This method runs fire-and-forget, so errors are logged instead of thrown.
-            Logger.Error("LUT", exception, "Entitlement preview reconciliation failed");
-        }
-    }
 }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using SelvoNor.Accounts;
 using SelvoNor.CoreLogic;
 using SelvoNor.Entitlement;
 using SelvoNor.Helpers;
@@ -14,7 +13,7 @@ using Windows.System;
 
 namespace SelvoNor.Views;
 
-public sealed partial class AccountCenterDialog : ContentDialog
+public partial class AccountCenterDialog : ContentDialog
 {
     private static bool SiteOwnsMembershipActions => true;
 
