@@ -196,7 +196,7 @@ public sealed class JDSliderAssist
         if (_pointerDown && _unit > 0 && !ShiftDown())
         {
             double snapped = PercentSliderPolicy.Snap(e.NewValue, _slider.Minimum, _slider.Maximum, _unit,
-                preserveNonZero: false, anchor: _anchor);
+                fine: false, anchor: _anchor);
             // A tolerance rather than equality avoids writing back a value that differs only by
             // floating-point noise, which would raise another ValueChanged for nothing.
             if (Math.Abs(snapped - e.NewValue) > 1e-9)
