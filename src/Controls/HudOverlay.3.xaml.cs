@@ -1,10 +1,8 @@
 using System;
 using System.ComponentModel;
-using SelvoNor.Controls.Tour;
 using SelvoNor.Services;
 using SelvoNor.ViewModels;
 using Microsoft.UI.Input;
-using Microsoft.UI.Input.Experimental;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation;
 using Microsoft.UI.Xaml.Controls;

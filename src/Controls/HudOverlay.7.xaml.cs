@@ -1,7 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using SelvoNor.CoreLogic;
 using SelvoNor.Helpers;
-using SelvoNor.Native;
 using SelvoNor.ViewModels;
 using Microsoft.UI;
 using Microsoft.UI.Dispatching;

@@ -5,14 +5,10 @@ namespace SelvoNor.Controls
     /// <summary>
     /// HudOverlay
     /// </summary>
-    [global::WinRT.WinRTRuntimeClassName("Microsoft.UI.Xaml.IUIElementOverrides")]
-    [global::WinRT.WinRTExposedType(typeof(global::WinRT.ElreRioVtableClasses.SelvoNor_Controls_SidebarPanelWinRTTypeDetails))]
     public sealed partial class HudOverlay : global::Microsoft.UI.Xaml.Controls.UserControl, global::Microsoft.UI.Xaml.Markup.IComponentConnector, global::System.ComponentModel.INotifyPropertyChanged
     {
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2608")]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::WinRT.WinRTRuntimeClassName("Microsoft.UI.Xaml.Markup.IComponentConnector")]
-        [global::WinRT.WinRTExposedType(typeof(global::WinRT.ElreRioVtableClasses.SelvoNor_Views_HighlightInboxWindowWinRTTypeDetails))]
         private partial class HudOverlay_obj1_Bindings :
                 global::Microsoft.UI.Xaml.Markup.IComponentConnector,
                 IHudOverlay_Bindings

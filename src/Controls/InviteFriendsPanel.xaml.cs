@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using SelvoNor.CoreLogic;
 using SelvoNor.Entitlement;
 using SelvoNor.Helpers;
-using SelvoNor.Native;
 using SelvoNor.ViewModels;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;

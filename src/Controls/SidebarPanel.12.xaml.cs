@@ -13,14 +13,10 @@ using WinRT;
 
 namespace SelvoNor.Controls
 {
-	[global::WinRT.WinRTRuntimeClassNameAttribute(@"Microsoft.UI.Xaml.IUIElementOverrides")]
-	[global::WinRT.WinRTExposedTypeAttribute(typeof(WinRT.ElreRioVtableClasses.SelvoNor_Controls_SidebarPanelWinRTTypeDetails))]
 	public sealed partial class SidebarPanel : global::Microsoft.UI.Xaml.Controls.UserControl, global::System.ComponentModel.INotifyPropertyChanged, global::Microsoft.UI.Xaml.Markup.IComponentConnector
 	{
 		[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
 		[global::System.Diagnostics.DebuggerNonUserCodeAttribute]
-		[global::WinRT.WinRTRuntimeClassNameAttribute(@"Microsoft.UI.Xaml.Markup.IComponentConnector")]
-		[global::WinRT.WinRTExposedTypeAttribute(typeof(WinRT.ElreRioVtableClasses.SelvoNor_Views_HighlightInboxWindowWinRTTypeDetails))]
 		private partial class SidebarPanel_obj1_Bindings:
 			global::Microsoft.UI.Xaml.Markup.IComponentConnector,
 			ISidebarPanel_Bindings

@@ -8,8 +8,6 @@ namespace SelvoNor.Controls
     {
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
-        [global::WinRT.WinRTRuntimeClassName("Microsoft.UI.Xaml.Markup.IComponentConnector")]
-        [global::WinRT.WinRTExposedType(typeof(global::WinRT.ElreRioVtableClasses.SelvoNor_Views_TicketThreadDialog_TicketThreadDialog_obj1_BindingsWinRTTypeDetails))]
         private partial class SidebarPanel_obj1_Bindings :
             global::Microsoft.UI.Xaml.Markup.IComponentConnector,
             ISidebarPanel_Bindings
