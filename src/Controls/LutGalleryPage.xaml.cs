@@ -13,7 +13,6 @@ using SelvoNor.CoreLogic;
 using SelvoNor.Helpers;
 using SelvoNor.Models;
 using SelvoNor.Services;
-using SelvoNor.Services.Settings;
 using SelvoNor.ViewModels;
 
 namespace SelvoNor.Controls;

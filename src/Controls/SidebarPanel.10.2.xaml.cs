@@ -5,7 +5,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using SelvoNor.CoreLogic;
-using SelvoNor.Devices;
 using SelvoNor.Helpers;
 using SelvoNor.Services;
 using SelvoNor.ViewModels;

@@ -6,7 +6,6 @@ using System.ComponentModel;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using System.Runtime.CompilerServices;
-using SelvoNor.Resources;
 using SelvoNor.ViewModels;
 using Microsoft.UI.Xaml;
 using WinRT;

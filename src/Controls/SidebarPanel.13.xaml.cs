@@ -16,10 +16,7 @@ using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Shapes;
 using Windows.UI;
 using SelvoNor.Models;
-using SelvoNor.Licensing;
 using SelvoNor.Services;
-using SelvoNor.Models.Licensing;
-using SelvoNor.Styles;
 
 namespace SelvoNor.Controls
 {

@@ -7,9 +7,7 @@ using Microsoft.UI.Xaml.Media;
 using Windows.Graphics;
 using Windows.Graphics.Capture;
 using Windows.Media.Capture;
-using SelvoNor.Localization;
 using SelvoNor.Services;
-using SelvoNor.Services.AutoMode;
 using SelvoNor.ViewModels;
 
 namespace SelvoNor.Controls;

@@ -22,12 +22,9 @@ using SelvoNor;
 using SelvoNor.CoreLogic;
 using SelvoNor.Helpers;
 using SelvoNor.Models;
-using SelvoNor.Models.HdrAnalysis;
 using SelvoNor.Services;
-using SelvoNor.Capture;
 using SelvoNor.ViewModels;
 using SelvoNor.Lut;
-using SelvoNor.Monitor;
 using SelvoNor.Views;
 
 namespace SelvoNor.Controls;

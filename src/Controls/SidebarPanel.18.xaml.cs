@@ -15,7 +15,6 @@ using SelvoNor.Helpers;
 using SelvoNor.Models;
 using SelvoNor.Services;
 using SelvoNor.Studio;
-using SelvoNor.Updates;
 using SelvoNor.ViewModels;
 using SelvoNor.Views;
 using Windows.Storage;

@@ -6,7 +6,6 @@ using SelvoNor.CoreLogic;
 using SelvoNor.Helpers;
 using SelvoNor.ViewModels;
 using SelvoNor.Services;
-using SelvoNor.Services.Media;
 using QRCoder;
 using CommunityToolkit.Mvvm.Input;
 

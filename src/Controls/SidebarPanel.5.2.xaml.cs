@@ -1,4 +1,3 @@
-using SelvoNor.Contracts.Content;
 using System;
 using System.ComponentModel;
 using System.Diagnostics;

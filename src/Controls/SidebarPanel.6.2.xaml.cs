@@ -2,8 +2,6 @@ using System.Collections.Concurrent;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Text.Json;
-using SelvoNor.Localization;
-using SelvoNor.Observability;
 using SelvoNor.Services;
 using Microsoft.UI;
 using Microsoft.UI.Dispatching;

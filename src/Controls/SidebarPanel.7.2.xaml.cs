@@ -15,7 +15,6 @@ using Microsoft.UI.Xaml.Shapes;
 using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Media.Imaging;
 using WinRT.Interop;
-using WgcPlatform = SelvoNor.Interop.WgcPlatform;
 
 namespace SelvoNor.Controls
 {

@@ -16,11 +16,8 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using CommunityToolkit.WinUI.Controls;
 using SelvoNor.CoreLogic;
-using SelvoNor.Models.Recording;
 using SelvoNor.Services;
-using SelvoNor.Services.Audio;
 using NAudio.Wave;
-using SelvoNor.Services.Recording;
 
 namespace SelvoNor.Controls
 {

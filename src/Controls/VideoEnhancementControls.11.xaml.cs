@@ -5,21 +5,13 @@ using System.Runtime.CompilerServices;
 using SelvoNor.CoreLogic;
 using SelvoNor.Helpers;
 using SelvoNor.Lut;
-using SelvoNor.Localization;
-using SelvoNor.Theme;
 using SelvoNor.Services;
-using SelvoNor.Settings;
 using Microsoft.UI.Text;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
 using SelvoNor.Views;
 using static SelvoNor.Helpers.PreviewVideoEnhancement;
-using static SelvoNor.Helpers.PreviewVideoMath;
-using static SelvoNor.Theme.StudioTheme;
-using static SelvoNor.Theme.VisualFactory;
-using JDSliderAssist = SelvoNor.Services.SliderAssist;
-using JCSettings = SelvoNor.Infrastructure.Settings;
 
 namespace SelvoNor.Controls;
 

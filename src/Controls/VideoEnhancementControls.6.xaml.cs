@@ -5,7 +5,6 @@ using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Documents;
 using Microsoft.UI.Xaml.Media;
 using SelvoNor.CoreLogic;
-using SelvoNor.Dialogs;
 using SelvoNor.Helpers;
 using Windows.Storage.Pickers;
 using Windows.ApplicationModel.DataTransfer;
@@ -13,12 +12,10 @@ using Windows.System;
 using Windows.UI;
 using static SelvoNor.CoreLogic.PreviewVideoEnhancementPolicy;
 using Windows.Graphics;
-using SelvoNor.Helpers.HdrDisplay;
 using Windows.Win32.Graphics.Gdi;
 using WinRT.Interop;
 using WinUIBrush = global::Microsoft.UI.Xaml.Media.Brush;
 using WinUISolidColorBrush = global::Microsoft.UI.Xaml.Media.SolidColorBrush;
-using JDPanelProfile = SelvoNor.Helpers.PanelProfile;
 
 namespace SelvoNor.Controls;
 

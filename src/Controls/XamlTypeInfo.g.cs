@@ -13,11 +13,8 @@ using Windows.Globalization.DateTimeFormatting;
 using Windows.UI.Text;
 using SelvoNor;
 using SelvoNor.Controls;
-using SelvoNor.Pages;
 using SelvoNor.Services;
-using SelvoNor.Services.Recording;
 using SelvoNor.Views;
-using SelvoNor.Views.Dialogs;
 
 #pragma warning disable 219
 #pragma warning disable 600

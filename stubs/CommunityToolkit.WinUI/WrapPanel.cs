@@ -15,6 +15,16 @@ public partial class WrapPanel : Panel
     public static readonly DependencyProperty VerticalSpacingProperty = DependencyProperty.Register(
         nameof(VerticalSpacing), typeof(double), typeof(WrapPanel), new PropertyMetadata(0d, OnLayoutPropertyChanged));
 
+    public static readonly DependencyProperty OrientationProperty = DependencyProperty.Register(
+        nameof(Orientation), typeof(Orientation), typeof(WrapPanel), new PropertyMetadata(Orientation.Horizontal, OnLayoutPropertyChanged));
+
+    /// <summary>Horizontal fills rows left to right; Vertical fills columns top to bottom.</summary>
+    public Orientation Orientation
+    {
+        get => (Orientation)GetValue(OrientationProperty);
+        set => SetValue(OrientationProperty, value);
+    }
+
     public double HorizontalSpacing
     {
         get => (double)GetValue(HorizontalSpacingProperty);
@@ -34,34 +44,41 @@ public partial class WrapPanel : Panel
     {
         foreach (var child in Children)
             child.Measure(availableSize);
-        return Layout(availableSize.Width, arrange: false);
+        return Layout(availableSize, arrange: false);
     }
 
     protected override Size ArrangeOverride(Size finalSize)
     {
-        Layout(finalSize.Width, arrange: true);
+        Layout(finalSize, arrange: true);
         return finalSize;
     }
 
-    private Size Layout(double maxWidth, bool arrange)
+    private Size Layout(Size available, bool arrange)
     {
-        double x = 0, y = 0, rowHeight = 0, width = 0;
+        // Lays out along the "u" axis (the orientation) and wraps along "v".
+        bool horizontal = Orientation == Orientation.Horizontal;
+        double maxU = horizontal ? available.Width : available.Height;
+        double spacingU = horizontal ? HorizontalSpacing : VerticalSpacing;
+        double spacingV = horizontal ? VerticalSpacing : HorizontalSpacing;
+        double u = 0, v = 0, lineV = 0, extentU = 0;
         foreach (var child in Children)
         {
             var size = child.DesiredSize;
-            if (x > 0 && x + size.Width > maxWidth)
+            double childU = horizontal ? size.Width : size.Height;
+            double childV = horizontal ? size.Height : size.Width;
+            if (u > 0 && u + childU > maxU)
             {
-                y += rowHeight + VerticalSpacing;
-                x = 0;
-                rowHeight = 0;
+                v += lineV + spacingV;
+                u = 0;
+                lineV = 0;
             }
             if (arrange)
-                child.Arrange(new Rect(x, y, size.Width, size.Height));
-            x += size.Width;
-            width = Math.Max(width, x);
-            x += HorizontalSpacing;
-            rowHeight = Math.Max(rowHeight, size.Height);
+                child.Arrange(horizontal ? new Rect(u, v, size.Width, size.Height) : new Rect(v, u, size.Width, size.Height));
+            u += childU;
+            extentU = Math.Max(extentU, u);
+            u += spacingU;
+            lineV = Math.Max(lineV, childV);
         }
-        return new Size(width, y + rowHeight);
+        return horizontal ? new Size(extentU, v + lineV) : new Size(v + lineV, extentU);
     }
 }
