@@ -12,7 +12,6 @@ using Windows.System;
 using Windows.UI;
 using static SelvoNor.CoreLogic.PreviewVideoEnhancementPolicy;
 using Windows.Graphics;
-using Windows.Win32.Graphics.Gdi;
 using WinRT.Interop;
 using WinUIBrush = global::Microsoft.UI.Xaml.Media.Brush;
 using WinUISolidColorBrush = global::Microsoft.UI.Xaml.Media.SolidColorBrush;
