@@ -221,15 +221,6 @@ namespace SelvoNor.ViewModels
         }
 
         /// <summary>
-        /// Public entry: no explicit device, no forced start, and audio-reboot or readiness
-        /// failures never request a process restart.
-        /// </summary>
-        public async Task<bool> TrySoftReconnectAsync()
-        {
-            return await TrySoftReconnectAsync(null, false, false, false);
-        }
-
-        /// <summary>
         /// Polls until the watcher's RefreshGeneration passes the given minimum, then looks for a
         /// matching capture card. The previous selection's identity is used only if it was a
         /// capture card, with the remembered card as fallback. If the generation advances but
@@ -291,69 +282,6 @@ namespace SelvoNor.ViewModels
                 $"RescanDevices enumeration timed out after {ManualRescanEnumerationMaxAttempts * (int)ManualRescanEnumerationPoll.TotalMilliseconds}ms " +
                 "without an identity-matched capture card");
             return null;
-        }
-
-        /// <summary>
-        /// The cached identity string stands in for both the hardware and the transport identity. A
-        /// match is returned only when exactly one card matches. None or several gives null, so an
-        /// ambiguous reattach is never picked. An empty or whitespace identity gives null.
-        /// </summary>
-        private CaptureDevice? FindStreamingReattachedCard(string streamingName)
-        {
-            string? cachedSelectedIdentity = _captureService.CurrentDeviceIdentity;
-            if (string.IsNullOrWhiteSpace(cachedSelectedIdentity))
-            {
-                return null;
-            }
-
-            var expected = new CoreLogic.CaptureDeviceIdentity(
-                streamingName,
-                isCaptureCard: true,
-                hardwareIdentity: cachedSelectedIdentity,
-                deviceUid: null,
-                transportIdentity: cachedSelectedIdentity);
-            var candidates = VideoDevices
-                .Where(device => device.IsCaptureCard &&
-                    CoreLogic.CaptureDeviceIdentityPolicy.IsSameCaptureDevice(
-                        expected,
-                        ToCaptureDeviceIdentity(device)))
-                .ToList();
-            return candidates.Count == 1 ? candidates[0] : null;
-        }
-
-        /// <summary>
-        /// Generation, device key and selection intent are snapshotted before waiting on the
-        /// transition gate. If another selection or device session started while this call was
-        /// queued, the stale reconnect is dropped instead of acting on a newer session.
-        /// </summary>
-        private async Task<bool> TrySoftReconnectAsync(
-            CaptureDevice? explicitDevice,
-            bool forceExplicitStart,
-            bool allowAudioRebootProcessRestart = false,
-            bool deferOverlayClear = false)
-        {
-            var triggerDevice = explicitDevice ?? SelectedVideoDevice;
-            long triggerGeneration = _deviceSessionCoordinator.CurrentGeneration;
-            string triggerKey = _deviceSessionCoordinator.CurrentDeviceKey;
-            long triggerIntent = _captureSelectionIntentGate.CurrentGeneration;
-            await _captureTransitionGate.WaitAsync();
-            try
-            {
-                if (triggerIntent != _captureSelectionIntentGate.CurrentGeneration ||
-                    !ContinueCurrentDeviceSession(triggerGeneration, triggerKey, "queued-soft-reconnect"))
-                {
-                    return false;
-                }
-                return await TrySoftReconnectCoreAsync(
-                    triggerDevice, forceExplicitStart,
-                    allowAudioRebootProcessRestart, deferOverlayClear);
-            }
-            finally
-            {
-                // Released in finally, so a throwing or early-returning core cannot leave later
-                // transitions blocked.
-                _captureTransitionGate.Release();
-            }
         }
 
         private async Task<bool> TrySoftReconnectCoreAsync(

@@ -20,12 +20,6 @@ namespace SelvoNor.ViewModels;
 
 public partial class MainViewModel
 {
-    /// <summary>
-    /// Used when the response has no usable download_page_url; whitespace-only values also fall
-    /// back.
-    /// </summary>
-    private static string? GetDownloadPageUrl(JsonElement root, string fallback = "https://updates.example/download")
-        => root.TryGetProperty("download_page_url", out var p) && !string.IsNullOrWhiteSpace(p.GetString()) ? p.GetString() : fallback;
 
     public async Task TriggerInAppUpdateAsync(bool force = false)
     {
@@ -180,27 +174,6 @@ public partial class MainViewModel
 
 public partial class MainViewModel
 {
-    private async Task ReleaseSingleRecordingReservationAsync(
-        CreationReservation owner,
-        Task finalization)
-    {
-        try
-        {
-            // Finalization failures are swallowed so the reservation is always disposed; only its
-            // release matters here.
-            await finalization.ConfigureAwait(false);
-        }
-        catch
-        {
-        }
-        finally
-        {
-            await owner.DisposeAsync().ConfigureAwait(false);
-            // Clears the shared slot only if it still holds this owner; a newer reservation stored
-            // meanwhile is left in place.
-            Interlocked.CompareExchange(ref _singleRecordingReservation, null, owner);
-        }
-    }
 
     private async Task ReleaseSingleRecordingReservationForShutdownAsync(
         CreationReservation owner)
@@ -221,40 +194,6 @@ public partial class MainViewModel
         }
     }
 
-    /// <summary>
-    /// Synchronous Dispose does not block; a failure is logged by the observer instead of thrown.
-    /// </summary>
-    public void Dispose()
-        => ObserveDisposeTask(GetOrStartDisposeTask());
-
-    /// <summary>
-    /// Idempotently stops every DispatcherQueue/COM/native owner before releasing native
-    /// users. A user-data timeout or failure is awaited before its transport is disposed.
-    /// </summary>
-
-
-    public ValueTask DisposeAsync()
-        => new(GetOrStartDisposeTask());
-
-    private Task GetOrStartDisposeTask()
-    {
-        TaskCompletionSource completion;
-        lock (_disposeGate)
-        {
-            // Every caller after the first gets the same task, so Dispose and DisposeAsync run the
-            // shutdown only once.
-            if (_disposeTask is not null) return _disposeTask;
-            // Continuations run asynchronously so callers awaiting this task do not resume inline
-            // on the thread that completes the shutdown.
-            completion = new(TaskCreationOptions.RunContinuationsAsynchronously);
-            _disposeTask = completion.Task;
-            Volatile.Write(ref _disposeStarted, 1);
-        }
-        // Started outside the lock so no shutdown step runs while _disposeGate is held.
-        _ = CompleteDisposeAsync(completion);
-        return completion.Task;
-    }
-
     private async Task CompleteDisposeAsync(TaskCompletionSource completion)
     {
         try
@@ -270,131 +209,6 @@ public partial class MainViewModel
         {
             completion.TrySetException(ex);
         }
-    }
-
-    private async Task DisposeCoreAsync()
-    {
-        // Each step catches and records its own failure so one broken owner never stops later
-        // steps; all failures are thrown together at the end.
-        var failures = new List<Exception>();
-        void Try(Action step, string name)
-        {
-            try { step(); }
-            catch (Exception ex) { failures.Add(ex); Helpers.Logger.Error("VM", ex, $"{name} shutdown failed"); }
-        }
-        async ValueTask<bool> Await(Func<Task> step, string name)
-        {
-            try
-            {
-                await step().ConfigureAwait(false);
-                return true;
-            }
-            catch (Exception ex)
-            {
-                failures.Add(ex);
-                Helpers.Logger.Error("VM", ex, $"{name} shutdown failed");
-                return false;
-            }
-        }
-
-        Try(CancelWebStoreReturn, "web store return");
-        // Set before the user-data events are unhooked below.
-        _userDataDisposed = true;
-        Try(() => { EntitlementService.Instance.MotionRenderWarning -= OnMotionRenderWarningChanged; }, "motion settings event");
-        Try(() => { EntitlementService.Instance.EffectiveProfileChanged -= OnEffectiveProfileChanged; }, "profile event");
-        Try(() => { EntitlementService.Instance.UserDataChanged -= OnUserDataChanged; }, "user data event");
-        Try(() => { EntitlementService.Instance.EntitlementChanged -= OnEntitlementChanged; }, "entitlement event");
-        Try(() => _deviceWatcher.DevicesChanged -= OnDevicesChanged, "device watcher event");
-        Try(() => _captureService.CaptureStateChanged -= OnCaptureStateChanged, "capture state event");
-        Try(() => _captureService.NewFrameReceived -= OnNewFrame, "capture frame event");
-        Try(() => _captureService.FrameCaptured -= OnFrameForHighlight, "highlight frame event");
-        Try(() => _captureService.CaptureError -= OnCaptureError, "capture error event");
-        Try(() => _captureService.AudioSilenceDetected -= OnAudioSilenceDetected, "native silence event");
-        Try(() => _captureService.AudioReboot -= OnAudioReboot, "audio reboot event");
-        Try(() => _captureService.SourceSilenceDetected -= OnSourceSilenceDetected, "source silence event");
-        Try(() => _captureService.MfAudioStateChanged -= OnMfAudioStateChanged, "MF audio event");
-        Try(() => _captureService.PhoneSourceChanged -= OnPhoneSourceChanged, "phone source event");
-        Try(() => _recordingService.RecordingChanged -= OnRecordingChanged, "recording event");
-        Try(() => _recordingService.ReplaySaved -= OnReplaySavedAsync, "replay event");
-        Try(() => _captureService.AudioLevelChanged -= OnAudioLevelChanged, "audio level event");
-        Try(() => _captureService.CaptureAudioStalled -= OnCaptureAudioStalled, "managed audio stall event");
-        Try(() => _captureService.RenderingWarningChanged -= OnRenderingWarningChanged, "render warning event");
-        Try(() => _captureService.ZeroAudioContinuityLost -= OnZeroAudioContinuityLost, "zero audio event");
-        Try(() => _captureService.CapturedAudioFrame -= OnCapturedAudioFrame, "captured audio event");
-        Try(() => _highlightDetection.HighlightTriggered -= OnHighlightTriggeredAsync, "highlight event");
-        Try(() => _gameTimer.TimerChanged -= OnTimerChanged, "game timer event");
-        Try(() => _systemMonitor.AccessTokenChanged -= OnAccessTokenChanged, "access token event");
-        Try(() => _signalSleep.HwndReceived -= OnHwndReceived, "sleep event");
-        Try(() => _signalSleep.DegradeReceived -= OnDegradeReceived, "degrade event");
-        Try(() => _signalSleep.FrameWatchdogReceived -= OnFrameWatchdog, "frame watchdog event");
-        Try(() => _statusTimer.Tick -= OnStatusTick, "status timer event");
-        Try(() => _bugReportAsyncRunner.Client.AccessToken = null, "desktop link access provider");
-        Try(DisposePortraitBeauty, "portrait beauty");
-        Try(_statusTimer.Stop, "status timer");
-        Try(() => { if (_fullscreenNudgeTimer is not null) { _fullscreenNudgeTimer.Tick -= OnFullscreenNudgeTick; _fullscreenNudgeTimer.Stop(); } }, "fullscreen nudge timer");
-        Try(() => { if (_toastTimer is not null) { _toastTimer.Tick -= OnToastTimerTick; _toastTimer.Stop(); } }, "toast timer");
-        Try(CancelCapturePromptDialog, "capture-card prompt");
-        Try(CancelPlannedStartup, "planned startup fallback");
-        Try(() => _highlightExtensionCts?.Cancel(), "highlight extension");
-        Try(() => _profileRequest?.Cancel(), "profile request");
-        Try(InvalidateMembershipRequests, "membership requests");
-        Task userDataDispose = Task.CompletedTask;
-        // Only started here; it is observed later and the transport is disposed after it, so user
-        // data can wind down while the output owners stop.
-        Try(() => userDataDispose = EntitlementService.Instance.ShutdownUserDataAsync(), "user data shutdown start");
-
-        // Resume owns a recorder and decoder whose completion callbacks post to this
-        // DispatcherQueue. Stop and join it before tearing the queue/native objects.
-        bool recordingStopped = await Await(() => _recordingService.DisposeAsync().AsTask(), "recording service");
-        // Recording and replay are awaited before capture/audio, which feed them, are touched.
-        bool replayStopped = await Await(() => _replayService.DisposeAsync().AsTask(), "instant replay");
-        bool outputOwnersStopped = recordingStopped && replayStopped;
-        // The reservation is released only after both output owners stopped; otherwise
-        // finalization may still be using it.
-        if (outputOwnersStopped && Volatile.Read(ref _singleRecordingReservation) is { } recordingOwner)
-            await Await(() => ReleaseSingleRecordingReservationForShutdownAsync(recordingOwner), "recording reservation");
-
-        Try(_deviceWatcher.Dispose, "device watcher");
-        // Capture, phone and audio owners are kept alive unless output shutdown settled, since a
-        // still-running recorder may depend on them.
-        if (outputOwnersStopped)
-        {
-            // The capture service and audio service are disposed only after the phone source
-            // settled.
-            if (await Await(_captureService.DisposePhoneSourceAsync, "phone source"))
-            {
-                Try(_captureService.Dispose, "capture service");
-                await Await(() => AudioCaptureService.Instance.DisposeAsync().AsTask(), "audio service");
-            }
-            else Helpers.Logger.Log("VM", "Capture/audio owners retained because phone source shutdown did not settle");
-        }
-        else Helpers.Logger.Log("VM", "Capture/audio/phone owners retained because output shutdown did not settle");
-        Try(_highlightDetection.Dispose, "highlight detection");
-        Try(_gameTimer.Dispose, "game timer");
-        Try(_systemMonitor.Dispose, "system monitor");
-        Try(_signalSleep.Dispose, "signal sleep");
-        ObserveDisposeTask(userDataDispose);
-        // A user-data timeout covers only the caller's wait. Reservation/replay
-        // finalization may still be observing its start operations, so their
-        // single owned transport must survive until that deterministic join.
-        if (_userDataTransport.IsValueCreated)
-        {
-            // The transport is disposed after the user-data shutdown finishes, even if that
-            // shutdown fails or is cancelled.
-            ObserveDisposeTask(DisposeUserDataTransportAfterCoordinatorAsync(
-                userDataDispose, _userDataTransport.Value));
-        }
-        // Thrown only after every step was tried; CompleteDisposeAsync turns it into the dispose
-        // task's fault.
-        if (failures.Count > 0) throw new AggregateException("One or more shutdown components failed.", failures);
-    }
-
-    private static void ObserveDisposeTask(Task task)
-    {
-        // Tasks already completed successfully need no observer; any other task gets one so its
-        // fault is logged, not left unobserved.
-        if (task.IsCompletedSuccessfully) return;
-        _ = ObserveDisposeTaskCoreAsync(task);
     }
 
     private static async Task DisposeUserDataTransportAfterCoordinatorAsync(
@@ -430,55 +244,6 @@ public partial class MainViewModel
 
 public partial class MainViewModel
 {
-    /// <summary>
-    /// Decide which exact resolution to hand to cc_start_capture. Priority order:
-    ///   1. Previous USB path in the 7-day safe-mode loop breaker → temporarily
-    ///      shelve Loose-frame liveness and use the legacy baseline (prevents an
-    ///      infinite probe→crash emergency loop).
-    ///   2. Device-default opt-in disabled, or no formats enumerated →
-    ///      generic USB-UVC baseline. Device-specific probing is disabled.
-    ///   3. Device-default opt-in ON → 0×0 Preferred + mark probe + arming the
-    ///      first-frame watchdog (which falls back to legacy if TryGetNextFrame
-    ///      stays null for FirstFrameWatchdogMs).
-    /// </summary>
-    public static Models.MediaFormat ResolveStartupFormat
-        (IReadOnlyList<Models.MediaFormat> available,
-         string? devicePath,
-         string? deviceName)
-    {
-        bool deviceDefaultOn = Helpers.AppSettings.Instance.Get<bool>(
-            DeviceDefaultModeFlag, false);
-        bool safeModeActive = CaptureService.IsSafeModeActive(devicePath, deviceName);
-
-        // Any of the three conditions selects the generic baseline; the log reason reports the
-        // first match in this order.
-        if (!deviceDefaultOn || safeModeActive || available.Count == 0)
-        {
-            // Generic UVC default must go through the same immutable device identity
-            // snapshot as startup/retry. Do not put the policy choice inline: WHOLE
-            // catalog identity remains explicit in every startup/watchdog path.
-            var generic = CoreLogic.CaptureDeviceIdentityPolicy.Resolve(devicePath);
-            Models.MediaFormat pick = PickLegacyFallback(available, generic);
-            // The reason is only logged; the chosen format is the same for all three cases.
-            string reason = !deviceDefaultOn ? "device_default_opt_in_off"
-                          : safeModeActive   ? "safe_mode_active"
-                                             : "no_formats_enumerated";
-            Helpers.Logger.Log("VM",
-                $"★ Startup format = GENERIC_UVC_BASELINE {pick.DisplayResolution} " +
-                $"@ {pick.MaxFrameRate:F2}fps subtype={pick.PixelFormat} " +
-                $"realCap={available.Contains(pick)} (reason={reason}, device='{deviceName}')");
-            return pick;
-        }
-
-        // Recorded before returning the device default so a crash during this probe can switch the
-        // device to safe mode on the next start.
-        CaptureService.MarkProbeAttempt(devicePath, deviceName);
-        Helpers.Logger.Log("VM",
-            $"★ Startup format = DEVICE-DEFAULT (OBS Preferred equivalent, OPT-IN) for device='{deviceName}' " +
-            $"path='{devicePath}' — passing 0x0@0 to cc_start_capture; first-frame watchdog armed for {FirstFrameWatchdogMs}ms");
-        // A 0x0 format asks the driver for its own default.
-        return Models.MediaFormat.UseDeviceDefault();
-    }
 
     /// <summary>
     /// Pick a real native format for the Safe Mode fallback (post-watchdog).

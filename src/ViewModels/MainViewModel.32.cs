@@ -22,7 +22,6 @@ namespace SelvoNor.ViewModels
 {
     public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDisposable
     {
-        [ObservableProperty] private int _audioInputGainPercent;
         [ObservableProperty] private bool _audioLimiterEnabled;
         [ObservableProperty] private int _audioChannelModeIndex;
         [ObservableProperty] private int _audioNoiseGateDb;
@@ -31,22 +30,6 @@ namespace SelvoNor.ViewModels
         [ObservableProperty] private string _fourKFallbackReason = string.Empty;
         [ObservableProperty] private string _fourKVerificationSummary = string.Empty;
         [ObservableProperty] private int _verifiedFourKFpsTier = 30;
-        [ObservableProperty] private bool _isFourKControlAvailable;
-        [ObservableProperty] private bool _hasFourKThirtyCapability;
-        [ObservableProperty] private bool _hasFourKSixtyCapability;
-        [ObservableProperty] private bool _isFourKUsb3GuidanceVisible;
-        [ObservableProperty] private bool _hasFailed4k60AndRecovered30;
-        [ObservableProperty] private bool _isRecommend4kBannerVisible;
-        [ObservableProperty] private int _recommend4kSignalWidth;
-        [ObservableProperty] private int _recommend4kSignalHeight;
-
-
-        partial void OnSelectedVideoDeviceChanging(CaptureDevice? oldValue, CaptureDevice? newValue)
-        {
-            // Captured before the new value lands so an automatic selection can be rolled back
-            // when capture has no current device.
-            _studioPreviousVideoDevice = oldValue;
-        }
 
         partial void OnSelectedVideoDeviceChanged(CaptureDevice? value)
         {
@@ -182,41 +165,6 @@ namespace SelvoNor.ViewModels
             QueueDeviceSwitchOperation(value, isAutomaticSelection);
         }
 
-        partial void OnSelectedAudioDeviceChanged(CaptureDevice? value)
-        {
-            if (value == null) return;
-            Logger.Log("VM", $"Audio device changed: {value.Name}");
-
-
-            // UpdateAudioSelection 已开始音频时（IsCapturing=true）则不再重复启动,
-            // 否则会出现 "Activating audio pipeline → capture 跳过" 的双重切换。
-            if (IsPhoneSourceActive)
-            {
-                Logger.Log("VM", "Phone Source owns audio — ignoring standard microphone route change");
-                return;
-            }
-
-            if (_isUpdatingAudioUI)
-            {
-                Logger.Log("VM", "Audio UI sync — skip restart (audio already running)");
-                return;
-            }
-
-            // The recovery generation is advanced only when a capture card is selected, so stale
-            // recovery for the card's audio is superseded by this manual choice.
-            if (SelectedVideoDevice?.IsCaptureCard ?? false)
-            {
-                AdvanceManagedAudioRecoveryGeneration(SelectedVideoDevice, "audio-selection", true);
-            }
-            // A restart happens only while capture is running with audio on. Otherwise the new
-            // device is simply used on the next start.
-            if (IsCapturing && IsAudioEnabled)
-            {
-                ObserveManagedAudioTask(RestartSelectedManagedAudioAsync(value, SelectedVideoDevice),
-                    "audio-device-change");
-            }
-        }
-
         partial void OnSelectedFormatChanged(MediaFormat? value)
         {
             if (value == null || SelectedVideoDevice == null) return;
@@ -314,35 +262,6 @@ namespace SelvoNor.ViewModels
                 _sourceSwitchLost = false;
             }
             RefreshSourceSwitchSuggestion();
-        }
-
-        partial void OnIsRecordingChanged(bool value)
-        {
-            _captureService.NotifyPhoneSourceRecordingStateChanged();
-            ReconcileHighlightDetectionState();
-            if (HighlightDetectionService.ShadowV21Enabled)
-            {
-                // Shadow detection binds to a recording only when the target path is known and the
-                // feature is unlocked. A state change during finalizing is ignored so stop is not
-                // reported twice.
-                if (value && !IsFinalizingRecording && IsV21HighlightUnlocked)
-                {
-                    string? recordingPath = _recordingService.TargetFilePath;
-                    if (recordingPath is not null)
-                    {
-                        HighlightDetectionService.Shadow.NoteRecordingStarted(recordingPath);
-                        _hlShadowRecordingBound = true;
-                    }
-                }
-                else if (!value && !IsFinalizingRecording)
-                {
-                    HighlightDetectionService.Shadow.NoteRecordingStopped(null);
-                }
-            }
-            if (!value) _hlShadowRecordingBound = false;
-            // The slicer stays busy until finalizing ends, not just until recording stops.
-            // OnIsFinalizingRecordingChanged applies the same OR.
-            HighlightAutoSlicer.Shared.SetCaptureBusy(value || IsFinalizingRecording);
         }
 
         partial void OnIsFinalizingRecordingChanged(bool value)
