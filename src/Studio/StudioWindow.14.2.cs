@@ -76,7 +76,7 @@ internal sealed partial class StudioWindow : UserControl
         foreach (var affinity in _captureAffinities)
         {
             if (StudioDesktopNative.GetWindowDisplayAffinity(affinity.Key, out var current) &&
-                current == StudioDesktopNative.WDA_EXCLUDEFROMCAPTURE)
+                current == StudioDesktopNative.WdaExcludeFromCapture)
             {
                 StudioDesktopNative.SetWindowDisplayAffinity(affinity.Key, affinity.Value);
             }
@@ -97,7 +97,7 @@ internal sealed partial class StudioWindow : UserControl
             source = await FreeLayerAsync();
             if (!IsDirectorWorkspaceCurrent(workspace)) return;
             if (source == 0) { ExplainOccupiedSlots(); return; }
-            var item = await PickDesktopAsync();
+            var item = await PickWindowAsync();
             if (item is null || !IsDirectorWorkspaceCurrent(workspace)) return;
             ProtectOwnCaptureWindows();
             var epoch = NewEpoch(source);

@@ -27,7 +27,7 @@ internal sealed partial class StudioWindow : UserControl
             InitializeWithWindow.Initialize(picker, WindowNative.GetWindowHandle(App.MainWindow));
             var file = await picker.PickSingleFileAsync();
             if (file is null || !IsDirectorWorkspaceCurrent(workspaceEpoch)) return;
-            using var bitmap = await LoadStudioImageAsync(file);
+            using var bitmap = await LoadImageAsync(file);
             if (!IsDirectorWorkspaceCurrent(workspaceEpoch)) return;
             if (!CanAddSceneLayer) { ExplainQuota(_scene.Draft.Layers.Length + 1); return; }
             ulong epoch = NewEpoch(source);

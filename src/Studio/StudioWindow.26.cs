@@ -54,7 +54,7 @@ namespace SelvoNor.Studio
                     }
                     else if (layer.Kind == StudioSourceKind.Image)
                     {
-                        var bitmap = await LoadStudioImageAsync(
+                        var bitmap = await LoadImageAsync(
                             await StorageFile.GetFileFromPathAsync(layer.Identity));
                         try
                         {
@@ -79,7 +79,7 @@ namespace SelvoNor.Studio
                     }
                     else if (layer.Kind is StudioSourceKind.Desktop or StudioSourceKind.Window)
                     {
-                        var item = await PickDesktopAsync();
+                        var item = await PickWindowAsync();
                         if (item == null || !current())
                             { if (current()) InvalidateSource(layer.Source); return; }
                         ProtectOwnCaptureWindows();

@@ -81,7 +81,7 @@ internal sealed partial class StudioWindow : UserControl
                 InitializeWithWindow.Initialize(picker, WindowNative.GetWindowHandle(App.MainWindow!));
                 var file = await picker.PickSingleFileAsync();
                 if (file == null || _closed) return;
-                using var loaded = await LoadStudioImageAsync(file);
+                using var loaded = await LoadImageAsync(file);
                 if (_closed) return;
                 imageSnapshot = SoftwareBitmap.Copy(loaded);
                 var epoch = NewEpoch(slot);
@@ -91,7 +91,7 @@ internal sealed partial class StudioWindow : UserControl
             }
             else if (original.Kind is StudioSourceKind.PrimaryDesktop or StudioSourceKind.SecondaryDesktop)
             {
-                var selected = await PickDesktopAsync();
+                var selected = await PickWindowAsync();
                 if (selected == null || _closed) return;
                 ProtectOwnCaptureWindows();
                 var epoch = NewEpoch(slot);

@@ -74,7 +74,7 @@ internal sealed partial class StudioWindow : UserControl
       }
       else if (layer.Kind == StudioSourceKind.Image)
       {
-        SoftwareBitmap bmp = await LoadStudioImageAsync(await StorageFile.GetFileFromPathAsync(layer.Identity));
+        SoftwareBitmap bmp = await LoadImageAsync(await StorageFile.GetFileFromPathAsync(layer.Identity));
         try
         {
           if (!IsDirectorWorkspaceCurrent(workspaceEpoch) ||
@@ -110,7 +110,7 @@ internal sealed partial class StudioWindow : UserControl
       }
       else if (layer.Kind is StudioSourceKind.Window or StudioSourceKind.Display)
       {
-        GraphicsCaptureItem? item = await PickDesktopAsync();
+        GraphicsCaptureItem? item = await PickWindowAsync();
         if (item == null || !IsDirectorWorkspaceCurrent(workspaceEpoch))
         {
           if (IsDirectorWorkspaceCurrent(workspaceEpoch))
