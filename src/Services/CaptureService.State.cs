@@ -28,6 +28,9 @@ public sealed partial class CaptureService
     public bool HasReceivedFrame => _hasReceivedFrame;
     public bool IsNativeCoreActive => _activeBackend == CaptureBackend.NativeCore;
     public double FilterContrast { get; set; } = 1.0;
+
+    /// <summary>The link ingress admissions shared by the phone source and the studio's link sources.</summary>
+    internal PririliaLinkIngressAdmissionRegistry LinkIngressRegistry { get; } = new();
     public ulong SoftwareStyleSession => (ulong)Volatile.Read(ref _softwareStyleSession);
 
     /// <summary>The managed backends feed the SinkWriter recorder; the native core records itself.</summary>
