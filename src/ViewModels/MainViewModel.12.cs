@@ -966,17 +966,17 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
             {
                 // Ownership is re-checked after every await. A `continue` still runs the finally
                 // block, so a superseded attempt is completed with keepPending false.
-                if (!AcceptReconcileAttemptOwnership(attempt, out var tokenKey))
+                if (!IsCurrentWebStoreReturn(attempt, attempt.Owner))
                     continue;
 
                 bool synced = await SyncEntitlementsAsync(deadline.Token);
-                if (!AcceptReconcileAttemptOwnership(attempt, out tokenKey))
+                if (!IsCurrentWebStoreReturn(attempt, attempt.Owner))
                     continue;
                 await RefreshAccountProfileAsync(deadline.Token);
-                if (!AcceptReconcileAttemptOwnership(attempt, out tokenKey))
+                if (!IsCurrentWebStoreReturn(attempt, attempt.Owner))
                     continue;
                 await GetMembershipSummaryAsync(deadline.Token);
-                if (!AcceptReconcileAttemptOwnership(attempt, out tokenKey))
+                if (!IsCurrentWebStoreReturn(attempt, attempt.Owner))
                     continue;
 
                 // Whether the return stays pending is decided from the sync result and the Pro
@@ -988,9 +988,9 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
             catch (Exception ex)
             {
                 // Only an attempt that still owns the return keeps it pending.
-                keepPending = AcceptReconcileAttemptOwnership(attempt, out _);
+                keepPending = IsCurrentWebStoreReturn(attempt, attempt.Owner);
                 Logger.Log("Account", "Website return verification deferred: " + ex.GetType().Name);
-                if (AcceptReconcileAttemptOwnership(attempt, out _))
+                if (IsCurrentWebStoreReturn(attempt, attempt.Owner))
                     ShowToast(L10n.L("pro/web_store_pending"));
             }
             finally

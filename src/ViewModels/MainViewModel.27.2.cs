@@ -82,7 +82,7 @@ namespace SelvoNor.ViewModels
         /// All four must still hold: not disposing, the same store-return attempt, the same login
         /// epoch and the same account region; any change makes the return stale.
         /// </summary>
-        private bool IsCurrentWebStoreReturn(long attempt, WebStoreOwner owner)
+        private bool IsCurrentWebStoreReturn(WebStoreReturnGate<WebStoreOwner>.Attempt attempt, WebStoreOwner owner)
             => Volatile.Read(ref _disposeStarted) == 0
                && _webStoreReturn.IsCurrent(attempt)
                && _accessTokenProvider.IsCurrentLoginEpoch(owner.Epoch)

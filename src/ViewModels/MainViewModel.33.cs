@@ -23,7 +23,6 @@ using System.Reflection;
 using System.Runtime.InteropServices.WindowsRuntime;
 using System.Text.Json;
 using System.Threading.Tasks;
-using CommunityToolkit.WinUI.Helpers;
 using SelvoNor.Entitlement;
 using SelvoNor.Views;
 using Microsoft.UI.Xaml;
@@ -299,6 +298,8 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
             .GetCustomAttributes<AssemblyMetadataAttribute>()
             .FirstOrDefault(value => value.Key == "PririliaSourceCommit")?.Value ?? "unknown";
 
+
+        private readonly Dictionary<string, int> _highlightDiagnosticCounts = new();
 
         private void RecordHighlightDiagnostic(string key)
         {
