@@ -291,25 +291,9 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
                  !_dispatcherQueue.TryEnqueue(SettleExpiredPlannedStartupOnUiThread))
             ReleasePlannedStartupExpiryOwner(owner);
 
-        void SettleExpiredPlannedStartupOnUiThread()
-        {
-            var selected = SelectedVideoDevice;
-            // Nothing is done when the planned launch is still the active one, the card is not
-            // ready, or the selection is now a different physical device.
-            if (Volatile.Read(ref _disposeStarted) != 0 || ReferenceEquals(_activePlannedCaptureLaunch, request) ||
-                !IsCaptureCardReady || selected is null ||
-                !IsSamePhysicalCaptureDevice(selected, DeviceProfile.From(request.Device.DevicePath, request.Device.DisplayName)))
-            {
-                ReleasePlannedStartupExpiryOwner(owner);
-                return;
-            }
-            // The tier-0 bootstrap is tried only when the startup fallback ran and the card still
-            // did not become ready.
-            if (TryAttemptStartupFallbackIfNeeded(selected, "exact_path_claim_expired", true) &&
-                !IsCaptureCardReady)
-                TryAttemptTier0BootstrapIfNeeded(selected, "exact_path_claim_expired", true, false);
-            ReleasePlannedStartupExpiryOwner(owner);
-        }
+        // Settling is the expiry callback's work: it releases the owner, restores a normal
+        // selection or re-arms for a newer request.
+        void SettleExpiredPlannedStartupOnUiThread() => OnPlannedStartupExpiryElapsed(owner, request);
     }
 
     private bool IsPlannedTierZeroDeliveryHealthy(
