@@ -446,45 +446,10 @@ namespace SelvoNor.ViewModels
                 AppSettings.Instance.Get("device_four_k_preferences_v1", "{}"));
 
 
-    public async Task RefreshMembershipPolicyAsync(
+    /// <summary>The published membership policy is read through RefreshPublishedMembershipPolicyAsync.</summary>
+    public Task RefreshMembershipPolicyAsync(
         CancellationToken cancellationToken = default)
-    {
-        // Captured before any await. Results are dropped if a newer membership request started in
-        // the meantime.
-        var request = CreateMembershipRequest();
-        try
-        {
-            var document = await _apiService.GetPublicApiDocumentAsync(cancellationToken);
-            // Without a published document, the policy is cleared and quotas fall back to the
-            // built-in tier defaults.
-            if (document.Value is null)
-            {
-                _publishedMembershipPolicy = null;
-                OnPropertyChanged(nameof(PublishedMembershipFeatures));
-                OnPropertyChanged(nameof(CreationAllowance));
-                NotifyMembershipPresentation();
-                return;
-            }
-            if (!IsCurrentMembershipRequest(request))
-                return;
-            var parsed = WindowsPublishedMembershipWire.Parse(
-                document.Value.PublicApi);
-            // The cached file is rewritten only when its bytes differ. The request is checked
-            // again afterwards because the write may have let a newer one start.
-            if (!PublishedMembershipPolicyStore.FileMatches(document.Value.RawBytes))
-                await PublishedMembershipPolicyStore.WriteAsync(document.Value.RawBytes);
-            if (!IsCurrentMembershipRequest(request)) return;
-            _publishedMembershipPolicy = parsed;
-            OnPropertyChanged(nameof(PublishedMembershipFeatures));
-            OnPropertyChanged(nameof(CreationAllowance));
-            NotifyMembershipPresentation();
-        }
-        catch (Exception ex) when (ex is OperationCanceledException or IOException or JsonException)
-        {
-            System.Diagnostics.Debug.WriteLine(
-                $"[membership] published policy unavailable: {ex.Message}");
-        }
-    }
+        => RefreshPublishedMembershipPolicyAsync(cancellationToken);
 
 
     public async Task RefreshMembershipAccessAsync(

@@ -343,10 +343,10 @@ namespace SelvoNor.ViewModels
             // it.
             if (!string.IsNullOrWhiteSpace(_accessTokenProvider.AccessToken) ||
                 TrialFlow.CurrentPhase is
-                    TrialFlow.Phase.Starting or
-                    TrialFlow.Phase.VerifyingPurchase or
-                    TrialFlow.Phase.Checkout or
-                    TrialFlow.Phase.AccountSignIn)
+                    TrialFlow.Phase.OpeningBrowser or
+                    TrialFlow.Phase.Exchanging or
+                    TrialFlow.Phase.Claiming or
+                    TrialFlow.Phase.Syncing)
                 return false;
             AccountEndpoint endpoint;
             try { endpoint = _accountEndpointResolver.Resolve(region); }
@@ -806,6 +806,24 @@ namespace SelvoNor.ViewModels
     /// <summary>Raised when a new video frame is ready for display.</summary>
     public event EventHandler<CaptureFrameReadyEventArgs>? FrameReady;
 
+
+    /// <summary>
+    /// TrialFlow resolved another login authority: the account services follow it, as they do
+    /// in SwitchAccountRegion once TrialFlow accepted the endpoint.
+    /// </summary>
+    private void ApplyResolvedAccountAuthorityOnUi(AccountEndpoint endpoint)
+    {
+        InvalidateMembershipRequests();
+        AccountEndpoint = endpoint;
+        _entitlementSync.Reconfigure(endpoint);
+        _accountProfileClient.Reconfigure(
+            endpoint.ApiBaseUri.GetLeftPart(UriPartial.Authority));
+        _publishedMembershipPolicy = null;
+        Interlocked.Increment(ref _policyRequestGeneration);
+        RefreshMembershipPolicyAsync(CancellationToken.None);
+        AccountProfile.Clear();
+        OnPropertyChanged(nameof(AccountEndpoint));
+    }
 
     private Task ApplyResolvedAccountAuthority(AccountEndpoint endpoint)
     {

@@ -57,7 +57,8 @@ public partial class MainViewModel
             AppSettings.Instance.GetOrCreateInstallId(),
             reconciliation: _entitlementReconciliation,
             accountEndpoint: AccountEndpoint,
-            endpointResolver: _accountEndpointResolver);
+            endpointResolver: _accountEndpointResolver,
+            onAccountAuthorityChanged: ApplyResolvedAccountAuthority);
 
         // User data (favourites, appearance) syncs through the account.
         _userDataTransport = new Lazy<UserDataHttpTransport?>(UserDataTransport);
