@@ -537,7 +537,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
 
     [RelayCommand]
     private void UpdateScreenshotFormat(int index) {
-        Settings.ScreenshotFormat = index == 1 ? ScreenshotFileFormat.Png : ScreenshotFileFormat.Jpeg;
+        Settings.ScreenshotFormat = index == 1 ? ScreenshotFileFormat.PNG : ScreenshotFileFormat.JPEG;
         SaveSettings();
     }
 

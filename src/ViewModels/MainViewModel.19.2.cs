@@ -64,7 +64,7 @@ public partial class MainViewModel
             else if (UsesMembershipV2 &&
                 presentation == WindowsMembershipPresentationStatus.Trial)
                 presentation = HasProMembership
-                    ? WindowsMembershipPresentationStatus.ActiveProDisplay
+                    ? WindowsMembershipPresentationStatus.Active
                     : default(WindowsMembershipPresentationStatus);
             else if (!UsesMembershipV2 && MembershipSources.Any(static source =>
                 source.Source is "trial" or "trial_gift" or "registration_trial"))
@@ -155,7 +155,6 @@ public partial class MainViewModel
             return true;
         if (PhoneAIControlLabPolicy.IsActive && feature is
                 WindowsMembershipFeature.AndroidControl or
-                WindowsMembershipFeature.PririliaAndroidControl or
                 WindowsMembershipFeature.IosControl)
             return true;
         if (!_entitlementStore.UsesMembershipV2)

@@ -247,9 +247,9 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         Logger.Log("PlannedLaunch", $"MS2130->MS2130S cold handoff staged request={requestId} " +
             $"context='{context}' path='{exactPath}' caps={capabilities.Count}");
         ApplicationRestartCoordinator.Request("planned-ms2130-to-ms2130s-tier0", out var restart);
-        // Results up to Pending count as accepted. Any worse result completes the staged request
-        // at once, so it does not linger for the next start.
-        if (restart <= ApplicationRestartRequestResult.Pending)
+        // Results up to AlreadyScheduled count as accepted. Any worse result completes the staged
+        // request at once, so it does not linger for the next start.
+        if (restart <= ApplicationRestartRequestResult.AlreadyScheduled)
         {
             PnpTrace.Event("VM", "physical-switch.cold-handoff-accepted",
                 $"context='{context}' request={requestId} restart={restart}");

@@ -236,9 +236,9 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
                 // (carried by `rollbackRequestId`). Routed through the restart coordinator so it
                 // shares the single restart admission.
                 ApplicationRestartCoordinator.Request("planned-uhd-failed-rollback-1080", out ApplicationRestartRequestResult restartResult);
-                // An AlreadyRequested result counts as handed off, because a restart is already
+                // An AlreadyScheduled result counts as handed off, because a restart is already
                 // pending and will pick up the staged intent.
-                if (restartResult is ApplicationRestartRequestResult.Accepted or ApplicationRestartRequestResult.AlreadyRequested)
+                if (restartResult is ApplicationRestartRequestResult.Scheduled or ApplicationRestartRequestResult.AlreadyScheduled)
                 {
                     return;
                 }

@@ -668,10 +668,10 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     /// that keeps failing cannot retry without end.
     /// </summary>
     private readonly BoundedRecoveryGate _managedAudioRecoveryGate =
-        new(BoundedRecoveryGate.DefaultMaxAttempts);
+        new();
 
     private readonly BoundedRecoveryGate _nativeAudioReconnectGate =
-        new(BoundedRecoveryGate.DefaultMaxAttempts);
+        new();
 
     private readonly CaptureAutoRecoveryCycle _captureAutoRecoveryCycle = new();
 
@@ -767,8 +767,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
 
 
     // Windows 发行策略、自动登录与赠送试用重试
-    private WindowsPublishedMembershipPolicy _publishedMembershipPolicy =
-        WindowsPublishedMembershipPolicy.Fallback;
+    private WindowsPublishedMembershipPolicy? _publishedMembershipPolicy;
 
     private AccountLoginEpoch? _badgeLoginEpoch;
 

@@ -483,7 +483,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         if (displayed == null
             || displayed.IntentId != flight.IntentId
             || status.Provider != "woo_fixed_term"
-            || status.Status is not (SelvoNor.Entitlement.PurchaseIntentStatus.State.Pending
+            || status.Status is not (SelvoNor.Entitlement.PurchaseIntentStatus.State.ProviderPending
                 or SelvoNor.Entitlement.PurchaseIntentStatus.State.Paid
                 or SelvoNor.Entitlement.PurchaseIntentStatus.State.Failed
                 or SelvoNor.Entitlement.PurchaseIntentStatus.State.Refunded
