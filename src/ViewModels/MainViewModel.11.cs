@@ -159,7 +159,7 @@ namespace SelvoNor.ViewModels
                     return false;
                 }
                 bool framesVerified = await DidVideoFramesFlowAsync(
-                    TimeSpan.FromSeconds(2), maxSteadyGapSeconds: 5);
+                    TimeSpan.FromSeconds(2));
                 if (Volatile.Read(ref _disposeStarted) != 0)
                 {
                     PnpTrace.Event("VM", "TrySoftReconnectAsync.stage2-cancelled",
@@ -300,7 +300,7 @@ namespace SelvoNor.ViewModels
         {
             if (TrySkipPhysicalReconnectForPhoneSourceOwner(
                 "TrySoftReconnectCoreAsync",
-                isEventScoped: false))
+                clearSleepIndicator: false))
             {
                 return false;
             }
@@ -497,7 +497,7 @@ namespace SelvoNor.ViewModels
                     try
                     {
                         framesFlowing = await DidVideoFramesFlowAsync(
-                            TimeSpan.FromSeconds(2), maxSteadyGapSeconds: 5);
+                            TimeSpan.FromSeconds(2));
                     }
                     catch (Exception ex)
                     {

@@ -452,9 +452,9 @@ public partial class MainViewModel
             ReportLutAccessDenied(_lutSelectedBuiltinId);
             return;
         }
-        if (!TryBeginLutOperation(out var intent, requireIdle: true, graceRendererLoss: true,
+        if (!TryBeginLutOperation(out var intent,
                 lookId: enabled ? _lutSelectedBuiltinId : null,
-                payload: enabled ? _lutDraft : null))
+                recipe: enabled ? _lutDraft : null))
         {
             NotifyLutStateChanged();
             return;
@@ -475,7 +475,7 @@ public partial class MainViewModel
                 ? await ApplyColorRecipeAsync(_lutDraft!.Bytes, _lutStrength,
                     _lutDraft.SkinSmoothingAmount)
                 : SetColorRecipeStrength(0f);
-            if (CompleteLutNativeOperation(intent, requireIdle: true)
+            if (CompleteLutNativeOperation(intent)
                 && PublishLutResult(result, showFailureToast: true))
                 _isLutEnabled = enabled;
             }
@@ -595,7 +595,7 @@ public partial class MainViewModel
             return;
         if (!RequireBuiltinLook(id, null))
             return;
-        if (!TryBeginLutOperation(out var intent, requireIdle: true,
+        if (!TryBeginLutOperation(out var intent,
                 lookId: id))
             return;
         try
@@ -622,7 +622,7 @@ public partial class MainViewModel
             {
                 var result = await ApplyColorRecipeAsync(payload.Bytes,
                     look.DefaultStrength, payload.SkinSmoothingAmount);
-                if (!CompleteLutNativeOperation(intent, requireIdle: true)
+                if (!CompleteLutNativeOperation(intent)
                     || !PublishLutResult(result, true))
                     return;
             }

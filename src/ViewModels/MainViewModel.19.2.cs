@@ -440,7 +440,7 @@ public partial class MainViewModel
         // The result is published only if the draft is still the same object that was applied.
         if (_captureService.IsCapturing && !RequiresNeutralLutPreview && _isLutEnabled && ReferenceEquals(payload, _lutDraft))
         {
-            PublishLutResult(result, expectRgb24: false);
+            PublishLutResult(result, showFailureToast: true);
             Logger.Log("LUT", $"preview restored after raw output status={result.Status}");
             NotifyLutStateChanged();
         }

@@ -59,27 +59,27 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
                 // shown.
                 InitializeWithWindow.Initialize(fileOpenPicker, WindowNative.GetWindowHandle(App.MainWindow));
                 StorageFile file = await fileOpenPicker.PickSingleFileAsync();
-                if (file == null || !ContinueLutOperation(operationId, allowWhileEnabled: true))
+                if (file == null || !ContinueLutOperation(operationId))
                 {
                     return;
                 }
 
                 using (Stream stream = await file.OpenStreamForReadAsync())
                 {
-                    if (!ContinueLutOperation(operationId, allowWhileEnabled: true))
+                    if (!ContinueLutOperation(operationId))
                     {
                         return;
                     }
 
                     var source = await ReadBoundedLutSourceAsync(stream);
-                    if (!ContinueLutOperation(operationId, allowWhileEnabled: true))
+                    if (!ContinueLutOperation(operationId))
                     {
                         return;
                     }
 
                     // Parsing and canonicalising run off the UI thread.
                     CanonicalLutPayload payload = await Task.Run(() => CanonicalizeLutSource(source));
-                    if (!ContinueLutOperation(operationId, allowWhileEnabled: true))
+                    if (!ContinueLutOperation(operationId))
                     {
                         return;
                     }
@@ -91,7 +91,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
                     {
                         // Waiting for the gate can take time, so check again that this import is
                         // still current.
-                        if (!ContinueLutOperation(operationId, allowWhileEnabled: true))
+                        if (!ContinueLutOperation(operationId))
                         {
                             return;
                         }
@@ -103,12 +103,12 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
                         // Draft fields change only after the native apply completes for this
                         // operation and its result is published. A failure or a superseded import
                         // leaves the previous draft in place.
-                        if (!CompleteLutNativeOperation(operationId, clearToast: true))
+                        if (!CompleteLutNativeOperation(operationId))
                         {
                             return;
                         }
 
-                        if (!PublishLutResult(result, clearToast: true))
+                        if (!PublishLutResult(result, showFailureToast: true))
                         {
                             return;
                         }

@@ -488,7 +488,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         // source alone.
         if (TrySkipPhysicalReconnectForPhoneSourceOwner(
                 "OnFrameWatchdogStalled",
-                invalidateSurfaces: false))
+                clearSleepIndicator: false))
         {
             return;
         }
