@@ -100,7 +100,7 @@ public sealed partial class CaptureService : IDisposable
             {
                 Logger.Log("Capture", "ForceHardReconnect: calling bounded cc_shutdown()");
                 await SelvoNor.CoreLogic.NativeCaptureStartDeadline.RunAsync(
-                    () => CaptureCore.cc_shutdown(),
+                    () => { CaptureCore.cc_shutdown(); return true; },
                     TimeSpan.FromSeconds(8),
                     "cc_shutdown").ConfigureAwait(true);
             }
@@ -138,7 +138,7 @@ public sealed partial class CaptureService : IDisposable
             w,
             h,
             fps,
-            reuseInputForRecovery: !nativeIdleForShutdown);
+            skipNativeCore: !nativeIdleForShutdown);
         if (!IsDeviceSessionCurrent(expectedSessionGeneration, expectedDeviceKey))
         {
             Logger.Log("Capture", "ForceHardReconnect completed for stale session; result ignored");
@@ -684,11 +684,8 @@ public sealed partial class CaptureService : IDisposable
         Buffer.BlockCopy(data, 0, rented, 0, length);
         try
         {
-            if (!TryEnqueueWriteItem(q, new WriteItem
+            if (!TryEnqueueWriteItem(q, CreateWriteItem(rented, length, isVideo: false, pooled: true) with
             {
-                Buffer = rented,
-                Length = length,
-                IsVideo = false,
                 Timestamp = captureTimestamp > 0 ? captureTimestamp : Stopwatch.GetTimestamp()
             }))
                 ArrayPool<byte>.Shared.Return(rented);
