@@ -20,6 +20,11 @@ public sealed class RecordingSettings
     public VideoCodec Codec { get; set; }
     public BitrateLevel Bitrate { get; set; } = BitrateLevel.Medium;
     public ContainerFormat Container { get; set; }
+    public VideoRateControl RateControl { get; set; }
+    /// <summary>Recording frame-rate cap; 0 records at the source rate.</summary>
+    public double MaxFps { get; set; }
+    public int AudioBitrateKbps { get; set; } = 192;
+    public ScreenshotFileFormat ScreenshotFormat { get; set; }
     /// <summary>
     /// A default of 1 is used when no other limit is set.
     /// </summary>
