@@ -393,6 +393,53 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         }
     }
 
+    /// <summary>
+    /// One device selection under its switch token, epoch and device session: the device's
+    /// formats are enumerated and applied (claiming a planned launch for an exact device), the
+    /// capture starts under the selection's publication owner, and then either the planned
+    /// launch is verified or the first-frame watchdog and the remembered 4K tier take over.
+    /// Each step stops once a newer switch superseded this one.
+    /// </summary>
+    private async Task OnDeviceSelectedCoreAsync(
+        CaptureDevice device,
+        CancellationToken switchToken,
+        int switchEpoch,
+        long sessionGeneration,
+        string sessionDeviceKey,
+        CoreLogic.CaptureStartPublicationOwner publicationOwner)
+    {
+        if (IsStaleDeviceSwitch(switchToken, switchEpoch, sessionGeneration, sessionDeviceKey))
+            return;
+        long previousGeneration = _captureService.CaptureSessionGeneration;
+        await EnumerateAndApplyDeviceFormatsAsync(device, allowPlannedClaim: true, sessionGeneration, sessionDeviceKey);
+        if (IsStaleDeviceSwitch(switchToken, switchEpoch, sessionGeneration, sessionDeviceKey))
+            return;
+
+        var picked = SelectedFormat;
+        var planned = _activePlannedCaptureLaunch;
+        Guid watchdogAttemptId = planned is not null ? _captureService.BeginWatchdogAttempt() : Guid.Empty;
+        try
+        {
+            await StartCaptureWithDeviceAsync(
+                device, planned?.Claim.Format, publicationOwner, sessionGeneration, sessionDeviceKey);
+        }
+        catch (Exception ex) when (planned is not null && ex is not OperationCanceledException)
+        {
+            await HandleClaimedCaptureStartFailureAsync(device, planned.Claim, previousGeneration, ex);
+            return;
+        }
+        if (IsStaleDeviceSwitch(switchToken, switchEpoch, sessionGeneration, sessionDeviceKey))
+            return;
+
+        if (planned is not null)
+        {
+            await VerifyPlannedCaptureLaunchAsync(device, planned.Claim, watchdogAttemptId, previousGeneration);
+            return;
+        }
+        _ = RunFirstFrameWatchdogAsync(device, picked);
+        await TryApplyRememberedFourKPreferenceAsync(device, switchToken, switchEpoch);
+    }
+
     private async Task OnDeviceSelectedCoreAsync(CaptureDevice device, CoreLogic.CaptureStartPublicationOwner publicationOwner = null)
     {
         if (!TryReserveStudioRawCamera(device, out var studioCameraOwner))
