@@ -174,23 +174,8 @@ public sealed partial class SidebarPanel : UserControl, System.ComponentModel.IN
 
     // XAML Binding proxies
     public MainViewModel? ViewModel { get => _viewModel; set => _viewModel = value; }
-    public ObservableCollection<MediaSource> Cameras => _viewModel?.Cameras ?? new();
-    public ObservableCollection<MediaSource> Microphones => _viewModel?.Microphones ?? new();
-    public ObservableCollection<MediaSource> Speakers => _viewModel?.Speakers ?? new();
-    public ObservableCollection<DisplayInfo> Displays => _viewModel?.Displays ?? new();
-    public ObservableCollection<AudioLevelInfo> MicLevels => _viewModel?.MicLevels ?? new();
-    public ObservableCollection<AudioLevelInfo> SpeakerLevels => _viewModel?.SpeakerLevels ?? new();
     public ObservableCollection<MediaFormat> AvailableFormats => _viewModel?.AvailableFormats ?? new();
     public ObservableCollection<string> AvailableFpsOptions => _viewModel?.AvailableFpsOptions ?? new();
-    public FlashMode CurrentFlashMode => _viewModel?.CurrentFlashMode ?? FlashMode.Off;
-    public bool IsZoomAvailable => _viewModel?.IsZoomAvailable ?? false;
-    public bool IsFocusAvailable => _viewModel?.IsFocusAvailable ?? false;
-    public bool IsTorchAvailable => _viewModel?.IsTorchAvailable ?? false;
-    public bool IsNdAvailable => _viewModel?.IsNdAvailable ?? false;
-    public bool IsColorEffectsAvailable => _viewModel?.IsColorEffectsAvailable ?? false;
-    
-    public double ZoomLevel { get => _viewModel?.ZoomLevel ?? 1.0; set { if (_viewModel != null) _viewModel.ZoomLevel = value; } }
-    public double CurrentZoom => _viewModel?.CurrentZoom ?? 1.0;
 
     public void InitializeViewModel(MainViewModel vm)
     {
