@@ -20,7 +20,7 @@ namespace SelvoNor.Services
         public async Task<MediaCapture?> GetOrCreateMediaCaptureForRecordingAsync()
         {
             // Native backends return null, so no MediaCapture is created for recording.
-            if (_activeBackend is CaptureBackend.NativeCapAV or CaptureBackend.NativeCore)
+            if (_activeBackend is CaptureBackend.NativeCore)
             {
                 Logger.Log("Capture", "GetOrCreateMediaCaptureForRecordingAsync: SKIPPED — NativeCore active (C# recording path disabled)");
                 return null;
@@ -111,7 +111,7 @@ namespace SelvoNor.Services
             return null;
         }
 
-        private async Task<bool> TryReleaseOwnedFrameReaderAsync(
+        private async Task<bool> ReleaseMCFrameReaderAsync(
             MediaFrameReader frameReader,
             TypedEventHandler<MediaFrameReader, MediaFrameArrivedEventArgs> handler,
             string reason)
@@ -162,7 +162,7 @@ namespace SelvoNor.Services
             return true;
         }
 
-        private async Task<bool> TrySetVideoFormatAsync(
+        private async Task<bool> SetMCPreferredFormatAsync(
             int width,
             int height,
             double fps,
