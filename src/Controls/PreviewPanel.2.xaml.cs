@@ -14,7 +14,6 @@ namespace SelvoNor.Controls;
 public sealed partial class PreviewPanel : Microsoft.UI.Xaml.Controls.UserControl
 {
 
-    private (int Width, int Height, float ScaleX, float ScaleY)? _pendingResize;
 
     /// <summary>
     /// Two entries share the OpenAndroidPhoneSource tag, so QuickAction cannot tell the link and

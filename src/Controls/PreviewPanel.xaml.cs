@@ -290,7 +290,7 @@ namespace SelvoNor.Controls
                 contentRect.Y,
                 contentRect.Width,
                 contentRect.Height);
-            return (view.X, view.Y, view.Width, view.Height);
+            return (view.X, view.Y, view.W, view.H);
         }
 
         private void HandleZoneBodyPointerPressed(int zoneIndex, UIElement element, Microsoft.UI.Xaml.Input.PointerRoutedEventArgs e)
@@ -491,6 +491,7 @@ namespace SelvoNor.Controls
         private bool _isPanelLoaded = false;
         private DispatcherTimer? _overlayRefreshTimer;
         private (int W, int H, double SX, double SY) _lastReportedResize = (-1, -1, -1, -1);
+        private (int W, int H, float SX, float SY)? _pendingResize;
         private readonly Microsoft.UI.Dispatching.DispatcherQueueTimer _resizeDebounceTimer;
 
         //  Split compare drag state
@@ -702,7 +703,7 @@ namespace SelvoNor.Controls
                 _ => 0,
             };
             var rect = ExclusionOverlayPolicy.ContentRect(containerWidth, containerHeight, sourceW, sourceH, fitMode);
-            return new Rect(rect.X, rect.Y, rect.Width, rect.Height);
+            return new Rect(rect.X, rect.Y, rect.W, rect.H);
         }
 
         private void UpdateExclusionOverlay()

@@ -1,3 +1,4 @@
+using CommunityToolkit.WinUI.Controls;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
