@@ -7,7 +7,7 @@ namespace SelvoNor.Helpers
     /// Applies the shared desktop dialog width to WinUI ContentDialogs, including
     /// the template's BackgroundElement.
     /// </summary>
-    public static class DialogSizer
+    public static partial class DialogSizer
     {
         private const string BackgroundPart = "BackgroundElement";
 

@@ -309,9 +309,6 @@ namespace SelvoNor.Views
             return null;
         }
 
-        private static global::Microsoft.UI.Xaml.Visibility BoolToVisibility(bool value)
-            => value ? global::Microsoft.UI.Xaml.Visibility.Visible : global::Microsoft.UI.Xaml.Visibility.Collapsed;
-
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
         private sealed class GifMakerDialog_obj1_Bindings
         {
@@ -345,11 +342,11 @@ namespace SelvoNor.Views
             {
                 this.dataRoot.IsPrimaryButtonEnabled = this.dataRoot.CanGenerate;
                 if (this.obj6 != null) this.obj6.ItemsSource = this.dataRoot.RecentFiles;
-                if (this.obj8 != null) this.obj8.Visibility = BoolToVisibility(this.dataRoot.HasVideo);
-                if (this.obj14 != null) this.obj14.Visibility = BoolToVisibility(this.dataRoot.HasVideo);
-                if (this.obj15 != null) this.obj15.Visibility = BoolToVisibility(this.dataRoot.HasVideo);
-                if (this.obj25 != null) this.obj25.Visibility = BoolToVisibility(this.dataRoot.HasVideo);
-                if (this.obj28 != null) this.obj28.Visibility = BoolToVisibility(this.dataRoot.HasVideo);
+                if (this.obj8 != null) this.obj8.Visibility = this.dataRoot.HasVideo;
+                if (this.obj14 != null) this.obj14.Visibility = this.dataRoot.HasVideo;
+                if (this.obj15 != null) this.obj15.Visibility = this.dataRoot.HasVideo;
+                if (this.obj25 != null) this.obj25.Visibility = this.dataRoot.HasVideo;
+                if (this.obj28 != null) this.obj28.Visibility = this.dataRoot.HasVideo;
             }
         }
     }

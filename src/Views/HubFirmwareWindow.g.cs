@@ -23,7 +23,6 @@ namespace SelvoNor.Views {
     /// HubFirmwareWindow
     /// </summary>
     [global::WinRT.WinRTRuntimeClassNameAttribute("Microsoft.UI.Xaml.Markup.IComponentConnector")]
-    [global::WinRT.WinRTExposedType(typeof(global::WinRT.ElreRioVtableClasses.SelvoNor_Views_HighlightInboxWindowWinRTTypeDetails))]
     public sealed partial class HubFirmwareWindow : 
         global::Microsoft.UI.Xaml.Window, 
         global::Microsoft.UI.Xaml.Markup.IComponentConnector {
@@ -245,7 +244,7 @@ namespace SelvoNor.Views {
                     var p = global::System.Math.Clamp(value.GetDouble(), 0, 1);
                     Progress.IsIndeterminate = false;
                     Progress.Value = p;
-                    percent = $" ({(int)global::System.Math.Round(p * 100)}%)";
+                    percent = $" ({((int)global::System.Math.Round(p * 100))}%)";
                 }
                 else
                 {
@@ -342,7 +341,7 @@ namespace SelvoNor.Views {
         }
 
         private async void OnShowFaq(object sender, Microsoft.UI.Xaml.RoutedEventArgs args) =>
-            await ShowFaqDialogAsync(null);
+            await ShowFaqAsync(null);
 
         private async void OnRefresh(object sender, Microsoft.UI.Xaml.RoutedEventArgs args) => await RefreshAsync();
 

@@ -231,6 +231,253 @@ namespace SelvoNor.Views
             global::Microsoft.UI.Xaml.Application.LoadComponent(this, resourceLocator, global::Microsoft.UI.Xaml.Controls.Primitives.ComponentResourceLocation.Application);
         }
 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        private static class XamlBindingSetters
+        {
+            public static void Set_Microsoft_UI_Xaml_Automation_AutomationProperties_ItemStatus(global::Microsoft.UI.Xaml.DependencyObject obj, global::System.String value, string targetNullValue)
+            {
+                if (value == null && targetNullValue != null)
+                {
+                    value = targetNullValue;
+                }
+                global::Microsoft.UI.Xaml.Automation.AutomationProperties.SetItemStatus(obj, value ?? global::System.String.Empty);
+            }
+
+            public static void Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(global::Microsoft.UI.Xaml.DependencyObject obj, global::System.String value, string targetNullValue)
+            {
+                if (value == null && targetNullValue != null)
+                {
+                    value = targetNullValue;
+                }
+                global::Microsoft.UI.Xaml.Automation.AutomationProperties.SetName(obj, value ?? global::System.String.Empty);
+            }
+
+            public static void Set_Microsoft_UI_Xaml_Controls_ContentControl_Content(global::Microsoft.UI.Xaml.Controls.ContentControl obj, global::System.Object value, string targetNullValue)
+            {
+                if (value == null && targetNullValue != null)
+                {
+                    value = (global::System.Object) global::Microsoft.UI.Xaml.Markup.XamlBindingHelper.ConvertValue(typeof(global::System.Object), targetNullValue);
+                }
+                obj.Content = value;
+            }
+
+            public static void Set_Microsoft_UI_Xaml_Controls_Control_IsEnabled(global::Microsoft.UI.Xaml.Controls.Control obj, global::System.Boolean value)
+            {
+                obj.IsEnabled = value;
+            }
+
+            public static void Set_Microsoft_UI_Xaml_Controls_FontIcon_Glyph(global::Microsoft.UI.Xaml.Controls.FontIcon obj, global::System.String value, string targetNullValue)
+            {
+                if (value == null && targetNullValue != null)
+                {
+                    value = targetNullValue;
+                }
+                obj.Glyph = value ?? global::System.String.Empty;
+            }
+
+            public static void Set_Microsoft_UI_Xaml_Controls_MenuFlyoutItem_Text(global::Microsoft.UI.Xaml.Controls.MenuFlyoutItem obj, global::System.String value, string targetNullValue)
+            {
+                if (value == null && targetNullValue != null)
+                {
+                    value = targetNullValue;
+                }
+                obj.Text = value ?? global::System.String.Empty;
+            }
+
+            public static void Set_Microsoft_UI_Xaml_Controls_Primitives_ButtonBase_Command(global::Microsoft.UI.Xaml.Controls.Primitives.ButtonBase obj, global::System.Windows.Input.ICommand value, string targetNullValue)
+            {
+                if (value == null && targetNullValue != null)
+                {
+                    value = (global::System.Windows.Input.ICommand) global::Microsoft.UI.Xaml.Markup.XamlBindingHelper.ConvertValue(typeof(global::System.Windows.Input.ICommand), targetNullValue);
+                }
+                obj.Command = value;
+            }
+
+            public static void Set_Microsoft_UI_Xaml_Controls_Primitives_ToggleButton_IsChecked(global::Microsoft.UI.Xaml.Controls.Primitives.ToggleButton obj, global::System.Nullable<global::System.Boolean> value, string targetNullValue)
+            {
+                if (value == null && targetNullValue != null)
+                {
+                    value = (global::System.Nullable<global::System.Boolean>) global::Microsoft.UI.Xaml.Markup.XamlBindingHelper.ConvertValue(typeof(global::System.Nullable<global::System.Boolean>), targetNullValue);
+                }
+                obj.IsChecked = value;
+            }
+
+            public static void Set_Microsoft_UI_Xaml_Controls_ProgressRing_IsActive(global::Microsoft.UI.Xaml.Controls.ProgressRing obj, global::System.Boolean value)
+            {
+                obj.IsActive = value;
+            }
+
+            public static void Set_Microsoft_UI_Xaml_Controls_TextBlock_Foreground(global::Microsoft.UI.Xaml.Controls.TextBlock obj, global::Microsoft.UI.Xaml.Media.Brush value, string targetNullValue)
+            {
+                if (value == null && targetNullValue != null)
+                {
+                    value = (global::Microsoft.UI.Xaml.Media.Brush) global::Microsoft.UI.Xaml.Markup.XamlBindingHelper.ConvertValue(typeof(global::Microsoft.UI.Xaml.Media.Brush), targetNullValue);
+                }
+                obj.Foreground = value;
+            }
+
+            public static void Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(global::Microsoft.UI.Xaml.Controls.TextBlock obj, global::System.String value, string targetNullValue)
+            {
+                if (value == null && targetNullValue != null)
+                {
+                    value = targetNullValue;
+                }
+                obj.Text = value ?? global::System.String.Empty;
+            }
+
+            public static void Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(global::Microsoft.UI.Xaml.DependencyObject obj, global::System.Object value, string targetNullValue)
+            {
+                if (value == null && targetNullValue != null)
+                {
+                    value = (global::System.Object) global::Microsoft.UI.Xaml.Markup.XamlBindingHelper.ConvertValue(typeof(global::System.Object), targetNullValue);
+                }
+                global::Microsoft.UI.Xaml.Controls.ToolTipService.SetToolTip(obj, value);
+            }
+
+            public static void Set_Microsoft_UI_Xaml_FrameworkElement_DataContext(global::Microsoft.UI.Xaml.FrameworkElement obj, global::System.Object value, string targetNullValue)
+            {
+                if (value == null && targetNullValue != null)
+                {
+                    value = (global::System.Object) global::Microsoft.UI.Xaml.Markup.XamlBindingHelper.ConvertValue(typeof(global::System.Object), targetNullValue);
+                }
+                obj.DataContext = value;
+            }
+
+            public static void Set_Microsoft_UI_Xaml_Media_ImageBrush_ImageSource(global::Microsoft.UI.Xaml.Media.ImageBrush obj, global::Microsoft.UI.Xaml.Media.ImageSource value, string targetNullValue)
+            {
+                if (value == null && targetNullValue != null)
+                {
+                    value = (global::Microsoft.UI.Xaml.Media.ImageSource) global::Microsoft.UI.Xaml.Markup.XamlBindingHelper.ConvertValue(typeof(global::Microsoft.UI.Xaml.Media.ImageSource), targetNullValue);
+                }
+                obj.ImageSource = value;
+            }
+
+            public static void Set_Microsoft_UI_Xaml_Shapes_Shape_Fill(global::Microsoft.UI.Xaml.Shapes.Shape obj, global::Microsoft.UI.Xaml.Media.Brush value, string targetNullValue)
+            {
+                if (value == null && targetNullValue != null)
+                {
+                    value = (global::Microsoft.UI.Xaml.Media.Brush) global::Microsoft.UI.Xaml.Markup.XamlBindingHelper.ConvertValue(typeof(global::Microsoft.UI.Xaml.Media.Brush), targetNullValue);
+                }
+                obj.Fill = value;
+            }
+
+            public static void Set_Microsoft_UI_Xaml_UIElement_Visibility(global::Microsoft.UI.Xaml.UIElement obj, global::Microsoft.UI.Xaml.Visibility value)
+            {
+                obj.Visibility = value;
+            }
+
+            public static void Set_SelvoNor_Controls_CompositionGuides_IsActive(global::SelvoNor.Controls.CompositionGuides obj, global::System.Boolean value)
+            {
+                obj.IsActive = value;
+            }
+
+            public static void Set_SelvoNor_Controls_CompositionGuides_IsProUnlocked(global::SelvoNor.Controls.CompositionGuides obj, global::System.Boolean value)
+            {
+                obj.IsProUnlocked = value;
+            }
+
+            public static void Set_SelvoNor_Controls_CompositionGuides_PreviewStretch(global::SelvoNor.Controls.CompositionGuides obj, global::Microsoft.UI.Xaml.Media.Stretch value)
+            {
+                obj.PreviewStretch = value;
+            }
+
+            public static void Set_SelvoNor_Controls_CompositionGuides_SourceHeight(global::SelvoNor.Controls.CompositionGuides obj, global::System.Int32 value)
+            {
+                obj.SourceHeight = value;
+            }
+
+            public static void Set_SelvoNor_Controls_CompositionGuides_SourceWidth(global::SelvoNor.Controls.CompositionGuides obj, global::System.Int32 value)
+            {
+                obj.SourceWidth = value;
+            }
+
+            public static void Set_SelvoNor_Controls_HudOverlay_ViewModel(global::SelvoNor.Controls.HudOverlay obj, global::SelvoNor.ViewModels.MainViewModel value, string targetNullValue)
+            {
+                if (value == null && targetNullValue != null)
+                {
+                    value = (global::SelvoNor.ViewModels.MainViewModel) global::Microsoft.UI.Xaml.Markup.XamlBindingHelper.ConvertValue(typeof(global::SelvoNor.ViewModels.MainViewModel), targetNullValue);
+                }
+                obj.ViewModel = value;
+            }
+
+            public static void Set_SelvoNor_Controls_MonitorAnalysisOverlay_IsActive(global::SelvoNor.Controls.MonitorAnalysisOverlay obj, global::System.Boolean value)
+            {
+                obj.IsActive = value;
+            }
+
+            public static void Set_SelvoNor_Controls_MonitorAnalysisOverlay_IsMirrored(global::SelvoNor.Controls.MonitorAnalysisOverlay obj, global::System.Boolean value)
+            {
+                obj.IsMirrored = value;
+            }
+
+            public static void Set_SelvoNor_Controls_MonitorAnalysisOverlay_IsProUnlocked(global::SelvoNor.Controls.MonitorAnalysisOverlay obj, global::System.Boolean value)
+            {
+                obj.IsProUnlocked = value;
+            }
+
+            public static void Set_SelvoNor_Controls_MonitorAnalysisOverlay_PreviewStretch(global::SelvoNor.Controls.MonitorAnalysisOverlay obj, global::Microsoft.UI.Xaml.Media.Stretch value)
+            {
+                obj.PreviewStretch = value;
+            }
+
+            public static void Set_SelvoNor_Controls_MonitorAnalysisOverlay_SourceHeight(global::SelvoNor.Controls.MonitorAnalysisOverlay obj, global::System.Int32 value)
+            {
+                obj.SourceHeight = value;
+            }
+
+            public static void Set_SelvoNor_Controls_MonitorAnalysisOverlay_SourceWidth(global::SelvoNor.Controls.MonitorAnalysisOverlay obj, global::System.Int32 value)
+            {
+                obj.SourceWidth = value;
+            }
+
+            public static void Set_SelvoNor_Controls_PreviewPanel_Stretch(global::SelvoNor.Controls.PreviewPanel obj, global::Microsoft.UI.Xaml.Media.Stretch value)
+            {
+                obj.Stretch = value;
+            }
+
+            public static void Set_SelvoNor_Controls_SourceSwitchSuggestionBanner_ViewModel(global::SelvoNor.Controls.SourceSwitchSuggestionBanner obj, global::SelvoNor.ViewModels.MainViewModel value, string targetNullValue)
+            {
+                if (value == null && targetNullValue != null)
+                {
+                    value = (global::SelvoNor.ViewModels.MainViewModel) global::Microsoft.UI.Xaml.Markup.XamlBindingHelper.ConvertValue(typeof(global::SelvoNor.ViewModels.MainViewModel), targetNullValue);
+                }
+                obj.ViewModel = value;
+            }
+
+            public static void Set_SelvoNor_Controls_ToastNotification_ActionText(global::SelvoNor.Controls.ToastNotification obj, global::System.String value, string targetNullValue)
+            {
+                if (value == null && targetNullValue != null)
+                {
+                    value = targetNullValue;
+                }
+                obj.ActionText = value ?? global::System.String.Empty;
+            }
+
+            public static void Set_SelvoNor_Controls_ToastNotification_FilePath(global::SelvoNor.Controls.ToastNotification obj, global::System.String value, string targetNullValue)
+            {
+                if (value == null && targetNullValue != null)
+                {
+                    value = targetNullValue;
+                }
+                obj.FilePath = value ?? global::System.String.Empty;
+            }
+
+            public static void Set_SelvoNor_Controls_ToastNotification_IsOpen(global::SelvoNor.Controls.ToastNotification obj, global::System.Boolean value)
+            {
+                obj.IsOpen = value;
+            }
+
+            public static void Set_SelvoNor_Controls_ToastNotification_Message(global::SelvoNor.Controls.ToastNotification obj, global::System.String value, string targetNullValue)
+            {
+                if (value == null && targetNullValue != null)
+                {
+                    value = targetNullValue;
+                }
+                obj.Message = value ?? global::System.String.Empty;
+            }
+        }
+
         private interface IMainPage_Bindings
         {
             void Initialize();

@@ -211,7 +211,7 @@ public sealed partial class OnboardingDialog : ContentDialog
         var lesson = V2OnboardingFlow.SecondStepFeature(_startingSelection);
         var title = V2FeatureGuideDialog.Label(V2FeatureGuideDialog.Text(lesson == V2GuideFeature.link ? "lesson.creative" : "lesson.setup"), 22); title.FontWeight = FontWeights.SemiBold;
         Step2Content.Children.Add(title);
-        Step2Content.Children.Add(V2FeatureGuideDialog.BuildLesson(lesson, standalone: true));
+        Step2Content.Children.Add(V2FeatureGuideDialog.BuildLesson(lesson, detailed: true));
         if (lesson == V2GuideFeature.link)
         {
             Step2Content.Children.Add(V2FeatureGuideDialog.Label(StudioText.Key("s_91cbd635be"), 12));

@@ -31,11 +31,12 @@ internal sealed record PririliaLinkHubRow(
         string.Equals(PeerPlatform?.Trim(), "android", StringComparison.OrdinalIgnoreCase);
 
     /// <summary>
-    /// Control setup is owed only after approval; a null control snapshot counts as not prepared.
+    /// Control setup is owed only once the approved device is active; a null control snapshot counts
+    /// as not prepared.
     /// </summary>
     internal bool NeedsAdbControlSetup =>
         IsAndroidPririliaLink &&
-        Entry.State == PririliaLinkDeviceState.Approved &&
+        Entry.State == PririliaLinkDeviceDirectoryState.Active &&
         Control?.Prepared != true;
 
     /// <summary>

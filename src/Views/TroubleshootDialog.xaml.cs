@@ -32,7 +32,8 @@ public sealed partial class TroubleshootDialog : ContentDialog
     public TroubleshootDialog()
     {
         this.InitializeComponent();
-        DialogSizer.Apply(this, minWidth: 720, minHeight: 560);
+        DialogSizer.Apply(this, dialogWidth: 720, minWidth: 720);
+        Resources["ContentDialogMinHeight"] = 560.0;
         Title = L10n.L("onboarding/troubleshoot_title");
         // Runs after InitializeComponent because it fills FaqHost, which only exists once the XAML
         // has loaded.
@@ -49,7 +50,7 @@ public sealed partial class TroubleshootDialog : ContentDialog
 
     private void BuildFaq()
     {
-        var L = L10n.L;
+        Func<string, string> L = L10n.L;
         foreach (var section in FaqCatalog.Sections)
         {
             var panel = new StackPanel { Spacing = 6 };
@@ -89,7 +90,7 @@ public sealed partial class TroubleshootDialog : ContentDialog
 
     private Expander BuildItem(FaqItem item)
     {
-        var L = L10n.L;
+        Func<string, string> L = L10n.L;
         var body = new StackPanel { Spacing = 10 };
         body.Children.Add(Labeled("faq/label/symptom", Paragraph(item.SymptomKey)));
         body.Children.Add(Labeled("faq/label/check", Paragraph(item.CheckKey)));
