@@ -32,6 +32,100 @@ using Windows.Storage.Streams;
 
 internal sealed partial class StudioWindow : UserControl
 {
+    void RebuildLinkMixerRows()
+    {
+        SynchronizeAudioChannelOrder();
+        var byGuid = new Dictionary<StudioAudioChannelIdentity, FrameworkElement>();
+        for (var groupIndex = 2; groupIndex < 9; groupIndex++) _trackMeters.Remove(groupIndex);
+        foreach (var layer in _scene.Draft.Layers.Concat(_scene.Applied.Layers).Where(StudioSceneAudioPolicy.HasAudio).DistinctBy(layer => layer.RuntimeId))
+        {
+            var captured = layer;
+            var source = SceneSourceAudio(layer);
+            byGuid[AudioIdentity(layer.Source + 1, layer)] = BuildAudioRow(DisplayLinkName(layer.Name) + (layer.Kind == StudioSourceKind.VideoFile ? " · MP4/MOV" : " · " + L10n.L("pririlia_link/title")), layer.Source + 1, (gain, mute) => ConfigureLinkMixer(captured, gain, mute), source.Gain, source.Mute, true, layer);
+        }
+        _audioMixerRows.Children.Clear();
+        foreach (var identity in _audioChannelOrder)
+        {
+            FrameworkElement row = null;
+            if (identity.Role == StudioSceneAudioRole.Source) byGuid.TryGetValue(identity, out row);
+            else
+            {
+                var groupIndex = identity.Role == StudioSceneAudioRole.Program ? 0 : identity.Role == StudioSceneAudioRole.Microphone ? 1 : 9;
+                if (_trackMeters.TryGetValue(groupIndex, out var meter)) row = meter.Card;
+            }
+            if (row != null) _audioMixerRows.Children.Add(row);
+        }
+        RefreshAudioOrderButtons();
+        UpdateAudioChannelVisibility();
+    }
+
+    void UpdateMixerMeters()
+    {
+        RefreshAudioRestartRequiredState();
+        UpdateMonitorRoutes();
+        RefreshRuntimeDisplayNames();
+        if (!_closed && _started && !_primaryAudioNamePending && Environment.TickCount64 >= _primaryAudioNameRefreshAt)
+            RefreshPrimaryAudioNameAsync();
+        UpdateAudioChannelVisibility();
+        var newlyUnavailable = new List<StudioAudioChannelIdentity>();
+        foreach (var (index, view) in _trackMeters)
+        {
+            if (index == 0)
+            {
+                view.Heading.Text = _primaryAudioName ?? T("directorChannelPrimaryName");
+                ToolTipService.SetToolTip(view.Heading, view.Heading.Text);
+            }
+            var notInAppliedScene = view.Source != null && !StudioSceneAudioPolicy.IsAppliedLink(_scene.Applied, view.Source);
+            var notStarted = view.Source == null ? index switch
+            {
+                9 => _systemSound == null,
+                1 => _microphone == null || _microphoneUsesPrimary,
+                0 => _session.AudioError != null,
+                _ => false,
+            } : RuntimeEpoch(view.Source) == 0;
+            var peak = notStarted ? 0d : Math.Clamp(StudioNative.cc_studio_audio_input_peak(index), 0f, 1f);
+            var meter = peak > 0.001 ? Math.Clamp((20d * Math.Log10(peak) + 60d) / 60d, 0d, 1d) : 0d;
+            for (var i = 0; i < view.Segments.Length; i++)
+            {
+                var threshold = (i + 1d) / view.Segments.Length;
+                var color = meter < threshold ? Windows.UI.Color.FromArgb(0x24, 0x80, 0x80, 0x80) : threshold > 0.92 ? Windows.UI.Color.FromArgb(0xff, 0xef, 0x44, 0x44) : threshold > 0.78 ? Windows.UI.Color.FromArgb(0xff, 0xea, 0xb3, 0x08) : Windows.UI.Color.FromArgb(0xff, 0x22, 0xc5, 0x5e);
+                if (view.Segments[i].Background is SolidColorBrush brush && brush.Color != color) brush.Color = color;
+            }
+            view.Level.Text = peak > 0.001 ? $"{(20d * Math.Log10(peak)):F0} dB" : "−∞ dB";
+            var activity = StudioNative.cc_studio_audio_activity(index);
+            var videoStatus = view.Source is { Kind: StudioSourceKind.VideoFile } layer && _videos.TryGetValue(layer.Source, out var playback) ? playback.Status() : (StudioVideoStatus?)null;
+            var sourceUnavailable = videoStatus is { State: >= 1 and <= 3, HasAudio: 0 };
+            var identity = AudioIdentity(index, view.Source);
+            var present = notStarted is false && sourceUnavailable is false;
+            if (StudioAudioChannelAvailabilityPolicy.ShouldMoveUnavailableToEnd(_audioChannelAvailability.TryGetValue(identity, out var wasPresent) ? wasPresent : (bool?)null, present)) newlyUnavailable.Add(identity);
+            _audioChannelAvailability[identity] = present;
+            view.Listen.IsEnabled = !sourceUnavailable && index != 9;
+            if (view.Source != null) view.Include.IsEnabled = view.Gain.IsEnabled = !sourceUnavailable;
+            view.State.Text = !_started ? T("directorStateStopping") : index == 0 && _session.AudioError != null ? T("directorStateFailed")
+                : notInAppliedScene ? T("directorStateAppliedVideo")
+                : notStarted ? index == 1 && _microphoneUsesPrimary ? T("directorChannelMicrophoneStatusShared") : T("directorStateReady")
+                : sourceUnavailable ? T("directorChannelUnplugged")
+                : videoStatus is { State: 2 } ? T("directorMediaVideoPreparing")
+                : videoStatus is { State: 0 or 3 or 4 } ? T("directorChannelUnplugged")
+                : activity switch { 3 => T("directorStateConfigured"), 2 => T("directorStateContinuous"), 1 => T("directorStateSilenceRestored"), _ => T("directorStateStarted") };
+            if (view.Listen.IsOn && _vm.IsDirectorMode && (_session.MonitorError != null || _session.AudioRestartRequired))
+            {
+                if (_session.AudioRestartRequired)
+                {
+                    view.State.Text += T("directorStateRestartRequired");
+                    ToolTipService.SetToolTip(view.Listen, AudioRestartRequiredMessage());
+                }
+                else
+                {
+                    view.State.Text += T("directorAlertDeviceUnplugged");
+                    ToolTipService.SetToolTip(view.Listen, T("directorStateRestartRequired"));
+                }
+            }
+        }
+        // Move after enumeration.
+        foreach (var identity in newlyUnavailable.Distinct()) MoveUnavailableAudioChannelToEnd(identity);
+        if (newlyUnavailable.Count != 0) RebuildLinkMixerRows();
+    }
 
     void UpdateAudioChannelVisibility()
     {
@@ -138,4 +232,15 @@ internal sealed partial class StudioWindow : UserControl
     }
 
     private static string PictureText(string key) => L10n.L("windows/director/picture/" + key);
+
+    private void ResetAllPictureColors()
+    {
+        var trial = new StudioSceneEditor();
+        trial.Edit(_scene.Draft);
+        if (!trial.ResetAllPictureColors()) return;
+        PushScene(trial.Draft, false);
+        _scene.Edit(trial.Draft);
+        ShowDraft();
+        RefreshDraft(true);
+    }
 }

@@ -93,6 +93,65 @@ internal sealed partial class StudioWindow : UserControl
         return tools;
     }
 
+    private void UpdatePictureTools(StudioSceneLayer? layer)
+    {
+        foreach (var (button, requiresDraft, destructive) in _pictureTools)
+            button.IsEnabled = layer is not null && !_busy && !_dragging &&
+                (!requiresDraft || !layer.Locked) && (!destructive || layer.Source != StudioSceneSource.Camera);
+        UpdateVideoControls();
+    }
+
+    private void SynchronizePrimaryControls()
+    {
+        var primary = _scene.Draft.Layers.Single(layer => layer.Source == StudioSceneSource.Camera);
+        _vm.SynchronizeStudioCalibration(primary.PrimaryAdjustments ?? new StudioPrimaryAdjustments(
+            0f, 1f, 1f));
+    }
+
+    internal static bool TrySetPrimaryAdjustments(MainViewModel vm,
+        StudioPrimaryAdjustments value)
+    {
+        var window = _current;
+        if (window is null || window._closed || !window._started || window._busy ||
+            window._vm != vm || !value.IsValid || !vm.CanEditCapturePicture) return false;
+        var draft = window._scene.Draft.Layers.Single(layer => layer.Source ==
+            StudioSceneSource.Camera);
+        window.ShowDraft();
+        window._scene.Update(draft with { PrimaryAdjustments = value });
+        window.RefreshDraft(true);
+        return true;
+    }
+
+    internal static bool TrySetPrimaryMirror(MainViewModel vm, bool mirrored)
+    {
+        var window = _current;
+        if (window is null || window._closed || !window._started || window._busy ||
+            window._vm != vm || !vm.CanEditCapturePicture) return false;
+        var draft = window._scene.Draft.Layers.Single(layer => layer.Source ==
+            StudioSceneSource.Camera);
+        window.ShowDraft();
+        window._scene.Update(draft with { Mirrored = mirrored, MirrorOverrideSet = true });
+        window.RefreshDraft(true);
+        return true;
+    }
+
+    internal static bool? PrimaryMirror(MainViewModel vm)
+    {
+        var window = _current;
+        return window is null || window._closed || window._vm != vm ? null
+            : window._scene.Draft.Layers.Single(layer => layer.Source ==
+                StudioSceneSource.Camera).Mirrored;
+    }
+
+    private async Task ReplaceSourceAsync(int source)
+    {
+        var target = _vm.SelectActiveSource(source);
+        if (target.Item2) await CommitSourceSelectionAsync(target.Item1);
+        else await RestartCurrentSourceAsync(this, _scene.Draft.Layers.Single(layer =>
+            layer.Source == source), 1f, 0f, false);
+        UpdateCreativeToolStates();
+    }
+
     private bool ResourcePressureOwnerIsCurrent(StudioSession owner) =>
         !_closed && _vm.IsDirectorMode &&
         _vm.StudioModeEpoch == _resourcePressureModeEpoch &&

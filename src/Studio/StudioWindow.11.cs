@@ -19,99 +19,6 @@ namespace SelvoNor.Studio;
 
 internal sealed partial class StudioWindow : UserControl
 {
-    private void RebuildLinkMixerRows()
-    {
-        SynchronizeAudioChannelOrder();
-        foreach (var source in _trackMeters.Keys.Where(index => index >= 2 && index < 9).ToArray())
-            _trackMeters.Remove(source);
-        var linkRows = new Dictionary<StudioAudioChannelIdentity, FrameworkElement>();
-        foreach (var link in _scene.Draft.Layers.Concat(_scene.Applied.Layers)
-            .Where(StudioSceneAudioPolicy.HasAudio).DistinctBy(layer => layer.RuntimeId))
-        {
-            var selected = link;
-            var audio = SceneSourceAudio(link); var kindSuffix = link.Kind == StudioSourceKind.VideoFile ? " · MP4/MOV" : " · " + L10n.L("pririlia_link/title");
-            linkRows[AudioIdentity(link.Source + 1, link)] = BuildAudioRow(DisplayLinkName(link.Name) + kindSuffix, link.Source + 1, (gain, mute) =>
-                ConfigureLinkMixer(selected, gain, mute), audio.Gain, audio.Muted, applyImmediately: true, source: link);
-        }
-        _audioMixerRows.Children.Clear();
-        foreach (var identity in _audioChannelOrder)
-        {
-            FrameworkElement? row = null;
-            if (identity.Role == StudioSceneAudioRole.Source)
-                linkRows.TryGetValue(identity, out row);
-            else
-            {
-                var source = identity.Role switch
-                {
-                    StudioSceneAudioRole.PrimaryCapture => 0,
-                    StudioSceneAudioRole.Microphone => 1,
-                    _ => 9
-                };
-                if (_trackMeters.TryGetValue(source, out var view)) row = view.Card;
-            }
-            if (row is not null) _audioMixerRows.Children.Add(row);
-        }
-        RefreshAudioOrderButtons();
-        UpdateAudioChannelVisibility();
-    }
-
-    private void UpdateMixerMeters()
-    {
-        RefreshAudioRestartRequiredState();
-        UpdateMonitorRoutes();
-        RefreshRuntimeDisplayNames();
-        if (!_closed && _started && !_primaryAudioNamePending && Environment.TickCount64 >= _primaryAudioNameRefreshAt) _ = RefreshPrimaryAudioNameAsync();
-        UpdateAudioChannelVisibility();
-        var unavailableIdentities = new List<StudioAudioChannelIdentity>();
-        foreach (var (source, view) in _trackMeters)
-        {
-            if (source == 0) { view.Heading.Text = _primaryAudioName ?? string.Empty; ToolTipService.SetToolTip(view.Heading, view.Heading.Text); }
-            var appliedLink = view.Source is { } sourceLayer && !StudioSceneAudioPolicy.IsAppliedLink(_scene.Applied, sourceLayer);
-            var notRendering = view.Source is not null
-                ? RuntimeEpoch(view.Source) == 0
-                : source switch { 9 => _systemSound is null, 1 => _microphone is null || _microphoneUsesPrimary, 0 => _session.AudioError is not null, _ => false };
-            var rawPeak = notRendering ? 0f : Math.Clamp(StudioNative.cc_studio_audio_input_peak(source), 0f, 1f);
-            var level = rawPeak > .001 ? Math.Clamp((20 * Math.Log10(rawPeak) + 60) / 60, 0, 1) : 0;
-            foreach (var (index, segment) in view.Segments.Select((segment, index) => (index, segment)))
-            {
-                var threshold = (index + 1d) / view.Segments.Length;
-                var color = level < threshold ? Color.FromArgb(0x24, 0x80, 0x80, 0x80) :
-                    threshold > 0.92 ? Color.FromArgb(0xFF, 0xEF, 0x44, 0x44) :
-                    threshold > 0.78 ? Color.FromArgb(0xFF, 0xEA, 0xB3, 0x08) : Color.FromArgb(0xFF, 0x22, 0xC5, 0x5E);
-                if (segment.Background is SolidColorBrush brush && brush.Color != color) brush.Color = color;
-            }
-            view.Level.Text = rawPeak > .001 ? $"{20 * Math.Log10(rawPeak):F0} dB" : "−∞ dB";
-            var activity = StudioNative.cc_studio_audio_activity(source);
-            var decodedLink = view.Source?.Kind == StudioSourceKind.VideoFile && _videos.TryGetValue(view.Source.Source, out var media) ? media.Status() : default(StudioVideoStatus?);
-            var audioRouteActive = !notRendering;
-            var noAudioRoute = view.Source?.Kind == StudioSourceKind.VideoFile && decodedLink is { State: StudioVideoState.Ready or StudioVideoState.Buffering or StudioVideoState.Error, HasAudio: 0 };
-            var identity = AudioIdentity(source, view.Source);
-            var availableNow = audioRouteActive && !noAudioRoute;
-            if (StudioAudioChannelAvailabilityPolicy.ShouldMoveUnavailableToEnd(
-                _audioChannelAvailability.TryGetValue(identity, out var wasAvailable) ? wasAvailable : (bool?)null, availableNow))
-                unavailableIdentities.Add(identity);
-            _audioChannelAvailability[identity] = availableNow;
-            view.Listen.IsEnabled = !noAudioRoute && source != 9;
-            if (view.Source is not null) { var lockedRoute = noAudioRoute; view.Gain.IsEnabled = view.Include.IsEnabled = !lockedRoute; }
-            view.State.Text = !_started ? L10n.L("scene_audio/not_started")
-                : source == 0 && _session.AudioError is not null ? StudioText.Failed
-                : appliedLink ? L10n.L("scene_audio/applied_on_agree")
-                : notRendering ? (source == 1 && _microphoneUsesPrimary ? L10n.L("scene_audio/microphone_uses_primary") : L10n.L("scene_audio/unavailable"))
-                : noAudioRoute ? L10n.L("scene_mp4_mov/no_audio_route")
-                : decodedLink?.State == StudioVideoState.Buffering ? L10n.L("scene_mp4_mov/waiting")
-                : decodedLink?.State == StudioVideoState.Error ? L10n.L("scene_mp4_mov/error")
-                : decodedLink?.State is StudioVideoState.Closed or StudioVideoState.Closing ? L10n.L("scene_mp4_mov/stopped")
-                : activity == 3 ? L10n.L("scene_audio/monitor_active") : activity == 2 ? L10n.L("pririlia_link/speaking") : activity == 1 ? L10n.L("pririlia_link/listening") : L10n.L("scene_audio/program_ready");
-            if (view.Listen.IsOn && _vm.IsDirectorMode && (_session.MonitorError is not null || _session.AudioRestartRequired))
-            {
-                if (_session.AudioRestartRequired) { view.State.Text += " · " + L10n.L("scene_audio/restart_required"); ToolTipService.SetToolTip(view.Listen, AudioRestartRequiredMessage()); }
-                else { view.State.Text += " · " + L10n.L("monitor/unavailable"); ToolTipService.SetToolTip(view.Listen, L10n.L("scene_audio/monitor_failed")); }
-            }
-        }
-        foreach (var identity in unavailableIdentities.Distinct())
-            MoveUnavailableAudioChannelToEnd(identity);
-        if (unavailableIdentities.Count > 0) RebuildLinkMixerRows();
-    }
 
     private void RefreshSystemAudioState()
     {
@@ -183,16 +90,6 @@ internal sealed partial class StudioWindow : UserControl
             UpdateSourceButtons();
         }
         return opened;
-    }
-
-    private void ResetAllPictureColors()
-    {
-        var editor = new StudioSceneEditor(); editor.Edit(_scene.Draft);
-        if (!editor.ResetAllPictureColors()) return;
-        PushScene(editor.Draft, replace: false);
-        _scene.Edit(editor.Draft);
-        ShowDraft();
-        RefreshDraft(true);
     }
 
     private static string PictureLookName(StudioSceneLayer layer)

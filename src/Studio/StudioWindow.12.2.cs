@@ -39,69 +39,6 @@ internal sealed partial class StudioWindow
         _programToolsFlyout.ShowAt(anchor);
     }
 
-    private void UpdateProgramReplay()
-    {
-        // Resource Pressure can change without a new draft frame.
-        _session.RefreshProgramHighlightConfiguration();
-        if (_replayToggle is null) return;
-        if (_resourcePressureReplayStop.IsActive &&
-            !_resourcePressureReplayStop.RequiresRestart &&
-            !_replayBusy && !_session.ReplaySaving)
-        {
-            ApplyPendingResourcePressureAsync();
-            return;
-        }
-        _replayToggle.Content = _session.HasReplay
-            ? T("s_14966ec531")
-            : T("study_replay_start");
-        bool resourcePressure = _resourcePressureReplayStop.IsActive;
-        if (_replayTargetChoice is not null)
-        {
-            _replayTargetChoice.IsEnabled = CanChangeReplayTarget;
-            _replayTargetChoice.SelectedIndex = (int)ReplayTarget;
-        }
-        if (_replayScope is not null)
-        {
-            _replayScope.Text = L10n.L(ReplayTarget == StudioReplayTarget.ProgramPicture
-                ? "studio/replay/scope/program"
-                : "studio/replay/scope/main");
-        }
-        _replayToggle.IsEnabled = (_session.HasReplay || ReplayTargetAvailable) &&
-            !resourcePressure && !_programReplayCleanupFailed && !_replayBusy &&
-            !_session.ReplaySaving && !_busy && _started && !_closed &&
-            (_session.HasReplay || CanOfferNewOutput);
-        _replaySave.IsEnabled = _programHighlight.IsEnabled =
-            ReplayTargetAvailable &&
-            !resourcePressure && !_replayBusy && !_session.ReplaySaving &&
-            _session.HasReplay && _session.ReplayAdmitted &&
-            _session.ReplaySeconds >= 1;
-        if (_session.HasReplay && !_session.ReplayAdmitted && !_replayBusy)
-        {
-            _ = ToggleProgramReplayAsync();
-        }
-        if (_programHighlightToggle is not null)
-        {
-            _programHighlightToggle.IsEnabled = ReplayTargetAvailable && !resourcePressure &&
-                !_replayBusy && !_closed && _started &&
-                !_session.EncoderRecoveryRequired;
-            if (_programHighlightStarting == 0 && !_replayBusy &&
-                !_session.ProgramHighlightsEnabled && _programHighlightToggle.IsOn)
-            {
-                // Only a fully started automatic preference is presented.  A
-                // stop/cancel/failure cannot be mistaken for accepted enablement.
-                _programHighlightToggle.IsOn = false;
-            }
-        }
-        if (!_replayBusy && !_session.ReplaySaving)
-        {
-            if (_session.TryBeginProgramHighlight(
-                    out var accepted, out var pending, out var mediaLease))
-            {
-                _ = SaveAutomaticProgramHighlightAsync(accepted, pending, mediaLease);
-            }
-        }
-    }
-
     private async Task SaveAutomaticProgramHighlightAsync(
         StudioProgramHighlightAcceptedEvent accepted,
         StudioProgramHighlightPendingToken pending,
@@ -156,49 +93,6 @@ internal sealed partial class StudioWindow
         _audioSaveAfter = Environment.TickCount64 + 500;
         _audioSaveFailed = false;
         UpdateAudioSaveRetry();
-    }
-
-    private async void QueueAudioPersistence()
-    {
-        if (_closed || _audioSaveQueued || _audioSaveFailed || _busy || !_automaticScenePersistenceAllowed ||
-            !_scenePersistence.HasPendingAudio ||
-            Environment.TickCount64 < _audioSaveAfter)
-        {
-            return;
-        }
-
-        _audioSaveQueued = true;
-        var batch = _scenePersistence.SnapshotAudio();
-        try
-        {
-            // Revisions can be added while the metadata write is in flight.  Keep
-            // every byte the write covered, preserve newer additions, and retry.
-            await _scenePersistence.RunAsync(async () =>
-            {
-                if (batch.Entries.Count > 0)
-                {
-                    await _sceneLibrary.RejournalAudioPayloadsAsync(batch.Entries);
-                }
-                _sceneLibrary = await SelvoNor.CoreLogic.StudioSceneLibrary.SaveOwnerMetadataAudioUpdateAsync(
-                    _sceneLibrary with { ReplayTarget = ReplayTarget },
-                    _scenePersistence.AudioStore,
-                    batch.Entries,
-                    batch.RetainedPayloadKeys);
-                _scenePersistence.ClearAudio(batch);
-                if (!_closed) _draftStatus.Text = T("studio_sound_saved");
-            });
-        }
-        catch (Exception ex)
-        {
-            _audioSaveFailed = true;
-            Logger.Error("Studio", ex, "Sound-only metadata save failed; previous scene bytes retained");
-            if (!_closed) _draftStatus.Text = T("s_16273a59cd");
-        }
-        finally
-        {
-            _audioSaveQueued = false;
-            UpdateAudioSaveRetry();
-        }
     }
 
     private int? TrackForAudioIdentity(StudioAudioChannelIdentity identity)

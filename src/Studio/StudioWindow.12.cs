@@ -138,16 +138,6 @@ namespace SelvoNor.Studio
                 nextDraftVisible, nextProgramActive);
         }
 
-        private void UpdatePictureTools(StudioSceneLayer? layer)
-        {
-            foreach (var (button, allowLocked, allowFrame) in _pictureTools)
-            {
-                button.IsEnabled = layer is not null && !_busy && !_dragging && (!allowLocked || !layer.Locked)
-                    && (!allowFrame || layer.Source != StudioSourceId.Primary);
-            }
-            UpdateVideoControls();
-        }
-
         private static Stretch PreviewStretchFor(int mode) => mode switch
         {
             1 => Stretch.UniformToFill,
@@ -171,57 +161,6 @@ namespace SelvoNor.Studio
             if (current is null || current._closed || !current._directorInitialized
                 || !ReferenceEquals(current._vm, vm)) return;
             current.SynchronizePrimaryControls();
-        }
-
-        private void SynchronizePrimaryControls()
-        {
-            var primary = _scene.Draft.Layers.Single(layer => layer.Source == StudioSourceId.Primary);
-            _vm.SynchronizeStudioCalibration(
-                primary.PrimaryAdjustments ?? new StudioPrimaryAdjustments(0f, 1f, 1f));
-        }
-
-        internal static bool TrySetPrimaryAdjustments(
-            MainViewModel vm,
-            StudioPrimaryAdjustments value)
-        {
-            var current = _current;
-            if (current is null || current._closed || !current._started
-                || current._busy || !ReferenceEquals(current._vm, vm)
-                || !value.IsValid || !vm.CanEditCapturePicture) return false;
-            var primary = current._scene.Draft.Layers.Single(layer =>
-                layer.Source == StudioSourceId.Primary);
-            current.ShowDraft();
-            current._scene.Update(primary with { PrimaryAdjustments = value });
-            current.RefreshDraft(true);
-            return true;
-        }
-
-        internal static bool TrySetPrimaryMirror(MainViewModel vm, bool mirrored)
-        {
-            var current = _current;
-            if (current is null || current._closed || !current._started
-                || current._busy || !ReferenceEquals(current._vm, vm)
-                || !vm.CanEditCapturePicture) return false;
-            var primary = current._scene.Draft.Layers.Single(layer =>
-                layer.Source == StudioSourceId.Primary);
-            current.ShowDraft();
-            current._scene.Update(primary with
-            {
-                Mirrored = mirrored,
-                MirrorOverrideSet = true,
-            });
-            current.RefreshDraft(true);
-            return true;
-        }
-
-        internal static bool? PrimaryMirror(MainViewModel vm)
-        {
-            var current = _current;
-            return current is not null && !current._closed
-                && ReferenceEquals(current._vm, vm)
-                ? current._scene.Draft.Layers.Single(layer =>
-                    layer.Source == StudioSourceId.Primary).Mirrored
-                : null;
         }
 
         private UIElement BuildProgramEnhancementNotice()

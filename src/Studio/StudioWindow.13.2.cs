@@ -54,6 +54,73 @@ namespace SelvoNor.Studio;
 
 internal sealed partial class StudioWindow
 {
+    private void InitializeSceneLibrary()
+    {
+try
+{
+        var currentPrimary = _vm.CurrentStudioPrimaryDescriptor();
+        var primary = _vm.StudioPrimaryVideoDevice ?? _vm.SelectedVideoDevice;
+        var alignLegacyBuiltInMirror = primary?.IsBuiltInCamera == true
+            && !string.IsNullOrWhiteSpace(currentPrimary.DeviceId);
+        StudioScene AlignLegacySceneMirror(StudioScene scene)
+            => !alignLegacyBuiltInMirror
+                ? scene
+                : scene.AlignLegacyPrimaryMirror(currentPrimary.DeviceId, _initialSingleViewAppearance.Mirrored);
+        StudioSceneLibrary AlignLegacyLibraryMirror(StudioSceneLibrary sceneLibrary)
+            => !alignLegacyBuiltInMirror
+                ? sceneLibrary
+                : sceneLibrary.AlignLegacyPrimaryMirror(
+                    currentPrimary.DeviceId,
+                    _initialSingleViewAppearance.Mirrored);
+        var libraryJson = ReadSceneSetting(SceneLibraryKey, "Studio.Director.SceneLibrary.v1");
+        if (libraryJson.Length > 0)
+        {
+            _sceneLibrary = AlignLegacyLibraryMirror(StudioSceneLibrary.Decode(libraryJson)
+                .CanonicalizeCameras(_scene.Applied, Array.Empty<(int PictureId, StudioSourceRuntime Runtime)>()));
+            var selected = _sceneLibrary.Scenes.First(item => item.Id == _sceneLibrary.SelectedId);
+            _scene.Edit(selected.Scene);
+            _pendingSceneAudio = selected.Audio?.ToArray();
+        }
+        else
+        {
+            var legacy = ReadSceneSetting(SceneKey, "Studio.Director.Scene.v1");
+            if (legacy.Length > 0)
+            {
+                _scene.Edit(AlignLegacySceneMirror(StudioScene.Decode(legacy)));
+            }
+            else
+            {
+                var storedLook = _initialSingleViewAppearance.StoredLookBytes;
+                if (storedLook is not null
+                    && _initialSingleViewAppearance.Look is { } appearanceLook
+                    && StudioLookStore.Default.Save(
+                        storedLook,
+                        appearanceLook.Id.StartsWith("online.", StringComparison.Ordinal),
+                        appearanceLook.Id.StartsWith("monitor.", StringComparison.Ordinal)) != appearanceLook.Id)
+                {
+                    throw new InvalidDataException("Scene look snapshot changed.");
+                }
+                _scene.Update(_initialSingleViewAppearance.ApplyTo(
+                    _scene.Draft.Layers.Single(layer => layer.Source == 0)));
+                if (_initialSingleViewAppearance.LookPermissionMissing)
+                {
+                    _vm.ShowToast(T("s_ca2266107c"), null);
+                }
+            }
+            _sceneLibrary = StudioSceneLibrary.FromLegacy(_scene.Draft, T("studio.scene.default"))
+                .CanonicalizeCameras(_scene.Applied, Array.Empty<(int PictureId, StudioSourceRuntime Runtime)>());
+        }
+}
+catch
+{
+_sceneLibrary = StudioSceneLibrary.FromLegacy(_scene.Draft, T("studio.scene.default"));
+_automaticScenePersistenceAllowed = false;
+_draftStatus.Text = T("studio.scene.blocked");
+}
+RefreshSceneButtons();
+        UpdateQuotaStatus();
+        UpdateProgramReplay();
+    }
 
     private void RefreshSceneButtons()
     {
@@ -126,194 +193,6 @@ internal sealed partial class StudioWindow
         UpdateCollectionActions();
     }
 
-    private async Task<bool> SelectNamedSceneAsync(Guid id, StudioSceneLibrary? restoredCollection = null)
-    {
-        if (!_started || _closed || _busy || _dragging || _sceneLibrary is null)
-        {
-            return false;
-        }
-        var targetIndex = Array.FindIndex((restoredCollection ?? _sceneLibrary).Scenes, item => item.Id == id);
-        if (!_vm.CreationAllowance.AdmitsScene(targetIndex, id == _sceneLibrary.SelectedId))
-        {
-            ExplainSceneQuota();
-            return false;
-        }
-        _busy = true;
-        try
-        {
-            return await _scenePersistence.RunAsync(async () =>
-            {
-                var switchingScene = restoredCollection is not null || id != _sceneLibrary.SelectedId;
-                var previousPendingAudio = _pendingSceneAudio;
-                var previousPendingMirrors = _pendingPictureMirrorSettings is null
-                    ? null
-                    : new Dictionary<int, StudioPictureMirrorSetting>(_pendingPictureMirrorSettings);
-                var current = _sceneLibrary;
-                string previousFingerprint = "";
-                if (restoredCollection is null)
-                {
-                current = RememberDraftInLibrary();
-                previousFingerprint = _scene.Draft.Encode();
-                }
-                var target = (restoredCollection ?? current).Scenes.First(item => item.Id == id);
-                if (!(await EnterValidPictureFreeDraftAsync()
-                        || await ResetPictureFreeDraftIfIdleAsync()))
-                {
-                    _draftStatus.Text = T("studio.picture.too_many");
-                    return false;
-                }
-                _scene.Edit(target.Scene);
-                _pictureDeviceMirrorOverrides.Clear();
-                _collectionLibraryForDeviceMirror = null;
-                _pictureMirrorKeysConfiguredForDraft.Clear();
-                current = current with { SelectedId = id };
-                _sceneLibrary = current;
-                if (restoredCollection is not null || target.Audio is not null)
-                {
-                    _pendingSceneAudio = target.Audio?.ToArray();
-                    _pendingPictureMirrorSettings = target.PictureMirrors?.ToDictionary(
-                        setting => setting.PictureId,
-                        setting => setting);
-                    if (restoredCollection is not null)
-                    {
-                        await ConfigureDetectedPicturesAsync();
-                    }
-                }
-                if (restoredCollection is not null || switchingScene)
-                {
-                    ClearSceneDeviceOwnerDraft();
-                }
-                RefreshSceneButtons();
-                RaiseSceneTransitionChanged();
-                if (switchingScene)
-                {
-                    var useInstantReplayTransition = _vm.IsDirectorMode && !_ableton.State.Link.Enabled;
-                    _replayTargetHasRuntimeDelta = _vm.IsDirectorMode;
-                    if (restoredCollection is not null)
-                    {
-                        _replayTargetSceneId = restoredCollection.ReplayTarget.PendingContentId ?? Guid.Empty;
-                        _replayTargetCollectionRevision = restoredCollection.ReplayTarget.PendingCollectionRevision;
-                    }
-                    else
-                    {
-                        _replayTargetSceneId = id;
-                        _replayTargetCollectionRevision = current.ReplayTarget.PendingCollectionRevision;
-                    }
-                    if (useInstantReplayTransition)
-                    {
-                        try
-                        {
-                            await ReplayActualProgramAsync(
-                                startLink: false,
-                                advanceTimeline: false,
-                                refreshThumbnail: true);
-                        }
-                        catch (Exception ex)
-                        {
-                            var rollbackSettings = previousPendingMirrors is null
-                                ? null
-                                : StudioSceneAudio.All.Select(setting =>
-                                    previousPendingMirrors.TryGetValue(setting.PictureId, out var mirror)
-                                        ? setting with { Mirrored = mirror.Mirrored }
-                                        : setting).ToArray();
-                            _scene.BeginOutput();
-                            StudioNative.cc_studio_scene_discard_output();
-                            _scene.CompleteOutput();
-                            await _runtimeArtifacts.RunAsync(() =>
-                            {
-                                PurgeScenePictureRuntimeArtifacts(_scene.Draft);
-                                if (_vm.CaptureModeEnabled)
-                                {
-                                    _ableton.ClearMedia();
-                                }
-                            });
-                            _scene.Edit(_scene.Applied);
-                            _pendingSceneAudio = previousPendingAudio;
-                            _pendingPictureMirrorSettings = rollbackSettings?.ToDictionary(
-                                setting => setting.PictureId,
-                                setting => setting);
-                            _collectionLibraryForDeviceMirror = _sceneLibrary;
-                            await SynchronizePictureDeviceMirrorOverridesFromCollectionAsync();
-                            ReconcilePictureMirrorKeysToApplied();
-                            if (_sceneLibrary is not null)
-                            {
-                                _sceneLibrary = _sceneLibrary with { SelectedId = _scene.SelectedId };
-                            }
-                            ClearSceneDeviceOwnerDraft();
-                            RefreshSceneButtons();
-                            if (_sceneLibrary is not null)
-                            {
-                                await ReconcileReplayTargetAfterSceneSaveAsync();
-                                SaveReplayTargetQuietly();
-                            }
-                            _replayTargetHasRuntimeDelta = _scene.IsDirty;
-                            _draftStatus.Text = T("director.replay.blocked");
-                            RaiseSceneTransitionChanged();
-                            UpdateAudioSaveRetry();
-                            if (ex is InvalidOperationException or IOException or NotSupportedException)
-                            {
-                                return false;
-                            }
-                            throw;
-                        }
-                    }
-                }
-                if (restoredCollection is null && _sceneLibrary is not null)
-                {
-                    var replayTargetChanged = await ReconcileReplayTargetAfterSceneSaveAsync();
-                    var snapshot = new Dictionary<string, string>
-                    {
-                        [SceneLibraryKey] = _sceneLibrary.Encode(),
-                        [SceneKey] = _scene.Draft.Encode()
-                    };
-                    if (!await Task.Run(() => AppSettings.Instance.TrySetStringsAndFlush(snapshot)))
-                    {
-                        _scene.Edit(current.Scenes.First(item => item.Id == _scene.SelectedId).Scene);
-                        _pendingSceneAudio = previousPendingAudio;
-                        _pendingPictureMirrorSettings = previousPendingMirrors;
-                        _collectionLibraryForDeviceMirror = _sceneLibrary;
-                        await SynchronizePictureDeviceMirrorOverridesFromCollectionAsync();
-                        RefreshSceneButtons();
-                        SaveReplayTargetQuietly();
-                        _draftStatus.Text = T("studio.scene.save_failed");
-                        RaiseSceneTransitionChanged();
-                        UpdateAudioSaveRetry();
-                        return false;
-                    }
-                    _sceneSaveConfirmed = true;
-                    if (restoredCollection is null && _sceneLibrary is not null && previousFingerprint.Length > 0
-                        && !string.Equals(previousFingerprint, _sceneLibrary.SelectedScene.Scene.Encode(), StringComparison.Ordinal))
-                    {
-                        _collectionHistory.RecordSave(_sceneLibrary.SelectedScene.Scene);
-                    }
-                    if (replayTargetChanged)
-                    {
-                        SaveReplayTargetQuietly();
-                    }
-                    RaiseSceneTransitionChanged();
-                    UpdateAudioSaveRetry();
-                }
-                return true;
-            });
-        }
-        catch (ArgumentException)
-        {
-            _draftStatus.Text = T("studio.scene.switch_blocked");
-            return false;
-        }
-        catch (Exception ex)
-        {
-            Logger.Error("Studio", ex, "Scene selection failed");
-            _draftStatus.Text = T("s_1652130865");
-            return false;
-        }
-        finally
-        {
-            _busy = false;
-            UpdateSourceButtons();
-        }
-    }
-
     private async Task CreateNamedSceneAsync()
     {
         if (_busy || _dragging || _closed || _sceneLibrary is null)
@@ -361,99 +240,6 @@ internal sealed partial class StudioWindow
                 Audio = CaptureSceneAudio()
             }).ToArray()
         };
-    }
-
-    private async Task SaveNamedSceneAsync()
-    {
-        if (_busy || _dragging || _closed || _sceneLibrary is null)
-        {
-            return;
-        }
-        var name = StudioSceneLibrary.CleanName(_sceneName.Text);
-        if (name.Length == 0)
-        {
-            _draftStatus.Text = T("s_dfab805d03");
-            return;
-        }
-        _busy = true;
-        try
-        {
-            await _scenePersistence.RunAsync(async () =>
-            {
-                var previousLibrary = _sceneLibrary;
-                if (previousLibrary is null)
-                {
-                    return;
-                }
-                var previousPendingAudio = _pendingSceneAudio;
-                var previousPendingMirrors = _pendingPictureMirrorSettings is null
-                    ? null
-                    : new Dictionary<int, StudioPictureMirrorSetting>(_pendingPictureMirrorSettings);
-                if (!(await EnterValidPictureFreeDraftAsync()
-                        || await ResetPictureFreeDraftIfIdleAsync()))
-                {
-                    _draftStatus.Text = T("studio.picture.too_many");
-                    return;
-                }
-                var libraryWithDraftMirrors = RememberDraftInLibrary();
-                var editingName = !string.Equals(
-                    libraryWithDraftMirrors.SelectedScene.Scene.Encode(),
-                    _scene.Draft.Encode(),
-                    StringComparison.Ordinal);
-                _sceneLibrary = libraryWithDraftMirrors with
-                {
-                    Scenes = libraryWithDraftMirrors.Scenes.Select(item => item.Id == libraryWithDraftMirrors.SelectedId
-                        ? item with { Name = name }
-                        : item).ToArray()
-                };
-                RefreshSceneButtons();
-                if (editingName)
-                {
-                    RaiseSceneTransitionChanged();
-                }
-                await SaveDraftAutomaticallyAsync();
-                if (!_sceneSaveConfirmed)
-                {
-_sceneSaveIssue = T("studio.scene.save_failed");
-                    _sceneLibrary = previousLibrary;
-                    _pendingSceneAudio = previousPendingAudio;
-                    _pendingPictureMirrorSettings = previousPendingMirrors;
-                    RefreshSceneButtons();
-                    ClearRedundantDeviceMirrorOwners();
-                    RaiseSceneTransitionChanged();
-                    _draftStatus.Text = T("studio.scene.save_failed");
-                }
-                else
-                {
-                    PurgeSupersededScenePictureRuntimeArtifacts(previousLibrary);
-                    if (!_closed)
-                    {
-                        RefreshSceneButtons();
-                        ClearRedundantDeviceMirrorOwners();
-                        _collectionHistory.RecordSave(_scene.Draft);
-                        _draftStatus.Text = T("studio.scene.saved");
-                        RaiseSceneTransitionChanged();
-                    }
-                }
-            });
-            if (!_closed)
-            {
-                RefreshSceneButtons();
-                _draftStatus.Text = T("studio.scene.saved");
-            }
-        }
-        catch (Exception ex)
-        {
-            Logger.Error("Studio", ex, "Scene save failed");
-            _sceneSaveIssue = T("studio.scene.save_failed");
-            _draftStatus.Text = _sceneSaveIssue;
-        }
-        finally
-        {
-            _busy = false;
-            UpdateSourceButtons();
-            UpdateAudioSaveRetry();
-        }
     }
 
     private async Task SaveDraftAutomaticallyAsync()
@@ -568,11 +354,6 @@ _sceneSaveIssue = T("studio.scene.save_failed");
     internal bool RequestsSingleLinkProgramSurface => !_vm.IsDirectorMode &&
         (_singleLinkPresentationPending || _singleLinkPresentationVisible);
 
-    internal bool IsSingleLinkProgramPresented => !_vm.IsDirectorMode &&
-        _singleLinkPresentationVisible &&
-        _singleLinkRoute is { } ownedLease &&
-        IsSingleLinkLeaseCurrent(ownedLease, requireVisible: true);
-
     internal static bool TryGetSingleLinkProgramPresentation(
         MainViewModel vm,
         out SingleLinkProgramPresentation presentation)
@@ -614,103 +395,31 @@ _sceneSaveIssue = T("studio.scene.save_failed");
         return true;
     }
 
-    private async Task<bool> ShowLinkDirectorySourceInSingleViewCoreAsync(PririliaLinkDirectorTarget target)
+    internal static async Task<bool> DetachSingleLinkProgramAsync(MainViewModel vm)
     {
-        await _singleLinkRouteGate.WaitAsync();
+        if (_current is not { _closed: false } workspace || !ReferenceEquals(workspace._vm, vm)
+            || workspace._singleLinkRoute is null)
+        {
+            return true;
+        }
+        await workspace._singleLinkRouteGate.WaitAsync();
         try
         {
-            if (_closed || !_started || !_singleLinkOnlyRuntime || _vm.IsDirectorMode
-                || _workspacePreparationPending
-                || _singleLinkTransitionPending || _busy || _audioBusy || _pickerOpen
-                || _vm.IsMainSourceReplacementBusy || HasSingleViewOutputOwner())
-            {
-                return false;
-            }
-            if (!TryResolveRetainedLinkTarget(target, out var retainedInstance, out var retainedSourceLayer)
-                || retainedInstance is null || retainedSourceLayer is null
-                || _linkStatus.GetValueOrDefault(target.Source).State
-                    != AndroidPhoneSourceState.Streaming)
-            {
-                return false;
-            }
-            if (_singleLinkRoute is { } current
-                && current.Source == target.Source
-                && current.Epoch == target.Epoch
-                && ReferenceEquals(current.Instance, retainedInstance)
-                && current.InstanceRevision == retainedInstance.RouteRevision
-                && _singleLinkPresentationVisible)
+            if (workspace._singleLinkRoute is null)
             {
                 return true;
             }
-            if (_singleLinkRoute is not null)
+            if (workspace.HasSingleViewOutputOwner())
             {
-                DetachSingleLinkProgramUnderGate();
-            }
-            // A detach or external transition may await before releasing the
-            // route gate. Re-admit the retained target through the complete
-            // validation ladder rather than using the pre-detach instance.
-            if (!TryResolveRetainedLinkTarget(target, out retainedInstance, out retainedSourceLayer)
-                || retainedInstance is null || retainedSourceLayer is null
-                || _linkStatus.GetValueOrDefault(target.Source).State
-                    != AndroidPhoneSourceState.Streaming)
-            {
+                vm.ShowToast(T("studio.watch.link.stop_before_detach"), null);
                 return false;
             }
-
-            var programScene = StudioSingleLinkProgramScene.Create(
-                _scene.Applied.Layers.Single(candidate => candidate.Source == 0),
-                retainedSourceLayer);
-            var layer = programScene.Layers.Single(candidate => candidate.Source == target.Source);
-            var generation = Interlocked.Increment(ref _singleLinkRouteGeneration);
-            var displayName = _linkDirectoryIdentities.GetValueOrDefault(target.Source).Value;
-            if (string.IsNullOrWhiteSpace(displayName)) displayName = retainedSourceLayer.Name;
-            if (string.IsNullOrWhiteSpace(displayName)) displayName = "PRIRILIA Link";
-            var lease = new SingleLinkProgramLease(
-                target.Source,
-                target.Epoch,
-                retainedInstance,
-                retainedInstance.RouteRevision,
-                generation,
-                layer,
-                programScene,
-                displayName,
-                _showingCurrent);
-            _singleLinkRoute = lease;
-            _singleLinkPresentationPending = true;
-            _singleLinkPresentationVisible = false;
-            try
-            {
-                SetFullscreenPresentation(true);
-                NotifySingleLinkProgramPresentationChanged();
-                ConfirmAppliedReplayRevision(PushScene(programScene, replaceRetainedSources: true));
-                ConfigureSingleLinkProgramAudio(lease);
-                if (!await WaitForSingleLinkProgramPresentAsync(lease))
-                {
-                    throw new InvalidOperationException("Single View Link first presentation did not complete.");
-                }
-                _singleLinkPresentationPending = false;
-                _singleLinkPresentationVisible = true;
-                _showingCurrent = true;
-                _editCanvas.Visibility = Visibility.Collapsed;
-                StudioNative.cc_studio_preview_current(1);
-                RefreshPictureBeautySchedule(immediate: true);
-                NotifySingleLinkProgramPresentationChanged();
-                return true;
-            }
-            catch (Exception ex)
-            {
-                Logger.Error("Studio", new InvalidOperationException(ex.GetType().Name),
-                    "Single View auxiliary Link presentation failed");
-                if (ReferenceEquals(_singleLinkRoute, lease))
-                {
-                    DetachSingleLinkProgramUnderGate();
-                }
-                return false;
-            }
+            workspace.DetachSingleLinkProgramUnderGate();
+            return true;
         }
         finally
         {
-            _singleLinkRouteGate.Release();
+            workspace._singleLinkRouteGate.Release();
         }
     }
 }

@@ -321,6 +321,49 @@ internal sealed partial class StudioWindow : UserControl
         return replayButton;
     }
 
+    private void UpdateProgramReplay()
+    {
+        _session.RefreshProgramHighlightConfiguration();
+        if (_replayToggle is null) return;
+        if (_resourcePressureReplayStop.IsActive && !_resourcePressureReplayStop.RequiresRestart &&
+            !_replayBusy && !_session.ReplaySaving)
+        {
+            _ = ApplyPendingResourcePressureAsync();
+            return;
+        }
+        _replayToggle.Content = _session.HasReplay ? T("s_14966ec531") : T("Start replay");
+        var stopping = _resourcePressureReplayStop.IsActive;
+        if (_replayTargetChoice is not null)
+        {
+            _replayTargetChoice.IsEnabled = CanChangeReplayTarget;
+            _replayTargetChoice.SelectedIndex = (int)ReplayTarget;
+        }
+        if (_replayScope is not null)
+            _replayScope.Text = L10n.L(ReplayTarget == StudioReplayTarget.Program
+                ? "studio/replay/scope/program"
+                : "studio/replay/scope/main");
+        _replayToggle.IsEnabled = (_session.HasReplay || ReplayTargetAvailable) &&
+            !stopping && !_programReplayCleanupFailed && !_replayBusy &&
+            !_session.ReplaySaving && !_busy && _started && !_closed &&
+            (_session.HasReplay || CanOfferNewOutput);
+        _replaySave.IsEnabled = _programHighlight.IsEnabled = ReplayTargetAvailable && !stopping && !_replayBusy &&
+            !_session.ReplaySaving && _session.HasReplay && _session.ReplayAdmitted &&
+            _session.ReplaySeconds >= 1;
+        if (_session.HasReplay && !_session.ReplayAdmitted && !_replayBusy)
+            _ = ToggleProgramReplayAsync();
+        if (_programHighlightToggle is not null)
+        {
+            _programHighlightToggle.IsEnabled = ReplayTargetAvailable && !stopping && !_replayBusy &&
+                !_closed && _started && !_session.EncoderRecoveryRequired;
+            if (_programHighlightStarting == 0 && !_replayBusy &&
+                !_session.ProgramHighlightsEnabled && _programHighlightToggle.IsOn)
+                _programHighlightToggle.IsOn = false;
+        }
+        if (!_replayBusy && !_session.ReplaySaving &&
+            _session.TryBeginProgramHighlight(out var evt, out var pending, out var media))
+            _ = SaveAutomaticProgramHighlightAsync(evt, pending, media);
+    }
+
     private async Task ToggleProgramReplayAsync()
     {
         if (_replayBusy || _closed || _programReplayCleanupFailed) return;

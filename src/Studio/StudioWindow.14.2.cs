@@ -19,41 +19,6 @@ namespace SelvoNor.Studio;
 internal sealed partial class StudioWindow : UserControl
 {
 
-    private void DetachSingleLinkProgramUnderGate()
-    {
-        var lease = _singleLinkRoute;
-        if (lease is null) return;
-        // Invalidate the exact lease before restoring or publishing the retained program.
-        // A delayed worker, runtime, decoder, encoder or presentation callback cannot pass its
-        // generation guard once the same retired epoch is later restored as the owner.
-        Interlocked.Increment(ref _singleLinkRouteGeneration);
-        _singleLinkPresentationPending = false;
-        _singleLinkPresentationVisible = false;
-        _singleLinkRoute = null;
-        NotifySingleLinkProgramPresentationChanged();
-        try
-        {
-            // Fence the applied graph first, then publish the owner-changing draft.
-            ConfirmAppliedReplayRevision(PushScene(_scene.Applied, true));
-            PushScene(_scene.Draft, admitEdges: false);
-            _showingCurrent = lease.RestoreShowingCurrent;
-            StudioNative.cc_studio_preview_current(_showingCurrent ? 1 : 0);
-            _vm.IsWatchingStudioProgram = _vm.IsDirectorMode && _showingCurrent;
-        }
-        catch (Exception ex)
-        {
-            Logger.Error("Studio", new InvalidOperationException(ex.GetType().Name),
-                "Program scene restoration after Single View Link failed");
-        }
-        finally
-        {
-            RestoreProgramAudioAfterSingleLink(lease);
-            SetFullscreenPresentation(false);
-            RefreshPictureBeautySchedule(immediate: true);
-            NotifySingleLinkProgramPresentationChanged();
-        }
-    }
-
     private void NotifySingleLinkProgramPresentationChanged()
     {
         UpdatePhoneControlScope();
@@ -68,6 +33,30 @@ internal sealed partial class StudioWindow : UserControl
         // Auth callbacks must not wait on GUI draining or recording finalization. This owns the
         // already-attached lease (never the replaceable draft adapter).
         _ = ReconcileSingleLinkProgramLeaseAsync(exactSource);
+    }
+
+    private bool SingleLinkProgramOutputIsCurrent()
+    {
+        var lease = _singleLinkRoute;
+        return lease is not null && _singleLinkPresentationVisible &&
+               IsSingleLinkLeaseCurrent(lease, requireStreaming: true) &&
+               WindowsCreationAllowance.Admits(0, 1, _vm.CreationAllowance.Pictures, 8);
+    }
+
+    private void BuildSourceControls(StackPanel controls)
+    {
+        _addVideo = new Button { Content = T("s_13674210ba") };
+        AutomationProperties.SetAutomationId(_addVideo, "StudioAddVideo");
+        _addVideo.Click += async (_, _) => await AddVideoAsync();
+        controls.Children.Add(_addVideo);
+        _addDesktop = new Button { Content = T("windows/studio/add_display") };
+        _addDesktop.Click += async (_, _) => await AddDesktopAsync();
+        controls.Children.Add(_addDesktop);
+        controls.Children.Add(new TextBlock { Text = T("windows/studio/display_per_slot"), TextWrapping = TextWrapping.Wrap, FontSize = 12 });
+        _addLink = new Button { Content = L10n.L("windows/link_hub/new_connection") };
+        _addLink.Click += async (_, _) => await AddLinkAsync();
+        controls.Children.Add(_addLink);
+        controls.Children.Add(_linkConnection);
     }
 
     private void RestoreOwnCaptureWindows()

@@ -91,55 +91,74 @@ internal sealed partial class StudioWindow : UserControl {
         sceneRow.Children.Add(recoveryActions);
     }
 
-    private void InitializeSceneLibrary() {
-        try {
-            var currentPrimary = _vm.CurrentStudioPrimaryDescriptor();
-            bool alignLegacyBuiltInMirror = (_vm.StudioPrimaryVideoDevice ?? _vm.SelectedVideoDevice)?.IsBuiltInCamera == true
-                && !string.IsNullOrWhiteSpace(currentPrimary.SourceKey);
-            StudioScene AlignLegacySceneMirror(StudioScene scene)
-                => alignLegacyBuiltInMirror
-                    ? scene.AlignLegacyPrimaryMirror(currentPrimary.SourceKey, _initialSingleViewAppearance.Mirrored)
-                    : scene;
-            StudioSceneLibrary AlignLegacyLibraryMirror(StudioSceneLibrary sceneLibrary)
-                => alignLegacyBuiltInMirror
-                    ? sceneLibrary.AlignLegacyPrimaryMirror(currentPrimary.SourceKey, _initialSingleViewAppearance.Mirrored)
-                    : sceneLibrary;
-            string saved = ReadSceneSetting(SceneLibraryKey, "Studio.Director.SceneLibrary.v1");
-            if (saved.Length > 0) {
-                _sceneLibrary = AlignLegacyLibraryMirror(StudioSceneLibrary.Decode(saved).CanonicalizeCameras(_scene.Applied, Array.Empty<(int, StudioSourceRuntime)>()));
-                var active = _sceneLibrary.Scenes.First(item => item.Id == _sceneLibrary.SelectedId);
-                _scene.Edit(active.Scene);
-                _pendingSceneAudio = active.Audio?.ToArray();
-            } else {
-                string draft = ReadSceneSetting(SceneKey, "Studio.Director.Scene.v1");
-                if (draft.Length > 0) {
-                _scene.Edit(AlignLegacySceneMirror(StudioScene.Decode(draft))); } else {
-                    byte[]? lookSnapshot = _initialSingleViewAppearance.StoredLookBytes;
-                    if (lookSnapshot != null) {
-                        var expectedLook = _initialSingleViewAppearance.Look;
-                        if (expectedLook != null) {
-                            string savedLookId = StudioLookStore.Default.Save(lookSnapshot,
-                                expectedLook.Id.StartsWith("online.", StringComparison.Ordinal),
-                                expectedLook.Id.StartsWith("monitor.", StringComparison.Ordinal));
-                            if (savedLookId != expectedLook.Id)
-                                throw new InvalidDataException("Scene look snapshot changed.");
-                        }
-                    }
-                    _scene.Update(_initialSingleViewAppearance.ApplyTo(
-                        _scene.Draft.Layers.Single(layer => layer.Source == StudioSourceKind.Camera)));
-                    if (_initialSingleViewAppearance.LookPermissionMissing)
-                        _vm.ShowToast(T("s_ca2266107c"), null);
-                }
-                _sceneLibrary = StudioSceneLibrary.FromLegacy(_scene.Draft, T("windows/shell/scene_1")).CanonicalizeCameras(_scene.Applied, Array.Empty<(int, StudioSourceRuntime)>());
-            }
-        } catch {
-            _sceneLibrary = StudioSceneLibrary.FromLegacy(_scene.Draft, T("windows/shell/scene_1"));
-            _automaticScenePersistenceAllowed = false;
-            _draftStatus.Text = T("windows/shell/scene_ratio_retry");
+    private async Task<bool> SelectNamedSceneAsync(
+        Guid id,
+        StudioSceneLibrary? restoredCollection = null) {
+        if (!_started || _closed || _busy || _dragging || _sceneLibrary == null) return false;
+        int targetPosition = Array.FindIndex(
+            (restoredCollection ?? _sceneLibrary).Scenes,
+            item => item.Id == id);
+        if (!_vm.CreationAllowance.AdmitsScene(
+                targetPosition, id == _sceneLibrary.SelectedId)) {
+            ExplainSceneQuota();
+            return false;
         }
-        RefreshSceneButtons();
-        UpdateQuotaStatus();
-        UpdateProgramReplay();
+        _busy = true;
+        try {
+            return await _scenePersistence.RunAsync(async () => {
+                if (_closed || _sceneLibrary == null) return false;
+                StudioSceneLibrary collectionBefore = RememberDraftInLibrary();
+                var selected = collectionBefore.Scenes.First(item => item.Id == id);
+                if (!_vm.Membership.Context.CanCreateScene(selected.Scene) ||
+                    selected.Audio.Length > CloudEntitlementContext.CreativeIndices.MaxOutputTracks) {
+                    ExplainSceneQuota();
+                    return false;
+                }
+                StudioSceneAudio[]? selectedAudio = _pendingSceneAudio ?? selected.Audio;
+                _scene.Edit(selected.Scene);
+                _scene.Reject();
+                _sceneLibrary = restoredCollection == null || restoredCollection.SelectedId != id
+                    ? collectionBefore with { SelectedId = id }
+                    : restoredCollection;
+                await SaveNamedSceneAuxiliaryAsync();
+                _pendingSceneAudio = selectedAudio;
+                if (!ApplySelectedSceneRuntime(reconnectVideo: _device != null))
+                    return false;
+                return true;
+            });
+        } catch (ArgumentException) {
+            _draftStatus.Text = T("windows/membership/ratio_change_fallback");
+            return false;
+        } catch (Exception error) {
+            Logger.Error("Studio", error, "Scene selection failed");
+            _draftStatus.Text = T("s_1652130865");
+            return false;
+        } finally {
+            _busy = false;
+            UpdateSourceButtons();
+        }
+    }
+
+    private async Task SaveNamedSceneAsync() {
+        if (_busy || _dragging || _closed || _sceneLibrary == null) return;
+        string name = StudioSceneLibrary.CleanName(_sceneName.Text);
+        if (name.Length == 0) { _draftStatus.Text = T("s_dfab805d03"); return; }
+        _busy = true;
+        try {
+            await _scenePersistence.RunAsync(async () => {
+                _sceneLibrary = RememberDraftInLibrary().WithSelectedName(name);
+                await SaveNamedSceneAuxiliaryAsync();
+            });
+            if (!_closed) { RefreshSceneButtons(); _draftStatus.Text = T("windows/shell/scene_saved"); }
+        } catch (Exception error) {
+            Logger.Error("Studio", error, "Scene save failed");
+            _sceneSaveIssue = T("windows/shell/scene_encode_failed");
+            _draftStatus.Text = _sceneSaveIssue;
+        } finally {
+            _busy = false;
+            UpdateSourceButtons();
+            UpdateAudioSaveRetry();
+        }
     }
 
     private void UpdateQuotaStatus() {
@@ -164,4 +183,8 @@ internal sealed partial class StudioWindow : UserControl {
         _vm.ShowMembershipQuotaTip("studio_inputs", "studio.input_quota",
             _draftStatus.Text);
     }
+
+    internal bool IsSingleLinkProgramPresented =>
+        !_vm.IsDirectorMode && _singleLinkPresentationVisible && _singleLinkRoute is { } route &&
+        IsSingleLinkLeaseCurrent(route, true);
 }

@@ -54,62 +54,6 @@ internal sealed partial class StudioWindow : UserControl
             _epochs.GetValueOrDefault(source), descriptor.RuntimeId);
     }
 
-    private ValueTask RollbackProductionReceiverAsync(
-        int source,
-        Guid owner,
-        ulong epoch,
-        StudioLinkSource exactSource,
-        StudioSceneLayer? expectedRestore,
-        bool addToCurrentScene)
-    {
-        var completion = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
-        if (!DispatcherQueue.TryEnqueue(async () =>
-            {
-                try
-                {
-                    if (_closed || !_links.TryGetValue(source, out var current) ||
-                        !ReferenceEquals(current, exactSource) ||
-                        _linkOwners.GetValueOrDefault(source) != owner || _epochs.GetValueOrDefault(source) != epoch)
-                        return;
-                    _links.Remove(source);
-                    InvalidateSource(source);
-                    _linkStatus.Remove(source);
-                    if (expectedRestore is null)
-                    {
-                        if (addToCurrentScene)
-                            _scene.Remove(layer => layer.Kind == StudioSourceKind.Link && layer.Source == source);
-                        // A failed activation of a new directory entry never enters that
-                        // directory. Retain only explicit cleanup metadata for its exact live
-                        // receiver and never steal an unrelated current-runtime Link entry.
-                        else AddRetainedLinkTransport(source, exactSource.Identity,
-                            _linkDirectoryIdentities.GetValueOrDefault(source).DeviceName
-                            is { Length: > 0 } retainedName ? retainedName : "PRIRILIA Link");
-                        if (source != 0) _occupied.Remove(source);
-                    }
-                    else if (addToCurrentScene && _scene.Draft.Layers.Contains(expectedRestore))
-                        _scene.RemoveLayers(layers => layers.Contains(expectedRestore));
-                    else _linkTransportDescriptors[source] = expectedRestore;
-                    if (addToCurrentScene && IsLinkWorkspaceCurrent(_currentWorkspaceEpoch))
-                    {
-                        if (_vm.IsDirectorMode)
-                        {
-                            ShowDraft();
-                            RefreshDraft(select: true);
-                        }
-                        else RefreshPrimaryIngest();
-                    }
-                    await exactSource.DisposeAsync();
-                    completion.TrySetResult();
-                }
-                catch (Exception exception)
-                {
-                    completion.TrySetException(exception);
-                }
-            }))
-            completion.TrySetResult();
-        return new ValueTask(completion.Task);
-    }
-
     private static string LinkStateLabel(AndroidPhoneSourceStatus status) => status.State switch
     {
         AndroidPhoneSourceState.Streaming => T("studio.link.connected"),

@@ -57,26 +57,82 @@ namespace SelvoNor.Studio
             return await workspace.ShowLinkDirectorySourceInSingleViewCoreAsync(target);
         }
 
-        internal static async Task<bool> DetachSingleLinkProgramAsync(MainViewModel vm)
+        private async Task<bool> ShowLinkDirectorySourceInSingleViewCoreAsync(PririliaLinkDirectorTarget target)
         {
-            var workspace = _current;
-            if (workspace is null || workspace._closed ||
-                !ReferenceEquals(workspace._vm, vm) || workspace._singleLinkRoute is null) return true;
-            await workspace._singleLinkRouteGate.WaitAsync();
+            await _singleLinkRouteGate.WaitAsync();
             try
             {
-                if (workspace._singleLinkRoute is null) return true;
-                if (workspace.HasSingleViewOutputOwner())
+                if (_closed || !_started || !_singleLinkOnlyRuntime || _vm.IsDirectorMode ||
+                    _workspacePreparationPending || _singleLinkTransitionPending || _busy ||
+                    _audioBusy || _pickerOpen || _vm.IsMainSourceReplacementBusy ||
+                    HasSingleViewOutputOwner() ||
+                    !TryResolveRetainedLinkTarget(target, out var link, out var layer) || link is null ||
+                    layer is null ||
+                    _linkStatus.GetValueOrDefault(target.Source).State !=
+                        AndroidPhoneSourceState.Streaming)
                 {
-                    vm.ShowToast(StudioText.StudioOutputBusy, null);
                     return false;
                 }
-                workspace.DetachSingleLinkProgramUnderGate();
-                return true;
+                var existing = _singleLinkRoute;
+                if (existing is not null && existing.Source == target.Source &&
+                    existing.Epoch == target.Epoch && ReferenceEquals(existing.Instance, link) &&
+                    existing.InstanceRevision == link.RouteRevision && _singleLinkPresentationVisible)
+                {
+                    return true;
+                }
+                if (_singleLinkRoute is not null) DetachSingleLinkProgramUnderGate();
+                if (!TryResolveRetainedLinkTarget(target, out link, out layer) || link is null ||
+                    layer is null ||
+                    _linkStatus.GetValueOrDefault(target.Source).State !=
+                        AndroidPhoneSourceState.Streaming)
+                {
+                    return false;
+                }
+                var draft = StudioSingleLinkProgramScene.Create(
+                    _scene.Applied.Layers.Single(candidate => candidate.Source == 0), layer);
+                var phoneLayer = draft.Layers.Single(candidate => candidate.Source == target.Source);
+                var generation = Interlocked.Increment(ref _singleLinkRouteGeneration);
+                var directoryName = _linkDirectoryIdentities
+                    .GetValueOrDefault(target.Source).Item2;
+                if (string.IsNullOrWhiteSpace(directoryName)) directoryName = layer.Name;
+                if (string.IsNullOrWhiteSpace(directoryName)) directoryName = "PRIRILIA Link";
+                var lease = new SingleLinkProgramLease(
+                    target.Source, target.Epoch, link, link.RouteRevision, generation,
+                    phoneLayer, draft, directoryName, _showingCurrent);
+                _singleLinkRoute = lease;
+                _singleLinkPresentationPending = true;
+                _singleLinkPresentationVisible = false;
+                try
+                {
+                    SetFullscreenPresentation(true);
+                    NotifySingleLinkProgramPresentationChanged();
+                    ConfirmAppliedReplayRevision(PushScene(draft, true));
+                    ConfigureSingleLinkProgramAudio(lease);
+                    if (!await WaitForSingleLinkProgramPresentAsync(lease))
+                    {
+                        throw new InvalidOperationException(
+                            "Single View Link first presentation did not complete.");
+                    }
+                    _singleLinkPresentationPending = false;
+                    _singleLinkPresentationVisible = true;
+                    _showingCurrent = true;
+                    _editCanvas.Visibility = Visibility.Collapsed;
+                    StudioNative.cc_studio_preview_current(1);
+                    RefreshPictureBeautySchedule(true);
+                    NotifySingleLinkProgramPresentationChanged();
+                    return true;
+                }
+                catch (Exception ex)
+                {
+                    Logger.Error("Studio", new InvalidOperationException(ex.GetType().Name),
+                        "Single View auxiliary Link presentation failed");
+                    if (ReferenceEquals(_singleLinkRoute, lease)) DetachSingleLinkProgramUnderGate();
+                    return false;
+                }
             }
             finally
             {
-                workspace._singleLinkRouteGate.Release();
+                _singleLinkRouteGate.Release();
             }
         }
 
@@ -212,6 +268,37 @@ namespace SelvoNor.Studio
             UpdateMonitorRoutes();
         }
 
+        private void DetachSingleLinkProgramUnderGate()
+        {
+            var lease = _singleLinkRoute;
+            if (lease is null) return;
+            Interlocked.Increment(ref _singleLinkRouteGeneration);
+            _singleLinkPresentationPending = false;
+            _singleLinkPresentationVisible = false;
+            _singleLinkRoute = null;
+            NotifySingleLinkProgramPresentationChanged();
+            try
+            {
+                ConfirmAppliedReplayRevision(PushScene(_scene.Applied, true));
+                PushScene(_scene.Draft, false);
+                _showingCurrent = lease.RestoreShowingCurrent;
+                StudioNative.cc_studio_preview_current(_showingCurrent ? 1 : 0);
+                _vm.IsWatchingStudioProgram = _vm.IsDirectorMode && _showingCurrent;
+            }
+            catch (Exception ex)
+            {
+                Logger.Error("Studio", new InvalidOperationException(ex.GetType().Name),
+                    "Program scene restoration after Single View Link failed");
+            }
+            finally
+            {
+                RestoreProgramAudioAfterSingleLink(lease);
+                SetFullscreenPresentation(false);
+                RefreshPictureBeautySchedule(true);
+                NotifySingleLinkProgramPresentationChanged();
+            }
+        }
+
         private async Task ReconcileSingleLinkProgramLeaseAsync(
             StudioLinkSource exactSource)
         {
@@ -266,15 +353,6 @@ namespace SelvoNor.Studio
 
         private StudioScene ProgramSceneForOutput =>
             _singleLinkRoute?.Scene ?? _scene.Applied;
-
-        private bool SingleLinkProgramOutputIsCurrent()
-        {
-            var lease = _singleLinkRoute;
-            return lease is not null && _singleLinkPresentationVisible &&
-                IsSingleLinkLeaseCurrent(lease, requireStreaming: true) &&
-                WindowsCreationAllowance.Admits(
-                    WindowsCaptureAction.Snapshot, 1, _vm.CreationAllowance.Pictures);
-        }
 
         internal static bool IsSingleLinkEnhanced(MainViewModel vm)
         {
@@ -381,27 +459,6 @@ namespace SelvoNor.Studio
                 await Task.Delay(100);
             try { await _vm.StartCaptureCommand.ExecuteAsync(null); }
             catch (Exception ex) { Logger.Log("LinkMirror", "capture restore failed: " + ex.Message); }
-        }
-
-        private void BuildSourceControls(StackPanel controls)
-        {
-            _addVideo = new Button { Content = T("s_13674210ba") };
-            AutomationProperties.SetAutomationId(_addVideo, "StudioAddVideo");
-            _addVideo.Click += async (_, _) => await AddVideoAsync();
-            controls.Children.Add(_addVideo);
-            _addDesktop = new Button { Content = " / After selection" };
-            _addDesktop.Click += async (_, _) => await AddDesktopAsync();
-            controls.Children.Add(_addDesktop);
-            controls.Children.Add(new TextBlock
-            {
-                Text = StudioText.StudioSourceOnceHelp,
-                TextWrapping = TextWrapping.Wrap,
-                FontSize = 12
-            });
-            _addLink = new Button { Content = L10n.L("windows/link_hub/new_connection") };
-            _addLink.Click += async (_, _) => await AddLinkAsync(0, null, null, true);
-            controls.Children.Add(_addLink);
-            controls.Children.Add(_linkConnection);
         }
         private void ProtectOwnCaptureWindows()
         {

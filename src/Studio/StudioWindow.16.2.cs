@@ -73,68 +73,6 @@ internal sealed partial class StudioWindow : UserControl
         return workspace._links.ContainsKey(target.Source);
     }
 
-    internal static bool RemoveRetainedLinkDirectorySource(
-        MainViewModel vm, PririliaLinkDirectorTarget target)
-    {
-        StudioWindow? workspace = _current;
-        if (workspace is null || workspace._closed ||
-            !ReferenceEquals(workspace._vm, vm) || !target.IsValid ||
-            workspace._epochs.GetValueOrDefault(target.Source) != target.Epoch ||
-            workspace._links.ContainsKey(target.Source))
-        {
-            return false;
-        }
-        if (workspace._scene.Draft.Layers.Any(layer => layer.Source == target.Source))
-        {
-            workspace._scene.Remove(target.Source);
-        }
-        workspace._epochs.TryRemove(target.Source, out _);
-        workspace._runtimes.Remove(target.Source);
-        if (workspace._scene.Applied.Layers.Any(layer => layer.Source == target.Source))
-        {
-            workspace._occupied.Add(target.Source);
-        }
-        else
-        {
-            workspace._occupied.Remove(target.Source);
-        }
-        workspace._linkOwners.TryRemove(target.Source, out _);
-        workspace._reservedLinkSlots.Remove(target.Source);
-        workspace._linkEndpoints.Remove(target.Source);
-        workspace._linkDirectoryIdentities.Remove(target.Source);
-        workspace._linkTransportDescriptors.Remove(target.Source);
-        workspace._linkReconnectRequiresScan.Remove(target.Source);
-        workspace._linkStatus.Remove(target.Source);
-        if (vm.IsDirectorMode)
-        {
-            workspace.ShowDraft();
-            workspace.RefreshDraft(updatePhoneControlScope: true);
-        }
-        workspace.UpdatePhoneControlScope();
-        workspace.UpdateSourceButtons();
-        return true;
-    }
-
-    internal static void OpenLinkDirectorySource(MainViewModel vm, PririliaLinkDirectorTarget target)
-    {
-        StudioWindow? workspace = _current;
-        if (workspace is null || workspace._closed ||
-            !ReferenceEquals(workspace._vm, vm) ||
-            !workspace.TryResolveLinkDirectorLayer(target, out _))
-        {
-            ShowStaleLinkDirectoryTarget(vm);
-            return;
-        }
-        // Reject while the application closes or another mode admission is
-        // still pending.
-        if (IsApplicationClosing || _modeAdmissionPending)
-        {
-            vm.ShowToast(StudioText.Busy, null);
-            return;
-        }
-        Open(vm, startDirector: true, linkDirectoryTarget: target);
-    }
-
     internal static bool AddLinkDirectorySourceToDirector(
         MainViewModel vm, PririliaLinkDirectorTarget target)
     {
@@ -158,44 +96,6 @@ internal sealed partial class StudioWindow : UserControl
             return true;
         }
         return workspace.TryAddLinkDirectorySourceToDirector(target);
-    }
-
-    private bool TryAddLinkDirectorySourceToDirector(PririliaLinkDirectorTarget target)
-    {
-        long epoch = CaptureDirectorWorkspaceEpoch();
-        if (epoch == 0 ||
-            !TryResolveRetainedLinkTarget(target, out _, out StudioSceneLayer? canonicalLayer) ||
-            canonicalLayer is null)
-        {
-            return false;
-        }
-
-        // The source is already a unique Link layer of the Draft; nothing to add.
-        if (TryResolveLinkDirectorLayer(target, out _))
-        {
-            return true;
-        }
-        // Check the layer limit before the Draft is changed.
-        if (!CanAddSceneLayer)
-        {
-            ExplainQuota(_scene.Draft.Layers.Length + 1);
-            return false;
-        }
-        // Validate once more immediately before the single add.
-        if (!IsDirectorWorkspaceCurrent(epoch) ||
-            !TryResolveRetainedLinkTarget(target, out _, out StudioSceneLayer? layer) ||
-            layer is null ||
-            _scene.Draft.Layers.Any(candidate => candidate.Source == target.Source))
-        {
-            return false;
-        }
-
-        _scene.Add(layer);
-        _selectedSource = target.Source;
-        ShowDraft();
-        RefreshDraft(updatePhoneControlScope: true);
-        UpdateSourceButtons();
-        return true;
     }
 
     private bool TryResolveRetainedLinkDescriptor(
@@ -327,6 +227,20 @@ internal sealed partial class StudioWindow : UserControl
         vm.ShowToast(L10n.L("windows/link_hub/source_changed"), null);
     }
 
+    private StudioWindow.VideoQualitySnapshot[] CaptureVideosForQuality()
+    {
+        return [.. _videos.Select(pair =>
+        {
+            if (!_runtimes.TryGetValue(pair.Key, out StudioSourceRuntime? owner)) return null;
+            StudioSceneLayer? candidate = _scene.Applied.Layers.Concat(_scene.Draft.Layers)
+                .FirstOrDefault(layer => layer.Source == pair.Key && owner.Matches(layer));
+            StudioVideoStatus status = pair.Value.Status();
+            if (candidate is null || status.State is < 1 or > 3) return null;
+            return new VideoQualitySnapshot(pair.Key, candidate.Identity, owner,
+                status, candidate.VideoLoops, pair.Value);
+        }).OfType<VideoQualitySnapshot>()];
+    }
+
     private static async Task SuspendVideosForQualityAsync(
         VideoQualitySnapshot[] snapshots)
     {
@@ -335,46 +249,5 @@ internal sealed partial class StudioWindow : UserControl
             await snapshot.Video.StopForQualityAsync();
             snapshot.Stopped = true;
         }
-    }
-
-    private async Task RestoreVideosAfterQualityAsync(VideoQualitySnapshot[] snapshots)
-    {
-        foreach (VideoQualitySnapshot snapshot in snapshots.Where(
-            static value => value.Stopped && !value.Restored))
-        {
-            if (_closed || !_videos.TryGetValue(snapshot.Source, out StudioVideoFileSource? video) ||
-                !ReferenceEquals(video, snapshot.Video) ||
-                !_runtimes.TryGetValue(snapshot.Source, out StudioSourceRuntime? current) ||
-                current != snapshot.Owner)
-            {
-                continue;
-            }
-            ulong epoch = NewEpoch(snapshot.Source);
-            _runtimes[snapshot.Source] = snapshot.Owner with { Epoch = epoch };
-            if (_scene.Applied.Layers.Any(layer =>
-                    layer.Source == snapshot.Source && snapshot.Owner.Matches(layer)))
-            {
-                _appliedEpochs[snapshot.Source] = epoch;
-            }
-            ConfirmAppliedReplayRevision(PushScene(_scene.Applied, rejectEnqueueFailure: true));
-            PushScene(publishDraft: false);
-            try
-            {
-                await video.RestartAtAsync(snapshot.Path, snapshot.Source, epoch,
-                    snapshot.Status, snapshot.Loop);
-                snapshot.Restored = true;
-            }
-            catch
-            {
-                _runtimes[snapshot.Source] = snapshot.Owner;
-                if (_scene.Applied.Layers.Any(
-                        layer => snapshot.Owner.Matches(layer)))
-                {
-                    _appliedEpochs[snapshot.Source] = snapshot.Owner.Epoch;
-                }
-                throw;
-            }
-        }
-        UpdateVideoControls();
     }
 }

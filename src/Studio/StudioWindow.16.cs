@@ -197,6 +197,55 @@ internal sealed partial class StudioWindow : UserControl
         }
     }
 
+    private ValueTask RollbackProductionReceiverAsync(
+        int source, Guid owner, ulong epoch, StudioLinkSource exactSource,
+        StudioSceneLayer expectedRestore, bool addToCurrentScene)
+    {
+        var completion = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+        if (!DispatcherQueue.TryEnqueue(() =>
+        {
+            bool ownsDestination =
+                _linkOwners.GetValueOrDefault(source) == owner &&
+                _epochs.GetValueOrDefault(source) == epoch &&
+                exactSource is not null && _links.TryGetValue(source, out var current) &&
+                ReferenceEquals(current, exactSource);
+            bool restoreMissing = expectedRestore is not null &&
+                !_scene.Draft.Layers.Contains(expectedRestore);
+            bool installedLayer = expectedRestore is null &&
+                _scene.Draft.Layers.Any(layer => layer.Source == source && layer.Kind == StudioSourceKind.Link);
+            var removed = ownsDestination && exactSource is not null
+                ? DisposeSourceCoreAsync(source) : Task.CompletedTask;
+            if (ownsDestination)
+            {
+                NewEpoch(source);
+                _linkOwners.TryRemove(new(source, owner));
+                if (installedLayer && addToCurrentScene)
+                    _scene.RemoveUnselectedSource(source, _selectedSource);
+                else if (expectedRestore is null)
+                {
+                    _linkTransportDescriptors.Remove(source);
+                    _linkDirectoryIdentities.Remove(source);
+                    _occupied.Remove(source);
+                }
+                else if (addToCurrentScene && restoreMissing)
+                {
+                    _selectedSource = source; ShowDraft();
+                    _scene.Update(expectedRestore with { Visible = false });
+                    RefreshDraft(true);
+                }
+            }
+            if (IsDirectorWorkspaceCurrent(CaptureDirectorWorkspaceEpoch()))
+            {
+                _draftStatus.Text = installedLayer && !restoreMissing && addToCurrentScene ? T("s_eb127ee55d") : T("");
+                RefreshDraft(); UpdateSourceButtons(); QueueIdleSynchronization();
+            }
+            _ = removed.ContinueWith(_ => completion.TrySetResult(),
+                CancellationToken.None, TaskContinuationOptions.ExecuteSynchronously,
+                TaskScheduler.Default);
+        })) completion.TrySetResult();
+        return new(completion.Task);
+    }
+
     private async Task<int> FreeRetainedLinkSlotAsync()
     {
         int free = FirstFreeRetainedLinkSlot();

@@ -15,42 +15,38 @@ namespace SelvoNor.Studio;
 
 internal sealed partial class StudioWindow : UserControl {
 
-    private void UpdateVideoControls() {
-        if (_videoControls is null || _videoPause is null || _videoReplay is null || _videoLoop is null ||
-            _videoSeekPosition is null || _videoSeekButton is null) return;
-        StudioSceneLayer? layer = _scene.Draft.Layers.FirstOrDefault(layer => layer.Source == _selectedSource);
-        bool video = layer?.Kind == StudioSourceKind.VideoFile;
-        _videoControls.Visibility = video ? Visibility.Visible : Visibility.Collapsed;
-        if (!video) return;
-        StudioVideoStatus status = _videos.TryGetValue(layer!.Source, out StudioVideoFileSource? file) ? file.Status() :
-            new StudioVideoStatus { State = StudioVideoTransportState.Disposed };
-        _videoPause.Content = status.State is StudioVideoTransportState.Playing or StudioVideoTransportState.Ended ? T("s_54af2b7721") : T("s_262cefc11c");
-        _videoPause.IsEnabled = !layer.Locked && !_busy && status.State is StudioVideoTransportState.Ready or StudioVideoTransportState.Playing or StudioVideoTransportState.Ended;
-        _videoReplay.IsEnabled = !layer.Locked && !_busy && status.State is StudioVideoTransportState.Ready or StudioVideoTransportState.Playing
-            or StudioVideoTransportState.Ended;
-        _videoState.Text = status.State switch {
-            StudioVideoTransportState.Ready => T("s_c2cf024481"), StudioVideoTransportState.Playing => T("s_da3c8fc390"),
-            StudioVideoTransportState.Ended => T("s_ddefc9d59c"), _ => T("s_8b36252633")
+    private void RefreshVirtualCamera() {
+        bool supported = _session!.HasVirtualCamera, publishing = _session.IsVirtualCameraPublishing, failed = _session.VirtualCameraFailed;
+        VirtualCameraPresentationState state = VirtualCameraPresentationPolicy.Resolve(supported, publishing, failed);
+        if (_cameraOutputLabel is not null) _cameraOutputLabel.Text = T("");
+        string status = state switch {
+            VirtualCameraPresentationState.Idle => T("s_a02252b77a"),
+            VirtualCameraPresentationState.Failed => T("s_3258072dfb"),
+            _ => T("s_51479610ff")
         };
-        if (status.Duration100ns > 0)
-            _videoState.Text += $" · {TimeSpan.FromTicks(status.Position100ns):mm\\:ss} / {TimeSpan.FromTicks(status.Duration100ns):mm\\:ss}";
-        _syncingVideo = true;
-        try {
-            _videoSeekPosition.Maximum = Math.Max(0d, status.Duration100ns / 10_000_000d);
-            if (_videoSeekRuntimeId != layer.RuntimeId || (!_videoSeekEditing && !_videoSeekDirty)) {
-                _videoSeekRuntimeId = layer.RuntimeId;
-                _videoSeekDirty = false;
-                _videoSeekPosition.Value = Math.Clamp(status.Position100ns / 10_000_000d, 0d, _videoSeekPosition.Maximum);
-            }
-            _videoSeekPosition.IsEnabled = _videoSeekButton.IsEnabled = !layer.Locked && !_busy &&
-                status.State is StudioVideoTransportState.Ready or StudioVideoTransportState.Playing or StudioVideoTransportState.Ended &&
-                status.Duration100ns > 0;
-        } finally { _syncingVideo = false; }
-        _syncingVideo = true;
-        try {
-            _videoLoop.IsOn = layer.VideoLoops;
-            _videoLoop.IsEnabled = !layer.Locked && !_busy;
-        } finally { _syncingVideo = false; }
+        string tooltip = state == VirtualCameraPresentationState.Idle ? T("s_93b27393da") : $"{status} · 720p / 30 FPS";
+        if (_cameraOutputTier is not null) _cameraOutputTier.Text = state switch {
+            VirtualCameraPresentationState.Failed => "!",
+            VirtualCameraPresentationState.Ready => "✓",
+            VirtualCameraPresentationState.Transitioning => "…",
+            _ => _vm.FeatureAccessBadge(WindowsMembershipFeature.VirtualCamera)
+        };
+        if (_cameraOutputStatus is not null) _cameraOutputStatus.Text = state switch {
+            VirtualCameraPresentationState.Failed => T("s_86ea610a36"), VirtualCameraPresentationState.Ready => T("s_cac916beee"),
+            VirtualCameraPresentationState.Transitioning => T("s_4f09aee244"), _ => T("s_197d63843a")
+        };
+        if (_cameraOutputButton is not null) {
+            _cameraOutputButton.Content = status;
+            _cameraOutputButton.IsEnabled = !_busy && !_cameraBusy && !_closed && _started && (supported || CanOfferNewOutput);
+            ToolTipService.SetToolTip(_cameraOutputButton, tooltip); AutomationProperties.SetName(_cameraOutputButton, $"{status} {T("s_14caa798e2")}");
+        }
+        _vm.StudioCameraIndicator = state switch {
+            VirtualCameraPresentationState.Failed => T("s_51479610ff"),
+            VirtualCameraPresentationState.Ready => T("s_f3ec7e874e"),
+            VirtualCameraPresentationState.Transitioning => T("s_c33a4a1ac6"),
+            _ => ""
+        };
+        if (_cameraOutputButton is not null) AutomationProperties.SetHelpText(_cameraOutputButton, _vm.StudioCameraIndicator.Length == 0 ? tooltip : _vm.StudioCameraIndicator);
     }
 
     internal static async Task StopCameraFromMainAsync(MainViewModel vm) {

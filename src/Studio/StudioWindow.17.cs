@@ -189,6 +189,97 @@ internal sealed partial class StudioWindow : UserControl
         finally { workspace._singleLinkRouteGate.Release(); }
     }
 
+    /// <summary>
+    /// Forgets the inert reviewed identity and all retained status for
+    /// one exact administratively stopped Link row. This is reached only
+    /// through the separate explicit Remove action; it never removes a
+    /// layer that already has live or retained routing authority.
+    /// </summary>
+    internal static bool RemoveRetainedLinkDirectorySource(
+        MainViewModel vm,
+        PririliaLinkDirectorTarget target)
+    {
+        var workspace = _current;
+        if (workspace is null || workspace._closed ||
+            !ReferenceEquals(workspace._vm, vm) ||
+            !target.IsValid ||
+            workspace._epochs.GetValueOrDefault(target.Source) != target.Epoch ||
+            workspace._links.ContainsKey(target.Source))
+            return false;
+        if (workspace._scene.Draft.Layers.Any(layer =>
+                layer.Source == target.Source))
+        {
+            workspace._scene.Remove(target.Source);
+        }
+        workspace._epochs.TryRemove(target.Source, out _);
+        workspace._runtimes.Remove(target.Source);
+        if (workspace._scene.Applied.Layers.Any(layer => layer.Source == target.Source))
+        {
+            workspace._occupied.Add(target.Source);
+        }
+        else workspace._occupied.Remove(target.Source);
+        workspace._linkOwners.TryRemove(target.Source, out _);
+        workspace._reservedLinkSlots.Remove(target.Source);
+        workspace._linkEndpoints.Remove(target.Source);
+        workspace._linkDirectoryIdentities.Remove(target.Source);
+        workspace._linkTransportDescriptors.Remove(target.Source);
+        workspace._linkReconnectRequiresScan.Remove(target.Source);
+        workspace._linkStatus.Remove(target.Source);
+        if (vm.IsDirectorMode)
+        {
+            workspace.ShowDraft();
+            workspace.RefreshDraft(true);
+        }
+        workspace.UpdatePhoneControlScope();
+        workspace.UpdateSourceButtons();
+        return true;
+    }
+
+    internal static void OpenLinkDirectorySource(
+        MainViewModel vm,
+        PririliaLinkDirectorTarget target)
+    {
+        var workspace = _current;
+        if (workspace is null || workspace._closed ||
+            !ReferenceEquals(workspace._vm, vm) ||
+            !workspace.TryResolveLinkDirectorLayer(target, out _))
+        {
+            ShowStaleLinkDirectoryTarget(vm);
+            return;
+        }
+        if (IsApplicationClosing || _modeAdmissionPending)
+        {
+            vm.ShowToast(StudioText.Busy);
+            return;
+        }
+        Open(vm, true, target);
+    }
+
+    private bool TryAddLinkDirectorySourceToDirector(
+        PririliaLinkDirectorTarget target)
+    {
+        var epoch = CaptureDirectorWorkspaceEpoch();
+        if (epoch == 0L ||
+            !TryResolveRetainedLinkTarget(target, out _, out var descriptor) ||
+            descriptor is null) return false;
+        if (TryResolveLinkDirectorLayer(target, out _)) return true;
+        if (!CanAddSceneLayer)
+        {
+            ExplainQuota(_scene.Draft.Layers.Length + 1);
+            return false;
+        }
+        if (!IsDirectorWorkspaceCurrent(epoch) ||
+            !TryResolveRetainedLinkTarget(target, out _, out descriptor) ||
+            descriptor is null ||
+            _scene.Draft.Layers.Any(layer => layer.Source == target.Source)) return false;
+        _scene.Add(descriptor);
+        _selectedSource = target.Source;
+        ShowDraft();
+        RefreshDraft(true);
+        UpdateSourceButtons();
+        return true;
+    }
+
     private void UpdateSourceButtons()
     {
         UpdateDraftAction();
@@ -240,25 +331,41 @@ internal sealed partial class StudioWindow : UserControl
         _draftStatus.Text = T("mode/add/fit");
     }
 
-    // Snapshot all currently visible local-video layers.
-    private StudioWindow.VideoQualitySnapshot[] CaptureVideosForQuality() =>
-        [.._videos
-            .Select(pair => {
-                if (!_runtimes.TryGetValue(pair.Key, out var owner)) return null;
-                var layer = _scene.Applied.Layers
-                    .Concat(_scene.Draft.Layers)
-                    .FirstOrDefault(item => item.Source == pair.Key &&
-                        owner.Matches(item));
-                var status = pair.Value.Status();
-                return layer is not null &&
-                    status.State
-                        is VideoFileState.Playing
-                        or VideoFileState.Paused
-                        or VideoFileState.Ended
-                    ? new StudioWindow.VideoQualitySnapshot(
-                        pair.Key, layer.Identity, owner, status, layer.VideoLoops,
-                        pair.Value)
-                    : null;
-            })
-            .OfType<StudioWindow.VideoQualitySnapshot>()];
+    private async Task RestoreVideosAfterQualityAsync(
+        StudioWindow.VideoQualitySnapshot[] snapshots)
+    {
+        foreach (var snapshot in snapshots.Where(item => item.Stopped && !item.Restored))
+        {
+            if (_closed || !_videos.TryGetValue(snapshot.Source, out var video) ||
+                !ReferenceEquals(video, snapshot.Video) ||
+                !_runtimes.TryGetValue(snapshot.Source, out var owner) ||
+                owner != snapshot.Owner)
+            {
+                continue;
+            }
+            var epoch = NewEpoch(snapshot.Source);
+            _runtimes[snapshot.Source] = snapshot.Owner with { Epoch = epoch };
+            if (_scene.Applied.Layers.Any(layer => layer.Source == snapshot.Source &&
+                    snapshot.Owner.Matches(layer)))
+            {
+                _appliedEpochs[snapshot.Source] = epoch;
+            }
+            ConfirmAppliedReplayRevision(PushScene(_scene.Applied, true));
+            PushScene(false);
+            try
+            {
+                await video.RestartAtAsync(snapshot.Path, snapshot.Source, epoch,
+                    snapshot.Status, snapshot.Loop);
+                snapshot.Restored = true;
+            }
+            catch
+            {
+                _runtimes[snapshot.Source] = snapshot.Owner;
+                if (_scene.Applied.Layers.Any(layer => snapshot.Owner.Matches(layer)))
+                    _appliedEpochs[snapshot.Source] = snapshot.Owner.Epoch;
+                throw;
+            }
+        }
+        UpdateVideoControls();
+    }
 }

@@ -27,6 +27,26 @@ internal sealed partial class StudioWindow : UserControl
         return grid;
     }
 
+    private void UpdateDockLayout(double width, double height)
+    {
+        if (_fullscreenPresentation is not null)
+        {
+            if (_sceneRailColumn is not null)
+                _sceneRailColumn.Width = new Microsoft.UI.Xaml.GridLength(0);
+            return;
+        }
+        var layout = StudioWorkspaceSizing.Calculate(width, height, _dockHeight);
+        if (_sceneRailColumn is not null)
+            _sceneRailColumn.Width = new Microsoft.UI.Xaml.GridLength(layout.Item1);
+        foreach (var panel in _dockPanels)
+        {
+            panel.Height = layout.Item2;
+        }
+        if (_dockSplitter is not null)
+            Microsoft.UI.Xaml.Automation.AutomationProperties.SetItemStatus(_dockSplitter,
+                L10n.L("windows/studio/dock_height_current", layout.Item2));
+    }
+
     private void ApplyDockHeight(Microsoft.UI.Xaml.Controls.Grid owner, double desiredHeight, bool persist)
     {
         _dockHeight = StudioWorkspaceSizing.ClampDesiredDockHeight(desiredHeight);

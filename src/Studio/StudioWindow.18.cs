@@ -203,6 +203,78 @@ internal sealed partial class StudioWindow : UserControl
         }
     }
 
+    private void UpdateVideoControls()
+    {
+        if (_videoControls is null ||
+            _videoPause is null ||
+            _videoReplay is null ||
+            _videoLoop is null ||
+            _videoSeekPosition is null ||
+            _videoSeekButton is null)
+        {
+            return;
+        }
+
+        StudioSceneLayer layer = _scene.Draft.Layers.FirstOrDefault(layer => layer.Source == _selectedSource);
+        bool video = layer?.Kind == StudioSourceKind.VideoFile;
+        _videoControls.Visibility = video ? Visibility.Visible : Visibility.Collapsed;
+        if (!video)
+        {
+            return;
+        }
+
+        StudioVideoStatus status = _videos.TryGetValue(layer.Source, out StudioVideoFileSource source)
+            ? source.Status()
+            : new StudioVideoStatus { State = 4 };
+        _videoPause.Content = status.State is 2 or 3
+            ? T("")
+            : T("");
+        _videoPause.IsEnabled = _videoReplay.IsEnabled = !layer.Locked && !_busy &&
+            status.State is 1 or 2 or 3;
+        _videoState.Text = status.State switch
+        {
+            1 => T(""),
+            2 => T(""),
+            3 => T("s_ddefc9d59c"),
+            _ => T("")
+        };
+        if (status.Duration100ns > 0)
+        {
+            _videoState.Text += $" · {TimeSpan.FromTicks(status.Position100ns):mm\\:ss} / {TimeSpan.FromTicks(status.Duration100ns):mm\\:ss}";
+        }
+
+        _syncingVideo = true;
+        try
+        {
+            _videoSeekPosition.Maximum = Math.Max(0, status.Duration100ns / (double)TimeSpan.TicksPerSecond);
+            if (_videoSeekRuntimeId != layer.RuntimeId || (!_videoSeekEditing && !_videoSeekDirty))
+            {
+                _videoSeekRuntimeId = layer.RuntimeId;
+                _videoSeekDirty = false;
+                _videoSeekPosition.Value = Math.Clamp(status.Position100ns / (double)TimeSpan.TicksPerSecond, 0, _videoSeekPosition.Maximum);
+            }
+
+            _videoSeekPosition.IsEnabled = _videoSeekButton.IsEnabled = !layer.Locked && !_busy &&
+                status.State is 1 or 2 or 3 &&
+                status.Duration100ns > 0;
+        }
+        finally
+        {
+            _syncingVideo = false;
+        }
+
+        _syncingVideo = true;
+        try
+        {
+            _videoLoop.IsOn = layer.VideoLoops;
+            _videoLoop.IsEnabled = !layer.Locked && !_busy;
+        }
+        finally
+        {
+            _syncingVideo = false;
+        }
+    }
+
     private async Task SeekVideoAsync()
     {
         if (_busy || _closed || _videoSeekPosition is null)

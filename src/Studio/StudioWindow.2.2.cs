@@ -10,6 +10,7 @@ using Windows.Foundation;
 using SelvoNor.CoreLogic;
 using SelvoNor.Services;
 using SelvoNor.ViewModels;
+using SelvoNor.Views;
 using Windows.Storage;
 using Windows.UI;
 using WinRT;
@@ -62,38 +63,21 @@ internal sealed partial class StudioWindow : UserControl
         Volatile.Read(ref _replayStartingEpoch) != 0 ||
         _session.RecordState == "finalizing";
 
-    private async Task RestoreDirectorOnlyRuntimesOnceAsync(long epoch, Task exactRetirement)
+    internal void EnterDirectorRuntime()
     {
-        if (_pendingDirectorRestoreEpoch != epoch ||
-            !IsDirectorWorkspaceCurrent(epoch)) return;
-        if (!_started) return;
-        // Consume the requested restoration exactly once. A runtime operation
-        // must not queue an unbounded retry loop, and the recorded retirement
-        // task is the exact handoff point for source restoration.
-        _pendingDirectorRestoreEpoch = 0;
-        try
+        if (_closed) return;
+        StudioSession.SetPrimaryIngest(true);
+        if (_singleLinkOnlyRuntime)
         {
-            await exactRetirement.WaitAsync(AuxiliaryCleanupDeadline);
-            if (!IsDirectorWorkspaceCurrent(epoch) || _busy || _audioBusy ||
-                _pickerOpen) return;
-            _busy = true;
-            bool restored;
-            try { restored = await RestoreKnownDraftInputsAsync(); }
-            finally { _busy = false; }
-            if (!IsDirectorWorkspaceCurrent(epoch)) return;
-            RefreshDraft(selected: false);
-            UpdateMonitorRoutes();
-            if (!restored)
-                _draftStatus.Text = "入力を復帰できませんでした。入力更新を実行してください。";
+            _singleLinkOnlyRuntime = false;
+            var epoch = Interlocked.Increment(ref _workspaceLifecycleEpoch);
+            _pendingDirectorRestoreEpoch = epoch;
+            QueueDirectorRuntimeRestore(epoch);
         }
-        catch (Exception exception)
-        {
-            SelvoNor.Helpers.Logger.Error(
-                "Studio", exception,
-                "Director source restoration after Single View failed");
-            if (IsDirectorWorkspaceCurrent(epoch))
-                _draftStatus.Text = "入力を元に戻していません。入力更新を実行してください。";
-        }
+        if (_directorInitialized && AdoptCurrentPrimaryLinkInDraft(false))
+            RefreshDraft(true);
+        ResumeCurrentView();
+        UpdateMonitorRoutes();
     }
 
     private static FrameworkElement? FindMainPage(DependencyObject? node)

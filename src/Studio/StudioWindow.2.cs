@@ -361,28 +361,6 @@ internal sealed partial class StudioWindow : UserControl
             !_singleLinkOnlyRuntime || _links.Count > 0
             || HasSingleViewOutputOwner());
 
-    internal void EnterDirectorRuntime()
-    {
-        if (_closed)
-            return;
-        StudioSession.SetPrimaryIngest(true);
-        if (SinglePreviewVirtualCameraController.IsSingleFeedActive)
-            HandOverSingleCameraToProgramAsync();
-
-        if (_singleLinkOnlyRuntime)
-        {
-            _singleLinkOnlyRuntime = false;
-            long epoch = Interlocked.Increment(ref _workspaceLifecycleEpoch);
-            _pendingDirectorRestoreEpoch = epoch;
-            QueueDirectorRuntimeRestore(epoch);
-        }
-
-        if (_directorInitialized && AdoptCurrentPrimaryLinkInDraft(false))
-            RefreshDraft(true);
-        ResumeCurrentView();
-        UpdateMonitorRoutes();
-    }
-
     internal async Task<bool> DemoteToSingleLinkRuntimeAsync(
         Func<Task<bool>> restoreSinglePrimary)
     {
@@ -516,6 +494,50 @@ internal sealed partial class StudioWindow : UserControl
         if (!DispatcherQueue.TryEnqueue(async () =>
             await RestoreDirectorOnlyRuntimesOnceAsync(epoch, retirement)))
             _pendingDirectorRestoreEpoch = 0;
+    }
+
+    private async Task RestoreDirectorOnlyRuntimesOnceAsync(long epoch,
+        Task exactRetirement)
+    {
+        if (_pendingDirectorRestoreEpoch != epoch
+            || !IsDirectorWorkspaceCurrent(epoch))
+            return;
+        if (!_started)
+            return;
+
+        _pendingDirectorRestoreEpoch = 0;
+        try
+        {
+            await exactRetirement.WaitAsync(AuxiliaryCleanupDeadline);
+            if (!IsDirectorWorkspaceCurrent(epoch) || _busy || _audioBusy
+                || _pickerOpen)
+                return;
+
+            _busy = true;
+            bool restored;
+            try
+            {
+                restored = await RestoreKnownDraftInputsAsync();
+            }
+            finally
+            {
+                _busy = false;
+            }
+            if (!IsDirectorWorkspaceCurrent(epoch))
+                return;
+            RefreshDraft();
+            UpdateMonitorRoutes();
+            if (!restored)
+                _draftStatus.Text = T(
+                    "s_338583fd48");
+        }
+        catch (Exception ex)
+        {
+            Logger.Error("Studio", ex,
+                "Director source restoration after Single View failed");
+            if (IsDirectorWorkspaceCurrent(epoch))
+                _draftStatus.Text = T("");
+        }
     }
 
 }

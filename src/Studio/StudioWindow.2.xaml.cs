@@ -43,61 +43,6 @@ namespace SelvoNor.Studio;
 internal sealed partial class StudioWindow : UserControl
 {
 
-    private void RefreshVirtualCamera()
-    {
-        var available = _session!.HasVirtualCamera;
-        var publishing = _session.IsVirtualCameraPublishing;
-        var failed = _session.VirtualCameraFailed;
-        var state = VirtualCameraPresentationPolicy.Resolve(available, publishing, failed);
-        if (_cameraOutputLabel is not null) _cameraOutputLabel.Text = T("studio.virtual_camera");
-        if (_cameraOutputTier is not null) _cameraOutputTier.Text = state switch
-        {
-            VirtualCameraPresentationState.Failed => "!",
-            VirtualCameraPresentationState.Ready => "✓",
-            VirtualCameraPresentationState.Transitioning => "…",
-            _ => _vm.FeatureAccessBadge(WindowsMembershipFeature.VirtualCamera)
-        };
-        if (_cameraOutputStatus is not null)
-            _cameraOutputStatus.Text = state switch
-            {
-                VirtualCameraPresentationState.Failed => T("s_3b2412f4c3"),
-                VirtualCameraPresentationState.Ready => T("s_87b305330c"),
-                VirtualCameraPresentationState.Transitioning => T("s_36e5f34fcf"),
-                _ => T("s_197d63843a")
-            };
-        var action = state == VirtualCameraPresentationState.Stopped
-            ? T("s_a02252b77a")
-            : state == VirtualCameraPresentationState.Failed
-                ? T("s_3258072dfb")
-                : T("s_51479610ff");
-        var help = state == VirtualCameraPresentationState.Stopped
-            ? T("s_197d63843a")
-            : action + " · 720p / 30 FPS";
-        if (_cameraOutputButton is not null)
-        {
-            _cameraOutputButton.Content = action;
-            _cameraOutputButton.IsEnabled = !_busy && !_cameraBusy && !_closed && _started &&
-                (available || CanOfferNewOutput);
-            ToolTipService.SetToolTip(_cameraOutputButton, help);
-            AutomationProperties.SetName(_cameraOutputButton, action + " " + T(""));
-        }
-        _vm.StudioCameraIndicator = state switch
-        {
-            VirtualCameraPresentationState.Failed => T("s_07e14b48a3"),
-            VirtualCameraPresentationState.Ready => T("s_f58083c641"),
-            VirtualCameraPresentationState.Transitioning => T("s_1fd494bcaf"),
-            _ => ""
-        };
-        if (_cameraOutputButton is not null) AutomationProperties.SetHelpText(_cameraOutputButton,
-            _vm.StudioCameraIndicator.Length == 0 ? help : _vm.StudioCameraIndicator);
-        var desired = (available, publishing, failed, _cameraBusy);
-        if (_cameraRouterState != desired)
-        {
-            _cameraRouterState = desired;
-            SinglePreviewVirtualCameraController.NotifyStateChanged();
-        }
-    }
-
     private async Task ToggleVirtualCameraAsync()
     {
         if (_busy || _cameraBusy || _closed || !_started || IsApplicationClosing) return;

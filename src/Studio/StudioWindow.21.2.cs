@@ -9,64 +9,6 @@ namespace SelvoNor.Studio;
 
 sealed partial class StudioWindow : UserControl
 {
-    private sealed partial class LayerGesture
-    {
-        internal void Moved(object sender, PointerRoutedEventArgs args)
-        {
-            if (!active || origin == null)
-                return;
-            Point point = args.GetCurrentPoint(lpv._editCanvas).Position;
-            float dx = (float)(point.X - press.X) / 1920f;
-            float dy = (float)(point.Y - press.Y) / 1080f;
-            if (!changed && Math.Abs(dx) + Math.Abs(dy) < 0.001f)
-                return;
-            if (!changed)
-            {
-                lpv._scene.Edit(lpv._scene.Draft);
-                changed = true;
-            }
-            StudioLayout layout;
-            if (!resize)
-            {
-                layout = origin.Layout;
-                layout.X = Math.Clamp(origin.Layout.X + dx, 0f, 1f - origin.Layout.Width);
-                layout.Y = Math.Clamp(origin.Layout.Y + dy, 0f, 1f - origin.Layout.Height);
-            }
-            else
-            {
-                layout = origin.Layout;
-                layout = layout.Resize(dx, dy, horizontal, vertical,
-                    lpv._keepAspect != args.KeyModifiers.HasFlag(VirtualKeyModifiers.Shift));
-            }
-            lpv._scene.Preview(origin with { Layout = layout });
-            lpv.PublishGesture();
-            lpv.UpdateCanvasGesture(source, layout);
-            args.Handled = true;
-        }
-
-        internal void End()
-        {
-            if (!active)
-                return;
-            active = false;
-            lpv._dragging = false;
-            control.ReleasePointerCaptures();
-            lpv.ProtectedCursor = null;
-            lpv.RefreshDraft(true);
-        }
-
-        internal void Released(object sender, PointerRoutedEventArgs args)
-        {
-            if (!active)
-                return;
-            End();
-            args.Handled = true;
-        }
-
-        internal void CaptureLost(object sender, PointerRoutedEventArgs args) => End();
-
-        internal void Canceled(object sender, PointerRoutedEventArgs args) => End();
-    }
 
     private sealed class SnapshotScope
     {

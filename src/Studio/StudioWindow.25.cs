@@ -102,7 +102,7 @@ internal sealed partial class StudioWindow : UserControl
                     WinRT.Interop.InitializeWithWindow.Initialize(picker, WinRT.Interop.WindowNative.GetWindowHandle(App.MainWindow));
                     var file = await picker.PickSingleFileAsync();
                     if (file is null || _closed) return;
-                    var bitmap = await LoadImageAsync(file);
+                    var bitmap = await LoadStudioImageAsync(file);
                     try
                     {
                         if (_closed) return;
@@ -119,7 +119,7 @@ internal sealed partial class StudioWindow : UserControl
                 }
                 else if (original.Kind is StudioSourceKind.ScreenshotRegion or StudioSourceKind.Window)
                 {
-                    var item = await PickWindowAsync();
+                    var item = await PickDesktopAsync();
                     if (item is null || _closed) return;
                     ProtectOwnCaptureWindows();
                     ulong epoch=NewEpoch(slot);

@@ -100,8 +100,4 @@ internal sealed partial class StudioWindow
     private sealed record ImageSnapshot(SoftwareBitmap Bitmap, StudioSourceRuntime Owner);
 
     private sealed record MicrophoneChoice(string Id, string Name, bool IsDefault = false);
-
-    private sealed partial record AudioChannelView(Border Card, TextBlock Heading, Border[] Segments, TextBlock Level, TextBlock State,
-        Slider Gain, ToggleSwitch Include, ToggleSwitch Listen, StudioSceneLayer Source,
-        Button MoveEarlier, Button MoveLater);
 }

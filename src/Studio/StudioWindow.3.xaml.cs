@@ -166,4 +166,9 @@ internal sealed partial class StudioWindow : Microsoft.UI.Xaml.Controls.UserCont
         AutomationProperties.SetAccessibilityView(wrapper, AccessibilityView.Control);
         return wrapper;
     }
+
+    private sealed partial record AudioChannelView(
+        Border Card, TextBlock Heading, Border[] Segments, TextBlock Level,
+        TextBlock State, Slider Gain, ToggleSwitch Include, ToggleSwitch Listen,
+        StudioSceneLayer Source, Button MoveEarlier, Button MoveLater);
 }

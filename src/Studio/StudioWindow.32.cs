@@ -83,6 +83,7 @@ internal sealed partial class StudioWindow : UserControl
     private int _guideFocusAttempts;
     private Control? _guideWaitingControl;
     private DependencyPropertyChangedEventHandler? _guideEnabledChanged;
+    private readonly bool?[] _mixerListens;
     private readonly StackPanel _audioMixerRows;
     private readonly TextBlock _microphoneState;
     private bool _microphoneUsesPrimary;
@@ -109,6 +110,8 @@ internal sealed partial class StudioWindow : UserControl
     private RadioButtons? _replayTargetChoice;
     private TextBlock? _replayScope;
     private StudioSceneAudio[]? _pendingSceneAudio;
+    private readonly List<StudioAudioChannelIdentity> _audioChannelOrder;
+    private readonly Dictionary<StudioAudioChannelIdentity, bool> _audioChannelAvailability;
     private bool _syncingMixerControls;
     private long _audioSaveAfter;
     private const string SceneLibraryKey = "Studio.Director.SceneLibrary.v4";
@@ -185,26 +188,6 @@ internal sealed partial class StudioWindow : UserControl
                 await window.InspectLayerAsync(window._selectedSource);
                 break;
         }
-    }
-
-    private async Task RenameSceneFromListAsync()
-    {
-        var library = _sceneLibrary;
-        var selected = library.Scenes.FirstOrDefault(scene => scene.Id == library.SelectedId);
-        if (selected is null) return;
-        var text = new TextBox { Text = selected.Name, AcceptsReturn = false,
-            PlaceholderText = _vm.L(StudioContentKeys.SceneName), MaxLength = 120 };
-        var dialog = new ContentDialog { RequestedTheme = CurrentTheme(), XamlRoot = XamlRoot,
-            Title = _vm.L(StudioContentKeys.RenameScene), Content = text,
-            PrimaryButtonText = _vm.L(StudioContentKeys.Rename), CloseButtonText = T(StudioContentKeys.Cancel) };
-        StudioUiPolicy.ApplyReadableContent(dialog);
-        if (await dialog.ShowAsync() != ContentDialogResult.Primary)
-            return;
-        selected = library.Scenes.FirstOrDefault(scene => scene.Id == selected.Id);
-        if (selected is null || TryRenameSceneOwner(selected.Id, text.Text, out _) is not
-            (StudioAtomicMutationResult.Applied or StudioAtomicMutationResult.Unchanged)) return;
-        RestoreSceneSelection();
-        RefreshSceneQuick(); RefreshDraft(true); RefreshSaveChanges();
     }
 
     private static string T(string id) => StudioText.Key(id);

@@ -24,6 +24,18 @@ namespace SelvoNor.Studio;
 
 internal sealed partial class StudioWindow : UserControl
 {
+    private bool AdoptCurrentPrimaryLinkInDraft(bool seedEmptyPrimary = false)
+    {
+        var current = _vm.CurrentStudioPrimaryDescriptor();
+        var draft = _scene.Draft;
+        var adopted = draft.AdoptWorkspacePrimary(
+            current.Item1, current.Item2,
+            _vm.RetainsStudioPrimaryLinkDescriptor(current.Item1),
+            _vm.StudioPrimaryOwnerHealthy, _vm.StudioPrimaryMirror, seedEmptyPrimary);
+        if (ReferenceEquals(adopted, draft)) return false;
+        _scene.Update(adopted.Layers.Single(layer => layer.Source == 0));
+        return true;
+    }
 
     private void AddSceneLayer(int source, StudioSourceKind kind, string identity,
         string name, bool mirrorNewCamera = false)

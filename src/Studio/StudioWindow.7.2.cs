@@ -164,6 +164,33 @@ internal sealed partial class StudioWindow : UserControl
             : _mixerListens[track] == true;
     }
 
+    private void ConfigureListen(int track, StudioSceneLayer? layer, bool listen)
+    {
+        if (_syncingMixerControls || track == 9) return;
+        if (layer is not null)
+        {
+            if (!StudioSceneAudioPolicy.IsAppliedLink(_scene.Applied, layer))
+            {
+                RememberPendingAudio(StudioSceneAudioRole.Source, layer.RuntimeId,
+                    SceneSourceAudio(layer).Gain, SceneSourceAudio(layer).Mute,
+                    true, listen);
+                return;
+            }
+            RememberSourceListen(layer.RuntimeId, listen);
+            RememberPendingAudio(StudioSceneAudioRole.Source, layer.RuntimeId,
+                SceneSourceAudio(layer).Gain, SceneSourceAudio(layer).Mute, false, listen);
+        }
+        else
+        {
+            _mixerListens[track] = listen;
+            RememberPendingAudio(track == 0 ? StudioSceneAudioRole.PrimaryMicrophone :
+                StudioSceneAudioRole.SystemAudio, Guid.Empty, _mixerGains[track],
+                _mixerMutes[track], false, listen);
+        }
+        UpdateMonitorRoutes();
+        ScheduleAudioPersistence();
+    }
+
     private void UpdateMonitorRoutes()
     {
         if (!_started || _closed) return;
@@ -200,44 +227,6 @@ internal sealed partial class StudioWindow : UserControl
         finally
         {
             _syncingMixerControls = false;
-        }
-    }
-
-    private void RefreshAudioRestartRequiredState()
-    {
-        var required = _session.AudioRestartRequired;
-        if (_retryMonitor is not null)
-        {
-            var label = required ? T("s_0fb583511a") : RetryMonitorText;
-            if (!string.Equals(_retryMonitor.Content?.ToString(), label, StringComparison.Ordinal))
-            {
-                _retryMonitor.Content = label;
-                AutomationProperties.SetName(_retryMonitor, label);
-            }
-        }
-        if (_audioRestartNotice is not null)
-        {
-            var visibility = required ? Visibility.Visible : Visibility.Collapsed;
-            if (_audioRestartNotice.Visibility != visibility)
-            {
-                _audioRestartNotice.Text = required ? AudioRestartRequiredMessage() : "";
-                _audioRestartNotice.Visibility = visibility;
-            }
-        }
-        if (required && !_audioRestartPresented)
-        {
-            _audioRestartPresented = true;
-            _draftStatus.Text = AudioRestartRequiredMessage();
-        }
-        if (required && _soundStatus is not null)
-        {
-            var label = T("s_95c9272129");
-            if (!string.Equals(_soundStatus.Content?.ToString(), label, StringComparison.Ordinal))
-                _soundStatus.Content = label;
-            // Visible copy stays compact at 100% DPI; accessibility and long
-            // hover help retain the actionable, non-truncated request.
-            AutomationProperties.SetName(_soundStatus, AudioRestartRequiredMessage());
-            ToolTipService.SetToolTip(_soundStatus, AudioRestartRequiredMessage());
         }
     }
 

@@ -35,15 +35,114 @@ namespace SelvoNor.Studio;
 
 sealed partial class StudioWindow : UserControl
 {
-
-    private void RememberSourceMixer(string identity, (float Level, bool Muted) value)
+    void ShowLayerDetails(FrameworkElement anchor, int source)
     {
-        _sourceMixer[identity] = value;
-        var audible = _scene.Draft.Layers.FirstOrDefault(layer => StudioSceneAudioPolicy.HasAudio(layer) && MixerIdentity(layer) == identity);
-        if (audible is not null) RememberPendingAudio(StudioSceneAudioRole.Source, audible.RuntimeId, value.Level, value.Muted, false, null);
-        if (_sourceMixer.Count <= 128) return;
-        var retained = _scene.Draft.Layers.Concat(_scene.Applied.Layers).Concat(_sceneLibrary?.Scenes.SelectMany(static scene => scene.Scene.Layers) ?? Array.Empty<StudioSceneLayer>()).Select(MixerIdentity).ToHashSet(StringComparer.Ordinal);
-        foreach (var stale in _sourceMixer.Keys.Where(key => !retained.Contains(key)).Take(_sourceMixer.Count - 128).ToArray()) _sourceMixer.Remove(stale);
+        var layer = _scene.Draft.Layers.FirstOrDefault(item => item.Source == source);
+        if (layer is null || layer.Locked || _busy || _dragging || _closed) return;
+        var editedSceneId = _sceneLibrary?.SelectedId;
+        var panel = new StackPanel { Spacing = 6, Width = 330 };
+        panel.Children.Add(new TextBlock { Text = T("s_21120796a9"), FontSize = 12, TextWrapping = TextWrapping.Wrap });
+        List<Slider> sliders = [];
+        List<NumberBox> cropValues = [];
+        List<NumberBox> geometryValues = [];
+        string[] labels = [T("s_5b174cd2c6"), T("s_ffdfd89472"), T("s_da40cf0abf"), T("s_34701d57c2")];
+        var cropEdges = new[] { layer.CropX, 1f - layer.CropX - layer.CropWidth, layer.CropY, 1f - layer.CropY - layer.CropHeight };
+        bool gesture = false, pointerDown = false, refreshing = false;
+        for (int edge = 0; edge < 4; edge++)
+        {
+            var current = edge;
+            var value = new Slider { Minimum = 0, Maximum = 99, Value = cropEdges[edge] * 100, Header = labels[edge], StepFrequency = 1 };
+            AutomationProperties.SetAutomationId(value, "StudioCropEdge" + current);
+            value.ValueChanged += (sender, _) => { if (!refreshing && sender is Slider slider) CommitCrop(currentLayer => SetCrop(currentLayer, current, slider.Value / 100), sender); };
+            sliders.Add(value);
+            var entry = new NumberBox
+            {
+                Minimum = 0, Maximum = 99, Value = cropEdges[edge] * 100, SmallChange = .1, LargeChange = 1,
+                Width = 90, VerticalAlignment = VerticalAlignment.Bottom, SpinButtonPlacementMode = NumberBoxSpinButtonPlacementMode.Compact
+            };
+            AutomationProperties.SetAutomationId(entry, "StudioCropValue" + current);
+            AutomationProperties.SetName(entry, labels[edge]);
+            ToolTipService.SetToolTip(entry, T("s_fe52b4da94"));
+            entry.ValueChanged += (sender, _) => { if (!refreshing && sender is NumberBox box && !double.IsNaN(box.Value)) CommitCrop(currentLayer => SetCrop(currentLayer, current, box.Value / 100), sender); };
+            cropValues.Add(entry);
+        }
+        var opacity = new Slider { Minimum = 0, Maximum = 100, Value = layer.Layout.Opacity * 100, Header = T("s_5465798f91") };
+        opacity.ValueChanged += (sender, _) => { if (!refreshing && sender is Slider slider) CommitCrop(currentLayer => currentLayer with { Layout = currentLayer.Layout with { Opacity = (float)(slider.Value / 100) } }, sender); };
+        sliders.Add(opacity);
+        foreach (var slider in sliders)
+        {
+            slider.AddHandler(PointerPressedEvent, new PointerEventHandler((sender, _) => { pointerDown = true; gesture = true; BeginCrop(sender); }), true);
+            slider.AddHandler(PointerReleasedEvent, new PointerEventHandler((sender, _) => EndCropGesture(sender)), true);
+            slider.AddHandler(PointerCaptureLostEvent, new PointerEventHandler((sender, _) => EndCropGesture(sender)), true);
+            slider.AddHandler(PointerCanceledEvent, new PointerEventHandler((sender, _) => EndCropGesture(sender)), true);
+            var index = sliders.IndexOf(slider);
+            if (index < cropValues.Count)
+            {
+                var row = new Grid { ColumnSpacing = 8 };
+                row.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+                row.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+                row.Children.Add(slider);
+                Grid.SetColumn(cropValues[index], 1);
+                row.Children.Add(cropValues[index]);
+                panel.Children.Add(row);
+            }
+            else panel.Children.Add(slider);
+        }
+        var close = new Button { Content = T("s_30c5738deb"), HorizontalAlignment = HorizontalAlignment.Stretch };
+        close.Click += (_, _) => layer.CropFlyout?.Hide();
+        var flyout = new Flyout { Content = panel };
+        flyout.Closed += (_, _) => { gesture = pointerDown = false; layer.CropFlyout = null; PublishGesture(); };
+        panel.Children.Add(close);
+        V2FeatureGuideDialog.AttachWorkspaceHelp(panel, V2GuideFeature.cropResize);
+        // **The visual crop and numeric picture-in-picture controls share this drawer.**
+        var geometryPanel = new StackPanel { Spacing = 8, Width = 330 };
+        geometryPanel.Children.Add(new TextBlock { Text = T("s_587f4da2cf"), TextWrapping = TextWrapping.Wrap, FontSize = 12 });
+        // **Compose owns visual placement only; picture appearance is deliberately absent here.**
+        string[] geometryLabels = [T("s_5b174cd2c6"), T("s_702432dc19"), T("s_68556e8792"), T("s_30c1d56191")];
+        var initialGeometry = new double[] { layer.Layout.X * 100, layer.Layout.Y * 100, layer.Layout.Width * 100, layer.Layout.Height * 100 };
+        for (int field = 0; field < geometryLabels.Length; field++)
+        {
+            var current = field;
+            var value = new NumberBox
+            {
+                Header = geometryLabels[field], Minimum = current < 2 ? 0 : .01, Maximum = 100,
+                Value = initialGeometry[field], SmallChange = .1, LargeChange = 1, SpinButtonPlacementMode = NumberBoxSpinButtonPlacementMode.Compact
+            };
+            AutomationProperties.SetAutomationId(value, "StudioPictureGeometry" + current);
+            AutomationProperties.SetName(value, geometryLabels[field]);
+            ToolTipService.SetToolTip(value, T("s_fe52b4da94"));
+            value.ValueChanged += (sender, _) =>
+            {
+                if (refreshing || sender is not NumberBox changed || double.IsNaN(changed.Value)) return;
+                if (!StudioPictureGeometry.TryReplace(layer.Layout, current, (float)(changed.Value / 100), out var geometry, out var reason))
+                {
+                    _vm.Toast(T(reason));
+                    return;
+                }
+                CommitCrop(currentLayer => currentLayer with { Layout = geometry }, changed);
+            };
+            geometryValues.Add(value);
+            geometryPanel.Children.Add(value);
+        }
+        V2FeatureGuideDialog.AttachWorkspaceHelp(geometryPanel, V2GuideFeature.pictureEditing);
+        var tabs = new TabView { IsAddTabButtonVisible = false, CanDragTabs = false, CanReorderTabs = false, Width = 354 };
+        tabs.TabItems.Add(new TabViewItem { Header = T("s_a92fe4240a"), IsClosable = false, Content = panel });
+        tabs.TabItems.Add(new TabViewItem { Header = T("s_b13607fa15"), IsClosable = false, Content = geometryPanel });
+        tabs.SelectionChanged += (sender, _) => { if (_cropTab is not null && sender is TabView view && view.SelectedItem is TabViewItem selected) _cropTab.IsSelected = ReferenceEquals(selected, _cropTab); };
+        flyout.Content = tabs;
+        flyout.ShowAt(anchor);
+    }
+
+    private bool SourceUnavailable(StudioSceneLayer layer)
+    {
+        if (layer.Source == 0)
+            return _session!.PrimaryHealth().LastArrival100ns == 0
+                || unchecked(StudioSession.Monotonic100ns() - _session.PrimaryHealth().LastArrival100ns) > 8_000_000;
+        if (RuntimeEpoch(layer) == 0) return true;
+        if (_videos.TryGetValue(layer.Source, out var file) && file.Status().State is StudioVideoFileState.Failed or StudioVideoFileState.EndOfFile) return true;
+        if (_desktops.TryGetValue(layer.Source, out var desktop) && desktop.Status().State is StudioDesktopSourceState.Ended or StudioDesktopSourceState.Failed) return true;
+        if (_linkStatus.TryGetValue(layer.Source, out var phone) && phone.State is AndroidPhoneSourceState.Offline or AndroidPhoneSourceState.Error) return true;
+        return _cameras.TryGetValue(layer.Source, out var camera) && camera.IsMissing;
     }
 
     private void PublishGesture()
@@ -118,5 +217,60 @@ sealed partial class StudioWindow : UserControl
                 Canvas.SetLeft(shape, layout.X * 1920); Canvas.SetTop(shape, layout.Y * 1080);
             }
         }
+    }
+
+    private void BindDrag(Rectangle control, int source, int horizontal, int vertical)
+    {
+        StudioLayout? origin = null;
+        Point press = default;
+        var active = false; var changed = false;
+        var resize = horizontal != 0 || vertical != 0;
+        control.PointerEntered += (sender, _) => { _pointerInside = true; if (!active) ShowEditCursor(resize ? ResizeCursor(horizontal, vertical) : InputSystemCursorShape.SizeAll); };
+        control.PointerExited += (_, _) => { _pointerInside = false; if (!active) base.ProtectedCursor = null; };
+        control.PointerPressed += (sender, args) =>
+        {
+            if (_busy || _sceneLibrary is null || _closed) return;
+            var layer = GetLayer(source);
+            if (layer is null || layer.Locked) return;
+            active = true;
+            changed = false;
+            origin = layer.Layout;
+            press = args.GetCurrentPoint(_editCanvas).Position;
+            CaptureGesture(sender);
+            ShowEditCursor(resize ? ResizeCursor(horizontal, vertical) : InputSystemCursorShape.Hand);
+            _dragging = resize; args.Handled = true;
+        };
+        control.PointerMoved += (sender, args) =>
+        {
+            if (!active || origin is not { } start) return;
+            var point = args.GetCurrentPoint(_editCanvas);
+            var current = GetLayer(source);
+            if (current is null) return;
+            var result = resize
+                ? StudioPictureGeometry.Resize(
+                    start,
+                    current.PictureDimensions,
+                    horizontal,
+                    vertical,
+                    (float)((point.Position.X - press.X) / _editCanvas.ActualWidth),
+                    (float)((point.Position.Y - press.Y) / _editCanvas.ActualHeight))
+                : StudioPictureGeometry.Move(start, (float)((point.Position.X - press.X) / _editCanvas.ActualWidth), (float)((point.Position.Y - press.Y) / _editCanvas.ActualHeight));
+            if (!result.Ok)
+            {
+                _vm.Toast(T(result.Reason));
+                return;
+            }
+            changed = CommitCrop(action => action with { Layout = result.Geometry }, sender) || changed;
+            args.Handled = true;
+        };
+        control.PointerReleased += (sender, args) =>
+        {
+            active = false; _dragging = false; ReleaseGesture(sender);
+            ShowEditCursor(_pointerInside ? (resize ? ResizeCursor(horizontal, vertical) : InputSystemCursorShape.SizeAll) : default);
+            if (!changed) ApplyScene(_scene.Draft, true, false, out _);
+            origin = null; args.Handled = true;
+        };
+        control.PointerCaptureLost += (sender, _) => { active = false; _dragging = false; ReleaseGesture(sender); if (origin is not null) ApplyScene(_scene.Draft, true, false, out _); origin = null; };
+        control.PointerCanceled += (sender, _) => { active = false; _dragging = false; ReleaseGesture(sender); origin = null; };
     }
 }

@@ -76,32 +76,45 @@ internal sealed partial class StudioWindow : UserControl
         }
         return null;
     }
-    private void ConfigureListen(int track, StudioSceneLayer? layer, bool listen)
-    {
-        if (_syncingMixerControls || track == 9) return;
-        if (layer is not null)
-        {
-            if (!StudioSceneAudioPolicy.IsAppliedLink(_scene.Applied, layer))
-            {
-                RememberPendingAudio(StudioSceneAudioRole.Source, layer.RuntimeId,
-                    SceneSourceAudio(layer).Gain, SceneSourceAudio(layer).Mute, listenConfigured: true, listen);
-                return;
-            }
-            else
-            {
-                RememberSourceListen(layer.RuntimeId, listen);
-                RememberPendingAudio(StudioSceneAudioRole.Source, layer.RuntimeId,
-                    SceneSourceAudio(layer).Gain, SceneSourceAudio(layer).Mute, listenConfigured: false, listen);
-            }
-        }
-        else
-        {
-            _mixerListens[track] = listen;
-            RememberPendingAudio(track == 0 ? StudioSceneAudioRole.Local : StudioSceneAudioRole.Microphone,
-                Guid.Empty, _mixerGains[track], _mixerMutes[track], listenConfigured: false, listen);
-        }
-        UpdateMonitorRoutes();
-        ScheduleAudioPersistence();
-    }
     private string AudioRestartRequiredMessage() => T("localMonitor.audioRestart");
+
+    /// <summary>
+    /// Native recovery can make monitoring available again, so the alert is
+    /// removed when the requirement is no longer true.
+    /// </summary>
+    private void RefreshAudioRestartRequiredState()
+    {
+        bool required = _session.AudioRestartRequired;
+        if (_retryMonitor is not null)
+        {
+            string retryText = required ? T("s_0fb583511a") : T("");
+            if (!string.Equals(_retryMonitor.Content?.ToString(), retryText, StringComparison.Ordinal))
+            {
+                _retryMonitor.Content = retryText;
+                AutomationProperties.SetName(_retryMonitor, retryText);
+            }
+        }
+        if (_audioRestartNotice is not null)
+        {
+            Visibility visibility = required ? Visibility.Visible : Visibility.Collapsed;
+            if (_audioRestartNotice.Visibility != visibility)
+            {
+                _audioRestartNotice.Text = required ? AudioRestartRequiredMessage() : "";
+                _audioRestartNotice.Visibility = visibility;
+            }
+        }
+        if (required && !_audioRestartPresented)
+        {
+            _audioRestartPresented = true;
+            _draftStatus.Text = AudioRestartRequiredMessage();
+        }
+        if (required && _soundStatus is not null)
+        {
+            string soundText = T("s_95c9272129");
+            if (!string.Equals(_soundStatus.Content?.ToString(), soundText, StringComparison.Ordinal))
+                _soundStatus.Content = soundText;
+            AutomationProperties.SetName(_soundStatus, AudioRestartRequiredMessage());
+            ToolTipService.SetToolTip(_soundStatus, AudioRestartRequiredMessage());
+        }
+    }
 }

@@ -10,33 +10,6 @@ namespace SelvoNor.Studio;
 internal sealed partial class StudioWindow
 {
 
-    private void UpdateDockLayout(double width, double height)
-    {
-        if (_fullscreenPresentation is not null)
-        {
-            if (_sceneRailColumn is not null)
-            {
-                _sceneRailColumn.Width = new GridLength(0);
-            }
-            return;
-        }
-        var calculated = StudioWorkspaceSizing.Calculate(width, height, _dockHeight);
-        if (_sceneRailColumn is not null)
-        {
-            _sceneRailColumn.Width = new GridLength(calculated.SceneRailWidth);
-        }
-        foreach (var panel in _dockPanels)
-        {
-            panel.Height = calculated.DockPanelHeight;
-        }
-        if (_dockSplitter is not null)
-        {
-            Microsoft.UI.Xaml.Automation.AutomationProperties.SetItemStatus(
-                _dockSplitter,
-                Helpers.L10n.L("windows/studio/dock_height_current", calculated.DockPanelHeight));
-        }
-    }
-
     private static void ApplyOutputActionColors(Button button, bool recording)
     {
         // WinUI AccentButton is shared by every control using the theme style.

@@ -59,7 +59,6 @@ internal sealed partial class StudioWindow : UserControl {
 	private Button _applyDraft = null!;
 	private Button _undoDraft = null!;
 	private Button _redoDraft = null!;
-	private readonly bool?[] _mixerListens = new bool?[StudioSceneEditor.AudioRole.Link2System.OutputChannelIndex() + 1];
 	private readonly Dictionary<Guid, bool?> _sourceListens = new();
 	private readonly Dictionary<int, AudioChannelView> _trackMeters = new();
 	private Task<string?>? _primaryIdentityQuery;
@@ -89,14 +88,6 @@ internal sealed partial class StudioWindow : UserControl {
 	private long _programHighlightIntent, _programHighlightStarting;
 	private long _replayIntentEpoch, _replayStartingEpoch;
 	private readonly StudioReplayPressureGate _resourcePressureReplayStop = new();
-	private readonly List<StudioAudioChannelIdentity> _audioChannelOrder = [StudioAudioChannelIdentity.Microphone, StudioAudioChannelIdentity.MediaPlayback, StudioAudioChannelIdentity.Link1, StudioAudioChannelIdentity.Link2];
-	private readonly Dictionary<StudioAudioChannelIdentity, bool> _audioChannelAvailability = new()
-	{
-		{StudioAudioChannelIdentity.Microphone,true},
-		{StudioAudioChannelIdentity.MediaPlayback,true},
-		{StudioAudioChannelIdentity.Link1,true},
-		{StudioAudioChannelIdentity.Link2,true}
-	};
 	private readonly Dictionary<int, (Slider Slider, ToggleSwitch Enabled)> _mixerControls = new();
 	private readonly StudioScenePersistenceCoordinator _scenePersistence = new();
 	private bool _audioSaveQueued, _audioSaveFailed, _applyingSceneAudio;
@@ -152,6 +143,14 @@ internal sealed partial class StudioWindow : UserControl {
 	private Primitives.ToggleButton _previewPictureButton = null!, _editPictureButton = null!;
 	private StackPanel _liveSettings = null!, _qualitySettings = null!;
 	private Viewbox _programView = null!;
+
+private async Task RenameSceneFromListAsync() {
+	if (_sceneButtons.Children.FirstOrDefault(child =>
+		child is FrameworkElement { Tag: Guid id } && id == _sceneLibrary.SelectedId)
+		is not FrameworkElement { ContextFlyout: MenuFlyout flyout }) return;
+	var item = flyout.Items.OfType<MenuFlyoutItem>().FirstOrDefault();
+	if (item is not null) await RenameSceneAsync(item);
+}
 	private static string DisplayLinkName(string? name) =>
 		name is "Pririlia Link" or "PRIRILIA Link" or "Single PRIRILIA Link" ? Helpers.L10n.L("pririlia_link/title") : name!;
 

@@ -58,6 +58,38 @@ internal sealed partial class StudioWindow : UserControl
         }
     }
 
+    private async void QueueAudioPersistence()
+    {
+        if (_closed || _audioSaveQueued || _audioSaveFailed || _busy
+            || !_automaticScenePersistenceAllowed || !_scenePersistence.HasPendingAudio
+            || Environment.TickCount64 < _audioSaveAfter) return;
+        _audioSaveQueued = true;
+        var batch = _scenePersistence.SnapshotAudio();
+        try
+        {
+            await _scenePersistence.RunAsync(async () =>
+            {
+                var record = _sceneLibrary.Scenes.First(entry => entry.Id == batch.Id);
+                _sceneLibrary.ReplaceAudio(
+                    batch.Id, batch.Audio,
+                    record.Audio.Select(StudioAudioChannelIdentity.From).ToArray());
+                await SaveSceneLibraryAsync(StudioScenePersistenceDomain.Preferences);
+                _scenePersistence.CommitAudio(batch);
+            });
+        }
+        catch (Exception exception)
+        {
+            _audioSaveFailed = true;
+            Logger.Error("Studio", exception, "Sound-only metadata save failed; previous scene bytes retained");
+            if (!_closed) _draftStatus.Text = T("s_16273a59cd");
+        }
+        finally
+        {
+            _audioSaveQueued = false;
+            UpdateAudioSaveRetry();
+        }
+    }
+
     private void UpdateAudioSaveRetry()
     {
         if (_retryAudioSave == null || _closed) return;
