@@ -418,10 +418,10 @@ public sealed partial class CaptureService : IDisposable
                 captureSession,
                 publicationContext,
                 () => FinalizeStartCore(
-                    captureSession.Width,
-                    captureSession.Height,
-                    captureSession.Fps,
-                    captureSession.Backend,
+                    _requestedWidth,
+                    _requestedHeight,
+                    _requestedFps,
+                    _activeBackend.ToString(),
                     publicationContext));
             displayBitmap.Dispose();
             return;
@@ -544,8 +544,6 @@ public sealed partial class CaptureService : IDisposable
                 // as it is.
                 _avgFrameTimeTicks = _avgFrameTimeTicks == 0 ? ticksNow
                     : (_avgFrameTimeTicks * 95 + ticksNow * 5) / 100;
-                if (_fpsSlot != null)
-                    QPC.Sample(_fpsSlot);
                 _frameCount++;
             }))
         {
@@ -572,8 +570,12 @@ public sealed partial class CaptureService : IDisposable
                         // replaces is kept in retiredCache so it is disposed only after the swap.
                         var owner = pendingCache;
                         pendingCache = null;
-                        retiredCache = _latestBitmapCache;
-                        _latestBitmapCache = owner;
+                        lock (_frameLock)
+                        {
+                            retiredCache = _latestBitmap;
+                            _latestBitmap = owner;
+                            _latestBitmapSession = captureSession;
+                        }
                         cachePublished = true;
                     });
             }
@@ -612,12 +614,12 @@ public sealed partial class CaptureService : IDisposable
                 // the copy receives nothing.
                 if (highlightDemand.NeedOcrBitmap && ocrFrameOffered is not null &&
                     IsCurrentHighlightFrameDemand(highlightDemand))
-                    TryPublishCaptureFrame(captureSession, publicationContext, () => ocrFrameOffered(displayBitmap));
+                    TryPublishCaptureFrame(captureSession, publicationContext, () => ocrFrameOffered(displayBitmap, captureSession, highlightDemand.DetectionRunGeneration));
                 if (hasHighlightFrame && frameArrived is not null &&
                     IsCurrentHighlightFrameDemand(highlightDemand))
                     TryPublishCaptureFrame(captureSession, publicationContext, () =>
-                        frameArrived(new FrameArrivedEventArgs(highlightFrame, frameW, frameH),
-                            captureSession.Generation));
+                        frameArrived(this, new FrameArrivedEventArgs(highlightFrame, frameW, frameH,
+                            sourceTimestamp, null, captureSession, highlightDemand.DetectionRunGeneration)));
             }
             catch { }
         }
