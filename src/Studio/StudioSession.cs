@@ -106,6 +106,7 @@ internal sealed partial class StudioSession
                 (_primaryGeneration != 0 && _primaryGeneration != generation)) return;
             epoch = _primaryEpoch;
         }
+        CountPrimaryIncoming();
         OfferPrimaryBitmap(bitmap, epoch, admit);
     }
 
