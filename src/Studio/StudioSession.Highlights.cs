@@ -110,7 +110,6 @@ internal sealed partial class StudioSession
             var replay = _replay;
             if (replay is null || !replay.IsCurrent(media) || !_highlightLedger.TryAdmit(pending, Monotonic100ns()))
                 throw new InvalidOperationException("The highlight is no longer current.");
-            if (_recordMux is null) throw new InvalidOperationException("No replay writer is available.");
             if (Interlocked.CompareExchange(ref _replaySaving, 1, 0) != 0)
                 throw new InvalidOperationException("A replay is already being saved.");
             try

@@ -16,7 +16,7 @@ internal sealed partial class StudioSession : IAsyncDisposable
     private static long _primaryIncoming;
 
     private readonly Func<WindowsMembershipFeature, Func<bool>> _admission;
-    private readonly Func<string, IStudioRecordMux>? _recordMux;
+    private readonly Func<string, IStudioRecordMux> _recordMux;
     private readonly StudioEncoderRecoveryGate _encoder = new();
     private readonly object _outputGate = new();
     // The marshaller keeps the callback alive only during the call: the session holds it.
@@ -53,13 +53,14 @@ internal sealed partial class StudioSession : IAsyncDisposable
 
     /// <summary>
     /// A session whose recordings and live output pass the membership admission the window hands
-    /// in (by feature), and whose program recording is written through <paramref name="recordMux"/>.
+    /// in (by feature), and whose recordings and replay clips are written through <paramref name="recordMux"/>
+    /// (an MP4 file at the output size unless another writer is given).
     /// </summary>
     internal StudioSession(Func<WindowsMembershipFeature, Func<bool>> admission,
         Func<string, IStudioRecordMux>? recordMux = null)
     {
         _admission = admission ?? throw new ArgumentNullException(nameof(admission));
-        _recordMux = recordMux;
+        _recordMux = recordMux ?? (path => new StudioMp4Mux(path, OutputSettings.Width, OutputSettings.Height));
         _packets = OnPacket;
         _replayPackets = OnReplayPacket;
     }
@@ -241,7 +242,6 @@ internal sealed partial class StudioSession : IAsyncDisposable
         var admission = _admission(feature);
         if (!admission()) throw new UnauthorizedAccessException("Studio recording is not included in this membership.");
         if (!CanStartRecording) throw new InvalidOperationException("Studio recording cannot start now.");
-        if (_recordMux is null) throw new InvalidOperationException("No program recording writer is available.");
         var mux = _recordMux(path);
         var independent = separateAudio == 0 ? null : new StudioIndependentAudio(path, separateAudio, trackOrder);
         var packets = Channel.CreateBounded<StudioPacket>(new BoundedChannelOptions(512)
@@ -470,7 +470,6 @@ internal sealed partial class StudioSession : IAsyncDisposable
     {
         ArgumentException.ThrowIfNullOrWhiteSpace(destination);
         var buffer = _replay ?? throw new InvalidOperationException("Replay is not running.");
-        if (_recordMux is null) throw new InvalidOperationException("No replay writer is available.");
         if (Interlocked.CompareExchange(ref _replaySaving, 1, 0) != 0)
             throw new InvalidOperationException("A replay is already being saved.");
         var packets = buffer.Snapshot(highlight ? 15 : 30);
@@ -482,7 +481,7 @@ internal sealed partial class StudioSession : IAsyncDisposable
 
     private void WriteClip(string destination, StudioPacket[] packets)
     {
-        using var mux = _recordMux!(destination);
+        using var mux = _recordMux(destination);
         long origin = -1;
         foreach (var packet in packets)
         {
