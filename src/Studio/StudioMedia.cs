@@ -9,6 +9,9 @@ internal static class StudioText
     internal static string Title => Key("s_1c764ac539");
     internal static string Busy => Key("s_84cfbdb318");
     internal static string Failed => Key("s_025d1e2b8a");
+    internal static string Cancel => L10n.L("common/cancel");
+    internal static string Remove => L10n.L("common/delete");
+    internal static string RemoveCollection => Key("remove_collection");
 }
 /// <summary>
 /// Owns at most one native decoder handle; every command takes _commands so start, stop, control,

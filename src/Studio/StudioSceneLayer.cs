@@ -77,7 +77,13 @@ internal static class StudioSceneSource
 }
 
 /// <summary>The input that currently feeds a source slot.</summary>
-internal sealed record StudioSourceRuntime(StudioSourceKind Kind, string Identity, ulong Epoch, Guid SourceId);
+internal sealed record StudioSourceRuntime(StudioSourceKind Kind, string Identity, ulong Epoch, Guid SourceId)
+{
+    /// <summary>This input feeds <paramref name="layer"/>: same kind, identity and source id.</summary>
+    internal bool Matches(StudioSceneLayer layer) =>
+        layer.Kind == Kind && layer.RuntimeId == SourceId &&
+        string.Equals(layer.Identity, Identity, StringComparison.Ordinal);
+}
 
 /// <summary>
 /// A replay event time pinned to the media generation of the replay buffer; a cleared buffer

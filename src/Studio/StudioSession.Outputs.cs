@@ -551,11 +551,12 @@ internal sealed partial class StudioSession : IAsyncDisposable
     internal int ListenTrack { get; private set; } = -1;
 
     /// <summary>Program and presentation routes of the monitor; either keeps it playing.</summary>
-    internal void SetMonitorRoutesActive(bool programActive, bool presentationActive = false, bool requireDirector = false)
+    internal void SetMonitorRoutesActive(bool programActive, bool presentationActive = false, bool requireDirector = false,
+        bool recreateDevice = false)
     {
         _programMonitor = programActive;
         _presentationMonitor = presentationActive || (requireDirector && programActive);
-        UpdateMonitorOutput(recreateDevice: false);
+        UpdateMonitorOutput(recreateDevice);
     }
 
     /// <summary>Applies the monitor routes to the output device, opening it anew when asked.</summary>

@@ -137,7 +137,7 @@ internal sealed partial class StudioSession
     /// stamped now. Nothing is offered once <paramref name="current"/> says the offer is stale.
     /// </summary>
     internal static unsafe void OfferBitmap(int source, SoftwareBitmap bitmap, ulong epoch, Func<bool> current,
-        ref byte[] scratch, bool still)
+        ref byte[] scratch, bool still = true)
     {
         if (source is < 0 or >= 8 || bitmap.PixelWidth < 1 || bitmap.PixelHeight < 1) return;
         SoftwareBitmap? converted = null;

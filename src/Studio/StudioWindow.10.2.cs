@@ -50,7 +50,7 @@ internal sealed partial class StudioWindow : UserControl
             if (identity.Role == StudioSceneAudioRole.Source) byGuid.TryGetValue(identity, out row);
             else
             {
-                var groupIndex = identity.Role == StudioSceneAudioRole.Program ? 0 : identity.Role == StudioSceneAudioRole.Microphone ? 1 : 9;
+                var groupIndex = identity.Role == StudioSceneAudioRole.Capture ? 0 : identity.Role == StudioSceneAudioRole.Microphone ? 1 : 9;
                 if (_trackMeters.TryGetValue(groupIndex, out var meter)) row = meter.Card;
             }
             if (row != null) _audioMixerRows.Children.Add(row);

@@ -178,9 +178,9 @@ internal sealed partial class StudioWindow : UserControl
         }
         if (result.Failure is null)
             result = new StudioReplayStopResult(
-                result.Encoder,
-                result.BufferWasActive,
                 result.BufferDetached,
+                result.BufferWasActive,
+                result.Encoder,
                 new InvalidOperationException(L10n.L("studio/err/replay_cleanup_unconfirmed")));
         Logger.Error(
             "SmartDegrade",

@@ -59,7 +59,7 @@ internal sealed partial class StudioWindow : UserControl {
         var removeScene = new Button { Content = T("common/delete") };
         _removeScene = removeScene;
         AutomationProperties.SetAutomationId(removeScene, "StudioSceneDelete");
-        removeScene.Click += async (_, _) => await RemoveNamedSceneAsync();
+        removeScene.Click += async (_, _) => await OnRemoveCollection();
         sceneRow.Children.Add(removeScene);
         var duplicateScene = new Button { Content = T("s_43ccf6770b") };
         duplicateScene.Click += async (_, _) => await SaveNamedSceneAsync();

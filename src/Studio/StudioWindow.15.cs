@@ -336,7 +336,7 @@ namespace SelvoNor.Studio
             }
             if (stopRecording)
             {
-                await StopRecordingAsync(automatic: true);
+                await StopRecordingAsync();
                 await _singleLinkRouteGate.WaitAsync();
                 try
                 {

@@ -91,8 +91,8 @@ internal sealed partial class StudioWindow : UserControl
             {
                 return false;
             }
-            Open(vm, startDirector: true, linkDirectoryTarget: target,
-                collectionSelectionOnly: true);
+            Open(vm, directorTarget: target,
+                addLinkToDirector: true);
             return true;
         }
         return workspace.TryAddLinkDirectorySourceToDirector(target);

@@ -57,7 +57,7 @@ internal sealed partial class StudioWindow : UserControl
             // Revalidate the secure invitation and its resolved identity.
             try
             {
-                secureInvitation.Validate(capabilityAvailable: false);
+                secureInvitation.Validate();
             }
             catch { return null; }
             if (!string.Equals(secureInvitation.Host, address.ToString(), StringComparison.Ordinal) ||
@@ -214,7 +214,7 @@ internal sealed partial class StudioWindow : UserControl
             bool installedLayer = expectedRestore is null &&
                 _scene.Draft.Layers.Any(layer => layer.Source == source && layer.Kind == StudioSourceKind.Link);
             var removed = ownsDestination && exactSource is not null
-                ? DisposeSourceCoreAsync(source) : Task.CompletedTask;
+                ? DisposeSourceCoreAsync(source, true) : Task.CompletedTask;
             if (ownsDestination)
             {
                 NewEpoch(source);

@@ -57,8 +57,8 @@ internal sealed partial class StudioWindow : UserControl
                 || !IsDirectorWorkspaceCurrent(workspaceEpoch)) return;
             if (cameraChoice.SelectedIndex == 0)
             {
-                var screen = _scene.Draft.Layers.Single(layer => layer.Source == StudioSourceKind.Screen);
-                _selectedSource = StudioSourceKind.Screen;
+                var screen = _scene.Draft.Layers.Single(layer => layer.Source == StudioSceneSource.Camera);
+                _selectedSource = StudioSceneSource.Camera;
                 ShowDraft();
                 _scene.Update(screen with { Visible = true });
                 RefreshDraft(true);

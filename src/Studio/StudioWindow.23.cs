@@ -137,7 +137,7 @@ internal sealed partial class StudioWindow
         }
     }
 
-    private async Task<bool> ApplySceneDirectionAsync()
+    private async Task<bool> ApplyDirectorAsync()
     {
         _lastDirectorApplyFailureCode = "none";
         _lastDirectorApplyFailureMessage = null;
@@ -202,7 +202,7 @@ internal sealed partial class StudioWindow
                 if (rollbackSucceeded) ExplainQuota(_scene.Draft.Layers.Length);
                 return RejectDirectorApply(rollbackSucceeded ? "source_limit" : "rollback_failed", _draftStatus.Text);
             }
-            var replayRevision = PushScene();
+            var replayRevision = PushScene(true);
             _scene.CommitApplied();
             ConfirmAppliedReplayRevision(replayRevision);
             committed = true;

@@ -89,7 +89,7 @@ internal sealed partial class StudioWindow : UserControl
                 StudioSession.OfferBitmap(slot, loaded, epoch, () => _closed || _scene.Snapshot().Epochs.GetValueOrDefault(slot) != epoch, ref snapshotBytes, true);
                 identity = file.Path; name = file.Name;
             }
-            else if (original.Kind is StudioSourceKind.PrimaryDesktop or StudioSourceKind.SecondaryDesktop)
+            else if (original.Kind is StudioSourceKind.Desktop)
             {
                 var selected = await PickWindowAsync();
                 if (selected == null || _closed) return;

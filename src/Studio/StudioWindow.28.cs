@@ -22,7 +22,7 @@ internal sealed partial class StudioWindow : UserControl
 {
   private async Task AddLayerAsync(StudioSceneLayer layer, bool applying)
   {
-    ulong workspaceEpoch = CaptureDirectorWorkspaceEpoch();
+    long workspaceEpoch = CaptureDirectorWorkspaceEpoch();
     if (workspaceEpoch == 0 || (_busy && !applying) || _closed
       || !_scene.Draft.Layers.Any(x => x.Source == layer.Source)
       || !SourceUnavailable(layer) || !CanRestoreSceneSource(layer)) return;
@@ -108,7 +108,7 @@ internal sealed partial class StudioWindow : UserControl
           ExceptionDispatchInfo.Capture(ex).Throw();
         }
       }
-      else if (layer.Kind is StudioSourceKind.Window or StudioSourceKind.Display)
+      else if (layer.Kind is StudioSourceKind.Window or StudioSourceKind.Desktop)
       {
         GraphicsCaptureItem? item = await PickWindowAsync();
         if (item == null || !IsDirectorWorkspaceCurrent(workspaceEpoch))

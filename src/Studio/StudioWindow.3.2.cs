@@ -279,8 +279,8 @@ internal sealed partial class StudioWindow : UserControl
         var role = track switch
         {
             0 => StudioSceneAudioRole.Microphone,
-            1 => StudioSceneAudioRole.SystemSound,
-            _ => StudioSceneAudioRole.Primary,
+            1 => StudioSceneAudioRole.System,
+            _ => StudioSceneAudioRole.Capture,
         };
         RememberPendingAudio(role, Guid.Empty, gain, mute, false, null);
         if (_started) StudioNative.cc_studio_audio_config(track, gain, mute ? 1 : 0);

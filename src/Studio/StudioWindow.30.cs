@@ -187,7 +187,7 @@ internal sealed partial class StudioWindow : UserControl
 			if (_scene.ApplyPictureLook(ids.ToArray(), look))
 			{
 				ShowDraft();
-				RefreshDraft(immediate: true);
+				RefreshDraft(true);
 			}
 		}
 		catch (Exception ex)
@@ -217,9 +217,9 @@ internal sealed partial class StudioWindow : UserControl
 		var retry = await owner.StopReplayWithResultAsync();
 		// The merged result reports the buffer detached only if both attempts detached it, and
 		// active if either saw it active; the first failure is kept when the retry has none.
-		retry.BufferDetached = cleanup.BufferDetached && retry.BufferDetached;
-		retry.BufferWasActive = cleanup.BufferWasActive || retry.BufferWasActive;
-		retry.Failure = retry.Failure ?? cleanup.Failure;
-		return retry;
+		return retry with {
+		BufferDetached = cleanup.BufferDetached && retry.BufferDetached,
+		BufferWasActive = cleanup.BufferWasActive || retry.BufferWasActive,
+		Failure = retry.Failure ?? cleanup.Failure };
 	}
 }

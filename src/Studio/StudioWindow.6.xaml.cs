@@ -54,7 +54,7 @@ namespace SelvoNor.Studio
         {
             DeviceInformationCollection? devices = null;
             StudioSceneLayer[] layers = _scene.Draft.Layers
-                .Where(layer => layer.Source != StudioSourceKind.Capture && layer.Visible && RuntimeEpoch(layer) == 0ul).ToArray();
+                .Where(layer => layer.Source != StudioSceneSource.Camera && layer.Visible && RuntimeEpoch(layer) == 0ul).ToArray();
             for (int index = 0; index < layers.Length; index++)
             {
                 StudioSceneLayer entry = layers[index];

@@ -109,13 +109,13 @@ internal sealed partial class StudioWindow : UserControl
     {
         foreach (var (source, snapshot) in _imageSnapshots)
         {
-            if (!snapshot.Owner.Current() ||
+            if (!IsImageSnapshotCurrent(source, snapshot) ||
                 !_scene.Draft.Layers.Concat(_scene.Applied.Layers).Any(
                     layer => layer.Source == source && layer.Kind == StudioSourceKind.Image))
                 continue;
             var replayed = Array.Empty<byte>();
             StudioSession.OfferBitmap(source, snapshot.Bitmap, snapshot.Owner.Epoch,
-                snapshot.Owner.Current, ref replayed, true);
+                () => IsImageSnapshotCurrent(source, snapshot), ref replayed, true);
         }
 
         ConfirmAppliedReplayRevision(PushScene(_scene.Applied, true));
@@ -183,8 +183,8 @@ internal sealed partial class StudioWindow : UserControl
         else
         {
             _mixerListens[track] = listen;
-            RememberPendingAudio(track == 0 ? StudioSceneAudioRole.PrimaryMicrophone :
-                StudioSceneAudioRole.SystemAudio, Guid.Empty, _mixerGains[track],
+            RememberPendingAudio(track == 0 ? StudioSceneAudioRole.Microphone :
+                StudioSceneAudioRole.System, Guid.Empty, _mixerGains[track],
                 _mixerMutes[track], false, listen);
         }
         UpdateMonitorRoutes();

@@ -48,8 +48,8 @@ internal sealed partial class StudioWindow : UserControl {
 	private readonly object _sourceRetirementGate = new();
 	private readonly object _workspacePreparationGate = new();
 	private bool _reportedError, _reportedRecordError, _encoderRecoveryReported;
-	private StudioEncoderHealthSnapshot? _encoderHealth;
-	private StudioPreviewHealthSnapshot? _previewHealth;
+	private StudioEncoderHealthSnapshot _encoderHealth;
+	private StudioPreviewHealthSnapshot _previewHealth;
 	private readonly StudioSceneEditor _scene = new();
 	private readonly Dictionary<int, StudioSourceRuntime> _runtimes = new();
 	private readonly Dictionary<int, ulong> _appliedEpochs = new();
@@ -149,7 +149,7 @@ private async Task RenameSceneFromListAsync() {
 		child is FrameworkElement { Tag: Guid id } && id == _sceneLibrary.SelectedId)
 		is not FrameworkElement { ContextFlyout: MenuFlyout flyout }) return;
 	var item = flyout.Items.OfType<MenuFlyoutItem>().FirstOrDefault();
-	if (item is not null) await RenameSceneAsync(item);
+	if (item is not null) await RenameSceneAsync();
 }
 	private static string DisplayLinkName(string? name) =>
 		name is "Pririlia Link" or "PRIRILIA Link" or "Single PRIRILIA Link" ? Helpers.L10n.L("pririlia_link/title") : name!;

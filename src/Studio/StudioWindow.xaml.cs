@@ -293,7 +293,7 @@ internal sealed partial class StudioWindow : UserControl
     private async Task<bool> RestoreKnownDraftInputsAsync()
     {
         foreach (var layer in _scene.Draft.Layers.Where(layer => layer.Visible &&
-            layer.Kind is StudioSourceKind.Window or StudioSourceKind.Display or
+            layer.Kind is StudioSourceKind.Window or StudioSourceKind.Desktop or
                 StudioSourceKind.VideoFile && RuntimeEpoch(layer) == 0).ToArray())
         {
             if (_closed || !StudioCapacity.Admits(_scene.Draft, _vm.CreationAllowance))
