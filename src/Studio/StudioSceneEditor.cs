@@ -307,7 +307,7 @@ internal sealed class StudioSceneEditor
     internal void Template(StudioTemplate template, int selectedSource = 0)
     {
         if (!Enum.IsDefined(template)) throw new ArgumentException("Invalid layout.");
-        if (template == StudioTemplate.Full)
+        if (template == StudioTemplate.FillSelected)
         {
             // Full changes only the selected layer. Single throws unless exactly one layer has
             // that source.
