@@ -26,17 +26,17 @@ public static class CaptureDeviceIdentityPolicy
     {
         if (TryParse(devicePath, out var fromDevicePath))
         {
-            fromDevicePath.Source = "dshow";
+            fromDevicePath = fromDevicePath with { Source = "dshow" };
             return fromDevicePath;
         }
         if (TryParse(winRtDeviceId, out var fromWinRt))
         {
-            fromWinRt.Source = "winrt";
+            fromWinRt = fromWinRt with { Source = "winrt" };
             return fromWinRt;
         }
         if (TryParse(fallbackId, out var fromFallback))
         {
-            fromFallback.Source = "id";
+            fromFallback = fromFallback with { Source = "id" };
             return fromFallback;
         }
         return new CaptureUsbIdentity(0, 0, "unresolved", null);

@@ -201,8 +201,8 @@ public static class ConsoleScenarioPresetV22
         new(
             SrBackend: sr,
             FgBackend: fg,
-            IsTrueAiSr: IsTrueAiSuperResBackend(sr),
-            IsMotionInterpolation: IsTrueMotionInterpolationBackend(fg),
+            IsTrueAiSuperRes: IsTrueAiSuperResBackend(sr),
+            IsTrueMotionInterpolation: IsTrueMotionInterpolationBackend(fg),
             AddedLatencyFrames: BackendAddedLatencyFrames(fg),
             HonestSummaryKey: ComputeHonestSummaryKey(sr, fg));
 
@@ -747,14 +747,14 @@ public static class ConsoleScenarioPresetV22
         if (idleBypass)
         {
             return new ScenarioPolicyProfileMapping(
-                MappedPreset: 0,
-                PolicyPreset: 4,
-                SrActive: 0,
-                HdrActive: 0,
-                FxaaPass: 0,
-                FgActive: 0,
-                DenoiseStrength: 0f,
-                DebandStrength: 0f,
+                Preset: 0,
+                ResolutionMode: 4,
+                DualPassMode: 0,
+                HdrInputMode: 0,
+                AaPlacement: 0,
+                FrameGenMode: 0,
+                CleanDenoise: 0f,
+                CleanDeband: 0f,
                 DetailSharpness: 0f,
                 DetailAntiRinging: 0.75f,
                 HudTextProtection: 0.55f,
@@ -785,14 +785,14 @@ public static class ConsoleScenarioPresetV22
             fg);
 
         return new ScenarioPolicyProfileMapping(
-            MappedPreset: mappedPreset,
-            PolicyPreset: policyPreset,
-            SrActive: sr,
-            HdrActive: hdr,
-            FxaaPass: fxaa,
-            FgActive: fg,
-            DenoiseStrength: denoise,
-            DebandStrength: deband,
+            Preset: mappedPreset,
+            ResolutionMode: policyPreset,
+            DualPassMode: sr,
+            HdrInputMode: hdr,
+            AaPlacement: fxaa,
+            FrameGenMode: fg,
+            CleanDenoise: denoise,
+            CleanDeband: deband,
             DetailSharpness: entry.DetailSharpness,
             DetailAntiRinging: entry.DetailAntiRinging,
             HudTextProtection: entry.HudTextProtection,

@@ -288,7 +288,9 @@ public enum PririliaLinkHubPictureState
     Authenticating,
     WaitingForFirstFrame,
     Streaming,
-    Interrupted
+    Interrupted,
+    LivePririliaLinkAdb,
+    LocalPreview
 }
 
 public enum PririliaLinkHubSecurityState

@@ -90,7 +90,7 @@ public static class EnhancementUserStateMapper
             CleanDeband: s.CleanDeband,
             CleanFxaa: Math.Max(s.AaPlacement, 0) == (int)EnhancementAaPlacement.PreUpscale || s.AaPlacement == (int)EnhancementAaPlacement.Both,
             CleanLayerCount: s.CleanLayerCount,
-            CleanLayerModeEnabled: layerMode,
+            HasActiveCleanLayer: layerMode,
             DetailSharpness: s.DetailSharpness,
             SecondPassDetailEnabled: s.SecondPassDetailEnabled,
             FrameGenMode: pauseFg,
@@ -121,7 +121,7 @@ public static class EnhancementUserStateMapper
         // never the stored state.
         var sw = s.Switches();
         // Disable the HDR module internally while the user preference stays.
-        if (!ctx.HdrModuleUsable) sw.Hdr = false;
+        if (!ctx.HdrModuleUsable) sw = sw with { Hdr = false };
 
         // Module values are built first and then masked by the switches. Fields read from m below
         // therefore reflect the switches, while fields read from s bypass them.
@@ -531,9 +531,9 @@ public static class EnhancementUserStateMapper
         var sw = x.Switches();
         // FrameGen, HDR and Exclusion are forced off so their values are masked out of the gated
         // structs on both sides.
-        sw.FrameGen = false;
-        sw.Hdr = false;
-        sw.Exclusion = false;
+        sw = sw with { FrameGen = false };
+        sw = sw with { Hdr = false };
+        sw = sw with { Exclusion = false };
         return zeroed.WithSwitches(sw) with
         {
             GlobalEnabled = true,

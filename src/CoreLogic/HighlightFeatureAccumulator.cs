@@ -292,7 +292,7 @@ namespace SelvoNor.CoreLogic
                         LoudDb: b.LoudDb,
                         Motion: b.MotionCount > 0 ? b.MotionSum / b.MotionCount : null,
                         Cut: b.Cut,
-                        LumaMean: b.FrameCount > 0 ? b.LumaSum / b.FrameCount : null,
+                        Luma: b.FrameCount > 0 ? b.LumaSum / b.FrameCount : null,
                         Contrast: b.FrameCount > 0 ? b.ContrastSum / b.FrameCount : null,
                         LoudMinDb: b.LoudMinDb,
                         Area: b.MotionCount > 0 ? b.AreaSum / b.MotionCount : null,

@@ -81,7 +81,7 @@ public sealed class HighlightRollingAnalyzer
         }
         var analysis = HighlightSessionAnalyzer.Analyze(
             _records.OrderBy(r => r.Seg).ThenBy(r => r.T).ToList(),
-            manualMarks: indexedMarks.Select(p => p.Mark).ToList(),
+            marks: indexedMarks.Select(p => p.Mark).ToList(),
             preset: Preset,
             policy: policy);
         if (analysis is null) return Array.Empty<HighlightMoment>();

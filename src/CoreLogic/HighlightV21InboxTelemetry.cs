@@ -170,7 +170,7 @@ public static class HighlightV21InboxTelemetry
         var aspect = plan?.Aspect is { } ar
             && HighlightFeedbackNames.TryParseAspect(ar, out var parsedAs)
             ? parsedAs
-            : HighlightFeedbackAspect.Unknown;
+            : (HighlightFeedbackAspect?)null;
         // Without a plan, the visible event count is used so the clip count bucket is still
         // filled.
         var count = plan?.Clips.Count ?? session.VisibleEvents.Count;
