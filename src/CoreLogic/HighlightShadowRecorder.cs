@@ -1,3 +1,5 @@
+using System.Text.Json;
+
 namespace SelvoNor.CoreLogic;
 
 /// <summary>Timing, clock, preset and logging dependencies for shadow highlight recording.</summary>
@@ -83,5 +85,36 @@ public sealed class HighlightAudioPeakWindow
         _start = now;
         _peak = rms;
         return emit;
+    }
+}
+
+/// <summary>
+/// Records a shadow highlight session: the second-by-second feature records, the semantic hints
+/// and the analysis result beside them in the session directory.
+/// </summary>
+public sealed class HighlightShadowRecorder
+{
+    /// <summary>
+    /// The session result as stored in <c>result.json</c>: the result record in the highlight
+    /// policy's camel-case JSON, which <see cref="HighlightV21InboxCodec.ParseResult"/> reads back.
+    /// </summary>
+    public static byte[] EncodeResult(HighlightSessionResult result) =>
+        JsonSerializer.SerializeToUtf8Bytes(result, HighlightPolicy.JsonOptions);
+
+    /// <summary>
+    /// Maps a detector's semantic label (a game event name such as "Kill" or a category code) to a
+    /// highlight category: kills and deaths are combat, victories and goals victory; a known
+    /// category code passes through; anything else, or nothing, is "other".
+    /// </summary>
+    public static string NormalizeSemanticCategory(string? semanticCategory)
+    {
+        var label = semanticCategory?.Trim().ToLowerInvariant() ?? string.Empty;
+        return label switch
+        {
+            "kill" or "death" => "combat",
+            "victory" or "goal" => "victory",
+            "combat" or "achievement" or "clutch" or "manual" => label,
+            _ => "other",
+        };
     }
 }
