@@ -28,6 +28,9 @@ public sealed partial class CaptureService
     public bool HasReceivedFrame => _hasReceivedFrame;
     public bool IsNativeCoreActive => _activeBackend == CaptureBackend.NativeCore;
     public double FilterContrast { get; set; } = 1.0;
+
+    /// <summary>The link ingress admissions shared by the phone source and the studio's link sources.</summary>
+    internal PririliaLinkIngressAdmissionRegistry LinkIngressRegistry { get; } = new();
     public ulong SoftwareStyleSession => (ulong)Volatile.Read(ref _softwareStyleSession);
 
     /// <summary>The managed backends feed the SinkWriter recorder; the native core records itself.</summary>
@@ -79,7 +82,7 @@ public sealed partial class CaptureService
     private readonly TaskCompletionSource<bool> _nativeSwapChainReady =
         new(TaskCreationOptions.RunContinuationsAsynchronously);
     private readonly HashSet<Task> _nativeStartOperations = new();
-    private readonly Queue<DiagnosticBackendFailure> _diagnosticBackendFailures = new();
+    private readonly Queue<System.Text.Json.Nodes.JsonObject> _diagnosticBackendFailures = new();
 
     // -------- Published snapshots --------
     private CaptureFormatEvidenceState _captureFormatEvidence = CaptureFormatEvidencePolicy.EmptyState;
@@ -112,5 +115,4 @@ public sealed partial class CaptureService
     private int _nativePreviewConfirmed;
     private long _deliveredCaptureSessionGeneration;
 
-    private sealed record DiagnosticBackendFailure(DateTime At, string Backend, string? Hresult, string Message);
 }
