@@ -265,7 +265,7 @@ namespace SelvoNor.Studio
                     && !Helpers.PreviewVideoEnhancement.IsWaitingForRenderer,
                 state.FrameGen,
                 state.SuperResolution,
-                _scene.Applied.Layers.Any(layer => layer.Source == StudioSourceId.Primary
+                _scene.Applied.Layers.Any(layer => layer.Source == StudioSceneSource.Camera
                     && layer.Visible),
                 choiceInstalled ? requested : ProgramPrimaryPictureChoice.Original,
                 _primaryPictureNativeSupported == true,

@@ -47,7 +47,7 @@ internal sealed partial class StudioWindow : UserControl
     {
         _addVideo = new Button { Content = T("s_13674210ba") };
         AutomationProperties.SetAutomationId(_addVideo, "StudioAddVideo");
-        _addVideo.Click += async (_, _) => await AddVideoAsync();
+        _addVideo.Click += async (_, _) => await AddVideoLayerAsync();
         controls.Children.Add(_addVideo);
         _addDesktop = new Button { Content = T("windows/studio/add_display") };
         _addDesktop.Click += async (_, _) => await AddDesktopAsync();
