@@ -16,6 +16,10 @@ internal sealed partial class StudioWindow : UserControl
 
     private sealed partial class alq
     {
+        public StudioWindow ozk;
+        public bool active;
+        public Rectangle control;
+
         internal void EndDrag()
         {
             if (!active) return;

@@ -73,7 +73,7 @@ internal sealed partial class StudioWindow : UserControl
             if (layer.Source != 0 && layer.Kind is StudioSourceKind.Image or StudioSourceKind.VideoFile or StudioSourceKind.Camera or StudioSourceKind.Desktop or StudioSourceKind.Window)
                 roundToolButton(2, "\uE895", T("s_e0ee41a86c"), null).Click += async (_, _) => _ = DuplicateSource(layer.Source);
             roundToolButton(3, layer.Locked ? "\uE72E" : "\uE785", layer.Locked ? T("s_48d1d462f3") : T("s_e369f53613"), async () => EditLayer(layer.Source, l => l with { Locked = !l.Locked }));
-            if (layer.Source != 0) roundToolButton(4, "\uE74D", T("s_9847db460a"), async () => DeleteLayer(layer.Source));
+            if (layer.Source != 0) roundToolButton(4, "\uE74D", T("s_9847db460a"), async () => RemoveAuxiliary(layer.Source));
             var actions = new MenuFlyout(); var capturedSceneId = _sceneLibrary?.SelectedId;
             var layerIndex = Array.FindIndex(_scene.Draft.Layers, item => item.Source == layer.Source);
             var setMain = new MenuFlyoutItem { Text = T("s_ebf673d9da"), IsEnabled = layer.Source != _scene.LayoutPrimarySource || !layer.Visible };
@@ -98,7 +98,7 @@ internal sealed partial class StudioWindow : UserControl
                 actions.Items.Add(new MenuFlyoutSeparator());
                 var delete = new MenuFlyoutItem { Text = T("s_9847db460a") };
                 AutomationProperties.SetAutomationId(delete, "StudioSourceDelete" + layer.Source);
-                delete.Click += async (_, _) => _ = DeleteLayer(layer.Source);
+                delete.Click += (_, _) => RemoveAuxiliary(layer.Source);
                 actions.Items.Add(delete);
             }
             var more = roundToolButton(5, "\uE712", T("s_ba3860882a"), null); more.Flyout = actions; AutomationProperties.SetAutomationId(more, "StudioSourceMore" + layer.Source);
