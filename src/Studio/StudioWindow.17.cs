@@ -45,7 +45,7 @@ internal sealed partial class StudioWindow : UserControl
                     definition,
                     epoch,
                     identity.Id,
-                    identity.Fingerprint,
+                    identity.Name,
                     endpoint.Host,
                     endpoint.Port,
                     status,

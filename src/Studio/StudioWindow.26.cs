@@ -40,7 +40,7 @@ namespace SelvoNor.Studio
                     {
                         var cameras = await DeviceInformation.FindAllAsync(DeviceClass.VideoCapture);
                         var device = cameras.FirstOrDefault(x => x.Id == layer.Identity);
-                        if (!current() || device == null || IsPrimaryCamera(device) || _cameras.Values.Any(x => x.Id == device.Id))
+                        if (!current() || device == null || IsPrimaryCamera(device) || _cameras.Values.Any(x => x.DeviceId == device.Id))
                             throw new InvalidOperationException("Source unavailable.");
                         var cameraSource = new StudioCameraSource(layer.Source, device, _session.Fps, epoch, current);
                         try

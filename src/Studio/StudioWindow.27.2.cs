@@ -63,7 +63,7 @@ internal sealed partial class StudioWindow : UserControl
                 var picker = new ComboBox { ItemsSource = choices, DisplayMemberPath = nameof(DeviceInformation.Name), SelectedIndex = 0, HorizontalAlignment = HorizontalAlignment.Stretch };
                 if (await DialogHelper.ShowAsync(new ContentDialog { XamlRoot = XamlRoot, Title = T(""), Content = picker, PrimaryButtonText = T(""), CloseButtonText = T("") }, null) != ContentDialogResult.Primary || picker.SelectedItem is not DeviceInformation device || _closed) return;
                 if (string.Equals(device.Id, original.Identity, StringComparison.OrdinalIgnoreCase)) return;
-                if (_cameras.Values.Any(existing => existing.Device.Id == device.Id)) { _draftStatus.Text = T("s_bf79136637"); return; }
+                if (_cameras.Values.Any(existing => existing.DeviceId == device.Id)) { _draftStatus.Text = T("s_bf79136637"); return; }
                 var epoch = NewEpoch(slot);
                 camera = new StudioCameraSource(slot, device, _session!.Fps, epoch, () => _closed || _scene.Snapshot().Epochs.GetValueOrDefault(slot) != epoch);
                 await camera.StartAsync();

@@ -51,7 +51,7 @@ internal sealed partial class StudioWindow : UserControl
         DeviceInformation? device = devices.FirstOrDefault(x => x.Id == layer.Identity);
         if (!IsDirectorWorkspaceCurrent(workspaceEpoch) ||
             device == null || IsPrimaryCamera(device) ||
-            _cameras.Values.Any(x => string.Equals(x.Identity, device.Id))) throw new InvalidOperationException("Source unavailable.");
+            _cameras.Values.Any(x => string.Equals(x.DeviceId, device.Id))) throw new InvalidOperationException("Source unavailable.");
         var source = new StudioCameraSource(layer.Source, device, _session.Fps, epoch,
           () => IsDirectorWorkspaceCurrent(workspaceEpoch));
         try

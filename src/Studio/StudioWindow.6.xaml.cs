@@ -68,7 +68,7 @@ namespace SelvoNor.Studio
 						devices ??= await DeviceInformation.FindAllAsync(DeviceClass.VideoCapture);
 						DeviceInformation? device = devices.FirstOrDefault(source => source.Id == entry.Identity);
 						if (device == null || string.Equals(device.Id, plannedPrimaryIdentity, StringComparison.OrdinalIgnoreCase) ||
-							_cameras.Any(camera => camera.Value.Device.Id == device.Id)) return RejectUnrestoredDraftInput();
+							_cameras.Any(camera => camera.Value.DeviceId == device.Id)) return RejectUnrestoredDraftInput();
 						break;
 						case StudioSourceKind.Image:
 						case StudioSourceKind.VideoFile:
@@ -112,7 +112,7 @@ namespace SelvoNor.Studio
         {
             if (_busy || _dragging || _closed)
                 return;
-            StudioSceneLayer? entry = _scene.Draft.Layers.FirstOrDefault(layer => layer.Id == source);
+            StudioSceneLayer? entry = _scene.Draft.Layers.FirstOrDefault(layer => layer.Source == source);
             if (entry == null) return;
             Guid? selected = _sceneLibrary?.SelectedId;
             TextBox box = new TextBox { Text = entry.Name, MaxLength = 128 };

@@ -53,7 +53,7 @@ internal sealed partial class StudioWindow : UserControl {
 	private readonly StudioSceneEditor _scene = new();
 	private readonly Dictionary<int, StudioSourceRuntime> _runtimes = new();
 	private readonly Dictionary<int, ulong> _appliedEpochs = new();
-	private readonly Dictionary<string, (float gain, bool muted)> _sourceMixer = new();
+	private readonly Dictionary<string, (float Gain, bool Muted)> _sourceMixer = new();
 	private readonly Dictionary<int, ImageSnapshot> _imageSnapshots = new();
 	private readonly Dictionary<int, bool> _sourceHealth = new();
 	private Button _applyDraft = null!;
@@ -111,8 +111,8 @@ internal sealed partial class StudioWindow : UserControl {
 	private readonly Dictionary<int, StudioLinkSource> _links = new();
 	private readonly ConcurrentDictionary<int, Guid> _linkOwners = new();
 	private readonly HashSet<int> _reservedLinkSlots = [];
-	private readonly Dictionary<int, (string EndpointId, int Port)> _linkEndpoints = new();
-	private readonly Dictionary<int, (string Name, string Model)> _linkDirectoryIdentities = [];
+	private readonly Dictionary<int, (string Host, int Port)> _linkEndpoints = new();
+	private readonly Dictionary<int, (string Id, string Name)> _linkDirectoryIdentities = [];
 	private readonly Dictionary<int, StudioSceneLayer> _linkTransportDescriptors = [];
 	private readonly Dictionary<int, bool> _linkReconnectRequiresScan = [];
 	private readonly Dictionary<int, StudioVideoFileSource> _videos = new();

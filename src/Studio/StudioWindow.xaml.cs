@@ -298,7 +298,7 @@ internal sealed partial class StudioWindow : UserControl
         {
             if (_closed || !StudioCapacity.Admits(_scene.Draft, _vm.CreationAllowance))
                 return false;
-            await RestoreSceneSourceAsync(layer, immediate: true);
+            await RestoreSceneSourceAsync(layer, applying: true);
             if (_closed) return false;
         }
         return !_scene.Draft.Layers.Any(layer => layer.Source != 0 && layer.Visible &&
