@@ -24,4 +24,27 @@ internal static class StudioGainControl
             0, 0.75) / 0.75 : 1 + (Math.Clamp(position,
             0.75, 1) - 0.75) * 12;
     }
+
+    /// <summary>The linear gain a slider position stands for.</summary>
+    internal static float ToLinear(double position) => (float)FromPosition(position);
+
+    /// <summary>Page Up/Down move a gain slider by its large step.</summary>
+    internal static void Key(Windows.System.VirtualKey key, Microsoft.UI.Xaml.Controls.Slider slider)
+    {
+        if (key is not (Windows.System.VirtualKey.PageUp or Windows.System.VirtualKey.PageDown)) return;
+        slider.Value = Math.Clamp(slider.Value + (key == Windows.System.VirtualKey.PageUp ? slider.LargeChange : -slider.LargeChange),
+            slider.Minimum, slider.Maximum);
+    }
+
+    /// <summary>Each wheel notch moves a gain slider by its small step.</summary>
+    internal static void Wheel(Microsoft.UI.Xaml.Input.PointerRoutedEventArgs args, Microsoft.UI.Xaml.Controls.Slider slider)
+    {
+        int delta = args.GetCurrentPoint(slider).Properties.MouseWheelDelta;
+        if (delta == 0) return;
+        slider.Value = Math.Clamp(slider.Value + Math.Sign(delta) * slider.SmallChange, slider.Minimum, slider.Maximum);
+        args.Handled = true;
+    }
+
+    /// <summary>Puts a gain slider back at unity gain.</summary>
+    internal static void Reset(Microsoft.UI.Xaml.Controls.Slider slider) => slider.Value = ToPosition(1);
 }

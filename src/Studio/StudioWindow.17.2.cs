@@ -20,11 +20,11 @@ internal sealed partial class StudioWindow : UserControl {
         VirtualCameraPresentationState state = VirtualCameraPresentationPolicy.Resolve(supported, publishing, failed);
         if (_cameraOutputLabel is not null) _cameraOutputLabel.Text = T("");
         string status = state switch {
-            VirtualCameraPresentationState.Idle => T("s_a02252b77a"),
+            VirtualCameraPresentationState.Off => T("s_a02252b77a"),
             VirtualCameraPresentationState.Failed => T("s_3258072dfb"),
             _ => T("s_51479610ff")
         };
-        string tooltip = state == VirtualCameraPresentationState.Idle ? T("s_93b27393da") : $"{status} · 720p / 30 FPS";
+        string tooltip = state == VirtualCameraPresentationState.Off ? T("s_93b27393da") : $"{status} · 720p / 30 FPS";
         if (_cameraOutputTier is not null) _cameraOutputTier.Text = state switch {
             VirtualCameraPresentationState.Failed => "!",
             VirtualCameraPresentationState.Ready => "✓",

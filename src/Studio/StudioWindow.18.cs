@@ -370,7 +370,7 @@ internal sealed partial class StudioWindow : UserControl
             VirtualCameraModeSwitchAction action = VirtualCameraRoutePolicy.OnEnterDirector(
                 SinglePreviewVirtualCameraController.IsSingleFeedActive,
                 _vm.CanUseMembershipFeature(WindowsMembershipFeature.VirtualCamera));
-            if (action == VirtualCameraModeSwitchAction.None)
+            if (action == VirtualCameraModeSwitchAction.Proceed)
             {
                 return;
             }

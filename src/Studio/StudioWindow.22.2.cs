@@ -187,7 +187,7 @@ sealed partial class StudioWindow : UserControl
         AutomationProperties.SetAutomationId(button, id);
         AutomationProperties.SetName(button, caption);
         ToolTipService.SetToolTip(button, caption);
-        SelvoNor.Views.V2FeatureGuideDialog.AttachControlHelp(button, id == "StudioCropPictureButton" ? SelvoNor.CoreLogic.V2GuideFeature.PictureCrop : SelvoNor.CoreLogic.V2GuideFeature.Studio, caption);
+        SelvoNor.Views.V2FeatureGuideDialog.AttachControlHelp(button, id == "StudioCropPictureButton" ? SelvoNor.CoreLogic.V2GuideFeature.cropResize : SelvoNor.CoreLogic.V2GuideFeature.pictureEditing, caption);
         button.Click += (_, _) => { if (unlocked) { action(button); } };
         tools.Children.Add(button);
         _pictureTools.Add((button, unlocked, delete));
