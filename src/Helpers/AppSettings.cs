@@ -137,6 +137,20 @@ public sealed class AppSettings
         }
     }
 
+    /// <summary>
+    /// Replaces a string value with <paramref name="update"/> of its current text ("" when missing)
+    /// and writes it in one go; when the write fails the earlier value is put back and false is returned.
+    /// </summary>
+    public bool TryUpdateStringAndFlush(string key, Func<string, string> update)
+    {
+        lock (_gate)
+        {
+            var current = _values.TryGetValue(key, out var node) && node is JsonValue value &&
+                value.TryGetValue<string>(out var text) ? text : "";
+            return TrySetStringsAndFlush(new Dictionary<string, string> { [key] = update(current) });
+        }
+    }
+
     /// <summary>Writes the settings to the file; a failed write is left for the next change.</summary>
     public void Save()
     {

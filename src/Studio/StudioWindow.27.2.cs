@@ -65,7 +65,7 @@ internal sealed partial class StudioWindow : UserControl
                 if (string.Equals(device.Id, original.Identity, StringComparison.OrdinalIgnoreCase)) return;
                 if (_cameras.Values.Any(existing => existing.DeviceId == device.Id)) { _draftStatus.Text = T("s_bf79136637"); return; }
                 var epoch = NewEpoch(slot);
-                camera = new StudioCameraSource(slot, device, _session!.Fps, epoch, () => _closed || _scene.Snapshot().Epochs.GetValueOrDefault(slot) != epoch);
+                camera = new StudioCameraSource(slot, device, _session!.Fps, epoch, () => _closed || _epochs.GetValueOrDefault(slot) != epoch);
                 await camera.StartAsync();
                 long deadline = Environment.TickCount64 + 3000;
                 while (!_closed && camera.LastFrame == 0 && Environment.TickCount64 < deadline)
@@ -86,7 +86,7 @@ internal sealed partial class StudioWindow : UserControl
                 imageSnapshot = SoftwareBitmap.Copy(loaded);
                 var epoch = NewEpoch(slot);
                 var snapshotBytes = Array.Empty<byte>();
-                StudioSession.OfferBitmap(slot, loaded, epoch, () => _closed || _scene.Snapshot().Epochs.GetValueOrDefault(slot) != epoch, ref snapshotBytes, true);
+                StudioSession.OfferBitmap(slot, loaded, epoch, () => _closed || _epochs.GetValueOrDefault(slot) != epoch, ref snapshotBytes, true);
                 identity = file.Path; name = file.Name;
             }
             else if (original.Kind is StudioSourceKind.Desktop)

@@ -78,7 +78,7 @@ internal sealed partial class StudioWindow : UserControl
             var layerIndex = Array.FindIndex(_scene.Draft.Layers, item => item.Source == layer.Source);
             var setMain = new MenuFlyoutItem { Text = T("s_ebf673d9da"), IsEnabled = layer.Source != _scene.LayoutPrimarySource || !layer.Visible };
             AutomationProperties.SetAutomationId(setMain, "StudioSourceSetMain" + layer.Source);
-            setMain.Click += async (_, _) => { if (!_scene.SetLayoutSource(layer.Source)) return; _scene.SelectedSource = 0; RefreshDraft(); };
+            setMain.Click += async (_, _) => { if (!_scene.PromoteToMainPicture(layer.Source)) return; _selectedSource = 0; RefreshDraft(); };
             actions.Items.Add(setMain); actions.Items.Add(new MenuFlyoutSeparator());
             void BlockAction(string automationId, string text, Action action, bool enabled)
             {
@@ -111,7 +111,7 @@ internal sealed partial class StudioWindow : UserControl
                 try
                 {
                     if (await e.DataView.GetDataAsync(_sourceDragFormat) is not string text || !int.TryParse(text, out var moving)) return;
-                    var target = Array.FindIndex(_scene.Draft.Layers, item => item.Source == layer.Source); if (target >= 0 && MoveLayerTo(moving, target)) { _scene.SelectedSource = 0; RefreshDraft(); }
+                    var target = Array.FindIndex(_scene.Draft.Layers, item => item.Source == layer.Source); if (target >= 0 && MoveLayerTo(moving, target)) { _selectedSource = 0; RefreshDraft(); }
                 }
                 finally { deferral.Complete(); }
             };

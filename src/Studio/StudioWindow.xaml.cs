@@ -67,15 +67,7 @@ internal sealed partial class StudioWindow : UserControl
         var batch = _scenePersistence.SnapshotAudio();
         try
         {
-            await _scenePersistence.RunAsync(async () =>
-            {
-                var record = _sceneLibrary.Scenes.First(entry => entry.Id == batch.Id);
-                _sceneLibrary.ReplaceAudio(
-                    batch.Id, batch.Audio,
-                    record.Audio.Select(StudioAudioChannelIdentity.From).ToArray());
-                await SaveSceneLibraryAsync(StudioScenePersistenceDomain.Preferences);
-                _scenePersistence.CommitAudio(batch);
-            });
+            await _scenePersistence.RunAsync(() => FlushAppliedSceneAudioAsync(batch));
         }
         catch (Exception exception)
         {
