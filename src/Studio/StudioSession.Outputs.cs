@@ -23,6 +23,7 @@ internal sealed partial class StudioSession : IAsyncDisposable
     private readonly StudioNative.PacketCallback _packets;
     private readonly StudioNative.PacketCallback _replayPackets;
     private long _generation;
+    private nint _panel;
     private bool _started;
     private bool _disposed;
 
@@ -101,6 +102,7 @@ internal sealed partial class StudioSession : IAsyncDisposable
             throw;
         }
         OutputSettings = settings;
+        _panel = panel;
         _generation = Interlocked.Increment(ref _sessionGenerations);
         _started = true;
         lock (PrimaryGate) PublishPrimaryGeneration(_primaryNative ? PrimaryNativeDomain : PrimaryManagedDomain);
@@ -119,7 +121,7 @@ internal sealed partial class StudioSession : IAsyncDisposable
         StudioNative.cc_studio_stop();
         _started = false;
         Interlocked.CompareExchange(ref _current, null, this);
-        await StartAsync(0, next);
+        await StartAsync(_panel, next);
     }
 
     /// <summary>The native program's counters; false while it is not running or the library is absent.</summary>
@@ -435,7 +437,7 @@ internal sealed partial class StudioSession : IAsyncDisposable
             {
                 DetachReplay();
                 if (HasRecording || _live is not null) disposition = StudioReplayEncoderDisposition.RetainedForRecordingOrLive;
-                else disposition = _encoder.AttemptRetirement(StudioNative.cc_studio_stop_encoder_checked).Confirmed
+                else disposition = RetireEncoderWhenIdle()
                     ? StudioReplayEncoderDisposition.Retired : StudioReplayEncoderDisposition.RetirementUnconfirmed;
             }
         }
@@ -622,11 +624,12 @@ internal sealed partial class StudioSession : IAsyncDisposable
         Interlocked.Increment(ref _outputOwners);
     }
 
-    private void RetireEncoderWhenIdle()
+    /// <summary>Stops the program encoder once no output uses it; false when its stop was not confirmed.</summary>
+    private bool RetireEncoderWhenIdle()
     {
-        if (HasEncodedOutputs || Volatile.Read(ref _outputOwners) == 0) return;
+        if (HasEncodedOutputs || Volatile.Read(ref _outputOwners) == 0) return true;
         Interlocked.Decrement(ref _outputOwners);
-        if (_started) _encoder.AttemptRetirement(StudioNative.cc_studio_stop_encoder_checked);
+        return !_started || _encoder.AttemptRetirement(StudioNative.cc_studio_stop_encoder_checked).Confirmed;
     }
 
     private void RequestKeyframe()

@@ -175,7 +175,7 @@ internal sealed partial class StudioWindow : UserControl
         }
         foreach (var source in _scene.Applied.Layers.Where(StudioSceneAudioPolicy.HasAudio))
         {
-            var audio = _sourceMixer.GetValueOrDefault(MixerIdentity(source), (1f, false));
+            var audio = _sourceMixer.GetValueOrDefault(MixerIdentity(source), (Gain: 1f, Muted: false));
             var value = new StudioSceneAudio
             {
                 Role = StudioSceneAudioRole.Source, SourceId = source.RuntimeId,
