@@ -319,7 +319,7 @@ namespace SelvoNor.Services
                         !_graphHost.IsPoisoned &&
                         HasGraphCore(),
                         true);
-                }, operation).ConfigureAwait(false);
+                }, operation, ManagedAudioGraphHost.DefaultInvokeDeadline).ConfigureAwait(false);
 
             // Publishing is checked again after leaving the owner thread because a new request can
             // arrive between the build and this point. Only a graph that is still current becomes
@@ -1164,7 +1164,7 @@ namespace SelvoNor.Services
                     generation == Volatile.Read(ref _graphRequestGeneration) &&
                     !_graphHost.IsPoisoned,
                     true);
-            }, "wavein-start").ConfigureAwait(false);
+            }, "wavein-start", ManagedAudioGraphHost.DefaultInvokeDeadline).ConfigureAwait(false);
             var published = builderSucceeded &&
                 generation == Volatile.Read(ref _graphRequestGeneration) &&
                 !_graphHost.IsPoisoned;
@@ -1901,44 +1901,5 @@ namespace SelvoNor.Services
                 || lower.Contains("xiaoai") || lower.Contains("xiaomi speaker")
                 || lower.Contains("sonos");
         }
-    }
-
-    public sealed class AudioCapturedEventArgs : EventArgs
-    {
-        public byte[] Buffer { get; }
-        public int BytesRecorded { get; }
-        /// <summary>
-        /// The format values are copied into these args, so handlers do not have to read the
-        /// service's format after a restart.
-        /// </summary>
-        public int SampleRate { get; }
-        public int BitsPerSample { get; }
-        public int Channels { get; }
-        /// <summary>
-        /// This is a Stopwatch timestamp taken when the callback was entered, before any work, in
-        /// Stopwatch ticks rather than DateTime ticks.
-        /// </summary>
-        public long CallbackEntryTimestamp { get; }
-        /// <summary>
-        /// True when the source buffer holds IEEE Float32 PCM.
-        /// Managed capture can also be signed PCM on a live WASAPI/WaveIn
-        /// endpoint.
-        /// </summary>
-        public bool SourceIsFloat { get; }
-        public AudioCapturedEventArgs(byte[] buffer, int bytesRecorded, int sampleRate, int bitsPerSample, int channels, long callbackEntryTimestamp, bool sourceIsFloat)
-        {
-            Buffer = buffer;
-            BytesRecorded = bytesRecorded;
-            SampleRate = sampleRate;
-            BitsPerSample = bitsPerSample;
-            Channels = channels;
-            CallbackEntryTimestamp = callbackEntryTimestamp;
-            SourceIsFloat = sourceIsFloat;
-        }
-    }
-    public sealed class AudioLevelChangedEventArgs : EventArgs
-    {
-        public float Level { get; }
-        public AudioLevelChangedEventArgs(float level) => Level = level;
     }
 }
