@@ -11,6 +11,20 @@ using SelvoNor.CoreLogic;
 using SelvoNor.Entitlement;
 using SelvoNor.Helpers;
 using SelvoNor.Lut;
+using System.Diagnostics.CodeAnalysis;
+using Microsoft.UI.Dispatching;
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Media;
+using Microsoft.UI.Xaml.Media.Imaging;
+using Windows.ApplicationModel.DataTransfer;
+using System.Runtime.CompilerServices;
+using Microsoft.UI.Xaml.Data;
+using Microsoft.Win32;
+using Microsoft.Windows.ApplicationModel.Resources;
+using System.Text.Json;
+using CommunityToolkit.Mvvm.Input;
+using SelvoNor.Models;
+using SelvoNor.Services;
 namespace SelvoNor.ViewModels {
 public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDisposable {
     private async Task ImportCustomLutAsync()
@@ -45,27 +59,27 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
                 // shown.
                 InitializeWithWindow.Initialize(fileOpenPicker, WindowNative.GetWindowHandle(App.MainWindow));
                 StorageFile file = await fileOpenPicker.PickSingleFileAsync();
-                if (file == null || !ContinueLutOperation(operationId, allowWhileEnabled: true))
+                if (file == null || !ContinueLutOperation(operationId))
                 {
                     return;
                 }
 
                 using (Stream stream = await file.OpenStreamForReadAsync())
                 {
-                    if (!ContinueLutOperation(operationId, allowWhileEnabled: true))
+                    if (!ContinueLutOperation(operationId))
                     {
                         return;
                     }
 
                     var source = await ReadBoundedLutSourceAsync(stream);
-                    if (!ContinueLutOperation(operationId, allowWhileEnabled: true))
+                    if (!ContinueLutOperation(operationId))
                     {
                         return;
                     }
 
                     // Parsing and canonicalising run off the UI thread.
                     CanonicalLutPayload payload = await Task.Run(() => CanonicalizeLutSource(source));
-                    if (!ContinueLutOperation(operationId, allowWhileEnabled: true))
+                    if (!ContinueLutOperation(operationId))
                     {
                         return;
                     }
@@ -77,7 +91,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
                     {
                         // Waiting for the gate can take time, so check again that this import is
                         // still current.
-                        if (!ContinueLutOperation(operationId, allowWhileEnabled: true))
+                        if (!ContinueLutOperation(operationId))
                         {
                             return;
                         }
@@ -89,12 +103,12 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
                         // Draft fields change only after the native apply completes for this
                         // operation and its result is published. A failure or a superseded import
                         // leaves the previous draft in place.
-                        if (!CompleteLutNativeOperation(operationId, clearToast: true))
+                        if (!CompleteLutNativeOperation(operationId))
                         {
                             return;
                         }
 
-                        if (!PublishLutResult(result, clearToast: true))
+                        if (!PublishLutResult(result, showFailureToast: true))
                         {
                             return;
                         }
@@ -264,5 +278,78 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
             SaveSettings();
         }
     }
+
+    /// <summary>
+    /// ObservableProperty makes the toolkit generate a public property (IsRecording here) that
+    /// raises change notification when set, which is why the class is partial. Assign the generated
+    /// property rather than the field, or bound views never see the change.
+    /// </summary>
+    [ObservableProperty]
+    private bool _isRecording;
+
+
+    [ObservableProperty]
+    private bool _isFinalizingRecording;
+
+
+    [ObservableProperty]
+    private bool _isRecordingPaused;
+
+
+    /// <summary>
+    /// Starts as zero time in hours:minutes:seconds text, so the display has a value before any
+    /// recording begins.
+    /// </summary>
+    [ObservableProperty]
+    private string _recordingDuration = "00:00:00";
+
+
+    [ObservableProperty]
+    private string _recordingFileSize = "0 MB";
+
+
+    [ObservableProperty]
+    private bool _isAudioEnabled = true;
+
+
+    [ObservableProperty]
+    private bool _isAudioMuted;
+
+
+    [ObservableProperty]
+    private bool _isAudioPassthroughEnabled;
+
+
+    [ObservableProperty]
+    private float _audioLevel;
+
+
+    [ObservableProperty]
+    private int _passthroughVolumePercent = 100;
+
+
+    [ObservableProperty]
+    private string _toastMessage = "";
+
+
+    [ObservableProperty]
+    private bool _isToastVisible;
+
+
+    [ObservableProperty]
+    private string _toastFilePath = "";
+
+
+    [ObservableProperty]
+    private string _toastActionText = "";
+
+
+    [ObservableProperty]
+    private int _hlHourlyLimitCount = 3;
+
+
+    [ObservableProperty]
+    private bool _hlVisualEnabled = true;
+
 }
 }

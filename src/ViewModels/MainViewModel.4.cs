@@ -4,9 +4,6 @@ using CommunityToolkit.Mvvm.Input;
 using SelvoNor.Helpers;
 using SelvoNor.Models;
 using SelvoNor.Interop;
-using VideoCaptureDevice = SelvoNor.Models.VideoCaptureDevice;
-using VideoFormat = SelvoNor.Models.VideoFormat;
-using WindowsMediaCaptureAudioDevice = global::SelvoNor.Capture.Audio.MediaCaptureAudioDevice;
 using Microsoft.Win32;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Dispatching;
@@ -486,7 +483,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         if (displayed == null
             || displayed.IntentId != flight.IntentId
             || status.Provider != "woo_fixed_term"
-            || status.Status is not (SelvoNor.Entitlement.PurchaseIntentStatus.State.Pending
+            || status.Status is not (SelvoNor.Entitlement.PurchaseIntentStatus.State.ProviderPending
                 or SelvoNor.Entitlement.PurchaseIntentStatus.State.Paid
                 or SelvoNor.Entitlement.PurchaseIntentStatus.State.Failed
                 or SelvoNor.Entitlement.PurchaseIntentStatus.State.Refunded
