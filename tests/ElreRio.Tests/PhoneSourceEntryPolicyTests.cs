@@ -50,7 +50,7 @@ public sealed class PhoneSourceEntryPolicyTests
     {
         // The status is built from state and transport only. Any other field of
         // AndroidPhoneSourceStatus has no bearing on the resolved panel.
-        var got = PhoneSourceEntryPolicy.Resolve(new AndroidPhoneSourceStatus(state, transport), directorMode);
+        var got = PhoneSourceEntryPolicy.Resolve(new AndroidPhoneSourceStatus(state, Transport: transport), directorMode);
         Assert.Equal(expected, got);
     }
 }
