@@ -36,8 +36,8 @@ namespace SelvoNor.Services
                     return false;
                 }
 
-                clip.TrimTimeFromStart = trim.Value.Start;
-                clip.TrimTimeFromEnd = trim.Value.End;
+                clip.TrimTimeFromStart = trim.Value.TrimStart;
+                clip.TrimTimeFromEnd = trim.Value.TrimEnd;
                 var composition = new MediaComposition();
                 composition.Clips.Add(clip);
 
@@ -194,8 +194,8 @@ namespace SelvoNor.Services
                     // reel only fails if no segment at all survives.
                     if (trim is not null)
                     {
-                        clip.TrimTimeFromStart = trim.Value.Start;
-                        clip.TrimTimeFromEnd = trim.Value.End;
+                        clip.TrimTimeFromStart = trim.Value.TrimStart;
+                        clip.TrimTimeFromEnd = trim.Value.TrimEnd;
                         if (overlays is not null)
                         {
                             var used = AddPortraitSegment(
