@@ -264,8 +264,8 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
                 await _audioService.StartAsync(
                     selection.EndpointId!,
                     selectedVideo.WinRTDeviceId ?? selectedVideo.DevicePath,
-                    useLoopback: true,
-                    isExactCaptureCardAudioEndpoint: true);
+                    isCaptureCard: true,
+                    requireExactEndpoint: true);
             }
         }
         else if (!selectedAudio.Name.Contains("Not To Use", StringComparison.OrdinalIgnoreCase))
@@ -337,8 +337,8 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
                 await _audioService.StartAsync(
                     selection.EndpointId!,
                     selectedVideo.WinRTDeviceId ?? selectedVideo.DevicePath,
-                    useLoopback: true,
-                    isExactCaptureCardAudioEndpoint: true);
+                    isCaptureCard: true,
+                    requireExactEndpoint: true);
             }
             // Logged only; for a capture card no substring or user-selected endpoint is tried
             // after the exact endpoint fails.
@@ -813,7 +813,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         {
             // The epoch check applies only to this descriptor-only path. The later paths rely on
             // the session generation check alone.
-            if (IsDeviceSwitchEpochStale(device, deviceSwitchEpoch, "progressive-probe-descriptor-result"))
+            if (deviceSwitchEpoch != 0 && deviceSwitchEpoch != Volatile.Read(ref _deviceSwitchEpoch))
             {
                 Logger.Log("Switch4k", $"descriptor-only result ignored for stale probe epoch={deviceSwitchEpoch}");
                 return;

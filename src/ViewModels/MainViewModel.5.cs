@@ -238,6 +238,15 @@ namespace SelvoNor.ViewModels
             }
         }
 
+        /// <summary>The phone source's status feeds the source badge and the disconnect light.</summary>
+        private void ApplyPhoneSourceStatusChangedOnUi(SelvoNor.Services.AndroidPhoneSourceStatus status)
+        {
+            OnPropertyChanged(nameof(PhoneSourceStatus));
+            OnPropertyChanged(nameof(IsPhoneSourceActive));
+            OnPropertyChanged(nameof(IsCaptureSourceDisconnected));
+            OnPropertyChanged(nameof(CurrentSourceDeviceName));
+        }
+
         private void OnPhoneSourceStatusChanged(object? sender, SelvoNor.Services.AndroidPhoneSourceStatus status)
         {
             var dispatcher = _dispatcherQueue;
