@@ -414,7 +414,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
                                 await SetupCaptureCardAudioPipelineAsync(
                                     reconnectDevice,
                                     "ForceReconnectStage2",
-                                    slowCaptureStopTeardown: false);
+                                    forceManagedAudio: false);
                             }
                             catch (Exception audioEx)
                             {

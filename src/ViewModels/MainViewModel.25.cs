@@ -499,7 +499,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
             // Audio-only changes intentionally preserve video ownership and
             // must not strand a newer managed video publication. The audio
             // operation below owns its own generation transaction.
-            AdvanceManagedAudioRecoveryGeneration(SelectedVideoDevice, "audio-selection", isExplicitAudio: true);
+            AdvanceManagedAudioRecoveryGeneration(SelectedVideoDevice, "audio-selection", force: true);
         }
 
         // NOTE: We no longer auto-link audio when a capture card is selected.
@@ -547,7 +547,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
             // waits for the mode that will start it.
             if (IsRecording || IsInstantReplayRunning)
                 ShowToast(L10n.L("toast/highlight_on"));
-            else if (RecordingMode == RecordingMode.Recording)
+            else if (RecordingMode == RecordingMode.FullRecording)
                 ShowToast(L10n.L("toast/highlight_standby_recording"));
             else
                 ShowToast(L10n.L("toast/highlight_standby_replay"));

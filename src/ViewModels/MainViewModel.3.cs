@@ -125,14 +125,13 @@ namespace SelvoNor.ViewModels
                     "VM",
                     "recovery.validated-start",
                     $"context='{context}' name='{stable.Name}'");
-                // ownsCaptureTransition is true because this method already holds
-                // _captureTransitionGate. A successful reconnect still fails recovery if disposal
+                // This method already holds _captureTransitionGate, and the core reconnect does
+                // not take it. A successful reconnect still fails recovery if disposal
                 // began or capture stopped meanwhile.
                 if (!await TrySoftReconnectCoreAsync(
                         stable,
                         true,
-                        allowAudioRebootProcessRestart,
-                        ownsCaptureTransition: true) ||
+                        allowAudioRebootProcessRestart) ||
                     Volatile.Read(ref _disposeStarted) != 0 ||
                     !_captureService.IsCapturing)
                 {

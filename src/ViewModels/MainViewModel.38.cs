@@ -352,7 +352,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     [ObservableProperty] private bool _isInstantReplayEnabled = false;
     [ObservableProperty] private bool _isInstantReplayRunning = false;
     [ObservableProperty] private bool _isHlHourlyLimitEnabled = false;
-    [ObservableProperty] private RecordingMode _recordingMode = RecordingMode.HighlightHero;
+    [ObservableProperty] private RecordingMode _recordingMode;
 
     // ===== v1.9.0-cycle-c: Direct Signal Sleep — backed by SignalSleepDetectionService =====
     [ObservableProperty] private bool _isSignalSleeping;

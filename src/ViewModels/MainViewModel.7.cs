@@ -405,7 +405,7 @@ namespace SelvoNor.ViewModels
                     AdvanceManagedAudioRecoveryGeneration(
                         liveInstance,
                         "user-confirmed-selection",
-                        allowStable: true);
+                        force: true);
                     _lastCaptureCardName = liveInstance.Name;
                     _lastCaptureCardDevicePath = liveInstance.DevicePath ?? "";
                     _declinedDeviceName = null;

@@ -588,7 +588,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
                 var stableRecoveryDevice = await WaitForStableDirectShowCaptureCardAsync(
                     rememberedCard,
                     "recovery-reassign",
-                    allowPostStabilityRecheck: true);
+                    requireDirectShow: true);
                 if (stableRecoveryDevice == null)
                 {
                     PnpTrace.Event("VM", "recovery.reassign.deferred",
@@ -626,9 +626,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
                     var recovered = await RecoverValidatedCardAsync(
                         stableRecoveryDevice,
                         "recovery-reassign",
-                        _captureSessionRecoveryEpochGate.CurrentEpoch,
-                        reselectOnly: false,
-                        allowAutoPreview: true);
+                        _captureSessionRecoveryEpochGate.CurrentEpoch);
                     if (recovered)
                     {
                         ShowAutoRecoveredToastDedup("recovery-reassign");
@@ -723,7 +721,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
                     liveRememberedCard = await WaitForStableDirectShowCaptureCardAsync(
                         liveRememberedCard,
                         "auto-reconnect",
-                        allowPostStabilityRecheck: true);
+                        requireDirectShow: true);
                 }
                 // The selection is rechecked because the stability wait is another await point
                 // where the user could switch devices.
@@ -744,9 +742,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
                     var recovered = await RecoverValidatedCardAsync(
                         liveRememberedCard,
                         "auto-reconnect",
-                        reconnectUserEpoch,
-                        reselectOnly: false,
-                        allowAutoPreview: false);
+                        reconnectUserEpoch);
                     if (recovered)
                     {
                         ShowAutoRecoveredToastDedup("auto-reconnect");
