@@ -133,6 +133,57 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     }
 
     [RelayCommand]
+    private async Task UpdateRecordingModeAsync(int index) {
+        if (IsDirectorMode) {
+            ShowToast(L10n.L("windows/director/single_view_only"));
+            return;
+        }
+        if (Studio.StudioSession.HasOutputOwnership) {
+            ShowToast(Studio.StudioText.Busy);
+            return;
+        }
+        // Index 0 selects FullRecording. Every other index, including negative ones, selects
+        // SilentReplay.
+        var newMode = index == 0
+            ? RecordingMode.FullRecording
+            : RecordingMode.SilentReplay;
+        // Reselecting the current mode returns before the Pro gate and the confirmation dialog.
+        if (newMode == RecordingMode) return;
+        // Pro gate
+        if (newMode == RecordingMode.SilentReplay && !RequirePro("pro/mode_locked")) return;
+        // Confirm if recording
+        if (IsRecording && !SkipModeSwitchConfirm) {
+            var xamlRoot = App.MainWindow?.Content.XamlRoot;
+            // If no XamlRoot is available, the switch goes ahead without asking for confirmation.
+            if (xamlRoot != null) {
+                var dlg = new ContentDialog {
+                    Title = L10n.L("mode_switch/title"),
+                    Content = L10n.L("mode_switch/confirm_stop_recording"),
+                    PrimaryButtonText = L10n.L("mode_switch/switch"),
+                    SecondaryButtonText = L10n.L("common/cancel"),
+                    DefaultButton = ContentDialogButton.Secondary,
+                    XamlRoot = xamlRoot,
+                };
+                var result = await DialogHelper.ShowAsync(dlg);
+                if (result != ContentDialogResult.Primary) return;
+            }
+        }
+        // Stop any existing recording or replay before switching
+        if (IsRecording) await StopRecordingAsync();
+        // Instant replay is stopped on every switch, including one to SilentReplay. It is
+        // restarted below only when capture is running.
+        await _instantReplay.StopAsync();
+        RecordingMode = newMode;
+        // If switching to SilentReplay and capture is running, auto-start instant replay
+        if (newMode == RecordingMode.SilentReplay && IsCapturing) {
+            IsInstantReplayEnabled = true;
+            await StartInstantReplayWithLutTransitionAsync();
+        }
+        // Note: do not auto-start FullRecording on switch — user explicitly presses Record
+        AppSettings.Instance.Set("RecordingMode", (int)RecordingMode);
+    }
+
+    [RelayCommand]
     private async Task SwitchRecordingMode() {
         if (IsDirectorMode) {
             ShowToast(L10n.L("windows/director/single_view_only"));

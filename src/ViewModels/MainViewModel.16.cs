@@ -578,5 +578,11 @@ namespace SelvoNor.ViewModels
             return ReportLutAccessDenied(id, present);
         }
 
+        private bool HasFrozenLutOutput =>
+            _recordingService.IsRecording ||
+            _recordingService.HasPendingMediaFinalization ||
+            _instantReplay.HasPendingMediaFinalization ||
+            StudioSession.HasOutputOwnership ||
+            !StudioRecordingLifetime.CanStart;
     }
 }

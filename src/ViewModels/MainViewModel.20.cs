@@ -62,7 +62,6 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     private bool IsLutMutationLocked => IsDirectorMode || IsRecording;
 
     /// <summary>A selected LUT freezes its recipe snapshot at a frame boundary when transport age is fail-closed.</summary>
-    private bool HasFrozenLutOutput => _lutSelectedBuiltinId is not null || _lutDraft is not null;
 
     #region Filter Properties
     #endregion

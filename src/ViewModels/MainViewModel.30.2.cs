@@ -78,7 +78,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
                     }
 
                     // Parsing and canonicalising run off the UI thread.
-                    CanonicalLutPayload payload = await Task.Run(() => CanonicalizeLutSource(source));
+                    CanonicalLutPayload payload = await ParseLutCubeAsync(source);
                     if (!ContinueLutOperation(operationId))
                     {
                         return;

@@ -328,63 +328,11 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         }
 
 
+
+
+        /// <summary>A .cube import is the custom LUT import.</summary>
         [RelayCommand]
-        private async Task UpdateRecordingModeAsync(int index) => await SelectRecordingMode(index, true);
-
-
-        [RelayCommand]
-        private async Task ImportLutAsync()
-        {
-            var picker = new global::Windows.Storage.Pickers.FileOpenPicker();
-            InitializeWithWindow(picker, WindowService.Instance.Mediated.HwndProvider());
-            picker.FileTypeFilter.Add(".cube");
-            picker.SuggestedStartLocation = global::Windows.Storage.Pickers.PickerLocationId.Desktop;
-
-            // Multi-select is allowed, but only the first file is imported.
-            var files = await PickerDispatcher.DispatchMultipleFilesAsync(picker);
-            if (files.Count > 0)
-            {
-                var file = files[0];
-                var path = file.Path;
-                LutDraftSource = path;
-
-                var info = _colorService.GetLutCubeInfo(path);
-                if (info != null)
-                {
-                    // The cube TITLE is used when present; otherwise the file's display name.
-                    LutDraftName = string.IsNullOrEmpty(info.Title) ? file.DisplayName : info.Title;
-                    LutDraftSize = info.LutSize;
-                    // A LUT that warps RGB is always Custom. Otherwise its kind comes from the
-                    // intensity ratio.
-                    LutDraftKind = info.WarpsRgb
-                        ? LutKind.Custom
-                        : ColorService.ClassifyLutIntensityRatio(info.IntensityRatio);
-                }
-                else
-                {
-                    // A standard `.cube` importer has only two script-visible
-                    // fields: TITLE and LUT_3D_SIZE. They do not identify the
-                    // mathematically continuous gray ray, and ColorService rejects
-                    // sources whose proof cannot be bound to the exact table
-                    // pixels. Keeping a Custom fallback therefore creates a
-                    // deceptive approval path that is guaranteed to fail immediately
-                    // after the required last-moment sovereign authorization.
-                    LutDraftName = file.DisplayName;
-                    // A size of 0 marks a cube whose header info could not be read.
-                    LutDraftSize = 0;
-                    LutDraftKind = LutKind.Custom;
-                }
-                // Direct product entry preserves the selected file's exact
-                // Custom identity but applies an ordinary mapping directly.
-                // Guardian is therefore the only interactively reachable
-                // proof origin regardless of LUT_3D_SIZE or TITLE; neither
-                // field can create an exact-bypass imported proof.
-                LutDraftProofOrigin = SelvoNor.Entitlement.LutProofOrigin.GuardianCertified;
-
-                ShowLutDraftControls = true;
-                ShowToast(L("color/import_ready", LutDraftName ?? file.DisplayName));
-            }
-        }
+        private Task ImportLutAsync() => ImportCustomLutAsync();
 
 
         private sealed partial record UserDataSessionProjection(
