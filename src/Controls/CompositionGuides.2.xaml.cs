@@ -7,6 +7,7 @@ using SelvoNor.Helpers;
 using SelvoNor.ViewModels;
 using SelvoNor.Lut;
 using SelvoNor.Services;
+using Microsoft.UI;
 using Microsoft.UI.Dispatching;
 using Microsoft.UI.Windowing;
 using Microsoft.UI.Xaml;
