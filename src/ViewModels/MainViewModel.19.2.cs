@@ -64,7 +64,7 @@ public partial class MainViewModel
             else if (UsesMembershipV2 &&
                 presentation == WindowsMembershipPresentationStatus.Trial)
                 presentation = HasProMembership
-                    ? WindowsMembershipPresentationStatus.ActiveProDisplay
+                    ? WindowsMembershipPresentationStatus.Active
                     : default(WindowsMembershipPresentationStatus);
             else if (!UsesMembershipV2 && MembershipSources.Any(static source =>
                 source.Source is "trial" or "trial_gift" or "registration_trial"))
@@ -155,7 +155,6 @@ public partial class MainViewModel
             return true;
         if (PhoneAIControlLabPolicy.IsActive && feature is
                 WindowsMembershipFeature.AndroidControl or
-                WindowsMembershipFeature.PririliaAndroidControl or
                 WindowsMembershipFeature.IosControl)
             return true;
         if (!_entitlementStore.UsesMembershipV2)
@@ -441,7 +440,7 @@ public partial class MainViewModel
         // The result is published only if the draft is still the same object that was applied.
         if (_captureService.IsCapturing && !RequiresNeutralLutPreview && _isLutEnabled && ReferenceEquals(payload, _lutDraft))
         {
-            PublishLutResult(result, expectRgb24: false);
+            PublishLutResult(result, showFailureToast: true);
             Logger.Log("LUT", $"preview restored after raw output status={result.Status}");
             NotifyLutStateChanged();
         }

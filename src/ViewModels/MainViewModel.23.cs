@@ -247,9 +247,9 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         Logger.Log("PlannedLaunch", $"MS2130->MS2130S cold handoff staged request={requestId} " +
             $"context='{context}' path='{exactPath}' caps={capabilities.Count}");
         ApplicationRestartCoordinator.Request("planned-ms2130-to-ms2130s-tier0", out var restart);
-        // Results up to Pending count as accepted. Any worse result completes the staged request
-        // at once, so it does not linger for the next start.
-        if (restart <= ApplicationRestartRequestResult.Pending)
+        // Results up to AlreadyScheduled count as accepted. Any worse result completes the staged
+        // request at once, so it does not linger for the next start.
+        if (restart <= ApplicationRestartRequestResult.AlreadyScheduled)
         {
             PnpTrace.Event("VM", "physical-switch.cold-handoff-accepted",
                 $"context='{context}' request={requestId} restart={restart}");
@@ -291,25 +291,9 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
                  !_dispatcherQueue.TryEnqueue(SettleExpiredPlannedStartupOnUiThread))
             ReleasePlannedStartupExpiryOwner(owner);
 
-        void SettleExpiredPlannedStartupOnUiThread()
-        {
-            var selected = SelectedVideoDevice;
-            // Nothing is done when the planned launch is still the active one, the card is not
-            // ready, or the selection is now a different physical device.
-            if (Volatile.Read(ref _disposeStarted) != 0 || ReferenceEquals(_activePlannedCaptureLaunch, request) ||
-                !IsCaptureCardReady || selected is null ||
-                !IsSamePhysicalCaptureDevice(selected, DeviceProfile.From(request.Device.DevicePath, request.Device.DisplayName)))
-            {
-                ReleasePlannedStartupExpiryOwner(owner);
-                return;
-            }
-            // The tier-0 bootstrap is tried only when the startup fallback ran and the card still
-            // did not become ready.
-            if (TryAttemptStartupFallbackIfNeeded(selected, "exact_path_claim_expired", true) &&
-                !IsCaptureCardReady)
-                TryAttemptTier0BootstrapIfNeeded(selected, "exact_path_claim_expired", true, false);
-            ReleasePlannedStartupExpiryOwner(owner);
-        }
+        // Settling is the expiry callback's work: it releases the owner, restores a normal
+        // selection or re-arms for a newer request.
+        void SettleExpiredPlannedStartupOnUiThread() => OnPlannedStartupExpiryElapsed(owner, request);
     }
 
     private bool IsPlannedTierZeroDeliveryHealthy(
