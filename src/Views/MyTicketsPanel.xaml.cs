@@ -72,7 +72,7 @@ public sealed partial class MyTicketsPanel : UserControl
         MyTicketListResponse resp;
         try
         {
-            resp = await MyTicketsClient.Instance.ListTicketsAsync(_installId, forceRefresh: force);
+            resp = await MyTicketsClient.Instance.ListTicketsAsync(_installId, force: force);
             _dispatcher.TryEnqueue(() =>
             {
                 // Clears and refills in place rather than swapping the collection, because
