@@ -158,6 +158,39 @@ namespace SelvoNor.Views
                     this.Progress = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.ProgressBar>(target);
                 }
                 break;
+            case 26:
+                {
+                    this.StatusBanner = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.Border>(target);
+                }
+                break;
+            case 27:
+                {
+                    this.SendFeedbackButton = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.Button>(target);
+                    ((global::Microsoft.UI.Xaml.Controls.Button)target).Click += this.OnSendFeedback;
+                }
+                break;
+            case 28:
+                {
+                    this.FaqButton = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.Button>(target);
+                    ((global::Microsoft.UI.Xaml.Controls.Button)target).Click += this.OnShowFaq;
+                }
+                break;
+            case 29:
+                {
+                    this.GuidedPanel = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.StackPanel>(target);
+                }
+                break;
+            case 30:
+                {
+                    this.FooterDisclaimerText = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
+                }
+                break;
+            case 31:
+                {
+                    this.FooterDisclaimerLink = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.HyperlinkButton>(target);
+                    ((global::Microsoft.UI.Xaml.Controls.HyperlinkButton)target).Click += this.Disclaimer_Click;
+                }
+                break;
             default:
                 break;
             }
