@@ -764,7 +764,7 @@ namespace SelvoNor.Views
             case 146:
                 {
                     this.ShareDesktopStartButton = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.Button>(target);
-                    ((global::Microsoft.UI.Xaml.Controls.Primitives.ButtonBase)this.ShareDesktopStartButton).Click += this.OnShareDesktopStartClick;
+                    ((global::Microsoft.UI.Xaml.Controls.Primitives.ButtonBase)this.ShareDesktopStartButton).Click += this.OnShareDesktopStartClicked;
                 }
                 break;
             case 147:
