@@ -37,12 +37,12 @@ public sealed record PririliaLinkDeviceDirectoryEntry(
         State == PririliaLinkDeviceDirectoryState.AvailablePaired && !EndpointChangeRequiresConfirmation ||
         State == PririliaLinkDeviceDirectoryState.AvailableUnpaired;
 
-    public bool CanShow => Session is not null && State is PririliaLinkDeviceDirectoryState.LiveConnected or PririliaLinkDeviceDirectoryState.RegistrationWaitingForHost;
+    public bool CanShow => Session is not null && State is PririliaLinkDeviceDirectoryState.Active or PririliaLinkDeviceDirectoryState.Connecting;
 
     /// <summary>
     /// Sessions that take no ingress slot can be shown but not disconnected.
     /// </summary>
-    public bool CanDisconnect => Session is not null && CountsAgainstIngressQuota && State is PririliaLinkDeviceDirectoryState.LiveConnected or PririliaLinkDeviceDirectoryState.RegistrationWaitingForHost;
+    public bool CanDisconnect => Session is not null && CountsAgainstIngressQuota && State is PririliaLinkDeviceDirectoryState.Active or PririliaLinkDeviceDirectoryState.Connecting;
 
     /// <summary>
     /// A missing session passes the scan check, because null != true, so a saved device that is
@@ -52,7 +52,7 @@ public sealed record PririliaLinkDeviceDirectoryEntry(
         SavedDevice is not null &&
         Session?.ReconnectRequiresScan != true &&
         !EndpointChangeRequiresConfirmation &&
-        State is PririliaLinkDeviceDirectoryState.ReconnectConnecting or PririliaLinkDeviceDirectoryState.ReconnectPaused or PririliaLinkDeviceDirectoryState.PairedOffline;
+        State is PririliaLinkDeviceDirectoryState.Connecting or PririliaLinkDeviceDirectoryState.Interrupted or PririliaLinkDeviceDirectoryState.PairedOffline;
 
     /// <summary>
     /// Reported only when neither showing nor a scan-free reconnect applies, so at most one of

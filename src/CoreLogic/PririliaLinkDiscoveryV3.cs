@@ -111,6 +111,41 @@ public static partial class PririliaLinkDiscoveryV3
         return TryParseReceiverPresence(JsonSerializer.SerializeToUtf8Bytes(fields), "169.254.0.1", nowUtc, out receiver);
     }
 
+    /// <summary>
+    /// Parses a version 3 receiver presence (the UDP payload, or a Bonjour TXT record turned into
+    /// it): exactly the schema's fields, role "receiver", state idle or busy, a valid discovery ID
+    /// and a non-empty name. The sender's host and the receive time complete the receiver.
+    /// </summary>
+    public static bool TryParseReceiverPresence(byte[] payload, string host, DateTime nowUtc,
+        [NotNullWhen(true)] out PririliaLinkNearbyReceiver? receiver)
+    {
+        receiver = null;
+        if (payload is null || payload.Length is 0 or > MaximumPayloadBytes || string.IsNullOrWhiteSpace(host)) return false;
+        try
+        {
+            using var document = JsonDocument.Parse(payload);
+            var root = document.RootElement;
+            if (root.ValueKind != JsonValueKind.Object) return false;
+            var names = root.EnumerateObject().Select(property => property.Name).ToArray();
+            if (names.Length != Keys.Length || !Keys.All(names.Contains)) return false;
+            if (root.GetProperty("version").ValueKind != JsonValueKind.Number || root.GetProperty("version").GetInt32() != 3) return false;
+            if (root.GetProperty("role").GetString() != "receiver") return false;
+            var state = root.GetProperty("state").GetString();
+            if (state is not ("idle" or "busy")) return false;
+            var discoveryId = root.GetProperty("discoveryID").GetString();
+            if (discoveryId is null || !DiscoveryIdPattern().IsMatch(discoveryId)) return false;
+            var name = Sanitize(root.GetProperty("deviceName").GetString() ?? "");
+            var platform = Sanitize(root.GetProperty("platform").GetString() ?? "");
+            if (name.Length == 0 || Encoding.UTF8.GetByteCount(name) > 80 || Encoding.UTF8.GetByteCount(platform) > 32) return false;
+            receiver = new PririliaLinkNearbyReceiver(discoveryId, name, platform, state == "busy", host, nowUtc);
+            return true;
+        }
+        catch (Exception ex) when (ex is JsonException or InvalidOperationException or FormatException)
+        {
+            return false;
+        }
+    }
+
     private static string Sanitize(string value)
         => new string(value.Where(character => !char.IsControl(character)).ToArray()).Trim();
     private static string Truncate(string value, int maximumBytes)

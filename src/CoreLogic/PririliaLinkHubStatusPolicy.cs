@@ -23,8 +23,8 @@ public static class PririliaLinkHubStatusPolicy
         PririliaLinkConnectionSnapshot? metrics,
         PririliaLinkHubAudioSignal audio)
     {
-        // States other than Known, Connecting or Connected hide every indicator.
-        if (directoryState is not (PririliaLinkDeviceDirectoryState.Known or PririliaLinkDeviceDirectoryState.Connecting or PririliaLinkDeviceDirectoryState.Connected))
+        // States other than Interrupted, Connecting or Active hide every indicator.
+        if (directoryState is not (PririliaLinkDeviceDirectoryState.Interrupted or PririliaLinkDeviceDirectoryState.Connecting or PririliaLinkDeviceDirectoryState.Active))
             return new(PririliaLinkHubSecurityState.Hidden, PririliaLinkHubPictureState.Hidden, PririliaLinkHubAudioSignal.Unknown);
         if (directoryState == PririliaLinkDeviceDirectoryState.Interrupted)
             return new(PririliaLinkHubSecurityState.Hidden, PririliaLinkHubPictureState.Interrupted, PririliaLinkHubAudioSignal.Unknown);

@@ -144,7 +144,7 @@ internal static class PririliaLinkSecureTransport
         CancellationToken cancellationToken,
         bool allowLoopbackForTesting = false)
     {
-        invitation.Validate(allowLoopback: allowLoopbackForTesting);
+        invitation.Validate(allowLoopbackForTesting: allowLoopbackForTesting);
         platform = PririliaLinkProtocol.NormalizePlatform(platform);
         if (platform == "unknown")
         {

@@ -161,7 +161,7 @@ public sealed record WindowsMembershipSourceDetail(
     /// The highest tier wins; ties go to the lowest-ordered source kind.
     /// </summary>
     public static WindowsMembershipSourceDetail? Primary(IEnumerable<WindowsMembershipSourceDetail> sources) =>
-        sources.Where(source => source.IsActive && source.Tier != WindowsMembershipTier.None)
+        sources.Where(source => source.IsActive && source.Tier != WindowsMembershipTier.Free)
             .OrderByDescending(source => source.Tier)
             .ThenBy(source => source.Kind)
             .FirstOrDefault();

@@ -5,7 +5,7 @@ public static class WindowsMembershipPlanComparison {
     public const int AutoDismissSeconds = 6;
 
     public static int ClientSceneLimit(WindowsMembershipTier tier) =>
-        WindowsCreationAllowance.SceneLimit(tier, serverVerified: false);
+        WindowsCreationAllowance.SceneLimit(tier, legacyFullPro: false);
 
     private static readonly WindowsMembershipTier[] Tiers = [
         WindowsMembershipTier.Free,
