@@ -18,5 +18,6 @@ public enum PririliaLinkNetworkDiagnosisCode
     PeerNotListening,
     VpnMayBlock,
     SameSubnetUnreachable,
-    UnreachableUnknown
+    UnreachableUnknown,
+    Unknown
 }
