@@ -872,7 +872,7 @@ internal static class PreviewVideoEnhancement
             preferredLow,
             preferredHigh,
             windowsPref,
-            integratedWasRequested: windowsPref == 2);
+            preferHighPerformance: windowsPref == 2);
         // The selection is published as an immutable record via Volatile, so lock-free readers see
         // it whole.
         Volatile.Write(ref _adapterSelectionState, new AdapterSelectionState(selection));
@@ -1837,7 +1837,7 @@ internal static class PreviewVideoEnhancement
         // way the preset captures the user's chosen values, not the values reduced by the current
         // gates.
         var gated = EnhancementUserStateMapper.Gate(state with { GlobalEnabled = true }, new EnhancementGateContext(false, true, true));
-        var baseConfig = ToCaptureCoreBase(in gated.Engine);
+        var baseConfig = ToCaptureCoreBase(in gated.Base);
         var pro = ToCaptureCorePro(in gated.Pro, CurrentProConfig);
         var zones = new List<V21PresetExclusionZone>(4);
         if (state.Exclusion)
@@ -2659,7 +2659,7 @@ internal static class PreviewVideoEnhancement
         var sanitized = requested.Sanitized();
         var ctx = CurrentGateContext();
         var gated = EnhancementUserStateMapper.Gate(sanitized, ctx);
-        var engine = gated.Engine;
+        var engine = gated.Base;
         var pro = gated.Pro;
 
         bool applied;
@@ -2859,7 +2859,7 @@ internal static class PreviewVideoEnhancement
         // This re-gates the adopted state. Any difference means the current gates would apply
         // something stricter than what was written, so the caller re-applies once.
         var regated = EnhancementUserStateMapper.Gate(adopted, ctx);
-        var e2 = regated.Engine;
+        var e2 = regated.Base;
         var p2 = regated.Pro;
         // GlobalEnabled is intentionally not in this comparison.
         return e2 != engine || p2 != engP;
