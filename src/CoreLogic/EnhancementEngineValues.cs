@@ -30,8 +30,17 @@ public enum EnhancementHdrInputMode { Off = 0 }
 
 public enum EnhancementFrameGenMode { Off = 0 }
 
-/// <summary>0 auto, 1 frame duplicate, 2 optical flow, 3 RIFE, 4 RIFE 10-bit.</summary>
-public enum EnhancementFrameGenAlgorithm { Auto = 0, Duplicate = 1, QuickFlow = 2, RifeII = 3 }
+/// <summary>
+/// The frame generation algorithm as the user state keeps it (0 or 1, see
+/// EnhancementUserState.IsOpticalFlow): 0 is quick optical flow, 1 the blend, which reads back as
+/// RIFE II. Plain ints, since the state field is an int.
+/// </summary>
+public static class EnhancementFrameGenAlgorithm
+{
+    public const int QuickFlow = 0;
+    public const int Blend = 1;
+    public const int RifeII = Blend;
+}
 
 /// <summary>1 is FXAA before the upscale, 2 the second pass only, 3 both.</summary>
 public enum EnhancementAaPlacement { Off = 0, PreUpscale = 1, SecondPass = 2, Both = 3 }
