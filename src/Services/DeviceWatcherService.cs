@@ -620,7 +620,7 @@ public sealed class DeviceWatcherService : IDisposable
     /// EnclosureLocation counts as external.
     /// </summary>
     private static bool IsBuiltInByEnclosure(DeviceInformation info)
-        => info.EnclosureLocation is { Panel: not EnclosurePanel.Unknown };
+        => info.EnclosureLocation is { Panel: not Windows.Devices.Enumeration.Panel.Unknown };
 
     private static bool HasMatchingVidPid(string path1, string path2)
     {
@@ -637,7 +637,7 @@ public sealed class DeviceWatcherService : IDisposable
             existing.DevicePath,
             existing.WinRTDeviceId,
             existing.Id,
-            winRtId: null,
+            null,
             incomingId,
             incomingId);
 
@@ -669,7 +669,7 @@ public sealed class DeviceWatcherService : IDisposable
                existing.Id,
                incomingName,
                existing.IsCaptureCard,
-               devicePath: null,
+               null,
                incomingId,
                incomingId);
 
@@ -681,7 +681,7 @@ public sealed class DeviceWatcherService : IDisposable
         }
 
         var existing = CaptureDeviceIdentityPolicy.Resolve(device.DevicePath, device.WinRTDeviceId, device.Id);
-        var incoming = CaptureDeviceIdentityPolicy.Resolve(devicePath: null, winRTDeviceId: incomingId, id: incomingId);
+        var incoming = CaptureDeviceIdentityPolicy.Resolve(null, incomingId, incomingId);
         return existing.IsResolved && incoming.IsResolved
             && existing.VendorId == incoming.VendorId
             && existing.ProductId == incoming.ProductId;
@@ -1556,8 +1556,8 @@ public sealed class DeviceWatcherService : IDisposable
                         device.FriendlyName,
                         targetIdentity.IsCaptureCard,
                         device.DevicePath,
-                        winRtId: null,
-                        id: device.DevicePath);
+                        WinRTDeviceId: null,
+                        Id: device.DevicePath);
                     // For USB-keyed targets, an exact hydration-key match is required. Other
                     // targets fall back to the identity policy.
                     if (targetIdentityKey.StartsWith("USB:", StringComparison.OrdinalIgnoreCase))
