@@ -12,7 +12,7 @@ using Microsoft.UI.Xaml.Media.Imaging;
 using Windows.Storage.Streams;
 
 namespace SelvoNor.Controls;
-public sealed class MonitorAnalysisOverlay : Canvas
+public sealed partial class MonitorAnalysisOverlay : Canvas
 {
     public const string ScopeKey = "monitor.analysis.scope.v1", ZebraKey = "monitor.analysis.zebra.v1", PeakKey = "monitor.analysis.peaking.v1", ThresholdKey = "monitor.analysis.threshold.v1";
     public static readonly DependencyProperty SourceWidthProperty = DependencyProperty.Register(nameof(SourceWidth), typeof(int), typeof(MonitorAnalysisOverlay), new PropertyMetadata(0, Changed));

@@ -446,39 +446,20 @@ public sealed partial class CaptureService : IDisposable
 
         bool wantOverlay = MonitorAnalysisOverlay.SoftwareSamplingEnabled;
         var wantExternal = ExternalOutputWindow.NeedsSoftwareFrames;
+        // Each consumer gets the frame with a gate that asks whether it is still admitted: not
+        // disposed, still capturing, and session and context still current.
+        bool TryAdmitFrame() => !IsDisposed && IsCapturing &&
+            TryPublishCaptureFrame(captureSession, publicationContext, () => { });
         if (wantOverlay)
         {
-            TryPublishCaptureFrame(captureSession, publicationContext, () =>
-            {
-                var state = CaptureAnalysisStateFactory.Build(
-                    captureSession,
-                    DeviceName,
-                    PixelFormat,
-                    CurrentWidth,
-                    CurrentHeight,
-                    CurrentFps,
-                    DiagnosticsOverlay.ReadSnapshot(),
-                    hasFrameContentSample,
-                    frameContentMetrics,
-                    frameContentSampledAt);
-                    
-                // Wire App Runtime state natively to strictly prevent OFF MF WASAPI drops
-                SetAppAudioMonitoringDemand(state.AudioMonitoringDemanded);
-                    
-                MonitorAnalysisOverlay.UpdateBackend(CaptureOverlayStateDecoration.Apply(state));
-            });
+            TryPublishCaptureFrame(captureSession, publicationContext,
+                () => MonitorAnalysisOverlay.OfferSoftware(displayBitmap, TryAdmitFrame));
         }
         
         if (StudioSession.IsActive)
         {
-            TryPublishCaptureFrame(captureSession, publicationContext, () => {
-                var state = CaptureAnalysisStateFactory.Build(
-                    captureSession, DeviceName, PixelFormat, CurrentWidth, CurrentHeight, CurrentFps, DiagnosticsOverlay.ReadSnapshot(),
-                    hasFrameContentSample,
-                    frameContentMetrics,
-                    frameContentSampledAt);
-                StudioSession.UpdateAnalysisState(CaptureOverlayStateDecoration.Apply(state));
-            });
+            TryPublishCaptureFrame(captureSession, publicationContext,
+                () => StudioSession.OfferPrimary(this, displayBitmap, captureSession.Generation, TryAdmitFrame));
         }
 
         if (PortraitBeautyService.Instance.SoftwareSamplingEnabled)
@@ -486,12 +467,8 @@ public sealed partial class CaptureService : IDisposable
             TryPublishCaptureFrame(
                 captureSession,
                 publicationContext,
-                PortraitBeautyService.Instance.HandleCaptureFrame);
+                () => PortraitBeautyService.Instance.OfferSoftware(displayBitmap, SoftwareStyleSession, TryAdmitFrame));
         }
-        TryPublishCaptureFrame(
-            captureSession,
-            publicationContext,
-            GreenScreenService.Instance.HandleCaptureFrame);
 
         var styleSession = SoftwareStyleSession;
         bool softwareStyleApplied = styleSession != 0 &&
@@ -523,7 +500,7 @@ public sealed partial class CaptureService : IDisposable
             {
                 try
                 {
-                    CaptureBitmapStore.ExternalOutput.Update(displayBitmap);
+                    ExternalOutputWindow.OfferSoftware(displayBitmap, TryAdmitFrame);
                 }
                 catch (Exception ex)
                 {
@@ -533,11 +510,10 @@ public sealed partial class CaptureService : IDisposable
         }
 
         var ticksNow = 0L;
-        // If the preview store rejects the frame, the frame is disposed and nothing after this
+        // If publication is rejected here, the frame is disposed and nothing after this
         // point runs for it.
         if (!TryPublishCaptureFrame(captureSession, publicationContext, () =>
             {
-                CaptureBitmapStore.Update(displayBitmap);
                 ticksNow = DateTime.UtcNow.Ticks;
                 // This is an exponential average weighted 95/5 toward the old value. Example: an
                 // average of 1000 and a new reading of 2000 give 1050. The first reading is taken
@@ -545,6 +521,8 @@ public sealed partial class CaptureService : IDisposable
                 _avgFrameTimeTicks = _avgFrameTimeTicks == 0 ? ticksNow
                     : (_avgFrameTimeTicks * 95 + ticksNow * 5) / 100;
                 _frameCount++;
+                if (hasFrameContentSample)
+                    PublishManagedFrameContentEvidence(captureSession, frameContentMetrics, frameContentSampledAt);
             }))
         {
             displayBitmap.Dispose();

@@ -121,7 +121,7 @@ namespace SelvoNor.Services
                     expectedOwner,
                     _phoneSourceTransitionGeneration,
                     _activeBackend == CaptureBackend.PhoneSource);
-                if (disposition == SelvoNor.CoreLogic.PhoneSourceStopDisposition.Noop)
+                if (disposition == SelvoNor.CoreLogic.PhoneSourceStopDisposition.StaleOwner)
                     return false;
                 // Bumping the generation makes an in-flight start for this owner fail
                 // EnsurePhoneSourceTransitionCurrent. It is bumped even when nothing was published
