@@ -2,7 +2,7 @@ using System.Runtime.InteropServices;
 
 namespace SelvoNor.Services;
 
-internal sealed class SoftwareRecordingProcessor : IDisposable
+internal sealed partial class SoftwareRecordingProcessor : IDisposable
 {
     private nint _context;
     private ulong _session;
