@@ -20,7 +20,7 @@ namespace SelvoNor.Controls;
 /// Full-screen output window on a second display. At most one instance is tracked in _current; Open
 /// closes the previous one first.
 /// </summary>
-internal sealed class ExternalOutputWindow : Window
+internal sealed partial class ExternalOutputWindow : Window
 {
     /// <summary>
     /// Volatile because NeedsSoftwareFrames may be read off the UI thread.

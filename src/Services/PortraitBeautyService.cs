@@ -9,7 +9,7 @@ using SelvoNor.Interop;
 
 namespace SelvoNor.Services
 {
-    public sealed class PortraitBeautyService : IDisposable
+    public sealed partial class PortraitBeautyService : IDisposable
     {
         public static PortraitBeautyService Instance { get; } = new();
 
