@@ -603,7 +603,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
 
     [RelayCommand]
     private void UpdateContainer(int index) {
-        Settings.Container = index == 0 ? ContainerFormat.MP4 : ContainerFormat.MKV;
+        Settings.Container = index == 0 ? ContainerFormat.MP4 : ContainerFormat.MOV;
         SaveSettings();
     }
 

@@ -272,7 +272,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
             // apply the look, so the restore is reported as unavailable.
             if (_captureService.IsCapturing && previousSoftwareSession == 0 && !_captureService.IsNativeCoreActive)
             {
-                PublishLutResult(new LutNativeApplyResult(LutNativeApplyStatus.RendererUnavailable, 0, 0, 0), canceled: true);
+                PublishLutResult(new LutNativeApplyResult(LutNativeApplyStatus.RendererUnavailable, 0, 0, 0), showFailureToast: false);
                 return false;
             }
             if (_captureService.IsCapturing)

@@ -53,7 +53,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     private bool _isLutEnabled;
     private string _lutStatus = L10n.L("lut/status_choose");
     private AccountLoginEpoch? _lutLoginOwner;
-    private AccountRegion _lutOwnerRegion = AccountRegion.TW;
+    private AccountRegion _lutOwnerRegion = AccountRegion.Global;
     private WindowsMembershipFeature? _lutRequiredFeature;
     private string? _lutRequiredLookId;
     public string LutDisplayName => _lutDraft?.DisplayName ?? L10n.L("lut/neutral_name");
@@ -399,7 +399,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
             kind,
             () => admissionIsCurrent() && !cancellationToken.IsCancellationRequested,
             cancellationToken,
-            refreshingTokenProvider: _accessTokenProvider);
+            tokenProvider: _accessTokenProvider);
     }
 
 

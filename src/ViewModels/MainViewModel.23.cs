@@ -46,9 +46,9 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         if (region != AccountEndpoint.Region || !_accessTokenProvider.IsCurrentLoginEpoch(epoch)) throw new OperationCanceledException("Account changed");
         // VerifiedActiveSource is reported only when the sync succeeded and the granted id shows
         // up among the synced membership sources; otherwise the receipt alone decides between
-        // AlreadyClaimed and Claimed.
+        // AlreadyRecorded and Pending.
         if (synced && receipt.GrantId is { } grantId && MembershipSources.Any(grant => grant.GrantId == grantId)) return HardwareClaimDisplayResult.VerifiedActiveSource;
-        return receipt.AlreadyClaimed ? HardwareClaimDisplayResult.AlreadyClaimed : HardwareClaimDisplayResult.Claimed;
+        return receipt.AlreadyClaimed ? HardwareClaimDisplayResult.AlreadyRecorded : HardwareClaimDisplayResult.Pending;
     }
     public bool IsCaptureReferralEntryVisible => CurrentAccountId is not null && _captureReferralAvailability.IsOpen;
 

@@ -124,7 +124,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
             current?.Completion.IsCompleted != false, _captureService.IsCapturing,
             IsSameCaptureDevice(_captureService.CurrentDevice, target),
             StudioSession.HasOutputOwnership);
-        if (decision == StudioPrimarySelectionDecision.AcceptCurrent)
+        if (decision == StudioPrimarySelectionDecision.ReuseLiveOwner)
         {
             if (!IsSameCaptureDevice(SelectedVideoDevice, target))
             {

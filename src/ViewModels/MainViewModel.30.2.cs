@@ -151,7 +151,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         }
     }
 
-    private async Task<bool> OpenMembershipWebsiteAsync(MembershipWebsiteDestination destination, string planId)
+    public async Task<bool> OpenMembershipWebsiteAsync(MembershipWebsiteDestination destination, string? planId = null)
     {
         if (Volatile.Read(ref _disposeStarted) != 0)
         {
