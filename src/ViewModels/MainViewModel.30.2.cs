@@ -199,6 +199,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         }
     }
 
+    [RelayCommand]
     private async Task PickOutputDirectoryAsync()
     {
         FolderPicker folderPicker = new FolderPicker
@@ -218,6 +219,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         }
     }
 
+    [RelayCommand]
     private async Task PickRootDirectoryAsync()
     {
         FolderPicker folderPicker = new FolderPicker
@@ -261,6 +263,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         }
     }
 
+    [RelayCommand]
     private async Task PickScreenshotDirectoryAsync()
     {
         FolderPicker folderPicker = new FolderPicker
