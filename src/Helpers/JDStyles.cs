@@ -9,7 +9,7 @@ public static class JDStyles
     /// Sets the element's Style to the resource with the given key and returns the element, so it
     /// can wrap a constructor. A missing key leaves the element's style as it is.
     /// </summary>
-    public static T WithStyle<T>(T element, string key) where T : FrameworkElement
+    public static T WithStyle<T>(this T element, string key) where T : FrameworkElement
     {
         if ((Application.Current?.Resources.TryGetValue(key, out var value) ?? false) && value is Style style)
         {
