@@ -90,10 +90,10 @@ namespace SelvoNor.Controls
                     L10n.L("pririlia_link/usb_devices/" + stateKey) + " · " + L10n.L("pririlia_link/usb_devices/transport/" + transport),
                     visible ? L10n.L("pririlia_link/usb_devices/visible")
                         : waiting ? L10n.L("pririlia_link/usb_devices/waiting")
-                        : d.State == AdbDeviceConnectionState.Authorized
+                        : d.State == AdbDeviceConnectionState.Ready
                             ? L10n.L("android_source/launch")
                             : L10n.L("pririlia_link/usb_devices/help"),
-                    !_blocked && ((canConnect || d.State != AdbDeviceConnectionState.Authorized
+                    !_blocked && ((canConnect || d.State != AdbDeviceConnectionState.Ready
                     ) || visible || waiting),
                     "PririliaLinkUsbDeviceCard" + i);
             })
