@@ -200,9 +200,9 @@ namespace SelvoNor.Controls
 
             var vm = DataContext as MainViewModel;
             var isReplay = vm?.RecordingMode == RecordingMode.SilentReplay;
-            _recordSection.SetSummary((isReplay ? _modeReplayBtn.Content : _modeFullRecBtn.Content) as string ?? string.Empty, emphasis: false);
-            _detectSection.SetSummary(L10n.L(vm?.IsHighlightDetectionEnabled == true ? "sidebar/ia/on" : "sidebar/ia/off"), emphasis: false);
-            _inboxSection.SetSummary(L10n.L("win/sidebar/summary/inbox", _sessionsCount, _candidatesCount), emphasis: false);
+            _recordSection.SetSummary((isReplay ? _modeReplayBtn.Content : _modeFullRecBtn.Content) as string ?? string.Empty, warn: false);
+            _detectSection.SetSummary(L10n.L(vm?.IsHighlightDetectionEnabled == true ? "sidebar/ia/on" : "sidebar/ia/off"), warn: false);
+            _inboxSection.SetSummary(L10n.L("win/sidebar/summary/inbox", _sessionsCount, _candidatesCount), warn: false);
             UpdateRecordingInheritNote();
         }
 
@@ -249,9 +249,11 @@ namespace SelvoNor.Controls
 
             // Toggling a section queues a summary refresh instead of running it inline inside the
             // section's own toggle callback.
-            _recordSection = new JDSidebarSection("highlight.record", L10n.L("sidebar/ia/menu/capture_mode"), "\uE7C8", onToggleSection: () => DispatcherQueue.TryEnqueue(RefreshSectionSummaries), sectionAutomationId: "V21HighlightRecordSection");
-            _detectSection = new JDSidebarSection("highlight.detect", L10n.L("sidebar/ia/menu/detection"), "\uE734", onToggleSection: () => DispatcherQueue.TryEnqueue(RefreshSectionSummaries), sectionAutomationId: "V21HighlightDetectSection");
-            _inboxSection = new JDSidebarSection("highlight.inbox", L10n.L("sidebar/ia/menu/inbox"), "\uE715", onToggleSection: () => DispatcherQueue.TryEnqueue(RefreshSectionSummaries), sectionAutomationId: "V21HighlightInboxSection");
+            _recordSection = new JDSidebarSection("highlight.record", "\uE7C8", "V21HighlightRecordSection") { Title = L10n.L("sidebar/ia/menu/capture_mode") };
+            _detectSection = new JDSidebarSection("highlight.detect", "\uE734", "V21HighlightDetectSection") { Title = L10n.L("sidebar/ia/menu/detection") };
+            _inboxSection = new JDSidebarSection("highlight.inbox", "\uE715", "V21HighlightInboxSection") { Title = L10n.L("sidebar/ia/menu/inbox") };
+            foreach (var section in new[] { _recordSection, _detectSection, _inboxSection })
+                section.ExpandedChanged += _ => DispatcherQueue.TryEnqueue(RefreshSectionSummaries);
 
             // ── Browser-record inherit note (placed in detection section) ──
             _recordingInheritNote = new TextBlock();
@@ -438,7 +440,7 @@ namespace SelvoNor.Controls
             // This delegate is kept in a field so the same instance can be removed in OnUnloaded.
             // A new lambda there would not match and would stay subscribed. The reload is queued
             // onto the dispatcher because the event may fire off the UI thread.
-            _onSessionFinished = _ => DispatcherQueue.TryEnqueue(() => _ = ReloadSessionsAsync());
+            _onSessionFinished = session => DispatcherQueue.TryEnqueue(() => _ = ReloadSessionsAsync());
             DataContextChanged += OnDataContextChanged;
             Loaded += OnLoaded;
             Unloaded += OnUnloaded;
