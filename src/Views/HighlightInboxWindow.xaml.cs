@@ -663,7 +663,7 @@ public sealed partial class HighlightInboxWindow : Window
             // Ranked rows whose id is not among the visible events are skipped.
             if (eventsById.TryGetValue(row.Id, out var item))
             {
-                (row.Tier == HighlightInboxRankingTier.Featured ? featured : more).Add(item);
+                (row.Tier == HighlightInboxTier.Featured ? featured : more).Add(item);
             }
         }
         if (ranked.Personalized) {
