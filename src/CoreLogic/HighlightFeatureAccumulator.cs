@@ -17,6 +17,9 @@ namespace SelvoNor.CoreLogic
         private static readonly IReadOnlyList<HighlightSecondRecord> Empty = Array.Empty<HighlightSecondRecord>();
         public int DroppedSamples { get; private set; }
 
+        /// <summary>The motion (mean grid change, 0-1) of the last steady frame pair; 0 after Finish.</summary>
+        public double LastSteadyMotion => _lastSteadyMotion;
+
         private readonly Dictionary<int, Bucket> _buckets = new();
         private readonly double _cutThreshold;
         private readonly int _areaCellDelta;

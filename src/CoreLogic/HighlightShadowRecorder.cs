@@ -127,6 +127,7 @@ public sealed class HighlightShadowRecorder
     private readonly List<HighlightReplayClip> _replayClips = new();
     private string? _sourcePath;
     private DateTimeOffset _startedAt;
+    private double _latestAudioRms;
 
     public HighlightShadowRecorder(
         Func<bool> enabled,
@@ -155,6 +156,18 @@ public sealed class HighlightShadowRecorder
     public double ActiveSessionSeconds => CurrentSessionTime() ?? 0;
 
     public int ActiveReplayClipCount { get { lock (_gate) return _directory is null ? 0 : _replayClips.Count; } }
+
+    /// <summary>Semantic (OCR) hints kept for the active session; 0 with no session.</summary>
+    public int ActiveHintCount { get { lock (_gate) return _directory is null ? 0 : _hints.Count; } }
+
+    /// <summary>Manual highlight marks of the active session; 0 with no session.</summary>
+    public int ActiveMarkCount { get { lock (_gate) return _directory is null ? 0 : _liveClips.Count(c => c.Kind == "manual"); } }
+
+    /// <summary>The last audio level (RMS) fed; 0 before any.</summary>
+    public double LatestAudioRms { get { lock (_gate) return _latestAudioRms; } }
+
+    /// <summary>The motion of the last steady frame pair of the active session (0-1); 0 with no session.</summary>
+    public double LatestMotionLevel { get { lock (_gate) return _accumulator?.LastSteadyMotion ?? 0; } }
 
     public double? CurrentSessionTime()
     {
@@ -196,6 +209,7 @@ public sealed class HighlightShadowRecorder
         if (!_enabled()) return;
         lock (_gate)
         {
+            _latestAudioRms = level;
             var now = _monotonic();
             if (!_audioPeak.Offer(now, level, out var peak, out var windowStart)) return;
             var t = Touch();

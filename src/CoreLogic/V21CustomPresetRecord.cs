@@ -57,7 +57,7 @@ public sealed record V21CustomPresetRecord
 ///
 /// Conflict resolution: same name (case-insensitive) = overwrite.
 /// </summary>
-public static class V21CustomPresetStore
+public static partial class V21CustomPresetStore
 {
     /// <summary>Maximum custom presets retained per user. Entries past
     /// this count in the file are not surfaced by Load().</summary>
@@ -98,6 +98,18 @@ public static class V21CustomPresetStore
         {
             return new List<V21CustomPresetRecord>();
         }
+    }
+
+    /// <summary>
+    /// The stored preset named <paramref name="name"/> (trimmed, case-insensitive), or null.
+    /// </summary>
+    public static V21CustomPresetRecord? Find(string name, string? path = null)
+    {
+        if (string.IsNullOrWhiteSpace(name))
+        {
+            return null;
+        }
+        return Load(path).FirstOrDefault(p => string.Equals(p.Name, name.Trim(), StringComparison.OrdinalIgnoreCase));
     }
 
     /// <summary>
