@@ -56,3 +56,47 @@ public sealed class UserDataReplicaTests
         older.Dispose();
     }
 }
+
+public sealed class UserDataReplicaSyncTests
+{
+    private static byte[] EmptyPage(UserDataBinding binding) => System.Text.Encoding.UTF8.GetBytes(
+        $"{{\"account_id\":\"{binding.AccountId:D}\",\"home_region\":\"{binding.HomeRegion}\",\"head_revision\":0,\"next_cursor\":0,\"has_more\":false,\"changes\":[]}}");
+
+    private static string NewRoot() => Path.Combine(Path.GetTempPath(), $"elrerio-replica-{Guid.NewGuid():N}");
+
+    [Fact]
+    public async Task FailedFirstPull_ReportsTheStatusAndLeavesTheViewIncomplete()
+    {
+        var binding = new UserDataBinding(Guid.NewGuid(), "global");
+        using var replica = new UserDataReplica(NewRoot(), (_, _, _, _, _) => Task.FromResult(new UserDataHttpReply(503, Array.Empty<byte>(), 30)), enabled: true);
+        await replica.BindAsync(binding, 1);
+
+        var error = await Assert.ThrowsAsync<UserDataSyncException>(() => replica.SynchronizeAsync());
+        Assert.Equal("HTTP_503", error.Code);
+        Assert.Equal(30, error.RetryAfter);
+        Assert.False(replica.ViewSnapshot!.InitialPullComplete);
+    }
+
+    [Fact]
+    public async Task ConflictingPush_PullsTheCloudStateAndKeepsTheEditQueued()
+    {
+        var binding = new UserDataBinding(Guid.NewGuid(), "global");
+        var calls = new List<string>();
+        UserDataReplica.Send send = (b, method, path, _, _) =>
+        {
+            lock (calls) calls.Add(method + " " + path);
+            return Task.FromResult(method == "GET"
+                ? new UserDataHttpReply(200, EmptyPage(b))
+                : new UserDataHttpReply(409, Array.Empty<byte>()));
+        };
+        using var replica = new UserDataReplica(NewRoot(), send, enabled: true);
+        await replica.BindAsync(binding, 1);
+        await replica.ToggleFavoriteAsync(replica.Context!, "preset-b");
+
+        var error = await Assert.ThrowsAsync<UserDataSyncException>(() => replica.SynchronizeAsync());
+        Assert.Equal("CONFLICT", error.Code);
+        Assert.Equal(new[] { "GET changes?after=0&limit=100", "PUT favorites/preset-b", "GET changes?after=0&limit=100" }, calls);
+        Assert.True(replica.ViewSnapshot!.InitialPullComplete);
+        Assert.Single(replica.Snapshot!.Outbox);
+    }
+}
