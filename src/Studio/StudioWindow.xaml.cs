@@ -67,15 +67,7 @@ internal sealed partial class StudioWindow : UserControl
         var batch = _scenePersistence.SnapshotAudio();
         try
         {
-            await _scenePersistence.RunAsync(async () =>
-            {
-                var record = _sceneLibrary.Scenes.First(entry => entry.Id == batch.Id);
-                _sceneLibrary.ReplaceAudio(
-                    batch.Id, batch.Audio,
-                    record.Audio.Select(StudioAudioChannelIdentity.From).ToArray());
-                await SaveSceneLibraryAsync(StudioScenePersistenceDomain.Preferences);
-                _scenePersistence.CommitAudio(batch);
-            });
+            await _scenePersistence.RunAsync(() => FlushAppliedSceneAudioAsync(batch));
         }
         catch (Exception exception)
         {
@@ -183,7 +175,7 @@ internal sealed partial class StudioWindow : UserControl
         }
         foreach (var source in _scene.Applied.Layers.Where(StudioSceneAudioPolicy.HasAudio))
         {
-            var audio = _sourceMixer.GetValueOrDefault(MixerIdentity(source), (1f, false));
+            var audio = _sourceMixer.GetValueOrDefault(MixerIdentity(source), (Gain: 1f, Muted: false));
             var value = new StudioSceneAudio
             {
                 Role = StudioSceneAudioRole.Source, SourceId = source.RuntimeId,
@@ -298,7 +290,7 @@ internal sealed partial class StudioWindow : UserControl
         {
             if (_closed || !StudioCapacity.Admits(_scene.Draft, _vm.CreationAllowance))
                 return false;
-            await RestoreSceneSourceAsync(layer, immediate: true);
+            await RestoreSceneSourceAsync(layer, applying: true);
             if (_closed) return false;
         }
         return !_scene.Draft.Layers.Any(layer => layer.Source != 0 && layer.Visible &&
