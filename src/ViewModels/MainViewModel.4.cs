@@ -571,7 +571,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
                     source.GrantId == receipt.GrantId
                     && source.Source == receipt.Source
                     && source.ValidUntil == receiptExpiresAt)
-                    ? SelvoNor.Entitlement.PurchaseCompletionOutcome.Confirmed
+                    ? SelvoNor.Entitlement.PurchaseCompletionOutcome.Active
                     : SelvoNor.Entitlement.PurchaseCompletionOutcome.Unconfirmed;
         }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException

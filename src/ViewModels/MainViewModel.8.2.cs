@@ -803,8 +803,8 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     {
         // A generation of zero or less marks a highlight without a capture session; it is always
         // treated as current.
-        return highlight.CaptureSession.Generation <= 0
-            || _captureService.IsCaptureSessionCurrent(highlight.CaptureSession);
+        return highlight.CaptureSession is not { Generation: > 0 } session
+            || _captureService.IsCaptureSessionCurrent(session);
     }
 
 

@@ -30,13 +30,13 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         {
             _instantReplay.PauseForRecording();
         }
-        else if (e.State == RecordingState.Idle && !_recordingService.HasPendingMediaFinalization)
+        else if (e.State == RecordingState.Stopped && !_recordingService.HasPendingMediaFinalization)
         {
-            // Replay resumes only on Idle and only when no media finalization is pending. A Paused
+            // Replay resumes only on Stopped and only when no media finalization is pending. A Paused
             // state leaves replay paused.
             _instantReplay.ResumeAfterRecording();
         }
-        if (e.State == RecordingState.Idle)
+        if (e.State == RecordingState.Stopped)
         {
             // Read once, before the reservation, so the reservation release and the LUT reconcile
             // both wait on the same finalization completion.
