@@ -646,7 +646,9 @@ public enum UsbDiscoveryState
     Refreshing,
     Available,
     Failed,
-    ResourcesMissing
+    ResourcesMissing,
+    Preparing,
+    Launching
 }
 
 public enum UsbGuideStage
