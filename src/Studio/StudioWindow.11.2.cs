@@ -39,56 +39,52 @@ internal sealed partial class StudioWindow : UserControl
     {
         var tools = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 3 };
         AutomationProperties.SetAutomationId(tools, "StudioPictureTools");
-        StudioButton Add(string id, FrameworkElement icon, string tip, Action<Button> action,
+        Button Add(string id, IconElement icon, string tip, Action<Button> action,
             bool requiresDraft, bool destructive = false)
         {
-            var style = destructive ? "DangerIconButtonStyle" : "IconButtonStyle";
-            var color = destructive ? ReadResource<UiColor>("DangerTextBrush")
-                : ReadResource<UiColor>("SecondaryTextBrush");
-            var button = CreatePictureToolButton(id, icon, tip, action, color, style);
-            tools.Children.Add(button);
-            _pictureTools.Add((button, requiresDraft, destructive));
+            var button = AddPictureTool(tools, id, icon, tip, action, true, destructive);
+            _pictureTools[^1] = (button, requiresDraft, destructive);
             return button;
         }
 
         Add("StudioPictureFill",
             Icons.CreateFluent(FluentMediaIcon.StretchToCanvas, 20),
-            T("studio/picture_fill_tip"), button => OpenPictureFillFlyout(button),
+            T("studio/picture_fill_tip"), button => StretchSelectedPicture(button),
             true);
         Add("StudioPictureFit", Icons.CreateFluent(FluentMediaIcon.FitCanvas, 20),
-            T("studio/picture_fit_tip"), button => OpenPictureFitFlyout(button),
+            T("studio/picture_fit_tip"), button => FitSelectedPicture(button),
             true);
         Add("StudioPictureMirror",
             Icons.CreateFluent(FluentMediaIcon.FlipHorizontal, 20),
-            T("s_b7dec07dab"), button => TransformPicture("mirror", button),
+            T("s_b7dec07dab"), button => MirrorSelectedPicture(button),
             true);
         Add("StudioPictureFlipVertical",
             Icons.CreateFluent(FluentMediaIcon.FlipVertical, 20), T("studio/flip_vertical_tip"),
-            button => TransformPicture("flip", button), true);
+            button => FlipSelectedPicture(button), true);
         Add("StudioPictureRotate",
             Icons.CreateFluent(FluentMediaIcon.RotateClockwise, 20),
-            T("studio/picture_rotate_tip"), button => TransformPicture("rotate", button),
+            T("studio/picture_rotate_tip"), button => RotateSelectedPicture(button),
             true);
         _cropPictureButton = Add("StudioCropPictureButton",
             Icons.CreateFluent(FluentMediaIcon.Crop, 20), T("studio/crop_picture_tip"),
-            button => _ = OpenPictureCropDialogAsync(), true);
+            button => ShowSelectedPictureDetails(button), true);
         Add("StudioPictureAdjustmentsButton",
             Icons.CreateFluent(FluentMediaIcon.PictureAdjustments, 20),
-            PictureText("title"), button => OpenPictureCorrectionFlyout(button), false);
+            PictureText("title"), button => _ = ShowPictureAdjustmentsAsync(_selectedSource), false);
         Add("StudioPictureLookButton",
             Icons.CreateFluent(FluentMediaIcon.PictureLook, 20), L10n.L("lut/entry_title"),
-            button => OpenPictureLookFlyout(button), false);
+            button => _ = ShowPictureLookDialogAsync(_selectedSource), false);
         Add("StudioPictureBeautyButton",
             Icons.CreateFluent(FluentMediaIcon.Beauty, 20), L10n.L("beauty/title"),
-            button => OpenBeautyFlyout(button), false);
+            button => _ = ShowPictureAdjustmentsAsync(_selectedSource, beautyOnly: true), false);
         Add("StudioPictureFront", Icons.CreateSegoe("\uE7FD", 17), T("studio/picture_bring_tip"),
-            button => MovePictureOrder("front", button), true);
+            button => { if (MoveLayerTo(_selectedSource, _scene.Draft.Layers.Length - 1)) RefreshDraft(true); }, true);
         Add("StudioPictureBack", Icons.CreateSegoe("\uE7FE", 17), T("s_ddec18e299"),
-            button => MovePictureOrder("back", button), true);
+            button => { if (MoveLayerTo(_selectedSource, 0)) RefreshDraft(true); }, true);
         Add("StudioPictureReset", Icons.CreateSegoe("\uE777", 17), T("studio/picture_reset_tip"),
             button => ResetPictureTransform(button), true);
         Add("StudioPictureDelete", Icons.CreateSegoe("\uE74D", 17), T("s_9847db460a"),
-            button => _ = DeleteSelectedPictureAsync(button), false, true);
+            button => RemoveAuxiliary(_selectedSource), false, true);
         tools.Children.Add(BuildVideoControls());
         return tools;
     }
