@@ -151,6 +151,26 @@ public sealed class AppSettings
         }
     }
 
+    /// <summary>
+    /// Removes the keys and writes the file in one go. Missing keys count as removed. When the write
+    /// fails the values are put back and false is returned, so the caller knows they may still be stored.
+    /// </summary>
+    public bool RemoveAndFlush(params string[] keys)
+    {
+        lock (_gate)
+        {
+            var previous = keys.Where(_values.ContainsKey).Distinct().ToDictionary(k => k, k => _values[k]);
+            foreach (var key in keys)
+            {
+                _values.Remove(key);
+                _transient.Remove(key);
+            }
+            if (TryWrite()) return true;
+            foreach (var (key, value) in previous) _values[key] = value;
+            return false;
+        }
+    }
+
     /// <summary>Writes the settings to the file; a failed write is left for the next change.</summary>
     public void Save()
     {

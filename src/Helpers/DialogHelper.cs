@@ -17,6 +17,12 @@ namespace SelvoNor.Helpers
 
         public static event Action PresentationAvailable;
 
+        /// <summary>
+        /// Runs on every dialog just before it is shown (the main window sets it to fit the
+        /// dialog's content to the viewport).
+        /// </summary>
+        public static Action<ContentDialog> BeforeShow { get; set; }
+
         public static void ApplyOwnerTheme(
             Microsoft.UI.Xaml.Controls.ContentDialog dialog,
             Microsoft.UI.Xaml.FrameworkElement themeOwner = null)
@@ -86,6 +92,7 @@ namespace SelvoNor.Helpers
                     owner.ActualThemeChanged += ThemeOwnerChanged;
                 }
 
+                BeforeShow?.Invoke(dialog);
                 Logger.Log("Dialog", $"Showing {dialog.GetType().Name}");
                 var result = await dialog.ShowAsync();
                 Logger.Log("Dialog", $"Closed {dialog.GetType().Name} result={result}");

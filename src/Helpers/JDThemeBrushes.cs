@@ -50,7 +50,7 @@ public static class JDThemeBrushes
     public static SolidColorBrush Record { get; } = new(Color.FromArgb(0xFF, 0xFF, 0x3B, 0x30));
     public static SolidColorBrush RecordActive { get; } = new(Color.FromArgb(0xFF, 0xC8, 0x1E, 0x1E));
 
-    public enum Tone { Success, Warning, Danger, Info, Neutral }
+    public enum Tone { Success, Warning, Danger, Info, Neutral, Accent }
 
     /// <summary>
     /// Neutral falls to the default arm and maps to TextSecondary, not the Neutral brush.
@@ -58,7 +58,7 @@ public static class JDThemeBrushes
     public static SolidColorBrush Fg(Tone tone) => tone switch
     {
         Tone.Success => Success, Tone.Warning => Warning,
-        Tone.Danger => Danger, Tone.Info => Info, _ => TextSecondary
+        Tone.Danger => Danger, Tone.Info => Info, Tone.Accent => Accent, _ => TextSecondary
     };
 
     /// <summary>
@@ -67,7 +67,7 @@ public static class JDThemeBrushes
     public static SolidColorBrush Bg(Tone tone) => tone switch
     {
         Tone.Success => SuccessSubtle, Tone.Warning => WarningSubtle,
-        Tone.Danger => DangerSubtle, Tone.Info => InfoSubtle, _ => Divider
+        Tone.Danger => DangerSubtle, Tone.Info => InfoSubtle, Tone.Accent => AccentSubtle, _ => Divider
     };
 
     /// <summary>

@@ -454,5 +454,19 @@ public static class L10n
         catch { return fmt; }
     }
 
+    /// <summary>
+    /// Retrieve a string by key with named arguments: each "{name}" in the text becomes its value,
+    /// e.g. L10n.FormatNative("status/native_restarting", ("reason", reason)).
+    /// </summary>
+    public static string FormatNative(string key, params (string Name, object? Value)[] args)
+    {
+        var text = L(key);
+        foreach (var (name, value) in args)
+        {
+            text = text.Replace("{" + name + "}", Convert.ToString(value, System.Globalization.CultureInfo.CurrentCulture) ?? string.Empty, StringComparison.Ordinal);
+        }
+        return text;
+    }
+
     private static readonly HashSet<string> _loggedMissingKeys = new();
 }
