@@ -57,4 +57,33 @@ public sealed class HighlightShadowRecorderTests
         Assert.Equal("combat", HighlightShadowRecorder.NormalizeSemanticCategory("Kill"));
         Assert.Equal("other", HighlightShadowRecorder.NormalizeSemanticCategory(null));
     }
+
+    [Fact]
+    public void LivePulse_CountsHintsAndOnlyManualMarks_OfTheActiveSession()
+    {
+        var root = Path.Combine(Path.GetTempPath(), "elrerio-shadow-" + Guid.NewGuid().ToString("N"));
+        try
+        {
+            var now = 0.0;
+            var recorder = new HighlightShadowRecorder(() => true, () => root,
+                new HighlightShadowRecorderOptions { MonotonicSeconds = () => now });
+            recorder.FeedSemanticHint("kill", 0.9);
+            recorder.RegisterLiveClip("a.mp4", 10, HighlightLiveTrigger.Manual, null, 1);
+            recorder.RegisterLiveClip("b.mp4", 10, HighlightLiveTrigger.Audio, null, 2);
+            now = 0.5;
+            recorder.FeedAudioLevel(0.42);
+
+            Assert.Equal(1, recorder.ActiveHintCount);
+            Assert.Equal(1, recorder.ActiveMarkCount);
+            Assert.Equal(0.42, recorder.LatestAudioRms);
+
+            recorder.ForceFinalizeCurrentSession();
+            Assert.Equal(0, recorder.ActiveHintCount);
+            Assert.Equal(0, recorder.ActiveMarkCount);
+        }
+        finally
+        {
+            if (Directory.Exists(root)) Directory.Delete(root, recursive: true);
+        }
+    }
 }
