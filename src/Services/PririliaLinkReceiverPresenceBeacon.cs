@@ -42,7 +42,7 @@ internal sealed class PririliaLinkReceiverPresenceBeacon : IDisposable
     {
         // The payload is built once per run, so a changed machine name is only picked up after
         // Stop and Start.
-        var payload = PririliaLinkDiscoveryV3.ReceiverPresence(_discoveryId, Environment.MachineName, "Windows", serviceAvailable: false);
+        var payload = PririliaLinkDiscoveryV3.ReceiverPresence(_discoveryId, Environment.MachineName, "Windows", busy: false);
         while (!cancellationToken.IsCancellationRequested)
         {
             try

@@ -224,7 +224,7 @@ internal sealed class WindowsDesktopSenderService : IAsyncDisposable
                         null,
                         secureSession?.CreateInvitation(address, Port).ToUriString(),
                         secureProtocol ? PririliaLinkProtocolVersion.SecureV2 : PririliaLinkProtocolVersion.LegacyV1,
-                        LinkSecurityEnabled: secureProtocol));
+                        TransportEncrypted: secureProtocol));
                 Logger.Log("PririliaLinkDesktopSender",
                     $"Started {_width}x{_height}, receivers={_maximumReceivers}");
             }
