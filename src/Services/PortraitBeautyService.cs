@@ -138,7 +138,7 @@ namespace SelvoNor.Services
                         int code = Publish(s, _lastFaces, _recipe);
                         _lastPublishedTime = code == 0 ? s.Time : 0;
                         return SetStatus(new(
-                            code == 0 ? PortraitBeautyState.Active : PortraitBeautyState.Falling,
+                            code == 0 ? PortraitBeautyState.Active : PortraitBeautyState.Error,
                             code == 0 ? _lastFaces.Length : 0));
                     }
                     _lastPublishedSample = null;
@@ -298,17 +298,17 @@ namespace SelvoNor.Services
                 }
                 var identity = new PortraitLandmarkSampleIdentity(
                     PortraitBeautyAnalysisOwner.SingleView,
-                    FrameSetIndex: -1,
-                    AnalysisOwner: owner,
-                    TriggerEpoch: epoch,
-                    MonitorGeneration: sample.Generation,
+                    Source: -1,
+                    Owner: owner,
+                    OwnerGeneration: epoch,
+                    SessionGeneration: sample.Generation,
                     SourceToken: sample.SoftwareSession != 0
                                 ? sample.SoftwareSession : sample.NativeGeneration,
-                    AcceptedTick: (ulong)sample.Time);
+                    SampleTime: (ulong)sample.Time);
                 var request = new PortraitLandmarkRequest(
-                    ProtocolVersion: 1,
+                    Version: 1,
                     Identity: identity,
-                    Grayscale: gray,
+                    Gray8: gray,
                     Width: sample.Width,
                     Height: sample.Height,
                     Stride: sample.Width);
@@ -339,7 +339,7 @@ namespace SelvoNor.Services
                     // The publish time is recorded only for a visible effect, so an empty result
                     // or a disabled recipe lets the Active status expire.
                     _lastPublishedTime = code == 0 && faces.Length != 0 && _recipe.Enabled ? sample.Time : 0;
-                    SetStatus(new(code != 0 ? PortraitBeautyState.Falling :
+                    SetStatus(new(code != 0 ? PortraitBeautyState.Error :
                         !_recipe.Enabled ? PortraitBeautyState.Disabled :
                         faces.Length == 0 ? PortraitBeautyState.WaitingForFace : PortraitBeautyState.Active,
                         code == 0 && _recipe.Enabled ? faces.Length : 0));
