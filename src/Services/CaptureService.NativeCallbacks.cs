@@ -11,6 +11,9 @@ public sealed partial class CaptureService
     /// <summary>The last audio level the native core reported.</summary>
     public float NativeDiagnosticAudioLevel => Volatile.Read(ref _nativeDiagnosticAudioLevel);
 
+    /// <summary>How many audio level callbacks the native core has made: the native audio's progress.</summary>
+    public long NativeDiagnosticAudioCallbacks => Interlocked.Read(ref _nativeDiagnosticAudioCallbacks);
+
     private void OnNativeFrame(int width, int height, long timestamp, ulong sourceGeneration)
         => OnNativeFrameArrivedFromNative(sourceGeneration, width, height, timestamp);
 
@@ -27,6 +30,7 @@ public sealed partial class CaptureService
     private void ObserveNativeAudioLevel(float level)
     {
         Volatile.Write(ref _nativeDiagnosticAudioLevel, level);
+        Interlocked.Increment(ref _nativeDiagnosticAudioCallbacks);
         NotifyHighlightNativeAudioLevel(level);
     }
 

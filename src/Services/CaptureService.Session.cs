@@ -263,6 +263,43 @@ namespace SelvoNor.Services
                 requestedPixelFormat: requestedPixelFormat);
 
         /// <summary>
+        /// A start that does not use the native core: the managed backends only. Over 1080p this is
+        /// the managed UHD path, which fails with ManagedUhdStartException rather than falling back.
+        /// </summary>
+        public Task StartManagedFallbackAsync(
+            CaptureDevice device,
+            int width,
+            int height,
+            double fps,
+            string? requestedPixelFormat = null)
+            => StartAsyncInternal(
+                device,
+                width,
+                height,
+                fps,
+                skipNativeCore: true,
+                requestedPixelFormat: requestedPixelFormat);
+
+        /// <summary>
+        /// A start of a 4K preset being validated: MediaCapture in exclusive control is tried before
+        /// the Media Foundation recovery path.
+        /// </summary>
+        public Task StartFourKValidationAsync(
+            CaptureDevice device,
+            int width,
+            int height,
+            double fps,
+            string? requestedPixelFormat = null)
+            => StartAsyncInternal(
+                device,
+                width,
+                height,
+                fps,
+                skipNativeCore: false,
+                isExplicitFourKValidation: true,
+                requestedPixelFormat: requestedPixelFormat);
+
+        /// <summary>
         /// A start that publishes only while <paramref name="publicationOwner"/> and the expected
         /// device session are current.
         /// </summary>

@@ -29,6 +29,9 @@ public sealed partial class CaptureService
     public bool IsNativeCoreActive => _activeBackend == CaptureBackend.NativeCore;
     public double FilterContrast { get; set; } = 1.0;
 
+    /// <summary>Whether this capture is shown mirrored (set by the view model, read for the studio's primary).</summary>
+    public bool IsMirrored { get; set; }
+
     /// <summary>The link ingress admissions shared by the phone source and the studio's link sources.</summary>
     internal PririliaLinkIngressAdmissionRegistry LinkIngressRegistry { get; } = new();
     public ulong SoftwareStyleSession => (ulong)Volatile.Read(ref _softwareStyleSession);
