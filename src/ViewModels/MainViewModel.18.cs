@@ -260,7 +260,7 @@ namespace SelvoNor.ViewModels
             long? audioActivity = nativeAudioOwner
                 ? capture.NativeDiagnosticAudioCallbacks
                 : _audioService.IsEnabled
-                    ? _audioService.DiagnosticCallbackCount : null;
+                    ? (long?)_audioService.DiagnosticCallbackCount : null;
             var audioProgress = _diagnosticInputProgress.Observe(audioGeneration,
                 captureOpen ? audioActivity : null, now);
             // Render progress is always reported as unknown here, because no render counter is
