@@ -400,6 +400,10 @@ public partial class AccountCenterDialog : ContentDialog, IDisposable
         LogoutButton.Click += OnLogoutClick;
         CancelLogoutButton.Click += OnCancelLogoutClick;
         ConfirmLogoutButton.Click += OnConfirmLogoutClick;
+        AccountReferralButton.Click += OnReferralInviteClick;
+        WebsiteReferralButton.Click += OnReferralInviteClick;
+        HeaderCopyIdButton.Click += OnCopyMemberIdClick;
+        IdentityCopyIdButton.Click += OnCopyMemberIdClick;
     }
 
     /// <summary>
