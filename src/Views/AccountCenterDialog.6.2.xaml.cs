@@ -69,7 +69,7 @@ public partial class AccountCenterDialog : ContentDialog, IDisposable
             // decides how often the sequence repeats.
             var result = await
                 MembershipReconciliationPoller.RunAsync(
-                    isCurrent: () => IsStillCurrent(epoch),
+                    isCurrent: () => IsCurrentEpoch(epoch),
                     checks:
                     [
                         CheckPurchaseIntentAsync,
@@ -103,7 +103,7 @@ public partial class AccountCenterDialog : ContentDialog, IDisposable
                     _dialogCts.Token);
             // An interrupted run or a stale login shows nothing, which leaves the last status text
             // in place.
-            if (!IsStillCurrent(epoch) ||
+            if (!IsCurrentEpoch(epoch) ||
                 result == MembershipReconciliationResult.Interrupted)
             {
                 return;
@@ -133,7 +133,7 @@ public partial class AccountCenterDialog : ContentDialog, IDisposable
                             _dialogCts.Token);
                     }
                 }
-                if (!IsStillCurrent(epoch))
+                if (!IsCurrentEpoch(epoch))
                     return;
                 var currentFlight = _viewModel.CurrentPurchaseFlight;
                 // The flight is only cleared when it still belongs to this intent. When no flight
@@ -211,7 +211,7 @@ public partial class AccountCenterDialog : ContentDialog, IDisposable
             // Only the exception type is logged, and the message is left out. The unconfirmed text
             // is shown only while the same login is still current.
             Logger.Log("Account", "Purchase completion reconciliation failed: " + ex.GetType().Name);
-            if (IsStillCurrent(epoch))
+            if (IsCurrentEpoch(epoch))
             {
                 ShowMembershipStatus(
                     L10n.L("account/membership/purchase_unconfirmed"));
