@@ -41,7 +41,7 @@ public static partial class UsbDeviceInfoService
     }
 
     /// <summary>
-    /// The chip and brand names go into telemetry in the same encoded form the app stores them in.
+    /// The chip and brand names go into telemetry as Base64 of their UTF-8 text.
     /// </summary>
     public static string EncodeForLog(string value) =>
         Convert.ToBase64String(Encoding.UTF8.GetBytes(value));
