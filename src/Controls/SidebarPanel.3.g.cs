@@ -6,8 +6,6 @@ namespace SelvoNor.Controls
 {
     public sealed partial class SidebarPanel : global::Microsoft.UI.Xaml.Controls.UserControl, global::System.ComponentModel.INotifyPropertyChanged, global::Microsoft.UI.Xaml.Markup.IComponentConnector
     {
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
-        [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
         private partial class SidebarPanel_obj1_Bindings :
             global::Microsoft.UI.Xaml.Markup.IComponentConnector,
             ISidebarPanel_Bindings
