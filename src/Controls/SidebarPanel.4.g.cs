@@ -37,202 +37,342 @@ namespace SelvoNor.Controls
 
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        // The panel's tree is built in code (InitializeComponent), so an x:Bind slot that no element
+        // was connected to stays null, and the pieces of this generated part number their slots
+        // from different XAML versions (one slot holds a Slider in one piece, a TextBlock in
+        // another): each setter takes the slot as it is and leaves alone what is not its element.
         internal static class XamlBindingSetters
         {
             public static void Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(global::Microsoft.UI.Xaml.DependencyObject obj, global::System.String value, string targetNullValue)
             {
+                if (obj == null)
+                {
+                    return;
+                }
                 if (value == null && targetNullValue != null)
                 {
                     value = targetNullValue;
                 }
                 global::Microsoft.UI.Xaml.Automation.AutomationProperties.SetName(obj, value ?? global::System.String.Empty);
             }
-            public static void Set_Microsoft_UI_Xaml_Controls_ComboBox_Header(global::Microsoft.UI.Xaml.Controls.ComboBox obj, global::System.Object value, string targetNullValue)
+            public static void Set_Microsoft_UI_Xaml_Controls_ComboBox_Header(global::Microsoft.UI.Xaml.DependencyObject element, global::System.Object value, string targetNullValue)
             {
+                if (element is not global::Microsoft.UI.Xaml.Controls.ComboBox obj)
+                {
+                    return;
+                }
                 if (value == null && targetNullValue != null)
                 {
                     value = (global::System.Object) global::Microsoft.UI.Xaml.Markup.XamlBindingHelper.ConvertValue(typeof(global::System.Object), targetNullValue);
                 }
                 obj.Header = value;
             }
-            public static void Set_Microsoft_UI_Xaml_Controls_ComboBox_PlaceholderText(global::Microsoft.UI.Xaml.Controls.ComboBox obj, global::System.String value, string targetNullValue)
+            public static void Set_Microsoft_UI_Xaml_Controls_ComboBox_PlaceholderText(global::Microsoft.UI.Xaml.DependencyObject element, global::System.String value, string targetNullValue)
             {
+                if (element is not global::Microsoft.UI.Xaml.Controls.ComboBox obj)
+                {
+                    return;
+                }
                 if (value == null && targetNullValue != null)
                 {
                     value = targetNullValue;
                 }
                 obj.PlaceholderText = value ?? global::System.String.Empty;
             }
-            public static void Set_Microsoft_UI_Xaml_Controls_ContentControl_Content(global::Microsoft.UI.Xaml.Controls.ContentControl obj, global::System.Object value, string targetNullValue)
+            public static void Set_Microsoft_UI_Xaml_Controls_ContentControl_Content(global::Microsoft.UI.Xaml.DependencyObject element, global::System.Object value, string targetNullValue)
             {
+                if (element is not global::Microsoft.UI.Xaml.Controls.ContentControl obj)
+                {
+                    return;
+                }
                 if (value == null && targetNullValue != null)
                 {
                     value = (global::System.Object) global::Microsoft.UI.Xaml.Markup.XamlBindingHelper.ConvertValue(typeof(global::System.Object), targetNullValue);
                 }
                 obj.Content = value;
             }
-            public static void Set_Microsoft_UI_Xaml_Controls_Control_Background(global::Microsoft.UI.Xaml.Controls.Control obj, global::Microsoft.UI.Xaml.Media.Brush value, string targetNullValue)
+            public static void Set_Microsoft_UI_Xaml_Controls_Control_Background(global::Microsoft.UI.Xaml.DependencyObject element, global::Microsoft.UI.Xaml.Media.Brush value, string targetNullValue)
             {
+                if (element is not global::Microsoft.UI.Xaml.Controls.Control obj)
+                {
+                    return;
+                }
                 if (value == null && targetNullValue != null)
                 {
                     value = (global::Microsoft.UI.Xaml.Media.Brush) global::Microsoft.UI.Xaml.Markup.XamlBindingHelper.ConvertValue(typeof(global::Microsoft.UI.Xaml.Media.Brush), targetNullValue);
                 }
                 obj.Background = value;
             }
-            public static void Set_Microsoft_UI_Xaml_Controls_Control_Foreground(global::Microsoft.UI.Xaml.Controls.Control obj, global::Microsoft.UI.Xaml.Media.Brush value, string targetNullValue)
+            public static void Set_Microsoft_UI_Xaml_Controls_Control_Foreground(global::Microsoft.UI.Xaml.DependencyObject element, global::Microsoft.UI.Xaml.Media.Brush value, string targetNullValue)
             {
+                if (element is not global::Microsoft.UI.Xaml.Controls.Control obj)
+                {
+                    return;
+                }
                 if (value == null && targetNullValue != null)
                 {
                     value = (global::Microsoft.UI.Xaml.Media.Brush) global::Microsoft.UI.Xaml.Markup.XamlBindingHelper.ConvertValue(typeof(global::Microsoft.UI.Xaml.Media.Brush), targetNullValue);
                 }
                 obj.Foreground = value;
             }
-            public static void Set_Microsoft_UI_Xaml_Controls_Control_IsEnabled(global::Microsoft.UI.Xaml.Controls.Control obj, global::System.Boolean value)
+            public static void Set_Microsoft_UI_Xaml_Controls_Control_IsEnabled(global::Microsoft.UI.Xaml.DependencyObject element, global::System.Boolean value)
             {
+                if (element is not global::Microsoft.UI.Xaml.Controls.Control obj)
+                {
+                    return;
+                }
                 obj.IsEnabled = value;
             }
-            public static void Set_Microsoft_UI_Xaml_Controls_FontIcon_Glyph(global::Microsoft.UI.Xaml.Controls.FontIcon obj, global::System.String value, string targetNullValue)
+            public static void Set_Microsoft_UI_Xaml_Controls_FontIcon_Glyph(global::Microsoft.UI.Xaml.DependencyObject element, global::System.String value, string targetNullValue)
             {
+                if (element is not global::Microsoft.UI.Xaml.Controls.FontIcon obj)
+                {
+                    return;
+                }
                 if (value == null && targetNullValue != null)
                 {
                     value = targetNullValue;
                 }
                 obj.Glyph = value ?? global::System.String.Empty;
             }
-            public static void Set_Microsoft_UI_Xaml_Controls_IconElement_Foreground(global::Microsoft.UI.Xaml.Controls.IconElement obj, global::Microsoft.UI.Xaml.Media.Brush value, string targetNullValue)
+            public static void Set_Microsoft_UI_Xaml_Controls_IconElement_Foreground(global::Microsoft.UI.Xaml.DependencyObject element, global::Microsoft.UI.Xaml.Media.Brush value, string targetNullValue)
             {
+                if (element is not global::Microsoft.UI.Xaml.Controls.IconElement obj)
+                {
+                    return;
+                }
                 if (value == null && targetNullValue != null)
                 {
                     value = (global::Microsoft.UI.Xaml.Media.Brush) global::Microsoft.UI.Xaml.Markup.XamlBindingHelper.ConvertValue(typeof(global::Microsoft.UI.Xaml.Media.Brush), targetNullValue);
                 }
                 obj.Foreground = value;
             }
-            public static void Set_Microsoft_UI_Xaml_Controls_ItemsControl_ItemsSource(global::Microsoft.UI.Xaml.Controls.ItemsControl obj, global::System.Object value, string targetNullValue)
+            public static void Set_Microsoft_UI_Xaml_Controls_ItemsControl_ItemsSource(global::Microsoft.UI.Xaml.DependencyObject element, global::System.Object value, string targetNullValue)
             {
+                if (element is not global::Microsoft.UI.Xaml.Controls.ItemsControl obj)
+                {
+                    return;
+                }
                 if (value == null && targetNullValue != null)
                 {
                     value = (global::System.Object) global::Microsoft.UI.Xaml.Markup.XamlBindingHelper.ConvertValue(typeof(global::System.Object), targetNullValue);
                 }
                 obj.ItemsSource = value;
             }
-            public static void Set_Microsoft_UI_Xaml_Controls_ItemsRepeater_ItemsSource(global::Microsoft.UI.Xaml.Controls.ItemsRepeater obj, global::System.Object value, string targetNullValue)
+            public static void Set_Microsoft_UI_Xaml_Controls_ItemsRepeater_ItemsSource(global::Microsoft.UI.Xaml.DependencyObject element, global::System.Object value, string targetNullValue)
             {
+                if (element is not global::Microsoft.UI.Xaml.Controls.ItemsRepeater obj)
+                {
+                    return;
+                }
                 if (value == null && targetNullValue != null)
                 {
                     value = (global::System.Object) global::Microsoft.UI.Xaml.Markup.XamlBindingHelper.ConvertValue(typeof(global::System.Object), targetNullValue);
                 }
                 obj.ItemsSource = value;
             }
-            public static void Set_Microsoft_UI_Xaml_Controls_PathIcon_Data(global::Microsoft.UI.Xaml.Controls.PathIcon obj, global::Microsoft.UI.Xaml.Media.Geometry value, string targetNullValue)
+            public static void Set_Microsoft_UI_Xaml_Controls_PathIcon_Data(global::Microsoft.UI.Xaml.DependencyObject element, global::Microsoft.UI.Xaml.Media.Geometry value, string targetNullValue)
             {
+                if (element is not global::Microsoft.UI.Xaml.Controls.PathIcon obj)
+                {
+                    return;
+                }
                 if (value == null && targetNullValue != null)
                 {
                     value = (global::Microsoft.UI.Xaml.Media.Geometry) global::Microsoft.UI.Xaml.Markup.XamlBindingHelper.ConvertValue(typeof(global::Microsoft.UI.Xaml.Media.Geometry), targetNullValue);
                 }
                 obj.Data = value;
             }
-            public static void Set_Microsoft_UI_Xaml_Controls_Primitives_ButtonBase_Command(global::Microsoft.UI.Xaml.Controls.Primitives.ButtonBase obj, global::System.Windows.Input.ICommand value, string targetNullValue)
+            public static void Set_Microsoft_UI_Xaml_Controls_Primitives_ButtonBase_Command(global::Microsoft.UI.Xaml.DependencyObject element, global::System.Windows.Input.ICommand value, string targetNullValue)
             {
+                if (element is not global::Microsoft.UI.Xaml.Controls.Primitives.ButtonBase obj)
+                {
+                    return;
+                }
                 if (value == null && targetNullValue != null)
                 {
                     value = (global::System.Windows.Input.ICommand) global::Microsoft.UI.Xaml.Markup.XamlBindingHelper.ConvertValue(typeof(global::System.Windows.Input.ICommand), targetNullValue);
                 }
                 obj.Command = value;
             }
-            public static void Set_Microsoft_UI_Xaml_Controls_Primitives_RangeBase_Value(global::Microsoft.UI.Xaml.Controls.Primitives.RangeBase obj, global::System.Double value)
+            public static void Set_Microsoft_UI_Xaml_Controls_Primitives_RangeBase_Value(global::Microsoft.UI.Xaml.DependencyObject element, global::System.Double value)
             {
+                if (element is not global::Microsoft.UI.Xaml.Controls.Primitives.RangeBase obj)
+                {
+                    return;
+                }
                 obj.Value = value;
             }
-            public static void Set_Microsoft_UI_Xaml_Controls_Primitives_Selector_SelectedIndex(global::Microsoft.UI.Xaml.Controls.Primitives.Selector obj, global::System.Int32 value)
+            public static void Set_Microsoft_UI_Xaml_Controls_Primitives_Selector_SelectedIndex(global::Microsoft.UI.Xaml.DependencyObject element, global::System.Int32 value)
             {
+                if (element is not global::Microsoft.UI.Xaml.Controls.Primitives.Selector obj)
+                {
+                    return;
+                }
                 obj.SelectedIndex = value;
             }
-            public static void Set_Microsoft_UI_Xaml_Controls_Primitives_Selector_SelectedItem(global::Microsoft.UI.Xaml.Controls.Primitives.Selector obj, global::System.Object value, string targetNullValue)
+            public static void Set_Microsoft_UI_Xaml_Controls_Primitives_Selector_SelectedItem(global::Microsoft.UI.Xaml.DependencyObject element, global::System.Object value, string targetNullValue)
             {
+                if (element is not global::Microsoft.UI.Xaml.Controls.Primitives.Selector obj)
+                {
+                    return;
+                }
                 if (value == null && targetNullValue != null)
                 {
                     value = (global::System.Object) global::Microsoft.UI.Xaml.Markup.XamlBindingHelper.ConvertValue(typeof(global::System.Object), targetNullValue);
                 }
                 obj.SelectedItem = value;
             }
-            public static void Set_Microsoft_UI_Xaml_Controls_Primitives_Selector_SelectedValue(global::Microsoft.UI.Xaml.Controls.Primitives.Selector obj, global::System.Object value, string targetNullValue)
+            public static void Set_Microsoft_UI_Xaml_Controls_Primitives_Selector_SelectedValue(global::Microsoft.UI.Xaml.DependencyObject element, global::System.Object value, string targetNullValue)
             {
+                if (element is not global::Microsoft.UI.Xaml.Controls.Primitives.Selector obj)
+                {
+                    return;
+                }
                 if (value == null && targetNullValue != null)
                 {
                     value = (global::System.Object) global::Microsoft.UI.Xaml.Markup.XamlBindingHelper.ConvertValue(typeof(global::System.Object), targetNullValue);
                 }
                 obj.SelectedValue = value;
             }
-            public static void Set_Microsoft_UI_Xaml_Controls_RadioButtons_SelectedIndex(global::Microsoft.UI.Xaml.Controls.RadioButtons obj, global::System.Int32 value)
+            public static void Set_Microsoft_UI_Xaml_Controls_RadioButtons_SelectedIndex(global::Microsoft.UI.Xaml.DependencyObject element, global::System.Int32 value)
             {
+                if (element is not global::Microsoft.UI.Xaml.Controls.RadioButtons obj)
+                {
+                    return;
+                }
                 obj.SelectedIndex = value;
             }
-            public static void Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(global::Microsoft.UI.Xaml.Controls.TextBlock obj, global::System.String value, string targetNullValue)
+            public static void Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(global::Microsoft.UI.Xaml.DependencyObject element, global::System.String value, string targetNullValue)
             {
+                if (element is not global::Microsoft.UI.Xaml.Controls.TextBlock obj)
+                {
+                    return;
+                }
                 if (value == null && targetNullValue != null)
                 {
                     value = targetNullValue;
                 }
                 obj.Text = value ?? global::System.String.Empty;
             }
-            public static void Set_Microsoft_UI_Xaml_Controls_TextBox_Header(global::Microsoft.UI.Xaml.Controls.TextBox obj, global::System.Object value, string targetNullValue)
+            public static void Set_Microsoft_UI_Xaml_Controls_TextBlock_Foreground(global::Microsoft.UI.Xaml.DependencyObject element, global::Microsoft.UI.Xaml.Media.Brush value, string targetNullValue)
             {
+                if (element is not global::Microsoft.UI.Xaml.Controls.TextBlock obj)
+                {
+                    return;
+                }
+                if (value == null && targetNullValue != null)
+                {
+                    value = (global::Microsoft.UI.Xaml.Media.Brush) global::Microsoft.UI.Xaml.Markup.XamlBindingHelper.ConvertValue(typeof(global::Microsoft.UI.Xaml.Media.Brush), targetNullValue);
+                }
+                obj.Foreground = value;
+            }
+            public static void Set_Microsoft_UI_Xaml_Shapes_Shape_Fill(global::Microsoft.UI.Xaml.DependencyObject element, global::Microsoft.UI.Xaml.Media.Brush value, string targetNullValue)
+            {
+                if (element is not global::Microsoft.UI.Xaml.Shapes.Shape obj)
+                {
+                    return;
+                }
+                if (value == null && targetNullValue != null)
+                {
+                    value = (global::Microsoft.UI.Xaml.Media.Brush) global::Microsoft.UI.Xaml.Markup.XamlBindingHelper.ConvertValue(typeof(global::Microsoft.UI.Xaml.Media.Brush), targetNullValue);
+                }
+                obj.Fill = value;
+            }
+            public static void Set_Microsoft_UI_Xaml_Controls_TextBox_Header(global::Microsoft.UI.Xaml.DependencyObject element, global::System.Object value, string targetNullValue)
+            {
+                if (element is not global::Microsoft.UI.Xaml.Controls.TextBox obj)
+                {
+                    return;
+                }
                 if (value == null && targetNullValue != null)
                 {
                     value = (global::System.Object) global::Microsoft.UI.Xaml.Markup.XamlBindingHelper.ConvertValue(typeof(global::System.Object), targetNullValue);
                 }
                 obj.Header = value;
             }
-            public static void Set_Microsoft_UI_Xaml_Controls_TextBox_PlaceholderText(global::Microsoft.UI.Xaml.Controls.TextBox obj, global::System.String value, string targetNullValue)
+            public static void Set_Microsoft_UI_Xaml_Controls_TextBox_PlaceholderText(global::Microsoft.UI.Xaml.DependencyObject element, global::System.String value, string targetNullValue)
             {
+                if (element is not global::Microsoft.UI.Xaml.Controls.TextBox obj)
+                {
+                    return;
+                }
                 if (value == null && targetNullValue != null)
                 {
                     value = targetNullValue;
                 }
                 obj.PlaceholderText = value ?? global::System.String.Empty;
             }
-            public static void Set_Microsoft_UI_Xaml_Controls_TextBox_Text(global::Microsoft.UI.Xaml.Controls.TextBox obj, global::System.String value, string targetNullValue)
+            public static void Set_Microsoft_UI_Xaml_Controls_TextBox_Text(global::Microsoft.UI.Xaml.DependencyObject element, global::System.String value, string targetNullValue)
             {
+                if (element is not global::Microsoft.UI.Xaml.Controls.TextBox obj)
+                {
+                    return;
+                }
                 if (value == null && targetNullValue != null)
                 {
                     value = targetNullValue;
                 }
                 obj.Text = value ?? global::System.String.Empty;
             }
-            public static void Set_Microsoft_UI_Xaml_Controls_ToggleSwitch_Header(global::Microsoft.UI.Xaml.Controls.ToggleSwitch obj, global::System.Object value, string targetNullValue)
+            public static void Set_Microsoft_UI_Xaml_Controls_ToggleSwitch_Header(global::Microsoft.UI.Xaml.DependencyObject element, global::System.Object value, string targetNullValue)
             {
+                if (element is not global::Microsoft.UI.Xaml.Controls.ToggleSwitch obj)
+                {
+                    return;
+                }
                 if (value == null && targetNullValue != null)
                 {
                     value = (global::System.Object) global::Microsoft.UI.Xaml.Markup.XamlBindingHelper.ConvertValue(typeof(global::System.Object), targetNullValue);
                 }
                 obj.Header = value;
             }
-            public static void Set_Microsoft_UI_Xaml_Controls_ToggleSwitch_IsOn(global::Microsoft.UI.Xaml.Controls.ToggleSwitch obj, global::System.Boolean value)
+            public static void Set_Microsoft_UI_Xaml_Controls_ToggleSwitch_IsOn(global::Microsoft.UI.Xaml.DependencyObject element, global::System.Boolean value)
             {
+                if (element is not global::Microsoft.UI.Xaml.Controls.ToggleSwitch obj)
+                {
+                    return;
+                }
                 obj.IsOn = value;
             }
             public static void Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(global::Microsoft.UI.Xaml.DependencyObject obj, global::System.Object value, string targetNullValue)
             {
+                if (obj == null)
+                {
+                    return;
+                }
                 if (value == null && targetNullValue != null)
                 {
                     value = (global::System.Object) global::Microsoft.UI.Xaml.Markup.XamlBindingHelper.ConvertValue(typeof(global::System.Object), targetNullValue);
                 }
                 global::Microsoft.UI.Xaml.Controls.ToolTipService.SetToolTip(obj, value);
             }
-            public static void Set_Microsoft_UI_Xaml_Documents_Run_Text(global::Microsoft.UI.Xaml.Documents.Run obj, global::System.String value, string targetNullValue)
+            public static void Set_Microsoft_UI_Xaml_Documents_Run_Text(global::Microsoft.UI.Xaml.DependencyObject element, global::System.String value, string targetNullValue)
             {
+                if (element is not global::Microsoft.UI.Xaml.Documents.Run obj)
+                {
+                    return;
+                }
                 if (value == null && targetNullValue != null)
                 {
                     value = targetNullValue;
                 }
                 obj.Text = value ?? global::System.String.Empty;
             }
-            public static void Set_Microsoft_UI_Xaml_UIElement_Opacity(global::Microsoft.UI.Xaml.UIElement obj, global::System.Double value)
+            public static void Set_Microsoft_UI_Xaml_UIElement_Opacity(global::Microsoft.UI.Xaml.DependencyObject element, global::System.Double value)
             {
+                if (element is not global::Microsoft.UI.Xaml.UIElement obj)
+                {
+                    return;
+                }
                 obj.Opacity = value;
             }
-            public static void Set_Microsoft_UI_Xaml_UIElement_Visibility(global::Microsoft.UI.Xaml.UIElement obj, global::Microsoft.UI.Xaml.Visibility value)
+            public static void Set_Microsoft_UI_Xaml_UIElement_Visibility(global::Microsoft.UI.Xaml.DependencyObject element, global::Microsoft.UI.Xaml.Visibility value)
             {
+                if (element is not global::Microsoft.UI.Xaml.UIElement obj)
+                {
+                    return;
+                }
                 obj.Visibility = value;
             }
         }
@@ -241,7 +381,7 @@ namespace SelvoNor.Controls
             private global::Microsoft.UI.Xaml.Controls.StackPanel obj18;
             private global::Microsoft.UI.Xaml.Controls.HyperlinkButton obj23;
             private global::Microsoft.UI.Xaml.Controls.HyperlinkButton obj24;
-            private global::Microsoft.UI.Xaml.Controls.ToggleSwitch obj25;
+            private global::Microsoft.UI.Xaml.DependencyObject obj25;
             private global::Microsoft.UI.Xaml.Controls.ToggleSwitch obj26;
             private global::Microsoft.UI.Xaml.Controls.Button obj27;
             private global::Microsoft.UI.Xaml.Controls.TextBlock obj30;
@@ -276,7 +416,7 @@ namespace SelvoNor.Controls
             private global::Microsoft.UI.Xaml.Documents.Run obj68;
             private global::Microsoft.UI.Xaml.Documents.Run obj69;
             private global::Microsoft.UI.Xaml.Documents.Run obj70;
-            private global::Microsoft.UI.Xaml.Controls.ToggleSwitch obj71;
+            private global::Microsoft.UI.Xaml.DependencyObject obj71;
             private global::Microsoft.UI.Xaml.Controls.TextBlock obj72;
             private global::Microsoft.UI.Xaml.Controls.TextBlock obj73;
             private global::Microsoft.UI.Xaml.Controls.FontIcon obj74;
@@ -294,13 +434,13 @@ namespace SelvoNor.Controls
             private global::Microsoft.UI.Xaml.Controls.TextBlock obj86;
             private global::Microsoft.UI.Xaml.Controls.TextBlock obj87;
             private global::Microsoft.UI.Xaml.Controls.TextBlock obj88;
-            private global::Microsoft.UI.Xaml.Controls.TextBlock obj92;
+            private global::Microsoft.UI.Xaml.DependencyObject obj92;
             private global::Microsoft.UI.Xaml.Controls.Control obj93;
             private global::Microsoft.UI.Xaml.Controls.Control obj94;
             private global::Microsoft.UI.Xaml.Controls.Control obj95;
-            private global::Microsoft.UI.Xaml.Controls.Control obj96;
-            private global::Microsoft.UI.Xaml.Controls.Control obj97;
-            private global::Microsoft.UI.Xaml.Controls.ContentControl obj98;
+            private global::Microsoft.UI.Xaml.DependencyObject obj96;
+            private global::Microsoft.UI.Xaml.DependencyObject obj97;
+            private global::Microsoft.UI.Xaml.DependencyObject obj98;
             private global::Microsoft.UI.Xaml.Controls.Control obj99;
             private global::Microsoft.UI.Xaml.Controls.Control obj100;
             private global::Microsoft.UI.Xaml.Controls.Control obj101;
@@ -319,19 +459,19 @@ namespace SelvoNor.Controls
             private global::Microsoft.UI.Xaml.Controls.ToggleSwitch obj114;
             private global::Microsoft.UI.Xaml.Controls.ToggleSwitch obj115;
             private global::Microsoft.UI.Xaml.Controls.ToggleSwitch obj116;
-            private global::Microsoft.UI.Xaml.Controls.ToggleSwitch obj117;
+            private global::Microsoft.UI.Xaml.DependencyObject obj117;
             private global::Microsoft.UI.Xaml.UIElement obj118;
             private global::Microsoft.UI.Xaml.Controls.TextBlock obj119;
-            private global::Microsoft.UI.Xaml.Controls.TextBlock obj120;
+            private global::Microsoft.UI.Xaml.DependencyObject obj120;
             private global::Microsoft.UI.Xaml.Controls.ComboBox obj122;
-            private global::Microsoft.UI.Xaml.Controls.Primitives.RangeBase obj123;
+            private global::Microsoft.UI.Xaml.DependencyObject obj123;
             private global::Microsoft.UI.Xaml.Controls.ToggleSwitch obj124;
             private global::Microsoft.UI.Xaml.Controls.TextBlock obj125;
             private global::Microsoft.UI.Xaml.UIElement obj126;
             private global::Microsoft.UI.Xaml.UIElement obj127;
             private global::Microsoft.UI.Xaml.UIElement obj128;
             private global::Microsoft.UI.Xaml.Controls.ToggleSwitch obj129;
-            private global::Microsoft.UI.Xaml.Controls.TextBlock obj130;
+            private global::Microsoft.UI.Xaml.DependencyObject obj130;
             private global::Microsoft.UI.Xaml.Controls.ToggleSwitch obj131;
             private global::Microsoft.UI.Xaml.Controls.ToggleSwitch obj132;
             private global::Microsoft.UI.Xaml.Controls.PathIcon obj133;
@@ -363,7 +503,7 @@ namespace SelvoNor.Controls
             private global::Microsoft.UI.Xaml.Controls.TextBlock obj167;
             private global::Microsoft.UI.Xaml.Controls.ToggleSwitch obj168;
             private global::Microsoft.UI.Xaml.Controls.TextBlock obj169;
-            private global::Microsoft.UI.Xaml.Controls.ComboBox obj171;
+            private global::Microsoft.UI.Xaml.DependencyObject obj171;
             private global::Microsoft.UI.Xaml.Controls.TextBlock obj172;
             private global::Microsoft.UI.Xaml.Controls.ContentControl obj173;
             private global::Microsoft.UI.Xaml.Controls.ContentControl obj174;
@@ -426,13 +566,13 @@ namespace SelvoNor.Controls
             private global::Microsoft.UI.Xaml.Controls.ContentControl obj242;
             private global::Microsoft.UI.Xaml.Controls.ContentControl obj244;
             private global::Microsoft.UI.Xaml.Controls.ContentControl obj245;
-            private global::Microsoft.UI.Xaml.Controls.PathIcon obj247;
+            private global::Microsoft.UI.Xaml.DependencyObject obj247;
             private global::Microsoft.UI.Xaml.Controls.Primitives.ButtonBase obj248;
             private global::Microsoft.UI.Xaml.Controls.ToggleSwitch obj252;
             private global::Microsoft.UI.Xaml.UIElement obj253;
-            private global::Microsoft.UI.Xaml.Controls.Primitives.Selector obj254;
-            private global::Microsoft.UI.Xaml.Controls.ContentControl obj255;
-            private global::Microsoft.UI.Xaml.Controls.ComboBox obj256;
+            private global::Microsoft.UI.Xaml.DependencyObject obj254;
+            private global::Microsoft.UI.Xaml.DependencyObject obj255;
+            private global::Microsoft.UI.Xaml.DependencyObject obj256;
             private global::Microsoft.UI.Xaml.Controls.TextBlock obj257;
             private global::Microsoft.UI.Xaml.Controls.ComboBox obj258;
             private global::Microsoft.UI.Xaml.Controls.ComboBox obj259;
@@ -440,6 +580,8 @@ namespace SelvoNor.Controls
             private global::Microsoft.UI.Xaml.Controls.ComboBoxItem obj280;
             private global::Microsoft.UI.Xaml.Controls.ComboBoxItem obj281;
             private global::Microsoft.UI.Xaml.Controls.ComboBoxItem obj282;
+
+            private const int DATA_CHANGED = (1 << 30);
 
             public SidebarPanel_obj1_Bindings()
             {
@@ -505,8 +647,8 @@ namespace SelvoNor.Controls
                         this.obj24 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.HyperlinkButton>(target);
                         break;
                     case 25:
-                        this.obj25 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.ToggleSwitch>(target);
-                        this.bindingsTracking.RegisterTwoWayListener_25(this.obj25);
+                        this.obj25 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.DependencyObject>(target);
+                        if (this.obj25 is global::Microsoft.UI.Xaml.Controls.ToggleSwitch listened25) this.bindingsTracking.RegisterTwoWayListener_25(listened25);
                         break;
                     case 26:
                         this.obj26 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.ToggleSwitch>(target);
@@ -619,8 +761,8 @@ namespace SelvoNor.Controls
                         this.obj70 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Documents.Run>(target);
                         break;
                     case 71:
-                        this.obj71 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.ToggleSwitch>(target);
-                        this.bindingsTracking.RegisterTwoWayListener_71(this.obj71);
+                        this.obj71 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.DependencyObject>(target);
+                        if (this.obj71 is global::Microsoft.UI.Xaml.Controls.ToggleSwitch listened71) this.bindingsTracking.RegisterTwoWayListener_71(listened71);
                         break;
                     case 72:
                         this.obj72 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
@@ -675,7 +817,7 @@ namespace SelvoNor.Controls
                         this.obj88 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
                         break;
                     case 92:
-                        this.obj92 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
+                        this.obj92 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.DependencyObject>(target);
                         break;
                     case 93:
                         this.obj93 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.Control>(target);
@@ -687,13 +829,13 @@ namespace SelvoNor.Controls
                         this.obj95 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.Control>(target);
                         break;
                     case 96:
-                        this.obj96 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.Control>(target);
+                        this.obj96 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.DependencyObject>(target);
                         break;
                     case 97:
-                        this.obj97 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.Control>(target);
+                        this.obj97 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.DependencyObject>(target);
                         break;
                     case 98:
-                        this.obj98 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.ContentControl>(target);
+                        this.obj98 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.DependencyObject>(target);
                         break;
                     case 99:
                         this.obj99 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.Control>(target);
@@ -756,8 +898,8 @@ namespace SelvoNor.Controls
                         this.bindingsTracking.RegisterTwoWayListener_116(this.obj116);
                         break;
                     case 117:
-                        this.obj117 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.ToggleSwitch>(target);
-                        this.bindingsTracking.RegisterTwoWayListener_117(this.obj117);
+                        this.obj117 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.DependencyObject>(target);
+                        if (this.obj117 is global::Microsoft.UI.Xaml.Controls.Slider listened117) this.bindingsTracking.RegisterTwoWayListener_117(listened117);
                         break;
                     case 118:
                         this.obj118 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.UIElement>(target);
@@ -766,8 +908,8 @@ namespace SelvoNor.Controls
                         this.obj119 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
                         break;
                     case 120:
-                        this.obj120 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
-                        this.bindingsTracking.RegisterTwoWayListener_120(this.obj120);
+                        this.obj120 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.DependencyObject>(target);
+                        if (this.obj120 is global::Microsoft.UI.Xaml.Controls.Slider listened120) this.bindingsTracking.RegisterTwoWayListener_120(listened120);
                         break;
                     case 121:
                         this.obj121 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
@@ -777,8 +919,8 @@ namespace SelvoNor.Controls
                         this.bindingsTracking.RegisterTwoWayListener_122(this.obj122);
                         break;
                     case 123:
-                        this.obj123 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.Primitives.RangeBase>(target);
-                        this.bindingsTracking.RegisterTwoWayListener_123(this.obj123);
+                        this.obj123 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.DependencyObject>(target);
+                        if (this.obj123 is global::Microsoft.UI.Xaml.Controls.ToggleSwitch listened123) this.bindingsTracking.RegisterTwoWayListener_123(listened123);
                         break;
                     case 124:
                         this.obj124 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.ToggleSwitch>(target);
@@ -801,8 +943,8 @@ namespace SelvoNor.Controls
                         this.bindingsTracking.RegisterTwoWayListener_129(this.obj129);
                         break;
                     case 130:
-                        this.obj130 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
-                        this.bindingsTracking.RegisterTwoWayListener_130(this.obj130);
+                        this.obj130 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.DependencyObject>(target);
+                        if (this.obj130 is global::Microsoft.UI.Xaml.Controls.ToggleSwitch listened130) this.bindingsTracking.RegisterTwoWayListener_130(listened130);
                         break;
                     case 131:
                         this.obj131 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.ToggleSwitch>(target);
@@ -917,7 +1059,7 @@ namespace SelvoNor.Controls
                         this.obj170 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.Slider>(target);
                         break;
                     case 171:
-                        this.obj171 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.ComboBox>(target);
+                        this.obj171 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.DependencyObject>(target);
                         break;
                     case 172:
                         this.obj172 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
@@ -1139,7 +1281,7 @@ namespace SelvoNor.Controls
                         this.obj245 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.ContentControl>(target);
                         break;
                     case 247:
-                        this.obj247 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.PathIcon>(target);
+                        this.obj247 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.DependencyObject>(target);
                         break;
                     case 248:
                         this.obj248 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.Primitives.ButtonBase>(target);
@@ -1151,13 +1293,13 @@ namespace SelvoNor.Controls
                         this.obj253 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.UIElement>(target);
                         break;
                     case 254:
-                        this.obj254 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.Primitives.Selector>(target);
+                        this.obj254 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.DependencyObject>(target);
                         break;
                     case 255:
-                        this.obj255 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.ContentControl>(target);
+                        this.obj255 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.DependencyObject>(target);
                         break;
                     case 256:
-                        this.obj256 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.ComboBox>(target);
+                        this.obj256 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.DependencyObject>(target);
                         break;
                     case 257:
                         this.obj257 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
@@ -1197,6 +1339,171 @@ namespace SelvoNor.Controls
                         break;
                     case 291:
                         this.obj291 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.ComboBox>(target);
+                        break;
+                    case 301:
+                        this.obj301 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
+                        break;
+                    case 302:
+                        this.obj302 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
+                        break;
+                    case 303:
+                        this.obj303 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
+                        break;
+                    case 304:
+                        this.obj304 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
+                        break;
+                    case 305:
+                        this.obj305 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Documents.Run>(target);
+                        break;
+                    case 306:
+                        this.obj306 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Documents.Run>(target);
+                        break;
+                    case 307:
+                        this.obj307 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
+                        break;
+                    case 308:
+                        this.obj308 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
+                        break;
+                    case 309:
+                        this.obj309 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
+                        break;
+                    case 310:
+                        this.obj310 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
+                        break;
+                    case 311:
+                        this.obj311 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
+                        break;
+                    case 312:
+                        this.obj312 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
+                        break;
+                    case 313:
+                        this.obj313 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
+                        break;
+                    case 314:
+                        this.obj314 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
+                        break;
+                    case 315:
+                        this.obj315 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
+                        break;
+                    case 316:
+                        this.obj316 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
+                        break;
+                    case 317:
+                        this.obj317 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
+                        break;
+                    case 318:
+                        this.obj318 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
+                        break;
+                    case 319:
+                        this.obj319 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
+                        break;
+                    case 320:
+                        this.obj320 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
+                        break;
+                    case 321:
+                        this.obj321 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
+                        break;
+                    case 322:
+                        this.obj322 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
+                        break;
+                    case 323:
+                        this.obj323 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
+                        break;
+                    case 324:
+                        this.obj324 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
+                        break;
+                    case 325:
+                        this.obj325 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
+                        break;
+                    case 326:
+                        this.obj326 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Documents.Run>(target);
+                        break;
+                    case 327:
+                        this.obj327 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
+                        break;
+                    case 328:
+                        this.obj328 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
+                        break;
+                    case 329:
+                        this.obj329 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
+                        break;
+                    case 330:
+                        this.obj330 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
+                        break;
+                    case 331:
+                        this.obj331 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
+                        break;
+                    case 332:
+                        this.obj332 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
+                        break;
+                    case 333:
+                        this.obj333 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
+                        break;
+                    case 334:
+                        this.obj334 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
+                        break;
+                    case 335:
+                        this.obj335 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.ContentControl>(target);
+                        break;
+                    case 336:
+                        this.obj336 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.ContentControl>(target);
+                        break;
+                    case 337:
+                        this.obj337 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.ComboBox>(target);
+                        break;
+                    case 338:
+                        this.obj338 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.ContentControl>(target);
+                        break;
+                    case 339:
+                        this.obj339 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Shapes.Ellipse>(target);
+                        break;
+                    case 340:
+                        this.obj340 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Documents.Run>(target);
+                        break;
+                    case 341:
+                        this.obj341 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Documents.Run>(target);
+                        break;
+                    case 342:
+                        this.obj342 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
+                        break;
+                    case 343:
+                        this.obj343 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
+                        break;
+                    case 344:
+                        this.obj344 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Documents.Run>(target);
+                        break;
+                    case 345:
+                        this.obj345 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Documents.Run>(target);
+                        break;
+                    case 346:
+                        this.obj346 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Documents.Run>(target);
+                        break;
+                    case 347:
+                        this.obj347 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.ComboBox>(target);
+                        break;
+                    case 348:
+                        this.obj348 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Shapes.Ellipse>(target);
+                        break;
+                    case 349:
+                        this.obj349 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
+                        break;
+                    case 350:
+                        this.obj350 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
+                        break;
+                    case 351:
+                        this.obj351 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
+                        break;
+                    case 352:
+                        this.obj352 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
+                        break;
+                    case 353:
+                        this.obj353 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.StackPanel>(target);
+                        break;
+                    case 354:
+                        this.obj354 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.ComboBox>(target);
+                        break;
+                    case 355:
+                        this.obj355 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.ComboBox>(target);
                         break;
                     default:
                         break;
