@@ -779,8 +779,7 @@ public sealed partial class MainWindow : Window
                                 await FirstRunGuideDialog.ShowAsync(
                                     xamlRoot,
                                     RootPage,
-                                    audience,
-                                    focusOverviewAction: true);
+                                    audience);
                             }
                         }
                         initialExperienceSettled = true;
@@ -854,8 +853,7 @@ public sealed partial class MainWindow : Window
             await FirstRunGuideDialog.ShowAsync(
                 RootPage.XamlRoot,
                 RootPage,
-                FirstRunAudience.Upgrade,
-                focusOverviewAction: false);
+                FirstRunAudience.Upgrade);
             _v2GuidePending = !FirstRunGuideDialog.Seen;
         }
         catch (Exception ex)
@@ -942,11 +940,11 @@ public sealed partial class MainWindow : Window
                 return;
             }
             var destination = _desktopNavigation.Take(
-                initialExperienceComplete: true,
-                isClosing: false,
-                closePending: false,
-                isCurrentWindow: false,
-                dialogOpen: DialogHelper.IsDialogOpen);
+                ownerReady: true,
+                transitioning: false,
+                fullscreen: false,
+                compact: false,
+                modal: DialogHelper.IsDialogOpen);
             if (destination is null)
             {
                 return;

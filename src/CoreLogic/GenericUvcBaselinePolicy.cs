@@ -190,7 +190,7 @@ public static class GenericUvcBaselinePolicy
     /// NV12 ranks above YUY2 and YUY2 above MJPEG; unknown subtypes get 0, which still counts as
     /// selectable.
     /// </summary>
-    private static int PreferredSubtypeRank(string pixelFormat)
+    internal static int PreferredSubtypeRank(string pixelFormat)
     {
         if (string.Equals(pixelFormat, "NV12", StringComparison.OrdinalIgnoreCase))
         {

@@ -10,7 +10,7 @@ using System.Text.RegularExpressions;
 
 namespace SelvoNor.Entitlement
 {
-    public sealed record SignedPurchaseEntitlementReceipt : IEquatable<SignedPurchaseEntitlementReceipt>
+    public sealed partial record SignedPurchaseEntitlementReceipt : IEquatable<SignedPurchaseEntitlementReceipt>
     {
         [JsonRequired, JsonPropertyName("schema_version")]
         public int SchemaVersion { get; init; }

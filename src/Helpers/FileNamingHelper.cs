@@ -14,9 +14,9 @@ namespace SelvoNor.Helpers
             return GenerateFileName(deviceName, prefix, extension);
         }
 
-        public static string GenerateScreenshotFileName(string deviceName, string prefix = "")
+        public static string GenerateScreenshotFileName(string deviceName, string prefix = "", ScreenshotFileFormat format = ScreenshotFileFormat.PNG)
         {
-            return GenerateFileName(deviceName, prefix, "png");
+            return GenerateFileName(deviceName, prefix, format == ScreenshotFileFormat.JPEG ? "jpg" : "png");
         }
 
         public static string GenerateGifFileName(string deviceName, string prefix = "")

@@ -283,8 +283,7 @@ internal static class PerformanceAdvisor
         }
         s_keptThisRun.Add(s_signature);
         Logger.Log(LogTag, "keep current settings this run: " + s_signature);
-        var view = Current;
-        view.Kind = PerfAdviceKind.None;
+        var view = Current with { Kind = PerfAdviceKind.None };
         Publish(view);
     }
 
@@ -297,8 +296,7 @@ internal static class PerformanceAdvisor
         Never.Add(s_signature);
         AppSettings.Instance.Set<string[]>(NeverKey, Never.ToArray());
         Logger.Log(LogTag, "never remind: " + s_signature);
-        var view = Current;
-        view.Kind = PerfAdviceKind.None;
+        var view = Current with { Kind = PerfAdviceKind.None };
         Publish(view);
     }
 

@@ -18,6 +18,14 @@ public sealed class HighlightAutoSlicer
     /// <summary>Raised after a session's clips changed on disk.</summary>
     public event Action? ClipsUpdated;
 
+    /// <summary>Whether the slicer cuts clips during a session; this stand-in cuts none, so it is off.</summary>
+    public static bool IsEnabled => false;
+
+    private volatile bool _captureBusy;
+
+    /// <summary>Recording or finalizing: slicing waits until the capture is no longer busy.</summary>
+    public void SetCaptureBusy(bool busy) => _captureBusy = busy;
+
     public void Start()
     {
     }

@@ -185,7 +185,7 @@ namespace SelvoNor.Services
             // missing, superseded, or has no native presentation generation.
             if (publication == null || !publication.IsCurrent || publication.NativePresentationGeneration == 0UL)
                 return unchecked((int)0x80004004);
-            Controls.RecordingSourceSync.Apply(false);
+            Helpers.RecordingSourceSync.Apply(false);
             var (width, height) = ResolveReplayTargetExtent();
             var settings = RecordingSettings;
             int codec = (int)(settings?.Codec ?? Models.VideoCodec.H264);
@@ -301,7 +301,7 @@ namespace SelvoNor.Services
             var completed = await MediaFinalization.WaitAsync(_nativeFinalizationTask, FinalizationTimeout);
             // On timeout the lifecycle is invalidated. On timeout or failure the task is kept
             // rather than cleared, so drain and HasPendingMediaFinalization still see the owner.
-            if (completed.Status != MediaFinalizationStatus.Completed)
+            if (completed.Status != MediaFinalizationStatus.Succeeded)
             {
                 if (completed.Status == MediaFinalizationStatus.TimedOut)
                     InvalidateTimedOutOperation();
@@ -339,7 +339,7 @@ namespace SelvoNor.Services
             _sinkFinalizationOwnerId = owner;
             _sinkFinalizationTask = Task.Run(finalize);
             var completed = await MediaFinalization.WaitAsync(_sinkFinalizationTask, FinalizationTimeout);
-            if (completed.Status != MediaFinalizationStatus.Completed)
+            if (completed.Status != MediaFinalizationStatus.Succeeded)
             {
                 if (completed.Status == MediaFinalizationStatus.TimedOut)
                     InvalidateTimedOutOperation();

@@ -62,6 +62,17 @@ internal static class LifecycleLatencyDiagnostics
             "quantile=upper_bucket_bound diagnostic_only=true evidence_pass=false");
     }
 
+    /// <summary>The latest summary of each operation and owner kind that has finished a window.</summary>
+    public static JsonArray Snapshot()
+    {
+        var array = new JsonArray();
+        for (var i = 0; i < Latest.Length; i++)
+        {
+            if (Volatile.Read(ref Latest[i]) is { } summary) array.Add(ToJson(summary));
+        }
+        return array;
+    }
+
     private static JsonObject ToJson(LifecycleLatencySummary summary) => new()
     {
         ["schema_version"] = 1,

@@ -222,7 +222,7 @@ public sealed class RecordingService : IDisposable, IAsyncDisposable
         {
             // Runs before the source setting is read so native and MediaCapture consumers share
             // one recording source value.
-            Controls.RecordingSourceSync.Apply(false);
+            Helpers.RecordingSourceSync.Apply(false);
             var recordingSource = CoreLogic.RecordingSourcePolicy.Parse(
                 AppSettings.Instance.Get<int>(
                     "recording.source.v1",

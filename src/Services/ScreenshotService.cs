@@ -61,7 +61,7 @@ public sealed class ScreenshotService {
                 AppSettings.Instance.Get<int>("recording.source.v1", 2));
             // Enhanced output counts as healthy only when the source is not native, enhancement is
             // enabled, diagnostics can be read and the active mode is 1.
-            bool healthyEnhancedPipeline = source != CoreLogic.RecordingSourceChoice.Native &&
+            bool healthyEnhancedPipeline = source != CoreLogic.RecordingSourceChoice.Original &&
                                            PreviewVideoEnhancement.CurrentConfig.Enabled != 0 &&
                                            PreviewVideoEnhancement.TryGetDiagnostics(out var diagnostics) &&
                                            diagnostics.ActiveMode == 1;
@@ -100,7 +100,7 @@ public sealed class ScreenshotService {
 
             var route = ResolveScreenshotRoute();
             // A failed enhanced capture falls through to the processed capture below, because the
-            // route is not Native.
+            // route is not Raw.
             if (route == CoreLogic.ScreenshotRoute.Enhanced) {
                 var enhancedHr = await Task.Run(() => TryCaptureEnhanced(outPath));
                 if (enhancedHr == 0) {
@@ -112,7 +112,7 @@ public sealed class ScreenshotService {
             }
 
             // A missing raw export is swallowed so the processed capture still runs.
-            if (route == CoreLogic.ScreenshotRoute.Native) {
+            if (route == CoreLogic.ScreenshotRoute.Raw) {
                 try
                 {
                     var rawHr = await Task.Run(() => CaptureCore.cc_capture_raw_screenshot(outPath, out _, out _));

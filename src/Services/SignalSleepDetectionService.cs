@@ -132,12 +132,12 @@ public partial class SignalSleepDetectionService : ObservableObject, IDisposable
             : Math.Max(0d, (now - lastVideo).TotalSeconds);
         if (CoreLogic.SignalSleepNoFramePolicy.ShouldReportNoFrame(
                 new CoreLogic.SignalSleepNoFrameEvidence(
-                    CaptureActive: _captureService.IsCapturing,
+                    IsCapturing: _captureService.IsCapturing,
                     ActiveGeneration: evidence.ActiveGeneration,
                     GenerationAgeSeconds: generationAgeSeconds,
                     HasCurrentFrame: evidence.HasCurrentFrame,
-                    LastVisualRasterAgeSeconds: lastVideoAgeSeconds,
-                    InReconnectGrace: now < _noFrameGraceUntil),
+                    LastFrameAgeSeconds: lastVideoAgeSeconds,
+                    ReconnectGraceActive: now < _noFrameGraceUntil),
                 NoFrameTimeoutSeconds))
         {
             // The event fires only on entering NoFrame sleep, not on every tick while it lasts.

@@ -277,10 +277,10 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
             }
             if (_captureService.IsCapturing)
             {
-                var nativeResult = await Task.Run(() => _captureService.ApplyLutFromMemory(value.Canonical.ToArray(), value.LookName, (float)value.Strength));
+                var nativeResult = await ApplyColorRecipeAsync(value.Canonical.ToArray(), (float)value.Strength);
                 // The native apply counts only if both the operation and the captured identity are
                 // still current and the result publishes.
-                if (!CompleteLutNativeOperation(intent, restoreIdentity()) || !PublishLutResult(nativeResult, canceled: true)) return false;
+                if (!CompleteLutNativeOperation(intent, restoreIdentity()) || !PublishLutResult(nativeResult, showFailureToast: true)) return false;
             }
             // If CAS or FXAA fails to apply, both are rolled back and the capture returns to its
             // earlier style, or has its LUT cleared when no software session existed.
@@ -290,7 +290,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
             {
                 SelvoNor.Helpers.PreviewCAS.Set(oldCAS, true);
                 SelvoNor.Helpers.PreviewFXAA.Set(oldFXAA, true);
-                if (_captureService.IsCapturing) await Task.Run(() => previousSoftwareSession != 0 ? _captureService.ApplyStyleFromMemory(oldDraft?.Bytes, oldStrength, canceled: true) : _captureService.ClearLutWithResult());
+                if (_captureService.IsCapturing) await Task.Run(() => previousSoftwareSession != 0 && oldDraft != null ? _lutPreviewController.Apply(oldDraft.Bytes, oldStrength, 0f, previousSoftwareSession) : ClearColorRecipe());
                 return false;
             }
             // View model state and settings are written only after every render step has

@@ -56,7 +56,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     private AccountRegion _lutOwnerRegion = AccountRegion.Global;
     private WindowsMembershipFeature? _lutRequiredFeature;
     private string? _lutRequiredLookId;
-    public string LutDisplayName => _lutDraft?.DisplayName ?? L10n.L("lut/neutral_name");
+    public string LutDisplayName => _lutDraft?.Title ?? L10n.L("lut/neutral_name");
 
     /// <summary>LUT intent is allowed while preview runs, but native renderer mutation needs its gate.</summary>
     private bool IsLutMutationLocked => IsDirectorMode || IsRecording;
@@ -546,8 +546,8 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
             proofForGate.Kid,
             now,
             new FileWatermarkStore(),
-            validationRegion: proofForGate.Region,
-            validationAccountId: proofForGate.AccountId);
+            expectedRegion: proofForGate.Region,
+            expectedAccountId: proofForGate.AccountId);
         Logger.Log("Membership", "Offline lease restore: " + apply.Status);
         if (!apply.Granted)
         {

@@ -327,7 +327,7 @@ public partial class MainViewModel : ObservableObject
         // A fallback to managed MediaCapture is tried only for sizes above 1920x1080, and only
         // when NativeCore sent no frames or sent frames that were not 4K. Other watchdog results
         // go straight to failure.
-        if ((firstFrame.Result == FirstFrameWatchdogResult.NoFrames ||
+        if ((firstFrame.Result == FirstFrameWatchdogResult.Timeout ||
                 firstFrame.Result == FirstFrameWatchdogResult.ActualNot4k) &&
             width > 1920 && height > 1080)
         {
@@ -386,9 +386,9 @@ public partial class MainViewModel : ObservableObject
             }
         }
 
-        // Any result other than FirstFrameArrived, including one left after the managed retry,
+        // Any result other than Success, including one left after the managed retry,
         // fails the stage with PersistSafeMode set.
-        if (firstFrame.Result != FirstFrameWatchdogResult.FirstFrameArrived)
+        if (firstFrame.Result != FirstFrameWatchdogResult.Success)
         {
             string firstFrameReason = firstFrame.Result == FirstFrameWatchdogResult.ActualNot4k
                 ? FourKDeliveredFrameClassifier.ActualNotFourKReason(

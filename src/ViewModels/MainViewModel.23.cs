@@ -18,8 +18,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         // different account.
         bool BeneficiaryCurrent() => _accessTokenProvider.TryCaptureAuthenticatedSession(out var s)
             && s.AccountId == consent.Login.AccountId
-            && MembershipPortalLinks.TryNormalizeLoginRegion(s.Region, out var r)
-            && r == consent.Region
+            && AccountEndpoint.Region == consent.Region
             && _accessTokenProvider.IsCurrentLoginEpoch(consent.Login);
         if (!BeneficiaryCurrent()) throw new OperationCanceledException("Claim beneficiary changed");
         var epoch = consent.Login;

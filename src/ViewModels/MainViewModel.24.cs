@@ -61,7 +61,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
                 CaptureService.FirstFrameWatchdogOutcome watchdog = await _captureService
                     .Watch4kFirstFrameAsync(watchdogAttemptId)
                     .ConfigureAwait(true);
-                if (watchdog.Result != CaptureService.FirstFrameWatchdogResult.Passed)
+                if (watchdog.Result != CaptureService.FirstFrameWatchdogResult.Success)
                 {
                     // An ActualNot4k result is described by the classifier from the last frame
                     // size. Every other non-pass result becomes "first_frame_" plus its lowercased

@@ -628,17 +628,18 @@ namespace SelvoNor.ViewModels
         void Publish()
         {
             CaptureDevice? selected = SelectedVideoDevice;
-            // The status stays hidden for a stale session, for phone or desktop sources, and
+            // The status stays hidden for a stale session, for a phone source, and
             // whenever capture is running or a source is present, so a late disconnect cannot
             // cover a live preview.
             if (!IsCurrentCaptureSession(CaptureActiveSessionSnapshot(), context) ||
-                (selected != null && (selected.IsPhoneSource || selected.IsDesktopCapture)) ||
-                _captureService.IsCapturing || _captureService.CurrentSource is not null)
+                _captureService.IsPhoneSourceActive ||
+                _captureService.IsCapturing || _captureService.CurrentDevice is not null)
             {
                 return;
             }
-            SharedOverlayPresenter.Instance.ShowDeviceStatus(
-                (deviceName ?? L("overlay/disconnected")) + "\n" + L("overlay/disconnected_subtitle"));
+            // The page's disconnected overlay shows while IsDeviceDisconnected is set.
+            DisconnectedDeviceName = deviceName ?? L("overlay/disconnected");
+            IsDeviceDisconnected = true;
         }
     }
 

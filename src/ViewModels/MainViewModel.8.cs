@@ -170,9 +170,9 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
                 return false;
             }
 
-            // The disconnected flag is cleared only once the session is confirmed current.
+            // The disconnected flag (and with it the page's disconnected overlay) is cleared only
+            // once the session is confirmed current.
             IsDeviceDisconnected = false;
-            CaptureSelectionPublisher.Publish(IsCapturing, OverlayUpdate, DisconnectOverlay, publicationIntent);
             return true;
         }
 
