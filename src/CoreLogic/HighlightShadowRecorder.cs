@@ -258,11 +258,23 @@ public sealed class HighlightShadowRecorder
         HighlightLiveClipLedger.AppendReplayClip(sessionDirectory, clip, _options.Log);
     }
 
+    private bool _recordingActive;
+
+    /// <summary>True while a recording runs during the active session.</summary>
+    public bool IsActiveRecordingSession { get { lock (_gate) return _directory is not null && _recordingActive; } }
+
+    /// <summary>A recording started: the session running now (or the next one) belongs to it.</summary>
+    public void NoteRecordingStarted()
+    {
+        lock (_gate) _recordingActive = true;
+    }
+
     /// <summary>The recording ended: its file becomes the session's source and the session ends.</summary>
     public void NoteRecordingStopped(string? publishedPath)
     {
         lock (_gate)
         {
+            _recordingActive = false;
             if (_directory is not null && !string.IsNullOrWhiteSpace(publishedPath)) _sourcePath = publishedPath;
         }
         ForceFinalizeCurrentSession();

@@ -1,5 +1,4 @@
 using System;
-using System.Buffers.Text;
 
 namespace SelvoNor.Entitlement
 {
@@ -36,7 +35,11 @@ namespace SelvoNor.Entitlement
                 || validUntil <= validFrom)
                 return false;
             byte[] signature;
-            try { signature = Base64Url.DecodeFromChars(Signature); }
+            try
+            {
+                var base64 = Signature.Replace('-', '+').Replace('_', '/');
+                signature = Convert.FromBase64String(base64.PadRight(base64.Length + (4 - base64.Length % 4) % 4, '='));
+            }
             catch (FormatException) { return false; }
             return verifier.VerifyBytes(CanonicalBytes(), signature, Kid);
         }

@@ -1,6 +1,6 @@
 namespace SelvoNor.Models;
 
-public sealed class CaptureDevice
+public sealed partial class CaptureDevice
 {
     private static readonly string[] BuiltInNameMarkers =
     [

@@ -172,7 +172,7 @@ public partial class MainViewModel
             ? page.GetString()!
             : fallback;
 
-    public async Task TriggerInAppUpdateAsync(bool force = false, bool autoStart = false)
+    public async Task TriggerInAppUpdateAsync(bool force = false, bool autoStart = false, bool showUpToDateMessage = true)
     {
         // Store builds never download or run an installer. They only open the Store page, and a
         // forced update still shows the blocking dialog.
@@ -228,7 +228,7 @@ public partial class MainViewModel
             // error.
             if (!Version.TryParse(currentStr, out var current) || !Version.TryParse(latestStr, out var latest))
             {
-                ShowToast(L10n.L("toast/check_update_no_update"));
+                if (showUpToDateMessage) ShowToast(L10n.L("toast/check_update_no_update"));
                 Logger.Log("InAppUpdater", $"Already up-to-date: current={currentStr} latest={latestStr}");
                 return;
             }
@@ -257,7 +257,7 @@ public partial class MainViewModel
             {
                 LatestVersion = latestStr;
                 HasUpdate = false;
-                ShowToast(L10n.L("toast/check_update_no_update"));
+                if (showUpToDateMessage) ShowToast(L10n.L("toast/check_update_no_update"));
                 Logger.Log("InAppUpdater", $"Already up-to-date: current={currentStr} latest={latestStr}");
                 return;
             }

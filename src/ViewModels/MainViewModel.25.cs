@@ -521,6 +521,8 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     partial void OnIsRecordingChanged(bool value)
     {
         _captureService.NotifyPhoneSourceRecordingStateChanged();
+        if (value && SelvoNor.Services.HighlightDetectionService.ShadowV21Enabled)
+            SelvoNor.Services.HighlightDetectionService.Shadow.NoteRecordingStarted();
         ReconcileHighlightDetectionState();
     }
 

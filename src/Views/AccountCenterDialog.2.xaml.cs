@@ -53,11 +53,11 @@ public partial class AccountCenterDialog : ContentDialog
         if (CurrentSummaryTrusted && summary is not null)
         {
             var (headline, _) = WindowsMembershipPresentationPolicy.ResolveTiming(
-                trusted: true,
+                summaryBackedBySnapshot: true,
                 willRenew: summary.WillRenew,
                 renewsAt: summary.RenewsAt,
                 validUntil: summary.ValidUntil,
-                accountProfileValidUntil: _viewModel.ProMembershipValidUntil);
+                commercialValidUntil: _viewModel.ProMembershipValidUntil);
             if (headline is { } date) return date;
         }
         return _viewModel.ProMembershipValidUntil;

@@ -61,6 +61,23 @@ public partial class AccountCenterDialog : ContentDialog, IDisposable
         }
 
         var row = 0;
+        // One table row: the label column and the Free, Pro and Ultra cells.
+        void AddRow(string label, string free, string pro, string ultra, bool header = false)
+        {
+            grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            var cells = new[] { label, free, pro, ultra };
+            for (var column = 0; column < cells.Length; column++)
+            {
+                var text = TierText(cells[column]);
+                text.FontWeight = header ? FontWeights.SemiBold : FontWeights.Normal;
+                text.HorizontalAlignment = column == 0 ? HorizontalAlignment.Left : HorizontalAlignment.Center;
+                text.Margin = new Thickness(6, 4, 6, 4);
+                Grid.SetRow(text, row);
+                Grid.SetColumn(text, column);
+                grid.Children.Add(text);
+            }
+            row++;
+        }
         // The trailing true marks this as the header row; the tier names are fixed strings and are
         // not localized.
         AddRow(L10n.L("windows/tiers/feature"), "FREE", "PRO", "ULTRA", true);

@@ -100,7 +100,7 @@ namespace SelvoNor.Views
                 }
                 // Pending state is captured before resuming because resuming may clear it; when a
                 // purchase was resumed, its own status replaces the generic signed-in message.
-                var hadPendingAction = _pendingAction != PaypalCheckoutAction.None ||
+                var hadPendingAction = _pendingAction != PendingMembershipAction.None ||
                     _reconcilePurchaseOnLoad || _viewModel.HasPendingPurchase;
                 await ResumePendingPurchaseAfterAuthenticationAsync();
                 if (_isClosed) return;

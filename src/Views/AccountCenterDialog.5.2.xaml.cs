@@ -285,7 +285,7 @@ public partial class AccountCenterDialog
                     () => RefreshMembershipSummaryAsync(syncCts.Token)],
                 () => _viewModel.HasProMembership, syncCts.Token);
             if (_isClosed || epoch != CaptureLoginEpoch()) return;
-            ShowMembershipStatus(result == MembershipReconciliationResult.Active
+            ShowMembershipStatus(result == MembershipReconciliationResult.Verified
                 ? L10n.L("account/membership/synced") : L10n.L("account/membership/sync_retry_needed"));
             PresentTrialCelebrationIfNeeded();
         }

@@ -83,7 +83,7 @@ public partial class AccountCenterDialog : ContentDialog, IDisposable
                 // detail text and any other region the cn_detail text.
                 ShowMembershipStatus(
                     L10n.L(!opened ? "pro/website/failed" :
-                        _viewModel.AccountEndpoint.Region == default(AccountEndpoint.KnownRegion)
+                        _viewModel.AccountEndpoint.Region == default(AccountRegion)
                         ? "pro/website/detail"
                         : "pro/website/cn_detail"));
             }

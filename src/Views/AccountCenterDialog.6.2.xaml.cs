@@ -53,10 +53,9 @@ public partial class AccountCenterDialog : ContentDialog, IDisposable
             async Task CheckPurchaseIntentAsync()
             {
                 latestStatus = await _viewModel
-                    .CheckCurrentPurchaseIntentAsync(
-                        epoch,
-                        _dialogCts.Token,
-                        callback)
+                    .GetPurchaseIntentStatusAsync(
+                        callback,
+                        _dialogCts.Token)
                     .ConfigureAwait(true);
                 if (latestStatus?.IsTerminalWithoutEntitlementRefresh == true)
                 {
@@ -69,8 +68,8 @@ public partial class AccountCenterDialog : ContentDialog, IDisposable
             // decides how often the sequence repeats.
             var result = await
                 MembershipReconciliationPoller.RunAsync(
-                    isCurrent: () => IsCurrentEpoch(epoch),
-                    checks:
+                    isCurrentLogin: () => IsCurrentEpoch(epoch),
+                    refreshSteps:
                     [
                         CheckPurchaseIntentAsync,
                         () =>
@@ -90,10 +89,10 @@ public partial class AccountCenterDialog : ContentDialog, IDisposable
                             .RefreshAccountProfileAsync(_dialogCts.Token),
                         CheckPurchaseIntentAsync
                     ],
-                    completeWhen: () =>
+                    hasPro: () =>
                         latestStatus is not null &&
                         (latestStatus.Status ==
-                             PurchaseIntentStatus.State.Active ||
+                             PurchaseIntentStatus.State.Fulfilled ||
                          latestStatus.IsTerminalWithoutEntitlementRefresh ||
                          (signedEntitlementRefreshSucceeded &&
                           PurchaseIntentStatus.HasObservedReversal(
@@ -167,14 +166,14 @@ public partial class AccountCenterDialog : ContentDialog, IDisposable
                 }
             }
             else if (result ==
-                MembershipReconciliationResult.Confirmed)
+                MembershipReconciliationResult.Verified)
             {
                 var purchaseOutcome = _viewModel
                     .ConfirmedPurchaseOutcome(latestStatus);
                 // A confirmed status can still wait on a receipt. The pending reconciliation and
                 // the flight are kept so that a later run can finish the job.
                 if (purchaseOutcome ==
-                    PurchaseCompletionOutcome.ConfirmationPending)
+                    PurchaseCompletionOutcome.Unconfirmed)
                 {
                     ShowMembershipStatus(
                         L10n.L("account/membership/purchase_pending"));

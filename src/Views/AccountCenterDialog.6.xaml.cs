@@ -208,7 +208,7 @@ public partial class AccountCenterDialog : ContentDialog, IDisposable
             UseStagingPortal);
         // Captured on the constructing UI thread so handlers raised on other threads can marshal
         // back to it.
-        _dispatcher = DispatcherQueue.GetForCurrentThread();
+        _dispatcher = Microsoft.UI.Dispatching.DispatcherQueue.GetForCurrentThread();
         // Capture the transitions declared in XAML before ApplyCelebrationMotion can swap them
         // out; otherwise opening with reduced motion already on would lose them, and turning it
         // off later would have nothing to restore.

@@ -41,7 +41,7 @@ public partial class AccountCenterDialog
         _selectedPlanTier = remembered?.Tier ?? (offerMode == MembershipOfferMode.UpgradeToUltra ? "ultra" : "pro");
         // Forced to pro even if no pro plan exists. In that case _selectedPlan below ends up null.
         if (!_plans.Any(item => item.Tier == _selectedPlanTier)) _selectedPlanTier = "pro";
-        PlanTierTabs.Visibility = offerMode == MembershipOfferMode.NewTiers
+        PlanTierTabs.Visibility = offerMode == MembershipOfferMode.ChoosePlan
             && _plans.Any(item => item.Tier == "pro")
             && _plans.Any(item => item.Tier == "ultra")
             ? Visibility.Visible : Visibility.Collapsed;
@@ -147,7 +147,7 @@ public partial class AccountCenterDialog
         var completion = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
         // TryEnqueue returns false once the dispatcher queue is shut down. The caller then gets
         // false instead of a result.
-        var queued = _dispatcher.TryEnqueue(DispatcherQueuePriority.Normal, async () =>
+        var queued = _dispatcher.TryEnqueue(Microsoft.UI.Dispatching.DispatcherQueuePriority.Normal, async () =>
         {
             try
             {

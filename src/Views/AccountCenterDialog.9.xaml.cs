@@ -84,7 +84,7 @@ public partial class AccountCenterDialog : ContentDialog, IDisposable
                 ClearQrSurface();
             }
             var phase = _viewModel.TrialFlow.CurrentPhase;
-            if (phase is TrialFlow.Phase.Failed or TrialFlow.Phase.Cancelled or TrialFlow.Phase.RestartRequired)
+            if (phase is TrialFlow.Phase.Failed or TrialFlow.Phase.Cancelled)
             {
                 // Read before the flag is reset below.
                 var wasSigningIn = _signInInFlight;

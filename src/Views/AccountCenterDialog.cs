@@ -142,7 +142,7 @@ namespace SelvoNor.Views
         }
 
         async void OnWebSignInClick(object sender, RoutedEventArgs e) =>
-            await SignInForPurchaseAsync(null, returnHomeAfterLocalSuccess: true);
+            await SignInForPurchaseAsync(null, useWebLogin: true);
 
         void OnRegionSwitchClick(object sender, RoutedEventArgs e)
         {
