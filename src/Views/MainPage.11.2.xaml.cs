@@ -36,11 +36,11 @@ public sealed partial class MainPage : Page
             {
                 // One capture flag drives three targets: the analysis overlay and both guide
                 // controls, so they switch on and off together.
-                XamlBindingSetters.Set_SelvoNor_Controls_MonitorAnalysisOverlay_IsActive(obj24, obj);
-                // The same IsActive is written to obj25 and obj26. If one guide control is left
+                XamlBindingSetters.Set_SelvoNor_Controls_MonitorAnalysisOverlay_IsActive(obj32, obj);
+                // The same IsActive is written to obj33 and obj34. If one guide control is left
                 // out here, the two stop matching while capturing.
-                XamlBindingSetters.Set_SelvoNor_Controls_CompositionGuides_IsActive(obj25, obj);
-                XamlBindingSetters.Set_SelvoNor_Controls_CompositionGuides_IsActive(obj26, obj);
+                XamlBindingSetters.Set_SelvoNor_Controls_CompositionGuides_IsActive(obj33, obj);
+                XamlBindingSetters.Set_SelvoNor_Controls_CompositionGuides_IsActive(obj34, obj);
             }
         }
         private void Update_ViewModel_IsCompositionUnlocked(global::System.Boolean obj, int phase)
@@ -49,8 +49,8 @@ public sealed partial class MainPage : Page
             {
                 // Keep these two writes paired with the IsActive pair above. Both guide controls
                 // must take the unlock state, or they differ in what they show.
-                XamlBindingSetters.Set_SelvoNor_Controls_CompositionGuides_IsProUnlocked(obj25, obj);
-                XamlBindingSetters.Set_SelvoNor_Controls_CompositionGuides_IsProUnlocked(obj26, obj);
+                XamlBindingSetters.Set_SelvoNor_Controls_CompositionGuides_IsProUnlocked(obj33, obj);
+                XamlBindingSetters.Set_SelvoNor_Controls_CompositionGuides_IsProUnlocked(obj34, obj);
             }
         }
         private void Update_PhoneControlBadgeVisibility(global::Microsoft.UI.Xaml.Visibility obj, int phase)
@@ -59,21 +59,21 @@ public sealed partial class MainPage : Page
             {
                 // The value is already a Visibility, so it is set directly with no bool
                 // conversion.
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj27, obj);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj35, obj);
             }
         }
         private void Update_PhoneWifiWarningVisibility(global::Microsoft.UI.Xaml.Visibility obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj28, obj);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj36, obj);
             }
         }
         private void Update_PhoneControlVisibility(global::Microsoft.UI.Xaml.Visibility obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj29, obj);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj37, obj);
             }
         }
         private void Update_ViewModel_IsSignalSleeping(global::System.Boolean obj, int phase)
@@ -91,7 +91,7 @@ public sealed partial class MainPage : Page
             // with a phase from another path.
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj33, obj);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj41, obj);
             }
         }
         private void Update_ViewModel_IsCaptureSourceDisconnected(global::System.Boolean obj, int phase)
@@ -99,7 +99,7 @@ public sealed partial class MainPage : Page
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
                 // Same bool-to-Visibility mapping as the sleeping flag: a disconnected source
-                // shows obj34, otherwise it is collapsed.
+                // shows obj42, otherwise it is collapsed.
                 this.Update_ViewModel_IsCaptureSourceDisconnected_Cast_IsCaptureSourceDisconnected_To_Visibility(obj ? global::Microsoft.UI.Xaml.Visibility.Visible : global::Microsoft.UI.Xaml.Visibility.Collapsed, phase);
             }
         }
@@ -107,14 +107,14 @@ public sealed partial class MainPage : Page
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj34, obj);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj42, obj);
             }
         }
         private void Update_ViewModel_IsGameMode(global::System.Boolean obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                // Game mode true shows obj35. False collapses it, so it takes no layout space.
+                // Game mode true shows obj43. False collapses it, so it takes no layout space.
                 this.Update_ViewModel_IsGameMode_Cast_IsGameMode_To_Visibility(obj ? global::Microsoft.UI.Xaml.Visibility.Visible : global::Microsoft.UI.Xaml.Visibility.Collapsed, phase);
             }
         }
@@ -122,14 +122,14 @@ public sealed partial class MainPage : Page
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj35, obj);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj43, obj);
             }
         }
         private void Update_ViewModel_IsRecording(global::System.Boolean obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                // The recording indicator obj37 is collapsed whenever IsRecording is false,
+                // The recording indicator obj45 is collapsed whenever IsRecording is false,
                 // including before the first recording.
                 this.Update_ViewModel_IsRecording_Cast_IsRecording_To_Visibility(obj ? global::Microsoft.UI.Xaml.Visibility.Visible : global::Microsoft.UI.Xaml.Visibility.Collapsed, phase);
             }
@@ -138,23 +138,23 @@ public sealed partial class MainPage : Page
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj37, obj);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj45, obj);
             }
         }
         private void Update_HighlightGuideVisibility(global::Microsoft.UI.Xaml.Visibility obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj38, obj);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj47, obj);
             }
         }
         private void Update_ViewModel_ToastMessage(global::System.String obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                // All four toast members target obj39. Message, IsOpen, FilePath and ActionText
+                // All four toast members target obj48. Message, IsOpen, FilePath and ActionText
                 // are set independently, each on its own change.
-                XamlBindingSetters.Set_SelvoNor_Controls_ToastNotification_Message(obj39, obj, null);
+                XamlBindingSetters.Set_SelvoNor_Controls_ToastNotification_Message(obj48, obj, null);
             }
         }
         private void Update_ViewModel_IsToastVisible(global::System.Boolean obj, int phase)
@@ -163,28 +163,28 @@ public sealed partial class MainPage : Page
             {
                 // IsOpen is set separately from the text. If it changes before Message, the toast
                 // can open with the earlier message still shown.
-                XamlBindingSetters.Set_SelvoNor_Controls_ToastNotification_IsOpen(obj39, obj);
+                XamlBindingSetters.Set_SelvoNor_Controls_ToastNotification_IsOpen(obj48, obj);
             }
         }
         private void Update_ViewModel_ToastFilePath(global::System.String obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                XamlBindingSetters.Set_SelvoNor_Controls_ToastNotification_FilePath(obj39, obj, null);
+                XamlBindingSetters.Set_SelvoNor_Controls_ToastNotification_FilePath(obj48, obj, null);
             }
         }
         private void Update_ViewModel_ToastActionText(global::System.String obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                XamlBindingSetters.Set_SelvoNor_Controls_ToastNotification_ActionText(obj39, obj, null);
+                XamlBindingSetters.Set_SelvoNor_Controls_ToastNotification_ActionText(obj48, obj, null);
             }
         }
         private void Update_GuideSkipLabel(global::System.String obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ContentControl_Content(obj40, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ContentControl_Content(obj49, obj, null);
             }
         }
         private void Update_ViewModel_DismissHighlightGuideCommand(global::CommunityToolkit.Mvvm.Input.IRelayCommand obj, int phase)
@@ -193,58 +193,58 @@ public sealed partial class MainPage : Page
             // rebind the command.
             if((phase & ((1 << 0) | (1 << 31))) != 0)
             {
-                // obj40 also gets its Content from GuideSkipLabel. The label and the command are
+                // obj49 also gets its Content from GuideSkipLabel. The label and the command are
                 // bound separately to the same button.
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_Primitives_ButtonBase_Command(obj40, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_Primitives_ButtonBase_Command(obj49, obj, null);
             }
         }
         private void Update_GuideBody(global::System.String obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj41, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj50, obj, null);
             }
         }
         private void Update_GuideActionLabel(global::System.String obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ContentControl_Content(obj42, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ContentControl_Content(obj51, obj, null);
             }
         }
         private void Update_GuideStepIcon(global::System.String obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_FontIcon_Glyph(obj46, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_FontIcon_Glyph(obj55, obj, null);
             }
         }
         private void Update_GuideTitle(global::System.String obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj47, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj56, obj, null);
             }
         }
         private void Update_ViewModel_RecordingDuration(global::System.String obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj48, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj57, obj, null);
             }
         }
         private void Update_ViewModel_RecordingFileSize(global::System.String obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj49, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj58, obj, null);
             }
         }
         private void Update_RecordingPauseIndicator(global::System.String obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj50, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj59, obj, null);
             }
         }
         private void Update_ViewModel_RescanDevicesCommand(global::CommunityToolkit.Mvvm.Input.IAsyncRelayCommand obj, int phase)
@@ -253,53 +253,53 @@ public sealed partial class MainPage : Page
             // rescan command.
             if((phase & ((1 << 0) | (1 << 31))) != 0)
             {
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_Primitives_ButtonBase_Command(obj52, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_Primitives_ButtonBase_Command(obj62, obj, null);
             }
         }
         private void Update_MenuAndroidPhoneSourceLabel(global::System.String obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                // One label string feeds four targets. Two are accessibility names (obj53, obj147)
-                // and two are visible texts (obj57, obj153), so spoken and shown text stay
+                // One label string feeds four targets. Two are accessibility names (obj63, obj159)
+                // and two are visible texts (obj67, obj166), so spoken and shown text stay
                 // identical.
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(obj53, obj, null);
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj57, obj, null);
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(obj147, obj, null);
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj153, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(obj63, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj67, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(obj159, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj166, obj, null);
             }
         }
         private void Update_PhoneSourceEntryTooltip(global::System.String obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                // The tooltip is shared by the same two entries, obj53 and obj147, that take the
+                // The tooltip is shared by the same two entries, obj63 and obj159, that take the
                 // label above.
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(obj53, obj, null);
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(obj147, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(obj63, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(obj159, obj, null);
             }
         }
         private void Update_MenuTroubleshootingLabel(global::System.String obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                // The troubleshooting label is both the automation name of obj54 and the text of
-                // obj56.
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(obj54, obj, null);
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj56, obj, null);
+                // The troubleshooting label is both the automation name of obj64 and the text of
+                // obj66.
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(obj64, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj66, obj, null);
             }
         }
         private void Update_ViewModel_IsRefreshingDevices(global::System.Boolean obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                // obj58 gets both IsActive and Visibility from the same flag, so the ring stops
+                // obj68 gets both IsActive and Visibility from the same flag, so the ring stops
                 // and hides together.
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ProgressRing_IsActive(obj58, obj);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ProgressRing_IsActive(obj68, obj);
                 // The converter is looked up by the key "BoolToVisibility" on every update. If
                 // that resource is missing or renamed, this line fails. Its result is cast to
                 // Visibility, so it must return a Visibility.
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj58, (global::Microsoft.UI.Xaml.Visibility)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), null, null));
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj68, (global::Microsoft.UI.Xaml.Visibility)LookupConverter("BoolToVisibility").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), null, null));
             }
         }
         private void Update_CompactPreviewPinTooltip(global::System.String obj, int phase)
@@ -308,23 +308,23 @@ public sealed partial class MainPage : Page
             {
                 // For each tooltip string in this group, the same text is used as the automation
                 // name and the tooltip, so screen readers announce what the tooltip shows.
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(obj62, obj, null);
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(obj62, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(obj72, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(obj72, obj, null);
             }
         }
         private void Update_CompactPreviewRestoreTooltip(global::System.String obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(obj63, obj, null);
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(obj63, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(obj73, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(obj73, obj, null);
             }
         }
         private void Update_PhoneControlToastText(global::System.String obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj64, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj74, obj, null);
             }
         }
         private void Update_PhoneBackTooltip(global::System.String obj, int phase)
@@ -333,90 +333,11 @@ public sealed partial class MainPage : Page
             {
                 // The phone button tooltips (back, home, recent, volume, power) follow one
                 // pattern: each string sets the name and the tooltip of one button.
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(obj66, obj, null);
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(obj66, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(obj76, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(obj76, obj, null);
             }
         }
         private void Update_PhoneHomeTooltip(global::System.String obj, int phase)
-        {
-            if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
-            {
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(obj67, obj, null);
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(obj67, obj, null);
-            }
-        }
-        private void Update_PhoneRecentTooltip(global::System.String obj, int phase)
-        {
-            if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
-            {
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(obj68, obj, null);
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(obj68, obj, null);
-            }
-        }
-        private void Update_PhoneVolumeDownTooltip(global::System.String obj, int phase)
-        {
-            if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
-            {
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(obj69, obj, null);
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(obj69, obj, null);
-            }
-        }
-        private void Update_PhoneVolumeUpTooltip(global::System.String obj, int phase)
-        {
-            if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
-            {
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(obj70, obj, null);
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(obj70, obj, null);
-            }
-        }
-        private void Update_PhonePowerTooltip(global::System.String obj, int phase)
-        {
-            if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
-            {
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(obj71, obj, null);
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(obj71, obj, null);
-            }
-        }
-        private void Update_PhoneWifiWarningText(global::System.String obj, int phase)
-        {
-            if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
-            {
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj72, obj, null);
-            }
-        }
-        private void Update_DismissPhoneHintTooltip(global::System.String obj, int phase)
-        {
-            if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
-            {
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(obj73, obj, null);
-                // A single dismiss text labels two buttons, obj73 and obj78. Both get the name and
-                // the tooltip.
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(obj73, obj, null);
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(obj78, obj, null);
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(obj78, obj, null);
-            }
-        }
-        private void Update_PhoneControlStatusText(global::System.String obj, int phase)
-        {
-            if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
-            {
-                // The status text is the name and tooltip of obj74 and the visible text of obj75.
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(obj74, obj, null);
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(obj74, obj, null);
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj75, obj, null);
-            }
-        }
-        private void Update_PhoneControlBadgeDetailsVisibility(global::Microsoft.UI.Xaml.Visibility obj, int phase)
-        {
-            if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
-            {
-                // obj75 is hidden together with obj76. While the details are collapsed, the status
-                // text in obj75 is not shown even if it is set.
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj75, obj);
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj76, obj);
-            }
-        }
-        private void Update_MinimizePhoneHintTooltip(global::System.String obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
@@ -424,13 +345,92 @@ public sealed partial class MainPage : Page
                 XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(obj77, obj, null);
             }
         }
+        private void Update_PhoneRecentTooltip(global::System.String obj, int phase)
+        {
+            if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
+            {
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(obj78, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(obj78, obj, null);
+            }
+        }
+        private void Update_PhoneVolumeDownTooltip(global::System.String obj, int phase)
+        {
+            if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
+            {
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(obj79, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(obj79, obj, null);
+            }
+        }
+        private void Update_PhoneVolumeUpTooltip(global::System.String obj, int phase)
+        {
+            if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
+            {
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(obj80, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(obj80, obj, null);
+            }
+        }
+        private void Update_PhonePowerTooltip(global::System.String obj, int phase)
+        {
+            if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
+            {
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(obj81, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(obj81, obj, null);
+            }
+        }
+        private void Update_PhoneWifiWarningText(global::System.String obj, int phase)
+        {
+            if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
+            {
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj82, obj, null);
+            }
+        }
+        private void Update_DismissPhoneHintTooltip(global::System.String obj, int phase)
+        {
+            if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
+            {
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(obj83, obj, null);
+                // A single dismiss text labels two buttons, obj83 and obj88. Both get the name and
+                // the tooltip.
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(obj83, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(obj88, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(obj88, obj, null);
+            }
+        }
+        private void Update_PhoneControlStatusText(global::System.String obj, int phase)
+        {
+            if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
+            {
+                // The status text is the name and tooltip of obj84 and the visible text of obj85.
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(obj84, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(obj84, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj85, obj, null);
+            }
+        }
+        private void Update_PhoneControlBadgeDetailsVisibility(global::Microsoft.UI.Xaml.Visibility obj, int phase)
+        {
+            if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
+            {
+                // obj85 is hidden together with obj86. While the details are collapsed, the status
+                // text in obj85 is not shown even if it is set.
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj85, obj);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj86, obj);
+            }
+        }
+        private void Update_MinimizePhoneHintTooltip(global::System.String obj, int phase)
+        {
+            if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
+            {
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(obj87, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(obj87, obj, null);
+            }
+        }
         private void Update_ModeStatusText(global::System.String obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                // obj83 takes its text here and its brush from ModeStatusColor below. The two
+                // obj93 takes its text here and its brush from ModeStatusColor below. The two
                 // update separately.
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj83, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj93, obj, null);
             }
         }
         private void Update_ModeStatusColor(global::Microsoft.UI.Xaml.Media.SolidColorBrush obj, int phase)
@@ -438,44 +438,44 @@ public sealed partial class MainPage : Page
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
                 // A null brush is passed on as is. Nothing here substitutes a default color.
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Foreground(obj83, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Foreground(obj93, obj, null);
             }
         }
         private void Update_ViewModel_ShowHighlightDetailCommand(global::CommunityToolkit.Mvvm.Input.IAsyncRelayCommand obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 31))) != 0)
             {
-                // obj84 gets its command here and its Visibility from HasHighlightStatus. Despite
+                // obj94 gets its command here and its Visibility from HasHighlightStatus. Despite
                 // the name, that member is already a Visibility.
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_Primitives_ButtonBase_Command(obj84, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_Primitives_ButtonBase_Command(obj94, obj, null);
             }
         }
         private void Update_HasHighlightStatus(global::Microsoft.UI.Xaml.Visibility obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj84, obj);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj94, obj);
             }
         }
         private void Update_FourKBadgeVisibility(global::Microsoft.UI.Xaml.Visibility obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj85, obj);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj95, obj);
             }
         }
         private void Update_GameTimerToolbarText(global::System.String obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj86, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj96, obj, null);
             }
         }
         private void Update_HasGameTimerToolbar(global::Microsoft.UI.Xaml.Visibility obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj86, obj);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj96, obj);
             }
         }
         private void Update_SingleViewVisibility(global::Microsoft.UI.Xaml.Visibility obj, int phase)
@@ -484,39 +484,39 @@ public sealed partial class MainPage : Page
             // or bit 31 update these six elements.
             if((phase & ((1 << 0) | (1 << 31))) != 0)
             {
-                // Six elements (obj87, obj114, obj116, obj118, obj144, obj146) share one
+                // Six elements (obj97, obj126, obj128, obj130, obj156, obj158) share one
                 // Visibility, so the single-view controls appear and disappear as a group.
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj87, obj);
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj114, obj);
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj116, obj);
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj118, obj);
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj144, obj);
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj146, obj);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj97, obj);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj126, obj);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj128, obj);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj130, obj);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj156, obj);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj158, obj);
             }
         }
         private void Update_FitFillTooltip(global::System.String obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                // obj87 is also in the single-view group above. Its tooltip is set even while it
+                // obj97 is also in the single-view group above. Its tooltip is set even while it
                 // is collapsed.
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(obj87, obj, null);
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(obj87, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(obj97, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(obj97, obj, null);
             }
         }
         private void Update_ViewModel_ToggleGameModeCommand(global::CommunityToolkit.Mvvm.Input.IRelayCommand obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 31))) != 0)
             {
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_Primitives_ButtonBase_Command(obj88, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_Primitives_ButtonBase_Command(obj98, obj, null);
             }
         }
         private void Update_GameModeTooltip(global::System.String obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(obj88, obj, null);
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(obj88, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(obj98, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(obj98, obj, null);
             }
         }
         private void Update_ViewModel_IsAlwaysOnTop(global::System.Boolean obj, int phase)
@@ -524,206 +524,206 @@ public sealed partial class MainPage : Page
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
                 // The bool is wrapped in a Nullable, so this binding never sets the indeterminate
-                // (null) state on obj89.
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_Primitives_ToggleButton_IsChecked(obj89, new global::System.Nullable<global::System.Boolean>(obj), null);
+                // (null) state on obj99.
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_Primitives_ToggleButton_IsChecked(obj99, new global::System.Nullable<global::System.Boolean>(obj), null);
             }
         }
         private void Update_AlwaysOnTopTooltip(global::System.String obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(obj89, obj, null);
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(obj89, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(obj99, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(obj99, obj, null);
             }
         }
         private void Update_SidebarTooltip(global::System.String obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(obj90, obj, null);
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(obj90, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(obj100, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(obj100, obj, null);
             }
         }
         private void Update_CompactPreviewEnterTooltip(global::System.String obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(obj91, obj, null);
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(obj91, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(obj101, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(obj101, obj, null);
             }
         }
         private void Update_MoreMenuLabel(global::System.String obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(obj92, obj, null);
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(obj92, obj, null);
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj99, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(obj102, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(obj102, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj111, obj, null);
             }
         }
         private void Update_AccountEntryLabel(global::System.String obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(obj93, obj, null);
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj94, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(obj104, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj105, obj, null);
             }
         }
         private void Update_ViewModel_MembershipStatusDetail(global::System.String obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                // The membership detail sets ItemStatus on obj93, whose Name comes from
+                // The membership detail sets ItemStatus on obj104, whose Name comes from
                 // AccountEntryLabel. The label and the status stay separate.
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_ItemStatus(obj93, obj, null);
-                // The same detail is also the tooltip of obj95 and the name and tooltip of obj142.
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(obj95, obj, null);
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(obj142, obj, null);
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(obj142, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_ItemStatus(obj104, obj, null);
+                // The same detail is also the tooltip of obj106 and the name and tooltip of obj155.
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(obj106, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(obj155, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(obj155, obj, null);
             }
         }
         private void Update_MenuAccountLabel(global::System.String obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                // obj93 takes its tooltip from the menu account label, not from the entry label
+                // obj104 takes its tooltip from the menu account label, not from the entry label
                 // that sets its Name.
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(obj93, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(obj104, obj, null);
             }
         }
         private void Update_ViewModel_BrandBadgeText(global::System.String obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                // obj95 is named by the badge text while its tooltip comes from the membership
+                // obj106 is named by the badge text while its tooltip comes from the membership
                 // detail.
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(obj95, obj, null);
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj98, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(obj106, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj109, obj, null);
             }
         }
         private void Update_AccountAvatarSource(global::Microsoft.UI.Xaml.Media.Imaging.BitmapImage obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                // The avatar bitmap goes into an ImageBrush, obj97, not an Image element. A null
+                // The avatar bitmap goes into an ImageBrush, obj108, not an Image element. A null
                 // source leaves the brush without an image.
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Media_ImageBrush_ImageSource(obj97, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Media_ImageBrush_ImageSource(obj108, obj, null);
             }
         }
         private void Update_MenuMuteLabel(global::System.String obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                // Each menu label sets MenuFlyoutItem.Text on its own item (obj100 to obj105), one
+                // Each menu label sets MenuFlyoutItem.Text on its own item (obj112 to obj117), one
                 // string per item.
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_MenuFlyoutItem_Text(obj100, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_MenuFlyoutItem_Text(obj112, obj, null);
             }
         }
         private void Update_MenuCompactPreviewLabel(global::System.String obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_MenuFlyoutItem_Text(obj102, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_MenuFlyoutItem_Text(obj114, obj, null);
             }
         }
         private void Update_MenuAlwaysOnTopLabel(global::System.String obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_MenuFlyoutItem_Text(obj103, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_MenuFlyoutItem_Text(obj115, obj, null);
             }
         }
         private void Update_MenuProLabel(global::System.String obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_MenuFlyoutItem_Text(obj104, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_MenuFlyoutItem_Text(obj116, obj, null);
             }
         }
         private void Update_SwitchToClassicLabel(global::System.String obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_MenuFlyoutItem_Text(obj105, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_MenuFlyoutItem_Text(obj117, obj, null);
             }
         }
         private void Update_GameModeLabel(global::System.String obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj107, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj119, obj, null);
             }
         }
         private void Update_FitFillIcon(global::System.String obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                // The fit/fill glyph and label (obj108, obj109) update on separate changes, so
+                // The fit/fill glyph and label (obj120, obj121) update on separate changes, so
                 // they can briefly disagree.
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_FontIcon_Glyph(obj108, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_FontIcon_Glyph(obj120, obj, null);
             }
         }
         private void Update_FitFillLabel(global::System.String obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj109, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj121, obj, null);
             }
         }
         private void Update_FourKBadgeText(global::System.String obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj110, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj122, obj, null);
             }
         }
         private void Update_HighlightStatusText(global::System.String obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj111, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj123, obj, null);
             }
         }
         private void Update_HighlightStatusColor(global::Microsoft.UI.Xaml.Media.SolidColorBrush obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                // obj111 gets text and foreground from separate members, like the mode status
+                // obj123 gets text and foreground from separate members, like the mode status
                 // pair.
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Foreground(obj111, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Foreground(obj123, obj, null);
             }
         }
         private void Update_ViewModel_TogglePauseCommand(global::CommunityToolkit.Mvvm.Input.IAsyncRelayCommand obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 31))) != 0)
             {
-                // obj112 is the pause button. Its command, Visibility, automation name and tooltip
+                // obj124 is the pause button. Its command, Visibility, automation name and tooltip
                 // come from four different members.
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_Primitives_ButtonBase_Command(obj112, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_Primitives_ButtonBase_Command(obj124, obj, null);
             }
         }
         private void Update_RecordingButtonVisibility(global::Microsoft.UI.Xaml.Visibility obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj112, obj);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj124, obj);
             }
         }
         private void Update_PauseButtonText(global::System.String obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                // The pause text is the name of obj112 and the visible text of obj139. The tooltip
+                // The pause text is the name of obj124 and the visible text of obj151. The tooltip
                 // is bound separately below.
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(obj112, obj, null);
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj139, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(obj124, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj151, obj, null);
             }
         }
         private void Update_PauseTooltip(global::System.String obj, int phase)
         {
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(obj112, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(obj124, obj, null);
             }
         }
         private void Update_ViewModel_SaveReplayCommand(global::CommunityToolkit.Mvvm.Input.IAsyncRelayCommand obj, int phase)
@@ -731,7 +731,7 @@ public sealed partial class MainPage : Page
             if((phase & ((1 << 0) | (1 << 31))) != 0)
             {
                 // The replay command uses the reduced mask, like every command binding here.
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_Primitives_ButtonBase_Command(obj113, obj, null);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_Primitives_ButtonBase_Command(obj125, obj, null);
             }
         }
         private void Update_IsSilentReplayMode(global::Microsoft.UI.Xaml.Visibility obj, int phase)
@@ -739,8 +739,8 @@ public sealed partial class MainPage : Page
             if((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
                 // IsSilentReplayMode is already a Visibility and is written straight to the replay
-                // button obj113.
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj113, obj);
+                // button obj125.
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj125, obj);
             }
         }
     }

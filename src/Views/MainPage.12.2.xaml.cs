@@ -618,38 +618,38 @@ public sealed partial class MainPage
                 }
             }
 
-            public void RegisterTwoWayListener_89(global::Microsoft.UI.Xaml.Controls.Primitives.ToggleButton sourceObject)
+            public void RegisterTwoWayListener_99(global::Microsoft.UI.Xaml.Controls.Primitives.ToggleButton sourceObject)
             {
                 sourceObject.RegisterPropertyChangedCallback(global::Microsoft.UI.Xaml.Controls.Primitives.ToggleButton.IsCheckedProperty, (sender, prop) =>
                 {
                     MainPage_obj1_Bindings bindingObj = TryGetBindingObject();
                     if (bindingObj != null)
                     {
-                        bindingObj.UpdateTwoWay_89_IsChecked();
+                        bindingObj.UpdateTwoWay_99_IsChecked();
                     }
                 });
             }
 
-            public void RegisterTwoWayListener_122(global::Microsoft.UI.Xaml.Controls.Slider sourceObject)
+            public void RegisterTwoWayListener_134(global::Microsoft.UI.Xaml.Controls.Slider sourceObject)
             {
                 sourceObject.RegisterPropertyChangedCallback(global::Microsoft.UI.Xaml.Controls.Primitives.RangeBase.ValueProperty, (sender, prop) =>
                 {
                     MainPage_obj1_Bindings bindingObj = TryGetBindingObject();
                     if (bindingObj != null)
                     {
-                        bindingObj.UpdateTwoWay_122_Value();
+                        bindingObj.UpdateTwoWay_134_Value();
                     }
                 });
             }
 
-            public void RegisterTwoWayListener_181(global::Microsoft.UI.Xaml.Controls.ComboBox sourceObject)
+            public void RegisterTwoWayListener_195(global::Microsoft.UI.Xaml.Controls.ComboBox sourceObject)
             {
                 sourceObject.RegisterPropertyChangedCallback(global::Microsoft.UI.Xaml.Controls.Primitives.Selector.SelectedItemProperty, (sender, prop) =>
                 {
                     MainPage_obj1_Bindings bindingObj = TryGetBindingObject();
                     if (bindingObj != null)
                     {
-                        bindingObj.UpdateTwoWay_181_SelectedItem();
+                        bindingObj.UpdateTwoWay_195_SelectedItem();
                     }
                 });
             }
@@ -659,7 +659,7 @@ public sealed partial class MainPage
         {
             if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                global::SelvoNor.Views.MainPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj191, obj, null);
+                global::SelvoNor.Views.MainPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj206, obj, null);
             }
         }
 
@@ -667,7 +667,7 @@ public sealed partial class MainPage
         {
             if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                global::SelvoNor.Views.MainPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj194, obj, null);
+                global::SelvoNor.Views.MainPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj209, obj, null);
             }
         }
 
@@ -675,7 +675,7 @@ public sealed partial class MainPage
         {
             if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                global::SelvoNor.Views.MainPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj195, obj, null);
+                global::SelvoNor.Views.MainPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj210, obj, null);
             }
         }
 
@@ -683,10 +683,10 @@ public sealed partial class MainPage
         {
             if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                global::SelvoNor.Views.MainPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(obj198, obj, null);
-                global::SelvoNor.Views.MainPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(obj198, obj, null);
-                global::SelvoNor.Views.MainPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(obj203, obj, null);
-                global::SelvoNor.Views.MainPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(obj203, obj, null);
+                global::SelvoNor.Views.MainPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(obj213, obj, null);
+                global::SelvoNor.Views.MainPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(obj213, obj, null);
+                global::SelvoNor.Views.MainPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(obj218, obj, null);
+                global::SelvoNor.Views.MainPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(obj218, obj, null);
             }
         }
 
@@ -694,7 +694,7 @@ public sealed partial class MainPage
         {
             if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                global::SelvoNor.Views.MainPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj199, obj, null);
+                global::SelvoNor.Views.MainPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj214, obj, null);
             }
         }
 
@@ -702,7 +702,7 @@ public sealed partial class MainPage
         {
             if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                global::SelvoNor.Views.MainPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj200, obj, null);
+                global::SelvoNor.Views.MainPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj215, obj, null);
             }
         }
 
@@ -710,7 +710,7 @@ public sealed partial class MainPage
         {
             if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                global::SelvoNor.Views.MainPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj201, obj, null);
+                global::SelvoNor.Views.MainPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj216, obj, null);
             }
         }
 
@@ -718,7 +718,7 @@ public sealed partial class MainPage
         {
             if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                global::SelvoNor.Views.MainPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj202, obj, null);
+                global::SelvoNor.Views.MainPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj217, obj, null);
             }
         }
 
@@ -726,7 +726,7 @@ public sealed partial class MainPage
         {
             if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                global::SelvoNor.Views.MainPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj204, obj, null);
+                global::SelvoNor.Views.MainPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj219, obj, null);
             }
         }
 
@@ -734,8 +734,8 @@ public sealed partial class MainPage
         {
             if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                global::SelvoNor.Views.MainPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(obj206, obj, null);
-                global::SelvoNor.Views.MainPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(obj206, obj, null);
+                global::SelvoNor.Views.MainPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Automation_AutomationProperties_Name(obj221, obj, null);
+                global::SelvoNor.Views.MainPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ToolTipService_ToolTip(obj221, obj, null);
             }
         }
 
@@ -743,7 +743,7 @@ public sealed partial class MainPage
         {
             if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                global::SelvoNor.Views.MainPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj207, obj, null);
+                global::SelvoNor.Views.MainPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj222, obj, null);
             }
         }
 
@@ -751,7 +751,7 @@ public sealed partial class MainPage
         {
             if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                global::SelvoNor.Views.MainPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj208, obj, null);
+                global::SelvoNor.Views.MainPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj223, obj, null);
             }
         }
 
@@ -759,29 +759,29 @@ public sealed partial class MainPage
         {
             if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
             {
-                global::SelvoNor.Views.MainPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj209, obj, null);
+                global::SelvoNor.Views.MainPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(obj224, obj, null);
             }
         }
 
-        private void UpdateTwoWay_89_IsChecked()
+        private void UpdateTwoWay_99_IsChecked()
         {
             if (this.initialized && this.dataRoot != null && this.dataRoot.ViewModel != null)
             {
-                this.dataRoot.ViewModel.IsAlwaysOnTop = (bool)this.obj89.IsChecked;
+                this.dataRoot.ViewModel.IsAlwaysOnTop = (bool)this.obj99.IsChecked;
             }
         }
-        private void UpdateTwoWay_122_Value()
+        private void UpdateTwoWay_134_Value()
         {
             if (this.initialized && this.dataRoot != null && this.dataRoot.ViewModel != null)
             {
-                this.dataRoot.ViewModel.PassthroughVolumePercent = (int)this.obj122.Value;
+                this.dataRoot.ViewModel.PassthroughVolumePercent = (int)this.obj134.Value;
             }
         }
-        private void UpdateTwoWay_181_SelectedItem()
+        private void UpdateTwoWay_195_SelectedItem()
         {
             if (this.initialized && this.dataRoot != null && this.dataRoot.ViewModel != null)
             {
-                this.dataRoot.ViewModel.SelectedVideoDevice = (SelvoNor.Models.CaptureDevice) this.obj181.SelectedItem;
+                this.dataRoot.ViewModel.SelectedVideoDevice = (SelvoNor.Models.CaptureDevice) this.obj195.SelectedItem;
             }
         }
 

@@ -407,8 +407,8 @@ namespace SelvoNor.Views
                 {
                     XamlBindingSetters.Set_Microsoft_UI_Xaml_FrameworkElement_DataContext(obj22, obj, null);
                     XamlBindingSetters.Set_Microsoft_UI_Xaml_FrameworkElement_DataContext(obj26, obj, null);
-                    XamlBindingSetters.Set_SelvoNor_Controls_HudOverlay_ViewModel(obj35, obj, null);
-                    XamlBindingSetters.Set_SelvoNor_Controls_SourceSwitchSuggestionBanner_ViewModel(obj189, obj, null);
+                    XamlBindingSetters.Set_SelvoNor_Controls_HudOverlay_ViewModel(obj43, obj, null);
+                    XamlBindingSetters.Set_SelvoNor_Controls_SourceSwitchSuggestionBanner_ViewModel(obj204, obj, null);
                 }
             }
             private void Update_ViewModel_SystemMonitor(global::SelvoNor.Services.SystemMonitorService obj, global::System.Int32 phase)
