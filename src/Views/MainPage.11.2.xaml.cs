@@ -484,14 +484,14 @@ public sealed partial class MainPage : Page
             // or bit 31 update these six elements.
             if((phase & ((1 << 0) | (1 << 31))) != 0)
             {
-                // Six elements (obj97, obj126, obj128, obj130, obj156, obj158) share one
+                // Six elements (obj97, obj126, obj128, obj130, obj153, obj157) share one
                 // Visibility, so the single-view controls appear and disappear as a group.
                 XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj97, obj);
                 XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj126, obj);
                 XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj128, obj);
                 XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj130, obj);
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj156, obj);
-                XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj158, obj);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj153, obj);
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj157, obj);
             }
         }
         private void Update_FitFillTooltip(global::System.String obj, int phase)

@@ -542,6 +542,39 @@ namespace SelvoNor.Views
                 case 224: // Views/MainPage.xaml line 2022
                     obj224 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
                     break;
+                case 225: // Views/MainPage.xaml (Picture menu)
+                    obj225 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.DropDownButton>(target);
+                    break;
+                case 226: // Views/MainPage.xaml (Picture menu)
+                    obj226 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.PathIcon>(target);
+                    break;
+                case 227: // Views/MainPage.xaml (Picture menu)
+                    obj227 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
+                    break;
+                case 228: // Views/MainPage.xaml (Picture menu)
+                    obj228 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Shapes.Ellipse>(target);
+                    break;
+                case 229: // Views/MainPage.xaml (Picture menu)
+                    obj229 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.MenuFlyoutSubItem>(target);
+                    break;
+                case 230: // Views/MainPage.xaml (Picture menu)
+                    obj230 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.MenuFlyoutItem>(target);
+                    break;
+                case 231: // Views/MainPage.xaml (Picture menu)
+                    obj231 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.MenuFlyoutItem>(target);
+                    break;
+                case 232: // Views/MainPage.xaml (Picture menu)
+                    obj232 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.MenuFlyoutSubItem>(target);
+                    break;
+                case 233: // Views/MainPage.xaml (Picture menu)
+                    obj233 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.MenuFlyoutItem>(target);
+                    break;
+                case 234: // Views/MainPage.xaml (Picture menu)
+                    obj234 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.MenuFlyoutSubItem>(target);
+                    break;
+                case 235: // Views/MainPage.xaml (Picture menu)
+                    obj235 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.MenuFlyoutItem>(target);
+                    break;
                 default:
                     break;
                 }

@@ -476,6 +476,88 @@ namespace SelvoNor.Views
                 }
                 obj.Message = value ?? global::System.String.Empty;
             }
+
+            public static void Set_Microsoft_UI_Xaml_Automation_AutomationProperties_HelpText(global::Microsoft.UI.Xaml.DependencyObject obj, global::System.String value, string targetNullValue)
+            {
+                if (value == null && targetNullValue != null)
+                {
+                    value = targetNullValue;
+                }
+                global::Microsoft.UI.Xaml.Automation.AutomationProperties.SetHelpText(obj, value ?? global::System.String.Empty);
+            }
+
+            public static void Set_Microsoft_UI_Xaml_Controls_IconElement_Foreground(global::Microsoft.UI.Xaml.Controls.IconElement obj, global::Microsoft.UI.Xaml.Media.Brush value, string targetNullValue)
+            {
+                if (value == null && targetNullValue != null)
+                {
+                    value = (global::Microsoft.UI.Xaml.Media.Brush) global::Microsoft.UI.Xaml.Markup.XamlBindingHelper.ConvertValue(typeof(global::Microsoft.UI.Xaml.Media.Brush), targetNullValue);
+                }
+                obj.Foreground = value;
+            }
+
+            public static void Set_Microsoft_UI_Xaml_Controls_SplitButton_Command(global::Microsoft.UI.Xaml.Controls.SplitButton obj, global::System.Windows.Input.ICommand value, string targetNullValue)
+            {
+                if (value == null && targetNullValue != null)
+                {
+                    value = (global::System.Windows.Input.ICommand) global::Microsoft.UI.Xaml.Markup.XamlBindingHelper.ConvertValue(typeof(global::System.Windows.Input.ICommand), targetNullValue);
+                }
+                obj.Command = value;
+            }
+
+            public static void Set_Microsoft_UI_Xaml_Controls_Primitives_RangeBase_Value(global::Microsoft.UI.Xaml.Controls.Primitives.RangeBase obj, global::System.Double value)
+            {
+                obj.Value = value;
+            }
+
+            public static void Set_Microsoft_UI_Xaml_UIElement_Opacity(global::Microsoft.UI.Xaml.UIElement obj, global::System.Double value)
+            {
+                obj.Opacity = value;
+            }
+
+            public static void Set_Microsoft_UI_Xaml_Controls_PathIcon_Data(global::Microsoft.UI.Xaml.Controls.PathIcon obj, global::Microsoft.UI.Xaml.Media.Geometry value, string targetNullValue)
+            {
+                if (value == null && targetNullValue != null)
+                {
+                    value = (global::Microsoft.UI.Xaml.Media.Geometry) global::Microsoft.UI.Xaml.Markup.XamlBindingHelper.ConvertValue(typeof(global::Microsoft.UI.Xaml.Media.Geometry), targetNullValue);
+                }
+                obj.Data = value;
+            }
+
+            public static void Set_Microsoft_UI_Xaml_Controls_ComboBox_PlaceholderText(global::Microsoft.UI.Xaml.Controls.ComboBox obj, global::System.String value, string targetNullValue)
+            {
+                if (value == null && targetNullValue != null)
+                {
+                    value = targetNullValue;
+                }
+                obj.PlaceholderText = value ?? global::System.String.Empty;
+            }
+
+            public static void Set_Microsoft_UI_Xaml_Controls_ItemsControl_ItemsSource(global::Microsoft.UI.Xaml.Controls.ItemsControl obj, global::System.Object value, string targetNullValue)
+            {
+                if (value == null && targetNullValue != null)
+                {
+                    value = (global::System.Object) global::Microsoft.UI.Xaml.Markup.XamlBindingHelper.ConvertValue(typeof(global::System.Object), targetNullValue);
+                }
+                obj.ItemsSource = value;
+            }
+
+            public static void Set_Microsoft_UI_Xaml_Controls_Primitives_Selector_SelectedItem(global::Microsoft.UI.Xaml.Controls.Primitives.Selector obj, global::System.Object value, string targetNullValue)
+            {
+                if (value == null && targetNullValue != null)
+                {
+                    value = (global::System.Object) global::Microsoft.UI.Xaml.Markup.XamlBindingHelper.ConvertValue(typeof(global::System.Object), targetNullValue);
+                }
+                obj.SelectedItem = value;
+            }
+
+            public static void Set_Microsoft_UI_Xaml_Controls_MenuFlyoutSubItem_Text(global::Microsoft.UI.Xaml.Controls.MenuFlyoutSubItem obj, global::System.String value, string targetNullValue)
+            {
+                if (value == null && targetNullValue != null)
+                {
+                    value = targetNullValue;
+                }
+                obj.Text = value ?? global::System.String.Empty;
+            }
         }
 
         private interface IMainPage_Bindings

@@ -29,7 +29,7 @@ namespace SelvoNor.Views
                 global::Microsoft.UI.Xaml.Visibility _visibility0 = dataRoot.TierBadgeVisibility(_string0);
                 if ((phase & ((1 << 0) | NOT_PHASED | DATA_CHANGED)) != 0)
                 {
-                    XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj133, _visibility0);
+                    XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj145, _visibility0);
                 }
             }
             private void Invoke_M_TierBadgeVisibility_2070236803(global::System.Int32 phase)
@@ -42,7 +42,7 @@ namespace SelvoNor.Views
                 global::Microsoft.UI.Xaml.Visibility _visibility0 = dataRoot.TierBadgeVisibility(_string0);
                 if ((phase & ((1 << 0) | NOT_PHASED | DATA_CHANGED)) != 0)
                 {
-                    XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj136, _visibility0);
+                    XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj148, _visibility0);
                 }
             }
             private void Invoke_M_TierBadgeVisibility_573650826(global::System.Int32 phase)
