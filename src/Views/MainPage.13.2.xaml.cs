@@ -25,7 +25,7 @@ public sealed partial class MainPage : Page
     {
         if (_appearanceSubscribed)
         {
-            StudioAppearance.Changed -= AppearanceChanged;
+            StudioAppearance.Changed -= ApplyStudioAppearanceOnUi;
             _appearanceSubscribed = false;
         }
         // Contrast and appearance subscriptions are tracked separately, so either one can be
@@ -33,7 +33,7 @@ public sealed partial class MainPage : Page
         if (!_contrastSubscribed) return;
         // The contrast flag is cleared in finally even when removing the handler throws, so a
         // second unsubscribe does not try again.
-        try { _accessibility.HighContrastChanged -= HighContrastChanged; }
+        try { _accessibility.HighContrastChanged -= OnAccessibilityChanged; }
         catch (COMException ex) when (ex.HResult == unchecked((int)0x80070490))
         {
             // 进程正在退出时 AccessibilitySettings 事件提供方可能已不可用 (0x80070490)
@@ -240,19 +240,19 @@ public sealed partial class MainPage : Page
         {
             // A phone frame is shown only if the publication token accepts it; with no token,
             // nothing is presented.
-            phonePublication?.TryPublish(() => PresentLatestFrame(backend));
+            phonePublication?.TryPublish(() => ApplyBackendRender(backend));
             return;
         }
-        if (backend == CaptureService.CaptureBackend.Native)
+        if (backend == CaptureService.CaptureBackend.NativeCore)
         {
             // The native path draws the frame itself only when the service does not publish the
             // current native presentation.
             if (!ViewModel.CaptureService.TryPublishCurrentNativePresentation(() => { }))
-                PresentLatestFrame(backend);
+                ApplyBackendRender(backend);
         }
         else
         {
-            PresentLatestFrame(backend);
+            ApplyBackendRender(backend);
         }
     }
 

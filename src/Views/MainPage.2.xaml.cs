@@ -56,7 +56,7 @@ namespace SelvoNor.Views
         {
             if (!ViewModel.IsDirectorMode) return true;
             if (_studioModeTransitionPending) return false;
-            if (!await ConfirmStudioModeSwitchAsync()) return false;
+            if (!await ConfirmStudioModeSwitchAsync(director: false)) return false;
             // Set only after confirmation so a cancelled dialog never leaves the flag stuck; the
             // finally block clears it on every exit path after this point, including throws and
             // early returns.
@@ -278,8 +278,8 @@ namespace SelvoNor.Views
             // Profile changes may arrive off the UI thread.
             ViewModel.AccountProfile.PropertyChanged += (_, __) =>
             {
-                if (DispatcherQueue.HasThreadAccess) UpdateLinkProfileChrome();
-                else DispatcherQueue.TryEnqueue(UpdateLinkProfileChrome);
+                if (DispatcherQueue.HasThreadAccess) Bind();
+                else DispatcherQueue.TryEnqueue(Bind);
             };
             var accessibility = new AccessibilitySettings();
             // These flags make the Loaded and Unloaded handlers idempotent, since a page can be
@@ -292,7 +292,7 @@ namespace SelvoNor.Views
                 {
                     if (!contrastSubscribed)
                     {
-                        accessibility.HighContrastChanged += OnHighContrastChanged;
+                        accessibility.HighContrastChanged += OnAccessibilityChanged;
                         contrastSubscribed = true;
                     }
                     if (!appearanceSubscribed)
@@ -304,9 +304,8 @@ namespace SelvoNor.Views
                 catch (Exception ex) { Logger.Error("MainPage", ex, "Accessibility registration failed"); }
                 // Theme resources and panels are reapplied on every load because a reloaded page
                 // may have missed theme changes while unloaded.
-                SelvoNor.Studio.StudioTheme.ApplyMainResources(this);
-                SelvoNor.Studio.FusionPanels.Refresh("MainPage");
-                UpdatePresentationState(restorePreview: false);
+                ApplyStudioAppearance();
+                ApplyBackendRender(ViewModel.CaptureService.ActiveBackend);
             };
             Unloaded += (_, __) =>
             {
@@ -314,7 +313,7 @@ namespace SelvoNor.Views
                 {
                     if (contrastSubscribed)
                     {
-                        accessibility.HighContrastChanged -= OnHighContrastChanged;
+                        accessibility.HighContrastChanged -= OnAccessibilityChanged;
                         contrastSubscribed = false;
                     }
                     if (appearanceSubscribed)
@@ -325,7 +324,7 @@ namespace SelvoNor.Views
                 }
                 catch (Exception ex) { Logger.Error("MainPage", ex, "Accessibility unregistration failed"); }
             };
-            ActualThemeChanged += (_, __) => UpdateThemeState();
+            ActualThemeChanged += (_, __) => ApplyStudioAppearance();
             SourceOutputOverlay.ViewModel = ViewModel;
             PerfAdviceBanner.ViewModel = ViewModel;
             HudOverlay.OpenLutStudioRequested += () =>
@@ -353,17 +352,17 @@ namespace SelvoNor.Views
             {
                 // Hub subscriptions are added on each load and removed on each unload so events
                 // never reach an unloaded page.
-                V21HubCoordinator.TabSelectionChanged += RefreshV21SidebarIa;
-                V21HubCoordinator.SidebarEnsureOpenRequested += RestoreV21HubSidebar;
-                PreviewVideoEnhancement.StateChanged += RefreshV21SidebarIa;
+                V21HubCoordinator.TabSelectionChanged += OnValueChangedUpdateBindings;
+                V21HubCoordinator.SidebarEnsureOpenRequested += EnsureSidebarVisibleOnUi;
+                PreviewVideoEnhancement.StateChanged += BindOnUi;
                 SidebarIaLayout.Apply(V21PictureSidebar, SettingsSidebar, V21HighlightSidebar);
             }
             Loaded += RefreshV21ProductIa;
             void DetachV21HubCoordination(object? v21Sender, RoutedEventArgs v21RoutedEventArgs)
             {
-                V21HubCoordinator.TabSelectionChanged -= RefreshV21SidebarIa;
-                V21HubCoordinator.SidebarEnsureOpenRequested -= RestoreV21HubSidebar;
-                PreviewVideoEnhancement.StateChanged -= RefreshV21SidebarIa;
+                V21HubCoordinator.TabSelectionChanged -= OnValueChangedUpdateBindings;
+                V21HubCoordinator.SidebarEnsureOpenRequested -= EnsureSidebarVisibleOnUi;
+                PreviewVideoEnhancement.StateChanged -= BindOnUi;
             }
             Unloaded += DetachV21HubCoordination;
             // Settings and the fullscreen HUD both open the monitoring tools at their own anchor.
@@ -482,7 +481,7 @@ namespace SelvoNor.Views
                     var phonePublication = backend == CaptureService.CaptureBackend.PhoneSource
                         ? ViewModel.CaptureService.CaptureCurrentPublication() : null;
                     DispatcherQueue.TryEnqueue(() =>
-                        UpdatePresentationState(backend));
+                        PublishCurrentPresentation(backend, phonePublication));
                 }
                 catch (Exception ex)
                 {
@@ -497,7 +496,7 @@ namespace SelvoNor.Views
                     {
                         // TryPublish runs the update only if this presentation is still current;
                         // an older request is dropped.
-                        presentation.TryPublish(() => UpdatePresentationState(presentation.Value));
+                        presentation.TryPublish(() => ApplyBackendRender(presentation.Value));
                     });
                 }
                 catch (Exception ex)

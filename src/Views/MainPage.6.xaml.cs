@@ -503,9 +503,9 @@ public sealed partial class MainPage
     {
         // Changed may be raised off the UI thread, so the update is marshalled to the dispatcher.
         if (DispatcherQueue.HasThreadAccess)
-            ApplyPhoneControlPresentation();
+            UpdatePhoneSourcePresentation();
         else
-            DispatcherQueue.TryEnqueue(ApplyPhoneControlPresentation);
+            DispatcherQueue.TryEnqueue(UpdatePhoneSourcePresentation);
     }
 
     private void OnLinkConnectionMetricsChanged(object? sender, PririliaLinkConnectionSnapshot snapshot)

@@ -22,6 +22,7 @@ using Microsoft.Windows.ApplicationModel.Resources;
 using Windows.Networking;
 using Windows.Networking.Connectivity;
 using Windows.Storage;
+using L = SelvoNor.Helpers.L10n;
 
 namespace SelvoNor.Views;
 
@@ -317,37 +318,37 @@ public sealed partial class MainPage
 
         var entries = new List<FeatureSearchDialog.Entry>
         {
-            SearchEntry(MenuRecordLabel, AppCommandId.ToggleRecording, "record rec"),
-            SearchEntry(ScreenshotLabel, AppCommandId.TakeScreenshot, "screenshot snapshot"),
-            SearchEntry(MenuMuteLabel, AppCommandId.ToggleMute, "mute audio sound"),
-            SearchEntry(L.L("desktop_menu/save_replay"), AppCommandId.SaveReplay, "replay"),
-            SearchEntry(L.L("shortcuts/mark_highlight"), AppCommandId.MarkHighlight, "highlight"),
-            SearchEntry(PictureMenuStyleLabel, AppCommandId.OpenLightStudio, "lut style look"),
-            SearchEntry(PictureMenuGuidesLabel, AppCommandId.OpenComposition, "guides grid composition"),
-            SearchEntry(PictureMenuAdjustLabel, AppCommandId.OpenAdjustment, "adjust brightness contrast"),
-            SearchEntry(PictureMenuBeautyLabel, AppCommandId.OpenBeauty, "beauty skin portrait"),
-            SearchEntry(MenuAndroidPhoneSourceLabel, AppCommandId.OpenAndroidPhoneSource, "link pririlia phone"),
-            SearchEntry(SingleViewModeLabel, AppCommandId.ShowSingleView, "single"),
-            SearchEntry(DirectorModeLabel, AppCommandId.ShowDirector, "director studio"),
-            SearchEntry(MenuPreviewFitLabel, AppCommandId.TogglePreviewFit, "fit fill"),
-            SearchEntry(MenuFullscreenLabel, AppCommandId.ToggleFullscreen, "fullscreen game"),
-            SearchEntry(MenuCompactPreviewLabel, AppCommandId.ToggleCompactPreview, "mini compact"),
-            SearchEntry(MenuAlwaysOnTopLabel, AppCommandId.ToggleAlwaysOnTop, "pin top"),
-            SearchEntry(MenuSidebarLabel, AppCommandId.ToggleSidebar, "sidebar"),
-            SearchEntry(RefreshLabel, AppCommandId.RefreshDevices, "refresh reconnect"),
-            SearchEntry(MenuSelectDeviceLabel, AppCommandId.SelectDevice, "device source"),
-            SearchEntry(MenuOpenOutputLabel, AppCommandId.OpenOutputFolder, "folder output"),
-            SearchEntry(MenuSettingsLabel, AppCommandId.OpenSettings, "settings"),
-            SearchEntry(MenuAccountLabel, AppCommandId.ShowAccount, "account login"),
-            SearchEntry(MenuProLabel, AppCommandId.ShowPro, "pro ultra membership"),
-            SearchEntry(IsSimpleLayout ? SwitchToClassicLabel : L.L("main/layout/switch_to_simple"),
+            CaptureStudioEntry(MenuRecordLabel, AppCommandId.ToggleRecording, "record rec"),
+            CaptureStudioEntry(ScreenshotLabel, AppCommandId.TakeScreenshot, "screenshot snapshot"),
+            CaptureStudioEntry(MenuMuteLabel, AppCommandId.ToggleMute, "mute audio sound"),
+            CaptureStudioEntry(L.L("desktop_menu/save_replay"), AppCommandId.SaveReplay, "replay"),
+            CaptureStudioEntry(L.L("shortcuts/mark_highlight"), AppCommandId.MarkHighlight, "highlight"),
+            CaptureStudioEntry(PictureMenuStyleLabel, AppCommandId.OpenLightStudio, "lut style look"),
+            CaptureStudioEntry(PictureMenuGuidesLabel, AppCommandId.OpenComposition, "guides grid composition"),
+            CaptureStudioEntry(PictureMenuAdjustLabel, AppCommandId.OpenAdjustment, "adjust brightness contrast"),
+            CaptureStudioEntry(PictureMenuBeautyLabel, AppCommandId.OpenBeauty, "beauty skin portrait"),
+            CaptureStudioEntry(MenuAndroidPhoneSourceLabel, AppCommandId.OpenAndroidPhoneSource, "link pririlia phone"),
+            CaptureStudioEntry(SingleViewModeLabel, AppCommandId.ShowSingleView, "single"),
+            CaptureStudioEntry(DirectorModeLabel, AppCommandId.ShowDirector, "director studio"),
+            CaptureStudioEntry(MenuPreviewFitLabel, AppCommandId.TogglePreviewFit, "fit fill"),
+            CaptureStudioEntry(MenuFullscreenLabel, AppCommandId.ToggleFullscreen, "fullscreen game"),
+            CaptureStudioEntry(MenuCompactPreviewLabel, AppCommandId.ToggleCompactPreview, "mini compact"),
+            CaptureStudioEntry(MenuAlwaysOnTopLabel, AppCommandId.ToggleAlwaysOnTop, "pin top"),
+            CaptureStudioEntry(MenuSidebarLabel, AppCommandId.ToggleSidebar, "sidebar"),
+            CaptureStudioEntry(RefreshLabel, AppCommandId.RefreshDevices, "refresh reconnect"),
+            CaptureStudioEntry(MenuSelectDeviceLabel, AppCommandId.SelectDevice, "device source"),
+            CaptureStudioEntry(MenuOpenOutputLabel, AppCommandId.OpenOutputFolder, "folder output"),
+            CaptureStudioEntry(MenuSettingsLabel, AppCommandId.OpenSettings, "settings"),
+            CaptureStudioEntry(MenuAccountLabel, AppCommandId.ShowAccount, "account login"),
+            CaptureStudioEntry(MenuProLabel, AppCommandId.ShowPro, "pro ultra membership"),
+            CaptureStudioEntry(IsSimpleLayout ? SwitchToClassicLabel : L.L("main/layout/switch_to_simple"),
                 AppCommandId.ToggleSimpleLayout, "layout simple classic"),
-            SearchEntry(QuickStartLabel, AppCommandId.ShowQuickStart, "guide new"),
-            SearchEntry(MenuGuideLabel, AppCommandId.ShowV2Guide, "guide help"),
-            SearchEntry(MenuShortcutsLabel, AppCommandId.ShowShortcuts, "shortcuts keys"),
-            SearchEntry(MenuTroubleshootingLabel, AppCommandId.ShowTroubleshooting, "help problem"),
-            SearchEntry(MenuFeedbackLabel, AppCommandId.ShowFeedback, "feedback"),
-            SearchEntry(MenuCheckUpdatesLabel, AppCommandId.CheckUpdates, "update"),
+            CaptureStudioEntry(QuickStartLabel, AppCommandId.ShowQuickStart, "guide new"),
+            CaptureStudioEntry(MenuGuideLabel, AppCommandId.ShowV2Guide, "guide help"),
+            CaptureStudioEntry(MenuShortcutsLabel, AppCommandId.ShowShortcuts, "shortcuts keys"),
+            CaptureStudioEntry(MenuTroubleshootingLabel, AppCommandId.ShowTroubleshooting, "help problem"),
+            CaptureStudioEntry(MenuFeedbackLabel, AppCommandId.ShowFeedback, "feedback"),
+            CaptureStudioEntry(MenuCheckUpdatesLabel, AppCommandId.CheckUpdates, "update"),
         };
 
         // The GIF entry has no AppCommand, so it carries a null command. Inserting it at index 5
@@ -465,7 +466,7 @@ public sealed partial class MainPage
     /// <summary>
     /// A check mark is put in front of the label while preview enhancement is enabled.
     /// </summary>
-    public string MenuV21ToggleLabel => PreviewVideoEnhancement.CurrentConfig.Enabled
+    public string MenuV21ToggleLabel => PreviewVideoEnhancement.CurrentConfig.Enabled != 0
         ? "✓ " + L.L("video_enhancement/title")
         : L.L("video_enhancement/title");
     public string MenuV21CompareLabel => L.L("v21_hub/top_compare_ab");
