@@ -42,6 +42,9 @@ internal sealed record StudioSceneLayer
 
     internal Guid RuntimeId => Id;
 
+    /// <summary>The shown share of the source picture, for resize gestures.</summary>
+    internal StudioPictureDimensions PictureDimensions => new(CropWidth, CropHeight, Stretched);
+
     /// <summary>The stored recipe, or a smoothing-only recipe built from BeautyAmount.</summary>
     internal PortraitBeautyRecipeV2 EffectiveBeautyRecipe => BeautyRecipe ?? new() { Smoothing = BeautyAmount };
 

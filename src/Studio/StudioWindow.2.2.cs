@@ -29,7 +29,7 @@ internal sealed partial class StudioWindow : UserControl
             else
                 await PrepareAsync();
             if (_started)
-                await EnumerateCamerasAsync();
+                await RefreshCamerasAsync();
         }
         catch (Exception exception)
         {

@@ -12,7 +12,7 @@ namespace SelvoNor.Studio
 {
     internal sealed partial class StudioWindow : UserControl
     {
-        async void ShowPictureLook(object sender, RoutedEventArgs e) => await ShowPictureLookAsync(_selectedSource);
+        async void ShowPictureLook(object sender, RoutedEventArgs e) => await ShowPictureLookDialogAsync(_selectedSource);
 
         async void ShowPictureAdjustments(object sender, RoutedEventArgs e) => await ShowPictureAdjustmentsAsync(_selectedSource, true);
         void UnlockedDraftAction(Action<Button> action, object sender)

@@ -89,9 +89,9 @@ sealed partial class StudioWindow : UserControl
             else panel.Children.Add(slider);
         }
         var close = new Button { Content = T("s_30c5738deb"), HorizontalAlignment = HorizontalAlignment.Stretch };
-        close.Click += (_, _) => layer.CropFlyout?.Hide();
+        close.Click += (_, _) => _cropFlyout?.Hide();
         var flyout = new Flyout { Content = panel };
-        flyout.Closed += (_, _) => { gesture = pointerDown = false; layer.CropFlyout = null; PublishGesture(); };
+        flyout.Closed += (_, _) => { gesture = pointerDown = false; _cropFlyout = null; _cropEdit = null; EndGesture(); PublishGesture(); };
         panel.Children.Add(close);
         V2FeatureGuideDialog.AttachWorkspaceHelp(panel, V2GuideFeature.cropResize);
         // **The visual crop and numeric picture-in-picture controls share this drawer.**
@@ -130,6 +130,8 @@ sealed partial class StudioWindow : UserControl
         tabs.TabItems.Add(new TabViewItem { Header = T("s_b13607fa15"), IsClosable = false, Content = geometryPanel });
         tabs.SelectionChanged += (sender, _) => { if (_cropTab is not null && sender is TabView view && view.SelectedItem is TabViewItem selected) _cropTab.IsSelected = ReferenceEquals(selected, _cropTab); };
         flyout.Content = tabs;
+        _cropTab = (TabViewItem)tabs.TabItems[0];
+        _cropFlyout = flyout; _cropEdit = (source, layer.RuntimeId, editedSceneId);
         flyout.ShowAt(anchor);
     }
 
@@ -270,7 +272,7 @@ sealed partial class StudioWindow : UserControl
             if (!changed) ApplyScene(_scene.Draft, true, false, out _);
             origin = null; args.Handled = true;
         };
-        control.PointerCaptureLost += (sender, _) => { active = false; _dragging = false; ReleaseGesture(sender); if (origin is not null) ApplyScene(_scene.Draft, true, false, out _); origin = null; };
+        control.PointerCaptureLost += (sender, args) => { active = false; _dragging = false; ReleaseGesture(sender); if (origin is not null) ApplyScene(_scene.Draft, true, false, out _); origin = null; };
         control.PointerCanceled += (sender, _) => { active = false; _dragging = false; ReleaseGesture(sender); origin = null; };
     }
 }

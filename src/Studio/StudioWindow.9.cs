@@ -23,39 +23,39 @@ internal sealed partial class StudioWindow : UserControl
         header.Children.Add(headerActions);
         mixer.Children.Add(header);
 
-        _audioMixerRows.Children.Add(BuildAudioRow(T(""), 0, (gain, mute) => SetMixerChannel(0, gain, mute), _mixerGains[0], _mixerMutes[0], false, null));
+        _audioMixerRows.Children.Add(BuildAudioRow(T(""), 0, (gain, mute) => ConfigureMixer(0, gain, mute), _mixerGains[0], _mixerMutes[0], false, null));
         var audioAction = new Button { Content = T("s_702ea93379") };
-        audioAction.Click += (_, _) => OnAudioActionClick();
+        audioAction.Click += ResetPrimaryMixer;
 
         // Microphone settings flyout
-        var microphone = new ComboBox
+        microphone = new ComboBox
         {
             DisplayMemberPath = "Name",
             HorizontalAlignment = HorizontalAlignment.Stretch,
             Header = T(""),
         };
         AutomationProperties.SetAutomationId(microphone, "StudioMicrophoneDevice");
-        RefreshMicrophoneDevices(microphone);
-        microphone.SelectionChanged += (_, _) => OnMicrophoneSelectionChanged(microphone);
+        _ = RefreshMicrophonesAsync();
+        microphone.SelectionChanged += OnMicrophoneSelectionChanged;
 
         var microphoneSettings = new StackPanel { Spacing = 6 };
         AutomationProperties.SetAutomationId(microphoneSettings, "StudioMicrophoneSettings");
         microphoneSettings.Children.Add(microphone);
         microphoneSettings.Children.Add(_microphoneState);
-        _audioMixerRows.Children.Add(BuildAudioRow(T(""), 1, (gain, mute) => SetMixerChannel(1, gain, mute), _mixerGains[1], _mixerMutes[1], false, null));
+        _audioMixerRows.Children.Add(BuildAudioRow(T(""), 1, (gain, mute) => ConfigureMixer(1, gain, mute), _mixerGains[1], _mixerMutes[1], false, null));
 
         var microphoneRefresh = new Button { Content = T("") };
         AutomationProperties.SetAutomationId(microphoneRefresh, "StudioMicrophoneRefresh");
-        microphoneRefresh.Click += (_, _) => RefreshMicrophoneDevices(microphone);
+        microphoneRefresh.Click += RefreshMicrophonesOnDemand;
         microphoneSettings.Children.Add(microphoneRefresh);
 
-        var microphoneCheck = new Button { Content = T("") };
+        microphoneCheck = new Button { Content = T("") };
         AutomationProperties.SetAutomationId(microphoneCheck, "StudioMicrophoneCheck");
-        microphoneCheck.Click += (_, _) => CheckMicrophone(microphone, microphoneCheck);
+        microphoneCheck.Click += CheckMicrophone;
         microphoneSettings.Children.Add(microphoneCheck);
 
         var microphoneFlyout = new Flyout { Content = microphoneSettings };
-        microphoneFlyout.Closed += (_, _) => OnMicrophoneFlyoutClosed(microphone);
+        microphoneFlyout.Closed += CancelMicrophoneCheck;
         var microphoneButton = new Button { Content = T(""), Flyout = microphoneFlyout };
         AutomationProperties.SetAutomationId(microphoneButton, "StudioMicrophoneSettings");
         headerActions.Children.Add(microphoneButton);
@@ -63,7 +63,7 @@ internal sealed partial class StudioWindow : UserControl
         // System audio settings flyout
         var systemSettings = new StackPanel { Spacing = 6 };
         systemSettings.Children.Add(new TextBlock { Text = T(""), TextWrapping = TextWrapping.Wrap, FontSize = 12 });
-        var playback = new ComboBox
+        playback = new ComboBox
         {
             DisplayMemberPath = "Name",
             Header = T(""),
@@ -71,16 +71,16 @@ internal sealed partial class StudioWindow : UserControl
         };
         AutomationProperties.SetAutomationId(systemSettings, "StudioSystemAudioSettings");
         AutomationProperties.SetAutomationId(playback, "StudioSystemAudioDevice");
-        RefreshPlaybackDevices(playback);
+        _ = RefreshPlaybackDevicesAsync();
         systemSettings.Children.Add(playback);
         _systemPlayback = playback;
 
-        var systemStart = new ToggleButton { Content = T("s_6bc9561585") };
+        systemStart = new ToggleButton { Content = T("s_6bc9561585") };
         AutomationProperties.SetAutomationId(systemStart, "StudioSystemAudioStart");
         _systemStart = systemStart;
-        systemStart.Click += (_, _) => ToggleSystemAudio(playback, systemStart);
+        systemStart.Click += AttachSystemAsync;
         systemSettings.Children.Add(systemStart);
-        _audioMixerRows.Children.Add(BuildAudioRow(Environment.MachineName + " · " + T(""), 9, (gain, mute) => SetMixerChannel(9, gain, mute), _mixerGains[9], _mixerMutes[9], false, null));
+        _audioMixerRows.Children.Add(BuildAudioRow(Environment.MachineName + " · " + T(""), 9, (gain, mute) => ConfigureMixer(9, gain, mute), _mixerGains[9], _mixerMutes[9], false, null));
         systemSettings.MaxWidth = 380;
 
         var systemButton = new Button { Content = T(""), Flyout = new Flyout { Content = systemSettings } };
@@ -102,7 +102,7 @@ internal sealed partial class StudioWindow : UserControl
 
         // Sound status flyout
         var audioSecondaryAction = new Button { Content = T("s_3bbb67530f") };
-        audioSecondaryAction.Click += (_, _) => OnAudioSecondaryActionClick();
+        audioSecondaryAction.Click += MuteAllAudio;
         var soundPanel = new StackPanel { Spacing = 8, MaxWidth = 360 };
         soundPanel.Children.Add(audioAction);
         soundPanel.Children.Add(_audioMeters);
@@ -114,7 +114,7 @@ internal sealed partial class StudioWindow : UserControl
 
         _retryMonitor = new Button();
         AutomationProperties.SetAutomationId(_retryMonitor, "StudioMonitorRetry");
-        _retryMonitor.Click += (_, _) => RetryMonitor();
+        _retryMonitor.Click += EnableMonitorOutput;
         soundPanel.Children.Add(_retryMonitor);
         RefreshAudioRestartRequiredState();
 
@@ -130,7 +130,7 @@ internal sealed partial class StudioWindow : UserControl
         RefreshAudioRestartRequiredState();
 
         _retryAudioSave = new Button { Content = T(""), Visibility = Visibility.Collapsed };
-        _retryAudioSave.Click += (_, _) => RetryAudioSave();
+        _retryAudioSave.Click += SaveAudioSettings;
         soundPanel.Children.Add(_retryAudioSave);
 
         controls.Children.Add(mixer);
