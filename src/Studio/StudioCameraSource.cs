@@ -27,6 +27,7 @@ internal sealed class StudioCameraSource : IAsyncDisposable
 	/// Missing means no frame for 1.5 s after the first one, or no first frame within 2 s of a
 	/// successful start; before start it is never missing.
 	/// </summary>
+	internal bool Closed => Volatile.Read(ref _closed) != 0;
 	internal bool IsMissing =>
 		LastFrame != 0 ? Environment.TickCount64 - LastFrame > 1500 :
 		_startedAt != 0 && Environment.TickCount64 - _startedAt > 2000;

@@ -22,6 +22,7 @@ sealed class StudioVideoFileSource : IAsyncDisposable
     readonly SemaphoreSlim _commands = new(1, 1);
     ulong _handle;
     bool _disposed;
+    internal bool Closed => Volatile.Read(ref _disposed);
     /// <summary>
     /// A fresh start begins from position zero with State 1 and no looping.
     /// </summary>

@@ -67,6 +67,21 @@ internal sealed class StudioSceneEditor
     internal void Undo(){if(_undo.Count==0)return;_redo.Add(Draft.Copy());Draft=_undo[^1];_undo.RemoveAt(_undo.Count-1);}
     internal void Redo(){if(_redo.Count==0)return;_undo.Add(Draft.Copy());Draft=_redo[^1];_redo.RemoveAt(_redo.Count-1);}
 
+    /// <summary>Drops the undo and redo history, so that undo never crosses into the scene that was left.</summary>
+    internal void Reject()
+    {
+        _undo.Clear();
+        _redo.Clear();
+    }
+
+    /// <summary>Removes <paramref name="source"/> from the draft unless it is the picture being edited or the Primary.</summary>
+    internal bool RemoveUnselectedSource(int source, int selectedSource)
+    {
+        if (source == 0 || source == selectedSource || !Draft.Layers.Any(layer => layer.Source == source)) return false;
+        Remove(source);
+        return true;
+    }
+
     internal void CommitApplied()
     {
         Applied = Draft.Copy();

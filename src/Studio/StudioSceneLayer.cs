@@ -48,6 +48,11 @@ internal sealed record StudioSceneLayer
     /// <summary>The stored recipe, or a smoothing-only recipe built from BeautyAmount.</summary>
     internal PortraitBeautyRecipeV2 EffectiveBeautyRecipe => BeautyRecipe ?? new() { Smoothing = BeautyAmount };
 
+    /// <summary>The picture's beauty recipe is the one of the built-in preset <paramref name="presetId"/>.</summary>
+    internal bool MatchesPortraitBeautyPreset(string presetId) =>
+        PortraitBeautyPresetsV2.Find(presetId) is { } preset &&
+        EffectiveBeautyRecipe.Normalize() == preset.Recipe.Normalize();
+
     /// <summary>
     /// Transform bits handed to native code: 1 horizontal mirror, 2 vertical mirror, 4 stretch,
     /// quarter turns in bits 3 and 4.

@@ -25,6 +25,12 @@ internal sealed record StudioSceneLibrary{
  }
  internal static string CleanName(string name)=>new(name.Trim()
   .Where(character=>!char.IsControl(character)).Take(64).ToArray());
+ /// <summary>The selected scene renamed to <paramref name="name"/> (cleaned); an empty name keeps the old one.</summary>
+ internal StudioSceneLibrary WithSelectedName(string name){
+  var clean=CleanName(name);
+  if(clean.Length==0)return this;
+  return this with{Scenes=Scenes.Select(entry=>entry.Id==SelectedId?entry with{Name=clean}:entry).ToArray()};
+ }
  internal string NextSceneName(string prefix){
   // The root is cut to 60 characters so that the root plus a space and a number stays within the
   // 64-character name limit.

@@ -140,7 +140,7 @@ internal sealed partial class StudioWindow : UserControl
         _started && !_closed && !_previewFailed && !_programReviewPending
             ? StudioPhoneControlScope.Resolve(
                 _scene.Draft, _sceneLibrary?.SelectedId ?? Guid.Empty, selectedSource, _previewPresented, _showingCurrent,
-                _vm.StudioHasConnectedPrimaryLink, _vm.CurrentStudioPrimaryDescriptor().Kind)
+                _vm.StudioHasConnectedPrimaryLink, _vm.CurrentStudioPrimaryDescriptor().Identity)
             : null;
 
     /// <summary>

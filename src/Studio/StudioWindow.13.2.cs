@@ -61,16 +61,16 @@ try
         var currentPrimary = _vm.CurrentStudioPrimaryDescriptor();
         var primary = _vm.StudioPrimaryVideoDevice ?? _vm.SelectedVideoDevice;
         var alignLegacyBuiltInMirror = primary?.IsBuiltInCamera == true
-            && !string.IsNullOrWhiteSpace(currentPrimary.DeviceId);
+            && !string.IsNullOrWhiteSpace(currentPrimary.Identity);
         StudioScene AlignLegacySceneMirror(StudioScene scene)
             => !alignLegacyBuiltInMirror
                 ? scene
-                : scene.AlignLegacyPrimaryMirror(currentPrimary.DeviceId, _initialSingleViewAppearance.Mirrored);
+                : scene.AlignLegacyPrimaryMirror(currentPrimary.Identity, _initialSingleViewAppearance.Mirrored);
         StudioSceneLibrary AlignLegacyLibraryMirror(StudioSceneLibrary sceneLibrary)
             => !alignLegacyBuiltInMirror
                 ? sceneLibrary
                 : sceneLibrary.AlignLegacyPrimaryMirror(
-                    currentPrimary.DeviceId,
+                    currentPrimary.Identity,
                     _initialSingleViewAppearance.Mirrored);
         var libraryJson = ReadSceneSetting(SceneLibraryKey, "Studio.Director.SceneLibrary.v1");
         if (libraryJson.Length > 0)

@@ -91,7 +91,7 @@ internal sealed partial class StudioWindow : UserControl
         if (!StudioReplayTargetPolicy.TryResolveMainPicture(
                 committedScene,
                 selected,
-                new Snapshot<StudioReplaySourceOwner>(owner),
+                new[] { owner },
                 out var result) ||
             !IsCurrentMainReplaySelection(session, result))
             return false;

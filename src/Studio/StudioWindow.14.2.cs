@@ -209,7 +209,7 @@ internal sealed partial class StudioWindow : UserControl
                     _epochs.GetValueOrDefault(source) == epoch,
                 () => _links.TryGetValue(source, out var link)
                     ? link.PhoneSource.CurrentConnectionMetrics : null,
-                trustedReconnectEndpoint, expedited: !addToCurrentScene && reconnectSource == 0 &&
+                trustedReconnectEndpoint, allowPrimaryUsbSetup: !addToCurrentScene && reconnectSource == 0 &&
                     expectedRestore is null);
             await DialogHelper.ShowAsync(dialog);
             return dialog.PrimaryUsbSetupRequested;

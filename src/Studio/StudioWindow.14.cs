@@ -109,8 +109,8 @@ internal sealed partial class StudioWindow : UserControl {
                 if (_closed || _sceneLibrary == null) return false;
                 StudioSceneLibrary collectionBefore = RememberDraftInLibrary();
                 var selected = collectionBefore.Scenes.First(item => item.Id == id);
-                if (!_vm.Membership.Context.CanCreateScene(selected.Scene) ||
-                    selected.Audio.Length > CloudEntitlementContext.CreativeIndices.MaxOutputTracks) {
+                if (!StudioCapacity.Admits(selected.Scene, _vm.CreationAllowance) ||
+                    selected.Audio.Length > _mixerGains.Length) {
                     ExplainSceneQuota();
                     return false;
                 }
@@ -122,7 +122,7 @@ internal sealed partial class StudioWindow : UserControl {
                     : restoredCollection;
                 await SaveNamedSceneAuxiliaryAsync();
                 _pendingSceneAudio = selectedAudio;
-                if (!ApplySelectedSceneRuntime(reconnectVideo: _device != null))
+                if (!ApplySelectedSceneRuntime(reconnectVideo: _started))
                     return false;
                 return true;
             });

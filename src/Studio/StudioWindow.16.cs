@@ -248,7 +248,7 @@ internal sealed partial class StudioWindow : UserControl
 
     private async Task<int> FreeRetainedLinkSlotAsync()
     {
-        int free = FirstFreeRetainedLinkSlot();
+        int free = NextAuxiliarySlot();
         if (free != 0) return free;
         foreach (var occupied in _occupied.Where(slot => !_reservedLinkSlots.Contains(slot) &&
             !IsRetainedLinkSession(slot) &&
@@ -259,7 +259,7 @@ internal sealed partial class StudioWindow : UserControl
             _occupied.Remove(occupied);
             if (_closed) return 0;
         }
-        return FirstFreeRetainedLinkSlot();
+        return NextAuxiliarySlot();
     }
 
     private void ExplainRetainedLinkSlotsFull()

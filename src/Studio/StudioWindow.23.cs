@@ -169,7 +169,7 @@ internal sealed partial class StudioWindow
                     _scene.Update(primary);
                 }
             }
-            if (!await PreflightKnownDraftInputsAsync(primary.Identity))
+            if (!await RestoreLayerSourcesAsync(primary.Identity))
             {
                 return RejectDirectorApply("draft_source_unavailable", _draftStatus.Text);
             }

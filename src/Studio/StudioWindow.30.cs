@@ -47,7 +47,7 @@ internal sealed partial class StudioWindow : UserControl
 		// strength and yields a null look on apply.
 		var neutral = new LutCardItem("", L10n.L("lut/neutral"), "", "", transparent, "lut_neutral_reference_v1.jpg", transparent, transparent, new Thickness(0.0));
 		LutCardItem[] items = LutContractGenerated.BuiltinLooks
-			.Select(look => new LutCardItem(look.Id, PictureLookName(look), "", "Preview/" + Path.GetFileName(look.PreviewAssetPath), transparent, "lut_neutral_reference_v1.jpg", transparent, transparent, new Thickness(0.0)))
+			.Select(look => new LutCardItem(look.Id, PictureLookName(look), "", "Preview/" + Path.GetFileName(look.PreviewFileName), transparent, "lut_neutral_reference_v1.jpg", transparent, transparent, new Thickness(0.0)))
 			.Prepend(neutral)
 			.ToArray();
 		StudioPictureLook current = selected.Look;

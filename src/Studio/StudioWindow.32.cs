@@ -280,7 +280,7 @@ internal sealed partial class StudioWindow : UserControl
             return false;
         }
         return await window.AddLinkAsync(0, trustedReconnectEndpoint: trustedReconnectEndpoint,
-            addToDirector: vm.IsDirectorMode);
+            addToCurrentScene: vm.IsDirectorMode);
     }
 
     private static async Task<StudioWindow?> EnsureLinkWorkspaceAsync(MainViewModel vm)

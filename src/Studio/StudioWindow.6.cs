@@ -51,11 +51,12 @@ internal sealed partial class StudioWindow : UserControl
             AutomationProperties.SetAutomationId(rowCommand, "StudioSelectSource" + layer.Source);
             AutomationProperties.SetItemStatus(rowCommand, $"{layerName}: {(layer.Mirrored ? T("s_337c901167") : T("s_aabf4b3b44"))}; {T("s_7dfba6ec06")}: {(layer.VerticallyMirrored ? T("s_337c901167") : T("s_aabf4b3b44"))}; {T("s_07ce992166")}: {layer.QuarterTurns * 90}°; {(layer.Locked ? T("s_48d1d462f3") : T("s_72db2f8542"))}");
             ToolTipService.SetToolTip(rowCommand, layerName is "iPhone" or "Android" ? $"{layerName} · {T("s_d265790207")}" : layerName);
-            rowCommand.Click += async (_, _) => { if (!SelectSourceForEditing(layer.Source)) Log.Write("StudioSource", $"source={layer.Source}", "windows.sources", data: new() { ["area"] = "windows.sources", ["origin"] = "row", ["action"] = "select", ["result"] = "skipped" }); };
+            rowCommand.Click += async (_, _) => { if (!SelectSourceForEditing(layer.Source)) Logger.Log("StudioSource", $"source={layer.Source} area=windows.sources origin=row action=select result=skipped"); };
             Grid.SetColumnSpan(rowCommand, 6); row.Children.Add(rowCommand);
             Button roundToolButton(int column, string glyph, string tip, Action? action)
             {
-                var button = UiFactory.IconButton(glyph, tip); button.OverrideAutomationName(tip);
+                var button = new Button { Content = new FontIcon { Glyph = glyph, FontSize = 13 }, Padding = new Thickness(4), MinWidth = 28, MinHeight = 28 };
+                ToolTipService.SetToolTip(button, tip); AutomationProperties.SetName(button, tip);
                 button.HorizontalAlignment = HorizontalAlignment.Center;
                 AutomationProperties.SetAutomationId(button, action is not null ? layer.Source.ToString() : (tip == T("s_769d175d59") ? "StudioSourceToggle" : tip == T("s_57d7b2b3c5") ? "StudioSourceLock" : tip == T("s_e0ee41a86c") ? "StudioSourceDuplicate" : "StudioSourceMore") + layer.Source);
                 if (action is not null) button.Click += (_, _) =>
@@ -64,7 +65,7 @@ internal sealed partial class StudioWindow : UserControl
                     {
                         action();
                     }
-                    catch (Exception e) { _vm.LogError("StudioSourceRow", e); try { Log.WriteException("StudioSourceRow", e, "windows.sources", data: new() { ["area"] = "windows.sources", ["source"] = layer.Source.ToString() }); } catch { } }
+                    catch (Exception e) { Logger.Error("StudioSourceRow", e, $"area=windows.sources source={layer.Source}"); }
                 };
                 Grid.SetColumn(button, column); row.Children.Add(button);
                 return button;

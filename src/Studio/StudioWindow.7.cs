@@ -116,7 +116,7 @@ sealed partial class StudioWindow : UserControl
                 if (refreshing || sender is not NumberBox changed || double.IsNaN(changed.Value)) return;
                 if (!StudioPictureGeometry.TryReplace(layer.Layout, current, (float)(changed.Value / 100), out var geometry, out var reason))
                 {
-                    _vm.Toast(T(reason));
+                    _vm.ShowToast(T(reason));
                     return;
                 }
                 CommitCrop(currentLayer => currentLayer with { Layout = geometry }, changed);
@@ -259,7 +259,7 @@ sealed partial class StudioWindow : UserControl
                 : StudioPictureGeometry.Move(start, (float)((point.Position.X - press.X) / _editCanvas.ActualWidth), (float)((point.Position.Y - press.Y) / _editCanvas.ActualHeight));
             if (!result.Ok)
             {
-                _vm.Toast(T(result.Reason));
+                _vm.ShowToast(T(result.Reason));
                 return;
             }
             changed = CommitCrop(action => action with { Layout = result.Geometry }, sender) || changed;

@@ -166,7 +166,7 @@ internal sealed partial class StudioWindow : UserControl
                 separateAudio == 0 ? null
                     : FreezeIndependentAudioTrackOrder(separateAudio),
                 singleLinkRecording
-                    ? WindowsMembershipFeature.SingleLinkStudioRecording
+                    ? WindowsMembershipFeature.RecordingSingle
                     : WindowsMembershipFeature.StudioRecording);
             var receipt = _session.RecordingSavedPath;
             if (receipt is not null) _ = NotifyRecordingSavedAsync(receipt);

@@ -208,8 +208,8 @@ internal sealed partial class StudioWindow
             // none is chosen, rather than zeros.
             if (beautyOnly)
             {
-                (estheticPreset.SelectedItem as BeautyChoice ??
-                 PortraitBeautyPresetsV2.All.First()).Recipe.Apply(
+                ((estheticPreset.SelectedItem as BeautyChoice)?.Recipe ??
+                 PortraitBeautyPresetsV2.All.First().Recipe).Apply(
                     beautyStrength, beautyLift, beautyWarmth,
                     beautyContrast, beautyRosiness);
                 return;
