@@ -1,0 +1,102 @@
+using SelvoNor.CoreLogic;
+using SelvoNor.Studio;
+
+namespace ElreRio.Tests.Studio;
+
+/// <summary>The studio window's rules that run without WinUI: crop and picture geometry, scene selection, phone control scope.</summary>
+public class StudioWindowRulesTests
+{
+    private static StudioSceneLayer Picture(int slot, StudioSourceKind kind = StudioSourceKind.Image) => new()
+    {
+        Source = slot, Kind = kind, Identity = "pic-" + slot, Name = "Pic " + slot, Layout = StudioLayout.Default(slot)
+    };
+
+    [Fact]
+    public void Crop_edges_move_alone_and_always_leave_one_percent_of_the_source()
+    {
+        var layer = StudioPictureGeometry.Crop(Picture(1), 0, .3);
+        Assert.Equal((.3f, .7f, 0f, 1f), (layer.CropX, layer.CropWidth, layer.CropY, layer.CropHeight));
+
+        layer = StudioPictureGeometry.Crop(layer, 1, .9);
+        Assert.Equal(.3f, layer.CropX);
+        Assert.Equal(.01f, layer.CropWidth, 4);
+        Assert.True(layer.IsValid);
+
+        layer = StudioPictureGeometry.Crop(layer, 3, .25);
+        Assert.Equal((0f, .75f), (layer.CropY, layer.CropHeight));
+    }
+
+    [Fact]
+    public void Moves_stay_in_the_frame_and_only_unstretched_pictures_keep_their_shape_on_corner_drags()
+    {
+        var start = new StudioLayout(.5f, .5f, .4f, .2f);
+        Assert.Equal(new StudioLayout(.6f, 0f, .4f, .2f), StudioPictureGeometry.Move(start, .3f, -.9f).Geometry);
+
+        var kept = StudioPictureGeometry.Resize(start, new(1, 1, Stretched: false), 1, 1, .1f, 0f);
+        var free = StudioPictureGeometry.Resize(start, new(1, 1, Stretched: true), 1, 1, .1f, 0f);
+        Assert.True(kept.Ok && free.Ok);
+        Assert.Equal(2f, kept.Geometry.Width / kept.Geometry.Height, 3);
+        Assert.Equal(.2f, free.Geometry.Height, 4);
+
+        Assert.False(StudioPictureGeometry.Resize(start, new(0, 1, false), 1, 1, .1f, 0f).Ok);
+        Assert.False(StudioPictureGeometry.TryReplace(start, 0, float.NaN, out var unchanged, out var reason));
+        Assert.Equal(start, unchanged);
+        Assert.NotEmpty(reason);
+    }
+
+    [Fact]
+    public void Selecting_a_scene_drops_undo_and_only_an_unselected_picture_is_rolled_back()
+    {
+        var editor = new StudioSceneEditor();
+        editor.Add(Picture(1));
+        editor.Add(Picture(2, StudioSourceKind.Link));
+        editor.Reject();
+        Assert.False(editor.CanUndo || editor.CanRedo);
+
+        Assert.False(editor.RemoveUnselectedSource(2, selectedSource: 2));
+        Assert.False(editor.RemoveUnselectedSource(0, selectedSource: 1));
+        Assert.True(editor.RemoveUnselectedSource(2, selectedSource: 1));
+        Assert.Equal([0, 1], editor.Draft.Layers.Select(layer => layer.Source));
+    }
+
+    [Fact]
+    public void Naming_renames_only_the_selected_scene_and_an_empty_name_keeps_it()
+    {
+        var first = new StudioNamedScene { Name = "One" };
+        var second = new StudioNamedScene { Name = "Two" };
+        var library = new StudioSceneLibrary { SelectedId = second.Id, Scenes = [first, second] };
+
+        var renamed = library.WithSelectedName("  Stage\n ");
+        Assert.Equal(["One", "Stage"], renamed.Scenes.Select(scene => scene.Name));
+        Assert.Same(library, library.WithSelectedName(" \t"));
+    }
+
+    [Fact]
+    public void Phone_control_scope_needs_a_visible_connected_picture_and_names_its_input_generation()
+    {
+        var scene = new StudioScene { Layers = [new StudioScene().Layers[0], Picture(3, StudioSourceKind.Link)] };
+        var sceneId = Guid.NewGuid();
+        Assert.NotNull(StudioPhoneControlScope.Resolve(scene, sceneId, 0, true, false, true, "link-a"));
+        Assert.Null(StudioPhoneControlScope.Resolve(scene, sceneId, 3, true, false, true, "link-a"));
+        Assert.Null(StudioPhoneControlScope.Resolve(scene, sceneId, 0, true, false, false, "link-a"));
+
+        var layer = scene.Layers[1];
+        var runtime = new StudioSourceRuntime(StudioSourceKind.Link, layer.Identity, 7, layer.RuntimeId);
+        var scope = StudioPhoneControlScope.ResolveLink(scene, sceneId, 3, true, false, true, runtime, 7);
+        Assert.NotNull(scope);
+        Assert.Null(StudioPhoneControlScope.ResolveLink(scene, sceneId, 3, true, false, true, runtime, 8));
+        Assert.Null(StudioPhoneControlScope.ResolveLink(scene, sceneId, 3, true, false, false, runtime, 7));
+        var hidden = scene with { Layers = [scene.Layers[0], layer with { Visible = false }] };
+        Assert.Null(StudioPhoneControlScope.ResolveLink(hidden, sceneId, 3, true, false, true, runtime, 7));
+    }
+
+    [Fact]
+    public void A_picture_matches_a_beauty_preset_only_with_that_presets_recipe()
+    {
+        var preset = PortraitBeautyPresetsV2.All[1];
+        var layer = Picture(1) with { BeautyRecipe = preset.Recipe };
+        Assert.True(layer.MatchesPortraitBeautyPreset(preset.Id));
+        Assert.False(layer.MatchesPortraitBeautyPreset(PortraitBeautyPresetsV2.All[0].Id));
+        Assert.False(layer.MatchesPortraitBeautyPreset("unknown"));
+    }
+}
