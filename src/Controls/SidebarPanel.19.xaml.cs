@@ -74,9 +74,9 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
             {
                 switch (e.PropertyName)
                 {
-                    case nameof(MainViewModel.IsRecordingState):
-                    case nameof(MainViewModel.RecordingStabilityWarning):
-                    case nameof(MainViewModel.RecordingStabilityWarningReason):
+                    case "IsRecordingState":
+                    case "RecordingStabilityWarning":
+                    case "RecordingStabilityWarningReason":
                     case nameof(MainViewModel.IsRecordingPaused):
                     {
                         if (DispatcherQueue.HasThreadAccess)
@@ -85,74 +85,74 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
                             DispatcherQueue.TryEnqueue(SafeUpdateBindings);
                         break;
                     }
-                    case nameof(MainViewModel.StatusHeadline):
+                    case "StatusHeadline":
                     case nameof(MainViewModel.SignalHealthState):
-                    case nameof(MainViewModel.AndroidReplicaProgressMessage):
-                    case nameof(MainViewModel.AndroidReplicaProgressPercent):
-                    case nameof(MainViewModel.SelectedDevice):
-                    case nameof(MainViewModel.SelectedResolution):
-                    case nameof(MainViewModel.SelectedFramerate):
-                    case nameof(MainViewModel.SelectedChannelMixMode):
+                    case "AndroidReplicaProgressMessage":
+                    case "AndroidReplicaProgressPercent":
+                    case "SelectedDevice":
+                    case "SelectedResolution":
+                    case "SelectedFramerate":
+                    case "SelectedChannelMixMode":
                     case nameof(MainViewModel.IsAudioEnabled):
                     case nameof(MainViewModel.IsAudioMuted):
                     case nameof(MainViewModel.SelectedAudioDevice):
                     case nameof(MainViewModel.PhoneSourceStatus):
-                    case nameof(MainViewModel.IsPassthroughEnabled):
-                    case nameof(MainViewModel.PassthroughDelayMs):
-                    case nameof(MainViewModel.DelayDescMessage):
-                    case nameof(MainViewModel.IsHighlightEnabled):
-                    case nameof(MainViewModel.IsHighlightSoftWarningMode):
-                    case nameof(MainViewModel.IsAudioDetectEnabled):
-                    case nameof(MainViewModel.IsVisualDetectEnabled):
-                    case nameof(MainViewModel.IsAutoSaveRunning):
-                    case nameof(MainViewModel.AutoSaveRemainingSeconds):
-                    case nameof(MainViewModel.AudioThr):
-                    case nameof(MainViewModel.VisualThr):
-                    case nameof(MainViewModel.IsOcrDetectEnabled):
-                    case nameof(MainViewModel.CustomDetectKeywords):
-                    case nameof(MainViewModel.IsAudioVideoCombinedHighlight):
-                    case nameof(MainViewModel.CooldownSeconds):
-                    case nameof(MainViewModel.ExtensionSeconds):
-                    case nameof(MainViewModel.IsMotionBlurReduceEnabled):
-                    case nameof(MainViewModel.SelectedLutCurveId):
-                    case nameof(MainViewModel.SelectedLutStrength):
-                    case nameof(MainViewModel.IsHdrCorrectionEnabled):
-                    case nameof(MainViewModel.IsCustomResolutionPending):
-                    case nameof(MainViewModel.IsCustomFpsPending):
-                    case nameof(MainViewModel.IsCustomVideoPending):
-                    case nameof(MainViewModel.AreOutputSettingsPendingRestart):
-                    case nameof(MainViewModel.IsFilePredictStarted):
-                    case nameof(MainViewModel.SelectedScaleMode):
+                    case "IsPassthroughEnabled":
+                    case "PassthroughDelayMs":
+                    case "DelayDescMessage":
+                    case "IsHighlightEnabled":
+                    case "IsHighlightSoftWarningMode":
+                    case "IsAudioDetectEnabled":
+                    case "IsVisualDetectEnabled":
+                    case "IsAutoSaveRunning":
+                    case "AutoSaveRemainingSeconds":
+                    case "AudioThr":
+                    case "VisualThr":
+                    case "IsOcrDetectEnabled":
+                    case "CustomDetectKeywords":
+                    case "IsAudioVideoCombinedHighlight":
+                    case "CooldownSeconds":
+                    case "ExtensionSeconds":
+                    case "IsMotionBlurReduceEnabled":
+                    case "SelectedLutCurveId":
+                    case "SelectedLutStrength":
+                    case "IsHdrCorrectionEnabled":
+                    case "IsCustomResolutionPending":
+                    case "IsCustomFpsPending":
+                    case "IsCustomVideoPending":
+                    case "AreOutputSettingsPendingRestart":
+                    case "IsFilePredictStarted":
+                    case "SelectedScaleMode":
                     case nameof(MainViewModel.IsMirrored):
-                    case nameof(MainViewModel.IsRecordingModeLocked):
-                    case nameof(MainViewModel.SelectedRecordingMode):
-                    case nameof(MainViewModel.IsReplayBufferEnabled):
-                    case nameof(MainViewModel.ReplayBufferMinutes):
-                    case nameof(MainViewModel.SelectedQualityTier):
-                    case nameof(MainViewModel.FilenamePrefix):
-                    case nameof(MainViewModel.UseMediaDateFolders):
-                    case nameof(MainViewModel.RecordingDir):
-                    case nameof(MainViewModel.ScreenshotDir):
-                    case nameof(MainViewModel.ReplayDir):
-                    case nameof(MainViewModel.LogDir):
-                    case nameof(MainViewModel.IsManualBitrateCapped):
-                    case nameof(MainViewModel.MaxBitrateKbps):
+                    case "IsRecordingModeLocked":
+                    case "SelectedRecordingMode":
+                    case "IsReplayBufferEnabled":
+                    case "ReplayBufferMinutes":
+                    case "SelectedQualityTier":
+                    case "FilenamePrefix":
+                    case "UseMediaDateFolders":
+                    case "RecordingDir":
+                    case "ScreenshotDir":
+                    case "ReplayDir":
+                    case "LogDir":
+                    case "IsManualBitrateCapped":
+                    case "MaxBitrateKbps":
                     case nameof(MainViewModel.BitrateDisplay):
-                    case nameof(MainViewModel.Brightness):
-                    case nameof(MainViewModel.Contrast):
-                    case nameof(MainViewModel.Saturation):
-                    case nameof(MainViewModel.SelectedRecordingResolution):
-                    case nameof(MainViewModel.HardwareIdOffered):
-                    case nameof(MainViewModel.IsSharingMonitorWithSetup):
-                    case nameof(MainViewModel.SelectedEncoder):
-                    case nameof(MainViewModel.SlowCapModeNotice):
+                    case "Brightness":
+                    case "Contrast":
+                    case "Saturation":
+                    case "SelectedRecordingResolution":
+                    case "HardwareIdOffered":
+                    case "IsSharingMonitorWithSetup":
+                    case "SelectedEncoder":
+                    case "SlowCapModeNotice":
                     case nameof(MainViewModel.PictureControlScope):
-                    case nameof(MainViewModel.HlHourlyLimit):
+                    case "HlHourlyLimit":
                     case nameof(MainViewModel.HlHourlySaveCount):
-                    case nameof(MainViewModel.SidebarSessionLabel):
-                    case nameof(MainViewModel.SidebarCumulativeLabel):
-                    case nameof(MainViewModel.SidebarSystemLabel):
-                    case nameof(MainViewModel.SidebarChipLabel):
+                    case "SidebarSessionLabel":
+                    case "SidebarCumulativeLabel":
+                    case "SidebarSystemLabel":
+                    case "SidebarChipLabel":
                         ScheduleSidebarRefresh(fullBindings: true);
                         NotifyDisplayProperties(
                             nameof(AudioStatusText),
@@ -161,19 +161,19 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
                             nameof(LutStrengthVisibility));
                         break;
                     case nameof(MainViewModel.UserDataState):
-                    case nameof(MainViewModel.PresetCount):
+                    case "PresetCount":
                         _languageState = ViewModel?.UserDataState ?? new UserDataUiState();
                         ScheduleSidebarRefresh(fullBindings: false);
                         RefreshUserDataDialog();
                         break;
-                    case nameof(MainViewModel.AudioLevelPercent):
-                    case nameof(MainViewModel.TimeDisplay):
-                    case nameof(MainViewModel.VisualDiffPercent):
-                    case nameof(MainViewModel.AudioScore):
-                    case nameof(MainViewModel.VisualScore):
+                    case "AudioLevelPercent":
+                    case "TimeDisplay":
+                    case "VisualDiffPercent":
+                    case "AudioScore":
+                    case "VisualScore":
                     case nameof(MainViewModel.StatusText):
-                    case nameof(MainViewModel.CaptureHealthSummary):
-                    case nameof(MainViewModel.HealthDisplay):
+                    case "CaptureHealthSummary":
+                    case "HealthDisplay":
                         ScheduleSidebarRefresh(fullBindings: false);
                         RefreshUserDataDialog();
                         break;
