@@ -285,7 +285,7 @@ public sealed partial class HubFirmwareWindow : Window
                 Padding = new Thickness(2, 0, 2, 0),
                 VerticalAlignment = VerticalAlignment.Center
             };
-            versionHintLink.Click += (_, _) => HelpWindow.OpenTroubleshooting();
+            versionHintLink.Click += async (_, _) => await ShowFaqAsync("version_choice");
             verHint.Children.Add(versionHintLink);
             Grid.SetColumn(verHint, 1);
             verHeader.Children.Add(verHint);
@@ -660,7 +660,7 @@ public sealed partial class HubFirmwareWindow : Window
                 Padding = new Thickness(0, 2, 0, 2),
                 HorizontalAlignment = HorizontalAlignment.Left
             };
-            connectHintLink.Click += (_, _) => HelpWindow.OpenTroubleshooting();
+            connectHintLink.Click += async (_, _) => await ShowFaqAsync("connect_troubleshoot");
             connectStack.Children.Add(connectHintLink);
 
             GuidedPanel.Children.Add(new Border
@@ -695,24 +695,9 @@ public sealed partial class HubFirmwareWindow : Window
                 && devices.Count == 1)
             {
                 var recheck = new Button { Content = L("recheck_device") };
+                // The guided recheck reports its own failures in the status text.
                 recheck.Click += async (_, _) =>
-                {
-                    try
-                    {
-                        var json = await _client.RecheckOperationAsync(recheckOpId);
-                        // Progress is moved to the awaiting-device stage at 26 before the returned
-                        // status is applied, so the refresh renders over that stage.
-                        OperationProgress.Report(new FirmwareOperationProgress(StageAwaitingDevice, 26,
-                            L("recovery_awaiting_device"), null, false, null));
-                        await ApplyFirmwareStatusRefreshAsync(json);
-                    }
-                    catch (Exception ex)
-                    {
-                        // Any failure from the recheck or the refresh is shown as an alert instead
-                        // of escaping the async click handler.
-                        await Alert(ex.Message);
-                    }
-                };
+                    await OnGuidedRecheckAsync(recheckOpId, HubFirmwareClient.Text(devices[0], "device_id"), detectedProduct);
                 recheckCard.Children.Add(recheck);
             }
             GuidedPanel.Children.Add(recheckCard);

@@ -54,7 +54,7 @@ namespace SelvoNor.Views
             case 6:
                 {
                     this.ExportButton = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.Button>(target);
-                    ((global::Microsoft.UI.Xaml.Controls.Button)target).Click += this.OnExport;
+                    ((global::Microsoft.UI.Xaml.Controls.Button)target).Click += this.ExportDiagnostics_Click;
                 }
                 break;
             case 7:
@@ -166,7 +166,7 @@ namespace SelvoNor.Views
             case 27:
                 {
                     this.SendFeedbackButton = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.Button>(target);
-                    ((global::Microsoft.UI.Xaml.Controls.Button)target).Click += this.OnSendFeedback;
+                    ((global::Microsoft.UI.Xaml.Controls.Button)target).Click += this.Help_Click;
                 }
                 break;
             case 28:
