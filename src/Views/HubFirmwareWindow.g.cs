@@ -243,7 +243,7 @@ namespace SelvoNor.Views {
                 {
                     var p = global::System.Math.Clamp(value.GetDouble(), 0, 1);
                     Progress.IsIndeterminate = false;
-                    Progress.Value = p;
+                    Progress.Value = p * 100;
                     percent = $" ({((int)global::System.Math.Round(p * 100))}%)";
                 }
                 else
