@@ -332,6 +332,17 @@ namespace SelvoNor.Views {
                     GuidedPanel.Children.Add(BuildGuidedStepper(0, false));
             });
 
+        private void CleanupOnce()
+        {
+            if (Interlocked.Exchange(ref _cleanupStarted, 1) != 0) return;
+            _closed = true;
+            L10n.LanguageChanged -= OnLanguageChanged;
+            _usbDebounce.Stop();
+            _client.Stop();
+            try { if (_usbWatcher.Status is Windows.Devices.Enumeration.DeviceWatcherStatus.Started or Windows.Devices.Enumeration.DeviceWatcherStatus.EnumerationCompleted) _usbWatcher.Stop(); }
+            catch (InvalidOperationException ex) { Helpers.Logger.Error("HubFirmware", ex, "USB watcher was already stopped during window cleanup"); }
+        }
+
         /// <summary>Footer warning line plus its localized action.</summary>
         private void UpdateFooterDisclaimer()
         {
@@ -375,6 +386,16 @@ namespace SelvoNor.Views {
                 StatusText.Text = L("error");
             }
             finally { SetBusy(false); }
+        }
+
+        private void TrackUsb(string id, bool added)
+        {
+            if (_closed || string.IsNullOrWhiteSpace(id)) return;
+            var mayAffectState = HubFirmwareClient.IsSupportedHubUsbDeviceId(id);
+            var changed = added ? mayAffectState && _supportedUsbDevices.Add(id) : _supportedUsbDevices.Remove(id);
+            if (!_usbWatcherReady || !changed) return;
+            _usbDebounce.Stop();
+            _usbDebounce.Start();
         }
     }
 }
