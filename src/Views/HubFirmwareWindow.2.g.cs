@@ -54,7 +54,7 @@ namespace SelvoNor.Views
             case 6:
                 {
                     this.ExportButton = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.Button>(target);
-                    ((global::Microsoft.UI.Xaml.Controls.Button)target).Click += this.ExportDiagnostics_Click;
+                    ((global::Microsoft.UI.Xaml.Controls.Button)target).Click += this.OnExport;
                 }
                 break;
             case 7:
@@ -166,7 +166,7 @@ namespace SelvoNor.Views
             case 27:
                 {
                     this.SendFeedbackButton = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.Button>(target);
-                    ((global::Microsoft.UI.Xaml.Controls.Button)target).Click += this.Help_Click;
+                    ((global::Microsoft.UI.Xaml.Controls.Button)target).Click += this.OnSendFeedback;
                 }
                 break;
             case 28:

@@ -23,7 +23,7 @@ namespace SelvoNor.Views;
 
 public sealed partial class HubFirmwareWindow : Window
 {
-    private async void ExportDiagnostics_Click(object sender, RoutedEventArgs e)
+    private async void OnExport(object sender, RoutedEventArgs e)
     {
         // Re-entry guard: a second click while an interaction or client request is running, or
         // after close, does nothing; the flag is set before the first await so no overlapping

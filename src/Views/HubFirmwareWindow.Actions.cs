@@ -117,7 +117,7 @@ public sealed partial class HubFirmwareWindow
         if (!_client.RecoveryRequired) await RefreshAsync().ConfigureAwait(true);
     }
 
-    private async void Help_Click(object sender, RoutedEventArgs e)
+    private async void OnSendFeedback(object sender, RoutedEventArgs e)
     {
         // Needs a XamlRoot because the help dialog is hosted on it; otherwise the click is
         // ignored.
