@@ -65,4 +65,23 @@ public sealed class HubFirmwareWindowTests
         Assert.Equal("—", Call<string>(null, "SafeDeviceField", device, "vid"));
         Assert.Equal("—", Call<string>(null, "SafeDeviceField", device, "pid"));
     }
+
+    [Fact]
+    public void UsbChanges_AreTrackedForEverySupportedHubOnly()
+    {
+        var window = (HubFirmwareWindow)RuntimeHelpers.GetUninitializedObject(typeof(HubFirmwareWindow));
+        GC.SuppressFinalize(window);
+        var tracked = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        typeof(HubFirmwareWindow).GetField("_supportedUsbDevices", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(window, tracked);
+        var trackUsb = typeof(HubFirmwareWindow).GetMethod("TrackUsb", BindingFlags.NonPublic | BindingFlags.Instance)!;
+
+        // Before the watcher's first enumeration completes, devices are only recorded.
+        foreach (var id in new[] { @"\\?\USB#VID_050D&PID_5361#A1", @"\\?\USB#VID_343C&PID_0000#B2", @"\\?\USB#VID_046D&PID_C52B#C3" })
+            trackUsb.Invoke(window, new object[] { id, true });
+
+        Assert.Equal(2, tracked.Count);
+        Assert.DoesNotContain(tracked, id => id.Contains("VID_046D"));
+        trackUsb.Invoke(window, new object[] { @"\\?\USB#VID_050D&PID_5361#A1", false });
+        Assert.Single(tracked);
+    }
 }
