@@ -176,13 +176,13 @@ namespace SelvoNor.Controls
                 fps = 60.0;
 
             return new AudioSyncInputs(
-                mode: _mode,
-                baseCaptureLatencyMs: 18.0,
-                enhancementGpuP95Ms: p95,
-                enhancementEnabled: gpu.GlobalEnabled,
-                frameGenEnabled: fgActive,
-                measuredFps: fps,
-                manualOffsetMs: _manualOffsetMs);
+                Mode: _mode,
+                BaseCaptureLatencyMs: 18.0,
+                EnhancementGpuP95Ms: p95,
+                EnhancementEnabled: gpu.GlobalEnabled,
+                FrameGenActive: fgActive,
+                SourceFps: fps,
+                ManualOffsetMs: _manualOffsetMs);
         }
 
         private void RefreshStateAndApply(bool pushToNative)

@@ -2712,6 +2712,29 @@ namespace SelvoNor.Controls
 
             partial class HudOverlay_obj1_BindingsTracking
             {
+                private global::System.WeakReference<HudOverlay_obj1_Bindings> weakRefToBindingObj;
+                private global::SelvoNor.ViewModels.MainViewModel cache_ViewModel = null;
+                private long tokenDPC_ViewModel = 0;
+
+                public HudOverlay_obj1_BindingsTracking(HudOverlay_obj1_Bindings obj)
+                {
+                    weakRefToBindingObj = new global::System.WeakReference<HudOverlay_obj1_Bindings>(obj);
+                }
+
+                public HudOverlay_obj1_Bindings TryGetBindingObject()
+                {
+                    HudOverlay_obj1_Bindings bindingObject = null;
+                    if (weakRefToBindingObj != null)
+                    {
+                        weakRefToBindingObj.TryGetTarget(out bindingObject);
+                        if (bindingObject == null)
+                        {
+                            weakRefToBindingObj = null;
+                        }
+                    }
+                    return bindingObject;
+                }
+
                 public void PropertyChanged_(object sender, global::System.ComponentModel.PropertyChangedEventArgs e)
                 {
                     HudOverlay.HudOverlay_obj1_Bindings bindings = this.TryGetBindingObject();

@@ -111,7 +111,7 @@ public sealed partial class HudOverlay : UserControl
     {
         get
         {
-            var clock = ViewModel?.UserDataClock(DateTimeOffset.Now, useSeconds: false) ?? DateTime.Now.ToString("HH:mm");
+            var clock = ViewModel?.UserDataClock(DateTimeOffset.Now, includeDate: false) ?? DateTime.Now.ToString("HH:mm");
             var timer = _preview is not null
                 ? _preview.GameTimer
                 : (ViewModel?.IsGameTimerRunning == true ? ViewModel.GameTimerDisplay : "");
@@ -194,8 +194,8 @@ public sealed partial class HudOverlay : UserControl
     public string SaveClipIcon => SaveClipSavesReplay ? "\uE892" : "\uE735";
     public Visibility SaveClipLockVisibility =>
         ViewModel == null || !IsSingleViewMode || ViewModel.CanUseMembershipFeature(SaveClipSavesReplay
-            ? WindowsMembershipFeature.RecordingReplayBuffer
-            : WindowsMembershipFeature.LiveHighlightMarking)
+            ? WindowsMembershipFeature.Replay
+            : WindowsMembershipFeature.Highlight)
             ? Visibility.Collapsed
             : Visibility.Visible;
     public SolidColorBrush SaveClipIconBrush => SaveClipSavesReplay

@@ -216,7 +216,7 @@ public sealed partial class HudOverlay : UserControl, INotifyPropertyChanged
 
     public Visibility ReplayButtonVisibility => ViewModel?.RecordingMode == RecordingMode.SilentReplay ? Visibility.Visible : Visibility.Collapsed;
     public string HealthDetailText => ViewModel?.SystemMonitor is { } monitor ? $"{monitor.ThermalDisplay} · MEM {monitor.MemoryDisplay}" : "";
-    public SolidColorBrush HealthGradeColor => (ViewModel?.SystemMonitor.HealthGrade ?? HealthGrade.Unknown) switch
+    public SolidColorBrush HealthGradeColor => ViewModel?.SystemMonitor.HealthGrade switch
     {
         HealthGrade.Excellent => new(Color.FromArgb(255, 52, 199, 89)),
         HealthGrade.Good => new(Color.FromArgb(255, 0, 122, 255)),

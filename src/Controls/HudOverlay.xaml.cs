@@ -76,11 +76,11 @@ public sealed partial class HudOverlay : UserControl, INotifyPropertyChanged
         // be raised on the UI thread.
         if (DispatcherQueue.HasThreadAccess)
         {
-            NotifyDisplayProperties(nameof(HlHealthSummary), nameof(HlHealthLevel));
+            NotifyDisplayProperties(nameof(HealthGradeText), nameof(HealthGradeColor));
         }
         else
         {
-            DispatcherQueue.TryEnqueue(() => NotifyDisplayProperties(nameof(HlHealthSummary), nameof(HlHealthLevel)));
+            DispatcherQueue.TryEnqueue(() => NotifyDisplayProperties(nameof(HealthGradeText), nameof(HealthGradeColor)));
         }
     }
 

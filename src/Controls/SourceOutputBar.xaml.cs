@@ -81,8 +81,9 @@ public sealed partial class SourceOutputBar : UserControl
                 PerformanceAdvisor.ExpandBanner();
                 break;
             case PerfAdviceKind.Banner:
-            case PerfAdviceKind.Fallback:
-            case PerfAdviceKind.Toast:
+            case PerfAdviceKind.AutoLowered:
+            case PerfAdviceKind.RestoreOffer:
+            case PerfAdviceKind.GpuError:
                 PerformanceAdvisor.Restore();
                 break;
         }
@@ -1077,7 +1078,7 @@ public sealed partial class SourceOutputBar : UserControl
         double frameGenOutput = 0;
         if (cfg.FrameGen && drArmed)
         {
-            bool frameGenPausedForCompare = (drHold || cfg.CompareMode != PreviewCompareMode.Off) && cfg.PauseFrameGenDuringCompare;
+            bool frameGenPausedForCompare = (drHold || cfg.CompareMode != (int)PreviewVideoEnhancement.CompareKind.Off) && cfg.PauseFrameGenDuringCompare;
             FrameGenAdvice genAdvice = FrameGenAdvisor.Evaluate(sourceFps, DisplayRefreshRate.CurrentHz,
                 cfg.IsOpticalFlow, cfg.FrameGenMultiplier, cfg.OutputFpsCap);
             if (frameGenPausedForCompare)
@@ -1202,8 +1203,8 @@ public sealed partial class SourceOutputBar : UserControl
             AudioMuted = vm.IsAudioMuted,
             AudioSyncOffsetMs = syncMs,
             DegradeLevel = proFresh ? proNative.BudgetDegradeLevel : 0,
-            DroppedFrames = nativeFresh ? native.BusySkips : 0,
-            PresentedFrames = nativeFresh ? native.EnhancedPresents : 0,
+            DroppedFrames = nativeFresh ? (long)native.BusySkips : 0,
+            PresentedFrames = nativeFresh ? (long)native.EnhancedPresents : 0,
             GpuName = monitor.HasGpuTelemetry && !string.IsNullOrWhiteSpace(monitor.GpuName)
                 ? monitor.GpuName
                 : null,

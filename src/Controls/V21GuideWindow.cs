@@ -81,7 +81,7 @@ public sealed class V21GuideWindow : Window
         // Stored in a field so the exact same delegate instance can be unsubscribed in
         // OnWindowClosed; a fresh lambda there would not match and the handler would stay
         // attached.
-        _onSessionFinished = _ =>
+        _onSessionFinished = session =>
         {
             // SessionFinished may be raised off the UI thread, so the reload is marshalled to this
             // window's dispatcher before touching any controls.

@@ -164,7 +164,7 @@ namespace SelvoNor.Controls
 
             // Browser-record inherit hint
             var source = RecordingSourcePolicy.Parse(AppSettings.Instance.Get<int>("recording.source.v1", 2));
-            var sourceKey = source == RecordingSourceOption.OriginalAudio
+            var sourceKey = source == RecordingSourceChoice.Original
                 ? "enh_panel/win/source2/original"
                 : "enh_panel/win/source2/enhanced";
             _recordingInheritNote.Text = L10n.L("win/highlight/inherits_format", L10n.L(sourceKey));

@@ -381,7 +381,7 @@ public sealed class V21ToolbarPill : UserControl
             var choices = VideoEnhancementControls.CompareChoices();
             if (_splitQuick.SelectedIndex < choices.Count)
             {
-                VideoEnhancementControls.SetCompareMode(choices[_splitQuick.SelectedIndex].Mode);
+                VideoEnhancementControls.SetCompareMode(choices[_splitQuick.SelectedIndex].Kind);
             }
         };
 
@@ -426,7 +426,7 @@ public sealed class V21ToolbarPill : UserControl
         AutomationProperties.SetAutomationId(_pillButton, "ToolbarV21PillButton");
         Content = _pillButton;
 
-        _onSessionFinished = _ => DispatcherQueue.TryEnqueue(() => _ = RefreshInboxBadgeAsync());
+        _onSessionFinished = session => DispatcherQueue.TryEnqueue(() => _ = RefreshInboxBadgeAsync());
 
         Loaded += OnLoaded;
         Unloaded += OnUnloaded;
@@ -603,7 +603,7 @@ public sealed class V21ToolbarPill : UserControl
 
             var choices = VideoEnhancementControls.CompareChoices();
             _splitQuick.ItemsSource = choices.Select(c => c.Label).ToList();
-            _splitQuick.SelectedIndex = choices.ToList().FindIndex(c => (int)c.Mode == state.CompareMode);
+            _splitQuick.SelectedIndex = choices.ToList().FindIndex(c => (int)c.Kind == state.CompareMode);
 
             StylePopoverToggle(_compareBtn, on && cfg.CompareMode != 0);
             StylePopoverToggle(_smooth60Btn, on && cfg.FrameGenMode == 1);

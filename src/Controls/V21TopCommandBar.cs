@@ -243,7 +243,7 @@ public sealed class V21TopCommandBar : UserControl
 
         // Kept in a field so OnUnloaded can remove the same delegate instance it added. The event
         // may fire off the UI thread, so the badge refresh is marshalled through the dispatcher.
-        _onSessionFinished = _ => DispatcherQueue.TryEnqueue(() => _ = RefreshInboxBadgeAsync());
+        _onSessionFinished = session => DispatcherQueue.TryEnqueue(() => _ = RefreshInboxBadgeAsync());
 
         Loaded += OnLoaded;
         Unloaded += OnUnloaded;

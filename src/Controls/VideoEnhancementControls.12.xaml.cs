@@ -41,7 +41,7 @@ public sealed partial class VideoEnhancementControls : UserControl
         // Clamping before the cast keeps the stored target inside 0..4 even if the combo holds
         // more items than the enum has values.
         var t = (W.Wave2DownscaleBackTarget)Math.Clamp(_srDownscaleTargetCombo.SelectedIndex, 0, 4);
-        P.UpdateWave2State(w => w.SrDownscaleBackTarget = t);
+        PreviewVideoEnhancement.UpdateWave2State(w => w.SrDownscaleBackTarget = t);
     }
 
     private void OnSrEngineChanged(object sender, SelectionChangedEventArgs e)
@@ -103,7 +103,7 @@ public sealed partial class VideoEnhancementControls : UserControl
     private void OnSetHdrInput(object sender, SelectionChangedEventArgs e)
     {
         if (_isSyncingPro || _hdrInputCombo.SelectedIndex < 0) return;
-        P.SetHdrInputForced(_hdrInputCombo.SelectedIndex == 1);
+        PreviewVideoEnhancement.SetHdrInputForced(_hdrInputCombo.SelectedIndex == 1);
     }
 
     private void OnActiveZoneChanged(object sender, SelectionChangedEventArgs e)
@@ -161,9 +161,9 @@ public sealed partial class VideoEnhancementControls : UserControl
     {
         if (_isSyncingPro || _ezShapeCombo.SelectedIndex < 0) return;
         int shape = _ezShapeCombo.SelectedIndex == 1 ? 1 : 0;
-        // Shape and feather apply only to the main zone; its position and size are copied
-        // unchanged.
-        MutatePro(x => x.WithMainZone(x.ZoneX, x.ZoneY, x.ZoneW, x.ZoneH, shape, x.ZoneFeather));
+        // Shape and feather apply to the active zone (the main zone or an extra one); its position
+        // and size are copied unchanged.
+        MutatePro(x => MutateZone(x, _activeZoneIndex, z => z with { Shape = shape }, zone0Shape: shape));
     }
 
     private void OnSetZoneFeather(object sender, RangeBaseValueChangedEventArgs e)
@@ -173,7 +173,7 @@ public sealed partial class VideoEnhancementControls : UserControl
         // 0.0125 shows as "0.013".
         var f = Math.Clamp((float)e.NewValue, 0.002f, 0.05f);
         _ezFeatherValText.Text = f.ToString("0.000", CultureInfo.InvariantCulture);
-        MutatePro(x => x.WithMainZone(x.ZoneX, x.ZoneY, x.ZoneW, x.ZoneH, x.ZoneShape, f));
+        MutatePro(x => MutateZone(x, _activeZoneIndex, z => z with { Feather = f }, zone0Feather: f));
     }
 
     // —— 自定义预设（V21CustomPresetStore）——

@@ -285,7 +285,7 @@ public sealed partial class VideoEnhancementControls : UserControl
         if (_outputSyncing || _isSyncingUi) return;
         var choice = ReferenceEquals(sender, RecordingSourceOriginalRadio)
             ? RecordingSourceChoice.Original
-            : RecordingSourceChoice.CurrentPreview;
+            : RecordingSourceChoice.MatchPreview;
         AppSettings.Instance.Set("recording.source.v1", (int)choice);
         // The new choice is applied natively before the card is refreshed, so the refresh reads
         // the resulting NativeMatchPreviewSupported state. Listeners are notified last, after the
@@ -299,7 +299,7 @@ public sealed partial class VideoEnhancementControls : UserControl
     {
         var recording = DataContext is MainViewModel vm && vm.IsRecording;
         var decision = RecordingSourcePolicy.Decide(
-            RecordingSourcePolicy.Parse(AppSettings.Instance.Get<int>("recording.source.v1", (int)RecordingSourceChoice.CurrentPreview)),
+            RecordingSourcePolicy.Parse(AppSettings.Instance.Get<int>("recording.source.v1", (int)RecordingSourceChoice.MatchPreview)),
             RecordingSourceSync.NativeMatchPreviewSupported,
             recording);
         _outputSyncing = true;
@@ -456,7 +456,7 @@ public sealed partial class VideoEnhancementControls : UserControl
         });
         var tierLabel = L10n.L(GpuCapabilityPolicy.TierResourceKey(decision.RecommendedTier));
         // An unsupported tier shows the bare label without multiplier or height figures.
-        var tier = decision.RecommendedTier == GpuRecommendedTier.Unsupported
+        var tier = decision.RecommendedTier == GpuQualityTier.Unsupported
             ? tierLabel
             : L10n.L("video_enhancement/gpu/tier_detail_format", tierLabel,
                 decision.RecommendedMaxFrameGenMultiplier, decision.RecommendedMaxOutputHeight);

@@ -43,7 +43,7 @@ public sealed partial class VideoEnhancementControls : UserControl
             var row = PresetMenuRow(SmartPresetLabel(kind), SmartPresetDescription(plan), activeSmart == kind, () =>
             {
                 flyout.Hide();
-                ApplySmartPreset(kind);
+                ApplySmartPreset(kind, sourceFps);
             });
             AutomationProperties.SetAutomationId(row, kind == SmartPresetKind.MaxQuality ? "V21EnhancementSmartPresetMax" : "V21EnhancementSmartPresetBalanced");
             menu.Children.Add(row);
@@ -86,7 +86,7 @@ public sealed partial class VideoEnhancementControls : UserControl
             menu.Children.Add(PresetMenuRow(PresetLabel(kind), BuiltinDescription(kind), isCurrent, () =>
             {
                 flyout.Hide();
-                SelectBuiltinPreset(kind);
+                ApplyPresetChoice(new PresetChoice(kind, null));
             }));
         }
 

@@ -1,6 +1,7 @@
 using CommunityToolkit.WinUI.Controls;
 using SelvoNor.CoreLogic;
 using SelvoNor.Helpers;
+using SelvoNor.Lut;
 using SelvoNor.ViewModels;
 using Microsoft.UI.Dispatching;
 using Microsoft.UI.Xaml;
@@ -191,7 +192,7 @@ partial class VideoEnhancementControls
 
         // プリセット基準からの差を併記する補助つきスライダー。
         void Attach(Slider s, TextBlock t, Func<EnhancementUserState, float> f)
-            => _sliderAssists.Add(JDSliderAssist.AttachSteps(s, t, f, PresetBaseline));
+            => _sliderAssists.Add(JDSliderAssist.AttachPercent(s, t, () => f(PresetBaseline()), 0.01, 100d, null, null, this));
         Attach(DenoiseSlider, DenoiseValueText, state => state.CleanDenoise);
         Attach(DebandSlider, DebandValueText, state => state.CleanDeband);
         Attach(CleanLayer1Slider, CleanLayer1ValueText, s => s.CleanLayer0Weight);
@@ -213,8 +214,8 @@ partial class VideoEnhancementControls
 
         // 0 を中立とする正負のスライダー。
         void AttachSigned(Slider s, TextBlock t, Func<EnhancementUserState, float> f)
-            => _sliderAssists.Add(JDSliderAssist.AttachSteps(
-                s, t, st => f(st), PresetBaseline, SliderSigned.Centered));
+            => _sliderAssists.Add(JDSliderAssist.AttachPercent(
+                s, t, () => f(PresetBaseline()), 0.01, 100d, 0d, null, this));
         AttachSigned(ShadowLiftSlider, ShadowLiftValueText, state => state.ShadowLift);
         AttachSigned(ClaritySlider, ClarityValueText, state => state.Clarity);
         AttachSigned(VibranceSlider, VibranceValueText, state => state.Vibrance);

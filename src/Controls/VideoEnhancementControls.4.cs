@@ -116,7 +116,7 @@ public sealed partial class VideoEnhancementControls
         if (_splitPickerText is null) { return; }
         var active = (PreviewVideoEnhancement.CompareKind)s.CompareMode;
         // `none` is still addressable from the menu, so the label cannot blank out.
-        _splitPickerText.Text = active == PreviewVideoEnhancement.CompareKind.None ? L10n.L("sidebar/ia/compare/split") : CompareLabel(active);
+        _splitPickerText.Text = active == PreviewVideoEnhancement.CompareKind.Off ? L10n.L("sidebar/ia/compare/split") : CompareLabel(active);
         if (_splitPicker is not null)
         {
             // The accessible name combines the fixed caption with the current choice, e.g. "Split,

@@ -123,7 +123,7 @@ public sealed partial class VideoEnhancementControls : UserControl
         var first = CoreLogic.LutQuickPickPolicy.BuildChips(vm.RecentLutIds, vm.FavoriteLutIds, LutCatalog).FirstOrDefault();
         if (first.Id is not null)
             await vm.SelectBuiltinLutAsync(first.Id);
-        RefreshLutCard(force: true);
+        RefreshLutCard(rebuildLists: true);
     }
 
     private void OnLutTurnOffClick(object sender, RoutedEventArgs e) =>
@@ -154,7 +154,7 @@ public sealed partial class VideoEnhancementControls : UserControl
         }
 
         await vm.SelectBuiltinLutAsync(id);
-        RefreshLutCard(force: true);
+        RefreshLutCard(rebuildLists: true);
     }
 
     private void OnLutCategoryChanged(object sender, SelectionChangedEventArgs e)

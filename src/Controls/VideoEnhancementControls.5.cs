@@ -47,7 +47,7 @@ public sealed partial class VideoEnhancementControls : UserControl
             // Round 2 §2.5：关闭态 = 分区用"总开关开启时的样子"只读展示；开启态恢复用户
             // 选择（保留各分区挂起的展开态——易用性只是视觉/隐藏层，绝不改用户状态）
             if (FlatSections && s.GlobalEnabled)
-                ApplyMasterGate(s, forceExpand: true);
+                ApplyMasterGate(s, restoreControls: true);
             // Max(0, …) maps a stored value missing from the selectable list (IndexOf returns -1)
             // to the first entry instead of clearing the selection. The same guard is used for
             // every combo below.

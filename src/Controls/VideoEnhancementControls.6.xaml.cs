@@ -244,7 +244,7 @@ public sealed partial class VideoEnhancementControls : UserControl
             }
 
             AttachLutViewModel();
-            RefreshLutCard(force: true);
+            RefreshLutCard(rebuildLists: true);
         };
     }
 
@@ -255,26 +255,26 @@ public sealed partial class VideoEnhancementControls : UserControl
     /// </summary>
     private void BuildCardMap()
     {
-        Card("frameGen", FrameGenCard, FrameGenModuleToggle, FrameGenTitleText, FrameGenSummaryText, FrameGenChevron,
+        RegisterCard("frameGen", FrameGenCard, FrameGenModuleToggle, FrameGenTitleText, FrameGenSummaryText, FrameGenChevron,
             FrameGenBody, FrameGenOffRow, FrameGenOffText, FrameGenTurnOnButton, FrameGenReasonText,
             FrameGenMoreButton, FrameGenMoreChevron, FrameGenMoreText, FrameGenMoreHost);
-        Card("superResolution", SuperResolutionCard, SuperResolutionModuleToggle, SuperResolutionTitleText,
+        RegisterCard("superResolution", SuperResolutionCard, SuperResolutionModuleToggle, SuperResolutionTitleText,
             SuperResolutionSummaryText, SuperResolutionChevron, SuperResolutionBody, SuperResolutionOffRow,
             SuperResolutionOffText, SuperResolutionTurnOnButton, SuperResolutionReasonText, SuperResolutionMoreButton,
             SuperResolutionMoreChevron, SuperResolutionMoreText, SuperResolutionMoreHost);
-        Card("clean", CleanCard, CleanModuleToggle, CleanTitleText, CleanSummaryText, CleanChevron,
+        RegisterCard("clean", CleanCard, CleanModuleToggle, CleanTitleText, CleanSummaryText, CleanChevron,
             CleanBody, CleanOffRow, CleanOffText, CleanTurnOnButton, CleanReasonText,
             CleanMoreButton, CleanMoreChevron, CleanMoreText, CleanMoreHost);
-        Card("detail", DetailCard, DetailModuleToggle, DetailTitleText, DetailSummaryText, DetailChevron,
+        RegisterCard("detail", DetailCard, DetailModuleToggle, DetailTitleText, DetailSummaryText, DetailChevron,
             DetailBody, DetailOffRow, DetailOffText, DetailTurnOnButton, DetailReasonText,
             DetailMoreButton, DetailMoreChevron, DetailMoreText, DetailMoreHost);
-        Card("hdr", HdrCard, HdrModuleToggle, HdrTitleText, HdrSummaryText, HdrChevron,
+        RegisterCard("hdr", HdrCard, HdrModuleToggle, HdrTitleText, HdrSummaryText, HdrChevron,
             HdrBody, HdrOffRow, HdrOffText, HdrTurnOnButton, HdrReasonText,
             HdrMoreButton, HdrMoreChevron, HdrMoreText, HdrMoreHost);
-        Card("picture", PictureCard, PictureModuleToggle, PictureTitleText, PictureSummaryText, PictureChevron,
+        RegisterCard("picture", PictureCard, PictureModuleToggle, PictureTitleText, PictureSummaryText, PictureChevron,
             PictureBody, PictureOffRow, PictureOffText, PictureTurnOnButton, PictureReasonText,
             PictureMoreButton, PictureMoreChevron, PictureMoreText, PictureMoreHost);
-        Card("exclusion", ExclusionCard, ExclusionModuleToggle, ExclusionTitleText, ExclusionSummaryText, ExclusionChevron,
+        RegisterCard("exclusion", ExclusionCard, ExclusionModuleToggle, ExclusionTitleText, ExclusionSummaryText, ExclusionChevron,
             ExclusionBody, ExclusionOffRow, ExclusionOffText, ExclusionTurnOnButton, ExclusionReasonText,
             ExclusionMoreButton, ExclusionMoreChevron, ExclusionMoreText, ExclusionMoreHost);
     }

@@ -18,7 +18,7 @@ public sealed partial class VideoEnhancementControls : UserControl
 {
     private string ReasonText(string reason, string module, EnhancementUserState s) => reason switch
     {
-        "tier_required" => L10n.L("enh_panel/reason/tier_required", CoreLogic.WindowsMembershipLabels.Feature(WindowsMembershipFeature.Beauty) is { Length: > 0 } label ? label : "PRO"),
+        "tier_required" => L10n.L("enh_panel/reason/tier_required", CoreLogic.WindowsMembershipLabels.Feature(WindowsMembershipFeature.Beauty, alreadyAllowed: false) is { Length: > 0 } label ? label : "PRO"),
         "device_unsupported" => L10n.L("enh_panel/reason/device_unsupported"),
         "source_unsupported" => module == "hdr" ? L10n.L("enh_panel/reason/source_unsupported/hdr") : L10n.L("enh_panel/reason/source_unsupported_label"),
         "filter_conflict" => _yieldCause switch

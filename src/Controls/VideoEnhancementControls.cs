@@ -31,7 +31,7 @@ public sealed partial class VideoEnhancementControls
         BuildPipelineOrderStrip();
         // This subscribes to a static event, so the UI resyncs whenever the recording source
         // choice changes anywhere, not only from this panel.
-        RecordingSourceSync.ChoiceChanged += delegate{ SyncRecordingSourceChoiceToUi(); };
+        RecordingSourceSync.ChoiceChanged += delegate{ QueueRecordingSourceRefresh(); };
         // Every advanced combo gets the caption font size before layout, so they all match
         // regardless of which host they end up in.
         foreach (var combo in new[] { _aaAlgoCombo, _aaQualityCombo, _aaTemporalCombo, _fgAlgoCombo, _fgMultCombo, _fgOfAlgoCombo, _fgMotionQualityCombo,
@@ -42,11 +42,10 @@ public sealed partial class VideoEnhancementControls
         AutomationProperties.SetAutomationId(_aaAlgoCombo, "V24AaAlgoCombo");
         AutomationProperties.SetAutomationId(_aaQualityCombo, "V24AaQualityCombo");
         AutomationProperties.SetAutomationId(_aaTemporalCombo, "V24AaTemporalCombo");
-        // All three anti-aliasing combos share one handler, so the algorithm, quality and temporal
-        // settings are always reapplied together.
-        _aaAlgoCombo.SelectionChanged += (_, _) => OnAaProComboChanged();
-        _aaQualityCombo.SelectionChanged += (_, _) => OnAaProComboChanged();
-        _aaTemporalCombo.SelectionChanged += (_, _) => OnAaProComboChanged();
+        // Each anti-aliasing combo writes its own Wave2 setting (algorithm, quality, temporal).
+        _aaAlgoCombo.SelectionChanged += OnAaAlgoChanged;
+        _aaQualityCombo.SelectionChanged += OnAaQualityChanged;
+        _aaTemporalCombo.SelectionChanged += OnAaTemporalChanged;
         AaPrimaryHost.Children.Add(_aaAlgoCombo);
         AaPrimaryHost.Children.Add(TwoColumns(_aaQualityCombo, _aaTemporalCombo));
         // ── 动作补帧 PRO 选项控件 ──
@@ -56,28 +55,27 @@ public sealed partial class VideoEnhancementControls
         AutomationProperties.SetAutomationId(_fgFpsCapCombo, "V21ProFgFpsCapCombo");
         AutomationProperties.SetAutomationId(_pauseFgCompareToggle, "V21ProPauseFgCompareToggle");
         AutomationProperties.SetAutomationId(_fgAdviceText, "V21EnhancementFrameGenAdviceText");
-        _fgAlgoCombo.SelectionChanged += (_, _) => OnFgAlgoChanged();
-        _fgMultCombo.SelectionChanged += (_, _) => OnFgMultChanged();
-        _fgPerfModeToggle.Toggled += (_, _) => OnFgPerfModeChanged();
-        _fgStrictPacingToggle.Toggled += (_, _) => OnFgStrictPacingChanged();
-        _fgAutoMultToggle.Toggled += (_, _) => OnFgAutoMultToggled();
-        // Cadence repair, scene-cut guard and halo guard all route to OnFgCadenceFeatureToggled,
-        // so any one of them triggers the same shared recalculation.
-        _fgCadenceRepairToggle.Toggled += (_, _) => OnFgCadenceFeatureToggled();
-        _fgAutoHudLockToggle.Toggled += (_, _) => OnFgAutoHudLockChanged();
-        _fgSceneCutGuardToggle.Toggled += (_, _) => OnFgCadenceFeatureToggled();
-        _fgOfAlgoCombo.SelectionChanged += (_, _) => OnFgOpticalFlowChanged();
-        _fgHaloGuardToggle.Toggled += (_, _) => OnFgCadenceFeatureToggled();
-        _fgMotionQualityCombo.SelectionChanged += (_, _) => OnFgMotionQualityChanged();
-        _fgDupEnabledToggle.Toggled += (_, _) => OnFgDupEnabledChanged();
-        _fgDupCombo.SelectionChanged += (_, _) => OnFgDupRateChanged();
-        _fgLowLatencyToggle.Toggled += (_, _) => OnFgLowLatencyChanged();
-        _fgFpsCapCombo.SelectionChanged += (_, _) => OnFgFpsCapChanged();
+        _fgAlgoCombo.SelectionChanged += OnFgAlgoChanged;
+        _fgMultCombo.SelectionChanged += OnFgMultiplierChanged;
+        _fgPerfModeToggle.Toggled += OnFgPerfModeToggled;
+        _fgStrictPacingToggle.Toggled += OnFgStrictPacingToggled;
+        _fgAutoMultToggle.Toggled += OnFgAutoMultToggled;
+        // Cadence repair, scene-cut guard and halo guard each write their own Wave2 flag.
+        _fgCadenceRepairToggle.Toggled += OnFgCadenceRepairToggled;
+        _fgAutoHudLockToggle.Toggled += OnFgAutoHudLockToggled;
+        _fgSceneCutGuardToggle.Toggled += OnFgSceneCutGuardToggled;
+        _fgOfAlgoCombo.SelectionChanged += OnFgOfAlgoChanged;
+        _fgHaloGuardToggle.Toggled += OnFgHaloGuardToggled;
+        _fgMotionQualityCombo.SelectionChanged += OnFgMotionQualityChanged;
+        _fgDupEnabledToggle.Toggled += OnFgDupEnabledToggled;
+        _fgDupCombo.SelectionChanged += OnFgDupModeChanged;
+        _fgLowLatencyToggle.Toggled += OnFgLowLatencyToggled;
+        _fgFpsCapCombo.SelectionChanged += OnFgFpsCapChanged;
         AutomationProperties.SetAutomationId(_amdFrcToggle, "V23AmdFrcToggle");
-        _amdFrcToggle.Toggled += (_, _) => OnAmdFrcToggleReal();
-        _pauseFgCompareToggle.Toggled += (_, _) => OnFgPauseComparisonToggled();
+        _amdFrcToggle.Toggled += OnAmdFrcToggled;
+        _pauseFgCompareToggle.Toggled += OnPauseFgCompareToggled;
         AutomationProperties.SetAutomationId(_fgUseOfButton, "V21ProFgUseOpticalFlow");
-        _fgUseOfButton.Click += (_, _) => OnFgUseOpticalFlowClick();
+        _fgUseOfButton.Click += OnFgAlgoResetClick;
         FrameGenPrimaryHost.Children.Add(_fgUseOfButton);
         FrameGenPrimaryHost.Children.Add(TwoColumns(_fgAlgoCombo, _fgMultCombo));
         FrameGenPrimaryHost.Children.Add(_fgAutoMultToggle);
@@ -105,18 +103,18 @@ public sealed partial class VideoEnhancementControls
         // The window algorithm, target tier, motion source, quality tier and downscale target
         // combos are wired but not placed in any host below. Only the engine, RTX VSR tier and
         // downscale-back combos are shown.
-        _srWinAlgoCombo.SelectionChanged += (_, _) => OnSrWinAlgoChanged();
-        _srTargetTierCombo.SelectionChanged += (_, _) => OnSrTargetTierChanged();
-        _srMotionSourceCombo.SelectionChanged += (_, _) => OnSrMotionSourceChanged();
-        _srQualityTierCombo.SelectionChanged += (_, _) => OnSrQualityTierChanged();
-        _srDownscaleTargetCombo.SelectionChanged += (_, _) => OnSrDownscaleTargetChanged();
-        _srEngineCombo.SelectionChanged += (_, _) => OnSrEngineChanged();
-        _rtxVsrTierCombo.SelectionChanged += (_, _) => OnRtxVsrTierChanged();
+        _srWinAlgoCombo.SelectionChanged += OnSrWinAlgoChanged;
+        _srTargetTierCombo.SelectionChanged += OnSrTargetTierChanged;
+        _srMotionSourceCombo.SelectionChanged += OnSrMotionSourceChanged;
+        _srQualityTierCombo.SelectionChanged += OnSrQualityTierChanged;
+        _srDownscaleTargetCombo.SelectionChanged += OnSrDownscaleTargetChanged;
+        _srEngineCombo.SelectionChanged += OnSrEngineChanged;
+        _rtxVsrTierCombo.SelectionChanged += OnRtxVsrTierChanged;
         AutomationProperties.SetAutomationId(_aiDetailCombo, "V23AiDetailCombo");
-        _aiDetailCombo.SelectionChanged += (_, _) => OnAiDetailChanged();
+        _aiDetailCombo.SelectionChanged += OnAiDetailChanged;
         CleanPrimaryHost.Children.Add(_aiDetailCombo);
         CleanPrimaryHost.Children.Add(_aiDetailStatusText);
-        _downscaleBackCombo.SelectionChanged += (_, _) => OnDownscaleBackChanged();
+        _downscaleBackCombo.SelectionChanged += OnDownscaleBackChanged;
         SuperResolutionPrimaryHost.Children.Add(_srEngineCombo);
         SuperResolutionPrimaryHost.Children.Add(_srScaleNoteText);
         SuperResolutionPrimaryHost.Children.Add(_srChainText);
@@ -127,11 +125,11 @@ public sealed partial class VideoEnhancementControls
         // though several of those combos are never added to a visible host here.
         MigrateHiddenWave2SrFields();
         AutomationProperties.SetAutomationId(_rtxTrueHdrToggle, "V21ProRtxTrueHdrToggle");
-        _rtxTrueHdrToggle.Toggled += (_, _) => OnRtxTrueHdrToggled();
-        _hdrNitsSlider.ValueChanged += (_, _) => OnHdrNitsChanged();
-        _hdrExposureSlider.ValueChanged += (_, _) => OnHdrExposureChanged();
+        _rtxTrueHdrToggle.Toggled += OnSetXrTrueHdr;
+        _hdrNitsSlider.ValueChanged += OnSetHdrPeakNits;
+        _hdrExposureSlider.ValueChanged += OnSetHdrExposure;
         AutomationProperties.SetAutomationId(_hdrInputCombo, "V21ProHdrInputCombo");
-        _hdrInputCombo.SelectionChanged += (_, _) => OnHdrInputChanged();
+        _hdrInputCombo.SelectionChanged += OnSetHdrInput;
         HdrPrimaryHost.Children.Add(_hdrInputCombo);
         HdrPrimaryHost.Children.Add(_rtxTrueHdrToggle); HdrPrimaryHost.Children.Add(_rtxTrueHdrBadge); HdrPrimaryHost.Children.Add(_trueHdrNoteText);
         HdrMoreHost.Children.Add(_hdrNitsValText); HdrMoreHost.Children.Add(_hdrNitsSlider);
@@ -141,11 +139,11 @@ public sealed partial class VideoEnhancementControls
         AutomationProperties.SetAutomationId(_ezRemoveBtn, "V21ProEzRemoveBtn");
         AutomationProperties.SetAutomationId(_ezShapeCombo, "V21ProEzShapeCombo");
         AutomationProperties.SetAutomationId(_ezFeatherSlider, "V21ProEzFeatherSlider");
-        _ezActiveZoneCombo.SelectionChanged += (_, _) => OnActiveZoneSelected();
-        _ezAddBtn.Click += (_, _) => OnAddZoneClick();
-        _ezRemoveBtn.Click += (_, _) => OnRemoveZoneClick();
-        _ezShapeCombo.SelectionChanged += (_, _) => OnShapeChanged();
-        _ezFeatherSlider.ValueChanged += (_, _) => OnFeatherChanged();
+        _ezActiveZoneCombo.SelectionChanged += OnActiveZoneChanged;
+        _ezAddBtn.Click += OnAddZone;
+        _ezRemoveBtn.Click += OnRemoveZone;
+        _ezShapeCombo.SelectionChanged += OnSetZoneShape;
+        _ezFeatherSlider.ValueChanged += OnSetZoneFeather;
         var zoneRow = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8 };
         zoneRow.Children.Add(_ezAddBtn); zoneRow.Children.Add(_ezRemoveBtn);
         // This grid has no column definitions, so the label and the value text share one cell and
@@ -162,9 +160,9 @@ public sealed partial class VideoEnhancementControls
         AutomationProperties.SetAutomationId(_customPresetSaveBtn, "V21CustomPresetSaveBtn");
         AutomationProperties.SetAutomationId(_customPresetDeleteBtn, "V21CustomPresetDeleteBtn");
         _customPresetNameBox.WithStyle("JDTextBoxStyle");
-        _customPresetCombo.SelectionChanged += (_, _) => OnCustomPresetSelectionChanged();
-        _customPresetSaveBtn.Click += (_, _) => OnSaveCustomPresetClick();
-        _customPresetDeleteBtn.Click += (_, _) => OnDeleteCustomPresetClick();
+        _customPresetCombo.SelectionChanged += OnCustomPresetChanged;
+        _customPresetSaveBtn.Click += OnSaveCustomPreset;
+        _customPresetDeleteBtn.Click += OnDeleteCustomPreset;
         var presetRow = new Grid { ColumnSpacing = 6 };
         // The name box takes the remaining width (star), while the save and delete buttons size to
         // their content (Auto).
@@ -186,15 +184,14 @@ public sealed partial class VideoEnhancementControls
         var gpuHeaderContent = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 6 };
         gpuHeaderContent.Children.Add(_gpuProChevron); gpuHeaderContent.Children.Add(_gpuProHeaderText);
         _gpuProToggleBtn.Content = gpuHeaderContent;
-        // The new state is the inverse of the persisted ProGpuExpanded setting rather than of any
-        // local flag, so the button stays consistent with the saved value.
-        _gpuProToggleBtn.Click += async (_, _) => await SetGpuProExpandedAsync(!ElreRioSettings.ProGpuExpanded);
+        // Expanding or collapsing the GPU group is layout state only (see OnGpuProToggle).
+        _gpuProToggleBtn.Click += OnGpuProToggle;
         AutomationProperties.SetAutomationId(_gpuAdapterCombo, "V21ProGpuAdapterCombo");
         AutomationProperties.SetAutomationId(_gpuPriorityCombo, "V21ProGpuPriorityCombo");
         AutomationProperties.SetAutomationId(_displaySyncCombo, "V21ProDisplaySyncCombo");
-        _gpuAdapterCombo.SelectionChanged += (_, _) => OnGpuAdapterChanged();
-        _gpuPriorityCombo.SelectionChanged += (_, _) => OnGpuPriorityChanged();
-        _displaySyncCombo.SelectionChanged += (_, _) => OnDisplaySyncChanged();
+        _gpuAdapterCombo.SelectionChanged += OnGpuAdapterChanged;
+        _gpuPriorityCombo.SelectionChanged += OnGpuPriorityChanged;
+        _displaySyncCombo.SelectionChanged += OnDisplaySyncChanged;
         var gpuStack = new StackPanel { Spacing = 8 };
         // The capability card is built fresh on each call and placed first, above the adapter
         // choice it relates to.

@@ -22,7 +22,7 @@ namespace SelvoNor.Services
     // created/stopped/disposed exclusively on the managed service's
     // owned MTA thread.
     // ============================================================
-    public sealed class AudioService : IDisposable, IAsyncDisposable
+    public sealed partial class AudioService : IDisposable, IAsyncDisposable
     {
         /// <summary>
         /// The generation fields pair up. _graphRequestGeneration counts requests, and
