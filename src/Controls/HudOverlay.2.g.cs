@@ -64,6 +64,14 @@ namespace SelvoNor.Controls
         {
             switch(connectionId)
             {
+            case 1: // Controls\HudOverlay.2.xaml line 1
+                {
+                    global::Microsoft.UI.Xaml.Controls.UserControl element1 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.UserControl>(target);
+                    ((global::Microsoft.UI.Xaml.Controls.UserControl)element1).ManipulationDelta += this.OnManipulationDelta;
+                    ((global::Microsoft.UI.Xaml.Controls.UserControl)element1).ManipulationCompleted += this.OnManipulationCompleted;
+                    ((global::Microsoft.UI.Xaml.Controls.UserControl)element1).DoubleTapped += this.OnHudDoubleTapped;
+                }
+                break;
             case 100: // Controls\HudOverlay.2.xaml line 15
                 {
                     this.FullscreenCommandsRoot = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.Border>(target);

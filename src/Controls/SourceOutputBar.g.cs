@@ -5,6 +5,8 @@ namespace SelvoNor.Controls
     partial class SourceOutputBar : global::Microsoft.UI.Xaml.Markup.IComponentConnector
     {
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
+        private global::Microsoft.UI.Xaml.Controls.UserControl SelfControl; 
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
         private global::Microsoft.UI.Xaml.Controls.Border BarRoot; 
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2608")]
         private global::Microsoft.UI.Xaml.Controls.Grid DetailGrid; 
@@ -114,6 +116,11 @@ namespace SelvoNor.Controls
         {
             switch(connectionId)
             {
+            case 1: // Controls\SourceOutputBar.xaml line 1
+                {
+                    this.SelfControl = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.UserControl>(target);
+                }
+                break;
             case 2: // Controls\SourceOutputBar.xaml line 12
                 {
                     this.BarRoot = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.Border>(target);
