@@ -344,7 +344,7 @@ internal static class SidebarIaLayout
         state.proBanner.Child = proRow;
 
         // ── Guides card ──
-        state.guidesCard = new JDFlatInfoCard("SidebarCompGuidesCard", "\uE80A", hasChildren: false);
+        state.guidesCard = new JDFlatInfoCard("SidebarCompGuidesCard", "\uE80A", topLevel: false);
         state.gridLabel = new TextBlock().WithStyle("JDFieldLabelTextStyle");
         var gridPanel = new WrapPanel { HorizontalSpacing = 4, VerticalSpacing = 4 };
         // Grid values 0 to 3 index the four grid labels used in the rebuild.
@@ -433,7 +433,7 @@ internal static class SidebarIaLayout
         JDSliderAssist.AttachPercent(state.opacitySlider, state.opacityValueText, () => 90, 1, 1, null, null, state.guidesCard);
 
         // ── Retro monitor ──
-        state.retroCard = new JDFlatInfoCard("SidebarCompRetroCard", "\uE7F4", hasChildren: false);
+        state.retroCard = new JDFlatInfoCard("SidebarCompRetroCard", "\uE7F4", topLevel: false);
         state.scanlinesToggle = new ToggleSwitch { MinWidth = 0 };
         AutomationProperties.SetAutomationId(state.scanlinesToggle, "SidebarCompScanlinesToggle");
         state.scanlinesToggle.Toggled += state.OnScanlinesToggled;
@@ -444,7 +444,7 @@ internal static class SidebarIaLayout
         state.retroCard.Body.Children.Add(state.lcdToggle);
 
         // ── Monitoring: scope / zebra / peaking ──
-        state.monitorCard = new JDFlatInfoCard("SidebarCompMonitorCard", "\uE9D9", hasChildren: false);
+        state.monitorCard = new JDFlatInfoCard("SidebarCompMonitorCard", "\uE9D9", topLevel: false);
         state.scopeLabel = new TextBlock().WithStyle("JDFieldLabelTextStyle");
         var scopePanel = new WrapPanel { HorizontalSpacing = 4, VerticalSpacing = 4 };
         // Display order of the scopes. The values index the five scope names and must stay within
@@ -484,7 +484,7 @@ internal static class SidebarIaLayout
         state.monitorCard.Body.Children.Add(state.peakingToggle);
 
         // ── Presets ──
-        state.presetCard = new JDFlatInfoCard("SidebarCompPresetsCard", "\uE8F1", hasChildren: false);
+        state.presetCard = new JDFlatInfoCard("SidebarCompPresetsCard", "\uE8F1", topLevel: false);
         var actionRow = new Grid { ColumnSpacing = 6 };
         actionRow.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
         actionRow.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
@@ -800,7 +800,7 @@ internal static class SidebarIaLayout
 
         // Signal — signal source / format · troubleshooting
         var signal = new JDSidebarSection("device.signal", "\uE9D9", "SidebarSectionSignal");
-        var hardwareStatusCard = new JDFlatInfoCard("SidebarSignalHardwareCard", "\uE714", hasChildren: false);
+        var hardwareStatusCard = new JDFlatInfoCard("SidebarSignalHardwareCard", "\uE714", topLevel: false);
         var hardwareReadoutText = new TextBlock { TextWrapping = TextWrapping.Wrap }.WithStyle("JDHelperTextStyle");
         var jumpToFormatBtn = new Button { HorizontalAlignment = HorizontalAlignment.Stretch }.WithStyle("JDSecondaryButtonStyle");
         AutomationProperties.SetAutomationId(jumpToFormatBtn, "SidebarJumpToCaptureFormat");
@@ -813,7 +813,7 @@ internal static class SidebarIaLayout
         // The 4K / UVC controls are folded into the hardware status card.
         hardwareStatusCard.Adopt(settings.FourKElement);
         hardwareStatusCard.Body.Children.Add(jumpToFormatBtn);
-        var diagActionsCard = new JDFlatInfoCard("SidebarDiagnosticsToolsCard", "\uE9F9", hasChildren: false);
+        var diagActionsCard = new JDFlatInfoCard("SidebarDiagnosticsToolsCard", "\uE9F9", topLevel: false);
         var diagGrid = new Grid { ColumnSpacing = 6, RowSpacing = 6 };
         diagGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
         diagGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
@@ -849,7 +849,7 @@ internal static class SidebarIaLayout
 
         // Software — app version / preferences / data / help
         var software = new JDSidebarSection("device.software", "\uE950", "SidebarSectionSoftware");
-        var updateCard = new JDFlatInfoCard("SidebarUpdateCard", "\uE895", hasChildren: false);
+        var updateCard = new JDFlatInfoCard("SidebarUpdateCard", "\uE895", topLevel: false);
         var updateInlineDot = new Ellipse { Width = 8, Height = 8, Fill = JDThemeBrushes.Record, VerticalAlignment = VerticalAlignment.Center };
         var checkUpdateBtn = new Button { Padding = new Thickness(10, 3, 10, 3), MinHeight = 0 }.WithStyle("JDSecondaryButtonStyle");
         AutomationProperties.SetAutomationId(checkUpdateBtn, "SidebarCheckUpdateButton");
@@ -864,10 +864,10 @@ internal static class SidebarIaLayout
         var storage = new JDModuleCard("device.card.storage", "\uE8B7", "SidebarStorageCard")
             .Adopt(settings.StorageElement);
         // Game stats and manufacturer settings share one hardware card.
-        var hardwareCard = new JDFlatInfoCard("SidebarHardwareCard", "\uE7F8", hasChildren: false)
+        var hardwareCard = new JDFlatInfoCard("SidebarHardwareCard", "\uE7F8", topLevel: false)
             .Adopt(settings.GameStatsElement)
             .Adopt(settings.ManufacturerElement);
-        var legalCard = new JDFlatInfoCard("SidebarLegalCard", "\uE72E", hasChildren: false)
+        var legalCard = new JDFlatInfoCard("SidebarLegalCard", "\uE72E", topLevel: false)
             .Adopt(settings.LegalLinksElement);
         software.Body.Children.Add(updateCard);
         software.Body.Children.Add(prefs);
@@ -880,7 +880,7 @@ internal static class SidebarIaLayout
 
         // Account — license / device binding / membership
         var account = new JDSidebarSection("device.account", "\uE77B", "SidebarSectionAccount");
-        var accountCard = new JDFlatInfoCard("SidebarAccountCard", "\uE77B", hasChildren: false);
+        var accountCard = new JDFlatInfoCard("SidebarAccountCard", "\uE77B", topLevel: false);
         var accountDetail = new TextBlock { TextWrapping = TextWrapping.Wrap }.WithStyle("JDHelperTextStyle");
         var giftText = new TextBlock { TextWrapping = TextWrapping.Wrap }.WithStyle("JDHelperTextStyle");
         var giftActions = new Grid { ColumnSpacing = 6 };

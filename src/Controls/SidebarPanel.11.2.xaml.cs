@@ -80,7 +80,7 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
                 if (_lastUserDataFavorites is null || !_lastUserDataFavorites.SetEquals(favorites))
                 {
                     _lastUserDataFavorites = favorites;
-                    RefreshWorkshopCards(forceRebuild: true);
+                    RefreshWorkshopCards(resetItems: true);
                 }
             }
             if (args.PropertyName == "SelectedBuiltinLutId")
@@ -102,10 +102,10 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
                 // Membership changes clear the cached card groups so the forced rebuild recomputes
                 // them instead of reusing them.
                 _lutCardGroups.Clear();
-                RefreshWorkshopCards(forceRebuild: true);
+                RefreshWorkshopCards(resetItems: true);
             }
-            // Every change that gets past the early returns ends in an immediate sidebar refresh.
-            ScheduleSidebarRefresh(immediate: true);
+            // Every change that gets past the early returns ends in a full sidebar refresh.
+            ScheduleSidebarRefresh(fullBindings: true);
         }
     }
 }

@@ -61,12 +61,12 @@ public sealed partial class SidebarPanel : UserControl, System.ComponentModel.IN
 
     public bool IsMirrorEnabled
     {
-        get => _viewModel?.Settings.MirrorCamera ?? false;
+        get => _viewModel?.IsMirrored ?? false;
         set
         {
-            if (_viewModel != null && _viewModel.Settings.MirrorCamera != value)
+            if (_viewModel != null && _viewModel.IsMirrored != value)
             {
-                _viewModel.Settings.MirrorCamera = value;
+                _viewModel.SetMirror(value);
             }
         }
     }

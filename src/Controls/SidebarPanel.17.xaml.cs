@@ -55,7 +55,7 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
     {
         // A queued call can run after the control unloads or after the view model is swapped;
         // events from an older view model are then ignored.
-        if (!IsLoaded || !ReferenceEquals(ViewModel, observedVm)) return;
+        if (!IsLoaded || !ReferenceEquals(ViewModel, _prevVm)) return;
         switch (args.PropertyName)
         {
             case nameof(MainViewModel.MeasuredFps):
@@ -91,7 +91,7 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
                 if (_lastUserDataFavorites is null || !_lastUserDataFavorites.SetEquals(favorites2))
                 {
                     _lastUserDataFavorites = favorites2;
-                    RefreshWorkshopCards(force: true);
+                    RefreshWorkshopCards(resetItems: true);
                 }
                 break;
             case nameof(MainViewModel.SelectedBuiltinLutId):
@@ -104,7 +104,7 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
                     UpdateLutDialogComparison(appliedLutId);
                 }
                 _lastAppliedLutId = appliedLutId;
-                RefreshWorkshopCards(force: false);
+                RefreshWorkshopCards(resetItems: false);
                 break;
             case nameof(MainViewModel.LutStrength):
             case nameof(MainViewModel.CanEditLut):
@@ -121,7 +121,7 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
                 // Membership changes can alter which cards are locked, so the cached groups are
                 // dropped before a forced rebuild.
                 _lutCardGroups.Clear();
-                RefreshWorkshopCards(force: true);
+                RefreshWorkshopCards(resetItems: true);
                 break;
         }
         // Cases that return early skip this full refresh; the others schedule it after their

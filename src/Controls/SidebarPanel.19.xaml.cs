@@ -158,7 +158,7 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
                             nameof(AudioStatusText),
                             nameof(IsMirrorEnabled),
                             nameof(SignalDotColor),
-                            nameof(LutStrengthVisibility));
+                            "LutStrengthVisibility");
                         break;
                     case nameof(MainViewModel.UserDataState):
                     case "PresetCount":

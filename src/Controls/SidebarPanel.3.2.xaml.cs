@@ -62,7 +62,7 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
         var divider = new Microsoft.UI.Xaml.Controls.Border
         {
             Width = 3,
-            Background = new Microsoft.UI.Xaml.Media.SolidColorBrush(Colors.White),
+            Background = new Microsoft.UI.Xaml.Media.SolidColorBrush(Microsoft.UI.Colors.White),
             HorizontalAlignment = Microsoft.UI.Xaml.HorizontalAlignment.Left
         };
         // Added last so the divider draws above both images.
@@ -282,7 +282,7 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
     {
         // Resets the favourites flag so the studio opens on the full list instead of favourites.
         _openFavoriteLuts = false;
-        OnBrowseAllLutsClick(this, new RoutedEventArgs());
+        OpenLutWorkshop_Click(this, new RoutedEventArgs());
     }
 
     private async void OnSwitch4K30Click(object sender, RoutedEventArgs e)

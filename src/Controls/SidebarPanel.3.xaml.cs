@@ -161,7 +161,7 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
     /// The fallback uses InvariantCulture so that the "MM/dd HH:mm" separators do not follow the
     /// user's locale.
     /// </summary>
-    public string SystemTimeText => ViewModel?.UserDataClock(DateTimeOffset.Now, includeSeconds: true) ?? DateTime.Now.ToString("MM/dd HH:mm", System.Globalization.CultureInfo.InvariantCulture);
+    public string SystemTimeText => ViewModel?.UserDataClock(DateTimeOffset.Now, includeDate: true) ?? DateTime.Now.ToString("MM/dd HH:mm", System.Globalization.CultureInfo.InvariantCulture);
     public string CumulativeTimeText
     {
         get
@@ -206,7 +206,7 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
         // passed the null check, even if ViewModel changes during the await.
         var vm = ViewModel;
         if (vm == null) return;
-        await Dialogs.StudioPresetDialog.ShowAsync(XamlRoot, vm);
+        await StudioPresetDialog.ShowAsync(XamlRoot, vm);
     }
 
     public string LutCategoryAll => SelvoNor.Helpers.L10n.L("lut/category_all");

@@ -622,7 +622,7 @@ namespace SelvoNor.Controls
                         this.obj12 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Shapes.Ellipse>(target);
                         break;
                     case 13:
-                        this.obj13 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.StackPanel>(target);
+                        this.obj13 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.DependencyObject>(target);
                         break;
                     case 14:
                         this.obj14 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
@@ -631,11 +631,11 @@ namespace SelvoNor.Controls
                         this.obj15 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
                         break;
                     case 16:
-                        this.obj16 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
+                        this.obj16 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.DependencyObject>(target);
                         break;
                     case 17:
-                        this.obj17 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.ToggleSwitch>(target);
-                        this.bindingsTracking.RegisterTwoWayListener_17(this.obj17);
+                        this.obj17 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.DependencyObject>(target);
+                        if (this.obj17 is global::Microsoft.UI.Xaml.Controls.ToggleSwitch listened17) this.bindingsTracking.RegisterTwoWayListener_17(listened17);
                         break;
                     case 18:
                         this.obj18 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.StackPanel>(target);
@@ -673,10 +673,10 @@ namespace SelvoNor.Controls
                         this.obj34 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
                         break;
                     case 35:
-                        this.obj35 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Shapes.Ellipse>(target);
+                        this.obj35 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.DependencyObject>(target);
                         break;
                     case 36:
-                        this.obj36 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
+                        this.obj36 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.DependencyObject>(target);
                         break;
                     case 37:
                         this.obj37 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.ComboBox>(target);

@@ -442,14 +442,14 @@ namespace SelvoNor.Controls
             }
             private void UpdateTwoWay_26_IsOn()
             {
-                if (this.initialized && this.dataRoot != null && this.obj26 is global::Microsoft.UI.Xaml.Controls.ToggleSwitch element)
+                if (this.initialized && this.dataRoot != null && (object)this.obj26 is global::Microsoft.UI.Xaml.Controls.ToggleSwitch element)
                 {
                     if (this.dataRoot.ViewModel != null) this.dataRoot.ViewModel.IsAutomaticUpdateCheckEnabled = element.IsOn;
                 }
             }
             private void UpdateTwoWay_51_IsOn()
             {
-                if (this.initialized && this.dataRoot != null && this.obj51 is global::Microsoft.UI.Xaml.Controls.ToggleSwitch element)
+                if (this.initialized && this.dataRoot != null && (object)this.obj51 is global::Microsoft.UI.Xaml.Controls.ToggleSwitch element)
                 {
                     if (this.dataRoot.ViewModel != null) this.dataRoot.ViewModel.OrganizeMediaByDate = element.IsOn;
                 }
@@ -460,49 +460,49 @@ namespace SelvoNor.Controls
             }
             private void UpdateTwoWay_81_IsOn()
             {
-                if (this.initialized && this.dataRoot != null && this.obj81 is global::Microsoft.UI.Xaml.Controls.ToggleSwitch element)
+                if (this.initialized && this.dataRoot != null && (object)this.obj81 is global::Microsoft.UI.Xaml.Controls.ToggleSwitch element)
                 {
                     if (this.dataRoot.ViewModel != null) this.dataRoot.ViewModel.IsHlHourlyLimitEnabled = element.IsOn;
                 }
             }
             private void UpdateTwoWay_107_Value()
             {
-                if (this.initialized && this.dataRoot != null && this.obj107 is global::Microsoft.UI.Xaml.Controls.Primitives.RangeBase element)
+                if (this.initialized && this.dataRoot != null && (object)this.obj107 is global::Microsoft.UI.Xaml.Controls.Primitives.RangeBase element)
                 {
                     this.dataRoot.VisualSensitivityValue = element.Value;
                 }
             }
             private void UpdateTwoWay_110_Value()
             {
-                if (this.initialized && this.dataRoot != null && this.obj110 is global::Microsoft.UI.Xaml.Controls.Primitives.RangeBase element)
+                if (this.initialized && this.dataRoot != null && (object)this.obj110 is global::Microsoft.UI.Xaml.Controls.Primitives.RangeBase element)
                 {
                     this.dataRoot.AudioSensitivityValue = element.Value;
                 }
             }
             private void UpdateTwoWay_113_IsOn()
             {
-                if (this.initialized && this.dataRoot != null && this.obj113 is global::Microsoft.UI.Xaml.Controls.ToggleSwitch element)
+                if (this.initialized && this.dataRoot != null && (object)this.obj113 is global::Microsoft.UI.Xaml.Controls.ToggleSwitch element)
                 {
                     if (this.dataRoot.ViewModel != null) this.dataRoot.ViewModel.HlAutoSave = element.IsOn;
                 }
             }
             private void UpdateTwoWay_114_IsOn()
             {
-                if (this.initialized && this.dataRoot != null && this.obj114 is global::Microsoft.UI.Xaml.Controls.ToggleSwitch element)
+                if (this.initialized && this.dataRoot != null && (object)this.obj114 is global::Microsoft.UI.Xaml.Controls.ToggleSwitch element)
                 {
                     if (this.dataRoot.ViewModel != null) this.dataRoot.ViewModel.HlOcrEnabled = element.IsOn;
                 }
             }
             private void UpdateTwoWay_115_IsOn()
             {
-                if (this.initialized && this.dataRoot != null && this.obj115 is global::Microsoft.UI.Xaml.Controls.ToggleSwitch element)
+                if (this.initialized && this.dataRoot != null && (object)this.obj115 is global::Microsoft.UI.Xaml.Controls.ToggleSwitch element)
                 {
                     if (this.dataRoot.ViewModel != null) this.dataRoot.ViewModel.HlAudioEnabled = element.IsOn;
                 }
             }
             private void UpdateTwoWay_116_IsOn()
             {
-                if (this.initialized && this.dataRoot != null && this.obj116 is global::Microsoft.UI.Xaml.Controls.ToggleSwitch element)
+                if (this.initialized && this.dataRoot != null && (object)this.obj116 is global::Microsoft.UI.Xaml.Controls.ToggleSwitch element)
                 {
                     if (this.dataRoot.ViewModel != null) this.dataRoot.ViewModel.HlVisualEnabled = element.IsOn;
                 }
@@ -517,7 +517,7 @@ namespace SelvoNor.Controls
             }
             private void UpdateTwoWay_122_SelectedItem()
             {
-                if (this.initialized && this.dataRoot != null && this.obj122 is global::Microsoft.UI.Xaml.Controls.Primitives.Selector element)
+                if (this.initialized && this.dataRoot != null && (object)this.obj122 is global::Microsoft.UI.Xaml.Controls.Primitives.Selector element)
                 {
                     if (this.dataRoot.ViewModel != null) this.dataRoot.ViewModel.SelectedAudioDevice = (global::SelvoNor.Models.CaptureDevice)element.SelectedItem;
                 }
@@ -528,7 +528,7 @@ namespace SelvoNor.Controls
             }
             private void UpdateTwoWay_124_IsOn()
             {
-                if (this.initialized && this.dataRoot != null && this.obj124 is global::Microsoft.UI.Xaml.Controls.ToggleSwitch element)
+                if (this.initialized && this.dataRoot != null && (object)this.obj124 is global::Microsoft.UI.Xaml.Controls.ToggleSwitch element)
                 {
                     if (this.dataRoot.ViewModel != null) this.dataRoot.ViewModel.IsAudioMuted = element.IsOn;
                 }
@@ -551,7 +551,7 @@ namespace SelvoNor.Controls
             }
             private void UpdateTwoWay_136_IsOn()
             {
-                if (this.initialized && this.dataRoot != null && this.obj136 is global::Microsoft.UI.Xaml.Controls.ToggleSwitch element)
+                if (this.initialized && this.dataRoot != null && (object)this.obj136 is global::Microsoft.UI.Xaml.Controls.ToggleSwitch element)
                 {
                     this.dataRoot.IsMirrorEnabled = element.IsOn;
                 }
@@ -562,14 +562,14 @@ namespace SelvoNor.Controls
             }
             private void UpdateTwoWay_154_Value()
             {
-                if (this.initialized && this.dataRoot != null && this.obj154 is global::Microsoft.UI.Xaml.Controls.Primitives.RangeBase element)
+                if (this.initialized && this.dataRoot != null && (object)this.obj154 is global::Microsoft.UI.Xaml.Controls.Primitives.RangeBase element)
                 {
                     this.dataRoot.LutStrengthValue = element.Value;
                 }
             }
             private void UpdateTwoWay_168_IsOn()
             {
-                if (this.initialized && this.dataRoot != null && this.obj168 is global::Microsoft.UI.Xaml.Controls.ToggleSwitch element)
+                if (this.initialized && this.dataRoot != null && (object)this.obj168 is global::Microsoft.UI.Xaml.Controls.ToggleSwitch element)
                 {
                     this.dataRoot.IsLutEnabled = element.IsOn;
                 }

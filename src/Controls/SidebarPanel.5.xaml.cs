@@ -55,7 +55,7 @@ public sealed partial class SidebarPanel
     private void OnBrowseFavoriteLutsClick(object sender, RoutedEventArgs e)
     {
         _openFavoriteLuts = true;
-        OnBrowseAllLutsClick(sender, e);
+        OpenLutWorkshop_Click(sender, e);
     }
 
     private void RefreshWorkshopCards(bool resetItems = false)

@@ -210,7 +210,7 @@ namespace SelvoNor.Controls
             adjustmentContent.Children.Add(NewButton(OnApplyLutClick));
             adjustmentContent.Children.Add(NewSlider(OnLutStrengthChanged));
             adjustmentContent.Children.Add(NewComboBox(OnLutStrengthPresetChanged));
-            adjustmentContent.Children.Add(NewButton(OnBrowseAllLutsClick));
+            adjustmentContent.Children.Add(NewButton(OpenLutWorkshop_Click));
             adjustmentContent.Children.Add(NewButton(OnBrowseFavoriteLutsClick));
             adjustmentContent.Children.Add(NewButton(OnUserDataRefreshClick));
             adjustmentContent.Children.Add(NewButton(OnUserDataImportClick));

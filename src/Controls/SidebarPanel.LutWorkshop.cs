@@ -201,8 +201,8 @@ public sealed partial class SidebarPanel
 
         ViewModel.RequireMembershipFeature(
             custom
-                ? WindowsMembershipFeature.WorkshopCustomLut3d
-                : WindowsMembershipFeature.WorkshopToneCurve,
+                ? WindowsMembershipFeature.CustomLut
+                : WindowsMembershipFeature.BuiltinLut,
             custom ? "lut/custom_required" : "lut/pro_required",
             notify);
     }

@@ -20,13 +20,13 @@ namespace SelvoNor.Controls
             private global::Microsoft.UI.Xaml.Controls.Expander obj9;
             private global::Microsoft.UI.Xaml.Controls.TextBlock obj11;
             private global::Microsoft.UI.Xaml.Shapes.Ellipse obj12;
-            private global::Microsoft.UI.Xaml.Controls.StackPanel obj13;
+            private global::Microsoft.UI.Xaml.DependencyObject obj13;
             private global::Microsoft.UI.Xaml.Controls.TextBlock obj14;
             private global::Microsoft.UI.Xaml.Controls.TextBlock obj15;
-            private global::Microsoft.UI.Xaml.Controls.TextBlock obj16;
-            private global::Microsoft.UI.Xaml.Controls.ToggleSwitch obj17;
-            private global::Microsoft.UI.Xaml.Shapes.Ellipse obj35;
-            private global::Microsoft.UI.Xaml.Controls.TextBlock obj36;
+            private global::Microsoft.UI.Xaml.DependencyObject obj16;
+            private global::Microsoft.UI.Xaml.DependencyObject obj17;
+            private global::Microsoft.UI.Xaml.DependencyObject obj35;
+            private global::Microsoft.UI.Xaml.DependencyObject obj36;
             private global::Microsoft.UI.Xaml.Controls.TextBlock obj121;
             private global::Microsoft.UI.Xaml.Controls.TextBlock obj134;
             private global::Microsoft.UI.Xaml.Controls.StackPanel obj228;
@@ -106,7 +106,7 @@ namespace SelvoNor.Controls
                         this.Update_OutputDirHeader((global::System.String)obj.OutputDirHeader, phase);
                         this.Update_OutputRootDisplay((global::System.String)obj.OutputRootDisplay, phase);
                         this.Update_MediaDateFoldersLabel((global::System.String)obj.MediaDateFoldersLabel, phase);
-                        this.Update_ViewModel((global::SelvoNor.ViewModels.LiveViewModel)obj.ViewModel, phase);
+                        this.Update_ViewModel(obj.ViewModel, phase);
                         this.Update_MediaDateFoldersHint((global::System.String)obj.MediaDateFoldersHint, phase);
                         this.Update_AppearanceLabel((global::System.String)obj.AppearanceLabel, phase);
                         this.Update_SelectedAppearanceIndex((global::System.Int32)obj.SelectedAppearanceIndex, phase);
