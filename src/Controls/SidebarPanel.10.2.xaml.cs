@@ -34,10 +34,10 @@ public sealed partial class SidebarPanel
         const string perfCategory = "WorkshopPerf";
         Logger.Log(perfCategory, "phase=click");
         var openingClock = Stopwatch.StartNew();
-        IReadOnlyList<LutCardItem> initialCards = LutWorkshopCatalog.Feature(IsSvipEffective)
+        IReadOnlyList<LutCardItem> initialCards = LutAllCards
             .OrderByDescending(look => look.Id == _selectedLutId)
-            .ThenByDescending(look => look.Id == System.Linq.Enumerable.First(LutWorkshopCatalog.Feature(IsSvipEffective)).Id)
-            .ThenBy(look => look.Title("standard-zh-hans"))
+            .ThenByDescending(look => look.Id == System.Linq.Enumerable.First(LutAllCards).Id)
+            .ThenBy(look => look.Name)
             .ToList();
         bool workshopClosed = false;
         OnlineLutCatalog? onlineCatalog = null;
@@ -119,14 +119,12 @@ public sealed partial class SidebarPanel
                 {
                     try
                     {
-                        await (onlineCatalog ?? throw new InvalidOperationException()).EnsureLutAsync(look);
-                        await ViewModel!.SelectLutAsync(look.LocalPath);
-                        SetLutDraft(ViewModel.ActiveLutId, ViewModel.LutStrength);
-                        LutDialogHint.Text = LocalizationService.T("status_lut_loaded", look.Id);
+                        await ViewModel!.SelectRemoteLutAsync(look.AssetId);
+                        LutDialogHint.Text = L10n.L("status_lut_loaded", look.AssetId);
                     }
                     catch
                     {
-                        LutDialogHint.Text = LocalizationService.T("status_lut_conversion_unavailable", ViewModel?.LutStatus ?? "");
+                        LutDialogHint.Text = L10n.L("status_lut_conversion_unavailable", ViewModel?.LutStatus ?? "");
                     }
                 };
                 people.Children.Add(button);
@@ -185,14 +183,14 @@ public sealed partial class SidebarPanel
         };
         foreach (string sceneId in LutApplicationScene.All)
         {
-            scenePicker.Items.Add(new ComboBoxItem { Content = LocalizationService.T(sceneId), Tag = sceneId });
+            scenePicker.Items.Add(new ComboBoxItem { Content = L10n.L(sceneId), Tag = sceneId });
         }
         scenePicker.SelectedItem = scenePicker.Items
             .OfType<ComboBoxItem>()
             .FirstOrDefault(item => string.Equals(item.Tag as string, _lutDialogSceneId, StringComparison.Ordinal));
-        LutBuiltinLook initial = LutBuiltinLook.All
+        LutBuiltinLook initial = LutContractGenerated.BuiltinLooks
             .FirstOrDefault(look => look.Id == _selectedLutId && initialCards.Any(card => card.Id == look.Id))
-            ?? LutBuiltinLook.All.First(look => look.Id == initialCards.First().Id);
+            ?? LutContractGenerated.BuiltinLooks.First(look => look.Id == initialCards.First().Id);
         scenePicker.SelectionChanged += (_, _) =>
         {
             if (scenePicker.SelectedItem is ComboBoxItem sceneItem
@@ -209,11 +207,11 @@ public sealed partial class SidebarPanel
         {
             Items =
             {
-                new ComboBoxItem { Content = LocalizationService.T("lut_strength_0"), Tag = 0d },
-                new ComboBoxItem { Content = LocalizationService.T("lut_strength_25"), Tag = 25d },
-                new ComboBoxItem { Content = LocalizationService.T("lut_strength_50"), Tag = 50d },
-                new ComboBoxItem { Content = LocalizationService.T("lut_strength_75"), Tag = 75d },
-                new ComboBoxItem { Content = LocalizationService.T("lut_strength_100"), Tag = 100d },
+                new ComboBoxItem { Content = L10n.L("lut_strength_0"), Tag = 0d },
+                new ComboBoxItem { Content = L10n.L("lut_strength_25"), Tag = 25d },
+                new ComboBoxItem { Content = L10n.L("lut_strength_50"), Tag = 50d },
+                new ComboBoxItem { Content = L10n.L("lut_strength_75"), Tag = 75d },
+                new ComboBoxItem { Content = L10n.L("lut_strength_100"), Tag = 100d },
             },
             SelectedIndex = 4,
             Width = 100,
@@ -248,12 +246,12 @@ public sealed partial class SidebarPanel
         };
         // Built-ins stay browseable after a paid tier expires; only personal
         // import remains a real entitlement.
-        Button importButton = new() { Content = LocalizationService.T("import_button_content") };
+        Button importButton = new() { Content = L10n.L("import_button_content") };
         Button neutralButton = new() {
-            Content = LocalizationService.T("lut_neutral"), IsEnabled = false
+            Content = L10n.L("lut_neutral"), IsEnabled = false
         };
-        Button applyButton = new() { Content = LocalizationService.T("button_apply"), IsEnabled = false };
-        Button cancelButton = new() { Content = LocalizationService.T("button_cancel"), IsEnabled = false };
+        Button applyButton = new() { Content = L10n.L("button_apply"), IsEnabled = false };
+        Button cancelButton = new() { Content = L10n.L("button_cancel"), IsEnabled = false };
         importButton.Click += (s, args) => {
             if (ViewModel?.IsCustomLutUnlocked != true) {
                 NudgeWorkshopPro(importButton, null, true);
@@ -262,9 +260,9 @@ public sealed partial class SidebarPanel
             OnImportLutClick(s, args);
         };
         neutralButton.Click += OnNeutralLutClick;
-        applyButton.Click += OnApplyLutDraftClick;
-        cancelButton.Click += OnCancelLutDraftClick;
-        HyperlinkButton workshopHint = new() { Content = LocalizationService.T("lut_hint_preview") };
+        applyButton.Click += OnApplyLutClick;
+        cancelButton.Click += OnCancelLutClick;
+        HyperlinkButton workshopHint = new() { Content = L10n.L("lut_hint_preview") };
         workshopHint.Click += (_, _) =>
         {
             _workshopPlanFocus = ViewModel?.OpenPlanPageFromGate(_workshopGateNotice);
@@ -314,18 +312,18 @@ public sealed partial class SidebarPanel
             Width = initialLayout.WorkshopHasDetailColumn ? 280 : double.NaN,
             Children =
             {
-                    { new TextBlock { Text = LocalizationService.T("lut_scene_header"), FontWeight = Microsoft.UI.Text.FontWeights.SemiBold } },
+                    { new TextBlock { Text = L10n.L("lut_scene_header"), FontWeight = Microsoft.UI.Text.FontWeights.SemiBold } },
                     scenePicker,
-                    { new TextBlock { Text = LocalizationService.T("preset_builtin"), FontWeight = Microsoft.UI.Text.FontWeights.SemiBold } },
+                    { new TextBlock { Text = L10n.L("preset_builtin"), FontWeight = Microsoft.UI.Text.FontWeights.SemiBold } },
                     favoriteButton,
-                    { new TextBlock { Text = LocalizationService.T("lut_strength_header"), FontWeight = Microsoft.UI.Text.FontWeights.SemiBold } },
+                    { new TextBlock { Text = L10n.L("lut_strength_header"), FontWeight = Microsoft.UI.Text.FontWeights.SemiBold } },
                     new StackPanel
                     {
                         Orientation = Orientation.Horizontal,
                         Spacing = 8,
                         Children = { strength, strengthValue, strengthPreset },
                     },
-                    { new TextBlock { Text = LocalizationService.T("lut_import_hint_long"), TextWrapping = TextWrapping.Wrap, FontSize = 11, Opacity = .74 } },
+                    { new TextBlock { Text = L10n.L("lut_import_hint_long"), TextWrapping = TextWrapping.Wrap, FontSize = 11, Opacity = .74 } },
                     importButton,
                     workshopHint,
                     neutralButton,
@@ -371,9 +369,9 @@ public sealed partial class SidebarPanel
             ColumnDefinitions =
             {
                     { new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) } },
-                    { new ColumnDefinition { Width = new GridLength(initialLayout.ControlColumn) } },
+                    { new ColumnDefinition { Width = new GridLength(initialLayout.WorkshopHasDetailColumn ? 306 : 0) } },
             },
-            ColumnSpacing = initialLayout.ColumnSpacing,
+            ColumnSpacing = initialLayout.WorkshopHasDetailColumn ? 16 : 0,
             RowDefinitions =
             {
                     { new RowDefinition { Height = new GridLength(1, GridUnitType.Star) } },
@@ -400,9 +398,9 @@ public sealed partial class SidebarPanel
         ContentDialog dialog = new()
         {
             XamlRoot = ownerRoot,
-            Title = LocalizationService.T("preset_workshop_title"),
+            Title = L10n.L("preset_workshop_title"),
             Content = root,
-            CloseButtonText = LocalizationService.T("button_close"),
+            CloseButtonText = L10n.L("button_close"),
         };
         _activeLutDialog = dialog;
         bool? hasDetailColumn = null;

@@ -1,6 +1,11 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Controls.Primitives;
 using SelvoNor.CoreLogic;
+using SelvoNor.Lut;
 using SelvoNor.Models;
 
 namespace SelvoNor.Controls;
@@ -55,4 +60,32 @@ internal static class LegalLinkLocalizer
             return;
         await Windows.System.Launcher.LaunchUriAsync(uri);
     }
+}
+
+public sealed partial class SidebarPanel
+{
+    // The LUT workshop's status line (the look loaded, the LUT status); created with the workshop's
+    // chrome and read by its layout.
+    private TextBlock LutDialogHint => _lutDialogHint ??= new TextBlock { TextWrapping = TextWrapping.Wrap, FontSize = 11, Opacity = .74 };
+
+    // The workshop's first cell: the look's name over its before/after comparison and the status
+    // line. UpdateLutDialogComparison fills the name and the images for the chosen look and scene.
+    private void ApplyLutDialogChrome(Grid root, string lookId)
+    {
+        var look = LutContractGenerated.BuiltinLooks.FirstOrDefault(candidate => candidate.Id == lookId);
+        if (look is null) return;
+        _lutDialogName = new TextBlock { FontWeight = Microsoft.UI.Text.FontWeights.SemiBold, TextWrapping = TextWrapping.Wrap };
+        var chrome = new StackPanel { Spacing = 10, Padding = new Thickness(14) };
+        chrome.Children.Add(_lutDialogName);
+        if (CreateLutComparison(look) is { } comparison) chrome.Children.Add(comparison);
+        chrome.Children.Add(LutDialogHint);
+        root.Children.Add(chrome);
+    }
+}
+
+/// <summary>The scenes the LUT workshop previews a look in.</summary>
+internal static class LutApplicationScene
+{
+    // The sidebar's default scene (_lutDialogSceneId); no file names another scene.
+    public static IReadOnlyList<string> All { get; } = ["openworld"];
 }
