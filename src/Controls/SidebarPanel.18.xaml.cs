@@ -81,13 +81,13 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
             return;
         }
         var sharedEndpointCount = credentials?.RecentEndpoints.Count(endpoint =>
-            string.Equals(endpoint.Id, row.Entry.Id, StringComparison.Ordinal)) ?? 0;
+            string.Equals(AndroidPhonePairingCredentialStore.DirectoryIdentity(endpoint), row.Entry.StableDeviceId, StringComparison.Ordinal)) ?? 0;
         if (sharedEndpointCount > 0)
         {
             // Removal is tried only when exactly one saved endpoint has this id. Two or more
             // matches count as a failure, and RemoveEndpoint is never called.
             var savedRemoved = sharedEndpointCount == 1
-                && await Task.Run(() => credentialStore.RemoveEndpoint(row.Entry.Id));
+                && await Task.Run(() => credentialStore.ForgetEndpoint(row.Entry.StableDeviceId, clearPrimaryCode: false));
             if (!savedRemoved)
             {
                 viewModel.ShowToast(L10n.L("windows/link_hub/remove_failed"));

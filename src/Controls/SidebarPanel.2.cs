@@ -194,31 +194,29 @@ public sealed partial class SidebarPanel : Microsoft.UI.Xaml.Controls.UserContro
                 // Entries without a projection are plain saved or discovered phones, so every
                 // projection-derived field falls back to a neutral default and the kind becomes
                 // "discovered".
-                retained.TryGetValue(entry.Id, out var projection);
+                retained.TryGetValue(entry.StableDeviceId, out var projection);
                 return new PririliaLinkHubRow(
                     entry,
                     projection?.Destination ?? L10n.L("windows/link_hub/destination/discovered"),
                     projection?.IsBackgroundDirectorSession ?? false,
-                    projection?.IsRetainedPrimary ?? false,
-                    projection?.IsLiveDirectorSource ?? false,
-                    projection?.CanAddToDraft ?? false,
-                    projection?.CanConfigureControl ?? false,
+                    projection?.IsSingleSession ?? false,
+                    viewModel.IsDirectorMode,
+                    projection?.CanLocateDirectorSource ?? false,
+                    projection?.CanAddToDirectorSource ?? false,
                     projection?.Control is not null,
-                    projection?.Control?.Available ?? false,
+                    projection?.CanConfigureControl ?? false,
                     projection?.Control ?? PririliaLinkControlHealthSnapshot.Capture(
                         viewModel.CaptureService.PhoneAIControl),
                     projection is null ? "discovered" : "active",
-                    projection?.Epoch ?? 0,
-                    projection?.Target,
+                    projection?.SingleSessionGeneration ?? 0,
+                    projection?.DirectorTarget,
                     projection is null ? null : new PririliaLinkHubHealthSnapshot(
                         PririliaLinkHubSecurityState.Hidden,
                         projection.Status.State == AndroidPhoneSourceState.Streaming
-                            ? PririliaLinkHubSignalState.Live
-                            : PririliaLinkHubSignalState.Offline,
-                        projection.Status.State == AndroidPhoneSourceState.Streaming
-                            ? PririliaLinkHubSignalState.Live
-                            : PririliaLinkHubSignalState.Offline),
-                    projection?.ConnectionMetrics);
+                            ? PririliaLinkHubPictureState.Streaming
+                            : PririliaLinkHubPictureState.Interrupted,
+                        LinkHubAudioSignal(projection.Status.AudioState)),
+                    projection?.Metrics);
             })
             .ToList();
         var adbProjection = phoneService.CurrentAdbHubProjection();
@@ -231,8 +229,8 @@ public sealed partial class SidebarPanel : Microsoft.UI.Xaml.Controls.UserContro
                 key,
                 adbProjection.DisplayName,
                 adbProjection.State == PririliaLinkDeviceDirectoryState.Active
-                    ? PririliaLinkDeviceDirectorySessionState.Live
-                    : PririliaLinkDeviceDirectorySessionState.Current,
+                    ? PririliaLinkDeviceDirectorySessionState.Connected
+                    : PririliaLinkDeviceDirectorySessionState.Connecting,
                 false,
                 false);
             var entry = new PririliaLinkDeviceDirectoryEntry(

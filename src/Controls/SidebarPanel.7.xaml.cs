@@ -194,7 +194,7 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged, 
                             when row?.DirectorTarget is { } directorControlTarget:
                             var ownership = hub.RequestedAction == PririliaLinkHubAction.ConfigureManualControl
                                 ? PhoneControlOwner.Manual
-                                : PhoneControlOwner.Ai;
+                                : PhoneControlOwner.AI;
                             if (!await StudioWindow.ShowLinkDirectoryControlAsync(
                                 viewModel, directorControlTarget, ownership))
                                 viewModel.ShowToast(L10n.L("windows/link_hub/source_changed"));
@@ -228,7 +228,7 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged, 
                                 viewModel.PhoneAIAccessMessage,
                                 hub.RequestedAction == PririliaLinkHubAction.ConfigureManualControl
                                     ? PhoneControlOwner.Manual
-                                    : PhoneControlOwner.Ai,
+                                    : PhoneControlOwner.AI,
                                 row.AdbTarget);
                             await DialogHelper.ShowAsync(controlDialog, this);
                             if (controlDialog.ConnectionSetupRequested)
@@ -249,7 +249,7 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged, 
                             await ReconnectLinkHubRowAsync(viewModel, ownerRoot, row!);
                             return;
                         case PririliaLinkHubAction.Remove:
-                            await RemoveLinkHubRowAsync(viewModel, ownerRoot, row!);
+                            await RemoveLinkHubRowAsync(row!, ownerRoot, viewModel);
                             return;
                         case PririliaLinkHubAction.ReconnectWithScan:
                             if (row!.IsSingleSession)

@@ -5,6 +5,7 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Controls.Primitives;
 using SelvoNor.CoreLogic;
+using SelvoNor.Helpers;
 using SelvoNor.Lut;
 using SelvoNor.Models;
 
@@ -88,4 +89,29 @@ internal static class LutApplicationScene
 {
     // The sidebar's default scene (_lutDialogSceneId); no file names another scene.
     public static IReadOnlyList<string> All { get; } = ["openworld"];
+}
+
+public sealed partial class SidebarPanel
+{
+    // While the Link hub is open, the phone source's state changes are shown in it.
+    private static void PublishLiveState(Views.PririliaLinkHubDialog hub, Services.AndroidPhoneSourceService phoneService)
+    {
+        var status = phoneService.CurrentStatus;
+        var state = L10n.L(status.State == Services.AndroidPhoneSourceState.Streaming
+            ? "windows/link_hub/state/active"
+            : "windows/link_hub/state/connecting");
+        hub.PublishLiveState(string.IsNullOrEmpty(status.DeviceLabel) ? state : $"{status.DeviceLabel} · {state}");
+    }
+}
+
+internal static class PririliaLinkHubRowStatus
+{
+    /// <summary>
+    /// An ADB row still describes the phone source while the source runs over USB/ADB and streams
+    /// exactly when the row is active.
+    /// </summary>
+    internal static bool MatchesAdbStatus(this Views.PririliaLinkHubRow row, Services.AndroidPhoneSourceStatus status) =>
+        row.AdbTarget is not null &&
+        status.Transport is Services.AndroidPhoneSourceTransport.Usb or Services.AndroidPhoneSourceTransport.Adb &&
+        (status.State == Services.AndroidPhoneSourceState.Streaming) == (row.Entry.State == PririliaLinkDeviceDirectoryState.Active);
 }
