@@ -1115,7 +1115,7 @@ public sealed partial class MainWindow : Window
     {
         if (sender is FrameworkElement { Tag: string action })
         {
-            RootPage.ExecuteV21MenuAction(action);
+            RootPage.ExecuteV21MenuAction(TitleBarMenuCommands.V21Action(action));
         }
     }
 
@@ -1141,7 +1141,7 @@ public sealed partial class MainWindow : Window
     private void OnTitleBarCommandClick(object sender, RoutedEventArgs e)
     {
         if (sender is not FrameworkElement { Tag: string tag }) return;
-        if (Enum.TryParse<AppCommandId>(tag, out var command))
+        if (TitleBarMenuCommands.TryResolve(tag, out var command))
         {
             RootPage.ExecuteAppCommand(command);
         }
