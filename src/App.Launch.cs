@@ -11,7 +11,7 @@ namespace SelvoNor;
 
 /// <summary>
 /// App's launch: the main window, the saved language and appearance, purchase completion
-/// activations. Left out of the build until MainWindow compiles; it then moves into App.xaml.cs.
+/// activations.
 /// </summary>
 public partial class App : Application
 {
