@@ -71,7 +71,7 @@ public sealed partial class MainPage : Page
         // snapshots are activated once.
         if (_periodicStatusSubscribed) return;
         _periodicStatusSubscribed = true;
-        ViewModel.CaptureSystemMonitor.SetPeriodicSnapshotsActive(true, Guid.NewGuid());
+        ViewModel.SystemMonitor.SetPeriodicSnapshotsActive(true, Guid.NewGuid());
         ViewModel.SystemMonitor.PropertyChanged += OnSystemMonitorPropertyChanged;
         // Fills the status right away instead of waiting for the first HealthDisplay change.
         RefreshPeriodicStatus();
@@ -83,7 +83,7 @@ public sealed partial class MainPage : Page
         // exits without touching controls.
         _periodicStatusSubscribed = false;
         ViewModel.SystemMonitor.PropertyChanged -= OnSystemMonitorPropertyChanged;
-        ViewModel.CaptureSystemMonitor.SetPeriodicSnapshotsActive(false);
+        ViewModel.SystemMonitor.SetPeriodicSnapshotsActive(false);
     }
 
     private void OnViewModelPropertyChanged(object? sender, PropertyChangedEventArgs e)
@@ -107,10 +107,9 @@ public sealed partial class MainPage : Page
         if (e.PropertyName == "GameTimerDisplay")
         {
             GameTimerToolbarTextBlock.Text = GameTimerToolbarText;
-            // The timer text is shown only when the toolbar policy allows status details and the
-            // game timer, and the view model also reports it as visible.
+            // The timer text is shown only when the toolbar policy allows status details, and
+            // the view model also reports it as visible.
             GameTimerToolbarTextBlock.Visibility = _toolbarContentPolicy.ShowStatusDetails &&
-                _toolbarContentPolicy.ShowGameTimer &&
                 HasGameTimerToolbar == Visibility.Visible
                     ? Visibility.Visible
                     : Visibility.Collapsed;

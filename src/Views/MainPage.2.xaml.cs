@@ -334,7 +334,7 @@ namespace SelvoNor.Views
                     ViewModel.ShowToast(L10n.L("windows/director/single_view_only"));
                     return;
                 }
-                V21HubCoordinator.SelectTab(2, applyEntrance: false);
+                V21HubCoordinator.SelectTab(2, false);
                 SettingsSidebar.OpenLutStudio();
             };
             V21PictureSidebar.OpenLightStudioRequested += () =>
@@ -345,7 +345,7 @@ namespace SelvoNor.Views
                     return;
                 }
                 ViewModel.MarkLightStudioSeen();
-                V21HubCoordinator.SelectTab(2, applyEntrance: false);
+                V21HubCoordinator.SelectTab(2, false);
                 SettingsSidebar.OpenLutStudio();
             };
             void RefreshV21ProductIa(object? v21Sender, RoutedEventArgs v21RoutedEventArgs)
@@ -398,35 +398,20 @@ namespace SelvoNor.Views
             Loaded += (_, __) =>
             {
                 if (periodicStatusSubscribed) return;
-                SelvoNor.Infrastructure.PeriodicTimerSubscription.Register(this, ViewModel.UpdateStatusBarPeriodic);
+                SubscribePeriodicStatus(null, null);
                 periodicStatusSubscribed = true;
             };
             Unloaded += (_, __) =>
             {
                 if (!periodicStatusSubscribed) return;
-                SelvoNor.Infrastructure.PeriodicTimerSubscription.Unregister(this);
+                UnsubscribePeriodicStatus(null, null);
                 periodicStatusSubscribed = false;
             };
 
-            PropertyChangedEventHandler viewModelPropertyChanged = null!;
-            viewModelPropertyChanged = (_, e) =>
-            {
-                // Changes arriving before load or after unload are ignored; the Loaded handlers
-                // re-sync the state.
-                if (!IsLoaded) return;
-                if ((e.PropertyName == nameof(MainViewModel.IsDeviceDisconnected)
-                    || e.PropertyName == nameof(MainViewModel.WasConnected)) && UpdateDisconnectedOverlay())
-                    PreviewPanel?.InvalidateComposition();
-                else if (e.PropertyName == nameof(MainViewModel.IsStatusLogDisabled))
-                    ApplyStatusLogPresentation(ViewModel.IsStatusLogDisabled);
-                else if (e.PropertyName == nameof(MainViewModel.IsGameProfileFullscrenState) && !_isCompactPreviewMode)
-                    _studioWorkspace?.SetFullscreenPresentation(ViewModel.IsDirectorMode && ViewModel.IsGameMode);
-                else if (e.PropertyName == nameof(MainViewModel.IsDirectorMode))
-                    DispatcherQueue.TryEnqueue(RefreshStudioMode);
-                else if (e.PropertyName == nameof(MainViewModel.IsGameMode) || e.PropertyName == nameof(MainViewModel.IsSimpleMode) || e.PropertyName == nameof(MainViewModel.StudioMode))
-                    DispatcherQueue.TryEnqueue(ApplyToolbarLayout);
-            };
-            ViewModel.PropertyChanged += viewModelPropertyChanged;
+            // View-model changes go to OnViewModelPropertyChanged, which re-raises off-thread
+            // changes on the dispatcher through _viewModelPropertyChanged.
+            _viewModelPropertyChanged = OnViewModelPropertyChanged;
+            ViewModel.PropertyChanged += _viewModelPropertyChanged;
             ViewModel.FrameReady += OnFrameReady;
             // Reconnect uses the same command as the toolbar's retry button.
             SleepOverlay.ReconnectRequested += (_, __) => ViewModel.ForceReconnectCommand.Execute(null);
@@ -465,7 +450,7 @@ namespace SelvoNor.Views
                 try
                 {
                     if (!ViewModel.CaptureService.UseNativeCore) return;
-                    ViewModel.CaptureService.QueueNativeResize(size.Width, size.Height, size.UiScale, size.UiChromeScale);
+                    ViewModel.CaptureService.QueueNativeResize(size.width, size.height, size.scaleX, size.scaleY);
                 }
                 catch (Exception ex)
                 {
@@ -544,7 +529,7 @@ namespace SelvoNor.Views
                 try
                 {
                     DispatcherQueue.TryEnqueue(() =>
-                        PreviewPanel.UpdateSourceAspectRatio(size.Width, size.Height));
+                        PreviewPanel.UpdateSourceAspectRatio(size.W, size.H));
                 }
                 catch (Exception ex)
                 {

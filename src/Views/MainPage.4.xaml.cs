@@ -396,11 +396,11 @@ namespace SelvoNor.Views
             };
 
         /// <summary>
-        /// No badge appears for Disconnected or AddSource. The badge text for those states falls
+        /// No badge appears for Idle (no phone) or AddSource. The badge text for those states falls
         /// back to empty.
         /// </summary>
         public Visibility PhoneSourceStatusBadgeVisibility =>
-            LinkEntryState is PhoneSourceEntryState.Disconnected or PhoneSourceEntryState.AddSource
+            LinkEntryState is PhoneSourceEntryState.Idle or PhoneSourceEntryState.AddSource
                 ? Visibility.Collapsed
                 : Visibility.Visible;
 

@@ -231,7 +231,7 @@ namespace SelvoNor.Views
                 case DesktopNavigationDestination.Onboarding:
                     // The guide opens only after the onboarding dialog has closed, and only when
                     // the user finished it explicitly and chose a starting feature.
-                    var review = new SelvoNor.Studio.OnboardingDialog(ViewModel)
+                    var review = new OnboardingDialog(ViewModel)
                     { XamlRoot = XamlRoot };
                     await DialogHelper.ShowAsync(review);
                     if (review.CompletedExplicitly && review.StartingFeature is { } feature)
@@ -368,14 +368,14 @@ namespace SelvoNor.Views
                 Bindings.Update();
             }
 
-            DeviceComboBox.MinWidth = layout == ToolbarLayoutMode.Full ? 130 : 104;
-            DeviceComboBox.MaxWidth = layout == ToolbarLayoutMode.Full ? 200 : 150;
-            PhoneSourceIdentityButton.MinWidth = layout == ToolbarLayoutMode.Full ? 150 : 104;
-            PhoneSourceIdentityButton.MaxWidth = layout == ToolbarLayoutMode.Full ? 240 : 150;
-            ToolbarLayoutGrid.Padding = layout == ToolbarLayoutMode.Full
+            DeviceComboBox.MinWidth = layout == ToolbarLayoutMode.Wide ? 130 : 104;
+            DeviceComboBox.MaxWidth = layout == ToolbarLayoutMode.Wide ? 200 : 150;
+            PhoneSourceIdentityButton.MinWidth = layout == ToolbarLayoutMode.Wide ? 150 : 104;
+            PhoneSourceIdentityButton.MaxWidth = layout == ToolbarLayoutMode.Wide ? 240 : 150;
+            ToolbarLayoutGrid.Padding = layout == ToolbarLayoutMode.Wide
                 ? new Thickness(12, 4, 12, 4)
                 : new Thickness(8, 3, 8, 3);
-            ToolbarPrimaryPanel.Spacing = ToolbarActionPanel.Spacing = ToolbarWindowPanel.Spacing = layout == ToolbarLayoutMode.Full ? 4 : 2;
+            ToolbarPrimaryPanel.Spacing = ToolbarActionPanel.Spacing = ToolbarWindowPanel.Spacing = layout == ToolbarLayoutMode.Wide ? 4 : 2;
 
             // All three panels are put back in a single row of three columns, so the measured sum
             // below matches the placement that is actually used.

@@ -205,17 +205,13 @@ public sealed partial class MainPage
             case V2GuideFeature.membership:
                 await ProMembershipDialog.ShowFlowAsync(
                     XamlRoot,
-                    ViewModel,
-                    initialCode: null,
-                    onRedeemed: null);
+                    ViewModel);
                 break;
             case V2GuideFeature.webPurchase:
                 await ProMembershipDialog.ShowFlowAsync(
                     XamlRoot,
                     ViewModel,
-                    initialCode: null,
-                    onRedeemed: null,
-                    startWithWebPurchase: true);
+                    openWebsite: true);
                 break;
             case V2GuideFeature.previewWindows:
             case V2GuideFeature.deviceSetup:
