@@ -89,9 +89,9 @@ sealed partial class StudioWindow : UserControl
             else panel.Children.Add(slider);
         }
         var close = new Button { Content = T("s_30c5738deb"), HorizontalAlignment = HorizontalAlignment.Stretch };
-        close.Click += (_, _) => layer.CropFlyout?.Hide();
+        close.Click += (_, _) => _cropFlyout?.Hide();
         var flyout = new Flyout { Content = panel };
-        flyout.Closed += (_, _) => { gesture = pointerDown = false; layer.CropFlyout = null; PublishGesture(); };
+        flyout.Closed += (_, _) => { gesture = pointerDown = false; _cropFlyout = null; _cropEdit = null; EndGesture(); PublishGesture(); };
         panel.Children.Add(close);
         V2FeatureGuideDialog.AttachWorkspaceHelp(panel, V2GuideFeature.cropResize);
         // **The visual crop and numeric picture-in-picture controls share this drawer.**
@@ -116,7 +116,7 @@ sealed partial class StudioWindow : UserControl
                 if (refreshing || sender is not NumberBox changed || double.IsNaN(changed.Value)) return;
                 if (!StudioPictureGeometry.TryReplace(layer.Layout, current, (float)(changed.Value / 100), out var geometry, out var reason))
                 {
-                    _vm.Toast(T(reason));
+                    _vm.ShowToast(T(reason));
                     return;
                 }
                 CommitCrop(currentLayer => currentLayer with { Layout = geometry }, changed);
@@ -130,6 +130,8 @@ sealed partial class StudioWindow : UserControl
         tabs.TabItems.Add(new TabViewItem { Header = T("s_b13607fa15"), IsClosable = false, Content = geometryPanel });
         tabs.SelectionChanged += (sender, _) => { if (_cropTab is not null && sender is TabView view && view.SelectedItem is TabViewItem selected) _cropTab.IsSelected = ReferenceEquals(selected, _cropTab); };
         flyout.Content = tabs;
+        _cropTab = (TabViewItem)tabs.TabItems[0];
+        _cropFlyout = flyout; _cropEdit = (source, layer.RuntimeId, editedSceneId);
         flyout.ShowAt(anchor);
     }
 
@@ -257,7 +259,7 @@ sealed partial class StudioWindow : UserControl
                 : StudioPictureGeometry.Move(start, (float)((point.Position.X - press.X) / _editCanvas.ActualWidth), (float)((point.Position.Y - press.Y) / _editCanvas.ActualHeight));
             if (!result.Ok)
             {
-                _vm.Toast(T(result.Reason));
+                _vm.ShowToast(T(result.Reason));
                 return;
             }
             changed = CommitCrop(action => action with { Layout = result.Geometry }, sender) || changed;
@@ -270,7 +272,7 @@ sealed partial class StudioWindow : UserControl
             if (!changed) ApplyScene(_scene.Draft, true, false, out _);
             origin = null; args.Handled = true;
         };
-        control.PointerCaptureLost += (sender, _) => { active = false; _dragging = false; ReleaseGesture(sender); if (origin is not null) ApplyScene(_scene.Draft, true, false, out _); origin = null; };
+        control.PointerCaptureLost += (sender, args) => { active = false; _dragging = false; ReleaseGesture(sender); if (origin is not null) ApplyScene(_scene.Draft, true, false, out _); origin = null; };
         control.PointerCanceled += (sender, _) => { active = false; _dragging = false; ReleaseGesture(sender); origin = null; };
     }
 }
