@@ -506,7 +506,7 @@ public sealed partial class MainPage : Microsoft.UI.Xaml.Controls.Page
                     await ViewModel.TryOpenUpdatePageAsync(
                         Uri.TryCreate(url, UriKind.Absolute, out var previewUrl) ? previewUrl : null);
                 else
-                    await ViewModel.TriggerInAppUpdateAsync();
+                    await ViewModel.TriggerInAppUpdateAsync(force: false);
             }
         }
         catch (Exception ex)
