@@ -125,6 +125,8 @@ public sealed partial class MainPage
                                 bindingObj.Update_ViewModel_IsAlwaysOnTop(element.IsAlwaysOnTop, DATA_CHANGED);
                                 bindingObj.Update_ViewModel_MembershipStatusDetail(element.MembershipStatusDetail, DATA_CHANGED);
                                 bindingObj.Update_ViewModel_BrandBadgeText(element.BrandBadgeText, DATA_CHANGED);
+                                bindingObj.Update_ViewModel_ToolbarUpgradeVisibility(element.ToolbarUpgradeVisibility, DATA_CHANGED);
+                                bindingObj.Update_ViewModel_ToolbarUpgradeText(element.ToolbarUpgradeText, DATA_CHANGED);
                                 bindingObj.Update_ViewModel_PassthroughVolumePercent(element.PassthroughVolumePercent, DATA_CHANGED);
                                 bindingObj.Update_ViewModel_IsAudioMuted(element.IsAudioMuted, DATA_CHANGED);
                                 bindingObj.Update_ViewModel_HighlightAccessBadge(element.HighlightAccessBadge, DATA_CHANGED);
@@ -404,6 +406,24 @@ public sealed partial class MainPage
                                 if (null != element)
                                 {
                                     bindingObj.Update_ViewModel_BrandBadgeText(element.BrandBadgeText, DATA_CHANGED);
+                                }
+                            }
+                            break;
+                            case "ToolbarUpgradeVisibility":
+                            {
+                                global::SelvoNor.ViewModels.MainViewModel element = sender as global::SelvoNor.ViewModels.MainViewModel;
+                                if (null != element)
+                                {
+                                    bindingObj.Update_ViewModel_ToolbarUpgradeVisibility(element.ToolbarUpgradeVisibility, DATA_CHANGED);
+                                }
+                            }
+                            break;
+                            case "ToolbarUpgradeText":
+                            {
+                                global::SelvoNor.ViewModels.MainViewModel element = sender as global::SelvoNor.ViewModels.MainViewModel;
+                                if (null != element)
+                                {
+                                    bindingObj.Update_ViewModel_ToolbarUpgradeText(element.ToolbarUpgradeText, DATA_CHANGED);
                                 }
                             }
                             break;

@@ -71,7 +71,7 @@ namespace SelvoNor.Views
             {
                 if ((phase & ((1 << 0) | (1 << 31) | (1 << 30))) != 0)
                 {
-                    XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(this.obj57, obj, null);
+                    XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(this.obj60, obj, null);
                 }
             }
             private void Update_ViewModel_ToolbarUpgradeVisibility(global::Microsoft.UI.Xaml.Visibility obj, int phase)

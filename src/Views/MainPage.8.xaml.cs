@@ -466,6 +466,18 @@ public sealed partial class MainPage : Page, IComponentConnector
             this.ObsConflictDismissButton = target.As<Microsoft.UI.Xaml.Controls.Button>();
             ((Microsoft.UI.Xaml.Controls.Primitives.ButtonBase)this.ObsConflictDismissButton).Click += this.OnObsConflictDismissClick;
             break;
+        case 230:
+            target.As<Microsoft.UI.Xaml.Controls.MenuFlyoutItem>().Click += this.OnToolbarAppCommandClick;
+            break;
+        case 231:
+            target.As<Microsoft.UI.Xaml.Controls.MenuFlyoutItem>().Click += this.OnToolbarAppCommandClick;
+            break;
+        case 233:
+            target.As<Microsoft.UI.Xaml.Controls.MenuFlyoutItem>().Click += this.OnToolbarAppCommandClick;
+            break;
+        case 235:
+            target.As<Microsoft.UI.Xaml.Controls.MenuFlyoutItem>().Click += this.OnToolbarAppCommandClick;
+            break;
         }
 
         this._contentLoaded = true;

@@ -83,10 +83,14 @@ namespace SelvoNor.Views
                         Update_HealthGradeColor(obj.HealthGradeColor, phase);
                         Update_HealthGradeText(obj.HealthGradeText, phase);
                         Update_SidebarVisibility(obj.SidebarVisibility, phase);
+                        Update_V21CaptureSystemTabVisibility(obj.V21CaptureSystemTabVisibility, phase);
                         Update_PreviewStretch(obj.PreviewStretch, phase);
                         Update_PhoneControlBadgeVisibility(obj.PhoneControlBadgeVisibility, phase);
                         Update_PhoneWifiWarningVisibility(obj.PhoneWifiWarningVisibility, phase);
                         Update_PhoneControlVisibility(obj.PhoneControlVisibility, phase);
+                        Update_LiveRecordingPillVisibility(obj.LiveRecordingPillVisibility, phase);
+                        Update_FinalizingRecordingPillVisibility(obj.FinalizingRecordingPillVisibility, phase);
+                        Update_FinalizingRecordingLabel(obj.FinalizingRecordingLabel, phase);
                         Update_HighlightGuideVisibility(obj.HighlightGuideVisibility, phase);
                         Update_GuideSkipLabel(obj.GuideSkipLabel, phase);
                         Update_GuideBody(obj.GuideBody, phase);
@@ -353,6 +357,8 @@ namespace SelvoNor.Views
                         Update_ViewModel_IsAlwaysOnTop(obj.IsAlwaysOnTop, phase);
                         Update_ViewModel_MembershipStatusDetail(obj.MembershipStatusDetail, phase);
                         Update_ViewModel_BrandBadgeText(obj.BrandBadgeText, phase);
+                        Update_ViewModel_ToolbarUpgradeVisibility(obj.ToolbarUpgradeVisibility, phase);
+                        Update_ViewModel_ToolbarUpgradeText(obj.ToolbarUpgradeText, phase);
                     }
                     if ((phase & ((1 << 0) | NOT_PHASED)) != 0)
                     {
