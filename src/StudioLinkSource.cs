@@ -20,7 +20,7 @@ using System.Collections.Concurrent; using System.Globalization; using SelvoNor.
   if(source<1 || source>=8 || epoch==0 || epoch==ulong.MaxValue)throw new ArgumentOutOfRangeException();
   ArgumentNullException.ThrowIfNull(access);ArgumentNullException.ThrowIfNull(ingressRegistry);ArgumentNullException.ThrowIfNull(ingressLimit);
   _audio=new(this,source+1,epoch);_video=new(this,source,epoch);
-  _service=new(_video,configureAutomation:null,pairingCodeProvider:null,audioSink:_audio,staleVideoTimeout:null,requireSigningCertificateMatch:false,pairingCredentialRemember:endpoint=>_pairingCredentialStore.Remember(endpoint))
+  _service=new(_video,nativeStartPublicationBarrier:null,nativeReconnectBarrier:null,audioSink:_audio,staleVideoTimeout:null,requireSigningCertificateMatch:false,pairingCredentialRemember:endpoint=>_pairingCredentialStore.Remember(endpoint))
   {LinkAccessProvider=access,LinkIngressLimitProvider=ingressLimit,LinkIngressRegistry=ingressRegistry};
   PhoneControl=new(_service,Guid.NewGuid());
   _service.StatusChanged+=TransportStatusChanged;

@@ -56,4 +56,4 @@ public enum AndroidPhoneSourceStopDecision
 }
 
 public sealed record AndroidPhoneSourceProbeResult(AndroidPhoneSourceProbeKind Kind,string? DeviceLabel=null,string? Detail=null);
-public sealed record AndroidPhoneSourceStatus(AndroidPhoneSourceState State,string? DeviceLabel=null,string? Detail=null,AndroidPhoneSourceTransport Transport=AndroidPhoneSourceTransport.None,AndroidPhoneAudioState AudioState=AndroidPhoneAudioState.Unknown,bool ControlAvailable=false,string? PeerPlatform=null);
+public sealed record AndroidPhoneSourceStatus(AndroidPhoneSourceState State,string? DeviceLabel=null,string? Detail=null,AndroidPhoneSourceTransport Transport=AndroidPhoneSourceTransport.None,AndroidPhoneAudioState AudioState=AndroidPhoneAudioState.Unknown,bool ControlAvailable=false,string? PeerPlatform=null,string? NetworkDiagnosis=null);

@@ -86,6 +86,9 @@ public sealed partial class AndroidPhoneSourceService : IAsyncDisposable
         finally { _lifecycleLock.Release(); }
     }
 
+    /// <summary>Releases what a session held beyond its token and sinks (AndroidPhoneSourceService.Session.cs).</summary>
+    partial void OnSessionStopped();
+
     private void StopLocked()
     {
         var session = Interlocked.Exchange(ref _sessionCts, null);
@@ -96,6 +99,7 @@ public sealed partial class AndroidPhoneSourceService : IAsyncDisposable
             session?.Dispose();
             _videoSink.Stop();
             _audioSink?.Stop();
+            OnSessionStopped();
             SetStatus(new AndroidPhoneSourceStatus(AndroidPhoneSourceState.Stopped));
         }
     }

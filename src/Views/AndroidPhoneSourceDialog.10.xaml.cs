@@ -89,7 +89,7 @@ namespace SelvoNor.Views
                         Enum.TryParse((ShareDesktopQualityComboBox.SelectedItem as ComboBoxItem)?.Tag?.ToString(),
                             out WindowsDesktopSenderQuality selectedQuality)
                             ? selectedQuality
-                            : WindowsDesktopSenderQuality.Standard;
+                            : WindowsDesktopSenderQuality.Clear;
                     bool canUseUltra = window.ViewModel.IsLinkQualityUnlocked;
                     // A Pro-only quality without the unlock resets the picker to the clear tier
                     // and shows the membership notice; nothing is started.
@@ -113,27 +113,26 @@ namespace SelvoNor.Views
                     }
                     // Admissions are captured once here; the delegates below compare against them
                     // later, so a membership change during the session makes ownerCurrent false.
-                    MembershipAdmission admission = vm.CaptureMembershipAdmission(
+                    var admission = vm.CaptureMembershipAdmission(
                         WindowsMembershipFeature.LinkSending);
-                    MembershipAdmission qualityAdmission = vm.CaptureMembershipAdmission(
+                    var qualityAdmission = vm.CaptureMembershipAdmission(
                         WindowsMembershipFeature.LinkQuality);
                     // The sender keeps this delegate and calls it after this method returns; it
                     // stays true only while the overlay is visible and both admissions remain
                     // current and allowed.
                     Func<bool> ownerCurrent = () =>
-                        ShareDesktopOverlay.Visibility == Visibility.Visible
-                        && admission.IsCurrent
-                        && qualityAdmission.IsCurrent
-                        && MembershipStore.IsAdmissionAllowed(admission);
+                        ShareDesktopTab.Visibility == Visibility.Visible
+                        && admission()
+                        && (!WindowsDesktopSenderQualityPolicy.RequiresPro(sessionQuality) || qualityAdmission());
                     // When ownership is lost the receiver limit drops to zero, so no further
                     // viewers can connect.
                     Func<int> maxConnections = () => ownerCurrent()
-                        ? MembershipPolicy.PririliaLinkReceiverLimit(MembershipStore.Snapshot().Plan)
+                        ? vm.CreationAllowance.LinkReceivers
                         : 0;
                     // Without current ownership no creation reservation is made and the sender
                     // receives null.
                     Func<Task<CreationReservation?>> reserveCreation = () => ownerCurrent()
-                        ? vm.ReserveLinkCreationAsync(admission)
+                        ? vm.ReserveCreationAsync(WindowsMembershipFeature.LinkSending)
                         : Task.FromResult<CreationReservation?>(null);
                     if (PririliaLinkSecurityV2FeatureGate.IsEnabled
                         && PririliaLinkSecurityV2FeatureGate.IsOperatingSystemSupported)
@@ -178,7 +177,7 @@ namespace SelvoNor.Views
         private async void OnUsbStartClicked(object sender, RoutedEventArgs e)
         {
             var quality = Enum.TryParse((UsbQualityComboBox.SelectedItem as ComboBoxItem)?.Tag?.ToString(), out PhoneSourceUsbQuality q)
-                ? q : PhoneSourceUsbQuality.Standard;
+                ? q : PhoneSourceUsbQuality.Balanced;
             var serial = (UsbDeviceComboBox.SelectedItem as UsbDeviceChoice)?.Serial;
             // A null serial is passed through when no device is selected; the service decides how
             // to handle it.
@@ -223,7 +222,7 @@ namespace SelvoNor.Views
                 // Starting quick pair runs off the UI thread; ConfigureAwait(true) returns here so
                 // the controls below can be updated.
                 var qr = await Task.Run(() => _quickPair.Start()).ConfigureAwait(true);
-                byte[] pngBytes = qr.PngBytes;
+                byte[] pngBytes = qr.Png;
                 using var stream = new InMemoryRandomAccessStream();
                 using (var writer = new DataWriter(stream.GetOutputStreamAt(0)))
                 {

@@ -34,9 +34,7 @@ namespace SelvoNor.Views
                 var png = await System.Threading.Tasks.Task.Run(() => QRCoder.PngByteQRCodeHelper.GetQRCode(
                     invitation,
                     QRCoder.QRCodeGenerator.ECCLevel.M,
-                    8,
-                    System.Drawing.Color.Black,
-                    System.Drawing.Color.White));
+                    8));
                 if (_isClosed || generation != Volatile.Read(ref _desktopSecureQrGeneration)) return;
 
                 using var stream = new InMemoryRandomAccessStream();

@@ -29,10 +29,10 @@ public sealed partial class AndroidPhoneSourceDialog : ContentDialog
         // receive StackPanel shrink by one row, and the window teardown
         // then shrinks the whole dialog (and the frozen image behind it).
         QuickPairErrorText.RegisterPropertyChangedCallback(
-            TextBlock.TextProperty, (_, _) => SyncQuickPairErrorVisibility());
+            TextBlock.TextProperty, (_, _) => UpdateQuickPairErrorLayout());
         // This applies the reserved-row state for the current text, since the callback only fires
         // on later changes.
-        SyncQuickPairErrorVisibility();
+        UpdateQuickPairErrorLayout();
     }
 
     public bool AIControlRequested { get; private set; }

@@ -311,14 +311,14 @@ public sealed partial class AndroidPhoneSourceDialog : ContentDialog, IDisposabl
             // The card shows while Wi-Fi metrics report a connection, or while a matching session
             // is not disconnected. It stays hidden on the Wi-Fi tab once QR pairing has connected.
             LinkStatusCard.Visibility = productionWifiConnected || (receiverBusy &&
-                status.State != AndroidPhoneSourceState.Disconnected &&
+                status.State != AndroidPhoneSourceState.Stopped &&
                 !(receiveSelected && _quickPairConnected))
                     ? Visibility.Visible : Visibility.Collapsed;
             StatusProgress.IsActive = receiverBusy && IsEffectiveBusy;
         }
         // The stop label follows the running session's transport, not the selected tab.
         var statusSnapshot = DestinationStatus;
-        StopButton.Visibility = !IsProductionReceiver && statusSnapshot.State != AndroidPhoneSourceState.Disconnected
+        StopButton.Visibility = !IsProductionReceiver && statusSnapshot.State != AndroidPhoneSourceState.Stopped
             ? Visibility.Visible : Visibility.Collapsed;
         StopButton.Content = $"{L10n.L("android_source/stop")} · {L10n.L(
             statusSnapshot.Transport == AndroidPhoneSourceTransport.Usb
@@ -334,7 +334,7 @@ public sealed partial class AndroidPhoneSourceDialog : ContentDialog, IDisposabl
             WindowsDesktopSenderState.Preparing => LinkGuidePhase.Waiting,
             WindowsDesktopSenderState.Sharing => _desktopSender.Snapshot.ReceiverCount > 0
                 ? LinkGuidePhase.Connected
-                : LinkGuidePhase.Ready,
+                : LinkGuidePhase.Action,
             WindowsDesktopSenderState.Failed => LinkGuidePhase.Interrupted,
             _ => LinkGuidePhase.Prepare
         };
@@ -349,9 +349,9 @@ public sealed partial class AndroidPhoneSourceDialog : ContentDialog, IDisposabl
                 AndroidPhoneSourceState.Streaming => LinkGuidePhase.Connected,
                 AndroidPhoneSourceState.Connecting or AndroidPhoneSourceState.WaitingForVideo => LinkGuidePhase.Waiting,
                 AndroidPhoneSourceState.Error => LinkGuidePhase.Interrupted,
-                _ => QuickPairQRCode.Source == null ? LinkGuidePhase.Prepare : LinkGuidePhase.Ready
+                _ => QuickPairQRCode.Source == null ? LinkGuidePhase.Prepare : LinkGuidePhase.Action
             }
-            : QuickPairQRCode.Source == null ? LinkGuidePhase.Prepare : LinkGuidePhase.Ready;
+            : QuickPairQRCode.Source == null ? LinkGuidePhase.Prepare : LinkGuidePhase.Action;
         ReceiveFlowGuide.SetState(LinkGuideRoute.Receive, receiveRoute);
 
         var manualWorking = receiverStatus.Transport == AndroidPhoneSourceTransport.PririliaLink &&
@@ -502,7 +502,7 @@ public sealed partial class AndroidPhoneSourceDialog : ContentDialog, IDisposabl
         Hide();
         App.MainWindow?.RequestDesktopNavigation(
             DesktopNavigationDestination.Pro,
-            membershipPlanTier: tier);
+            planFocus: tier);
     }
 
     private void OnDesktopReceiverLimitReached() =>

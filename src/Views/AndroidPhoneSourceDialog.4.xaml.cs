@@ -98,7 +98,7 @@ public sealed partial class AndroidPhoneSourceDialog : ContentDialog
         ShareDesktopSecurityText.Style = snapshot.TransportEncrypted
             ? (Style)Application.Current.Resources["PririliaLinkSuccessTextStyle"]
             : (Style)Application.Current.Resources["PririliaLinkCautionTextStyle"];
-        UpdateDesktopSecureQr(snapshot.SecureInvitation);
+        UpdateDesktopSecureQrCode(snapshot.SecureInvitation);
         ShareDesktopErrorText.Text = snapshot.Error ?? "";
 
         WifiTab.IsEnabled = !busy;
@@ -135,7 +135,7 @@ public sealed partial class AndroidPhoneSourceDialog : ContentDialog
             {
                 // Any validation exception declines the route. A usable signed pre-key is not
                 // required at this stage.
-                try { announcedInvitation.Validate(requireUsableSignedPreKey: false); }
+                try { announcedInvitation.Validate(); }
                 catch
                 {
                     completion.TrySetResult(null);
@@ -191,8 +191,8 @@ public sealed partial class AndroidPhoneSourceDialog : ContentDialog
             // exact request.
             var destinationGeneration = Interlocked.Increment(ref _nextQuickPairDestinationGeneration);
             completion.TrySetResult(new PririliaLinkQuickPairPreparedRoute(destinationGeneration,
-                commitCancellation => CommitQuickPairRouteAsync(
-                    result, profile!, destinationGeneration, commitCancellation), null));
+                commitCancellation => ConsumeProductionQuickPairResultAsync(
+                    result, destinationGeneration, profile!, commitCancellation), null));
         }))
         {
             completion.TrySetResult(null);
@@ -258,7 +258,7 @@ public sealed partial class AndroidPhoneSourceDialog : ContentDialog
         {
             UpdateBusyState();
             ApplyStatus(new AndroidPhoneSourceStatus(AndroidPhoneSourceState.Connecting, null, L10n.L("android_source/status_checking"),
-                AndroidPhoneSourceTransport.None, AndroidPhoneAudioState.Unknown, Recording: false, null, null));
+                AndroidPhoneSourceTransport.None, AndroidPhoneAudioState.Unknown, ControlAvailable: false, null, null));
             var probe = await _service.ProbeAsync();
             if (_isClosed) return;
             // USB errors are kept off the status line here so that the probe result applied next
@@ -298,7 +298,7 @@ public sealed partial class AndroidPhoneSourceDialog : ContentDialog
         if (_isClosed || _usbRefreshInFlight || (IsWirelessPairInFlight && !allowDuringWirelessPair))
             return;
         _usbRefreshInFlight = true;
-        _usbDiscoveryState = _service.HasBundledResources ? UsbDiscoveryState.Scanning : UsbDiscoveryState.ResourcesMissing;
+        _usbDiscoveryState = _service.HasBundledResources ? UsbDiscoveryState.Refreshing : UsbDiscoveryState.ResourcesMissing;
         UpdateUsbCards();
         try
         {
@@ -308,7 +308,7 @@ public sealed partial class AndroidPhoneSourceDialog : ContentDialog
             var devices = await _service.GetAdbDevicesAsync(CancellationToken.None);
             if (_isClosed) return;
             _usbCardDevices = devices;
-            _usbDiscoveryState = _service.HasBundledResources ? UsbDiscoveryState.Ready : UsbDiscoveryState.ResourcesMissing;
+            _usbDiscoveryState = _service.HasBundledResources ? UsbDiscoveryState.Available : UsbDiscoveryState.ResourcesMissing;
             var choices = devices.Select(device =>
             {
                 var label = string.IsNullOrWhiteSpace(device.Model) ? device.Serial : device.Model;

@@ -199,7 +199,7 @@ private async void OnUsbConnectClick(object sender, RoutedEventArgs e) { string 
         {
             // File transfer has its own unlock, checked before the picker opens. RunControlAsync
             // then checks the control unlock as well.
-            if (App.MainWindow?.ViewModel.IsCurrentAndroidFileTransferUnlocked != true)
+            if (App.MainWindow?.ViewModel.IsCurrentAndroidControlUnlocked != true)
             { TransferStatusText.Text = L10n.L("pro/android_file_transfer/locked"); App.MainWindow?.ViewModel.RequirePro("pro/android_file_transfer/locked", ShowMembershipGateNotice); return; }
             var dialog = CreateFilePicker("*");
             var files = await dialog.PickMultipleFilesAsync();
@@ -210,9 +210,6 @@ private async void OnUsbConnectClick(object sender, RoutedEventArgs e) { string 
                 var paths = files.Select(file => file.Path).ToArray();
                 TransferStatusText.Text = string.Format(L10n.L("android_source/files_sending"), paths.Length);
                 var sent = await _service.SendFilesAsync(paths);
-                // The activity refresh runs only while capturing. The cast requires Source to be
-                // an AndroidPhoneSourceProvider.
-                if (_service.CurrentStatus.State == AndroidPhoneSourceState.Capturing) ((AndroidPhoneSourceProvider)Source).RefreshActivity();
                 // Shows the count the service reports sent, not the count picked.
                 TransferStatusText.Text = string.Format(L10n.L("android_source/files_sent"), sent);
             });
@@ -227,7 +224,7 @@ private async void OnUsbConnectClick(object sender, RoutedEventArgs e) { string 
     {
         try
         {
-            if (App.MainWindow?.ViewModel.IsCurrentAndroidApkInstallUnlocked != true)
+            if (App.MainWindow?.ViewModel.IsCurrentAndroidControlUnlocked != true)
             { TransferStatusText.Text = L10n.L("pro/android_apk_install/locked"); App.MainWindow?.ViewModel.RequirePro("pro/android_apk_install/locked", ShowMembershipGateNotice); return; }
             var dialog = CreateFilePicker(".apk");
             var file = await dialog.PickSingleFileAsync();

@@ -301,7 +301,7 @@ public sealed partial class AndroidPhoneSourceDialog : ContentDialog
             }
 
             var senderState = _desktopSender.Snapshot.State;
-            var senderActive = senderState is WindowsDesktopSenderState.Connecting or WindowsDesktopSenderState.Streaming;
+            var senderActive = senderState is WindowsDesktopSenderState.Preparing or WindowsDesktopSenderState.Sharing;
             if ((_service.IsRunning || senderActive) && !await ConfirmSessionInterruptionAsync())
                 return false;
 

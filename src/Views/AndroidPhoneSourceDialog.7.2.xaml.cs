@@ -19,7 +19,7 @@ public sealed partial class AndroidPhoneSourceDialog : ContentDialog, IDisposabl
     private void UpdateQuickPairConnectionState(AndroidPhoneSourceStatus status)
     {
         var wirelessHasLiveSession = status.Transport == AndroidPhoneSourceTransport.PririliaLink &&
-            status.State is AndroidPhoneSourceState.Connecting or AndroidPhoneSourceState.Ready
+            status.State is AndroidPhoneSourceState.Connecting or AndroidPhoneSourceState.WaitingForVideo
                 or AndroidPhoneSourceState.Streaming;
         // While a wireless session is connecting, ready or streaming, only the tab currently
         // selected stays enabled, so the route cannot be switched under a live link; with no live
@@ -140,7 +140,7 @@ public sealed partial class AndroidPhoneSourceDialog : ContentDialog, IDisposabl
         var busy = IsEffectiveBusy;
         var incomingLinkBusy = DestinationStatus.Transport == AndroidPhoneSourceTransport.PririliaLink &&
             DestinationStatus.State is AndroidPhoneSourceState.Connecting
-                or AndroidPhoneSourceState.Ready or AndroidPhoneSourceState.Streaming;
+                or AndroidPhoneSourceState.WaitingForVideo or AndroidPhoneSourceState.Streaming;
         StatusProgress.IsActive = busy;
         RefreshButton.IsEnabled = !busy;
         UsbConnectButton.IsEnabled = !busy && _service.HasBundledResources &&

@@ -29,7 +29,7 @@ public sealed partial class AndroidPhoneSourceDialog : ContentDialog, IDisposabl
         UpdateQuickPairConnectionState(status);
         // Any of these states means the launched session has taken over, so the launch-in-flight
         // flag is cleared here rather than waiting for the launch call to return.
-        if (status.State is AndroidPhoneSourceState.Connecting or AndroidPhoneSourceState.Listening
+        if (status.State is AndroidPhoneSourceState.Connecting or AndroidPhoneSourceState.Bootstrapping
             or AndroidPhoneSourceState.WaitingForVideo or AndroidPhoneSourceState.Streaming)
             Interlocked.Exchange(ref _sessionLaunchInFlight, 0);
         if (status.State == AndroidPhoneSourceState.Streaming)
@@ -95,7 +95,7 @@ public sealed partial class AndroidPhoneSourceDialog : ContentDialog, IDisposabl
                 {
                     _ = TelemetryService.ReportPririliaLinkEventAsync(
                         "receiver_disconnected", "receiver", _pririliaAttemptRoute,
-                        "cancelled", errorCategory: "user_cancelled");
+                        "cancelled", errorCode: "user_cancelled");
                 }
                 ResetPririliaLinkAttempt();
             }
@@ -294,6 +294,6 @@ public sealed partial class AndroidPhoneSourceDialog : ContentDialog, IDisposabl
     /// </summary>
     private static bool IsBusyStatus(AndroidPhoneSourceState state) =>
         state is AndroidPhoneSourceState.Connecting
-            or AndroidPhoneSourceState.Listening
+            or AndroidPhoneSourceState.Bootstrapping
             or AndroidPhoneSourceState.WaitingForVideo;
 }

@@ -52,7 +52,7 @@ public sealed partial class AndroidPhoneSourceDialog : ContentDialog, IDisposabl
     private bool _refreshInFlight;
     private bool _usbRefreshInFlight;
     private bool _usbCardLaunchInFlight;
-    private UsbDiscoveryState _usbDiscoveryState = UsbDiscoveryState.Empty;
+    private UsbDiscoveryState _usbDiscoveryState = UsbDiscoveryState.Idle;
     private string? _requestedUsbCardSerial;
     private string? _usbConnectionFailureSerial;
     private bool _sessionBusy;
