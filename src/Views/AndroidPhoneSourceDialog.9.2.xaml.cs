@@ -133,7 +133,7 @@ public sealed partial class AndroidPhoneSourceDialog : ContentDialog, IDisposabl
         Sync();
     }
 
-    private async void BuyCaptureCardButton_Click(object sender, RoutedEventArgs e)
+    private async void OnCaptureCardStoreClick(object sender, RoutedEventArgs e)
     {
         await Windows.System.Launcher.LaunchUriAsync(
             new Uri("https://store.example/en/store/product-category?tag=capture-card"));

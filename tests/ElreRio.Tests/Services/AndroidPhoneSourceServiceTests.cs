@@ -1,0 +1,137 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using SelvoNor.CoreLogic;
+using SelvoNor.Services;
+
+namespace ElreRio.Tests.Services;
+
+// The phone source's own rules, run against a phone played on loopback: a Link session from hello
+// to the phone's end, its error path, the admission checks before any connect, and control
+// ownership.
+public sealed class AndroidPhoneSourceServiceTests
+{
+    [Fact]
+    public async Task Link_StreamsFromHelloToEnd_ThenStopsAndTurnsTheRevision()
+    {
+        using var phone = new FakePhone();
+        var video = new VideoSink();
+        var source = new AndroidPhoneSourceService(video, null, null, null, null, false, null) { AllowPririliaLinkLoopbackForTesting = true };
+        var states = new List<AndroidPhoneSourceState>();
+        source.StatusChanged += (_, status) => states.Add(status.State);
+        var accepted = false;
+
+        var session = source.StartPririliaLinkWithProfileAsync("127.0.0.1", phone.Port, "123456", null, CancellationToken.None, onAccepted: () => accepted = true);
+        var hello = await phone.AcceptAndReadHelloAsync();
+        Assert.Contains("\"pairingCode\":\"123456\"", hello);
+        var revisionWhileRunning = source.AIControlRevision;
+        Assert.True(source.IsRunning);
+        await phone.SendAsync(PririliaLinkPacketKind.ServerHello, PririliaLinkPacketFlags.None,
+            """{"deviceName":"Pixel","platform":"android","width":1280,"height":720,"fps":30,"codec":"h264"}"""u8.ToArray());
+        await phone.SendAsync(PririliaLinkPacketKind.VideoFrame, PririliaLinkPacketFlags.KeyFrame, [0, 0, 0, 1, 0x65]);
+        await phone.SendAsync(PririliaLinkPacketKind.VideoFrame, PririliaLinkPacketFlags.EndOfStream, [0, 0, 0, 1, 0x41]);
+        await session.WaitAsync(TimeSpan.FromSeconds(5));
+
+        Assert.True(accepted);
+        Assert.Equal((1280, 720), video.Started);
+        Assert.Equal(new[] { true, false }, video.KeyFrames);
+        Assert.Equal(new[] { AndroidPhoneSourceState.Connecting, AndroidPhoneSourceState.WaitingForVideo, AndroidPhoneSourceState.Streaming, AndroidPhoneSourceState.Stopped }, states);
+        Assert.False(source.IsRunning);
+        Assert.True(source.AIControlRevision > revisionWhileRunning);
+        Assert.False(source.CurrentConnectionMetrics.Connected);
+    }
+
+    [Fact]
+    public async Task Link_PhoneErrorEndsTheSessionWithItsMessage()
+    {
+        using var phone = new FakePhone();
+        var source = new AndroidPhoneSourceService(new VideoSink(), null, null, null, null, false, null) { AllowPririliaLinkLoopbackForTesting = true };
+
+        var session = source.StartPririliaLinkWithProfileAsync("127.0.0.1", phone.Port, "123456", null, CancellationToken.None);
+        await phone.AcceptAndReadHelloAsync();
+        await phone.SendAsync(PririliaLinkPacketKind.Error, PririliaLinkPacketFlags.None, "wrong pairing code"u8.ToArray());
+
+        var error = await Assert.ThrowsAsync<IOException>(() => session.WaitAsync(TimeSpan.FromSeconds(5)));
+        Assert.Equal("wrong pairing code", error.Message);
+        Assert.Equal(AndroidPhoneSourceState.Error, source.CurrentStatus.State);
+        Assert.Equal("wrong pairing code", source.CurrentStatus.Detail);
+        Assert.False(source.IsRunning);
+    }
+
+    [Fact]
+    public async Task Link_IsRefusedBeforeAnyConnect()
+    {
+        var source = new AndroidPhoneSourceService(new VideoSink(), null, null, null, null, false, null);
+        // A public address, a loopback address without the test switch, a five-digit code.
+        await Assert.ThrowsAsync<ArgumentException>(() => source.StartPririliaLinkWithProfileAsync("8.8.8.8", 39871, "123456", null, CancellationToken.None));
+        await Assert.ThrowsAsync<ArgumentException>(() => source.StartPririliaLinkWithProfileAsync("127.0.0.1", 39871, "123456", null, CancellationToken.None));
+        await Assert.ThrowsAsync<ArgumentException>(() => source.StartPririliaLinkWithProfileAsync("192.168.1.20", 39871, "12345", null, CancellationToken.None));
+        var locked = new AndroidPhoneSourceService(new VideoSink(), null, null, null, null, false, null) { LinkAccessProvider = () => false };
+        await Assert.ThrowsAsync<UnauthorizedAccessException>(() => locked.StartPririliaLinkWithProfileAsync("192.168.1.20", 39871, "123456", null, CancellationToken.None));
+        Assert.False(source.IsRunning);
+        Assert.Equal(AndroidPhoneSourceState.Stopped, source.CurrentStatus.State);
+    }
+
+    [Fact]
+    public async Task Control_NeedsAUsbSessionThatOwnsIt()
+    {
+        var source = new AndroidPhoneSourceService(new VideoSink(), null, null, null, null, false, null);
+        await Assert.ThrowsAsync<InvalidOperationException>(() => source.SendKeyAsync(0, 4));
+        await Assert.ThrowsAsync<InvalidOperationException>(() => source.InstallApkAsync("app.apk"));
+        Assert.Null(source.CurrentAdbHubProjection());
+        Assert.False(source.IsCurrentAdbHubTarget(new PririliaLinkAdbHubTarget(source.AIControlRevision, "R58M")));
+    }
+
+    [Fact]
+    public void WirelessPairing_NeedsTwoEndpointsAndTheCode()
+    {
+        Assert.True(AndroidPhoneSourceService.TryNormalizeWirelessAdbEndpoint(" 192.168.1.5:37099 ", out var endpoint));
+        Assert.Equal("192.168.1.5:37099", endpoint);
+        Assert.False(AndroidPhoneSourceService.TryNormalizeWirelessAdbEndpoint("phone.local:37099", out _));
+        Assert.False(AndroidPhoneSourceService.TryNormalizeWirelessAdbEndpoint("192.168.1.5:0", out _));
+        Assert.True(AndroidPhoneSourceService.CanSubmitWirelessAdbPairing(false, false, "192.168.1.5:37099", "482913", "192.168.1.5:41235"));
+        Assert.False(AndroidPhoneSourceService.CanSubmitWirelessAdbPairing(true, false, "192.168.1.5:37099", "482913", "192.168.1.5:41235"));
+        Assert.False(AndroidPhoneSourceService.CanSubmitWirelessAdbPairing(false, false, "192.168.1.5:37099", "4829", "192.168.1.5:41235"));
+    }
+
+    private sealed class VideoSink : IAndroidVideoSink
+    {
+        public (int, int) Started;
+        public readonly List<bool> KeyFrames = new();
+        public Task StartAsync(int width, int height, double fps, CancellationToken cancellationToken) { Started = (width, height); return Task.CompletedTask; }
+        public void SetConfiguration(ReadOnlySpan<byte> annexB) { }
+        public void PushAccessUnit(ReadOnlySpan<byte> annexB, long presentationTimestampUs, bool keyFrame) => KeyFrames.Add(keyFrame);
+        public void Stop() { }
+    }
+
+    // A phone's Link server on loopback: accepts one receiver and reads its client hello.
+    private sealed class FakePhone : IDisposable
+    {
+        private readonly TcpListener _listener = new(IPAddress.Loopback, 0);
+        private TcpClient? _client;
+        public FakePhone() => _listener.Start();
+        public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
+
+        public async Task<string> AcceptAndReadHelloAsync()
+        {
+            _client = await _listener.AcceptTcpClientAsync().WaitAsync(TimeSpan.FromSeconds(5));
+            var parser = new PririliaLinkPacketParser();
+            var buffer = new byte[4096];
+            while (true)
+            {
+                var read = await _client.GetStream().ReadAsync(buffer).AsTask().WaitAsync(TimeSpan.FromSeconds(5));
+                var packets = parser.Append(buffer.AsSpan(0, read));
+                if (packets.Count > 0) return Encoding.UTF8.GetString(packets[0].Payload);
+            }
+        }
+
+        public Task SendAsync(PririliaLinkPacketKind kind, PririliaLinkPacketFlags flags, byte[] payload) =>
+            _client!.GetStream().WriteAsync(PririliaLinkProtocol.Encode(kind, flags, 0, 0, payload)).AsTask();
+
+        public void Dispose()
+        {
+            _client?.Dispose();
+            _listener.Stop();
+        }
+    }
+}
