@@ -3,7 +3,6 @@ using System.Net.Http;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Text.Json;
-using SelvoNor.Capture;
 
 namespace SelvoNor.Services;
 

@@ -7,8 +7,8 @@ using SelvoNor.Services;
 namespace ElreRio.Tests.Services;
 
 // The phone source's own rules, run against a phone played on loopback: a Link session from hello
-// to the phone's end, its error path, the admission checks before any connect, and control
-// ownership.
+// to the phone's end and the route it retains, its error path, the admission checks before any
+// connect, and control ownership.
 public sealed class AndroidPhoneSourceServiceTests
 {
     [Fact]
@@ -39,6 +39,12 @@ public sealed class AndroidPhoneSourceServiceTests
         Assert.False(source.IsRunning);
         Assert.True(source.AIControlRevision > revisionWhileRunning);
         Assert.False(source.CurrentConnectionMetrics.Connected);
+        // The route outlives its connection for the hub, named by the phone, until it is cleared.
+        var retained = Assert.IsType<PririliaLinkRetainedSession>(source.RetainedPririliaLinkSession);
+        Assert.Equal(("Pixel", "127.0.0.1", phone.Port), (retained.DisplayName, retained.Host, retained.Port));
+        Assert.False(source.ClearRetainedPririliaLinkSession(retained.Generation + 1));
+        Assert.True(source.ClearRetainedPririliaLinkSession(retained.Generation));
+        Assert.Null(source.RetainedPririliaLinkSession);
     }
 
     [Fact]
