@@ -377,8 +377,8 @@ RefreshSceneButtons();
             new SingleLinkProgramTransformSnapshot(
                 settings.Width,
                 settings.Height,
-                phoneSize.Width,
-                phoneSize.Height,
+                phoneSize.Item1,
+                phoneSize.Item2,
                 layer.Layout.X,
                 layer.Layout.Y,
                 layer.Layout.Width,
