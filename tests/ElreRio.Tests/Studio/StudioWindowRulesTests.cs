@@ -3,7 +3,7 @@ using SelvoNor.Studio;
 
 namespace ElreRio.Tests.Studio;
 
-/// <summary>The studio window's rules that run without WinUI: crop and picture geometry, scene selection, phone control scope.</summary>
+/// <summary>The studio window's rules that run without WinUI: crop and picture geometry, scene selection, phone control scope, mixer state.</summary>
 public class StudioWindowRulesTests
 {
     private static StudioSceneLayer Picture(int slot, StudioSourceKind kind = StudioSourceKind.Image) => new()
@@ -98,5 +98,29 @@ public class StudioWindowRulesTests
         Assert.True(layer.MatchesPortraitBeautyPreset(preset.Id));
         Assert.False(layer.MatchesPortraitBeautyPreset(PortraitBeautyPresetsV2.All[0].Id));
         Assert.False(layer.MatchesPortraitBeautyPreset("unknown"));
+    }
+
+    [Fact]
+    public void Mixer_channels_keep_their_order_and_pending_sound_only_edits_the_applied_scene()
+    {
+        var microphone = new StudioAudioChannelIdentity(StudioSceneAudioRole.Microphone, Guid.Empty);
+        var system = new StudioAudioChannelIdentity(StudioSceneAudioRole.System, Guid.Empty);
+        var link = new StudioAudioChannelIdentity(StudioSceneAudioRole.Source, Guid.NewGuid());
+        var invalid = new StudioAudioChannelIdentity(StudioSceneAudioRole.Source, Guid.Empty);
+
+        var order = StudioAudioChannelOrder.Normalize([system, link], [microphone, link, invalid, system]);
+        Assert.Equal([system, link, microphone], order);
+        Assert.Equal([link, system, microphone], StudioAudioChannelOrder.MoveOne(order, link, -1));
+        Assert.Equal(order, StudioAudioChannelOrder.MoveOne(order, microphone, 1));
+        Assert.Equal([link, microphone, system], StudioAudioChannelOrder.MoveUnavailableToEnd(order, system));
+
+        Guid applied = Guid.NewGuid(), other = Guid.NewGuid();
+        Assert.True(StudioSceneAudioPolicy.CanEditPending(applied, applied, draftOnly: false));
+        Assert.False(StudioSceneAudioPolicy.CanEditPending(other, applied, draftOnly: false));
+        var pending = StudioSceneAudioPolicy.ReplacePreservingOrder(
+            [new() { Role = StudioSceneAudioRole.System }, new() { Role = StudioSceneAudioRole.Microphone }],
+            new() { Role = StudioSceneAudioRole.System, Gain = .5f });
+        Assert.Equal([StudioSceneAudioRole.System, StudioSceneAudioRole.Microphone], pending.Select(value => value.Role));
+        Assert.Equal(.5f, pending[0].Gain);
     }
 }
