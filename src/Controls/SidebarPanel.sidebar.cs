@@ -1,6 +1,91 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Controls;
+using Microsoft.UI.Xaml.Controls.Primitives;
+using SelvoNor.CoreLogic;
+using SelvoNor.Lut;
+using SelvoNor.Models;
+
 namespace SelvoNor.Controls;
 
-/// <summary>The window backdrop that SidebarPanel.SetAppBackdropMode hands to the main window.</summary>
-public enum AppBackdropMode
+// Members of SidebarPanel that its pieces call and no piece holds.
+public sealed partial class SidebarPanel
 {
+    // EnsureHwEncodersProbed probes once per process: -1 until then, afterwards bit 1 HEVC, bit 2 AV1.
+    private static int s_probedHwEncoders = -1;
+    private static string? s_probedGpuVendor;
+
+    // The LUT strength slider of the sidebar writes the strength through LutStrengthValue.
+    private void OnLutStrengthChanged(object sender, RangeBaseValueChangedEventArgs e)
+        => LutStrengthValue = e.NewValue;
+
+    // Called when a view model is set: the LUT cards carry the membership locks, so they are
+    // rebuilt as on a membership change.
+    private void InitProOverlays()
+    {
+        _lutCardGroups.Clear();
+        RefreshWorkshopCards(resetItems: true);
+    }
+
+    // A user-data choice dialog opened for an earlier context is closed once the context changes.
+    private void RefreshUserDataDialog()
+    {
+        if (!ReferenceEquals(_userDataDialogContext, ViewModel?.UserDataState.Context))
+            _userDataDialog?.Hide();
+    }
+
+    // The reset values of the slider assists: the selected beauty preset's recipe on the
+    // view model's scales, and the standard filter's brightness, contrast and saturation.
+    private PortraitBeautyRecipeV2? SelectedBeautyPresetRecipe =>
+        PortraitBeautyPresetsV2.Find(ViewModel?.SelectedBeautyPresetId)?.Recipe;
+
+    private double GetBeautyStrengthDefault() => (SelectedBeautyPresetRecipe?.Smoothing ?? 0f) / 0.006;
+    private double GetBeautyLiftDefault() => (SelectedBeautyPresetRecipe?.Lift ?? 0f) * 100;
+    private double GetBeautyWarmthDefault() => (SelectedBeautyPresetRecipe?.Warmth ?? 0f) * 100;
+    private double GetBeautyContrastDefault() => (SelectedBeautyPresetRecipe?.Contrast ?? 0f) * 100;
+    private double GetBeautyRosinessDefault() => (SelectedBeautyPresetRecipe?.Rosiness ?? 0f) * 100;
+    private double GetBrightnessDefault() => FilterPreset.Presets[0].Brightness;
+    private double GetContrastDefault() => FilterPreset.Presets[0].Contrast;
+    private double GetSaturationDefault() => FilterPreset.Presets[0].Saturation;
+}
+
+/// <summary>Opens a legal link (privacy, terms) that the sidebar's buttons carry.</summary>
+internal static class LegalLinkLocalizer
+{
+    public static async System.Threading.Tasks.Task HandleClickedAsync(Uri? uri)
+    {
+        if (uri is null)
+            return;
+        await Windows.System.Launcher.LaunchUriAsync(uri);
+    }
+}
+
+public sealed partial class SidebarPanel
+{
+    // The LUT workshop's status line (the look loaded, the LUT status); created with the workshop's
+    // chrome and read by its layout.
+    private TextBlock LutDialogHint => _lutDialogHint ??= new TextBlock { TextWrapping = TextWrapping.Wrap, FontSize = 11, Opacity = .74 };
+
+    // The workshop's first cell: the look's name over its before/after comparison and the status
+    // line. UpdateLutDialogComparison fills the name and the images for the chosen look and scene.
+    private void ApplyLutDialogChrome(Grid root, string lookId)
+    {
+        var look = LutContractGenerated.BuiltinLooks.FirstOrDefault(candidate => candidate.Id == lookId);
+        if (look is null) return;
+        _lutDialogName = new TextBlock { FontWeight = Microsoft.UI.Text.FontWeights.SemiBold, TextWrapping = TextWrapping.Wrap };
+        var chrome = new StackPanel { Spacing = 10, Padding = new Thickness(14) };
+        chrome.Children.Add(_lutDialogName);
+        if (CreateLutComparison(look) is { } comparison) chrome.Children.Add(comparison);
+        chrome.Children.Add(LutDialogHint);
+        root.Children.Add(chrome);
+    }
+}
+
+/// <summary>The scenes the LUT workshop previews a look in.</summary>
+internal static class LutApplicationScene
+{
+    // The sidebar's default scene (_lutDialogSceneId); no file names another scene.
+    public static IReadOnlyList<string> All { get; } = ["openworld"];
 }
