@@ -9,6 +9,13 @@ public sealed partial class SidebarPanel
         this.InitializeComponent();
         // What loading the XAML would do for the root's x:Bind: create the bindings object.
         GetBindingConnector(1, this);
+        // The page hands its view model down as the DataContext; the panel takes it from there
+        // before .19's handler reacts to the change.
+        DataContextChanged += (_, args) =>
+        {
+            if (args.NewValue is ViewModels.MainViewModel vm && !ReferenceEquals(vm, ViewModel))
+                InitializeViewModel(vm);
+        };
         DataContextChanged += OnDataContextChanged;
     }
 }
