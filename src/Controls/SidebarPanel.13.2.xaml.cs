@@ -10,11 +10,16 @@ public sealed partial class SidebarPanel
         // What loading the XAML would do for the root's x:Bind: create the bindings object.
         GetBindingConnector(1, this);
         // The page hands its view model down as the DataContext; the panel takes it from there
-        // before .19's handler reacts to the change.
+        // before .19's handler reacts to the change, and follows its changes with .11.2's handler.
         DataContextChanged += (_, args) =>
         {
             if (args.NewValue is ViewModels.MainViewModel vm && !ReferenceEquals(vm, ViewModel))
+            {
+                if (ViewModel is { } previous)
+                    previous.PropertyChanged -= OnViewModelPropertyChangedHandler;
                 InitializeViewModel(vm);
+                vm.PropertyChanged += OnViewModelPropertyChangedHandler;
+            }
         };
         DataContextChanged += OnDataContextChanged;
     }
