@@ -434,7 +434,10 @@ namespace SelvoNor.Controls
 
             private void UpdateTwoWay_17_IsOn()
             {
-                // No piece binds a path to this slot's IsOn, so there is nothing to write back.
+                if (this.initialized && this.dataRoot != null && (object)this.obj17 is global::Microsoft.UI.Xaml.Controls.ToggleSwitch element)
+                {
+                    if (this.dataRoot.ViewModel != null) this.dataRoot.ViewModel.OrganizeMediaByDate = element.IsOn;
+                }
             }
             private void UpdateTwoWay_25_IsOn()
             {
