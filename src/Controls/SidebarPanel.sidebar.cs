@@ -87,8 +87,9 @@ public sealed partial class SidebarPanel
 /// <summary>The scenes the LUT workshop previews a look in.</summary>
 internal static class LutApplicationScene
 {
-    // The sidebar's default scene (_lutDialogSceneId); no file names another scene.
-    public static IReadOnlyList<string> All { get; } = ["openworld"];
+    // The sidebar's default scene (_lutDialogSceneId) and the scene every built-in look's preview
+    // is named for (LutContractGenerated: "..__streamer.jpg"); no file names another scene.
+    public static IReadOnlyList<string> All { get; } = ["openworld", "streamer"];
 }
 
 public sealed partial class SidebarPanel
