@@ -57,7 +57,7 @@ public sealed class AndroidPhoneSourceServiceTests
         await phone.AcceptAndReadHelloAsync();
         await phone.SendAsync(PririliaLinkPacketKind.Error, PririliaLinkPacketFlags.None, "wrong pairing code"u8.ToArray());
 
-        var error = await Assert.ThrowsAsync<IOException>(() => session.WaitAsync(TimeSpan.FromSeconds(5)));
+        var error = await Assert.ThrowsAsync<InvalidOperationException>(() => session.WaitAsync(TimeSpan.FromSeconds(5)));
         Assert.Equal("wrong pairing code", error.Message);
         Assert.Equal(AndroidPhoneSourceState.Error, source.CurrentStatus.State);
         Assert.Equal("wrong pairing code", source.CurrentStatus.Detail);
