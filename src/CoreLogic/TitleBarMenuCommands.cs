@@ -44,7 +44,9 @@ public static class TitleBarMenuCommands
     public static bool TryResolve(string tag, out AppCommandId command)
     {
         if (ShortNames.TryGetValue(tag, out command)) return true;
-        return Enum.TryParse(tag, ignoreCase: false, out command) && Enum.IsDefined(command);
+        if (!Enum.IsDefined(typeof(AppCommandId), tag)) return false;
+        command = Enum.Parse<AppCommandId>(tag);
+        return true;
     }
 
     /// <summary>The page's V21 menu action a hub item's Tag names (the Tag itself when it is one).</summary>
