@@ -25,7 +25,7 @@ public sealed partial class MainPage : Page
     {
         if (_appearanceSubscribed)
         {
-            StudioAppearance.Changed -= AppearanceChanged;
+            StudioAppearance.Changed -= ApplyStudioAppearanceOnUi;
             _appearanceSubscribed = false;
         }
         // Contrast and appearance subscriptions are tracked separately, so either one can be
@@ -33,7 +33,7 @@ public sealed partial class MainPage : Page
         if (!_contrastSubscribed) return;
         // The contrast flag is cleared in finally even when removing the handler throws, so a
         // second unsubscribe does not try again.
-        try { _accessibility.HighContrastChanged -= HighContrastChanged; }
+        try { _accessibility.HighContrastChanged -= OnAccessibilityChanged; }
         catch (COMException ex) when (ex.HResult == unchecked((int)0x80070490))
         {
             // 进程正在退出时 AccessibilitySettings 事件提供方可能已不可用 (0x80070490)
@@ -71,7 +71,7 @@ public sealed partial class MainPage : Page
         // snapshots are activated once.
         if (_periodicStatusSubscribed) return;
         _periodicStatusSubscribed = true;
-        ViewModel.CaptureSystemMonitor.SetPeriodicSnapshotsActive(true, Guid.NewGuid());
+        ViewModel.SystemMonitor.SetPeriodicSnapshotsActive(true, Guid.NewGuid());
         ViewModel.SystemMonitor.PropertyChanged += OnSystemMonitorPropertyChanged;
         // Fills the status right away instead of waiting for the first HealthDisplay change.
         RefreshPeriodicStatus();
@@ -83,7 +83,7 @@ public sealed partial class MainPage : Page
         // exits without touching controls.
         _periodicStatusSubscribed = false;
         ViewModel.SystemMonitor.PropertyChanged -= OnSystemMonitorPropertyChanged;
-        ViewModel.CaptureSystemMonitor.SetPeriodicSnapshotsActive(false);
+        ViewModel.SystemMonitor.SetPeriodicSnapshotsActive(false);
     }
 
     private void OnViewModelPropertyChanged(object? sender, PropertyChangedEventArgs e)
@@ -107,10 +107,9 @@ public sealed partial class MainPage : Page
         if (e.PropertyName == "GameTimerDisplay")
         {
             GameTimerToolbarTextBlock.Text = GameTimerToolbarText;
-            // The timer text is shown only when the toolbar policy allows status details and the
-            // game timer, and the view model also reports it as visible.
+            // The timer text is shown only when the toolbar policy allows status details, and
+            // the view model also reports it as visible.
             GameTimerToolbarTextBlock.Visibility = _toolbarContentPolicy.ShowStatusDetails &&
-                _toolbarContentPolicy.ShowGameTimer &&
                 HasGameTimerToolbar == Visibility.Visible
                     ? Visibility.Visible
                     : Visibility.Collapsed;
@@ -240,19 +239,19 @@ public sealed partial class MainPage : Page
         {
             // A phone frame is shown only if the publication token accepts it; with no token,
             // nothing is presented.
-            phonePublication?.TryPublish(() => PresentLatestFrame(backend));
+            phonePublication?.TryPublish(() => ApplyBackendRender(backend));
             return;
         }
-        if (backend == CaptureService.CaptureBackend.Native)
+        if (backend == CaptureService.CaptureBackend.NativeCore)
         {
             // The native path draws the frame itself only when the service does not publish the
             // current native presentation.
             if (!ViewModel.CaptureService.TryPublishCurrentNativePresentation(() => { }))
-                PresentLatestFrame(backend);
+                ApplyBackendRender(backend);
         }
         else
         {
-            PresentLatestFrame(backend);
+            ApplyBackendRender(backend);
         }
     }
 

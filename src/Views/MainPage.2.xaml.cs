@@ -56,7 +56,7 @@ namespace SelvoNor.Views
         {
             if (!ViewModel.IsDirectorMode) return true;
             if (_studioModeTransitionPending) return false;
-            if (!await ConfirmStudioModeSwitchAsync()) return false;
+            if (!await ConfirmStudioModeSwitchAsync(director: false)) return false;
             // Set only after confirmation so a cancelled dialog never leaves the flag stuck; the
             // finally block clears it on every exit path after this point, including throws and
             // early returns.
@@ -278,8 +278,8 @@ namespace SelvoNor.Views
             // Profile changes may arrive off the UI thread.
             ViewModel.AccountProfile.PropertyChanged += (_, __) =>
             {
-                if (DispatcherQueue.HasThreadAccess) UpdateLinkProfileChrome();
-                else DispatcherQueue.TryEnqueue(UpdateLinkProfileChrome);
+                if (DispatcherQueue.HasThreadAccess) Bind();
+                else DispatcherQueue.TryEnqueue(Bind);
             };
             var accessibility = new AccessibilitySettings();
             // These flags make the Loaded and Unloaded handlers idempotent, since a page can be
@@ -292,7 +292,7 @@ namespace SelvoNor.Views
                 {
                     if (!contrastSubscribed)
                     {
-                        accessibility.HighContrastChanged += OnHighContrastChanged;
+                        accessibility.HighContrastChanged += OnAccessibilityChanged;
                         contrastSubscribed = true;
                     }
                     if (!appearanceSubscribed)
@@ -304,9 +304,8 @@ namespace SelvoNor.Views
                 catch (Exception ex) { Logger.Error("MainPage", ex, "Accessibility registration failed"); }
                 // Theme resources and panels are reapplied on every load because a reloaded page
                 // may have missed theme changes while unloaded.
-                SelvoNor.Studio.StudioTheme.ApplyMainResources(this);
-                SelvoNor.Studio.FusionPanels.Refresh("MainPage");
-                UpdatePresentationState(restorePreview: false);
+                ApplyStudioAppearance();
+                ApplyBackendRender(ViewModel.CaptureService.ActiveBackend);
             };
             Unloaded += (_, __) =>
             {
@@ -314,7 +313,7 @@ namespace SelvoNor.Views
                 {
                     if (contrastSubscribed)
                     {
-                        accessibility.HighContrastChanged -= OnHighContrastChanged;
+                        accessibility.HighContrastChanged -= OnAccessibilityChanged;
                         contrastSubscribed = false;
                     }
                     if (appearanceSubscribed)
@@ -325,7 +324,7 @@ namespace SelvoNor.Views
                 }
                 catch (Exception ex) { Logger.Error("MainPage", ex, "Accessibility unregistration failed"); }
             };
-            ActualThemeChanged += (_, __) => UpdateThemeState();
+            ActualThemeChanged += (_, __) => ApplyStudioAppearance();
             SourceOutputOverlay.ViewModel = ViewModel;
             PerfAdviceBanner.ViewModel = ViewModel;
             HudOverlay.OpenLutStudioRequested += () =>
@@ -335,7 +334,7 @@ namespace SelvoNor.Views
                     ViewModel.ShowToast(L10n.L("windows/director/single_view_only"));
                     return;
                 }
-                V21HubCoordinator.SelectTab(2, applyEntrance: false);
+                V21HubCoordinator.SelectTab(2, false);
                 SettingsSidebar.OpenLutStudio();
             };
             V21PictureSidebar.OpenLightStudioRequested += () =>
@@ -346,24 +345,24 @@ namespace SelvoNor.Views
                     return;
                 }
                 ViewModel.MarkLightStudioSeen();
-                V21HubCoordinator.SelectTab(2, applyEntrance: false);
+                V21HubCoordinator.SelectTab(2, false);
                 SettingsSidebar.OpenLutStudio();
             };
             void RefreshV21ProductIa(object? v21Sender, RoutedEventArgs v21RoutedEventArgs)
             {
                 // Hub subscriptions are added on each load and removed on each unload so events
                 // never reach an unloaded page.
-                V21HubCoordinator.TabSelectionChanged += RefreshV21SidebarIa;
-                V21HubCoordinator.SidebarEnsureOpenRequested += RestoreV21HubSidebar;
-                PreviewVideoEnhancement.StateChanged += RefreshV21SidebarIa;
+                V21HubCoordinator.TabSelectionChanged += OnValueChangedUpdateBindings;
+                V21HubCoordinator.SidebarEnsureOpenRequested += EnsureSidebarVisibleOnUi;
+                PreviewVideoEnhancement.StateChanged += BindOnUi;
                 SidebarIaLayout.Apply(V21PictureSidebar, SettingsSidebar, V21HighlightSidebar);
             }
             Loaded += RefreshV21ProductIa;
             void DetachV21HubCoordination(object? v21Sender, RoutedEventArgs v21RoutedEventArgs)
             {
-                V21HubCoordinator.TabSelectionChanged -= RefreshV21SidebarIa;
-                V21HubCoordinator.SidebarEnsureOpenRequested -= RestoreV21HubSidebar;
-                PreviewVideoEnhancement.StateChanged -= RefreshV21SidebarIa;
+                V21HubCoordinator.TabSelectionChanged -= OnValueChangedUpdateBindings;
+                V21HubCoordinator.SidebarEnsureOpenRequested -= EnsureSidebarVisibleOnUi;
+                PreviewVideoEnhancement.StateChanged -= BindOnUi;
             }
             Unloaded += DetachV21HubCoordination;
             // Settings and the fullscreen HUD both open the monitoring tools at their own anchor.
@@ -399,35 +398,20 @@ namespace SelvoNor.Views
             Loaded += (_, __) =>
             {
                 if (periodicStatusSubscribed) return;
-                SelvoNor.Infrastructure.PeriodicTimerSubscription.Register(this, ViewModel.UpdateStatusBarPeriodic);
+                SubscribePeriodicStatus(null, null);
                 periodicStatusSubscribed = true;
             };
             Unloaded += (_, __) =>
             {
                 if (!periodicStatusSubscribed) return;
-                SelvoNor.Infrastructure.PeriodicTimerSubscription.Unregister(this);
+                UnsubscribePeriodicStatus(null, null);
                 periodicStatusSubscribed = false;
             };
 
-            PropertyChangedEventHandler viewModelPropertyChanged = null!;
-            viewModelPropertyChanged = (_, e) =>
-            {
-                // Changes arriving before load or after unload are ignored; the Loaded handlers
-                // re-sync the state.
-                if (!IsLoaded) return;
-                if ((e.PropertyName == nameof(MainViewModel.IsDeviceDisconnected)
-                    || e.PropertyName == nameof(MainViewModel.WasConnected)) && UpdateDisconnectedOverlay())
-                    PreviewPanel?.InvalidateComposition();
-                else if (e.PropertyName == nameof(MainViewModel.IsStatusLogDisabled))
-                    ApplyStatusLogPresentation(ViewModel.IsStatusLogDisabled);
-                else if (e.PropertyName == nameof(MainViewModel.IsGameProfileFullscrenState) && !_isCompactPreviewMode)
-                    _studioWorkspace?.SetFullscreenPresentation(ViewModel.IsDirectorMode && ViewModel.IsGameMode);
-                else if (e.PropertyName == nameof(MainViewModel.IsDirectorMode))
-                    DispatcherQueue.TryEnqueue(RefreshStudioMode);
-                else if (e.PropertyName == nameof(MainViewModel.IsGameMode) || e.PropertyName == nameof(MainViewModel.IsSimpleMode) || e.PropertyName == nameof(MainViewModel.StudioMode))
-                    DispatcherQueue.TryEnqueue(ApplyToolbarLayout);
-            };
-            ViewModel.PropertyChanged += viewModelPropertyChanged;
+            // View-model changes go to OnViewModelPropertyChanged, which re-raises off-thread
+            // changes on the dispatcher through _viewModelPropertyChanged.
+            _viewModelPropertyChanged = OnViewModelPropertyChanged;
+            ViewModel.PropertyChanged += _viewModelPropertyChanged;
             ViewModel.FrameReady += OnFrameReady;
             // Reconnect uses the same command as the toolbar's retry button.
             SleepOverlay.ReconnectRequested += (_, __) => ViewModel.ForceReconnectCommand.Execute(null);
@@ -466,7 +450,7 @@ namespace SelvoNor.Views
                 try
                 {
                     if (!ViewModel.CaptureService.UseNativeCore) return;
-                    ViewModel.CaptureService.QueueNativeResize(size.Width, size.Height, size.UiScale, size.UiChromeScale);
+                    ViewModel.CaptureService.QueueNativeResize(size.width, size.height, size.scaleX, size.scaleY);
                 }
                 catch (Exception ex)
                 {
@@ -482,7 +466,7 @@ namespace SelvoNor.Views
                     var phonePublication = backend == CaptureService.CaptureBackend.PhoneSource
                         ? ViewModel.CaptureService.CaptureCurrentPublication() : null;
                     DispatcherQueue.TryEnqueue(() =>
-                        UpdatePresentationState(backend));
+                        PublishCurrentPresentation(backend, phonePublication));
                 }
                 catch (Exception ex)
                 {
@@ -497,7 +481,7 @@ namespace SelvoNor.Views
                     {
                         // TryPublish runs the update only if this presentation is still current;
                         // an older request is dropped.
-                        presentation.TryPublish(() => UpdatePresentationState(presentation.Value));
+                        presentation.TryPublish(() => ApplyBackendRender(presentation.Value));
                     });
                 }
                 catch (Exception ex)
@@ -545,7 +529,7 @@ namespace SelvoNor.Views
                 try
                 {
                     DispatcherQueue.TryEnqueue(() =>
-                        PreviewPanel.UpdateSourceAspectRatio(size.Width, size.Height));
+                        PreviewPanel.UpdateSourceAspectRatio(size.W, size.H));
                 }
                 catch (Exception ex)
                 {

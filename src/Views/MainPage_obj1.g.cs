@@ -29,7 +29,7 @@ namespace SelvoNor.Views
                 global::Microsoft.UI.Xaml.Visibility _visibility0 = dataRoot.TierBadgeVisibility(_string0);
                 if ((phase & ((1 << 0) | NOT_PHASED | DATA_CHANGED)) != 0)
                 {
-                    XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj133, _visibility0);
+                    XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj145, _visibility0);
                 }
             }
             private void Invoke_M_TierBadgeVisibility_2070236803(global::System.Int32 phase)
@@ -42,7 +42,7 @@ namespace SelvoNor.Views
                 global::Microsoft.UI.Xaml.Visibility _visibility0 = dataRoot.TierBadgeVisibility(_string0);
                 if ((phase & ((1 << 0) | NOT_PHASED | DATA_CHANGED)) != 0)
                 {
-                    XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj136, _visibility0);
+                    XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(obj148, _visibility0);
                 }
             }
             private void Invoke_M_TierBadgeVisibility_573650826(global::System.Int32 phase)
@@ -83,10 +83,14 @@ namespace SelvoNor.Views
                         Update_HealthGradeColor(obj.HealthGradeColor, phase);
                         Update_HealthGradeText(obj.HealthGradeText, phase);
                         Update_SidebarVisibility(obj.SidebarVisibility, phase);
+                        Update_V21CaptureSystemTabVisibility(obj.V21CaptureSystemTabVisibility, phase);
                         Update_PreviewStretch(obj.PreviewStretch, phase);
                         Update_PhoneControlBadgeVisibility(obj.PhoneControlBadgeVisibility, phase);
                         Update_PhoneWifiWarningVisibility(obj.PhoneWifiWarningVisibility, phase);
                         Update_PhoneControlVisibility(obj.PhoneControlVisibility, phase);
+                        Update_LiveRecordingPillVisibility(obj.LiveRecordingPillVisibility, phase);
+                        Update_FinalizingRecordingPillVisibility(obj.FinalizingRecordingPillVisibility, phase);
+                        Update_FinalizingRecordingLabel(obj.FinalizingRecordingLabel, phase);
                         Update_HighlightGuideVisibility(obj.HighlightGuideVisibility, phase);
                         Update_GuideSkipLabel(obj.GuideSkipLabel, phase);
                         Update_GuideBody(obj.GuideBody, phase);
@@ -353,6 +357,8 @@ namespace SelvoNor.Views
                         Update_ViewModel_IsAlwaysOnTop(obj.IsAlwaysOnTop, phase);
                         Update_ViewModel_MembershipStatusDetail(obj.MembershipStatusDetail, phase);
                         Update_ViewModel_BrandBadgeText(obj.BrandBadgeText, phase);
+                        Update_ViewModel_ToolbarUpgradeVisibility(obj.ToolbarUpgradeVisibility, phase);
+                        Update_ViewModel_ToolbarUpgradeText(obj.ToolbarUpgradeText, phase);
                     }
                     if ((phase & ((1 << 0) | NOT_PHASED)) != 0)
                     {
@@ -407,8 +413,8 @@ namespace SelvoNor.Views
                 {
                     XamlBindingSetters.Set_Microsoft_UI_Xaml_FrameworkElement_DataContext(obj22, obj, null);
                     XamlBindingSetters.Set_Microsoft_UI_Xaml_FrameworkElement_DataContext(obj26, obj, null);
-                    XamlBindingSetters.Set_SelvoNor_Controls_HudOverlay_ViewModel(obj35, obj, null);
-                    XamlBindingSetters.Set_SelvoNor_Controls_SourceSwitchSuggestionBanner_ViewModel(obj189, obj, null);
+                    XamlBindingSetters.Set_SelvoNor_Controls_HudOverlay_ViewModel(obj43, obj, null);
+                    XamlBindingSetters.Set_SelvoNor_Controls_SourceSwitchSuggestionBanner_ViewModel(obj204, obj, null);
                 }
             }
             private void Update_ViewModel_SystemMonitor(global::SelvoNor.Services.SystemMonitorService obj, global::System.Int32 phase)
