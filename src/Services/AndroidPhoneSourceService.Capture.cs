@@ -70,7 +70,11 @@ public sealed partial class AndroidPhoneSourceService : IAsyncDisposable
         {
             ObjectDisposedException.ThrowIf(_disposed, this);
             _audioEnabled = enabled;
-            if (!enabled) _audioSink?.Suspend();
+            if (!enabled)
+            {
+                lock (_audioStateLock) _audioSinkStarted = false;
+                _audioSink?.Suspend();
+            }
         }
         finally { _lifecycleLock.Release(); }
     }

@@ -13,5 +13,12 @@ public interface IAndroidAudioSink
     Task StartAsync(int sampleRate, int bitsPerSample, int channels, CancellationToken cancellationToken);
     void PushPcm(ReadOnlySpan<byte> pcmS16Le, long presentationTimestampUs);
     void Suspend();
+
+    /// <summary>Suspends the sink; the default runs Suspend, for sinks with nothing to wait on.</summary>
+    Task SuspendAsync()
+    {
+        Suspend();
+        return Task.CompletedTask;
+    }
     void Stop();
 }
