@@ -22,7 +22,7 @@ public sealed partial class AndroidPhoneSourceService : IAsyncDisposable
                 await beforePublication();
             if (!await TryRunForCurrentSessionAsync(runCts, () => ReplaceStatus(new AndroidPhoneSourceStatus(
                 AndroidPhoneSourceState.Bootstrapping, null, null, AndroidPhoneSourceTransport.Usb,
-                IsAudioEnabled ? AndroidPhoneAudioState.Pending : AndroidPhoneAudioState.Disabled, false, null))))
+                IsAudioEnabled ? AndroidPhoneAudioState.Waiting : AndroidPhoneAudioState.Unavailable, false, null))))
                 return;
             // An explicit serial skips discovery. When discovery yields null, adbPrefix is empty
             // and adb targets its default device.
@@ -35,11 +35,10 @@ public sealed partial class AndroidPhoneSourceService : IAsyncDisposable
             var deviceLabel = string.IsNullOrWhiteSpace(deviceInfo?.Model) ? selectedSerial : deviceInfo.Model;
             if (!UpdateStatusForSession(runCts, status => status with
             {
-                State = AndroidPhoneSourceState.UsbConnecting,
-                Device = deviceLabel,
+                State = AndroidPhoneSourceState.Connecting,
+                DeviceLabel = deviceLabel,
                 Transport = AndroidPhoneSourceTransport.Usb,
-                VideoState = AndroidPhoneVideoState.Connecting,
-                AudioState = IsAudioEnabled ? AndroidPhoneAudioState.Connecting : AndroidPhoneAudioState.Disabled,
+                AudioState = IsAudioEnabled ? AndroidPhoneAudioState.Waiting : AndroidPhoneAudioState.Unavailable,
                 ControlAvailable = false
             })) return;
             var adbPrefix = string.IsNullOrWhiteSpace(selectedSerial)
@@ -130,7 +129,7 @@ public sealed partial class AndroidPhoneSourceService : IAsyncDisposable
             audioSessionTask = ReadScrcpyAudioSafelyAsync(audioClient.GetStream(), selectedSerial!, runCts);
             // Control output from the device is drained continuously even when the
             // host UI has no remote-control policy yet.
-            controlSessionTask = ReadScrcpyControlAsync(controlStream, runCts);
+            controlSessionTask = ReceiveControlAsync(controlStream, runCts);
             // Video is read on this task; audio and control run alongside it and are awaited only
             // after the video loop returns.
             await ReadScrcpyVideoAsync(videoClient.GetStream(), deviceLabel!, fps, runCts);

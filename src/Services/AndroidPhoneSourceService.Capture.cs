@@ -53,7 +53,7 @@ public sealed partial class AndroidPhoneSourceService : IAsyncDisposable
 
     public event EventHandler<AndroidPhoneSourceStatus>? StatusChanged;
 
-    private void SetStatus(AndroidPhoneSourceStatus status)
+    private void ReplaceStatus(AndroidPhoneSourceStatus status)
     {
         Volatile.Write(ref _currentStatus, status);
         StatusChanged?.Invoke(this, status);
@@ -104,7 +104,7 @@ public sealed partial class AndroidPhoneSourceService : IAsyncDisposable
             _videoSink.Stop();
             _audioSink?.Stop();
             OnSessionStopped();
-            SetStatus(new AndroidPhoneSourceStatus(AndroidPhoneSourceState.Stopped));
+            ReplaceStatus(new AndroidPhoneSourceStatus(AndroidPhoneSourceState.Stopped));
         }
     }
 

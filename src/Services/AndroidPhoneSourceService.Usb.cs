@@ -56,10 +56,10 @@ public sealed partial class AndroidPhoneSourceService
 
     /// <summary>Publishes a state (and detail) for a session still current; a null label keeps the one shown.</summary>
     private bool PublishForSession(CancellationTokenSource session, AndroidPhoneSourceState state, string? deviceLabel, string? detail = null) =>
-        PublishForSession(session, s => s with { State = state, DeviceLabel = deviceLabel ?? s.DeviceLabel, Detail = detail });
+        UpdateStatusForSession(session, s => s with { State = state, DeviceLabel = deviceLabel ?? s.DeviceLabel, Detail = detail });
 
     private bool SetAudioStateForSession(CancellationTokenSource session, AndroidPhoneAudioState state, string? detail) =>
-        PublishForSession(session, s => s with { AudioState = state, Detail = detail });
+        UpdateStatusForSession(session, s => s with { AudioState = state, Detail = detail });
 
     /// <summary>
     /// Hands the video sink to this session at a (new) size; false once the session is no longer
