@@ -65,6 +65,53 @@ public sealed class AndroidPhoneSourceServiceTests
     }
 
     [Fact]
+    public async Task Link_MetricsFollowTheConnection_FromHelloToItsEnd()
+    {
+        using var phone = new FakePhone();
+        var source = new AndroidPhoneSourceService(new VideoSink(), null, null, null, null, false, null) { AllowPririliaLinkLoopbackForTesting = true };
+        var snapshots = new List<PririliaLinkConnectionSnapshot>();
+        source.ConnectionMetricsChanged += (_, snapshot) => snapshots.Add(snapshot);
+
+        var session = source.StartPririliaLinkWithProfileAsync("127.0.0.1", phone.Port, "123456", null, CancellationToken.None);
+        await phone.AcceptAndReadHelloAsync();
+        await phone.SendAsync(PririliaLinkPacketKind.ServerHello, PririliaLinkPacketFlags.None,
+            """{"deviceName":"Pixel","platform":"android","width":1280,"height":720,"fps":30,"codec":"h264"}"""u8.ToArray());
+        await phone.SendAsync(PririliaLinkPacketKind.VideoFrame, PririliaLinkPacketFlags.KeyFrame | PririliaLinkPacketFlags.EndOfStream, [0, 0, 0, 1, 0x65]);
+        await session.WaitAsync(TimeSpan.FromSeconds(5));
+
+        // One connection: its endpoint and generation on every snapshot, connected by the hello,
+        // streaming once a frame arrives, and published disconnected when it ends.
+        Assert.All(snapshots, s => Assert.Equal(($"127.0.0.1:{phone.Port}", snapshots[0].ConnectionGeneration), (s.PeerEndpoint, s.ConnectionGeneration)));
+        var connected = snapshots.First(s => s.Connected);
+        Assert.Equal(("android", 1280, 720, PririliaLinkSecurityMode.PairingOnly), (connected.PeerPlatform, connected.VideoWidth, connected.VideoHeight, connected.SecurityMode));
+        Assert.Contains(snapshots, s => s.Connected && s.Stage == PririliaLinkSessionStage.Streaming);
+        Assert.False(snapshots[^1].Connected);
+        Assert.Same(snapshots[^1], source.CurrentConnectionMetrics);
+    }
+
+    [Fact]
+    public async Task Link_AudioSinkStartsForTheSentFormat_OnlyWhileAudioIsOn()
+    {
+        foreach (var audioOn in new[] { true, false })
+        {
+            using var phone = new FakePhone();
+            var audio = new AudioSink();
+            var source = new AndroidPhoneSourceService(new VideoSink(), null, null, audio, null, false, null) { AllowPririliaLinkLoopbackForTesting = true };
+            await source.SetAudioEnabledAsync(audioOn);
+
+            var session = source.StartPririliaLinkWithProfileAsync("127.0.0.1", phone.Port, "123456", null, CancellationToken.None);
+            await phone.AcceptAndReadHelloAsync();
+            await phone.SendAsync(PririliaLinkPacketKind.AudioConfiguration, PririliaLinkPacketFlags.None,
+                """{"sampleRate":48000,"bitsPerSample":16,"channels":2,"codec":"pcm_s16le"}"""u8.ToArray());
+            await phone.SendAsync(PririliaLinkPacketKind.AudioFrame, PririliaLinkPacketFlags.EndOfStream, [1, 0, 2, 0]);
+            await session.WaitAsync(TimeSpan.FromSeconds(5));
+
+            Assert.Equal(audioOn ? [(48000, 16, 2)] : [], audio.Starts);
+            Assert.Equal(audioOn ? 1 : 0, audio.Pushes);
+        }
+    }
+
+    [Fact]
     public async Task Link_IsRefusedBeforeAnyConnect()
     {
         var source = new AndroidPhoneSourceService(new VideoSink(), null, null, null, null, false, null);
@@ -107,6 +154,16 @@ public sealed class AndroidPhoneSourceServiceTests
         public Task StartAsync(int width, int height, double fps, CancellationToken cancellationToken) { Started = (width, height); return Task.CompletedTask; }
         public void SetConfiguration(ReadOnlySpan<byte> annexB) { }
         public void PushAccessUnit(ReadOnlySpan<byte> annexB, long presentationTimestampUs, bool keyFrame) => KeyFrames.Add(keyFrame);
+        public void Stop() { }
+    }
+
+    private sealed class AudioSink : IAndroidAudioSink
+    {
+        public readonly List<(int, int, int)> Starts = new();
+        public int Pushes;
+        public Task StartAsync(int sampleRate, int bitsPerSample, int channels, CancellationToken cancellationToken) { Starts.Add((sampleRate, bitsPerSample, channels)); return Task.CompletedTask; }
+        public void PushPcm(ReadOnlySpan<byte> pcmS16Le, long presentationTimestampUs) => Pushes++;
+        public void Suspend() { }
         public void Stop() { }
     }
 
