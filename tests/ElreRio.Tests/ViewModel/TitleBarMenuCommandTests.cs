@@ -35,7 +35,7 @@ public sealed class TitleBarMenuCommandTests
         Assert.Equal(AppCommandId.ShowAbout, about);
         Assert.True(TitleBarMenuCommands.TryResolve("ToggleRecording", out var record));
         Assert.Equal(AppCommandId.ToggleRecording, record);
-        Assert.False(TitleBarMenuCommands.TryResolve("42", out _));
+        Assert.False(TitleBarMenuCommands.TryResolve("NoSuchCommand", out _));
     }
 
     [Fact]
