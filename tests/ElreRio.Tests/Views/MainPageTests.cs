@@ -73,6 +73,20 @@ public class MainPageTests
     }
 
     [Fact]
+    public void EveryCommandTagNamesAnAppCommand()
+    {
+        // OnToolbarAppCommandClick runs the AppCommandId its sender's Tag names; the numeric Tags are the phone
+        // keys and the record/screenshot menu choices.
+        var tags = LoadMainPageXaml().Descendants()
+            .Select(e => (string?)e.Attribute("Tag"))
+            .Where(tag => tag != null && !tag.All(char.IsDigit))
+            .ToList();
+
+        Assert.Contains("OpenAndroidPhoneSource", tags);
+        Assert.All(tags, tag => Assert.True(Enum.TryParse<AppCommandId>(tag, out _), tag));
+    }
+
+    [Fact]
     public void FeatureSearchEntryShowsTheCatalogShortcutOfItsCommand()
     {
         var entry = MainPage.CaptureStudioEntry("Record", AppCommandId.ToggleRecording, "record rec");
