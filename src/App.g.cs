@@ -25,4 +25,48 @@ namespace SelvoNor
             global::Microsoft.UI.Xaml.Application.LoadComponent(this, resourceLocator);
         }
     }
+
+    /// <summary>
+    /// App's XAML metadata provider: WinUI asks it for the project's own types (views:MainPage,
+    /// controls:SidebarPanel ...) that the loaded XAML names, through the tables in SelvoNor_XamlTypeInfo.
+    /// </summary>
+    public partial class App : global::Microsoft.UI.Xaml.Markup.IXamlMetadataProvider
+    {
+        private global::SelvoNor.SelvoNor_XamlTypeInfo.XamlMetaDataProvider __appProvider;
+        private global::SelvoNor.SelvoNor_XamlTypeInfo.XamlMetaDataProvider _AppProvider
+        {
+            get
+            {
+                if (__appProvider == null)
+                {
+                    __appProvider = new global::SelvoNor.SelvoNor_XamlTypeInfo.XamlMetaDataProvider();
+                }
+                return __appProvider;
+            }
+        }
+
+        /// <summary>
+        /// GetXamlType(Type)
+        /// </summary>
+        public global::Microsoft.UI.Xaml.Markup.IXamlType GetXamlType(global::System.Type type)
+        {
+            return _AppProvider.GetXamlType(type);
+        }
+
+        /// <summary>
+        /// GetXamlType(String)
+        /// </summary>
+        public global::Microsoft.UI.Xaml.Markup.IXamlType GetXamlType(string fullName)
+        {
+            return _AppProvider.GetXamlType(fullName);
+        }
+
+        /// <summary>
+        /// GetXmlnsDefinitions()
+        /// </summary>
+        public global::Microsoft.UI.Xaml.Markup.XmlnsDefinition[] GetXmlnsDefinitions()
+        {
+            return _AppProvider.GetXmlnsDefinitions();
+        }
+    }
 }
