@@ -43,4 +43,13 @@ public class XamlMetadataProviderTests
         Assert.True(tabBar.IsConstructible);
         Assert.Null(provider.GetXamlType(typeof(SelvoNor.Controls.V21SidebarTabBar)).GetMember("NoSuchMember"));
     }
+
+    [Fact]
+    public void Creates_a_project_enum_from_its_XAML_text_and_refuses_an_unknown_name()
+    {
+        var feature = new XamlMetaDataProvider().GetXamlType("SelvoNor.CoreLogic.V2GuideFeature");
+
+        Assert.Equal(SelvoNor.CoreLogic.V2GuideFeature.lightStudio, feature.CreateFromString(" lightStudio "));
+        Assert.Throws<ArgumentException>(() => feature.CreateFromString("noSuchFeature"));
+    }
 }
