@@ -3638,6 +3638,81 @@ namespace SelvoNor.SelvoNor_XamlTypeInfo
             return (object)(((global::Microsoft.UI.Xaml.Controls.TreeViewNode)instance).Parent);
         }
 
+        // MainPage members the newer generation lists and the .4 table predates, copied as they stand in
+        // SelvoNor_XamlTypeInfo.XamlTypeInfo.g.cs (left out as a repeat).
+        private object get_638_MainPage_IsV21SingleHubActive(object instance) {
+            return ((global::SelvoNor.Views.MainPage)instance).IsV21SingleHubActive;
+        }
+        private object get_639_MainPage_V21HubVisibility(object instance) {
+            return ((global::SelvoNor.Views.MainPage)instance).V21HubVisibility;
+        }
+        private object get_640_MainPage_V21LabMenuVisibility(object instance) {
+            return ((global::SelvoNor.Views.MainPage)instance).V21LabMenuVisibility;
+        }
+        private object get_641_MainPage_V21PictureTabVisibility(object instance) {
+            return ((global::SelvoNor.Views.MainPage)instance).V21PictureTabVisibility;
+        }
+        private object get_642_MainPage_V21HighlightTabVisibility(object instance) {
+            return ((global::SelvoNor.Views.MainPage)instance).V21HighlightTabVisibility;
+        }
+        private object get_643_MainPage_V21CaptureSystemTabVisibility(object instance) {
+            return ((global::SelvoNor.Views.MainPage)instance).V21CaptureSystemTabVisibility;
+        }
+        private object get_644_MainPage_MenuV21HubTitle(object instance) {
+            return ((global::SelvoNor.Views.MainPage)instance).MenuV21HubTitle;
+        }
+        private object get_645_MainPage_MenuV21ToggleLabel(object instance) {
+            return ((global::SelvoNor.Views.MainPage)instance).MenuV21ToggleLabel;
+        }
+        private object get_646_MainPage_MenuV21CompareLabel(object instance) {
+            return ((global::SelvoNor.Views.MainPage)instance).MenuV21CompareLabel;
+        }
+        private object get_647_MainPage_MenuV21Scenario1Label(object instance) {
+            return ((global::SelvoNor.Views.MainPage)instance).MenuV21Scenario1Label;
+        }
+        private object get_648_MainPage_MenuV21Scenario2Label(object instance) {
+            return ((global::SelvoNor.Views.MainPage)instance).MenuV21Scenario2Label;
+        }
+        private object get_649_MainPage_MenuV21Scenario3Label(object instance) {
+            return ((global::SelvoNor.Views.MainPage)instance).MenuV21Scenario3Label;
+        }
+        private object get_650_MainPage_MenuV21Scenario4Label(object instance) {
+            return ((global::SelvoNor.Views.MainPage)instance).MenuV21Scenario4Label;
+        }
+        private object get_651_MainPage_MenuV21PictureTabLabel(object instance) {
+            return ((global::SelvoNor.Views.MainPage)instance).MenuV21PictureTabLabel;
+        }
+        private object get_652_MainPage_MenuV21HighlightTabLabel(object instance) {
+            return ((global::SelvoNor.Views.MainPage)instance).MenuV21HighlightTabLabel;
+        }
+        private object get_653_MainPage_MenuV21VirtualCameraLabel(object instance) {
+            return ((global::SelvoNor.Views.MainPage)instance).MenuV21VirtualCameraLabel;
+        }
+        private object get_654_MainPage_MenuV21InboxLabel(object instance) {
+            return ((global::SelvoNor.Views.MainPage)instance).MenuV21InboxLabel;
+        }
+        private object get_655_MainPage_MenuV21GuideLabel(object instance) {
+            return ((global::SelvoNor.Views.MainPage)instance).MenuV21GuideLabel;
+        }
+        private object get_691_MainPage_IsRecordButtonEnabled(object instance) {
+            return ((global::SelvoNor.Views.MainPage)instance).IsRecordButtonEnabled;
+        }
+        private object get_692_MainPage_LiveRecordingPillVisibility(object instance) {
+            return ((global::SelvoNor.Views.MainPage)instance).LiveRecordingPillVisibility;
+        }
+        private object get_693_MainPage_FinalizingRecordingPillVisibility(object instance) {
+            return ((global::SelvoNor.Views.MainPage)instance).FinalizingRecordingPillVisibility;
+        }
+        private object get_694_MainPage_FinalizingRecordingLabel(object instance) {
+            return ((global::SelvoNor.Views.MainPage)instance).FinalizingRecordingLabel;
+        }
+        private object get_753_MainPage_StopSingleSourceButtonVisibility(object instance) {
+            return ((global::SelvoNor.Views.MainPage)instance).StopSingleSourceButtonVisibility;
+        }
+        private object get_754_MainPage_StopSingleSourceTooltip(object instance) {
+            return ((global::SelvoNor.Views.MainPage)instance).StopSingleSourceTooltip;
+        }
+
         private global::Microsoft.UI.Xaml.Markup.IXamlMember CreateXamlMember(string longMemberName)
         {
             global::SelvoNor.SelvoNor_XamlTypeInfo.XamlMember xamlMember = null;
@@ -8092,6 +8167,126 @@ namespace SelvoNor.SelvoNor_XamlTypeInfo
             case "Microsoft.UI.Xaml.Controls.TreeViewNode.Parent":
                 xamlMember = new global::SelvoNor.SelvoNor_XamlTypeInfo.XamlMember(this, "Parent", "Microsoft.UI.Xaml.Controls.TreeViewNode");
                 xamlMember.Getter = get_862_TreeViewNode_Parent;
+                xamlMember.SetIsReadOnly();
+                break;
+            case "SelvoNor.Views.MainPage.IsV21SingleHubActive":
+                xamlMember = new global::SelvoNor.SelvoNor_XamlTypeInfo.XamlMember(this, "IsV21SingleHubActive", "Boolean");
+                xamlMember.Getter = get_638_MainPage_IsV21SingleHubActive;
+                xamlMember.SetIsReadOnly();
+                break;
+            case "SelvoNor.Views.MainPage.V21HubVisibility":
+                xamlMember = new global::SelvoNor.SelvoNor_XamlTypeInfo.XamlMember(this, "V21HubVisibility", "Microsoft.UI.Xaml.Visibility");
+                xamlMember.Getter = get_639_MainPage_V21HubVisibility;
+                xamlMember.SetIsReadOnly();
+                break;
+            case "SelvoNor.Views.MainPage.V21LabMenuVisibility":
+                xamlMember = new global::SelvoNor.SelvoNor_XamlTypeInfo.XamlMember(this, "V21LabMenuVisibility", "Microsoft.UI.Xaml.Visibility");
+                xamlMember.Getter = get_640_MainPage_V21LabMenuVisibility;
+                xamlMember.SetIsReadOnly();
+                break;
+            case "SelvoNor.Views.MainPage.V21PictureTabVisibility":
+                xamlMember = new global::SelvoNor.SelvoNor_XamlTypeInfo.XamlMember(this, "V21PictureTabVisibility", "Microsoft.UI.Xaml.Visibility");
+                xamlMember.Getter = get_641_MainPage_V21PictureTabVisibility;
+                xamlMember.SetIsReadOnly();
+                break;
+            case "SelvoNor.Views.MainPage.V21HighlightTabVisibility":
+                xamlMember = new global::SelvoNor.SelvoNor_XamlTypeInfo.XamlMember(this, "V21HighlightTabVisibility", "Microsoft.UI.Xaml.Visibility");
+                xamlMember.Getter = get_642_MainPage_V21HighlightTabVisibility;
+                xamlMember.SetIsReadOnly();
+                break;
+            case "SelvoNor.Views.MainPage.V21CaptureSystemTabVisibility":
+                xamlMember = new global::SelvoNor.SelvoNor_XamlTypeInfo.XamlMember(this, "V21CaptureSystemTabVisibility", "Microsoft.UI.Xaml.Visibility");
+                xamlMember.Getter = get_643_MainPage_V21CaptureSystemTabVisibility;
+                xamlMember.SetIsReadOnly();
+                break;
+            case "SelvoNor.Views.MainPage.MenuV21HubTitle":
+                xamlMember = new global::SelvoNor.SelvoNor_XamlTypeInfo.XamlMember(this, "MenuV21HubTitle", "String");
+                xamlMember.Getter = get_644_MainPage_MenuV21HubTitle;
+                xamlMember.SetIsReadOnly();
+                break;
+            case "SelvoNor.Views.MainPage.MenuV21ToggleLabel":
+                xamlMember = new global::SelvoNor.SelvoNor_XamlTypeInfo.XamlMember(this, "MenuV21ToggleLabel", "String");
+                xamlMember.Getter = get_645_MainPage_MenuV21ToggleLabel;
+                xamlMember.SetIsReadOnly();
+                break;
+            case "SelvoNor.Views.MainPage.MenuV21CompareLabel":
+                xamlMember = new global::SelvoNor.SelvoNor_XamlTypeInfo.XamlMember(this, "MenuV21CompareLabel", "String");
+                xamlMember.Getter = get_646_MainPage_MenuV21CompareLabel;
+                xamlMember.SetIsReadOnly();
+                break;
+            case "SelvoNor.Views.MainPage.MenuV21Scenario1Label":
+                xamlMember = new global::SelvoNor.SelvoNor_XamlTypeInfo.XamlMember(this, "MenuV21Scenario1Label", "String");
+                xamlMember.Getter = get_647_MainPage_MenuV21Scenario1Label;
+                xamlMember.SetIsReadOnly();
+                break;
+            case "SelvoNor.Views.MainPage.MenuV21Scenario2Label":
+                xamlMember = new global::SelvoNor.SelvoNor_XamlTypeInfo.XamlMember(this, "MenuV21Scenario2Label", "String");
+                xamlMember.Getter = get_648_MainPage_MenuV21Scenario2Label;
+                xamlMember.SetIsReadOnly();
+                break;
+            case "SelvoNor.Views.MainPage.MenuV21Scenario3Label":
+                xamlMember = new global::SelvoNor.SelvoNor_XamlTypeInfo.XamlMember(this, "MenuV21Scenario3Label", "String");
+                xamlMember.Getter = get_649_MainPage_MenuV21Scenario3Label;
+                xamlMember.SetIsReadOnly();
+                break;
+            case "SelvoNor.Views.MainPage.MenuV21Scenario4Label":
+                xamlMember = new global::SelvoNor.SelvoNor_XamlTypeInfo.XamlMember(this, "MenuV21Scenario4Label", "String");
+                xamlMember.Getter = get_650_MainPage_MenuV21Scenario4Label;
+                xamlMember.SetIsReadOnly();
+                break;
+            case "SelvoNor.Views.MainPage.MenuV21PictureTabLabel":
+                xamlMember = new global::SelvoNor.SelvoNor_XamlTypeInfo.XamlMember(this, "MenuV21PictureTabLabel", "String");
+                xamlMember.Getter = get_651_MainPage_MenuV21PictureTabLabel;
+                xamlMember.SetIsReadOnly();
+                break;
+            case "SelvoNor.Views.MainPage.MenuV21HighlightTabLabel":
+                xamlMember = new global::SelvoNor.SelvoNor_XamlTypeInfo.XamlMember(this, "MenuV21HighlightTabLabel", "String");
+                xamlMember.Getter = get_652_MainPage_MenuV21HighlightTabLabel;
+                xamlMember.SetIsReadOnly();
+                break;
+            case "SelvoNor.Views.MainPage.MenuV21VirtualCameraLabel":
+                xamlMember = new global::SelvoNor.SelvoNor_XamlTypeInfo.XamlMember(this, "MenuV21VirtualCameraLabel", "String");
+                xamlMember.Getter = get_653_MainPage_MenuV21VirtualCameraLabel;
+                xamlMember.SetIsReadOnly();
+                break;
+            case "SelvoNor.Views.MainPage.MenuV21InboxLabel":
+                xamlMember = new global::SelvoNor.SelvoNor_XamlTypeInfo.XamlMember(this, "MenuV21InboxLabel", "String");
+                xamlMember.Getter = get_654_MainPage_MenuV21InboxLabel;
+                xamlMember.SetIsReadOnly();
+                break;
+            case "SelvoNor.Views.MainPage.MenuV21GuideLabel":
+                xamlMember = new global::SelvoNor.SelvoNor_XamlTypeInfo.XamlMember(this, "MenuV21GuideLabel", "String");
+                xamlMember.Getter = get_655_MainPage_MenuV21GuideLabel;
+                xamlMember.SetIsReadOnly();
+                break;
+            case "SelvoNor.Views.MainPage.IsRecordButtonEnabled":
+                xamlMember = new global::SelvoNor.SelvoNor_XamlTypeInfo.XamlMember(this, "IsRecordButtonEnabled", "Boolean");
+                xamlMember.Getter = get_691_MainPage_IsRecordButtonEnabled;
+                xamlMember.SetIsReadOnly();
+                break;
+            case "SelvoNor.Views.MainPage.LiveRecordingPillVisibility":
+                xamlMember = new global::SelvoNor.SelvoNor_XamlTypeInfo.XamlMember(this, "LiveRecordingPillVisibility", "Microsoft.UI.Xaml.Visibility");
+                xamlMember.Getter = get_692_MainPage_LiveRecordingPillVisibility;
+                xamlMember.SetIsReadOnly();
+                break;
+            case "SelvoNor.Views.MainPage.FinalizingRecordingPillVisibility":
+                xamlMember = new global::SelvoNor.SelvoNor_XamlTypeInfo.XamlMember(this, "FinalizingRecordingPillVisibility", "Microsoft.UI.Xaml.Visibility");
+                xamlMember.Getter = get_693_MainPage_FinalizingRecordingPillVisibility;
+                xamlMember.SetIsReadOnly();
+                break;
+            case "SelvoNor.Views.MainPage.FinalizingRecordingLabel":
+                xamlMember = new global::SelvoNor.SelvoNor_XamlTypeInfo.XamlMember(this, "FinalizingRecordingLabel", "String");
+                xamlMember.Getter = get_694_MainPage_FinalizingRecordingLabel;
+                xamlMember.SetIsReadOnly();
+                break;
+            case "SelvoNor.Views.MainPage.StopSingleSourceButtonVisibility":
+                xamlMember = new global::SelvoNor.SelvoNor_XamlTypeInfo.XamlMember(this, "StopSingleSourceButtonVisibility", "Microsoft.UI.Xaml.Visibility");
+                xamlMember.Getter = get_753_MainPage_StopSingleSourceButtonVisibility;
+                xamlMember.SetIsReadOnly();
+                break;
+            case "SelvoNor.Views.MainPage.StopSingleSourceTooltip":
+                xamlMember = new global::SelvoNor.SelvoNor_XamlTypeInfo.XamlMember(this, "StopSingleSourceTooltip", "String");
+                xamlMember.Getter = get_754_MainPage_StopSingleSourceTooltip;
                 xamlMember.SetIsReadOnly();
                 break;
             }

@@ -21,6 +21,8 @@ public class XamlMetadataProviderTests
         var label = page.GetMember("MenuFullscreenLabel");
         Assert.Same(typeof(string), label.Type.UnderlyingType);
         Assert.True(label.IsReadOnly);
+        // MainPage binds recordButton.IsEnabled to this path; only the newer generation's accessors listed it.
+        Assert.Same(typeof(bool), page.GetMember("IsRecordButtonEnabled").Type.UnderlyingType);
         Assert.Same(page, provider.GetXamlType(typeof(SelvoNor.Views.MainPage)));
     }
 
