@@ -1225,6 +1225,8 @@ namespace SelvoNor.SelvoNor_XamlTypeInfo
                     type.AddMemberName("FinalizingRecordingLabel");
                     type.AddMemberName("StopSingleSourceButtonVisibility");
                     type.AddMemberName("StopSingleSourceTooltip");
+                    type.AddMemberName("ToolbarRecordSourceTagText");
+                    type.AddMemberName("ToolbarScreenshotSourceTagText");
                     type.SetIsLocalType();
 
                     xamlType = type;

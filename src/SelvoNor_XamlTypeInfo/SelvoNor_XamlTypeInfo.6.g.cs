@@ -3713,6 +3713,16 @@ namespace SelvoNor.SelvoNor_XamlTypeInfo
             return ((global::SelvoNor.Views.MainPage)instance).StopSingleSourceTooltip;
         }
 
+        // MainPage members its toolbar binds by path (MainPage.11.xaml.cs) that no generation of the tables lists.
+        private object get_863_MainPage_ToolbarRecordSourceTagText(object instance)
+        {
+            return (object)(((global::SelvoNor.Views.MainPage)instance).ToolbarRecordSourceTagText);
+        }
+        private object get_864_MainPage_ToolbarScreenshotSourceTagText(object instance)
+        {
+            return (object)(((global::SelvoNor.Views.MainPage)instance).ToolbarScreenshotSourceTagText);
+        }
+
         private global::Microsoft.UI.Xaml.Markup.IXamlMember CreateXamlMember(string longMemberName)
         {
             global::SelvoNor.SelvoNor_XamlTypeInfo.XamlMember xamlMember = null;
@@ -8287,6 +8297,16 @@ namespace SelvoNor.SelvoNor_XamlTypeInfo
             case "SelvoNor.Views.MainPage.StopSingleSourceTooltip":
                 xamlMember = new global::SelvoNor.SelvoNor_XamlTypeInfo.XamlMember(this, "StopSingleSourceTooltip", "String");
                 xamlMember.Getter = get_754_MainPage_StopSingleSourceTooltip;
+                xamlMember.SetIsReadOnly();
+                break;
+            case "SelvoNor.Views.MainPage.ToolbarRecordSourceTagText":
+                xamlMember = new global::SelvoNor.SelvoNor_XamlTypeInfo.XamlMember(this, "ToolbarRecordSourceTagText", "String");
+                xamlMember.Getter = get_863_MainPage_ToolbarRecordSourceTagText;
+                xamlMember.SetIsReadOnly();
+                break;
+            case "SelvoNor.Views.MainPage.ToolbarScreenshotSourceTagText":
+                xamlMember = new global::SelvoNor.SelvoNor_XamlTypeInfo.XamlMember(this, "ToolbarScreenshotSourceTagText", "String");
+                xamlMember.Getter = get_864_MainPage_ToolbarScreenshotSourceTagText;
                 xamlMember.SetIsReadOnly();
                 break;
             }
