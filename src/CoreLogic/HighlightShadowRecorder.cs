@@ -150,6 +150,12 @@ public sealed class HighlightShadowRecorder
     /// <summary>Raised for a moment confirmed while a replay buffer is running.</summary>
     public event Action<HighlightReplayMoment>? ReplayMomentConfirmed;
 
+    /// <summary>
+    /// The replay buffer length (seconds) for a rolling highlight, null when none runs; the view model
+    /// hands it on. Nothing here confirms replay moments yet, so nothing reads it.
+    /// </summary>
+    public Func<double?>? ReplayBufferSecondsProvider { get; set; }
+
     public string? ActiveSessionDirectory { get { lock (_gate) return _directory; } }
 
     /// <summary>Seconds since the active session started; 0 with no session.</summary>

@@ -18,6 +18,14 @@ public sealed class HighlightAutoSlicer
     /// <summary>Raised after a session's clips changed on disk.</summary>
     public event Action? ClipsUpdated;
 
+    /// <summary>Raised once a session's clips are cut; this stand-in cuts none, so it never fires.</summary>
+#pragma warning disable CS0067
+    internal event Action<HighlightSessionSliced>? SessionSliced;
+#pragma warning restore CS0067
+
+    /// <summary>The recording root, under which the session's clips and reels are written.</summary>
+    public Func<string?> RecordingRootProvider { get; set; } = () => null;
+
     /// <summary>Whether the slicer cuts clips during a session; this stand-in cuts none, so it is off.</summary>
     public static bool IsEnabled => false;
 

@@ -382,6 +382,9 @@ namespace SelvoNor.ViewModels
         /// </summary>
         private void SaveSettings()
         {
+            // The audio setters save on change; during LoadSettings that would write the defaults of
+            // the settings not yet loaded over the stored ones.
+            if (_isLoading) return;
             AppSettings instance = AppSettings.Instance;
             instance.Set("Codec", (int)Settings.Codec);
             instance.Set("Bitrate", (int)Settings.Bitrate);

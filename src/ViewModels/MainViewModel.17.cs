@@ -29,6 +29,138 @@ namespace SelvoNor.ViewModels;
 /// </summary>
 public partial class MainViewModel
 {
+    /// <summary>从 AppSettings 载入设置,缺项则使用默认值。</summary>
+    private void LoadSettings()
+    {
+        // _isLoading stays set while the properties are assigned, and it is cleared at the end.
+        _isLoading = true;
+        var s = SelvoNor.Helpers.AppSettings.Instance;
+
+        var defaultRoot = RecordingSettings.DefaultRoot;
+        var savedRoot = s.Get("RootDirectory", "");
+        var legacyOutputDirectory = s.Get("OutputDirectory", "");
+        // Only when no root was saved is one inferred from the legacy output directory. A trailing
+        // "\MOV" is removed, so "D:\Rec\MOV" becomes "D:\Rec", and the result is used only if that
+        // folder exists.
+        if (string.IsNullOrEmpty(savedRoot) && !string.IsNullOrEmpty(legacyOutputDirectory))
+        {
+            var inferredRoot = legacyOutputDirectory;
+            if (inferredRoot.EndsWith("\\MOV", StringComparison.OrdinalIgnoreCase))
+                inferredRoot = inferredRoot[..^4];
+            if (!string.IsNullOrEmpty(inferredRoot) && Directory.Exists(inferredRoot))
+                savedRoot = inferredRoot;
+        }
+        if (string.IsNullOrEmpty(savedRoot))
+            savedRoot = defaultRoot;
+
+        // Stored enum values are clamped to their valid ranges. An audio bitrate outside 128, 192,
+        // 256 or 320 falls back to 192.
+        var settings = new RecordingSettings
+        {
+            Codec = (VideoCodec)Math.Clamp(s.Get("Codec", 0), 0, 2),
+            Bitrate = (BitrateLevel)Math.Clamp(s.Get("Bitrate", 1), 0, 2),
+            Container = (ContainerFormat)Math.Clamp(s.Get("Container", 0), 0, 1),
+            RateControl = (VideoRateControl)Math.Clamp(s.Get("RateControl", 0), 0, 2),
+            MaxFps = Math.Max(0.0, s.Get("MaxRecordingFps", 0.0)),
+            AudioBitrateKbps = s.Get("AudioBitrateKbps", 192) is 128 or 192 or 256 or 320
+                ? s.Get("AudioBitrateKbps", 192)
+                : 192,
+            ScreenshotFormat = (ScreenshotFileFormat)Math.Clamp(s.Get("ScreenshotFormat", 0), 0, 1),
+            ResolutionLimit = s.Get("RecordingResolutionLimit", 1),
+            OrganizeMediaByDate = s.Get("media.organizeByDate.v1", false),
+            RootDirectory = savedRoot,
+            OutputDirectory = s.Get("OutputDirectory", Path.Combine(savedRoot, "MOV")) ?? Path.Combine(savedRoot, "MOV"),
+            ScreenshotDirectory = s.Get("ScreenshotDirectory", Path.Combine(savedRoot, "PNG")) ?? Path.Combine(savedRoot, "PNG"),
+            ReplayDirectory = s.Get("ReplayDirectory", Path.Combine(savedRoot, "Replay")) ?? Path.Combine(savedRoot, "Replay"),
+            GifDirectory = s.Get("GifDirectory", Path.Combine(savedRoot, "GIF")) ?? Path.Combine(savedRoot, "GIF"),
+            LogDirectory = s.Get("LogDirectory", Path.Combine(savedRoot, "Logs")) ?? Path.Combine(savedRoot, "Logs"),
+            FilePrefix = s.Get("FilePrefix", "JD") ?? "JD"
+        };
+        Settings = settings;
+        OrganizeMediaByDate = Settings.OrganizeMediaByDate;
+        // The folders must exist before the log redirect and the replay service use them.
+        Settings.EnsureDirectories();
+        _instantReplay.RecordingSettings = Settings;
+        Logger.RedirectTo(Settings.LogDirectory);
+
+        RecordingMode = (RecordingMode)s.Get("RecordingMode", 0);
+        if (RecordingMode == RecordingMode.SilentReplay)
+            IsInstantReplayEnabled = true;
+        IsAudioEnabled = s.Get("IsAudioEnabled", true);
+        IsAudioMuted = s.Get("IsAudioMuted", false);
+        IsAudioPassthroughEnabled = s.Get("IsAudioPassthroughEnabled", true);
+        PassthroughVolumePercent = Math.Clamp(s.Get("PassthroughVolumePercent", 100), 0, 100);
+        _audioService.SetPassthroughVolume(PassthroughVolumePercent / 100f);
+        InitializeAudioProFromSettings(s);
+        // JM-010 游戏内精彩瞬间检测:独立开关,从持久化恢复(默认关)。
+        IsHighlightDetectionEnabled = s.Get("IsHighlightDetectionEnabled", false);
+        HlAudioEnabled = s.Get("HlAudioEnabled", true);
+        HlVisualEnabled = s.Get("HlVisualEnabled", true);
+        HlAutoSave = s.Get("HlAutoSave", true);
+        HlAutoSliceEnabled = s.Get("HlAutoSliceEnabled", true);
+        HlCooldownSeconds = s.Get("HlCooldownSeconds", 60);
+        HlExtendSeconds = s.Get("HlExtendSeconds", 3);
+        IsHlHourlyLimitEnabled = s.Get("HlHourlyLimitEnabled", true);
+        HlHourlyLimitCount = s.Get("HlHourlyLimitCount", 20);
+        _highlightDetection.HlHourlyLimitEnabled = IsHlHourlyLimitEnabled;
+        _highlightDetection.HlHourlyLimitCount = HlHourlyLimitCount;
+        _highlightDetection.HlAudioEnabled = HlAudioEnabled;
+        _highlightDetection.HlVisualEnabled = HlVisualEnabled;
+        _highlightDetection.HlAutoSave = HlAutoSave;
+        HlOcrEnabled = s.Get("HlOcrEnabled", true);
+        _highlightDetection.HlOcrEnabled = HlOcrEnabled;
+        _highlightDetection.CooldownSeconds = HlCooldownSeconds;
+        _highlightDetection.Sensitivity = (HighlightSensitivity)HighlightSensitivitySetting.Normalize(
+            s.Get("HighlightSensitivity", 1));
+        _highlightDetection.AudioSensitivity = s.Get("HlAudioSensitivity", 0.5f);
+        _highlightDetection.VisualSensitivity = s.Get("HlVisualSensitivity", 0.5f);
+        HighlightDetectionService.ShadowV21Enabled = s.Get("HlV21ShadowEnabled", HighlightDetectionService.IsV21DefaultEnabled);
+        // JM-017 AutoSlicer 需要知道录制根目录,以便找到回放目录。
+        HighlightAutoSlicer.Shared.RecordingRootProvider = () => Settings.RootDirectory;
+        // The exchange makes sure SessionSliced is subscribed only once, even if settings are
+        // loaded again. The ClipSaved handler below has no such guard and is added on every call.
+        if (Interlocked.Exchange(ref _sliceNoticeSubscribed, 1) == 0)
+            HighlightAutoSlicer.Shared.SessionSliced += OnHighlightSessionSliced;
+        if (HighlightDetectionService.ShadowV21Enabled)
+            HighlightAutoSlicer.Shared.Start();
+        HighlightDetectionService.Shadow.ReplayBufferSecondsProvider = HighlightRollingBufferSeconds;
+        // JM-016 切片收集器:存档目录与 AutoSlicer 相同(RootDirectory);
+        // 导出复用 SaveReplayAsync,与用户手动存档走同一条管线。
+        HighlightReplayCollector.Shared.RecordingRootProvider = () => Settings.RootDirectory;
+        HighlightReplayCollector.Shared.DumpProvider = (directory, lastSec) =>
+            _instantReplay.SaveReplayAsync(directory, lastSec, true);
+        HighlightReplayCollector.Shared.ClipSaved += path =>
+            _dispatcherQueue?.TryEnqueue(() => ShowToast(L10n.L("highlight/live/saved_to_library"), path));
+        HighlightReplayCollector.Shared.Start();
+        // HighlightInboxWindow 的造片按钮由 MainViewModel 负责打开 GIF 造片窗口。
+        HighlightInboxWindow.GifMaker = ShowGifMakerForHighlightAsync;
+        // 应用程序语言设置(默认跟随系统语言)
+        var savedAppLanguage = s.Get("AppLanguage", "system");
+        var pickerIndex = UserDataLanguagePreference.PickerIndex(savedAppLanguage);
+        // An unknown saved language falls back to picker index 0.
+        SelectedLanguageIndex = pickerIndex >= 0 ? pickerIndex : 0;
+        L10n.Refresh(LanguageResolver.Rendered(savedAppLanguage, CultureInfo.CurrentUICulture.Name));
+
+        _instantReplay.Duration = (ReplayDuration)s.Get("ReplayDuration", 0);
+        _instantReplay.ResolutionLimit = Settings.ResolutionLimit;
+        // 没有显式选择标记时,把遗留的 1(Balanced)迁回默认值 0。
+        var previewScaleMode = s.Get("PreviewScaleMode", 0);
+        // A stored 1 is reset to 0 only when the key was actually saved and the user never marked
+        // it as chosen. The reset value is written back, so the migration runs only once.
+        if (previewScaleMode == 1 && s.ContainsKey("PreviewScaleMode") &&
+            !s.Get(PreviewScaleModeUserOverrideKey, false))
+        {
+            previewScaleMode = 0;
+            s.Set("PreviewScaleMode", previewScaleMode);
+        }
+        PreviewScaleMode = previewScaleMode;
+        IsAlwaysOnTop = s.Get("IsAlwaysOnTop", false);
+        HudPinMode = s.Get("HudPinMode", 0);
+        SkipModeSwitchConfirm = s.Get("SkipModeSwitchConfirm", false);
+        IsAutomaticUpdateCheckEnabled = s.Get(AutomaticUpdateCheckEnabledSetting, true);
+        _isLoading = false;
+    }
+
 
     private static async Task<string> FetchWindowsVersionJsonAsync(HttpClient http)
     {

@@ -78,7 +78,6 @@ public partial class MainViewModel
         WindowsDesktopSenderService.Instance.LinkAccessProvider = _desktopLinkAccessProvider;
 
         LoadSettings();
-        InitializeAudioProFromSettings(AppSettings.Instance);
         InitializePortraitBeauty();
 
         _motionSettings.AnimationsEnabledChanged += OnAnimationsEnabledChanged;
