@@ -634,6 +634,7 @@ public partial class MainViewModel
             _lutSelectedBuiltinId = look.Id;
             _lutStrength = look.DefaultStrength;
             _isLutEnabled = true;
+            RecordRecentLut(look.Id);
             _lutDraftDirty = _lutDraft != _lutCommitted
                 || MathF.Abs(_lutStrength - _lutCommittedStrength) >= 0.0001f;
             Logger.Log("ColorStyle", $"builtin selection ready id={look.Id} dimension={dimension}");
