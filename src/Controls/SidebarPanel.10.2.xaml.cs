@@ -447,6 +447,7 @@ public sealed partial class SidebarPanel
         }
         ownerRoot.Changed += (sender, args) => ApplyWorkshopLayout();
 
+        _refreshWorkshopControls = RefreshName;
         RefreshName();
         ApplyWorkshopLayout();
         await dialog.ShowAsync();
@@ -454,6 +455,7 @@ public sealed partial class SidebarPanel
         if (ReferenceEquals(_activeLutDialog, dialog))
         {
             _activeLutDialog = null;
+            _refreshWorkshopControls = null;
         }
     }
 #endif
