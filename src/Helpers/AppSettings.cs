@@ -106,7 +106,8 @@ public sealed class AppSettings
         {
             var existing = Get<string?>(InstallIdKey, null);
             if (!string.IsNullOrWhiteSpace(existing)) return existing;
-            var created = Guid.NewGuid().ToString("D");
+            // The tickets API takes an install id of 16 characters from this alphabet.
+            var created = System.Security.Cryptography.RandomNumberGenerator.GetString("ABCDEFGHJKLMNPQRSTUVWXYZ23456789", 16);
             Set(InstallIdKey, created);
             return created;
         }

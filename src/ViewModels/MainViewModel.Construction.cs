@@ -113,6 +113,13 @@ public partial class MainViewModel
         _statusTimer.Start();
 
         TrackLaunch();
+        // Update start-up: stale installers go, and the automatic check runs when it is due.
+        _ = Task.Run(InAppUpdater.CleanupStaleUpdateInstallers);
+        if (CoreLogic.UpdateCheckPolicy.ShouldCheckAutomatically(
+                IsAutomaticUpdateCheckEnabled,
+                AppSettings.Instance.Get<DateTimeOffset?>(LastAutomaticUpdateCheckUtcSetting, null),
+                DateTimeOffset.UtcNow))
+            _ = CheckForUpdateAsync(isAutomaticCheck: true);
         _deviceWatcher.Start();
         _ = RestoreAccountSessionAsync();
     }

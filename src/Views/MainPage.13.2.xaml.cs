@@ -178,7 +178,7 @@ public sealed partial class MainPage : Page
                 _ = ForceUpdateDialog.ShowForceUpdate(Content.XamlRoot,
                     ViewModel.UpdateUrl, ViewModel.UpdateMessage, ViewModel.UpdateReleaseNotes);
             else
-                _ = ViewModel.TriggerInAppUpdateAsync(force: true);
+                _ = ViewModel.TriggerInAppUpdateAsync(force: true, autoStart: false);
         }
         else if (e.PropertyName == "IsDeprecated" && ViewModel.IsDeprecated)
         {

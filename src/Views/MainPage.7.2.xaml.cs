@@ -506,7 +506,7 @@ public sealed partial class MainPage : Microsoft.UI.Xaml.Controls.Page
                     await ViewModel.TryOpenUpdatePageAsync(
                         Uri.TryCreate(url, UriKind.Absolute, out var previewUrl) ? previewUrl : null);
                 else
-                    await ViewModel.TriggerInAppUpdateAsync(force: false);
+                    await ViewModel.TriggerInAppUpdateAsync(force: false, autoStart: false);
             }
         }
         catch (Exception ex)
