@@ -53,7 +53,7 @@ public sealed partial class AndroidPhoneSourceService : IAsyncDisposable
 
     public event EventHandler<AndroidPhoneSourceStatus>? StatusChanged;
 
-    private void SetStatus(AndroidPhoneSourceStatus status)
+    private void ReplaceStatus(AndroidPhoneSourceStatus status)
     {
         Volatile.Write(ref _currentStatus, status);
         StatusChanged?.Invoke(this, status);
@@ -70,7 +70,11 @@ public sealed partial class AndroidPhoneSourceService : IAsyncDisposable
         {
             ObjectDisposedException.ThrowIf(_disposed, this);
             _audioEnabled = enabled;
-            if (!enabled) _audioSink?.Suspend();
+            if (!enabled)
+            {
+                lock (_audioStateLock) _audioSinkStarted = false;
+                _audioSink?.Suspend();
+            }
         }
         finally { _lifecycleLock.Release(); }
     }
@@ -100,7 +104,7 @@ public sealed partial class AndroidPhoneSourceService : IAsyncDisposable
             _videoSink.Stop();
             _audioSink?.Stop();
             OnSessionStopped();
-            SetStatus(new AndroidPhoneSourceStatus(AndroidPhoneSourceState.Stopped));
+            ReplaceStatus(new AndroidPhoneSourceStatus(AndroidPhoneSourceState.Stopped));
         }
     }
 
