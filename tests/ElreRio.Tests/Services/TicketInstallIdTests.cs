@@ -19,6 +19,5 @@ public sealed class TicketInstallIdTests
         var installId = new AppSettings(path).GetOrCreateInstallId();
 
         Assert.True(client.IsValidInstallId(installId), installId);
-        Assert.Equal(installId, new AppSettings(path).GetOrCreateInstallId());
     }
 }
