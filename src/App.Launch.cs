@@ -5,6 +5,7 @@ using System.Globalization;
 using Microsoft.Windows.AppNotifications;
 using SelvoNor.CoreLogic;
 using SelvoNor.Helpers;
+using SelvoNor.Services;
 using SelvoNor.Views;
 
 namespace SelvoNor;
@@ -20,6 +21,8 @@ public partial class App : Application
 
     /// <summary>Raised for each purchase completion callback, after the pending marker is stored.</summary>
     public static event EventHandler<PurchaseCompletedEventArgs>? PurchaseCompleted;
+
+    private PurchaseActivationBridge? _purchaseBridge;
 
     public App()
     {
@@ -47,6 +50,13 @@ public partial class App : Application
         ApplyPreferredAppearance(AppSettings.Instance.Get("PreferredAppearance", "system"));
         MainWindow.Activate();
         Logger.Log("App", Program.StartupMilestone("main-window-activated"));
+        // Purchase links that a second launch forwards (Program.Main) arrive here.
+        _purchaseBridge = new PurchaseActivationBridge(uri =>
+        {
+            if (PurchaseCompletionActivation.TryParse(uri, out PurchaseCompletionCallback? forwarded) && forwarded is not null)
+                MainWindow?.DispatcherQueue.TryEnqueue(() => OnPurchaseCompletionActivated(forwarded));
+        });
+        _purchaseBridge.Start();
 
         if (PurchaseCompletionActivation.FromArgumentsCallback(Program.StartupArguments) is { } callback)
             OnPurchaseCompletionActivated(callback);

@@ -50,6 +50,10 @@ namespace SelvoNor
         static void Main(string[] args)
         {
             StartupArguments = args;
+            // A purchase link given to a second launch is handed to the running copy, which reconciles it.
+            if (SelvoNor.CoreLogic.PurchaseCompletionActivation.FromArguments(args) is { } purchaseLink &&
+                SelvoNor.Services.PurchaseActivationBridge.TryForwardAsync(purchaseLink).GetAwaiter().GetResult())
+                return;
             // Resolve the process directory before WinUI constructs application resources
             // so startup does not depend on the caller's current directory.
             try

@@ -169,6 +169,11 @@ public sealed partial class MainPage : Page
         if (e.PropertyName == "ShowHighlightGuide" || e.PropertyName == "HighlightGuideStep")
             UpdateGuideDots();
         if (e.PropertyName == "IsGameMode") UpdateGameModeLayout();
+        if (e.PropertyName == "IsSignalSleeping")
+        {
+            if (ViewModel.IsSignalSleeping) SleepOverlay.Show(ViewModel.SignalSleep.SleepReason);
+            else SleepOverlay.Hide();
+        }
 
         // A mandatory update goes through the dialog in preview mode and through the in-app
         // updater otherwise; the else-if chain handles only one update prompt per change.
