@@ -54,9 +54,18 @@ public sealed partial class AndroidPhoneSourceService
         finally { _lifecycleLock.Release(); }
     }
 
-    /// <summary>Publishes a state (and detail) for a session still current; a null label keeps the one shown.</summary>
+    /// <summary>
+    /// Publishes a state (and detail) for a session still current; a null label keeps the one
+    /// shown, and a state shown already keeps its detail unless a new one is given (so a frame's
+    /// Streaming does not clear an audio note).
+    /// </summary>
     private bool PublishForSession(CancellationTokenSource session, AndroidPhoneSourceState state, string? deviceLabel, string? detail = null) =>
-        UpdateStatusForSession(session, s => s with { State = state, DeviceLabel = deviceLabel ?? s.DeviceLabel, Detail = detail });
+        UpdateStatusForSession(session, s => s with
+        {
+            State = state,
+            DeviceLabel = deviceLabel ?? s.DeviceLabel,
+            Detail = s.State == state && detail is null ? s.Detail : detail
+        });
 
     private bool SetAudioStateForSession(CancellationTokenSource session, AndroidPhoneAudioState state, string? detail) =>
         UpdateStatusForSession(session, s => s with { AudioState = state, Detail = detail });
