@@ -6,8 +6,8 @@ namespace SelvoNor.Services;
 /// <summary>
 /// The part of the phone source that the capture service builds and drives: construction with its
 /// sinks, the current status, audio on/off, stop and dispose. The connection paths (USB, Link) stand
-/// in the other pieces of this class; until they are in, no session is ever started here, so a
-/// stop only ends what this part holds.
+/// in the other pieces of this class; a stop ends the running session and releases what it holds
+/// (OnSessionStopped).
 /// </summary>
 public sealed partial class AndroidPhoneSourceService : IAsyncDisposable
 {
