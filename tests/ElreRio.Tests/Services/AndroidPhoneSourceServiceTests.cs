@@ -1,3 +1,4 @@
+using System.Buffers.Binary;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -123,6 +124,91 @@ public sealed class AndroidPhoneSourceServiceTests
         await Assert.ThrowsAsync<UnauthorizedAccessException>(() => locked.StartPririliaLinkWithProfileAsync("192.168.1.20", 39871, "123456", null, CancellationToken.None));
         Assert.False(source.IsRunning);
         Assert.Equal(AndroidPhoneSourceState.Stopped, source.CurrentStatus.State);
+    }
+
+    [Fact]
+    public async Task Usb_StreamsFromTheDeviceServer_OwnsControl_ThenReleasesTheForward()
+    {
+        // adb is played by a script in the service's resource folder; the device server by a
+        // listener on the port the script is asked to forward.
+        if (OperatingSystem.IsWindows()) return;
+        var resources = Path.Combine(AppContext.BaseDirectory, "Android");
+        var work = Directory.CreateTempSubdirectory("phone-usb-").FullName;
+        Directory.CreateDirectory(resources);
+        try
+        {
+            File.WriteAllText(Path.Combine(resources, "scrcpy-server"), "");
+            var adb = Path.Combine(resources, "adb");
+            File.WriteAllText(adb, $$"""
+                #!/bin/bash
+                echo "$*" >> '{{work}}/adb.log'
+                case "$*" in
+                  "devices -l") printf 'List of devices attached\nR58M device product:x model:Pixel_7 device:y transport_id:1\n';;
+                  *" forward tcp:"*) echo "${4#tcp:}" > '{{work}}/port.tmp'; mv '{{work}}/port.tmp' '{{work}}/port';;
+                  *" shell "*) exec sleep 30;;
+                esac
+                """);
+            File.SetUnixFileMode(adb, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+            var video = new VideoSink();
+            var source = new AndroidPhoneSourceService(video, null, null, null, null, false, null);
+            var states = new List<AndroidPhoneSourceState>();
+            source.StatusChanged += (_, status) => { lock (states) states.Add(status.State); };
+            var clipboard = new TaskCompletionSource<string>();
+            source.ClipboardReceived += (_, text) => clipboard.TrySetResult(text);
+
+            var session = source.StartUsbAsync(null, PhoneSourceUsbQuality.Smooth, CancellationToken.None);
+            var portFile = Path.Combine(work, "port");
+            for (var i = 0; i < 250 && !File.Exists(portFile); i++) await Task.Delay(20);
+            var listener = new TcpListener(IPAddress.Loopback, int.Parse(File.ReadAllText(portFile).Trim()));
+            listener.Start();
+            try
+            {
+                using var videoSocket = await listener.AcceptTcpClientAsync().WaitAsync(TimeSpan.FromSeconds(5));
+                using var audioSocket = await listener.AcceptTcpClientAsync().WaitAsync(TimeSpan.FromSeconds(5));
+                using var controlSocket = await listener.AcceptTcpClientAsync().WaitAsync(TimeSpan.FromSeconds(5));
+                // Video: codec, then the session packet's flags word, width and height; then a
+                // configuration packet, a key frame and a delta frame. Audio: codec 0, none.
+                var meta = new byte[16];
+                "h264"u8.CopyTo(meta);
+                BinaryPrimitives.WriteUInt32BigEndian(meta.AsSpan(4), 0x8000_0000);
+                BinaryPrimitives.WriteUInt32BigEndian(meta.AsSpan(8), 1080);
+                BinaryPrimitives.WriteUInt32BigEndian(meta.AsSpan(12), 2400);
+                await videoSocket.GetStream().WriteAsync(meta);
+                await audioSocket.GetStream().WriteAsync(new byte[4]);
+                foreach (var (flags, payload) in new (ulong, byte[])[] { (1UL << 62, [0, 0, 0, 1, 0x67]), ((1UL << 61) | 1000, [0, 0, 0, 1, 0x65]), (2000, [0, 0, 1, 0x41]) })
+                {
+                    var header = new byte[12];
+                    BinaryPrimitives.WriteUInt64BigEndian(header, flags);
+                    BinaryPrimitives.WriteUInt32BigEndian(header.AsSpan(8), (uint)payload.Length);
+                    await videoSocket.GetStream().WriteAsync(header.Concat(payload).ToArray());
+                }
+                await controlSocket.GetStream().WriteAsync(new byte[] { 0, 0, 0, 0, 2, (byte)'h', (byte)'i' });
+
+                Assert.Equal("hi", await clipboard.Task.WaitAsync(TimeSpan.FromSeconds(5)));
+                for (var i = 0; i < 250 && video.KeyFrames.Count < 2; i++) await Task.Delay(20);
+                Assert.Equal(("R58M", (1080, 2400)), (source.ActiveControlSerial, video.Started));
+                Assert.Equal(new[] { true, false }, video.KeyFrames);
+                await source.SendKeyAsync(0, 4);
+                var key = new byte[14];
+                await controlSocket.GetStream().ReadExactlyAsync(key).AsTask().WaitAsync(TimeSpan.FromSeconds(5));
+                Assert.Equal(4u, BinaryPrimitives.ReadUInt32BigEndian(key.AsSpan(2)));
+
+                await source.StopAsync();
+                await session.WaitAsync(TimeSpan.FromSeconds(5));
+            }
+            finally { listener.Stop(); }
+            lock (states)
+                Assert.Equal(new[] { AndroidPhoneSourceState.Bootstrapping, AndroidPhoneSourceState.WaitingForVideo, AndroidPhoneSourceState.Streaming, AndroidPhoneSourceState.Stopped },
+                    states.Distinct().Where(s => s != AndroidPhoneSourceState.Connecting));
+            Assert.Null(source.ActiveControlSerial);
+            for (var i = 0; i < 100 && !File.ReadAllText(Path.Combine(work, "adb.log")).Contains("--remove"); i++) await Task.Delay(20);
+            Assert.Contains(File.ReadAllLines(Path.Combine(work, "adb.log")), line => line.StartsWith("-s R58M forward --remove tcp:"));
+        }
+        finally
+        {
+            Directory.Delete(resources, true);
+            Directory.Delete(work, true);
+        }
     }
 
     [Fact]
