@@ -362,6 +362,8 @@ public sealed partial class MainPage : Microsoft.UI.Xaml.Controls.Page
 
     private void OnMembershipGateTipAction()
     {
+        // A toast shown with its own action (ShowActionToast) runs that action; a gate notice opens the plans.
+        if (ViewModel.TakeToastAction(ActualTheme)) return;
         if (ViewModel.TakeMembershipGateTipAction() is { } targetTier)
         {
             App.MainWindow?.RequestDesktopNavigation(

@@ -106,6 +106,21 @@ public sealed class MainWindowModesTests
         Assert.Contains("IsSignalSleeping", raised);
     }
 
+    // A toast shown with its own action: the toast's action button (MainPage.OnMembershipGateTipAction)
+    // takes the action once, with the page's theme, and dismisses the toast.
+    [Fact]
+    public void ToastAction_RunsOnceWithThePageTheme()
+    {
+        var vm = (MainViewModel)RuntimeHelpers.GetUninitializedObject(typeof(MainViewModel));
+        var themes = new List<Microsoft.UI.Xaml.ElementTheme>();
+        typeof(MainViewModel).GetField("_toastAction", Private)!
+            .SetValue(vm, new Action<Microsoft.UI.Xaml.ElementTheme>(themes.Add));
+
+        Assert.True(vm.TakeToastAction(Microsoft.UI.Xaml.ElementTheme.Dark));
+        Assert.False(vm.TakeToastAction(Microsoft.UI.Xaml.ElementTheme.Light));
+        Assert.Equal(new[] { Microsoft.UI.Xaml.ElementTheme.Dark }, themes);
+    }
+
     // The mute command and the volume slider end in AudioService: mute flips, the volume is held in
     // WASAPI's 0..1 range.
     [Fact]
