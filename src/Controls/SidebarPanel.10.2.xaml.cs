@@ -456,6 +456,7 @@ public sealed partial class SidebarPanel
         {
             _activeLutDialog = null;
             _refreshWorkshopControls = null;
+            _lutDialogGrid = null;
         }
     }
 #endif

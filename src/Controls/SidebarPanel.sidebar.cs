@@ -80,6 +80,21 @@ public sealed partial class SidebarPanel
         chrome.Children.Add(_lutDialogName);
         if (CreateLutComparison(look) is { } comparison) chrome.Children.Add(comparison);
         chrome.Children.Add(LutDialogHint);
+        // The workshop's look cards (RefreshWorkshopCards fills and marks them): the favourites
+        // when the workshop was opened from "browse favourites", all looks otherwise.
+        _lutDialogCategory = _openFavoriteLuts ? "favorites" : "all";
+        _lutDialogGrid = new GridView
+        {
+            DisplayMemberPath = nameof(LutCardItem.Name),
+            IsItemClickEnabled = true,
+            SelectionMode = ListViewSelectionMode.None,
+        };
+        _lutDialogGrid.ItemClick += (_, e) =>
+        {
+            if (e.ClickedItem is LutCardItem card) OnBuiltinLutClick(new Button { Tag = card.Id }, e);
+        };
+        RefreshWorkshopCards(resetItems: true);
+        chrome.Children.Add(_lutDialogGrid);
         root.Children.Add(chrome);
     }
 }
