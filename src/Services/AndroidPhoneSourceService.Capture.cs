@@ -6,8 +6,8 @@ namespace SelvoNor.Services;
 /// <summary>
 /// The part of the phone source that the capture service builds and drives: construction with its
 /// sinks, the current status, audio on/off, stop and dispose. The connection paths (USB, Link) stand
-/// in the other pieces of this class; until they are in, no session is ever started here, so a
-/// stop only ends what this part holds.
+/// in the other pieces of this class; a stop ends the running session and releases what it holds
+/// (OnSessionStopped).
 /// </summary>
 public sealed partial class AndroidPhoneSourceService : IAsyncDisposable
 {
@@ -53,7 +53,7 @@ public sealed partial class AndroidPhoneSourceService : IAsyncDisposable
 
     public event EventHandler<AndroidPhoneSourceStatus>? StatusChanged;
 
-    private void SetStatus(AndroidPhoneSourceStatus status)
+    private void ReplaceStatus(AndroidPhoneSourceStatus status)
     {
         Volatile.Write(ref _currentStatus, status);
         StatusChanged?.Invoke(this, status);
@@ -70,7 +70,11 @@ public sealed partial class AndroidPhoneSourceService : IAsyncDisposable
         {
             ObjectDisposedException.ThrowIf(_disposed, this);
             _audioEnabled = enabled;
-            if (!enabled) _audioSink?.Suspend();
+            if (!enabled)
+            {
+                lock (_audioStateLock) _audioSinkStarted = false;
+                _audioSink?.Suspend();
+            }
         }
         finally { _lifecycleLock.Release(); }
     }
@@ -100,7 +104,7 @@ public sealed partial class AndroidPhoneSourceService : IAsyncDisposable
             _videoSink.Stop();
             _audioSink?.Stop();
             OnSessionStopped();
-            SetStatus(new AndroidPhoneSourceStatus(AndroidPhoneSourceState.Stopped));
+            ReplaceStatus(new AndroidPhoneSourceStatus(AndroidPhoneSourceState.Stopped));
         }
     }
 
