@@ -273,6 +273,7 @@ internal sealed partial class StudioWindow : UserControl
         _timer = DispatcherQueue.CreateTimer();
         _timer.Interval = TimeSpan.FromMilliseconds(200);
         _timer.Tick += Tick; _timer.Start();
+        KeyDown += OnWorkspaceKeyDown;
         if (App.MainWindow != null) App.MainWindow.Closed += MainClosed;
         _root.Loaded += async (_, _) =>
         {

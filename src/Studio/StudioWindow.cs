@@ -144,12 +144,9 @@ internal sealed partial class StudioWindow : UserControl {
 	private StackPanel _liveSettings = null!, _qualitySettings = null!;
 	private Viewbox _programView = null!;
 
+// The scene buttons carry no rename flyout to look up: the command renames the selected scene directly.
 private async Task RenameSceneFromListAsync() {
-	if (_sceneButtons.Children.FirstOrDefault(child =>
-		child is FrameworkElement { Tag: Guid id } && id == _sceneLibrary.SelectedId)
-		is not FrameworkElement { ContextFlyout: MenuFlyout flyout }) return;
-	var item = flyout.Items.OfType<MenuFlyoutItem>().FirstOrDefault();
-	if (item is not null) await RenameSceneAsync();
+	if (_sceneLibrary is not null) await RenameSceneAsync();
 }
 	private static string DisplayLinkName(string? name) =>
 		name is "Pririlia Link" or "PRIRILIA Link" or "Single PRIRILIA Link" ? Helpers.L10n.L("pririlia_link/title") : name!;

@@ -1,0 +1,78 @@
+using System.Text.RegularExpressions;
+using SelvoNor.CoreLogic;
+using SelvoNor.Studio;
+
+namespace ElreRio.Tests.Studio;
+
+/// <summary>
+/// The director items of the main window's title bar (MainWindow.xaml Tag -> TitleBarMenuCommands ->
+/// MainPage.ExecuteAppCommandAsync): DirectorCommandPolicy hands the Director* commands to the studio
+/// window only in director mode, opens director mode with ShowDirector, and keeps the light studio to
+/// single view. The Delete key removes the selected auxiliary picture; the studio recording names its
+/// file under the output folder.
+/// </summary>
+public class StudioDirectorCommandTests
+{
+    private static string RepoFile(string relative)
+    {
+        for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+        {
+            var path = Path.Combine(dir.FullName, relative);
+            if (File.Exists(path)) return File.ReadAllText(path);
+        }
+        throw new FileNotFoundException(relative);
+    }
+
+    [Fact]
+    public void Director_menu_items_reach_the_studio_only_in_director_mode()
+    {
+        var tags = Regex.Matches(RepoFile("src/MainWindow.xaml"), "Tag=\"(Director[A-Za-z]*)\"")
+            .Select(match => match.Groups[1].Value)
+            .Where(tag => tag != "DirectorMode")
+            .ToList();
+        Assert.Equal(8, tags.Count);
+        Assert.All(tags, tag =>
+        {
+            Assert.True(TitleBarMenuCommands.TryResolve(tag, out var command), tag);
+            Assert.True(DirectorCommandPolicy.IsDirectorCommand(command), tag);
+            Assert.False(DirectorCommandPolicy.CanExecute(command, directorMode: false), tag);
+            Assert.True(DirectorCommandPolicy.CanExecute(command, directorMode: true), tag);
+        });
+
+        Assert.True(TitleBarMenuCommands.TryResolve("DirectorMode", out var show));
+        Assert.Equal(AppCommandId.ShowDirector, show);
+        Assert.False(DirectorCommandPolicy.IsDirectorCommand(show));
+        Assert.True(DirectorCommandPolicy.CanExecute(show, directorMode: false));
+
+        Assert.True(TitleBarMenuCommands.TryResolve("LightStudio", out var light));
+        Assert.False(DirectorCommandPolicy.IsDirectorCommand(light));
+        Assert.True(DirectorCommandPolicy.CanExecute(light, directorMode: false));
+        Assert.False(DirectorCommandPolicy.CanExecute(light, directorMode: true));
+    }
+
+    [Fact]
+    public void Delete_key_removes_only_an_auxiliary_picture_while_the_editor_holds_focus()
+    {
+        // StudioWindow.OnWorkspaceKeyDown asks this before RemoveAuxiliary.
+        Assert.True(StudioWorkspacePolicy.CanDeleteAuxiliary(3, false, false, editorFocused: true, false, false));
+        Assert.False(StudioWorkspacePolicy.CanDeleteAuxiliary(0, false, false, true, false, false));
+        Assert.False(StudioWorkspacePolicy.CanDeleteAuxiliary(8, false, false, true, false, false));
+        Assert.False(StudioWorkspacePolicy.CanDeleteAuxiliary(3, false, false, editorFocused: false, false, false));
+        Assert.False(StudioWorkspacePolicy.CanDeleteAuxiliary(3, false, false, true, textInputFocused: true, false));
+        Assert.False(StudioWorkspacePolicy.CanDeleteAuxiliary(3, false, gesture: true, true, false, false));
+    }
+
+    [Fact]
+    public void Program_recording_is_an_mp4_named_in_the_output_folder()
+    {
+        var directory = Path.Combine(Path.GetTempPath(), "studio-out");
+        var id = Guid.NewGuid();
+
+        var path = StudioRecordingPath.Allocate(directory, new DateTime(2026, 3, 4, 5, 6, 7), id);
+
+        Assert.Equal(Path.GetFullPath(directory), Path.GetDirectoryName(path));
+        Assert.Equal($"Pririlia-Program-20260304-050607-{id:N}.mp4", Path.GetFileName(path));
+        Assert.Throws<ArgumentException>(() => StudioRecordingPath.Allocate(" ", DateTime.Now, id));
+        Assert.Throws<ArgumentException>(() => StudioRecordingPath.Allocate(directory, DateTime.Now, Guid.Empty));
+    }
+}
