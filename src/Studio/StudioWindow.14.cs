@@ -108,7 +108,7 @@ internal sealed partial class StudioWindow : UserControl {
             return await _scenePersistence.RunAsync(async () => {
                 if (_closed || _sceneLibrary == null) return false;
                 StudioSceneLibrary collectionBefore = RememberDraftInLibrary();
-                var selected = collectionBefore.Scenes.First(item => item.Id == id);
+                var selected = (restoredCollection ?? collectionBefore).Scenes.First(item => item.Id == id);
                 if (!StudioCapacity.Admits(selected.Scene, _vm.CreationAllowance) ||
                     selected.Audio.Length > _mixerGains.Length) {
                     ExplainSceneQuota();
