@@ -51,6 +51,33 @@ public class StudioDirectorCommandTests
     }
 
     [Fact]
+    public void Promote_swaps_the_picture_into_the_main_place_and_a_checkpoint_puts_it_back()
+    {
+        var editor = new StudioSceneEditor();
+        editor.Add(new StudioSceneLayer
+        {
+            Source = 1, Kind = StudioSourceKind.Camera, Identity = "cam-1", Name = "Cam 1", Layout = StudioLayout.Default(1)
+        });
+        var checkpoint = editor.CaptureCheckpoint();
+
+        Assert.True(editor.PromoteToMainPicture(1));
+
+        Assert.Equal([1, 0], editor.Draft.Layers.Select(layer => layer.Source));
+        var promoted = editor.Draft.Layers[0];
+        Assert.True(promoted.IsLayoutPrimary);
+        Assert.Equal(StudioLayout.Default(0), promoted.Layout);
+        Assert.Equal(StudioLayout.Default(1), editor.Draft.Layers[1].Layout);
+        Assert.Null(editor.Draft.Layers[1].IsLayoutPrimary);
+        Assert.False(editor.PromoteToMainPicture(1));
+        Assert.False(editor.PromoteToMainPicture(5));
+
+        // A failed apply (PromoteToMainPictureAndSwitchAsync) restores the editor as it was.
+        editor.RestoreCheckpoint(checkpoint);
+        Assert.Equal([0, 1], editor.Draft.Layers.Select(layer => layer.Source));
+        Assert.Equal(StudioLayout.Default(1), editor.Draft.Layers[1].Layout);
+    }
+
+    [Fact]
     public void Delete_key_removes_only_an_auxiliary_picture_while_the_editor_holds_focus()
     {
         // StudioWindow.OnWorkspaceKeyDown asks this before RemoveAuxiliary.
