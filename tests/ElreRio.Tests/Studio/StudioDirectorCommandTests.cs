@@ -8,8 +8,8 @@ namespace ElreRio.Tests.Studio;
 /// The director items of the main window's title bar (MainWindow.xaml Tag -> TitleBarMenuCommands ->
 /// MainPage.ExecuteAppCommandAsync): DirectorCommandPolicy hands the Director* commands to the studio
 /// window only in director mode, opens director mode with ShowDirector, and keeps the light studio to
-/// single view. The Delete key removes the selected auxiliary picture; the studio recording names its
-/// file under the output folder.
+/// single view. Promote and the Delete key edit the draft; the studio recording names its file under
+/// the output folder and is reported saved only once written.
 /// </summary>
 public class StudioDirectorCommandTests
 {
@@ -101,5 +101,24 @@ public class StudioDirectorCommandTests
         Assert.Equal($"Pririlia-Program-20260304-050607-{id:N}.mp4", Path.GetFileName(path));
         Assert.Throws<ArgumentException>(() => StudioRecordingPath.Allocate(" ", DateTime.Now, id));
         Assert.Throws<ArgumentException>(() => StudioRecordingPath.Allocate(directory, DateTime.Now, Guid.Empty));
+    }
+
+    [Fact]
+    public async Task Recording_is_reported_saved_only_when_both_writers_finish_and_the_file_stands()
+    {
+        var path = Path.Combine(Path.GetTempPath(), "studio-receipt-" + Guid.NewGuid().ToString("N") + ".mp4");
+        try
+        {
+            Assert.Null(await StudioRecordingReceipt.WaitForSavedAsync(path, Task.CompletedTask, Task.CompletedTask, () => true));
+            await File.WriteAllBytesAsync(path, [0]);
+            Assert.Equal(path, await StudioRecordingReceipt.WaitForSavedAsync(path, Task.CompletedTask, Task.CompletedTask, () => true));
+            Assert.Null(await StudioRecordingReceipt.WaitForSavedAsync(path, Task.CompletedTask, Task.CompletedTask, () => false));
+            Assert.Null(await StudioRecordingReceipt.WaitForSavedAsync(path, Task.CompletedTask,
+                Task.FromException(new IOException("separate audio failed")), () => true));
+        }
+        finally
+        {
+            File.Delete(path);
+        }
     }
 }
