@@ -16,9 +16,9 @@ internal sealed partial class StudioWindow
         _mixerMutes[track] = mute;
         var role = track switch
         {
-            0 => StudioSceneAudioRole.Microphone,
-            1 => StudioSceneAudioRole.System,
-            _ => StudioSceneAudioRole.Capture,
+            0 => StudioSceneAudioRole.Capture,
+            1 => StudioSceneAudioRole.Microphone,
+            _ => StudioSceneAudioRole.System,
         };
         RememberPendingAudio(role, Guid.Empty, gain, mute, false, null);
         ScheduleAudioPersistence();
