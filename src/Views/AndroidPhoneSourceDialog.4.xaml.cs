@@ -409,6 +409,7 @@ public sealed partial class AndroidPhoneSourceDialog : ContentDialog
     private void UpdateUsbConnectAvailability()
     {
         _selectedUsbDeviceIsReady = UsbDeviceComboBox.SelectedItem is UsbDeviceChoice choice && choice.IsReady;
+        UsbConnectButton.Tag = (UsbDeviceComboBox.SelectedItem as UsbDeviceChoice)?.Serial;
         UsbConnectButton.IsEnabled = _selectedUsbDeviceIsReady && !StatusProgress.IsActive;
         UpdateWirelessDebugVisibility();
     }

@@ -1,0 +1,72 @@
+using SelvoNor.CoreLogic;
+using SelvoNor.Services;
+using SelvoNor.Studio;
+using SelvoNor.Views;
+
+namespace ElreRio.Tests.Phone;
+
+/// <summary>
+/// The phone-as-camera jobs as the program joins them: the title-bar item and the toolbar button
+/// to the Link hub, the hub's rows from the phone control service, and the dialog's wireless
+/// pairing button to the service's pairing call.
+/// </summary>
+public sealed class PhoneLinkJoinTests
+{
+    [Fact]
+    public void TitleBarItemAndToolbarButton_BothQueueTheLinkHub()
+    {
+        // MainWindow.xaml Tag="AndroidPhoneSource"; MainPage.xaml Tag="OpenAndroidPhoneSource"
+        // (OnToolbarAppCommandClick parses the enum name). Both reach ExecuteAppCommand, which
+        // requests DesktopNavigationDestination.Link (MainPage.ShowLinkHubAsync).
+        Assert.True(TitleBarMenuCommands.TryResolve("AndroidPhoneSource", out var fromTitleBar));
+        Assert.True(Enum.TryParse<AppCommandId>("OpenAndroidPhoneSource", out var fromToolbar));
+        Assert.Equal(AppCommandId.OpenAndroidPhoneSource, fromTitleBar);
+        Assert.Equal(fromTitleBar, fromToolbar);
+
+        var queue = new DesktopNavigationQueue();
+        Assert.True(queue.Request(DesktopNavigationDestination.Link));
+        Assert.Equal(DesktopNavigationDestination.Link,
+            queue.Take(ownerReady: true, transitioning: false, fullscreen: false, compact: false, modal: false));
+    }
+
+    [Fact]
+    public void HubRow_AnActiveAndroidLinkWithoutPreparedControl_OffersAdbSetupNotControl()
+    {
+        // SidebarPanel.BuildPririliaLinkHubSnapshotAsync fills a row's control from the capture
+        // service's PhoneAIControl; no device is prepared there until the user prepares one.
+        var source = new AndroidPhoneSourceService(new NullVideoSink(), null, null, null, null, false, null);
+        using var control = new PhoneAIControlService(source);
+        var entry = new PririliaLinkDeviceDirectoryEntry(
+            "phone-1", "Pixel", null, null, null, PririliaLinkDeviceDirectoryState.Active, false, false);
+        var row = new PririliaLinkHubRow(
+            entry, "single", false, true, false, false, false, true, true,
+            PririliaLinkControlHealthSnapshot.Capture(control), " Android ", 1, null,
+            new PririliaLinkHubHealthSnapshot(default, default, default), new PririliaLinkConnectionSnapshot());
+
+        Assert.True(row.NeedsAdbControlSetup);
+        Assert.False(row.CanUseControlActions);
+        // A USB (ADB) row is no Link row: its control needs no Link preparation.
+        Assert.False((row with { AdbTarget = new PririliaLinkAdbHubTarget(source.AIControlRevision, "R58M") }).NeedsAdbControlSetup);
+    }
+
+    [Fact]
+    public void WirelessPairButton_IsOnlyEnabledForACodeTheClickAccepts()
+    {
+        // AndroidPhoneSourceDialog.OnWirelessPairClick checks the PasswordBox text as typed
+        // (IsValidPairingCode, untrimmed, like PririliaLinkPendingProfile); the button's
+        // availability must follow the same rule, or a padded code enables a button whose click
+        // only shows the setup steps again.
+        const string pair = "192.168.1.5:37099", connect = "192.168.1.5:41235";
+        Assert.False(AndroidPhoneSourceService.IsValidPairingCode(" 482913"));
+        Assert.False(AndroidPhoneSourceService.CanSubmitWirelessAdbPairing(false, false, pair, " 482913", connect));
+        Assert.True(AndroidPhoneSourceService.CanSubmitWirelessAdbPairing(false, false, pair, "482913", connect));
+    }
+
+    private sealed class NullVideoSink : IAndroidVideoSink
+    {
+        public Task StartAsync(int width, int height, double fps, CancellationToken cancellationToken) => Task.CompletedTask;
+        public void SetConfiguration(ReadOnlySpan<byte> annexB) { }
+        public void PushAccessUnit(ReadOnlySpan<byte> annexB, long presentationTimestampUs, bool keyFrame) { }
+        public void Stop() { }
+    }
+}
