@@ -62,6 +62,20 @@ public sealed class PhoneLinkJoinTests
         Assert.True(AndroidPhoneSourceService.CanSubmitWirelessAdbPairing(false, false, pair, "482913", connect));
     }
 
+    [Fact]
+    public void PreviewTouch_OnAFittedPortraitPhone_HitsThePictureNotTheBars()
+    {
+        // MainPage.SendPhonePreviewTouch maps the pointer on PreviewStage through the preview's
+        // scale mode (0 = fit) before AndroidPhoneSourceService.SendTouchAsync gets video pixels.
+        Assert.False(PreviewCoordinateMapper.TryMapNormalized(0, 1600, 900, 1080, 2340, 100, 450, false, out _, out _));
+        Assert.True(PreviewCoordinateMapper.TryMapNormalized(0, 1600, 900, 1080, 2340, 800, 450, false, out var x, out var y));
+        Assert.Equal(0.5, x, 6);
+        Assert.Equal(0.5, y, 6);
+        // Mirrored previews send the phone the unmirrored point.
+        Assert.True(PreviewCoordinateMapper.TryMapNormalized(0, 1600, 900, 1080, 2340, 696.1538462, 450, true, out var mirroredX, out _));
+        Assert.Equal(0.75, mirroredX, 3);
+    }
+
     private sealed class NullVideoSink : IAndroidVideoSink
     {
         public Task StartAsync(int width, int height, double fps, CancellationToken cancellationToken) => Task.CompletedTask;
