@@ -1,4 +1,7 @@
+using System.Net;
+using System.Net.Sockets;
 using SelvoNor.CoreLogic;
+using SelvoNor.Helpers;
 using SelvoNor.Services;
 using SelvoNor.Studio;
 using SelvoNor.Views;
@@ -74,6 +77,37 @@ public sealed class PhoneLinkJoinTests
         // Mirrored previews send the phone the unmirrored point.
         Assert.True(PreviewCoordinateMapper.TryMapNormalized(0, 1600, 900, 1080, 2340, 696.1538462, 450, true, out var mirroredX, out _));
         Assert.Equal(0.75, mirroredX, 3);
+    }
+
+    [Fact]
+    public async Task LinkConnect_RemembersThePhoneThatAnsweredTheCode_ForRecentsAndTheHub()
+    {
+        // CaptureService hands the phone source a callback into the pairing credential store, which
+        // the dialog's recent connections and the hub's saved rows read; the Link session calls it
+        // once the phone has answered the pairing code with its hello.
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        try
+        {
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            var remembered = new List<AndroidPhonePairingEndpoint>();
+            var source = new AndroidPhoneSourceService(new NullVideoSink(), null, null, null, null, false,
+                endpoint => { remembered.Add(endpoint); return true; }) { AllowPririliaLinkLoopbackForTesting = true };
+
+            var session = source.StartPririliaLinkWithProfileAsync("127.0.0.1", port, "123456", null, CancellationToken.None);
+            using var phone = await listener.AcceptTcpClientAsync().WaitAsync(TimeSpan.FromSeconds(5));
+            Assert.Empty(remembered);
+            var stream = phone.GetStream();
+            await stream.WriteAsync(PririliaLinkProtocol.Encode(PririliaLinkPacketKind.ServerHello, PririliaLinkPacketFlags.None, 0, 0,
+                """{"deviceName":"Pixel","platform":"android","width":1280,"height":720,"fps":30,"codec":"h264"}"""u8.ToArray()));
+            await stream.WriteAsync(PririliaLinkProtocol.Encode(PririliaLinkPacketKind.VideoFrame, PririliaLinkPacketFlags.EndOfStream, 0, 0, [0, 0, 0, 1, 0x65]));
+            await session.WaitAsync(TimeSpan.FromSeconds(5));
+
+            var endpoint = Assert.Single(remembered);
+            Assert.Equal(("127.0.0.1", port, "123456", "Pixel", "android"),
+                (endpoint.Host, endpoint.Port, endpoint.PairingCode, endpoint.DeviceName, endpoint.Platform));
+        }
+        finally { listener.Stop(); }
     }
 
     private sealed class NullVideoSink : IAndroidVideoSink
