@@ -276,13 +276,7 @@ internal sealed partial class StudioWindow : UserControl
         if (_syncingMixerControls) return;
         _mixerGains[track] = gain;
         _mixerMutes[track] = mute;
-        var role = track switch
-        {
-            0 => StudioSceneAudioRole.Capture,
-            1 => StudioSceneAudioRole.Microphone,
-            _ => StudioSceneAudioRole.System,
-        };
-        RememberPendingAudio(role, Guid.Empty, gain, mute, false, null);
+        RememberPendingAudio(AudioIdentity(track).Role, Guid.Empty, gain, mute, false, null);
         if (_started) StudioNative.cc_studio_audio_config(track, gain, mute ? 1 : 0);
         UpdateMonitorRoutes();
         ScheduleAudioPersistence();

@@ -14,13 +14,7 @@ internal sealed partial class StudioWindow
         if (_syncingMixerControls || track < 0 || track >= _mixerGains.Length) return;
         _mixerGains[track] = gain;
         _mixerMutes[track] = mute;
-        var role = track switch
-        {
-            0 => StudioSceneAudioRole.Capture,
-            1 => StudioSceneAudioRole.Microphone,
-            _ => StudioSceneAudioRole.System,
-        };
-        RememberPendingAudio(role, Guid.Empty, gain, mute, false, null);
+        RememberPendingAudio(AudioIdentity(track).Role, Guid.Empty, gain, mute, false, null);
         ScheduleAudioPersistence();
     }
 }
