@@ -1,5 +1,7 @@
 // The code-built part of AccountCenterDialog from AccountCenterDialog.7.2.xaml.cs (its element fields and
-// InitializeComponent), without that piece's parameterless constructor of another generation.
+// InitializeComponent), without that piece's parameterless constructor of another generation. 7.2 placed only a
+// skeleton; the tree here places every element the constructor and the handlers use where they expect it.
+using SelvoNor.Helpers;
 using SelvoNor.Models;
 using Microsoft.UI;
 using Microsoft.UI.Text;
@@ -275,27 +277,305 @@ public partial class AccountCenterDialog : ContentDialog, IDisposable
     private readonly Button ConfirmLogoutButton = new();
 
     /// <summary>
-    /// This builds the visual tree in code rather than from XAML. SignedInPanel and SignedOutPanel
-    /// are siblings under one StackPanel, so which one is visible decides the state that appears.
-    /// LogoutConfirmPanel is a second child of the same Grid and, when visible, overlays the
-    /// sign-in card.
+    /// This builds the visual tree in code rather than from XAML. The surface stacks, one row each,
+    /// the signed-in panel, the sign-in card (SignedOutPanel), the Pro surface (MembershipPanel with
+    /// ProSurfaceContent), the footer and the sign-out confirmation. RenderProfile shows one of the
+    /// first two; the constructor moves the membership card and the trial celebration between
+    /// SignedInPanel and ProSurfaceContent and drops the parts its mode does not show.
     /// </summary>
     private void InitializeComponent()
     {
+        static StackPanel Stack(params UIElement[] children)
+        {
+            var panel = new StackPanel { Spacing = 8 };
+            foreach (var child in children) panel.Children.Add(child);
+            return panel;
+        }
+        // Each child takes its own auto-height row, in the order given.
+        static void Rows(Grid grid, params FrameworkElement[] children)
+        {
+            foreach (var child in children)
+            {
+                Grid.SetRow(child, grid.RowDefinitions.Count);
+                grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+                grid.Children.Add(child);
+            }
+        }
+        // Each child takes its own star column, in the order given.
+        static void Columns(Grid grid, params FrameworkElement[] children)
+        {
+            foreach (var child in children)
+            {
+                Grid.SetColumn(child, grid.ColumnDefinitions.Count);
+                grid.ColumnDefinitions.Add(new ColumnDefinition());
+                grid.Children.Add(child);
+            }
+        }
+        static StackPanel Label(ProgressRing ring, TextBlock text)
+        {
+            ring.Width = ring.Height = 16;
+            ring.Visibility = Visibility.Collapsed;
+            return new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8, Children = { ring, text } };
+        }
+
         Content = AccountContentScrollViewer;
         AccountContentScrollViewer.Content = AccountSurfaceRoot;
-        AccountSurfaceRoot.Children.Add(AccountSignInCard);
-        AccountSurfaceRoot.Children.Add(LogoutConfirmPanel);
-        AccountSignInCard.Child = new StackPanel
+        Rows(AccountSurfaceRoot, SignedInPanel, AccountSignInCard, MembershipPanel,
+            Stack(ErrorText, FooterDivider, LogoutButton), LogoutConfirmPanel);
+        FooterDivider.Height = WebSignInSeparator.Height = 1;
+        FooterDivider.Fill = WebSignInSeparator.Fill = JDThemeBrushes.Stroke;
+        ErrorText.TextWrapping = TextWrapping.Wrap;
+
+        // Signed in: the header, the membership card (with the upgrade offer), the trial
+        // celebration, the hardware gift, identity details, access summary and the invite entry.
+        SignedInPanel.Spacing = 12;
+        AvatarRingBorder.Width = AvatarRingBorder.Height = 56;
+        AvatarRingBorder.CornerRadius = new CornerRadius(28);
+        AvatarRingBorder.BorderThickness = new Thickness(2);
+        AvatarRingBorder.Child = new Grid { Children = { AvatarFallback, AvatarImage } };
+        AvatarFallback.Glyph = "\uE77B";
+        AvatarButton.Content = AvatarRingBorder;
+        HeaderCopyIdIcon.Glyph = "\uE8C8";
+        HeaderCopyIdButton.Content = HeaderCopyIdIcon;
+        RefreshProfileButton.Content = RefreshProfileLabelText;
+        HeaderCopyIdFeedbackText.Visibility = Visibility.Collapsed;
+        var header = new Grid { ColumnSpacing = 12 };
+        Columns(header, AvatarButton, Stack(DisplayNameText, SignedInStatusText,
+            new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8, Children = { HeaderMemberCodeText, HeaderCopyIdButton, HeaderCopyIdFeedbackText } }),
+            new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8, Children = { BusyRing, RefreshProfileButton } });
+        header.ColumnDefinitions[0].Width = header.ColumnDefinitions[2].Width = GridLength.Auto;
+        TierBadgePill.Child = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 6, Children = { TierBadgeGlyphText, CurrentPlanText } };
+        MembershipExpiryPill.Child = MembershipExpiryBadgeText;
+        var capabilityCells = new[]
         {
-            Children = { SignedInPanel, SignedOutPanel }
+            (CapCell0, CapIcon0, CapTitle0, CapState0), (CapCell1, CapIcon1, CapTitle1, CapState1),
+            (CapCell2, CapIcon2, CapTitle2, CapState2), (CapCell3, CapIcon3, CapTitle3, CapState3)
         };
+        CapabilityReadinessGrid.ColumnSpacing = CapabilityReadinessGrid.RowSpacing = 8;
+        CapabilityReadinessGrid.ColumnDefinitions.Add(new ColumnDefinition());
+        CapabilityReadinessGrid.ColumnDefinitions.Add(new ColumnDefinition());
+        CapabilityReadinessGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+        CapabilityReadinessGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+        for (var index = 0; index < capabilityCells.Length; index++)
+        {
+            var (cell, icon, title, state) = capabilityCells[index];
+            cell.BorderThickness = new Thickness(1);
+            cell.Padding = new Thickness(8);
+            cell.Child = Stack(icon, title, state);
+            Grid.SetColumn(cell, index % 2);
+            Grid.SetRow(cell, index / 2);
+            CapabilityReadinessGrid.Children.Add(cell);
+        }
+        Rows(LinkAccessTimingRow, LinkAccessTimingLabelText, LinkAccessTimingValueText);
+        foreach (var line in new UIElement[]
+        {
+            MembershipStatusLabelText, MembershipStatusValueText, MembershipSourceLabelText, MembershipSourceValueText,
+            MembershipTimingLabelText, MembershipTimingValueText, LinkAccessLabelText, LinkAccessValueText,
+            LinkAccessTimingRow, LinkAccessNoteText
+        })
+            MembershipMetadataPanel.Children.Add(line);
+        MembershipMetadataExpander.Header = MembershipMetadataDetailsName;
+        MembershipMetadataExpander.Content = MembershipMetadataPanel;
+        CurrentMembershipStack.Spacing = 8;
+        foreach (var line in new UIElement[]
+        {
+            CurrentMembershipLabelText, TierBadgePill, CurrentPlanDetailText, CurrentMembershipTaglineText,
+            CurrentPlanBenefitText, MembershipExpiryPill, CapabilityReadinessGrid, MembershipMetadataExpander
+        })
+            CurrentMembershipStack.Children.Add(line);
+        CurrentMembershipCard.Padding = new Thickness(12);
+        CurrentMembershipCard.Child = CurrentMembershipStack;
+        AccountUpgradePanel.Child = Stack(AccountUpgradeTitleText, AccountUpgradeSummaryText, AccountUpgradeButton);
+        TrialCelebrationPanel.Visibility = Visibility.Collapsed;
+        TrialCelebrationPanel.Child = Stack(TrialCelebrationTitleText, TrialCelebrationSubtitleText,
+            TrialCelebrationFeaturesText, TrialCelebrationNoCardText, TrialCelebrationUntilText,
+            TrialCelebrationStartButton, WelcomeGiftHardwareButton);
+        HardwareGiftRow.ColumnSpacing = 8;
+        Columns(HardwareGiftRow, HardwareGiftIcon, Stack(HardwareGiftTitleText, HardwareGiftRowText), HardwareGiftRowButton);
+        HardwareGiftRow.ColumnDefinitions[0].Width = HardwareGiftRow.ColumnDefinitions[2].Width = GridLength.Auto;
+        HardwareGiftBanner.Padding = new Thickness(12);
+        HardwareGiftBanner.Child = HardwareGiftRow;
+        IdentityCopyIdIcon.Glyph = "\uE8C8";
+        IdentityCopyIdButton.Content = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 6, Children = { IdentityCopyIdIcon, IdentityCopyIdLabelText } };
+        AccountIdentityDetailsExpander.Header = AccountIdentityDetailsHeaderText;
+        AccountIdentityDetailsExpander.Content = Stack(PririliaIdLabelText, MemberCodeText, IdentityCopyIdButton,
+            ProfileEmailLabelText, EmailText, ProfilePhoneLabelText, PhoneValueText, ProfileRegionLabelText, RegionText,
+            ProfileStateText);
+        AccountAccessSummaryCard.Child = Stack(AccountAccessSummaryText, AccountHardwareBenefitsText,
+            AccountMembershipSources, AccountHardwareContextText);
+        AccountAccessSummaryExpander.Header = AccountAccessSummaryHeaderText;
+        AccountAccessSummaryExpander.Content = AccountAccessSummaryCard;
+        AccountInviteHost.Visibility = WebsiteInviteHost.Visibility = Visibility.Collapsed;
+        foreach (var part in new UIElement[]
+        {
+            header, CurrentMembershipCard, AccountUpgradePanel, TrialCelebrationPanel, HardwareGiftBanner,
+            AccountIdentityDetailsExpander, AccountAccessSummaryExpander, AccountReferralButton, AccountReferralHintText,
+            AccountInviteHost
+        })
+            SignedInPanel.Children.Add(part);
+        foreach (var expander in new[] { AccountIdentityDetailsExpander, AccountAccessSummaryExpander, MembershipMetadataExpander })
+            expander.HorizontalAlignment = HorizontalAlignment.Stretch;
+
+        // Signed out: the credential entry (email or phone) in row 0 of the credentials grid and the
+        // providers in row 1, or the inline WeChat QR in its place; then the gift note and terms.
+        AccountSignInCard.Child = SignedOutPanel;
+        SignedOutPanel.Spacing = 8;
         SignedOutPanel.Children.Add(SignInBackButton);
         SignedOutPanel.Children.Add(ContinueTitleText);
         SignedOutPanel.Children.Add(ContinueSubtitleText);
         SignedOutPanel.Children.Add(AccountCredentialsPanel);
+        SignedOutPanel.Children.Add(WeChatQrPanel);
+        SignedOutPanel.Children.Add(SignInGiftNoteText);
+        SignedOutPanel.Children.Add(new StackPanel { Orientation = Orientation.Horizontal, Children = { SignInTermsLink, SignInPrivacyLink } });
+        Columns(CredentialModeSelector, EmailModeButton, PhoneModeButton);
+        SendEmailCodeButton.Content = Label(EmailCodeRequestRing, SendEmailCodeLabelText);
+        VerifyEmailCodeButton.Content = Label(EmailSignInRing, VerifyEmailCodeLabelText);
+        PasswordSignInButton.Content = Label(PasswordSignInRing, PasswordSignInLabelText);
+        SendPhoneCodeButton.Content = Label(PhoneCodeRequestRing, SendPhoneCodeLabelText);
+        VerifyPhoneCodeButton.Content = Label(PhoneSignInRing, VerifyPhoneCodeLabelText);
+        EmailCodePanel.Children.Add(Stack(EmailCodeTextBox, VerifyEmailCodeButton, EmailChangeIdentityButton));
+        EmailPasswordPanel.Children.Add(Stack(EmailPasswordBox, PasswordSignInButton));
+        PhoneCodePanel.Children.Add(Stack(PhoneCodeTextBox, VerifyPhoneCodeButton, PhoneChangeIdentityButton));
+        EmailCodePanel.Visibility = PhoneCodePanel.Visibility = Visibility.Collapsed;
+        EmailStatusText.Visibility = PhoneStatusText.Visibility = Visibility.Collapsed;
+        EmailConsentCheckBox.Content = EmailConsentText;
+        PhoneConsentCheckBox.Content = PhoneConsentText;
+        foreach (var text in new[] { EmailStatusText, PhoneStatusText, EmailAutoCreateNoteText, PhoneAutoCreateNoteText, EmailConsentText, PhoneConsentText, SignInGiftNoteText, WebSignInHintText })
+            text.TextWrapping = TextWrapping.Wrap;
+        foreach (var line in new UIElement[]
+        {
+            EmailLabelText, EmailTextBox, SendEmailCodeButton, EmailPasswordPanel, EmailCodePanel,
+            EmailPasswordModeButton, EmailStatusText, EmailAutoCreateNoteText, EmailConsentCheckBox
+        })
+            GlobalEmailPanel.Children.Add(line);
+        foreach (var line in new UIElement[]
+        {
+            PhoneLabelText, PhoneTextBox, SendPhoneCodeButton, PhoneCodePanel, PhoneStatusText,
+            PhoneAutoCreateNoteText, PhoneConsentCheckBox
+        })
+            PhonePanel.Children.Add(line);
+        GlobalEmailPanel.Spacing = PhonePanel.Spacing = CredentialEntryColumn.Spacing = ProviderEntryColumn.Spacing = 8;
+        CredentialEntryColumn.Children.Add(CredentialModeSelector);
+        CredentialEntryColumn.Children.Add(GlobalEmailPanel);
+        CredentialEntryColumn.Children.Add(PhonePanel);
+        ProviderButtonsRow.ColumnSpacing = 8;
+        Columns(ProviderButtonsRow, WeChatSignInButton, GoogleSignInButton);
+        foreach (var line in new UIElement[]
+        {
+            SignInOrText, ProviderButtonsRow, WebSignInSeparator, WebSignInButton, WebSignInHintText, RegionSwitchButton
+        })
+            ProviderEntryColumn.Children.Add(line);
+        // UpdateContentColumns places the two columns in rows 0 and 1, each spanning both columns.
+        AccountCredentialsPanel.RowSpacing = 12;
+        AccountCredentialsPanel.ColumnDefinitions.Add(new ColumnDefinition());
+        AccountCredentialsPanel.ColumnDefinitions.Add(new ColumnDefinition());
+        AccountCredentialsPanel.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+        AccountCredentialsPanel.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+        AccountCredentialsPanel.Children.Add(CredentialEntryColumn);
+        AccountCredentialsPanel.Children.Add(ProviderEntryColumn);
+        WeChatQrWebView.Height = 360;
+        RetryQrButton.Visibility = OpenQrInBrowserButton.Visibility = Visibility.Collapsed;
+        WeChatQrPanel.Visibility = Visibility.Collapsed;
+        WeChatQrPanel.Spacing = 8;
+        foreach (var line in new UIElement[]
+        {
+            QrScanHintText, QrLoadingRing, WeChatQrWebView, RetryQrButton, OpenQrInBrowserButton, CancelQrButton
+        })
+            WeChatQrPanel.Children.Add(line);
+        foreach (var button in new[] { SendEmailCodeButton, VerifyEmailCodeButton, PasswordSignInButton, SendPhoneCodeButton, VerifyPhoneCodeButton, WeChatSignInButton, GoogleSignInButton, WebSignInButton })
+            button.HorizontalAlignment = HorizontalAlignment.Stretch;
+        EmailTextBox.HorizontalAlignment = HorizontalAlignment.Stretch;
+
+        // The Pro surface (purchase-only mode): the constructor puts its intro, the membership card
+        // and the trial celebration first.
+        ProSectionTabs.ColumnSpacing = 8;
+        PlansSectionTab.Tag = "plans";
+        BenefitsSectionTab.Tag = "benefits";
+        WebsiteSectionTab.Tag = "website";
+        Columns(ProSectionTabs, PlansSectionTab, BenefitsSectionTab, WebsiteSectionTab);
+        TierOverviewContent.Spacing = 8;
+        MembershipAccountBenefitsExpander.Header = MembershipTitleText;
+        MembershipAccountBenefitsExpander.Content = Stack(HardwareBenefitsText, MembershipSummaryText,
+            ProMembershipSources, ProHardwareContextText, MembershipWebNoteText);
+        HardwareClaimConfirmPanel.Visibility = Visibility.Collapsed;
+        HardwareClaimConfirmPanel.Child = Stack(HardwareClaimConfirmText,
+            new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8, Children = { HardwareClaimConfirmButton, HardwareClaimCancelButton } });
+        HardwareClaimExpander.Content = Stack(HardwareClaimNote, HardwareClaimCode, HardwareClaimButton,
+            HardwareClaimConfirmPanel, HardwareClaimStatus);
+        TierPreviewExpander.Content = TierPreviewContent;
+        ProBenefitDetails.Children.Add(ProBenefitScopeText);
+        ProBenefitsPanel.Child = Stack(ProVisualBenefitsText, ProCreationBenefitsText, ProBenefitDetails, TierPreviewExpander);
+        ProBenefitsExpander.Header = ProExperienceTitleText;
+        ProBenefitsExpander.Content = ProBenefitsPanel;
+        foreach (var expander in new[] { MembershipAccountBenefitsExpander, HardwareClaimExpander, ProBenefitsExpander, TierPreviewExpander })
+            expander.HorizontalAlignment = HorizontalAlignment.Stretch;
+        foreach (var text in new[] { HardwareClaimNote, HardwareClaimConfirmText, HardwareClaimStatus, MembershipWebNoteText, ProVisualBenefitsText, ProCreationBenefitsText, WebsiteStepsText, PendingPurchaseText, PurchaseQuoteDates, PurchaseQuoteHint, ProTrialTermsText, MembershipStatusText })
+            text.TextWrapping = TextWrapping.Wrap;
+        // The native plan choice: tier tabs and selector, the three period cards, price notes and
+        // the purchase, quote, retry and web-store actions.
+        ProTierTab.Content = "PRO";
+        ProTierTab.Tag = "pro";
+        UltraTierTab.Content = "ULTRA";
+        UltraTierTab.Tag = "ultra";
+        Columns(PlanTierTabs, ProTierTab, UltraTierTab);
+        PlanTierSelector.Items.Add(PlanTierSelectorItem("pro"));
+        PlanTierSelector.Items.Add(PlanTierSelectorItem("ultra"));
+        var periods = new[]
+        {
+            (MonthlyPlanCard, MonthlyPlanButton, "month", Stack(MonthlyPlanLabelText, MonthlyPlanPriceText)),
+            (QuarterlyPlanCard, QuarterlyPlanButton, "quarter", Stack(QuarterlyPlanLabelText, QuarterlyPlanPriceText)),
+            (AnnualPlanCard, AnnualPlanButton, "year", Stack(AnnualPlanLabelText, AnnualPlanPriceText, AnnualRecommendedText))
+        };
+        PlanPeriodGrid.ColumnSpacing = PlanPeriodGrid.RowSpacing = 8;
+        foreach (var (card, button, period, label) in periods)
+        {
+            PlanPeriodGrid.ColumnDefinitions.Add(new ColumnDefinition());
+            PlanPeriodGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            button.Tag = period;
+            button.GroupName = "PlanPeriod";
+            button.Content = label;
+            card.Child = button;
+            PlanPeriodGrid.Children.Add(card);
+        }
+        foreach (var line in new UIElement[]
+        {
+            ChoosePlanLabelText, PlanTierTabs, PlanTierSelector, PlanPeriodGrid, PlanDiscountText, CheckoutUnavailableText,
+            ProPurchaseTermsText
+        })
+            PlanCatalogPanel.Children.Add(line);
+        PlanCatalogPanel.Spacing = 8;
+        PurchaseQuotePanel.Child = Stack(PurchaseQuoteSummary, PurchaseQuoteDates, PurchaseQuoteHint,
+            new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8, Children = { PurchaseQuoteConfirm, PurchaseQuoteCancel } });
+        WebStoreFallbackPanel.Child = Stack(WebStoreFallbackHintText, WebStoreFallbackButton);
+        RetryPlanCatalogButton.Visibility = Visibility.Collapsed;
+        foreach (var line in new UIElement[] { PlanCatalogPanel, BuyProButton, PurchaseQuotePanel, RetryPlanCatalogButton, WebStoreFallbackPanel })
+            ProNativePlansPanel.Children.Add(line);
+        ProNativePlansPanel.Spacing = 8;
+        PendingPurchasePanel.Child = Stack(PendingPurchaseText,
+            new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8, Children = { PendingPurchaseContinue, PendingPurchaseManage } });
+        TrialOfferPanel.Child = Stack(ProTrialTitleText, ProTrialTermsText, StartCardTrialButton);
+        MembershipActionsRow.ColumnSpacing = 8;
+        Columns(MembershipActionsRow, RestoreMembershipButton, MembershipButton);
+        WebsiteCheckoutRow.ColumnSpacing = 8;
+        Columns(WebsiteCheckoutRow, WebsitePeriodComboBox, WebsiteCheckoutButton);
+        ProWebsitePanel.Child = Stack(WebsiteTitleText, WebsiteStepsText, WebsiteIdentityHintText, WebsiteDetailText,
+            WebsiteCheckoutRow, WebsiteCompareButton, WebsiteAccountButton, WebsiteMembershipButton, WebsiteOrdersButton,
+            WebsiteSyncButton, WebsiteReferralButton, WebsiteInviteHost);
+        MembershipStatusText.Visibility = Visibility.Collapsed;
+        ProSurfaceContent.Spacing = 12;
+        foreach (var part in new UIElement[]
+        {
+            MembershipStatusText, ProSectionTabs, TierOverviewContent, MembershipAccountBenefitsExpander,
+            HardwareClaimExpander, ProBenefitsExpander, ProNativePlansPanel, PendingPurchasePanel, TrialOfferPanel,
+            MembershipActionsRow, ProWebsitePanel
+        })
+            ProSurfaceContent.Children.Add(part);
+        MembershipPanel.Child = ProSurfaceContent;
+
+        LogoutConfirmPanel.Visibility = Visibility.Collapsed;
         LogoutConfirmPanel.Child = new StackPanel
         {
+            Spacing = 8,
             Children =
             {
                 LogoutConfirmTitleText,
@@ -368,5 +648,13 @@ public partial class AccountCenterDialog : ContentDialog, IDisposable
         WebsiteReferralButton.Click += OnReferralInviteClick;
         HeaderCopyIdButton.Click += OnCopyMemberIdClick;
         IdentityCopyIdButton.Click += OnCopyMemberIdClick;
+        EmailConsentCheckBox.Checked += OnLoginConsentChanged;
+        EmailConsentCheckBox.Unchecked += OnLoginConsentChanged;
+        PhoneConsentCheckBox.Checked += OnLoginConsentChanged;
+        PhoneConsentCheckBox.Unchecked += OnLoginConsentChanged;
     }
+
+    /// <summary>A tier choice of the plan selector; its Tag is the tier the plan handlers read.</summary>
+    private static ComboBoxItem PlanTierSelectorItem(string tier) =>
+        new() { Content = tier.ToUpperInvariant(), Tag = tier };
 }
