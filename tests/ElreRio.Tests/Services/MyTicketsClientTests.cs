@@ -9,6 +9,7 @@ namespace ElreRio.Tests.Services;
 /// The tickets API is pointed at a loopback listener through CCDP_API_BASE, the setting the client
 /// reads when its instance is first made.
 /// </summary>
+[Collection("CCDP_API_BASE")]
 public sealed class MyTicketsClientTests
 {
     private const string InstallId = "ABCDEFGHJKLMNPQR";
