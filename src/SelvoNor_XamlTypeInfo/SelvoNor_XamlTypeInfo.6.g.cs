@@ -3723,6 +3723,16 @@ namespace SelvoNor.SelvoNor_XamlTypeInfo
             return (object)(((global::SelvoNor.Views.MainPage)instance).ToolbarScreenshotSourceTagText);
         }
 
+        // The toolkit's WrapPanel (the stand-in in stubs/): the member VideoEnhancementControls.xaml sets.
+        private object get_865_WrapPanel_Orientation(object instance)
+        {
+            return (object)(((global::CommunityToolkit.WinUI.Controls.WrapPanel)instance).Orientation);
+        }
+        private void set_865_WrapPanel_Orientation(object instance, object Value)
+        {
+            ((global::CommunityToolkit.WinUI.Controls.WrapPanel)instance).Orientation = (global::Microsoft.UI.Xaml.Controls.Orientation)Value;
+        }
+
         private global::Microsoft.UI.Xaml.Markup.IXamlMember CreateXamlMember(string longMemberName)
         {
             global::SelvoNor.SelvoNor_XamlTypeInfo.XamlMember xamlMember = null;
@@ -8309,6 +8319,12 @@ namespace SelvoNor.SelvoNor_XamlTypeInfo
                 xamlMember.Getter = get_864_MainPage_ToolbarScreenshotSourceTagText;
                 xamlMember.SetIsReadOnly();
                 break;
+            case "CommunityToolkit.WinUI.Controls.WrapPanel.Orientation":
+                xamlMember = new global::SelvoNor.SelvoNor_XamlTypeInfo.XamlMember(this, "Orientation", "Microsoft.UI.Xaml.Controls.Orientation");
+                xamlMember.SetIsDependencyProperty();
+                xamlMember.Getter = get_865_WrapPanel_Orientation;
+                xamlMember.Setter = set_865_WrapPanel_Orientation;
+                break;
             }
             return xamlMember;
         }
@@ -8350,6 +8366,9 @@ namespace SelvoNor.SelvoNor_XamlTypeInfo
             
             typeNameList.Add("SelvoNor.Views.HighlightInboxWindow");
             typeList.Add(typeof(global::SelvoNor.Views.HighlightInboxWindow));
+            
+            typeNameList.Add("CommunityToolkit.WinUI.Controls.WrapPanel");
+            typeList.Add(typeof(global::CommunityToolkit.WinUI.Controls.WrapPanel));
             
             _addedTypeNameTable = typeNameList.ToArray();
             _addedTypeTable = typeList.ToArray();
@@ -8405,6 +8424,8 @@ namespace SelvoNor.SelvoNor_XamlTypeInfo
         private object Activate_162_ProColorStudioControl() => new global::SelvoNor.Controls.ProColorStudioControl();
         private void StaticInitializer_162_ProColorStudioControl() => global::System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(global::SelvoNor.Controls.ProColorStudioControl).TypeHandle);
         private void StaticInitializer_163_HighlightInboxWindow() => global::System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(global::SelvoNor.Views.HighlightInboxWindow).TypeHandle);
+        private object Activate_164_WrapPanel() => new global::CommunityToolkit.WinUI.Controls.WrapPanel();
+        private void StaticInitializer_164_WrapPanel() => global::System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(global::CommunityToolkit.WinUI.Controls.WrapPanel).TypeHandle);
 
         private global::Microsoft.UI.Xaml.Markup.IXamlType CreateAddedXamlType(int addedIndex)
         {
@@ -8508,6 +8529,16 @@ namespace SelvoNor.SelvoNor_XamlTypeInfo
                     var type = new global::SelvoNor.SelvoNor_XamlTypeInfo.XamlUserType(this, typeName, userType, GetXamlTypeByName("Microsoft.UI.Xaml.Window"));
                     type.StaticInitializer = new global::SelvoNor.SelvoNor_XamlTypeInfo.StaticInitializer(StaticInitializer_163_HighlightInboxWindow);
                     type.SetIsLocalType();
+
+                    xamlType = type;
+                }
+                break;
+            case 10:
+                {
+                    var type = new global::SelvoNor.SelvoNor_XamlTypeInfo.XamlUserType(this, typeName, userType, GetXamlTypeByName("Microsoft.UI.Xaml.Controls.Panel"));
+                    type.Activator = new global::SelvoNor.SelvoNor_XamlTypeInfo.Activator(Activate_164_WrapPanel);
+                    type.StaticInitializer = new global::SelvoNor.SelvoNor_XamlTypeInfo.StaticInitializer(StaticInitializer_164_WrapPanel);
+                    type.AddMemberName("Orientation");
 
                     xamlType = type;
                 }
