@@ -8,7 +8,7 @@ namespace SelvoNor.Controls
     using System.Collections.Generic;
     using System.Linq;
 
-    public sealed partial class PririliaLinkUsbDevicesPanel
+    public sealed partial class PririliaLinkUsbDevicesPanel : UserControl
     {
         private IReadOnlyList<AdbDeviceInfo> _devices = Array.Empty<AdbDeviceInfo>();
         private IReadOnlyList<UsbDeviceCardPresentation> _rows = Array.Empty<UsbDeviceCardPresentation>();
