@@ -134,7 +134,7 @@ internal static partial class LutCubeParser
 
     /// <summary>
     /// Parses a .cube 3D LUT into the canonical payload handed to the renderer: a 36-byte
-    /// little-endian header (4-byte tag "JDLT", canonical version, schema version, dimension,
+    /// little-endian header (8-byte tag "JDLUT1\0\0", u16 canonical version, u16 dimension,
     /// domain minimum and maximum as three floats each) followed by dimension^3 RGB float rows in
     /// file order, red varying fastest. Any violation throws <see cref="LutCubeValidationException"/>
     /// with one of the contract's validation categories.
@@ -219,10 +219,9 @@ internal static partial class LutCubeParser
 
         var bytes = new byte[CanonicalHeaderLength + rows.Length * sizeof(float)];
         var span = bytes.AsSpan();
-        "JDLT"u8.CopyTo(span);
-        BinaryPrimitives.WriteUInt16LittleEndian(span[4..], LutContractGenerated.CanonicalVersion);
-        BinaryPrimitives.WriteUInt16LittleEndian(span[6..], LutContractGenerated.SchemaVersion);
-        BinaryPrimitives.WriteInt32LittleEndian(span[8..], dimension);
+        "JDLUT1\0\0"u8.CopyTo(span);
+        BinaryPrimitives.WriteUInt16LittleEndian(span[8..], LutContractGenerated.CanonicalVersion);
+        BinaryPrimitives.WriteUInt16LittleEndian(span[10..], (ushort)dimension);
         for (var channel = 0; channel < 3; channel++)
         {
             BinaryPrimitives.WriteSingleLittleEndian(span[(12 + channel * 4)..], domainMin[channel]);

@@ -727,7 +727,7 @@ public partial class MainViewModel
             return;
         if (!RequireBuiltinLook(id, null))
             return;
-        if (!TryBeginLutOperation(out var intent,
+        if (!TryBeginLutOperation(out var intent, requireCapturing: false,
                 lookId: id))
             return;
         try

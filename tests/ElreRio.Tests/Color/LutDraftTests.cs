@@ -1,6 +1,8 @@
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using SelvoNor.CoreLogic;
 using SelvoNor.Entitlement;
+using SelvoNor.Helpers;
 using SelvoNor.Lut;
 using SelvoNor.Services;
 using SelvoNor.ViewModels;
@@ -26,6 +28,8 @@ public sealed class LutDraftTests
         var vm = (MainViewModel)RuntimeHelpers.GetUninitializedObject(typeof(MainViewModel));
         Set(vm, "_captureService", RuntimeHelpers.GetUninitializedObject(typeof(CaptureService)));
         Set(vm, "_accessTokenProvider", new SessionAccessTokenProvider());
+        Set(vm, "_entitlementStore", new EntitlementStore(
+            CommercialEntitlementConfiguration.FromAssembly(typeof(MainViewModel).Assembly)));
         Set(vm, "_lutStrengthUpdateTask", Task.CompletedTask);
         Set(vm, "_lutOutputTransitionGate", new LutOutputTransitionGate());
         typeof(MainViewModel).GetProperty(nameof(MainViewModel.AccountEndpoint))!
@@ -57,5 +61,32 @@ public sealed class LutDraftTests
         Assert.Same(committed, Get<CanonicalLutPayload>(vm, "_lutCommitted"));
 
         Assert.Equal(0, Get<int>(vm, "_lutOperationInFlight"));
+    }
+
+    // A built-in look chip (VideoEnhancementControls, the workshop) calls SelectBuiltinLutAsync:
+    // the look's bundled file at <app>/LUTPreviews/ is read and, with the preview stopped, staged
+    // as the draft and put first in the recent looks.
+    [Fact]
+    public async Task BuiltinLook_IsReadFromItsShippedFile_StagedAndRecorded()
+    {
+        var before = AppSettings.Instance.Get(LutQuickPickPolicy.RecentSettingKey, "");
+        try
+        {
+            var vm = NewViewModel(new CanonicalLutPayload(new byte[36], "Warm", 16, 36));
+            var look = LutContractGenerated.BuiltinLooks.First(item => item.AccessTier == "free");
+
+            await vm.SelectBuiltinLutAsync(look.Id);
+
+            var draft = Get<CanonicalLutPayload>(vm, "_lutDraft");
+            Assert.Equal(16, draft.Dimension);
+            StudioPreset.ValidateCanonical(draft.Bytes);
+            Assert.Equal(look.Id, Get<string>(vm, "_lutSelectedBuiltinId"));
+            Assert.Equal(look.Id, vm.RecentLutIds[0]);
+            Assert.Equal(L10n.L("lut/status_start_preview"), vm.LutStatus);
+        }
+        finally
+        {
+            AppSettings.Instance.Set(LutQuickPickPolicy.RecentSettingKey, before ?? "");
+        }
     }
 }

@@ -25,7 +25,11 @@ public sealed class LutCubeParserTests
         Assert.Equal(16, payload.Dimension);
         Assert.Equal(source.Length, payload.SourceByteSize);
         Assert.Equal(36 + 16 * 16 * 16 * 3 * 4, payload.Bytes.Length);
-        Assert.Equal(16, BinaryPrimitives.ReadInt32LittleEndian(payload.Bytes.AsSpan(8)));
+        // The header the canonical readers take: tag "JDLUT1\0\0", version 1 at 8, dimension at 10.
+        Assert.Equal("JDLUT1\0\0"u8.ToArray(), payload.Bytes[..8]);
+        Assert.Equal(1, BinaryPrimitives.ReadUInt16LittleEndian(payload.Bytes.AsSpan(8)));
+        Assert.Equal(16, BinaryPrimitives.ReadUInt16LittleEndian(payload.Bytes.AsSpan(10)));
+        StudioPreset.ValidateCanonical(payload.Bytes);
         Assert.Equal(1f, BinaryPrimitives.ReadSingleLittleEndian(payload.Bytes.AsSpan(24)));
         Assert.Equal(0.25f, BinaryPrimitives.ReadSingleLittleEndian(payload.Bytes.AsSpan(36 + 4)));
     }
