@@ -196,6 +196,8 @@ public sealed partial class MainWindow : Window
             presenter.IsResizable = true;
             presenter.IsMinimizable = true;
             presenter.IsMaximizable = true;
+            // The view model loaded the saved pin before App.MainWindow was set, so it is applied here.
+            presenter.IsAlwaysOnTop = ViewModel.IsAlwaysOnTop;
         }
 
         var dpi = GetDpiForWindow(WindowNative.GetWindowHandle(this));

@@ -238,13 +238,14 @@ namespace SelvoNor.ViewModels
             }
         }
 
-        /// <summary>The phone source's status feeds the source badge and the disconnect light.</summary>
+        /// <summary>The phone source's status feeds the source badge, the disconnect light and the source-switch suggestion.</summary>
         private void ApplyPhoneSourceStatusChangedOnUi(SelvoNor.Services.AndroidPhoneSourceStatus status)
         {
             OnPropertyChanged(nameof(PhoneSourceStatus));
             OnPropertyChanged(nameof(IsPhoneSourceActive));
             OnPropertyChanged(nameof(IsCaptureSourceDisconnected));
             OnPropertyChanged(nameof(CurrentSourceDeviceName));
+            EvaluateSourceSwitchSuggestion();
         }
 
         private void OnPhoneSourceStatusChanged(object? sender, SelvoNor.Services.AndroidPhoneSourceStatus status)

@@ -178,6 +178,7 @@ public sealed partial class AndroidPhoneSourceDialog : ContentDialog, IDisposabl
         ClearQualityItem.Content = L10n.L("android_source/quality_clear");
         SmoothQualityItem.Content = L10n.L("android_source/quality_smooth");
         UltraQualityItem.Content = L10n.L("android_source/quality_ultra");
+        UsbQualityComboBox.SelectedItem = ClearQualityItem;
         UsbAudioNoteText.Text = L10n.L("android_source/usb_audio_note");
         UsbAudioStatusText.Text = FormatAudioState(AndroidPhoneAudioState.Waiting);
         UsbSetupExpander.Header = L10n.L("android_source/setup_steps");

@@ -66,6 +66,22 @@ public sealed class PhoneLinkJoinTests
     }
 
     [Fact]
+    public void UsbQualityChoices_ConnectAtTheirOwnQuality()
+    {
+        // AndroidPhoneSourceDialog.ConnectUsbCardAsync parses the selected item's Tag; an item
+        // without one connects as Balanced, whatever the user chose.
+        var shipped = Path.Combine(AppContext.BaseDirectory, "Views", "AndroidPhoneSourceDialog.xaml");
+        var xaml = System.Xml.Linq.XDocument.Load(shipped);
+        System.Xml.Linq.XName name = System.Xml.Linq.XName.Get("Name", "http://schemas.microsoft.com/winfx/2006/xaml");
+        PhoneSourceUsbQuality Quality(string item) => Enum.TryParse<PhoneSourceUsbQuality>(
+            (string?)xaml.Descendants().Single(e => (string?)e.Attribute(name) == item).Attribute("Tag"), out var parsed) ? parsed : default;
+
+        Assert.Equal(PhoneSourceUsbQuality.Balanced, Quality("ClearQualityItem"));
+        Assert.Equal(PhoneSourceUsbQuality.Smooth, Quality("SmoothQualityItem"));
+        Assert.Equal(PhoneSourceUsbQuality.High, Quality("UltraQualityItem"));
+    }
+
+    [Fact]
     public void PreviewTouch_OnAFittedPortraitPhone_HitsThePictureNotTheBars()
     {
         // MainPage.SendPhonePreviewTouch maps the pointer on PreviewStage through the preview's
