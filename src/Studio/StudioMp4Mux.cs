@@ -4,10 +4,10 @@ using System.Text;
 namespace SelvoNor.Studio;
 
 /// <summary>
-/// The program recording's MP4 file: the encoder's FLV-framed packets (kind 0 AVC access unit,
-/// 1 raw AAC, 2 AVC configuration, 3 AAC configuration) written as samples into one mdat, and the
-/// sample tables in moov after the last one. Samples keep their four-byte NAL length prefixes
-/// (avc1 with avcC), so nothing is rewritten.
+/// The program recording's MP4 file: the packets the session routes (kind 0 AVC access unit,
+/// 1 raw AAC, 2 AVC configuration, 3 AAC configuration), framed by <see cref="StudioFlv"/> as the
+/// live output frames them, written as samples into one mdat, and the sample tables in moov after
+/// the last one. Samples keep the four-byte NAL length prefixes of the FLV framing (avc1 with avcC).
 /// </summary>
 internal sealed class StudioMp4Mux : IStudioRecordMux
 {
@@ -22,7 +22,9 @@ internal sealed class StudioMp4Mux : IStudioRecordMux
     private readonly FileStream _file;
     private readonly int _width, _height;
     private readonly Track _video = new(), _audio = new();
-    private byte[]? _avcC, _asc;
+    private readonly StudioFlv _flv = new();
+    private byte[]? AvcC => _flv.VideoConfiguration?[5..];
+    private byte[]? Asc => _flv.AudioConfiguration?[2..];
     private readonly long _mdatStart;
     private bool _finalized;
 
@@ -44,22 +46,16 @@ internal sealed class StudioMp4Mux : IStudioRecordMux
         switch (kind)
         {
             case 2:
-                if (bytes.Length < 12 || bytes[0] != 0x17 || bytes[1] != 0 || bytes[5] != 1)
-                    throw new InvalidDataException("Invalid Program AVC configuration.");
-                _avcC = bytes[5..];
+                _flv.SetVideoConfiguration(bytes);
                 return;
             case 3:
-                if (bytes.Length < 4 || bytes[0] != 0xaf || bytes[1] != 0)
-                    throw new InvalidDataException("Invalid Program AAC configuration.");
-                _asc = bytes[2..];
+                _flv.SetAudioConfiguration(bytes);
                 return;
             case 0:
-                if (bytes.Length < 10 || bytes[1] != 1) throw new InvalidDataException("Invalid Program AVC access unit.");
-                Append(_video, bytes.AsSpan(5), time100ns, duration100ns, keyframe);
+                Append(_video, _flv.Video(bytes, keyframe).AsSpan(5), time100ns, duration100ns, keyframe);
                 return;
             case 1:
-                if (bytes.Length < 3 || bytes[0] != 0xaf || bytes[1] != 1) throw new InvalidDataException("Invalid Program AAC packet.");
-                Append(_audio, bytes.AsSpan(2), time100ns, duration100ns, true);
+                Append(_audio, StudioFlv.Audio(bytes).AsSpan(2), time100ns, duration100ns, true);
                 return;
         }
     }
@@ -76,7 +72,7 @@ internal sealed class StudioMp4Mux : IStudioRecordMux
     public void FinalizeFile()
     {
         if (_finalized) return;
-        if (_video.Samples.Count == 0 || _avcC is null) throw new InvalidDataException("The recording holds no video.");
+        if (_video.Samples.Count == 0 || AvcC is null) throw new InvalidDataException("The recording holds no video.");
         long end = _file.Position;
         _file.Position = _mdatStart + 8;
         Span<byte> size = stackalloc byte[8];
@@ -84,7 +80,7 @@ internal sealed class StudioMp4Mux : IStudioRecordMux
         _file.Write(size);
         _file.Position = end;
         var tracks = new List<byte[]> { VideoTrack() };
-        if (_audio.Samples.Count != 0 && _asc is not null) tracks.Add(AudioTrack());
+        if (_audio.Samples.Count != 0 && Asc is not null) tracks.Add(AudioTrack());
         long duration100ns = Math.Max(Duration100ns(_video), Duration100ns(_audio));
         var mvhd = FullBox("mvhd", 0, U32(0), U32(0), U32(1000), U32((uint)(duration100ns / 10_000)),
             U32(0x00010000), U16(0x0100), new byte[10], Matrix(), new byte[24], U32((uint)tracks.Count + 1));
@@ -101,7 +97,7 @@ internal sealed class StudioMp4Mux : IStudioRecordMux
     private byte[] VideoTrack()
     {
         var avc1 = Box("avc1", new byte[6], U16(1), new byte[16], U16((ushort)_width), U16((ushort)_height),
-            U32(0x00480000), U32(0x00480000), U32(0), U16(1), new byte[32], U16(0x18), U16(0xffff), Box("avcC", _avcC!));
+            U32(0x00480000), U32(0x00480000), U32(0), U16(1), new byte[32], U16(0x18), U16(0xffff), Box("avcC", AvcC!));
         var keys = _video.Samples.Select((sample, index) => (sample.Key, index)).Where(value => value.Key)
             .Select(value => U32((uint)value.index + 1)).ToArray();
         var stss = FullBox("stss", 0, [U32((uint)keys.Length), .. keys]);
@@ -110,7 +106,7 @@ internal sealed class StudioMp4Mux : IStudioRecordMux
 
     private byte[] AudioTrack()
     {
-        var asc = _asc!;
+        var asc = Asc!;
         int rateIndex = asc.Length >= 2 ? ((asc[0] & 7) << 1) | (asc[1] >> 7) : 4;
         int[] rates = [96000, 88200, 64000, 48000, 44100, 32000, 24000, 22050, 16000, 12000, 11025, 8000, 7350];
         int rate = rateIndex < rates.Length ? rates[rateIndex] : 48000;

@@ -6,14 +6,13 @@ namespace ElreRio.Tests.Studio;
 
 public class StudioMp4MuxTests
 {
-    // FLV AVC sequence header: 0x17 0 cts, then avcC (version 1, profile, compat, level, 0xff, 1 SPS, 1 PPS).
-    private static readonly byte[] AvcConfig =
-        [0x17, 0, 0, 0, 0, 1, 0x64, 0, 0x28, 0xff, 0xe1, 0, 4, 0x67, 0x64, 0, 0x28, 1, 0, 2, 0x68, 0xee];
-    // FLV AAC sequence header: AAC-LC, 48 kHz (index 3), stereo.
-    private static readonly byte[] AacConfig = [0xaf, 0, 0x11, 0x90];
+    // The encoder's packets as the session routes them: Annex B SPS and PPS, then length-prefixed access units.
+    private static readonly byte[] AvcConfig = [0, 0, 0, 1, 0x67, 0x64, 0, 0x28, 0, 0, 0, 1, 0x68, 0xee];
+    // AudioSpecificConfig: AAC-LC, 48 kHz (index 3), stereo.
+    private static readonly byte[] AacConfig = [0x11, 0x90];
 
-    private static byte[] Video(bool key, byte fill) => [key ? (byte)0x17 : (byte)0x27, 1, 0, 0, 0, 0, 0, 0, 2, 0x65, fill];
-    private static byte[] Audio(byte fill) => [0xaf, 1, fill, fill, fill];
+    private static byte[] Video(byte fill) => [0, 0, 0, 2, 0x65, fill];
+    private static byte[] Audio(byte fill) => [fill, fill, fill];
 
     private static List<(string Type, long Start, long Size)> Boxes(byte[] file, long start, long end)
     {
@@ -52,7 +51,7 @@ public class StudioMp4MuxTests
                 mux.Write(AacConfig, 3, 0, 0, false);
                 for (int frame = 0; frame < 4; frame++)
                 {
-                    mux.Write(Video(frame % 2 == 0, (byte)frame), 0, frame * 333_333L, 333_333, frame % 2 == 0);
+                    mux.Write(Video((byte)frame), 0, frame * 333_333L, 333_333, frame % 2 == 0);
                     mux.Write(Audio((byte)(0x40 + frame)), 1, frame * 213_333L, 213_333, false);
                 }
                 mux.FinalizeFile();
@@ -98,8 +97,8 @@ public class StudioMp4MuxTests
         try
         {
             using var mux = new StudioMp4Mux(path, 1920, 1080);
-            mux.Write(Video(true, 1), 0, 0, 333_333, true);
-            Assert.Throws<InvalidDataException>(() => mux.Write(Video(false, 2), 0, -1, 333_333, false));
+            mux.Write(Video(1), 0, 0, 333_333, true);
+            Assert.Throws<InvalidDataException>(() => mux.Write(Video(2), 0, -1, 333_333, false));
             Assert.Throws<InvalidDataException>(mux.FinalizeFile);
         }
         finally

@@ -11,7 +11,7 @@ namespace ElreRio.Tests.Studio;
 /// </summary>
 public class StudioRtmpClientTests
 {
-    private sealed record Message(byte Type, uint StreamId, uint Timestamp, byte[] Payload);
+    internal sealed record Message(byte Type, uint StreamId, uint Timestamp, byte[] Payload);
 
     /// <summary>Reads one message the client sent; the client always uses full headers or continuations.</summary>
     private static async Task<Message> ReadMessageAsync(Stream stream, int chunkSize)
@@ -51,7 +51,7 @@ public class StudioRtmpClientTests
         await stream.WriteAsync(payload);
     }
 
-    private static async Task<List<Message>> ServeAsync(TcpListener listener, bool refusePublish,
+    internal static async Task<List<Message>> ServeAsync(TcpListener listener, bool refusePublish,
         Func<List<Message>, bool>? done = null, Task? holdOpen = null)
     {
         using var socket = await listener.AcceptTcpClientAsync();

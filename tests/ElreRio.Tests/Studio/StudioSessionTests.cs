@@ -1,3 +1,6 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
 using SelvoNor.CoreLogic;
 using SelvoNor.Studio;
 
@@ -49,5 +52,60 @@ public class StudioSessionTests
         Assert.True(stop.IsConfirmed);
         Assert.False(stop.BufferWasActive);
         Assert.Equal(StudioReplayEncoderDisposition.NotRunning, stop.Encoder);
+    }
+
+    [Fact]
+    public async Task One_set_of_routed_packets_goes_live_is_recorded_and_saves_a_replay_clip()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var release = new TaskCompletionSource();
+        var recording = Path.Combine(Path.GetTempPath(), $"studio-program-{Guid.NewGuid():N}.mp4");
+        var clip = Path.ChangeExtension(recording, ".clip.mp4");
+        try
+        {
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            _ = StudioRtmpClientTests.ServeAsync(listener, refusePublish: false,
+                received => received.Any(message => message.Type == 8 && message.Payload[1] == 1), release.Task);
+            await using var session = Session(paid: true);
+            // No capture_core here: the program stands as started, with a program replay holding the encoder, so
+            // the recording and live join that encoder; the test routes the packets the encoder would.
+            var field = BindingFlags.NonPublic | BindingFlags.Instance;
+            typeof(StudioSession).GetField("_started", field)!.SetValue(session, true);
+            typeof(StudioSession).GetField("_replay", field)!.SetValue(session, new StudioReplayBuffer());
+            byte[] sps = [0x67, 0x64, 0x00, 0x1f, 0xac], pps = [0x68, 0xee, 0x3c, 0x80], idr = [0, 0, 0, 1, 0x65, 0x88, 0x84];
+            long time = 1_000_000;
+
+            await session.StartRecordingAsync(recording, 0, null, WindowsMembershipFeature.StudioRecording);
+            var live = session.StartLiveAsync(StudioDestination.Parse($"rtmp://127.0.0.1:{port}/live", "key"));
+            // More than a second of media, so that the replay holds a clip.
+            for (; time < 11_000_000 && (!live.IsCompleted || time <= 2_100_000); time += 100_000)
+            {
+                session.Route(new StudioPacket([0, 0, 0, 1, .. sps, 0, 0, 0, 1, .. pps], 2, 0, false));
+                session.Route(new StudioPacket([0x11, 0x90], 3, 0, false));
+                session.Route(new StudioPacket(idr, 0, time, true));
+                session.Route(new StudioPacket([0x21, 0x10], 1, time + 10_000, false));
+                await Task.Delay(50);
+            }
+            await live.WaitAsync(TimeSpan.FromSeconds(10));
+            await session.StopRecordingAsync();
+            await session.SaveReplayAsync(clip, highlight: false);
+
+            Assert.Equal("live", session.LiveState);
+            Assert.Equal(recording, await session.RecordingSavedPath!);
+            foreach (var file in new[] { File.ReadAllBytes(recording), File.ReadAllBytes(clip) })
+            {
+                // The access unit as a length-prefixed sample, and the parameter sets in avcC.
+                Assert.True(file.AsSpan().IndexOf((byte[])[0, 0, 0, 3, 0x65, 0x88, 0x84]) > 0);
+                Assert.True(file.AsSpan().IndexOf((byte[])[0xe1, 0, 5, .. sps]) > 0);
+            }
+        }
+        finally
+        {
+            release.TrySetResult();
+            listener.Stop();
+            File.Delete(recording);
+            File.Delete(clip);
+        }
     }
 }
