@@ -176,6 +176,7 @@ internal sealed partial class StudioWindow : UserControl
         _fps = new ComboBox { ItemsSource = new[] { "24 FPS", "25 FPS", "30 FPS", "50 FPS", "60 FPS" }, SelectedIndex = 2 };
         _resolution = new ComboBox { ItemsSource = new[] { "540p", "720p", "1080p" }, SelectedIndex = 2 };
         _bitrate = new ComboBox { ItemsSource = BitrateChoices, SelectedIndex = 4 };
+        if (SavedOutputSettings() is { } savedQuality) SetQualityControls(savedQuality);
         _cameraPicker = new ComboBox { DisplayMemberPath = "Name", MinWidth = 180, MaxWidth = 300 };
         _layers = new StackPanel { Spacing = 2 };
         _cameras = new(); _epochs = new(); _occupied = new();

@@ -83,6 +83,15 @@ internal sealed partial class StudioWindow
         }
     }
 
+    /// <summary>The output quality ChangeOutputQualityAsync saved, where it forms a valid setting.</summary>
+    internal static StudioOutputSettings? SavedOutputSettings()
+    {
+        var settings = AppSettings.Instance;
+        var saved = new StudioOutputSettings(settings.Get("Studio.Output.Width", 0), settings.Get("Studio.Output.Height", 0),
+            settings.Get("Studio.Output.Fps", 0), settings.Get("Studio.Output.Bitrate", 0));
+        return saved.IsValid ? saved : null;
+    }
+
     private async Task ChangeOutputQualityAsync(string? bitrate = null)
     {
         if (_syncingQuality || !_started || _closed || !_controlsInitialized) return;

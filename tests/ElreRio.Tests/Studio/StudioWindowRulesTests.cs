@@ -1,4 +1,6 @@
+using System.Text.Json.Nodes;
 using SelvoNor.CoreLogic;
+using SelvoNor.Helpers;
 using SelvoNor.Studio;
 
 namespace ElreRio.Tests.Studio;
@@ -122,5 +124,36 @@ public class StudioWindowRulesTests
             new() { Role = StudioSceneAudioRole.System, Gain = .5f });
         Assert.Equal([StudioSceneAudioRole.System, StudioSceneAudioRole.Microphone], pending.Select(value => value.Role));
         Assert.Equal(.5f, pending[0].Gain);
+    }
+
+    [Fact]
+    public void The_window_reads_back_the_saved_output_quality_only_where_it_forms_a_valid_setting()
+    {
+        var settings = AppSettings.Instance;
+        string[] keys = ["Studio.Output.Width", "Studio.Output.Height", "Studio.Output.Fps", "Studio.Output.Bitrate"];
+        var before = keys.Select(key => (key, settings.ContainsKey(key), settings.Get<JsonNode?>(key, null))).ToList();
+        try
+        {
+            foreach (var key in keys) settings.Remove(key);
+            Assert.Null(StudioWindow.SavedOutputSettings());
+
+            // What ChangeOutputQualityAsync saves after a change to 720p60 at 8 Mbps.
+            settings.Set("Studio.Output.Width", 1280);
+            settings.Set("Studio.Output.Height", 720);
+            settings.Set("Studio.Output.Fps", 60);
+            settings.Set("Studio.Output.Bitrate", 8_000_000);
+            Assert.Equal(new StudioOutputSettings(1280, 720, 60, 8_000_000), StudioWindow.SavedOutputSettings());
+
+            settings.Set("Studio.Output.Height", 1080);
+            Assert.Null(StudioWindow.SavedOutputSettings());
+        }
+        finally
+        {
+            foreach (var (key, had, value) in before)
+            {
+                if (had) settings.Set(key, value);
+                else settings.Remove(key);
+            }
+        }
     }
 }
