@@ -79,6 +79,13 @@ public sealed class PhoneLinkJoinTests
         Assert.Equal(PhoneSourceUsbQuality.Balanced, Quality("ClearQualityItem"));
         Assert.Equal(PhoneSourceUsbQuality.Smooth, Quality("SmoothQualityItem"));
         Assert.Equal(PhoneSourceUsbQuality.High, Quality("UltraQualityItem"));
+
+        // The desktop share's start (OnShareDesktopStartClicked) parses its items' Tags the same way.
+        WindowsDesktopSenderQuality? Share(string item) => Enum.TryParse<WindowsDesktopSenderQuality>(
+            (string?)xaml.Descendants().Single(e => (string?)e.Attribute(name) == item).Attribute("Tag"), out var parsed) ? parsed : null;
+        Assert.Equal(WindowsDesktopSenderQuality.Smooth, Share("ShareDesktopSmoothQualityItem"));
+        Assert.Equal(WindowsDesktopSenderQuality.Clear, Share("ShareDesktopClearQualityItem"));
+        Assert.Equal(WindowsDesktopSenderQuality.Ultra, Share("ShareDesktopUltraQualityItem"));
     }
 
     [Fact]

@@ -29,7 +29,8 @@ public sealed class PurchaseActivationBridgeTests
         // The server takes one client at a time; a send that races its restart is repeated.
         for (var attempt = 0; attempt < 25 && !received.Task.IsCompleted; attempt++)
         {
-            await SendAsync(pipe, Valid);
+            try { await SendAsync(pipe, Valid); }
+            catch (IOException) { } // connected to the instance that was closing
             await Task.WhenAny(received.Task, Task.Delay(100));
         }
 
