@@ -66,6 +66,29 @@ public sealed class PhoneLinkJoinTests
     }
 
     [Fact]
+    public void UsbQualityChoices_ConnectAtTheirOwnQuality()
+    {
+        // AndroidPhoneSourceDialog.ConnectUsbCardAsync parses the selected item's Tag; an item
+        // without one connects as Balanced, whatever the user chose.
+        var shipped = Path.Combine(AppContext.BaseDirectory, "Views", "AndroidPhoneSourceDialog.xaml");
+        var xaml = System.Xml.Linq.XDocument.Load(shipped);
+        System.Xml.Linq.XName name = System.Xml.Linq.XName.Get("Name", "http://schemas.microsoft.com/winfx/2006/xaml");
+        PhoneSourceUsbQuality Quality(string item) => Enum.TryParse<PhoneSourceUsbQuality>(
+            (string?)xaml.Descendants().Single(e => (string?)e.Attribute(name) == item).Attribute("Tag"), out var parsed) ? parsed : default;
+
+        Assert.Equal(PhoneSourceUsbQuality.Balanced, Quality("ClearQualityItem"));
+        Assert.Equal(PhoneSourceUsbQuality.Smooth, Quality("SmoothQualityItem"));
+        Assert.Equal(PhoneSourceUsbQuality.High, Quality("UltraQualityItem"));
+
+        // The desktop share's start (OnShareDesktopStartClicked) parses its items' Tags the same way.
+        WindowsDesktopSenderQuality? Share(string item) => Enum.TryParse<WindowsDesktopSenderQuality>(
+            (string?)xaml.Descendants().Single(e => (string?)e.Attribute(name) == item).Attribute("Tag"), out var parsed) ? parsed : null;
+        Assert.Equal(WindowsDesktopSenderQuality.Smooth, Share("ShareDesktopSmoothQualityItem"));
+        Assert.Equal(WindowsDesktopSenderQuality.Clear, Share("ShareDesktopClearQualityItem"));
+        Assert.Equal(WindowsDesktopSenderQuality.Ultra, Share("ShareDesktopUltraQualityItem"));
+    }
+
+    [Fact]
     public void PreviewTouch_OnAFittedPortraitPhone_HitsThePictureNotTheBars()
     {
         // MainPage.SendPhonePreviewTouch maps the pointer on PreviewStage through the preview's
