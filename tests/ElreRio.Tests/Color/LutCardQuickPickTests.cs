@@ -9,6 +9,7 @@ namespace ElreRio.Tests.Color;
 
 // The look (LUT) card of the enhancement panel: its chips come from the view model's recent list
 // (written when a built-in look is selected) over the panel's catalog of built-in looks.
+[Collection("RecentLooks")] // both write the recent-looks setting
 public sealed class LutCardQuickPickTests
 {
     private static IReadOnlyList<LutCatalogEntry> PanelCatalog() =>

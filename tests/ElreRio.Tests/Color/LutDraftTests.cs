@@ -13,6 +13,7 @@ namespace ElreRio.Tests.Color;
 // with the preview stopped: neutral is staged as a draft that cancel can still undo, and apply
 // waits for the preview. The view model is made without its WinUI-bound constructor and given the
 // parts these commands use.
+[Collection("RecentLooks")] // both write the recent-looks setting
 public sealed class LutDraftTests
 {
     private const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
