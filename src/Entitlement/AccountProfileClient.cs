@@ -179,10 +179,10 @@ public sealed class AccountProfileClient
         using var body = await SendAsync(HttpMethod.Post, "/me/hardware/claim",
             Json(new JsonObject { ["code"] = code, ["platform"] = "windows" }), null, accessToken, cancellationToken).ConfigureAwait(false);
         return Read(body, root => new HardwareClaimReceipt(
-            Text(root, "account_id") ?? throw new JsonException("account_id"),
-            Text(root, "grant_id")!,
+            OAuthClient.Text(root, "account_id") ?? throw new JsonException("account_id"),
+            OAuthClient.Text(root, "grant_id")!,
             root.TryGetProperty("already_claimed", out var already) && already.ValueKind == JsonValueKind.True,
-            DateTimeOffset.TryParse(Text(root, "effective_pro_until"), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out var until)
+            DateTimeOffset.TryParse(OAuthClient.Text(root, "effective_pro_until"), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out var until)
                 ? until : null));
     }
 
@@ -218,8 +218,8 @@ public sealed class AccountProfileClient
     private static RegistrationTrialPolicy ReadTrialPolicy(JsonElement root) => new(
         root.GetProperty("enabled").GetBoolean(),
         root.GetProperty("days").GetInt32(),
-        Text(root, "revision") ?? "",
-        Text(root, "start_event") ?? "registration");
+        OAuthClient.Text(root, "revision") ?? "",
+        OAuthClient.Text(root, "start_event") ?? "registration");
 
     private static Func<HttpContent> Json(JsonObject payload)
     {
@@ -261,47 +261,14 @@ public sealed class AccountProfileClient
             if (tokens is null) BearerRequestAuthenticator.Apply(request, accessToken);
             return request;
         }
-        HttpResponseMessage response;
-        string text;
-        try
+        return await OAuthClient.ReadAnswerAsync(() => tokens is null
+            ? SendOnceAsync()
+            : BearerRequestAuthenticator.SendWithSingleRetryAsync(http, Request, tokens, cancellationToken), cancellationToken).ConfigureAwait(false);
+
+        async Task<HttpResponseMessage> SendOnceAsync()
         {
-            if (tokens is null)
-            {
-                using var request = Request();
-                response = await http.SendAsync(request, cancellationToken).ConfigureAwait(false);
-            }
-            else
-            {
-                response = await BearerRequestAuthenticator.SendWithSingleRetryAsync(http, Request, tokens, cancellationToken).ConfigureAwait(false);
-            }
-            text = await response.Content.ReadAsStringAsync(cancellationToken).ConfigureAwait(false);
-        }
-        catch (HttpRequestException)
-        {
-            throw AccountException.FromCode("NETWORK", null);
-        }
-        catch (TaskCanceledException) when (!cancellationToken.IsCancellationRequested)
-        {
-            throw AccountException.FromCode("NETWORK", null);
-        }
-        using (response)
-        {
-            if (!response.IsSuccessStatusCode)
-            {
-                throw AccountException.FromResponse(text, (int)response.StatusCode);
-            }
-        }
-        try
-        {
-            return JsonDocument.Parse(string.IsNullOrWhiteSpace(text) ? "{}" : text);
-        }
-        catch (JsonException)
-        {
-            throw new AccountException(AccountErrorKind.ServerError, "INVALID_RESPONSE", "account response is not JSON");
+            using var request = Request();
+            return await http.SendAsync(request, cancellationToken).ConfigureAwait(false);
         }
     }
-
-    private static string? Text(JsonElement root, string name) =>
-        root.ValueKind == JsonValueKind.Object && root.TryGetProperty(name, out var value) &&
-        value.ValueKind == JsonValueKind.String ? value.GetString() : null;
 }

@@ -222,11 +222,21 @@ public sealed class OAuthClient
         };
         request.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
         BearerRequestAuthenticator.Apply(request, accessToken);
+        return await ReadAnswerAsync(() => http.SendAsync(request, cancellationToken), cancellationToken).ConfigureAwait(false);
+    }
+
+    /// <summary>
+    /// Sends through <paramref name="send"/> and reads the account service's answer: a transport failure
+    /// is a Network error, a non-success answer the server's own error, and a body that is not JSON an
+    /// INVALID_RESPONSE server error.
+    /// </summary>
+    internal static async Task<JsonDocument> ReadAnswerAsync(Func<Task<HttpResponseMessage>> send, CancellationToken cancellationToken)
+    {
         HttpResponseMessage response;
         string text;
         try
         {
-            response = await http.SendAsync(request, cancellationToken).ConfigureAwait(false);
+            response = await send().ConfigureAwait(false);
             text = await response.Content.ReadAsStringAsync(cancellationToken).ConfigureAwait(false);
         }
         catch (HttpRequestException)
@@ -254,7 +264,7 @@ public sealed class OAuthClient
         }
     }
 
-    private static string? Text(JsonElement root, string name) =>
+    internal static string? Text(JsonElement root, string name) =>
         root.ValueKind == JsonValueKind.Object && root.TryGetProperty(name, out var value) &&
         value.ValueKind == JsonValueKind.String ? value.GetString() : null;
 
