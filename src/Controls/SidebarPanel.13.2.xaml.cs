@@ -7,8 +7,11 @@ public sealed partial class SidebarPanel
     public SidebarPanel()
     {
         this.InitializeComponent();
-        // What loading the XAML would do for the root's x:Bind: create the bindings object.
-        GetBindingConnector(1, this);
+        // What loading the XAML would do for the root's x:Bind: create the bindings object and
+        // connect the elements that fill its slots.
+        var bindings = GetBindingConnector(1, this);
+        foreach (var (connectionId, target) in _boundElements)
+            bindings.Connect(connectionId, target);
         // The page hands its view model down as the DataContext; the panel takes it from there
         // before .19's handler reacts to the change, and follows its changes with .11.2's handler.
         DataContextChanged += (_, args) =>

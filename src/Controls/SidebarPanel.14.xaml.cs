@@ -98,5 +98,44 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged, 
                 XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ComboBox_Header(this.obj259, obj, null);
             }
         }
+
+        // The SelectedIndex x:Binds of SidebarPanel.xaml's frame-rate cap, rate-control, bitrate
+        // and audio-bitrate combos, which no generated piece held: slots 356-359.
+        private global::Microsoft.UI.Xaml.Controls.ComboBox obj356;
+        private global::Microsoft.UI.Xaml.Controls.ComboBox obj357;
+        private global::Microsoft.UI.Xaml.Controls.ComboBox obj358;
+        private global::Microsoft.UI.Xaml.Controls.ComboBox obj359;
+
+        private void Update_MaxFpsIndex(int obj, int phase)
+        {
+            if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
+            {
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_Primitives_Selector_SelectedIndex(this.obj356, obj);
+            }
+        }
+
+        private void Update_RateControlIndex(int obj, int phase)
+        {
+            if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
+            {
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_Primitives_Selector_SelectedIndex(this.obj357, obj);
+            }
+        }
+
+        private void Update_BitrateIndex(int obj, int phase)
+        {
+            if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
+            {
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_Primitives_Selector_SelectedIndex(this.obj358, obj);
+            }
+        }
+
+        private void Update_AudioBitrateIndex(int obj, int phase)
+        {
+            if ((phase & ((1 << 0) | (1 << 30) | (1 << 31))) != 0)
+            {
+                XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_Primitives_Selector_SelectedIndex(this.obj359, obj);
+            }
+        }
     }
 }

@@ -182,7 +182,9 @@ public sealed partial class SidebarPanel : UserControl, System.ComponentModel.IN
         _viewModel = vm;
         this.DataContext = _viewModel;
         InitProOverlays();
-        this.Bindings.Update();
+        // Pushed as every refresh is (SafeUpdateBindings), so the selections the bindings set are
+        // not taken by the handlers as the user's choices.
+        SafeUpdateBindings();
     }
 
     private partial class SidebarPanel_obj1_Bindings : IComponentConnector, ISidebarPanel_Bindings

@@ -1505,6 +1505,18 @@ namespace SelvoNor.Controls
                     case 355:
                         this.obj355 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.ComboBox>(target);
                         break;
+                    case 356:
+                        this.obj356 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.ComboBox>(target);
+                        break;
+                    case 357:
+                        this.obj357 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.ComboBox>(target);
+                        break;
+                    case 358:
+                        this.obj358 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.ComboBox>(target);
+                        break;
+                    case 359:
+                        this.obj359 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.ComboBox>(target);
+                        break;
                     default:
                         break;
                 }

@@ -43,15 +43,16 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
             return;
         }
 
-        var format = combo.SelectedIndex switch
-        {
-            0 => "12h",
-            1 => "24h",
-            _ => "system",
-        };
         _ = ViewModel?.ChooseUserDataTimeFormatAsync(
-            UserDataTimeFormatPreference.Intent(_languageState, format));
+            UserDataTimeFormatPreference.Intent(_languageState, TimeFormatForIndex(combo.SelectedIndex)));
     }
+
+    internal static string TimeFormatForIndex(int index) => index switch
+    {
+        0 => "12h",
+        1 => "24h",
+        _ => "system",
+    };
 
     public string ReduceMotionLabel => L10n.L("settings/reduce_motion");
 

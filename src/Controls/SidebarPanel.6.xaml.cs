@@ -165,28 +165,26 @@ namespace SelvoNor.Controls
         {
             if (_isUpdatingBindings) return;
             if (sender is ComboBox c && c.SelectedIndex >= 0)
-            {
-                // Index 1 means 60 and index 2 means 30. Index 0 and any other index send 0.0.
-                double v = c.SelectedIndex switch
-                {
-                    1 => 60.0,
-                    2 => 30.0,
-                    _ => 0.0
-                };
-                ViewModel?.UpdateMaxRecordingFpsCommand.Execute(v);
-            }
+                ViewModel?.UpdateMaxRecordingFpsCommand.Execute(MaxFpsForIndex(c.SelectedIndex));
         }
+
+        // Index 1 means 60 and index 2 means 30. Index 0 and any other index send 0.0.
+        internal static double MaxFpsForIndex(int index) => index switch
+        {
+            1 => 60.0,
+            2 => 30.0,
+            _ => 0.0
+        };
 
         private void OnAudioBitrateChanged(object sender, Microsoft.UI.Xaml.Controls.SelectionChangedEventArgs e)
         {
             if (_isUpdatingBindings) return;
             if (sender is ComboBox c && c.SelectedIndex >= 0)
-            {
-                // Index 1, and any index not listed, maps to 192.
-                int v = c.SelectedIndex switch { 0 => 128, 2 => 256, 3 => 320, _ => 192 };
-                ViewModel?.UpdateAudioBitrateCommand.Execute(v);
-            }
+                ViewModel?.UpdateAudioBitrateCommand.Execute(AudioBitrateForIndex(c.SelectedIndex));
         }
+
+        // Index 1, and any index not listed, maps to 192.
+        internal static int AudioBitrateForIndex(int index) => index switch { 0 => 128, 2 => 256, 3 => 320, _ => 192 };
 
         private void OnReplayDurationChanged(object sender, Microsoft.UI.Xaml.Controls.SelectionChangedEventArgs e)
         {

@@ -454,19 +454,19 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged, 
 
         if (sender is not ComboBox { SelectedIndex: >= 0 } combo) return;
 
-        // Index 0 and any unlisted index map to "system".
-        var selection = combo.SelectedIndex switch
-        {
-            1 => "light",
-            2 => "dark",
-            _ => "system"
-        };
-
-        var intent = UserDataAppearancePreference.Intent(_languageState, selection);
+        var intent = UserDataAppearancePreference.Intent(_languageState, AppearanceForIndex(combo.SelectedIndex));
         // The returned task is not awaited, so the handler returns before the preference is
         // applied.
         ViewModel?.ChooseUserDataAppearanceAsync(intent);
     }
+
+    // Index 0 and any unlisted index map to "system".
+    internal static string AppearanceForIndex(int index) => index switch
+    {
+        1 => "light",
+        2 => "dark",
+        _ => "system"
+    };
 
     public int SelectedHudDensityIndex
     {

@@ -20,10 +20,7 @@ namespace SelvoNor.Controls
             {
                 return;
             }
-            var density = combo.SelectedIndex == 0
-                ? "compact"
-                : "comfortable";
-            var intent = UserDataHudDensityPreference.Intent(_languageState, density);
+            var intent = UserDataHudDensityPreference.Intent(_languageState, HudDensityForIndex(combo.SelectedIndex));
             var viewModel = ViewModel;
             if (viewModel != null)
             {
@@ -32,6 +29,8 @@ namespace SelvoNor.Controls
                 _ = viewModel.ChooseUserDataHudDensityAsync(intent);
             }
         }
+
+        internal static string HudDensityForIndex(int index) => index == 0 ? "compact" : "comfortable";
 
         private void OnReduceMotionToggled(object sender, RoutedEventArgs e)
         {

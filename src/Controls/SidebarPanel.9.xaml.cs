@@ -3,6 +3,9 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Controls.Primitives;
 using CommunityToolkit.WinUI.Controls;
+using SelvoNor.CoreLogic;
+using SelvoNor.Helpers;
+using SelvoNor.Services;
 
 namespace SelvoNor.Controls
 {
@@ -69,31 +72,40 @@ namespace SelvoNor.Controls
         {
             SidebarRoot = new StackPanel();
 
-            MonitoringToolsButton = NewButton(OnMonitoringToolsClick);
+            MonitoringToolsButton = NewButton(OnMonitoringToolsClick, MonitoringToolsText);
             StatusOverviewCard = new Border();
             CaptureQuickCards = new V21CaptureQuickCardsPanel();
 
             // Recording mode, replay, presets and highlight detection
-            var recordingModeSelector = new RadioButtons();
+            var recordingModeSelector = Bound(229, new RadioButtons());
             recordingModeSelector.SelectionChanged += OnRecordingModeChanged;
+            // OnRecordingModeChanged: index 0 full recording, 1 silent replay.
+            recordingModeSelector.Items.Add(FullRecordingLabel);
+            recordingModeSelector.Items.Add(SilentReplayLabel);
 
-            var replayToggle = new ToggleSwitch();
+            var replayToggle = Bound(252, new ToggleSwitch());
             replayToggle.Toggled += OnReplayToggled;
 
-            var highlightToggle = new ToggleSwitch();
+            var highlightToggle = Bound(117, new ToggleSwitch());
             highlightToggle.Toggled += OnHighlightToggled;
 
             PresetListRepeater = new ItemsRepeater();
             PresetNameInput = new TextBox();
 
-            CodecCombo = NewComboBox(OnCodecChanged);
-            HwEncoderStatusText = new TextBlock();
-            ContainerCombo = NewComboBox(OnContainerChanged);
-            RecordingResolutionCombo = NewComboBox(OnRecordingResolutionChanged);
-            MaxFpsCombo = NewComboBox(OnMaxFpsChanged);
-            RateControlCombo = NewComboBox(OnRateControlChanged);
-            BitrateCombo = NewComboBox(OnBitrateChanged);
-            AudioBitrateCombo = NewComboBox(OnAudioBitrateChanged);
+            CodecCombo = Bound(254, NewComboBox(OnCodecChanged, CodecItems));
+            CodecCombo.Header = EncoderHeader;
+            HwEncoderStatusText = Bound(255, new TextBlock());
+            ContainerCombo = Bound(256, NewComboBox(OnContainerChanged, ContainerItems));
+            ContainerCombo.Header = ContainerHeader;
+            RecordingResolutionCombo = Bound(233, NewComboBox(OnRecordingResolutionChanged, RecordingResolutionItems));
+            MaxFpsCombo = Bound(356, NewComboBox(OnMaxFpsChanged, MaxFpsItems));
+            MaxFpsCombo.Header = FpsLimitHeader;
+            RateControlCombo = Bound(357, NewComboBox(OnRateControlChanged, RateControlItems));
+            RateControlCombo.Header = RateControlHeader;
+            BitrateCombo = Bound(358, NewComboBox(OnBitrateChanged, BitrateItems));
+            BitrateCombo.Header = BitrateHeader;
+            AudioBitrateCombo = Bound(359, NewComboBox(OnAudioBitrateChanged, AudioBitrateItems));
+            AudioBitrateCombo.Header = AudioBitrateHeader;
 
             RecordingSettingsPanel = new StackPanel();
             RecordingSettingsPanel.Children.Add(CodecCombo);
@@ -108,31 +120,31 @@ namespace SelvoNor.Controls
             var recordingModeContent = new StackPanel();
             recordingModeContent.Children.Add(recordingModeSelector);
             recordingModeContent.Children.Add(replayToggle);
-            recordingModeContent.Children.Add(NewComboBox(OnReplayDurationChanged));
-            recordingModeContent.Children.Add(NewComboBox(OnReplayDurationChanged));
+            recordingModeContent.Children.Add(Bound(83, NewComboBox(OnReplayDurationChanged, ReplayDurationItems)));
+            recordingModeContent.Children.Add(Bound(277, NewComboBox(OnReplayDurationChanged, ReplayDurationItems)));
             recordingModeContent.Children.Add(PresetListRepeater);
             recordingModeContent.Children.Add(NewButton(OnLoadPresetClick));
             recordingModeContent.Children.Add(NewButton(OnDeletePresetClick));
             recordingModeContent.Children.Add(PresetNameInput);
-            recordingModeContent.Children.Add(NewButton(OnSavePresetClick));
+            recordingModeContent.Children.Add(NewButton(OnSavePresetClick, SavePresetLabel));
             recordingModeContent.Children.Add(highlightToggle);
-            recordingModeContent.Children.Add(NewButton(OnShowHighlightDetail));
-            recordingModeContent.Children.Add(NewButton(OnShowUserKeywords));
-            recordingModeContent.Children.Add(NewButtonRow(OnHourlyLimitButtonClick, 5));
-            recordingModeContent.Children.Add(NewButtonRow(OnExtendButtonClick, 5));
-            recordingModeContent.Children.Add(NewButtonRow(OnCooldownButtonClick, 4));
+            recordingModeContent.Children.Add(NewButton(OnShowHighlightDetail, ViewDetailLabel));
+            recordingModeContent.Children.Add(NewButton(OnShowUserKeywords, CustomKeywordsLabel));
+            recordingModeContent.Children.Add(NewButtonRow(OnHourlyLimitButtonClick, HourlyLimitChips));
+            recordingModeContent.Children.Add(NewButtonRow(OnExtendButtonClick, ExtendChips));
+            recordingModeContent.Children.Add(NewButtonRow(OnCooldownButtonClick, CooldownChips, 103));
             recordingModeContent.Children.Add(NewSlider(OnVisualSensitivityChanged));
             recordingModeContent.Children.Add(NewSlider(OnAudioSensitivityChanged));
-            recordingModeContent.Children.Add(NewButtonRow(OnSlicePresetButtonClick, 3));
+            recordingModeContent.Children.Add(NewButtonRow(OnSlicePresetButtonClick, SlicePresetChips));
             recordingModeContent.Children.Add(RecordingSettingsPanel);
 
             RecordingModeExpander = new Expander { Content = recordingModeContent };
 
             // Picture adjustment
             FourKControlsPanel = new StackPanel();
-            FourKControlsPanel.Children.Add(NewButton(OnSwitch4K30Click));
-            FourKControlsPanel.Children.Add(NewButton(OnSwitch4K60Click));
-            FourKControlsPanel.Children.Add(NewButton(OnSwitch1080pClick));
+            FourKControlsPanel.Children.Add(NewButton(OnSwitch4K30Click, CommandLabel(AppCommandId.Try4K30)));
+            FourKControlsPanel.Children.Add(NewButton(OnSwitch4K60Click, CommandLabel(AppCommandId.Try4K60)));
+            FourKControlsPanel.Children.Add(NewButton(OnSwitch1080pClick, CommandLabel(AppCommandId.Restore1080)));
 
             BrightnessSlider = NewSlider(OnBrightnessChanged);
             BrightnessValueText = new TextBlock();
@@ -162,8 +174,8 @@ namespace SelvoNor.Controls
             classicAdjustmentContent.Children.Add(ClassicContrastRow);
             classicAdjustmentContent.Children.Add(ClassicSaturationRow);
             classicAdjustmentContent.Children.Add(ClassicBcsLockHostElement);
-            classicAdjustmentContent.Children.Add(NewButton(OnResetFilter));
-            classicAdjustmentContent.Children.Add(NewButtonRow(OnFilterPresetClick, 6));
+            classicAdjustmentContent.Children.Add(NewButton(OnResetFilter, ResetLabel));
+            classicAdjustmentContent.Children.Add(NewButtonRow(OnFilterPresetClick, FilterChips, 191));
 
             ClassicAdjustmentHost = new ContentControl { Content = classicAdjustmentContent };
 
@@ -202,20 +214,21 @@ namespace SelvoNor.Controls
             adjustmentContent.Children.Add(PortraitBeautySection);
             adjustmentContent.Children.Add(FourKControlsPanel);
             adjustmentContent.Children.Add(ClassicAdjustmentHost);
-            adjustmentContent.Children.Add(NewButton(OnBuiltinLutClick));
-            adjustmentContent.Children.Add(NewButton(OnNeutralLutClick));
-            adjustmentContent.Children.Add(NewButton(OnOpenStudioPresetsClick));
+            // The built-in look button applies the look its label names (its DisplayNameKey).
+            adjustmentContent.Children.Add(NewButton(OnBuiltinLutClick, LutGameClearLabel, "starter.game-clear"));
+            adjustmentContent.Children.Add(NewButton(OnNeutralLutClick, LutNeutralLabel));
+            adjustmentContent.Children.Add(NewButton(OnOpenStudioPresetsClick, StudioPresetLibraryLabel));
             adjustmentContent.Children.Add(V21VideoEnhancementSection);
-            adjustmentContent.Children.Add(NewButton(OnCancelLutClick));
-            adjustmentContent.Children.Add(NewButton(OnApplyLutClick));
+            adjustmentContent.Children.Add(NewButton(OnCancelLutClick, LutCancelLabel));
+            adjustmentContent.Children.Add(NewButton(OnApplyLutClick, LutApplyLabel));
             adjustmentContent.Children.Add(NewSlider(OnLutStrengthChanged));
-            adjustmentContent.Children.Add(NewComboBox(OnLutStrengthPresetChanged));
-            adjustmentContent.Children.Add(NewButton(OpenLutWorkshop_Click));
-            adjustmentContent.Children.Add(NewButton(OnBrowseFavoriteLutsClick));
-            adjustmentContent.Children.Add(NewButton(OnUserDataRefreshClick));
-            adjustmentContent.Children.Add(NewButton(OnUserDataImportClick));
-            adjustmentContent.Children.Add(NewButton(OnUserDataReviewClick));
-            adjustmentContent.Children.Add(NewButton(OnDirectorPictureToolsClick));
+            adjustmentContent.Children.Add(NewComboBox(OnLutStrengthPresetChanged, LutStrengthPresetItems));
+            adjustmentContent.Children.Add(NewButton(OpenLutWorkshop_Click, LutStudioTitle));
+            adjustmentContent.Children.Add(NewButton(OnBrowseFavoriteLutsClick, LutFavoritesLabel));
+            adjustmentContent.Children.Add(NewButton(OnUserDataRefreshClick, UserDataRetryLabel));
+            adjustmentContent.Children.Add(NewButton(OnUserDataImportClick, UserDataImportLabel));
+            adjustmentContent.Children.Add(NewButton(OnUserDataReviewClick, UserDataReviewLabel));
+            adjustmentContent.Children.Add(NewButton(OnDirectorPictureToolsClick, DirectorPictureToolsAction));
 
             AdjustmentExpander = new Expander { Content = adjustmentContent };
 
@@ -231,31 +244,37 @@ namespace SelvoNor.Controls
             GameStatsPanel.Children.Add(ManufacturerTextBlock);
 
             StoragePanel = new StackPanel();
-            StoragePanel.Children.Add(NewButton(OnOpenOutputDir));
-            StoragePanel.Children.Add(NewButton(OnOpenScreenshotDir));
-            StoragePanel.Children.Add(NewButton(OnOpenReplayDir));
+            StoragePanel.Children.Add(NewButton(OnOpenOutputDir, RecordingDirLabel));
+            StoragePanel.Children.Add(NewButton(OnOpenScreenshotDir, ScreenshotDirLabel));
+            StoragePanel.Children.Add(NewButton(OnOpenReplayDir, ReplayDirLabel));
             StoragePanel.Children.Add(NewButton(OnOpenGifDir));
-            StoragePanel.Children.Add(NewButton(OnOpenLogDir));
-            StoragePanel.Children.Add(NewButton(OnResetCumulativeTime));
+            StoragePanel.Children.Add(NewButton(OnOpenLogDir, LogDirLabel));
+            StoragePanel.Children.Add(NewButton(OnResetCumulativeTime, ResetCumulativeTooltip));
+            // The switches of the x:Bind slots 51 and 26 (ViewModel.OrganizeMediaByDate and
+            // IsAutomaticUpdateCheckEnabled, two-way); no other control sets either.
+            StoragePanel.Children.Add(Bound(51, new ToggleSwitch { Header = MediaDateFoldersLabel }));
 
-            var reduceMotionToggle = new ToggleSwitch();
+            var reduceMotionToggle = Bound(38, new ToggleSwitch());
             reduceMotionToggle.Toggled += OnReduceMotionToggled;
 
             PreferencesPanel = new StackPanel();
-            PreferencesPanel.Children.Add(NewComboBox(OnAppearanceSelectionChanged));
-            PreferencesPanel.Children.Add(NewComboBox(OnHudDensitySelectionChanged));
-            PreferencesPanel.Children.Add(NewComboBox(OnTimeFormatSelectionChanged));
+            PreferencesPanel.Children.Add(Bound(35, NewComboBox(OnAppearanceSelectionChanged, AppearanceItems)));
+            PreferencesPanel.Children.Add(Bound(36, NewComboBox(OnHudDensitySelectionChanged, HudDensityItems)));
+            PreferencesPanel.Children.Add(Bound(37, NewComboBox(OnTimeFormatSelectionChanged, TimeFormatItems)));
             PreferencesPanel.Children.Add(reduceMotionToggle);
-            PreferencesPanel.Children.Add(NewComboBox(OnLanguageSelectionChanged));
-            PreferencesPanel.Children.Add(NewButton(OnClearCompatibilityMemoryClick));
+            PreferencesPanel.Children.Add(Bound(39, NewComboBox(OnLanguageSelectionChanged, LanguageItems)));
+            PreferencesPanel.Children.Add(NewButton(OnClearCompatibilityMemoryClick, ClearCompatibilityMemoryLabel));
 
             UpdateHelpPanel = new StackPanel();
-            UpdateHelpPanel.Children.Add(NewButton(OnShowTour));
-            UpdateHelpPanel.Children.Add(NewButton(OnShowTroubleshoot));
+            UpdateHelpPanel.Children.Add(Bound(26, new ToggleSwitch()));
+            UpdateHelpPanel.Children.Add(NewButton(OnShowTour, TourLabel));
+            UpdateHelpPanel.Children.Add(NewButton(OnShowTroubleshoot, TroubleshootLabel));
 
+            // The links are Buttons, so they take the handlers that open the page themselves
+            // (the *LinkClicked ones read a HyperlinkButton's NavigateUri).
             LegalLinksPanel = new WrapPanel();
-            LegalLinksPanel.Children.Add(NewButton(OnPrivacyLinkClicked));
-            LegalLinksPanel.Children.Add(NewButton(OnTermsLinkClicked));
+            LegalLinksPanel.Children.Add(NewButton(OnPrivacyButtonClick, PrivacyLabel));
+            LegalLinksPanel.Children.Add(NewButton(OnTermsButtonClick, TermsLabel));
 
             var deviceSystemContent = new StackPanel();
             deviceSystemContent.Children.Add(GameStatsPanel);
@@ -278,34 +297,40 @@ namespace SelvoNor.Controls
             Content = SidebarRoot;
         }
 
-        private static Button NewButton(RoutedEventHandler click)
+        private static Button NewButton(RoutedEventHandler click, object label = null, string tag = null)
         {
-            var button = new Button();
+            var button = new Button { Content = label, Tag = tag };
             button.Click += click;
             return button;
         }
 
         /// <summary>
         /// Every button in the row raises the same handler, so the handler has to tell them apart
-        /// by the sender. For example, a count of 5 gives five buttons that all call the
-        /// hourly-limit handler.
+        /// by the sender: each chip carries the Tag its handler parses. For example, the five
+        /// hourly-limit chips carry "5" to "50". With a first slot, the chips fill the x:Bind
+        /// slots from it on (their chip colours).
         /// </summary>
-        private static StackPanel NewButtonRow(RoutedEventHandler click, int count)
+        private StackPanel NewButtonRow(RoutedEventHandler click, (object Label, string Tag)[] chips, int firstSlot = 0)
         {
             var row = new StackPanel { Orientation = Orientation.Horizontal };
-            for (int i = 0; i < count; i++)
-                row.Children.Add(NewButton(click));
+            for (int i = 0; i < chips.Length; i++)
+            {
+                var chip = NewButton(click, chips[i].Label, chips[i].Tag);
+                row.Children.Add(firstSlot > 0 ? Bound(firstSlot + i, chip) : chip);
+            }
             return row;
         }
 
         /// <summary>
-        /// The handler is attached before the combo gets any items. Filling the items or setting a
-        /// selection later will raise it, so the handler must cope with a null or empty selection.
+        /// The handler is attached before the combo gets its items. Setting a selection later will
+        /// raise it, so the handler must cope with a null or empty selection.
         /// </summary>
-        private static ComboBox NewComboBox(SelectionChangedEventHandler changed)
+        private static ComboBox NewComboBox(SelectionChangedEventHandler changed, object[] items)
         {
             var combo = new ComboBox();
             combo.SelectionChanged += changed;
+            foreach (var item in items)
+                combo.Items.Add(item as ComboBoxItem ?? new ComboBoxItem { Content = item });
             return combo;
         }
 
@@ -319,5 +344,62 @@ namespace SelvoNor.Controls
             slider.ValueChanged += changed;
             return slider;
         }
+
+        /// <summary>
+        /// The elements of the tree that fill a slot of the x:Bind object (SidebarPanel_obj1_Bindings),
+        /// by its connection id: only slots whose bindings all belong to that element (the pieces
+        /// number their slots from different XAML versions). The constructor hands them to the
+        /// bindings' Connect, as loading the XAML would.
+        /// </summary>
+        private readonly List<(int ConnectionId, object Target)> _boundElements = new();
+
+        private T Bound<T>(int connectionId, T element)
+        {
+            _boundElements.Add((connectionId, element));
+            return element;
+        }
+
+        private static string CommandLabel(AppCommandId id) => L10n.L(ShortcutCatalog.Get(id).LabelKey);
+
+        private static (object Label, string Tag)[] NumberChips(params int[] values) =>
+            values.Select(value => ((object)value.ToString(System.Globalization.CultureInfo.InvariantCulture),
+                value.ToString(System.Globalization.CultureInfo.InvariantCulture))).ToArray();
+
+        // The combos' items, in the order their handlers map SelectedIndex (and the index
+        // properties map the stored value back): the view model's UpdateCodec, UpdateContainer,
+        // UpdateRecordingResolution, UpdateRateControl, UpdateBitrate and UpdateReplayDuration
+        // take the index as it is; OnMaxFpsChanged and OnAudioBitrateChanged map it themselves.
+        // The frame-rate, rate-control and audio-bitrate labels are SidebarPanel.xaml's items (256
+        // kbps, which the handler maps and that list lacks, in their form); the bitrate takes the
+        // quality labels, one per BitrateLevel.
+        internal object[] CodecItems => ["H.264", "HEVC", "AV1"];
+        internal object[] ContainerItems => ["MP4", "MOV"];
+        internal object[] RecordingResolutionItems => [RecordingResolutionNative, RecordingResolution1080P, RecordingResolution720P];
+        internal object[] MaxFpsItems => [FpsLimitFollowLabel, "COMBO_ITEM_LIMIT_60", "COMBO_ITEM_LIMIT_30"];
+        internal object[] RateControlItems => ["COMBO_ITEM_VBR", "COMBO_ITEM_CBR", "COMBO_ITEM_QVBR"];
+        internal object[] BitrateItems => [QualityLow, QualityMid, QualityHigh];
+        internal object[] AudioBitrateItems => ["COMBO_ITEM_128KBPS", "COMBO_ITEM_192KBPS", "COMBO_ITEM_256KBPS", "COMBO_ITEM_320KBPS"];
+        internal object[] ReplayDurationItems => [Seconds15, Seconds30, Seconds60];
+        internal object[] AppearanceItems => [AppearanceSystemLabel, AppearanceLightLabel, AppearanceDarkLabel];
+        internal object[] HudDensityItems => [HudDensityCompactLabel, HudDensityComfortableLabel];
+        internal object[] TimeFormatItems => [TimeFormat12Label, TimeFormat24Label, FollowSystemLanguageLabel];
+        internal object[] LanguageItems => UserDataLanguagePreference.Codes
+            .Select(code => (object)(code == "system" ? FollowSystemLanguageLabel : UserDataLanguagePreference.NativeName(code))).ToArray();
+
+        // OnLutStrengthPresetChanged reads the item's Tag as the strength in percent; balanced is
+        // the built-in looks' strength (0.78), soft and bold half and full strength.
+        internal (object Label, string Tag)[] LutStrengthPresets =>
+            [(LutStrengthSoftLabel, "50"), (LutStrengthBalancedLabel, "78"), (LutStrengthBoldLabel, "100")];
+        private object[] LutStrengthPresetItems =>
+            LutStrengthPresets.Select(preset => (object)new ComboBoxItem { Content = preset.Label, Tag = preset.Tag }).ToArray();
+
+        // The chip rows' Tags, as the chip-colour properties name them (HourlyLimitChipBackground5 ...).
+        internal (object Label, string Tag)[] HourlyLimitChips => NumberChips(5, 10, 20, 30, 50);
+        internal (object Label, string Tag)[] ExtendChips => [(ExtendOffText, "0"), .. NumberChips(3, 5, 8, 10)];
+        internal (object Label, string Tag)[] CooldownChips => NumberChips(30, 60, 120, 300);
+        internal (object Label, string Tag)[] SlicePresetChips =>
+            [(SlicePresetFewLabel, "few"), (SlicePresetBalancedLabel, "balanced"), (SlicePresetManyLabel, "many")];
+        internal (object Label, string Tag)[] FilterChips =>
+            [(FilterChipLabel0, "0"), (FilterChipLabel1, "1"), (FilterChipLabel2, "2"), (FilterChipLabel3, "3"), (FilterChipLabel4, "4"), (FilterChipLabel5, "5")];
     }
 }

@@ -404,6 +404,13 @@ namespace SelvoNor.Controls
                         this.Update_FourKVerificationText((global::System.String)obj.FourKVerificationText, phase);
                         this.Update_FourKVerificationVisibility((global::Microsoft.UI.Xaml.Visibility)obj.FourKVerificationVisibility, phase);
                         this.Update_SignalDotColor((global::Microsoft.UI.Xaml.Media.Brush)obj.SignalDotColor, phase);
+                        this.Update_CodecIndex(obj.CodecIndex, phase);
+                        this.Update_HwEncoderStatusDisplay(obj.HwEncoderStatusDisplay, phase);
+                        this.Update_ContainerIndex(obj.ContainerIndex, phase);
+                        this.Update_MaxFpsIndex(obj.MaxFpsIndex, phase);
+                        this.Update_RateControlIndex(obj.RateControlIndex, phase);
+                        this.Update_BitrateIndex(obj.BitrateIndex, phase);
+                        this.Update_AudioBitrateIndex(obj.AudioBitrateIndex, phase);
                     }
                 }
             }

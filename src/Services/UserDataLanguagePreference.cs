@@ -17,6 +17,12 @@ public static class UserDataLanguagePreference
         System.Array.AsReadOnly(LaunchLanguages.Codes.Append("system").ToArray());
 
     /// <summary>
+    /// A launch language's name in that language, as the language pickers list it.
+    /// </summary>
+    public static string NativeName(string code) =>
+        System.Globalization.CultureInfo.GetCultureInfo(code).NativeName;
+
+    /// <summary>
     /// Codes that are neither "system" nor open map to "en"; the result is -1 only if "en" is
     /// absent from the launch codes.
     /// </summary>
