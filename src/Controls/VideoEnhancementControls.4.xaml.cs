@@ -225,10 +225,10 @@ public sealed partial class VideoEnhancementControls : UserControl
             if (ScreenshotSizeSourceRadio.IsChecked != !enhancedOn)
                 ScreenshotSizeSourceRadio.IsChecked = !enhancedOn;
 
-            // With no view model, index 0 is selected. The format enum value is used directly as
-            // the combo index, so the combo items must follow the enum order.
+            // With no view model, index 0 is selected. The combo lists the formats in the order
+            // UpdateScreenshotFormat reads the index (0 JPEG, 1 PNG), not the enum's.
             int screenshotFormat = DataContext is ViewModels.MainViewModel vmScreenshot
-                ? (int)vmScreenshot.Settings.ScreenshotFormat
+                ? ScreenshotFormatIndex(vmScreenshot.Settings.ScreenshotFormat)
                 : 0;
             if (ScreenshotFormatCombo.SelectedIndex != screenshotFormat)
                 ScreenshotFormatCombo.SelectedIndex = screenshotFormat;
@@ -272,6 +272,9 @@ public sealed partial class VideoEnhancementControls : UserControl
         if (_outputSyncing || _isSyncingUi)
             return;
     }
+
+    internal static int ScreenshotFormatIndex(Models.ScreenshotFileFormat format) =>
+        format == Models.ScreenshotFileFormat.PNG ? 1 : 0;
 
     private void OnScreenshotFormatChanged(object sender, SelectionChangedEventArgs e)
     {

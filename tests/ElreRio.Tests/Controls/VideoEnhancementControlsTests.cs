@@ -1,7 +1,11 @@
 using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Xml.Linq;
 using SelvoNor.Controls;
 using SelvoNor.CoreLogic;
 using SelvoNor.Helpers;
+using SelvoNor.Models;
+using SelvoNor.ViewModels;
 using static SelvoNor.CoreLogic.V21WindowsProPolicy;
 
 namespace ElreRio.Tests.Controls;
@@ -108,5 +112,30 @@ public sealed class VideoEnhancementControlsTests
 
         Assert.False(PercentSliderPolicy.IsOffDefault(0.004, 0, 0.01));
         Assert.True(PercentSliderPolicy.IsOffDefault(0.006, 0, 0.01));
+    }
+
+    [Fact]
+    public void ScreenshotFormatCombo_StoresTheFormatItNames_AndShowsTheStoredOneBack()
+    {
+        // The combo's items as VideoEnhancementControls.xaml holds them; OnScreenshotFormatChanged
+        // sends the index to UpdateScreenshotFormat, RefreshOutputSection selects ScreenshotFormatIndex.
+        var dir = new DirectoryInfo(AppContext.BaseDirectory);
+        while (!File.Exists(Path.Combine(dir!.FullName, "src", "Controls", "VideoEnhancementControls.xaml"))) dir = dir.Parent;
+        XNamespace x = "http://schemas.microsoft.com/winfx/2006/xaml";
+        var combo = XDocument.Load(Path.Combine(dir.FullName, "src", "Controls", "VideoEnhancementControls.xaml")).Descendants()
+            .Single(e => (string?)e.Attribute(x + "Name") == "ScreenshotFormatCombo");
+        var items = combo.Elements().Select(e => (string)e.Attribute("Content")!).ToArray();
+        Assert.Equal(2, items.Length);
+
+        var vm = (MainViewModel)RuntimeHelpers.GetUninitializedObject(typeof(MainViewModel));
+        typeof(MainViewModel).GetField("_isLoading", BindingFlags.Instance | BindingFlags.NonPublic)!.SetValue(vm, true);
+        typeof(MainViewModel).GetProperty(nameof(MainViewModel.Settings))!.SetValue(vm, new RecordingSettings());
+        foreach (var format in new[] { ScreenshotFileFormat.PNG, ScreenshotFileFormat.JPEG })
+        {
+            var index = Array.IndexOf(items, format.ToString());
+            vm.UpdateScreenshotFormatCommand.Execute(index);
+            Assert.Equal(format, vm.Settings.ScreenshotFormat);
+            Assert.Equal(index, VideoEnhancementControls.ScreenshotFormatIndex(vm.Settings.ScreenshotFormat));
+        }
     }
 }
