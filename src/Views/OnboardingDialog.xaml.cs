@@ -43,6 +43,11 @@ public sealed partial class OnboardingDialog : ContentDialog
     {
         _viewModel = viewModel;
         InitializeComponent();
+        // OnLanguageChanged reads the index into UserDataLanguagePreference.Codes: the launch
+        // languages go before the XAML's one item, "follow system" (the last code).
+        foreach (var code in UserDataLanguagePreference.Codes.SkipLast(1))
+            LangPicker.Items.Insert(LangPicker.Items.IndexOf(FollowSystemLanguage),
+                new ComboBoxItem { Content = UserDataLanguagePreference.NativeName(code) });
         TelemetryCheckBox.IsChecked = TelemetryService.IsEnabled;
         // A user who has already completed onboarding starts with the terms box ticked.
         TermsCheckBox.IsChecked = AppSettings.Instance.Get("OnboardingCompleted", false);
