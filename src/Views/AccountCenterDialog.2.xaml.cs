@@ -427,20 +427,14 @@ public partial class AccountCenterDialog : ContentDialog
         HardwareGiftIcon.Foreground = claimed ? JDThemeBrushes.Success : JDThemeBrushes.Accent;
     }
 
-    private async void OnHardwareGiftClaimClick(object sender, Microsoft.UI.Xaml.RoutedEventArgs e)
+    private void OnHardwareGiftClaimClick(object sender, Microsoft.UI.Xaml.RoutedEventArgs e)
     {
-        // The claim text is copied to the clipboard before the confirmation dialog opens, so the
-        // dialog's "copied" message is already true when shown.
+        // The "copied" message goes to the account centre's own status line: the centre is itself a
+        // ContentDialog, and WinUI shows one at a time.
         var value = new DataPackage();
         value.SetText(L10n.L("welcome_gift/hardware_completion_message"));
         Clipboard.SetContent(value);
-        await new ContentDialog
-        {
-            Title = L10n.L("welcome_gift/hardware_claim_title"),
-            Content = L10n.L("welcome_gift/hardware_code_copied_message"),
-            CloseButtonText = L10n.L("common/close"),
-            XamlRoot = XamlRoot
-        }.ShowAsync();
+        ShowMembershipStatus(L10n.L("welcome_gift/hardware_code_copied_message"));
     }
 
     /// <summary>

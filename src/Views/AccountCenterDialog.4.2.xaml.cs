@@ -24,6 +24,7 @@ namespace SelvoNor.Views
         {
             // Re-entry guard: a second click while signing in, or after closing, is ignored.
             if (_signInInFlight || _isClosed) return;
+            if (!EnsureLoginConsent()) return;
             var accountRegion = targetRegion ?? AccountLoginPresentationPolicy.EntryRegion(
                 _viewModel.LoginMarketRegion, useWebLogin ? "web" : provider);
             if (!PrepareLoginEntry(accountRegion))
@@ -157,6 +158,7 @@ namespace SelvoNor.Views
             // EnableCodeResendAsync.
             if (_isClosed || _signInInFlight || _codeRequestInFlight ||
                 !SendPhoneCodeButton.IsEnabled) return;
+            if (!EnsureLoginConsent()) return;
             var phone = AccountLoginPresentationPolicy.NormalizeMainlandPhone(PhoneTextBox.Text);
             if (phone == null)
             {
@@ -218,6 +220,7 @@ namespace SelvoNor.Views
         private async void OnVerifyPhoneCodeClick(object sender, RoutedEventArgs e)
         {
             if (_signInInFlight || _isClosed) return;
+            if (!EnsureLoginConsent()) return;
             var entryRegion = AccountLoginPresentationPolicy.EntryRegion(_viewModel.LoginMarketRegion, "phone");
             if (!PrepareLoginEntry(entryRegion))
             {
@@ -394,6 +397,7 @@ namespace SelvoNor.Views
         private async void OnVerifyEmailCodeClick(object sender, RoutedEventArgs e)
         {
             if (_signInInFlight || _isClosed) return;
+            if (!EnsureLoginConsent()) return;
             // Changing the address or region after the code was sent requires sending a new code
             // first.
             if (_emailCodeEndpoint != _viewModel.AccountEndpoint ||
@@ -494,6 +498,7 @@ namespace SelvoNor.Views
         {
             // The IsEnabled check blocks a second Enter press while the first attempt runs.
             if (_signInInFlight || _isClosed || !PasswordSignInButton.IsEnabled) return;
+            if (!EnsureLoginConsent()) return;
             var entryRegion = AccountLoginPresentationPolicy.EntryRegion(_viewModel.LoginMarketRegion, "email");
             if (!PrepareLoginEntry(entryRegion))
             {
