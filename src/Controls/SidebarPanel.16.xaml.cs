@@ -370,6 +370,22 @@ public sealed partial class SidebarPanel : UserControl, System.ComponentModel.IN
                 UpdateChildListeners_ViewModel_AvailableFormats(null);
                 UpdateChildListeners_ViewModel_AvailableFpsOptions(null);
             }
+
+            // The beauty sliders' and the file prefix's two-way listeners, which Connect registers for
+            // the writers above: a slider writes back each value it takes, the prefix box its text
+            // when it loses focus (TextBox.Text's default trigger).
+            public void RegisterTwoWayListener_235(global::Microsoft.UI.Xaml.Controls.Slider sourceObject) =>
+                sourceObject.RegisterPropertyChangedCallback(global::Microsoft.UI.Xaml.Controls.Primitives.RangeBase.ValueProperty, (_, _) => TryGetBindingObject()?.UpdateTwoWay_235_Value());
+            public void RegisterTwoWayListener_237(global::Microsoft.UI.Xaml.Controls.Slider sourceObject) =>
+                sourceObject.RegisterPropertyChangedCallback(global::Microsoft.UI.Xaml.Controls.Primitives.RangeBase.ValueProperty, (_, _) => TryGetBindingObject()?.UpdateTwoWay_237_Value());
+            public void RegisterTwoWayListener_239(global::Microsoft.UI.Xaml.Controls.Slider sourceObject) =>
+                sourceObject.RegisterPropertyChangedCallback(global::Microsoft.UI.Xaml.Controls.Primitives.RangeBase.ValueProperty, (_, _) => TryGetBindingObject()?.UpdateTwoWay_239_Value());
+            public void RegisterTwoWayListener_241(global::Microsoft.UI.Xaml.Controls.Slider sourceObject) =>
+                sourceObject.RegisterPropertyChangedCallback(global::Microsoft.UI.Xaml.Controls.Primitives.RangeBase.ValueProperty, (_, _) => TryGetBindingObject()?.UpdateTwoWay_241_Value());
+            public void RegisterTwoWayListener_243(global::Microsoft.UI.Xaml.Controls.Slider sourceObject) =>
+                sourceObject.RegisterPropertyChangedCallback(global::Microsoft.UI.Xaml.Controls.Primitives.RangeBase.ValueProperty, (_, _) => TryGetBindingObject()?.UpdateTwoWay_243_Value());
+            public void RegisterTwoWayListener_263(global::Microsoft.UI.Xaml.Controls.TextBox sourceObject) =>
+                sourceObject.LostFocus += (_, _) => TryGetBindingObject()?.UpdateTwoWay_263_Text();
         }
     }
 }

@@ -1249,30 +1249,35 @@ namespace SelvoNor.Controls
                         break;
                     case 235:
                         this.obj235 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.Slider>(target);
+                        this.bindingsTracking.RegisterTwoWayListener_235(this.obj235);
                         break;
                     case 236:
                         this.obj236 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBox>(target);
                         break;
                     case 237:
                         this.obj237 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.Slider>(target);
+                        this.bindingsTracking.RegisterTwoWayListener_237(this.obj237);
                         break;
                     case 238:
                         this.obj238 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Documents.Run>(target);
                         break;
                     case 239:
                         this.obj239 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.Slider>(target);
+                        this.bindingsTracking.RegisterTwoWayListener_239(this.obj239);
                         break;
                     case 240:
                         this.obj240 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.ContentControl>(target);
                         break;
                     case 241:
                         this.obj241 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.Slider>(target);
+                        this.bindingsTracking.RegisterTwoWayListener_241(this.obj241);
                         break;
                     case 242:
                         this.obj242 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.ContentControl>(target);
                         break;
                     case 243:
                         this.obj243 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.Slider>(target);
+                        this.bindingsTracking.RegisterTwoWayListener_243(this.obj243);
                         break;
                     case 244:
                         this.obj244 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.ContentControl>(target);
@@ -1312,6 +1317,7 @@ namespace SelvoNor.Controls
                         break;
                     case 263:
                         this.obj263 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBox>(target);
+                        this.bindingsTracking.RegisterTwoWayListener_263(this.obj263);
                         break;
                     case 264:
                         this.obj264 = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);

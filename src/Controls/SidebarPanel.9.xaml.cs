@@ -89,7 +89,8 @@ namespace SelvoNor.Controls
             var highlightToggle = Bound(117, new ToggleSwitch());
             highlightToggle.Toggled += OnHighlightToggled;
 
-            PresetListRepeater = new ItemsRepeater();
+            // Slot 85 hands the repeater the preset names; each becomes a row of PresetRowFactory.
+            PresetListRepeater = Bound(85, new ItemsRepeater { ItemTemplate = new PresetRowFactory(this) });
             PresetNameInput = new TextBox();
 
             CodecCombo = Bound(254, NewComboBox(OnCodecChanged, CodecItems));
@@ -123,22 +124,25 @@ namespace SelvoNor.Controls
             recordingModeContent.Children.Add(Bound(83, NewComboBox(OnReplayDurationChanged, ReplayDurationItems)));
             recordingModeContent.Children.Add(Bound(277, NewComboBox(OnReplayDurationChanged, ReplayDurationItems)));
             recordingModeContent.Children.Add(PresetListRepeater);
-            recordingModeContent.Children.Add(NewButton(OnLoadPresetClick));
-            recordingModeContent.Children.Add(NewButton(OnDeletePresetClick));
+            recordingModeContent.Children.Add(Bound(86, new TextBlock()));
             recordingModeContent.Children.Add(PresetNameInput);
             recordingModeContent.Children.Add(NewButton(OnSavePresetClick, SavePresetLabel));
             recordingModeContent.Children.Add(highlightToggle);
             recordingModeContent.Children.Add(NewButton(OnShowHighlightDetail, ViewDetailLabel));
             recordingModeContent.Children.Add(NewButton(OnShowUserKeywords, CustomKeywordsLabel));
+            // The auto-save, OCR, audio and visual detection switches and the hourly limit's
+            // (ViewModel.HlAutoSave ... HlVisualEnabled and IsHlHourlyLimitEnabled, two-way).
+            foreach (var slot in new[] { 113, 114, 115, 116, 81 })
+                recordingModeContent.Children.Add(Bound(slot, new ToggleSwitch()));
             recordingModeContent.Children.Add(NewButtonRow(OnHourlyLimitButtonClick, HourlyLimitChips));
             recordingModeContent.Children.Add(NewButtonRow(OnExtendButtonClick, ExtendChips));
             recordingModeContent.Children.Add(NewButtonRow(OnCooldownButtonClick, CooldownChips, 103));
-            recordingModeContent.Children.Add(NewSlider(OnVisualSensitivityChanged));
-            recordingModeContent.Children.Add(NewSlider(OnAudioSensitivityChanged));
+            recordingModeContent.Children.Add(Bound(107, NewSlider(OnVisualSensitivityChanged, VisualSensitivityRange)));
+            recordingModeContent.Children.Add(Bound(110, NewSlider(OnAudioSensitivityChanged, AudioSensitivityRange)));
             recordingModeContent.Children.Add(NewButtonRow(OnSlicePresetButtonClick, SlicePresetChips));
             recordingModeContent.Children.Add(RecordingSettingsPanel);
 
-            RecordingModeExpander = new Expander { Content = recordingModeContent };
+            RecordingModeExpander = new Expander { Header = Bound(227, new TextBlock()), Content = recordingModeContent };
 
             // Picture adjustment
             FourKControlsPanel = new StackPanel();
@@ -150,24 +154,24 @@ namespace SelvoNor.Controls
             BrightnessValueText = new TextBlock();
             ClassicBrightnessRow = new StackPanel();
             ClassicBrightnessRow.Children.Add(BrightnessSlider);
-            ClassicBrightnessRow.Children.Add(NewButton(OnUpgradeAdjustmentClick));
+            ClassicBrightnessRow.Children.Add(NewButton(OnUpgradeAdjustmentClick, ProAdjustmentLockedHint));
             ClassicBrightnessRow.Children.Add(BrightnessValueText);
 
             ContrastSlider = NewSlider(OnContrastChanged);
             ContrastValueText = new TextBlock();
             ClassicContrastRow = new StackPanel();
             ClassicContrastRow.Children.Add(ContrastSlider);
-            ClassicContrastRow.Children.Add(NewButton(OnUpgradeAdjustmentClick));
+            ClassicContrastRow.Children.Add(NewButton(OnUpgradeAdjustmentClick, ProAdjustmentLockedHint));
             ClassicContrastRow.Children.Add(ContrastValueText);
 
             SaturationSlider = NewSlider(OnSaturationChanged);
             SaturationValueText = new TextBlock();
             ClassicSaturationRow = new StackPanel();
             ClassicSaturationRow.Children.Add(SaturationSlider);
-            ClassicSaturationRow.Children.Add(NewButton(OnUpgradeAdjustmentClick));
+            ClassicSaturationRow.Children.Add(NewButton(OnUpgradeAdjustmentClick, ProAdjustmentLockedHint));
             ClassicSaturationRow.Children.Add(SaturationValueText);
 
-            ClassicBcsLockHostElement = new Border { Child = NewButton(OnUpgradeAdjustmentClick) };
+            ClassicBcsLockHostElement = new Border { Child = NewButton(OnUpgradeAdjustmentClick, ProAdjustmentLockedHint) };
 
             var classicAdjustmentContent = new StackPanel();
             classicAdjustmentContent.Children.Add(ClassicBrightnessRow);
@@ -179,19 +183,21 @@ namespace SelvoNor.Controls
 
             ClassicAdjustmentHost = new ContentControl { Content = classicAdjustmentContent };
 
-            var beautyToggle = new ToggleSwitch();
+            var beautyToggle = Bound(208, new ToggleSwitch());
             beautyToggle.Toggled += OnBeautyToggled;
 
             BeautyStrengthLabelText = new TextBlock();
-            BeautyStrengthSlider = new Slider();
+            // Each slider shows its value through one slot and writes it back through another;
+            // warmth and contrast run from -100, as the view model takes them.
+            BeautyStrengthSlider = Bound(212, Bound(235, new Slider()));
             BeautyLiftLabelText = new TextBlock();
-            BeautyLiftSlider = new Slider();
+            BeautyLiftSlider = Bound(214, Bound(237, new Slider()));
             BeautyWarmthLabelText = new TextBlock();
-            BeautyWarmthSlider = new Slider();
+            BeautyWarmthSlider = Bound(216, Bound(239, new Slider { Minimum = -100 }));
             BeautyContrastLabelText = new TextBlock();
-            BeautyContrastSlider = new Slider();
+            BeautyContrastSlider = Bound(218, Bound(241, new Slider { Minimum = -100 }));
             BeautyRosinessLabelText = new TextBlock();
-            BeautyRosinessSlider = new Slider();
+            BeautyRosinessSlider = Bound(220, Bound(243, new Slider()));
 
             var beautyContent = new StackPanel();
             beautyContent.Children.Add(beautyToggle);
@@ -230,11 +236,11 @@ namespace SelvoNor.Controls
             adjustmentContent.Children.Add(NewButton(OnUserDataReviewClick, UserDataReviewLabel));
             adjustmentContent.Children.Add(NewButton(OnDirectorPictureToolsClick, DirectorPictureToolsAction));
 
-            AdjustmentExpander = new Expander { Content = adjustmentContent };
+            AdjustmentExpander = new Expander { Header = Bound(125, new TextBlock()), Content = adjustmentContent };
 
             // Audio
             AudioSettingsPanel = new StackPanel();
-            SingleViewAudioExpander = new Expander { Content = AudioSettingsPanel };
+            SingleViewAudioExpander = new Expander { Header = Bound(120, new TextBlock()), Content = AudioSettingsPanel };
 
             ShortcutsRowButton = new Button();
 
@@ -250,6 +256,8 @@ namespace SelvoNor.Controls
             StoragePanel.Children.Add(NewButton(OnOpenGifDir));
             StoragePanel.Children.Add(NewButton(OnOpenLogDir, LogDirLabel));
             StoragePanel.Children.Add(NewButton(OnResetCumulativeTime, ResetCumulativeTooltip));
+            // The recording file prefix: shown with its header through slot 236, written back through 263.
+            StoragePanel.Children.Add(Bound(236, Bound(263, new TextBox())));
             // The switches of the x:Bind slots 51 and 26 (ViewModel.OrganizeMediaByDate and
             // IsAutomaticUpdateCheckEnabled, two-way); no other control sets either.
             StoragePanel.Children.Add(Bound(51, new ToggleSwitch { Header = MediaDateFoldersLabel }));
@@ -262,7 +270,10 @@ namespace SelvoNor.Controls
             PreferencesPanel.Children.Add(Bound(36, NewComboBox(OnHudDensitySelectionChanged, HudDensityItems)));
             PreferencesPanel.Children.Add(Bound(37, NewComboBox(OnTimeFormatSelectionChanged, TimeFormatItems)));
             PreferencesPanel.Children.Add(reduceMotionToggle);
-            PreferencesPanel.Children.Add(Bound(39, NewComboBox(OnLanguageSelectionChanged, LanguageItems)));
+            var languageCombo = Bound(39, NewComboBox(OnLanguageSelectionChanged, LanguageItems));
+            // The panel names no header of its own for the language; onboarding's picker has one.
+            languageCombo.Header = L10n.L("onboarding/language_title");
+            PreferencesPanel.Children.Add(languageCombo);
             PreferencesPanel.Children.Add(NewButton(OnClearCompatibilityMemoryClick, ClearCompatibilityMemoryLabel));
 
             UpdateHelpPanel = new StackPanel();
@@ -283,7 +294,7 @@ namespace SelvoNor.Controls
             deviceSystemContent.Children.Add(UpdateHelpPanel);
             deviceSystemContent.Children.Add(LegalLinksPanel);
 
-            DeviceSystemExpander = new Expander { Content = deviceSystemContent };
+            DeviceSystemExpander = new Expander { Header = Bound(11, new TextBlock()), Content = deviceSystemContent };
 
             SidebarRoot.Children.Add(MonitoringToolsButton);
             SidebarRoot.Children.Add(StatusOverviewCard);
@@ -338,18 +349,49 @@ namespace SelvoNor.Controls
         /// ValueChanged is wired before any range or value is set. Later changes to Minimum,
         /// Maximum or Value from code will call the handler just as a user drag does.
         /// </summary>
-        private static Slider NewSlider(RangeBaseValueChangedEventHandler changed)
+        private static Slider NewSlider(RangeBaseValueChangedEventHandler changed, (double Min, double Max, double Step)? range = null)
         {
             var slider = new Slider();
             slider.ValueChanged += changed;
+            if (range is { } r)
+            {
+                slider.Minimum = r.Min;
+                slider.Maximum = r.Max;
+                slider.StepFrequency = r.Step;
+            }
             return slider;
+        }
+
+        // The highlight sensitivities' ranges and steps, as SidebarPanel.xaml gives them; their
+        // handlers store the value as it is.
+        internal (double Min, double Max, double Step) VisualSensitivityRange => (0.01, 0.15, 0.01);
+        internal (double Min, double Max, double Step) AudioSensitivityRange => (0.001, 0.20, 0.001);
+
+        /// <summary>
+        /// A saved preset's row: its own Load button, which shows its name (no key names a load
+        /// action), and its Delete button, both with the name as the Tag their handlers read.
+        /// </summary>
+        private sealed class PresetRowFactory(SidebarPanel panel) : IElementFactory
+        {
+            public UIElement GetElement(ElementFactoryGetArgs args)
+            {
+                var name = (string)args.Data;
+                var row = new StackPanel { Orientation = Orientation.Horizontal };
+                row.Children.Add(NewButton(panel.OnLoadPresetClick, name, name));
+                row.Children.Add(NewButton(panel.OnDeletePresetClick, L10n.L("common/delete"), name));
+                return row;
+            }
+
+            // Rows are not reused: each new preset list (every binding refresh) builds its own, so
+            // a recycled row leaves the repeater.
+            public void RecycleElement(ElementFactoryRecycleArgs args) => (args.Parent as Panel)?.Children.Remove(args.Element);
         }
 
         /// <summary>
         /// The elements of the tree that fill a slot of the x:Bind object (SidebarPanel_obj1_Bindings),
-        /// by its connection id: only slots whose bindings all belong to that element (the pieces
-        /// number their slots from different XAML versions). The constructor hands them to the
-        /// bindings' Connect, as loading the XAML would.
+        /// by its connection id: only slots whose bindings all belong to that element, or name another
+        /// kind of element and leave it alone (the pieces number their slots from different XAML
+        /// versions). The constructor hands them to the bindings' Connect, as loading the XAML would.
         /// </summary>
         private readonly List<(int ConnectionId, object Target)> _boundElements = new();
 

@@ -153,10 +153,8 @@ public sealed class SidebarSettingsTests
     {
         var (panel, vm) = Sidebar(loading: false);
         var settings = AppSettings.Instance;
-        string[] keys = { "PreferredAppearance", "PreferredHudDensity", "PreferredTimeFormat", "media.organizeByDate.v1", "update.autoCheck" };
-        var before = keys.ToDictionary(k => k, k => settings.Get<System.Text.Json.Nodes.JsonNode?>(k, null)?.ToJsonString());
         var state = new UserDataUiState();
-        try
+        KeepingSettings(["PreferredAppearance", "PreferredHudDensity", "PreferredTimeFormat", "media.organizeByDate.v1", "update.autoCheck"], () =>
         {
             EachItem(panel.AppearanceItems,
                 new() { [panel.AppearanceSystemLabel] = "system", [panel.AppearanceLightLabel] = "light", [panel.AppearanceDarkLabel] = "dark" },
@@ -189,7 +187,15 @@ public sealed class SidebarSettingsTests
             Assert.True(settings.Get("media.organizeByDate.v1", false));
             vm.IsAutomaticUpdateCheckEnabled = true;
             Assert.True(settings.Get("update.autoCheck", false));
-        }
+        });
+    }
+
+    // Runs a test that writes the shared settings, and puts the keys back as they were.
+    private static void KeepingSettings(string[] keys, Action body)
+    {
+        var settings = AppSettings.Instance;
+        var before = keys.ToDictionary(k => k, k => settings.Get<System.Text.Json.Nodes.JsonNode?>(k, null)?.ToJsonString());
+        try { body(); }
         finally
         {
             foreach (var (k, v) in before)
@@ -198,5 +204,105 @@ public sealed class SidebarSettingsTests
                 else settings.Set(k, System.Text.Json.Nodes.JsonNode.Parse(v));
             }
         }
+    }
+
+    [Fact]
+    public void SensitivitySliders_StoreTheValueTheyShow_AndShowTheStoredOne()
+    {
+        // Their handlers store the slider's value as a float, which the detector keeps within 0..1;
+        // slots 107 and 110 show VisualSensitivityValue and AudioSensitivityValue. Each end and the
+        // first step of the range SidebarPanel.9 gives the slider comes back as it was moved to.
+        var (panel, vm) = Sidebar(loading: true);
+        var detection = vm.HighlightDetection;
+        foreach (var ((min, max, step), store, shown) in new ((double, double, double), Action<float>, Func<double>)[]
+        {
+            (panel.VisualSensitivityRange, v => detection.VisualSensitivity = v, () => panel.VisualSensitivityValue),
+            (panel.AudioSensitivityRange, v => detection.AudioSensitivity = v, () => panel.AudioSensitivityValue),
+        })
+        {
+            foreach (var value in new[] { min, min + step, max })
+            {
+                store((float)value);
+                Assert.Equal(value, shown(), 1e-6);
+            }
+        }
+    }
+
+    [Fact]
+    public void SavedPreset_IsARowWhoseLoadAppliesIt_AndWhoseDeleteRemovesIt()
+    {
+        var (panel, vm) = Sidebar(loading: true);
+        var detection = vm.HighlightDetection;
+        typeof(HighlightDetectionService).GetField("<SavedPresets>k__BackingField", Private)!.SetValue(detection, new List<SensitivityPreset>());
+        KeepingSettings(["SensitivityPresets"], () =>
+        {
+            Assert.Equal(Microsoft.UI.Xaml.Visibility.Visible, panel.HasNoPresets);
+            detection.VisualSensitivity = 0.05f;
+            detection.SavePreset("night");
+
+            // Slot 85 hands the repeater PresetList: one row, whose Load and Delete carry its name.
+            var row = Assert.Single(panel.PresetList);
+            Assert.Equal(Microsoft.UI.Xaml.Visibility.Collapsed, panel.HasNoPresets);
+
+            // OnLoadPresetClick applies the preset its Tag names.
+            detection.VisualSensitivity = 0.12f;
+            detection.LoadPreset(detection.SavedPresets.First(p => p.Name == row));
+            Assert.Equal(0.05, panel.VisualSensitivityValue, 1e-6);
+
+            // OnDeletePresetClick removes it; a second Delete of the name finds nothing and changes nothing.
+            detection.DeletePreset(row);
+            detection.DeletePreset(row);
+            Assert.Empty(panel.PresetList);
+            Assert.Equal(Microsoft.UI.Xaml.Visibility.Visible, panel.HasNoPresets);
+        });
+    }
+
+    [Fact]
+    public void DetectionAndBeautySwitches_AndFilePrefix_StoreTheirSetting_AndShowIt()
+    {
+        var (_, vm) = Sidebar(loading: true);
+        Set(vm, "_captureService", RuntimeHelpers.GetUninitializedObject(typeof(CaptureService)));
+        Set(vm, "_beautyRecipe", new PortraitBeautyRecipeV2());
+        Set(vm, "_entitlementStore", new SelvoNor.Entitlement.EntitlementStore(
+            SelvoNor.Entitlement.CommercialEntitlementConfiguration.FromAssembly(typeof(MainViewModel).Assembly)));
+        var detection = vm.HighlightDetection;
+
+        // The two-way writers of slots 113-116 and 81 set these; the detector takes each, and the
+        // slot's IsOn shows the view model's value.
+        foreach (var (write, shown, detector) in new (Action<bool>, Func<bool>, Func<bool>)[]
+        {
+            (v => vm.HlAutoSave = v, () => vm.HlAutoSave, () => detection.HlAutoSave),
+            (v => vm.HlOcrEnabled = v, () => vm.HlOcrEnabled, () => detection.HlOcrEnabled),
+            (v => vm.HlAudioEnabled = v, () => vm.HlAudioEnabled, () => detection.AudioDetectionEnabled),
+            (v => vm.HlVisualEnabled = v, () => vm.HlVisualEnabled, () => detection.VisualDetectionEnabled),
+            (v => vm.IsHlHourlyLimitEnabled = v, () => vm.IsHlHourlyLimitEnabled, () => detection.HlHourlyLimitEnabled),
+        })
+        {
+            foreach (var value in new[] { true, false })
+            {
+                write(value);
+                Assert.Equal(value, shown());
+                Assert.Equal(value, detector());
+            }
+        }
+
+        // Slot 263 writes the prefix into the recording settings the file names are made from.
+        vm.Settings.FilePrefix = "clip";
+        Assert.StartsWith("clip-Capture-", FileNamingHelper.GenerateRecordingFileName("Capture", vm.Settings));
+
+        KeepingSettings(["portraitBeauty.recipe.v2", "portraitBeauty.preset.v2", "portraitBeauty.strength.v1", "portraitBeauty.enabled.v1"], () =>
+        {
+            // The beauty sliders' writers (235-243) store the recipe, and 212-220 show it back,
+            // warmth and contrast down to -100.
+            vm.BeautyWarmth = -100;
+            vm.BeautyContrast = -40;
+            vm.BeautyStrength = 50;
+            Assert.Equal(-1f, AppSettings.Instance.Get<PortraitBeautyRecipeV2>("portraitBeauty.recipe.v2", null)!.Warmth);
+            Assert.Equal((-100d, -40d, 50d), (vm.BeautyWarmth, vm.BeautyContrast, Math.Round(vm.BeautyStrength, 3)));
+
+            // OnBeautyToggled asks for beauty; without the membership the switch stays off.
+            vm.SetBeautyEnabled(true);
+            Assert.False(vm.IsBeautyEnabled);
+        });
     }
 }
