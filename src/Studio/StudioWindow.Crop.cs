@@ -7,7 +7,7 @@ using Microsoft.UI.Xaml.Controls;
 namespace SelvoNor.Studio;
 
 /// <summary>
-/// The crop drawer and canvas gestures of the Edit draft (StudioWindow.7): every change goes through
+/// The crop drawer and canvas gestures of the Edit draft (StudioWindow.EditCanvas): every change goes through
 /// CommitCrop, which opens one undo step per gesture, previews each change and commits when the gesture ends
 /// (pointer released, cancelled or lost; a change made without a held pointer ends on the next dispatcher turn).
 /// </summary>
