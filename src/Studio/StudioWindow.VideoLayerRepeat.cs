@@ -20,7 +20,7 @@ using WinRT.Interop;
 
 namespace SelvoNor.Studio;
 
-// Repeats AddVideoLayerAsync of StudioWindow.24.2.cs (the fuller add-video, which the button now runs): left out of the build.
+// Repeats AddVideoLayerAsync of StudioWindow.MediaLayers.cs (the fuller add-video, which the button now runs): left out of the build.
 internal sealed partial class StudioWindow : UserControl
 {
     private async Task AddVideoAsync()

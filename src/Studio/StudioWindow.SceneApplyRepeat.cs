@@ -8,7 +8,7 @@ using WinRT.Interop;
 
 namespace SelvoNor.Studio;
 
-// Repeats ApplySceneDirectionAsync of StudioWindow.23.cs (built as ApplyDirectorAsync): left out of the build.
+// Repeats ApplySceneDirectionAsync of StudioWindow.MediaSourcesAndApply.cs (built as ApplyDirectorAsync): left out of the build.
 internal sealed partial class StudioWindow
 {
     private async Task<bool> ApplySceneAsync()
