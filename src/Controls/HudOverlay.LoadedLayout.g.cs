@@ -2691,7 +2691,7 @@ namespace SelvoNor.Controls
 {
     partial class HudOverlay
     {
-        // Members the binding pieces in HudOverlay.g.cs and HudOverlay.7.xaml.cs call.
+        // Members the binding pieces in HudOverlay.g.cs and HudOverlay.BindingTracking.xaml.cs call.
         partial class HudOverlay_obj1_Bindings
         {
             private const int NOT_PHASED = (1 << 31);
