@@ -1,6 +1,7 @@
-// The code-built part of AccountCenterDialog from AccountCenterDialog.7.2.xaml.cs (its element fields and
-// InitializeComponent), without that piece's parameterless constructor of another generation. 7.2 placed only a
-// skeleton; the tree here places every element the constructor and the handlers use where they expect it.
+// The code-built part of AccountCenterDialog from AccountCenterDialog.ParameterlessConstructor.xaml.cs (its element
+// fields and InitializeComponent), without that piece's parameterless constructor of another generation.
+// ParameterlessConstructor placed only a skeleton; the tree here places every element the constructor and the handlers
+// use where they expect it.
 using SelvoNor.Helpers;
 using SelvoNor.Models;
 using Microsoft.UI;

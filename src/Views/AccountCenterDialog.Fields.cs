@@ -5,7 +5,7 @@ namespace SelvoNor.Views;
 
 /// <summary>
 /// Code-built elements the dialog's pieces name that none declares (the others stand in
-/// AccountCenterDialog.7.2.xaml.cs), in the same form.
+/// AccountCenterDialog.ParameterlessConstructor.xaml.cs), in the same form.
 /// </summary>
 public partial class AccountCenterDialog
 {
