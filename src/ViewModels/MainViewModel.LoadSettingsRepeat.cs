@@ -1,6 +1,6 @@
-// Repeat piece, left out of the build: MainViewModel.14.2.cs's copy of LoadSettings. The fuller
+// Repeat piece, left out of the build: MainViewModel.ToastsAndUpdateCheck.cs's copy of LoadSettings. The fuller
 // copy (recording/screenshot formats, highlight sensitivity and auto-slice, the replay service's
-// settings, the highlight collectors) stands in MainViewModel.17.cs.
+// settings, the highlight collectors) stands in MainViewModel.SettingsUpdatesAndLut.cs.
 using System;
 using Microsoft.UI.Dispatching;
 using System.Linq;
