@@ -12,7 +12,7 @@ using SelvoNor.ViewModels;
 
 namespace ElreRio.Tests.Controls;
 
-// The sidebar's settings controls, followed from the items, Tags and labels SidebarPanel.9 gives
+// The sidebar's settings controls, followed from the items, Tags and labels SidebarPanel.Tree gives
 // them (its item lists and chip rows), through the mapping their handlers apply, to the view
 // model's stored setting, and back through the index the bindings select. The panel and the view
 // model are made without their WinUI constructors; the recording view model is loading, so
@@ -211,7 +211,7 @@ public sealed class SidebarSettingsTests
     {
         // Their handlers store the slider's value as a float, which the detector keeps within 0..1;
         // slots 107 and 110 show VisualSensitivityValue and AudioSensitivityValue. Each end and the
-        // first step of the range SidebarPanel.9 gives the slider comes back as it was moved to.
+        // first step of the range SidebarPanel.Tree gives the slider comes back as it was moved to.
         var (panel, vm) = Sidebar(loading: true);
         var detection = vm.HighlightDetection;
         foreach (var ((min, max, step), store, shown) in new ((double, double, double), Action<float>, Func<double>)[]
