@@ -1,7 +1,8 @@
 namespace SelvoNor.Controls;
 
 // The constructor of SidebarPanel.13.xaml.cs (left out: see ElreRio.csproj), without the
-// wiring to names that no file holds; it registers the DataContextChanged handler of .19.
+// wiring to names that no file holds; it registers the DataContextChanged handler of
+// SidebarPanel.DataContextAndState.xaml.cs.
 public sealed partial class SidebarPanel
 {
     public SidebarPanel()
@@ -13,7 +14,8 @@ public sealed partial class SidebarPanel
         foreach (var (connectionId, target) in _boundElements)
             bindings.Connect(connectionId, target);
         // The page hands its view model down as the DataContext; the panel takes it from there
-        // before .19's handler reacts to the change, and follows its changes with .11.2's handler.
+        // before DataContextAndState's handler reacts to the change, and follows its changes with
+        // LegalButtonsAndVmChanges's handler.
         DataContextChanged += (_, args) =>
         {
             if (args.NewValue is ViewModels.MainViewModel vm && !ReferenceEquals(vm, ViewModel))
