@@ -1,6 +1,6 @@
 namespace SelvoNor.Controls;
 
-// The constructor of SidebarPanel.13.xaml.cs (left out: see ElreRio.csproj), without the
+// The constructor of SidebarPanel.BoundSectionsAndAudio.xaml.cs (left out: see ElreRio.csproj), without the
 // wiring to names that no file holds; it registers the DataContextChanged handler of
 // SidebarPanel.DataContextAndState.xaml.cs.
 public sealed partial class SidebarPanel

@@ -16,7 +16,7 @@ using SelvoNor.Studio;
 using SelvoNor.ViewModels;
 using SelvoNor.Views;
 
-// The members of SidebarPanel.4.2.xaml.cs but its RemoveLinkHubRowAsync (see ElreRio.csproj), as they stand there.
+// The members of SidebarPanel.LinkHubTrustedRemoval.xaml.cs but its RemoveLinkHubRowAsync (see ElreRio.csproj), as they stand there.
 namespace SelvoNor.Controls
 {
     public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
