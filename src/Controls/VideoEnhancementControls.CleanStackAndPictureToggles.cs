@@ -14,7 +14,7 @@ using VideoEnhancementDiagnosticsV21 = SelvoNor.Interop.CaptureCore.VideoEnhance
 namespace SelvoNor.Controls;
 
 // Handlers of VideoEnhancementControls.2.xaml (CleanStackToggle, PictureEnableToggle), moved out of
-// VideoEnhancementControls.7.cs as they stand there: the kept VideoEnhancementControls.xaml has no such
+// VideoEnhancementControls.ConfigHandlers.cs as they stand there: the kept VideoEnhancementControls.xaml has no such
 // toggles (the clean layers combo and the module toggles took their place), so this piece stays out.
 public sealed partial class VideoEnhancementControls
 {

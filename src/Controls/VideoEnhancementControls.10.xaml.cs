@@ -1,7 +1,0 @@
-using Microsoft.UI.Xaml.Controls;
-
-namespace SelvoNor.Controls;
-
-public sealed partial class VideoEnhancementControls : UserControl
-{
-}
