@@ -33,7 +33,7 @@ public partial class MainViewModel
     private readonly InstantReplayService _instantReplay;
     private readonly WatermarkService _watermarkService;
     private readonly SignalSleepDetectionService _signalSleep;
-    private bool _isDeviceSwitching; // P0: prevent recording during device switch
+    private bool _isDeviceSwitching; // Prevent recording during device switch
     private bool IsWatermarkRemovalUnlocked => _entitlement.HasMembershipFeature(WindowsMembershipFeature.WatermarkRemoval);
     private bool _hasUpdatedFormatFromCapture;
     private bool _hasShownResolutionMismatchToast;
@@ -103,10 +103,10 @@ public partial class MainViewModel
             int width = format?.Width ?? 1920;
             int height = format?.Height ?? 1080;
 
-            // P1: Reset format update flag for new capture session
+            // Reset format update flag for new capture session
             _hasUpdatedFormatFromCapture = false;
 
-            // P1: Reset mismatch notification flag for new capture session
+            // Reset mismatch notification flag for new capture session
             _hasShownResolutionMismatchToast = false;
 
             // Pass initial scale mode before capture starts
@@ -147,7 +147,7 @@ public partial class MainViewModel
             // Set up the capture card audio pipeline.
             await SetupCaptureCardAudioPipelineAsync(device, "StartCapture", false);
 
-            // P1: Start Instant Replay if toggle is already ON
+            // Start Instant Replay if toggle is already ON
             if (IsInstantReplayEnabled)
             {
                 await StartInstantReplayWithLutTransitionAsync();

@@ -563,7 +563,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         return true;
     }
 
-    // === v2.1 Unified Video Enhancements ===
+    // === Unified Video Enhancements ===
 
     /// <summary>
     /// True when the renderer-owned LUT/Beauty/Highlight enhancement pass is available:

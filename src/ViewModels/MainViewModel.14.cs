@@ -141,7 +141,7 @@ namespace SelvoNor.ViewModels
             {
                 IsRefreshingDevices = true;
 
-                // v2.3.46: a user pressing Refresh intends to "re-sync the UI with the
+                // A user pressing Refresh intends to "re-sync the UI with the
                 // current PnP/native state", but with smart auto-rescan gone, a rescan
                 // while a native process-restart or 4K bitness transition is in flight
                 // would add a fresh DirectShow query onto HandleDevicesChanged against
@@ -165,7 +165,7 @@ namespace SelvoNor.ViewModels
                     const string step = "RescanDevicesAsync.enter";
                     PnpTrace.Event(module, step, $"selected='{SelectedVideoDevice?.Name ?? "(null)"}' isCapturing={_captureService.IsCapturing}");
                 }
-                _disconnectDebounceCts?.Cancel();   // Q3: avoid debounce raced with manual rescan
+                _disconnectDebounceCts?.Cancel();   // Avoid debounce raced with manual rescan
                 var selectedBeforeRefresh = SelectedVideoDevice;
                 // Both of these are read before RefreshDevicesAsync runs, so the wait that follows
                 // compares against the state from before this refresh.
@@ -239,7 +239,7 @@ namespace SelvoNor.ViewModels
 
                     PnpTrace.Event("VM", "RescanDevicesAsync.L2-deferred",
                         "normal recovery completed");
-                    // v2.3.28 fix: L2 entry blocked by concurrent recovery, but the
+                    // L2 entry blocked by concurrent recovery, but the
                     // recovery it deferred may invalidate SelectedVideoDevice between
                     // the block and our exit. Exit the Manual path here;
                     // DeviceWatcherService's event-driven flow will drive the next
@@ -413,7 +413,7 @@ namespace SelvoNor.ViewModels
                          _captureService.IsCapturing &&
                          !string.IsNullOrEmpty(_captureService.CurrentDeviceName))
                 {
-                    // v2.3.18 EMERGENCY: zombie native detection. When physical unplug
+                    // Zombie native detection. When physical unplug
                     // triggers WM_DEVICECHANGE → DeviceWatcher fires DevicesChanged →
                     // SelectVideoDevice tries to pick a camera-only device → returns null
                     // (no capture card found) but the native pipeline keeps streaming the

@@ -92,7 +92,7 @@ public partial class MainViewModel
         PassthroughVolumePercent = Math.Clamp(s.Get("PassthroughVolumePercent", 100), 0, 100);
         _audioService.SetPassthroughVolume(PassthroughVolumePercent / 100f);
         InitializeAudioProFromSettings(s);
-        // JM-010 游戏内精彩瞬间检测:独立开关,从持久化恢复(默认关)。
+        // 游戏内精彩瞬间检测:独立开关,从持久化恢复(默认关)。
         IsHighlightDetectionEnabled = s.Get("IsHighlightDetectionEnabled", false);
         HlAudioEnabled = s.Get("HlAudioEnabled", true);
         HlVisualEnabled = s.Get("HlVisualEnabled", true);
@@ -115,7 +115,7 @@ public partial class MainViewModel
         _highlightDetection.AudioSensitivity = s.Get("HlAudioSensitivity", 0.5f);
         _highlightDetection.VisualSensitivity = s.Get("HlVisualSensitivity", 0.5f);
         HighlightDetectionService.ShadowV21Enabled = s.Get("HlV21ShadowEnabled", HighlightDetectionService.IsV21DefaultEnabled);
-        // JM-017 AutoSlicer 需要知道录制根目录,以便找到回放目录。
+        // AutoSlicer 需要知道录制根目录,以便找到回放目录。
         HighlightAutoSlicer.Shared.RecordingRootProvider = () => Settings.RootDirectory;
         // The exchange makes sure SessionSliced is subscribed only once, even if settings are
         // loaded again. The ClipSaved handler below has no such guard and is added on every call.
@@ -124,7 +124,7 @@ public partial class MainViewModel
         if (HighlightDetectionService.ShadowV21Enabled)
             HighlightAutoSlicer.Shared.Start();
         HighlightDetectionService.Shadow.ReplayBufferSecondsProvider = HighlightRollingBufferSeconds;
-        // JM-016 切片收集器:存档目录与 AutoSlicer 相同(RootDirectory);
+        // 切片收集器:存档目录与 AutoSlicer 相同(RootDirectory);
         // 导出复用 SaveReplayAsync,与用户手动存档走同一条管线。
         HighlightReplayCollector.Shared.RecordingRootProvider = () => Settings.RootDirectory;
         HighlightReplayCollector.Shared.DumpProvider = (directory, lastSec) =>

@@ -91,7 +91,7 @@ namespace SelvoNor.ViewModels
         private System.Collections.Generic.IReadOnlyList<MediaFormat> FourKDeliveryFormats(CaptureDevice? device)
             => device?.SupportedFormats.Count > 0 ? device.SupportedFormats : AvailableFormats;
 
-        // ── v1.2: 4K capability split + user-initiated switch ──────────
+        // ── 4K capability split + user-initiated switch ──────────
         public bool IsFourKControlsVisible
             => IsProgressive4kEnabled && (SelectedVideoDevice?.IsCaptureCard ?? false);
 
@@ -194,7 +194,7 @@ namespace SelvoNor.ViewModels
             throw new FourKDeviceChangedException();
         }
 
-        /// <summary>v1.2: User-initiated 4K switch.
+        /// <summary>User-initiated 4K switch.
         /// MS2130S devices stage a planned launch and restart the process into the requested UHD tier.
         /// Other devices verify 4K30 (then 4K60 when allowed) and roll back to 1080P on failure.
         /// </summary>
@@ -497,7 +497,7 @@ namespace SelvoNor.ViewModels
             }
         }
 
-        /// <summary>v1.2 user-initiated return to 1080P.</summary>
+        /// <summary>User-initiated return to 1080P.</summary>
         public async Task SwitchTo1080pAsync(CaptureDevice device)
         {
             ArgumentNullException.ThrowIfNull(device);
@@ -629,7 +629,7 @@ namespace SelvoNor.ViewModels
         }
 
         /// <summary>
-        /// v2.0.2: Immediate manual recovery for users whose capture card is stuck:
+        /// Immediate manual recovery for users whose capture card is stuck:
         /// forgets the remembered 4K preference and restarts capture on the safe 1080p selection.
         /// </summary>
         public async Task Restore1080pAsync(CaptureDevice device)

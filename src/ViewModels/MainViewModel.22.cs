@@ -387,7 +387,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
             => device?.SupportedFormats.Count > 0 ? device.SupportedFormats : AvailableFormats;
 
 
-        // ── v1.2: 4K capability split + user-initiated switch ──────────
+        // ── 4K capability split + user-initiated switch ──────────
         public bool IsFourKControlsVisible
             => IsProgressive4kEnabled && (SelectedVideoDevice?.IsCaptureCard ?? false);
 

@@ -294,7 +294,7 @@ public partial class MainViewModel : ObservableObject
         if (!ContinueCurrentDeviceOperation(device, sessionGeneration, sessionDeviceKey,
             $"4k-stage-{tier}-after-stop"))
             return new FourKStageResult(false, 0, 0, 0, "capture_or_switch_session_changed");
-        // Stage 17.5: 4K is an independent stage.  Never repeat the ordinary
+        // 4K is an independent stage.  Never repeat the ordinary
         // first chain.
         await _captureService.StartFourKValidationAsync(
             device, width, height, fps, preferredPixelFormat).ConfigureAwait(true);

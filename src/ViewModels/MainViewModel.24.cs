@@ -232,7 +232,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
                     "PlannedLaunch",
                     $"rollback staged failedRequest={context.Claim.RequestId} " +
                     $"rollbackRequest={rollbackRequestId} reason='{reason}'");
-                // Issue #164: this restart-recovery path relaunches the app with HopCount == 1
+                // This restart-recovery path relaunches the app with HopCount == 1
                 // (carried by `rollbackRequestId`). Routed through the restart coordinator so it
                 // shares the single restart admission.
                 ApplicationRestartCoordinator.Request("planned-uhd-failed-rollback-1080", out ApplicationRestartRequestResult restartResult);
@@ -539,7 +539,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         }
     }
 
-    // ---- Session-expiry reaction (issue #155) -------------------------------
+    // ---- Session-expiry reaction -------------------------------
     private void OnAccountCredentialRejected(string code)
     {
         long now = Environment.TickCount64;
@@ -567,7 +567,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         queue.TryEnqueue(() => ShowToast(message));
     }
 
-    // ---- Plugged-in-mid-meeting source switch suggestion (issue #132) --------
+    // ---- Plugged-in-mid-meeting source switch suggestion --------
 
     internal void EvaluateSourceSwitchSuggestion()
     {
@@ -678,10 +678,10 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         SetProperty(ref _directorCanRedo, redo, nameof(DirectorCanRedo));
     }
 
-    /// <summary>The picture controls apply only to the captured device (issue #128).</summary>
+    /// <summary>The picture controls apply only to the captured device.</summary>
     public bool CanEditCapturePicture => !IsDirectorMode || _directorSelectedSource == 0;
 
-    /// <summary>The picture controls' scope note (issue #128): empty unless Director mode is on.</summary>
+    /// <summary>The picture controls' scope note: empty unless Director mode is on.</summary>
     public string PictureControlScope
     {
         get

@@ -45,7 +45,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     // every future in-app 4K failure surface for this physical device).
     [ObservableProperty] private bool _hasFailed4k60AndRecovered30;
 
-    // D-10: one-time prompt card when a resolution drop escapes the per-device
+    // One-time prompt card when a resolution drop escapes the per-device
     // 2160p throttle (Mac/iPad/API Limit only — localized client-side).
     [ObservableProperty] private bool _isRecommend4kBannerVisible;
     [ObservableProperty] private int _recommend4kSignalWidth;

@@ -675,7 +675,7 @@ namespace SelvoNor.ViewModels
 
 
     /// <summary>
-    /// v1.3: post-verification finalization for the staged 4K path. Marks the
+    /// Post-verification finalization for the staged 4K path. Marks the
     /// verified tier (60/30), records the probe success, reflects the proven
     /// format in the UI header, optionally persists the device-level
     /// preference, and shows the confirmation toast. NEVER triggers a
@@ -701,7 +701,7 @@ private void MarkVerifiedFourK(CaptureDevice device, MediaFormat format, int tie
             $"ACT=verified PTS={measuredFps:F2} maxGap={maxPtsGapMs:F1}ms " +
             $"frames={frameCount} releaseCertified=false");
 
-        // v1.3: reflect the negotiated format in the UI header so it reads as
+        // Reflect the negotiated format in the UI header so it reads as
         // 3840×2160 at the verified tier. The assignment is deferred to the
         // UI queue and runs with _suppressFormatRestart set, so the live
         // capture is not restarted by it.
@@ -752,7 +752,7 @@ private void MarkVerifiedFourK(CaptureDevice device, MediaFormat format, int tie
 
 
     /// <summary>
-    /// v1.0.2-beta31 (I-165 follow-up): shared rollback used after a failed
+    /// Shared rollback used after a failed
     /// staged 4K switch:
     ///   • forgets the device's remembered 4K preference
     ///   • restarts the session on the safe legacy 1080p baseline
@@ -764,7 +764,7 @@ private void MarkVerifiedFourK(CaptureDevice device, MediaFormat format, int tie
     /// </summary>
     private async Task Rollback1080pFromFailedSwitchAsync(CaptureDevice device, string reason, bool persistSafeMode = true)
     {
-        // v1.3.1 P0-A (Round-8 Codex E): capture session generation BEFORE
+        // Capture session generation BEFORE
         // any await; sub-operations inside the rollback check it in case the
         // device is unplugged mid-rollback, so the rollback's own
         // await-resumes are not vulnerable to stale-write races.
@@ -781,7 +781,7 @@ private void MarkVerifiedFourK(CaptureDevice device, MediaFormat format, int tie
         FourKVerificationSummary = L10n.L("res4k/status/rolledback");
         VerifiedFourKFpsTier = 0;
         HasFailed4k60AndRecovered30 = false;
-        // v1.3 run19 (U-032.8 family-axis fix): tier-blind forget.
+        // Tier-blind forget.
         // This rollback path may be invoked after a 4K60 attempt fails OR a
         // 4K30 attempt fails -- either way the device is NOT guaranteed
         // 4K-capable.
@@ -871,7 +871,7 @@ private void MarkVerifiedFourK(CaptureDevice device, MediaFormat format, int tie
     /// </summary>
     public void ScheduleRecommend4kBanner(CaptureDevice device, int probedW, int probedH, int delayMs = 5000, bool allowKnownDeviceWithoutFeatureFlag = false)
     {
-        // v1.3.1 P0-A: capture session generation BEFORE the async dispatch;
+        // Capture session generation BEFORE the async dispatch;
         // the in-task body re-checks at every await boundary so a banner
         // triggered for one device can never light up for a different
         // device after the user has unplugged and replugged.
@@ -879,7 +879,7 @@ private void MarkVerifiedFourK(CaptureDevice device, MediaFormat format, int tie
         var sessionDeviceKey = _deviceSessionCoordinator.CurrentDeviceKey;
         // The check runs before any state is written, so a stale call sets no target device.
         if (!ContinueCurrentDeviceOperation(device, sessionGeneration, sessionDeviceKey, "recommend-banner-schedule")) return;
-        // v1.0.2: passive advisory banners remain feature-gated unless the
+        // Passive advisory banners remain feature-gated unless the
         // caller explicitly allows a known device without the flag.
         if (!IsProgressive4kEnabled && !allowKnownDeviceWithoutFeatureFlag)
         {
@@ -905,7 +905,7 @@ private void MarkVerifiedFourK(CaptureDevice device, MediaFormat format, int tie
         {
             try
             {
-                // v1.3.1 P0-A: re-check session BEFORE the long sleep so we
+                // Re-check session BEFORE the long sleep so we
                 // bail out quickly if the device has changed during that
                 // window, then re-check again AFTER the sleep before
                 // writing UI state.
@@ -940,7 +940,7 @@ private void MarkVerifiedFourK(CaptureDevice device, MediaFormat format, int tie
     }
 
 
-    // v1.0.2-beta19 (I-152 Plan A): hide the USB 3.0 guidance InfoBar.
+    // Hide the USB 3.0 guidance InfoBar.
     public void DismissFourKUsb3Guidance()
     {
         Logger.Log("Switch4k", "User dismissed USB 3.x guidance for this device session");

@@ -489,7 +489,7 @@ namespace SelvoNor.ViewModels
         }
 
         /// <summary>
-        /// v2.4.0: decouple "reconnect" from "refresh device list". Caller wants
+        /// Decouple "reconnect" from "refresh device list". Caller wants
         /// to reattach capture to the current capture card — re-running
         /// the full enumeration was silently dropping the user because the
         /// device list can be non-empty-but-not-yet-settled (the Camera/Graph

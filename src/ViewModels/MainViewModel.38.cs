@@ -214,10 +214,10 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     private DateTime _lastDisconnectedToastUtc = DateTime.MinValue;
     private string? _lastDisconnectedToastDeviceKey = null;
 
-    // ===== Issue A2: defer WASAPI passthrough until after fixups after startup video auto-select =====
+    // ===== Defer WASAPI passthrough until after fixups after startup video auto-select =====
     private bool _startupVideoSelectionPending = false;
 
-    // ===== Issue B: initial selection finished — guard restart cascades =====
+    // ===== Initial selection finished — guard restart cascades =====
     private bool _initialVideoSelectionFinished = false;
 
     // Timer
@@ -238,7 +238,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     /// </summary>
     private DateTimeOffset _nextLinkEntitlementRefresh = DateTimeOffset.MinValue;
 
-    // ===== Task 3.6: Properties for XAML bindings =====
+    // ===== Properties for XAML bindings =====
     [ObservableProperty] private CaptureDevice? _selectedVideoDevice;
     [ObservableProperty] private CaptureDevice? _selectedAudioDevice;
     [ObservableProperty] private MediaFormat? _selectedFormat;
@@ -246,7 +246,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     [ObservableProperty] private bool _isDeviceDisconnected = false;
     [ObservableProperty] private string? _disconnectedDeviceName = null;
 
-    // ===== Task 3.7: Available options =====
+    // ===== Available options =====
     [ObservableProperty] private ObservableCollection<MediaFormat> _availableFormats = new();
     [ObservableProperty] private ObservableCollection<string> _availableFpsOptions = new();
 
@@ -282,7 +282,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     // forced — pending must keep winning. Only post-mode-switch reads reflect reality.
     private bool _hasUpdatedFormatFromCapture;
 
-    // ===== Task 3.7: Capture state =====
+    // ===== Capture state =====
     [ObservableProperty] private bool _isCapturing;
     [ObservableProperty] private double _measuredFps;
     /// <summary>
@@ -310,7 +310,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     [ObservableProperty] private string? _pixelFormat;
     [ObservableProperty] private string? _colorSpace;
 
-    // ===== v1.6.5 Issue #4: Resolution sync from actual frame =====
+    // ===== Resolution sync from actual frame =====
     [ObservableProperty] private int _actualFrameWidth = 0;
     [ObservableProperty] private int _actualFrameHeight = 0;
     /// <summary>
@@ -318,21 +318,21 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     /// </summary>
     private bool _hasShownResolutionMismatchToast = false;  // Only show once per capture session
 
-    // ===== Task 3.7: Game mode state =====
+    // ===== Game mode state =====
     [ObservableProperty] private bool _isGameMode;
     [ObservableProperty] private int _activeFilterIndex = 0;
     private MembershipGateNotice? _toastGateNotice;
 
 
-    // ===== Task 3.7: Game Mode Timer state =====
+    // ===== Game Mode Timer state =====
     [ObservableProperty] private bool _isGameTimerRunning = false;
     [ObservableProperty] private int _highlightCount = 0;
 
-    // ===== v1.9.0-beta.12 Issue #4: companion-driven dynamic status chip =====
+    // ===== Companion-driven dynamic status chip =====
     // เมื่อ connection share-code ของ device เปิด (Pririlia firmware V2+ advertise) chip เปลี่ยน
     // สี blue + icon access tower เปลี่ยนเป็น phone → user รู้ทันทีว่าเชื่อมมือถือแล้ว
     [ObservableProperty] private bool _isPririliaDevice;
-    // v1.9.1 F1/F2: removed _jdCompanionName / _jdCompanionIp — releases
+    // Removed _jdCompanionName / _jdCompanionIp — releases
     // assigned but were never bound to any UI.
 
     // จำ connection code ที่เราเห็น เพื่อตรวจ change → trigger auto-start (first connect)
@@ -345,37 +345,37 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     private int _appliedCompanionGeneration;
     private string? _companionDeviceKey;
 
-    // ===== v1.6.0-PREVIEW: Highlight Detection (Goal Detection) =====
+    // ===== Highlight Detection (Goal Detection) =====
     [ObservableProperty] private bool _isHighlightDetectionEnabled = false;
 
-    // ===== v1.8.0: Instant Replay State =====
+    // ===== Instant Replay State =====
     [ObservableProperty] private bool _isInstantReplayEnabled = false;
     [ObservableProperty] private bool _isInstantReplayRunning = false;
     [ObservableProperty] private bool _isHlHourlyLimitEnabled = false;
     [ObservableProperty] private RecordingMode _recordingMode;
 
-    // ===== v1.9.0-cycle-c: Direct Signal Sleep — backed by SignalSleepDetectionService =====
+    // ===== Direct Signal Sleep — backed by SignalSleepDetectionService =====
     [ObservableProperty] private bool _isSignalSleeping;
 
-    // ===== v1.6.2: HL First-Run Tooltip Tour =====
+    // ===== HL First-Run Tooltip Tour =====
     [ObservableProperty] private bool _showHighlightGuide = false;
     [ObservableProperty] private int _highlightGuideStep = 0;
 
-    // ===== v1.9.0-beta.15: Fullscreen recovery nudge (B5) =====
+    // ===== Fullscreen recovery nudge =====
     // Auto-shows the FullScreenRecoveryNudge if user enters fullscreen and stays there
     // for >30s without recording (likely unaware of the F11 exit path).
     [ObservableProperty] private bool _showFullscreenNudge = false;
     private DispatcherTimer? _fullscreenNudgeTimer;
 
-    // ===== v1.6.0-PREVIEW: Language =====
-    // ===== v1.6.2: Language change tracking =====
+    // ===== Language =====
+    // ===== Language change tracking =====
     // (HasLanguageChanged removed — never bound in XAML, caused perpetual dead code)
     [ObservableProperty] private int _selectedLanguageIndex = 0;
 
-    // ===== v1.6.0+: HL detail settings =====
+    // ===== HL detail settings =====
     [ObservableProperty] private bool _hlAudioEnabled = true;
     [ObservableProperty] private bool _hlAutoSave = false;
-    // v1.9.1 F9: OCR backend removed end-to-end (xml + SettingsPage DataContext).
+    // OCR backend removed end-to-end (xml + SettingsPage DataContext).
     // Field still bindable for legacy XAML attached properties but no-op.
     [ObservableProperty] private bool _hlOcrEnabled;
     [ObservableProperty] private int _hlCooldownSeconds = 30;  // 0=off, 10/15/30/60/120
@@ -383,8 +383,8 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     [ObservableProperty] private int _hlExtendCountdown = 0;
     private CancellationTokenSource? _hlExtendCts;
 
-    // ===== v1.6.0+: Feature Attribute System =====
-    // Issue #9 #124: Preview scale mode — 0=Fit, 1=WhenNeeded, 2=Native(1:1)
+    // ===== Feature Attribute System =====
+    // Preview scale mode — 0=Fit, 1=WhenNeeded, 2=Native(1:1)
     [ObservableProperty] private int _previewScaleMode = 0;  // 0=Fit, 1=WhenNeeded, 2=Native (1:1) — default Fit so 720p preview fills the view (removes the black bars the "WhenNeeded" default left visible)
     /// <summary>
     /// A persisted key that records whether the user picked a scale mode. Without it, the default
@@ -393,15 +393,15 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     private const string PreviewScaleModeUserOverrideKey = "PreviewScaleModeUserOverride";
     [ObservableProperty] private bool _isAlwaysOnTop = false;
 
-    // ===== v1.6.0-PREVIEW: PUP Partial Inspection Settings =====
-    // v1.9.1 F4: HUD already in Settings — `_hudPinMode` and `_skipModeSwitchConfirm`
-    // (default OFF after v1.9.1 F6).
-    // 0=Auto, 1=Off, 2=On. Default Auto (changed from On in v1.9.1 F6 — less bloat).
+    // ===== PUP Partial Inspection Settings =====
+    // HUD already in Settings — `_hudPinMode` and `_skipModeSwitchConfirm`
+    // (default OFF).
+    // 0=Auto, 1=Off, 2=On. Default Auto (changed from On — less bloat).
     [ObservableProperty] private int _hudPinMode = 0;
-    // true = skip confirmation dialog, switch ใหม่ทันที (Issue B)
+    // true = skip confirmation dialog, switch ใหม่ทันที
     [ObservableProperty] private bool _skipModeSwitchConfirm = false;
 
-    // ===== Save/Export Options (v1.6.0+) =====
+    // ===== Save/Export Options =====
     [ObservableProperty] private bool _organizeMediaByDate = false;
 
     /// <summary>Single timer that owns the UI toast lifetime.</summary>
@@ -438,7 +438,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     // parents/coaches want a clean app state per user but shouldn't see this dialog repeatedly.
     public const string DeviceDefaultModeFlag = "device_default_resolution_mode";
 
-    // ===== v1.8.0+: First-frame watchdog =====
+    // ===== First-frame watchdog =====
     // Background: AverMedia BR313 11. ss04 repro (forcereassign 4K30 USB2 → 503
     // "First captured frame did not arrive within 3000 ms") เผย: device cap ทำให้ format ใหม่ fail
     // แต่ Media Foundation **ไม่ trigger exception** — silently occupy host port รอ CloseAsync.
@@ -459,10 +459,10 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     [ObservableProperty] private bool _isObsConflictWarningVisible = false;
     private long _lastDiagnosticSnapshotAt;
 
-    /// <summary>v1.9.0-beta.23 (M7-X49): true when download PKG with hardware code and is_active=false (eligible for gift 14-day trial card).</summary>
+    /// <summary>True when download PKG with hardware code and is_active=false (eligible for gift 14-day trial card).</summary>
     [ObservableProperty] private bool _isHardwareGiftPromptVisible = false;
 
-    // ===== v2.0.0 Basic LUT design =====
+    // ===== Basic LUT design =====
     private readonly LutPreviewController _lutPreviewController;
     /// <summary>
     /// True when the draft differs from the committed payload. A cancel should restore
@@ -505,7 +505,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     /// <summary>Last fail-closed membership/version diagnostic code. Never maps to user guidance.</summary>
     private string? _lastControlAdmissionDiagnostic;
 
-    // Codex round 6 — default store opens lazily so a null path falls back to the packaged
+    // Default store opens lazily so a null path falls back to the packaged
     // store without touching LocalAppData at construction time. Tests inject an isolated store.
     private IOfflineLeaseCache? _offlineLeaseCache;
     /// <summary>
@@ -514,7 +514,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     private const string Ms2130VidPid = "VID_345F&PID_2130";
     private const string Ms2130sVidPid = "VID_345F&PID_2132";
 
-    // Codex round 2 — kiosk/playlist launch plans are validated in the PUP hook and handed to
+    // Kiosk/playlist launch plans are validated in the PUP hook and handed to
     // Studio through an explicit file link. A stale PlanId is an incomplete handoff, not a fresh
     // plan, so the loaded viewmodel instantly re-reads and removes nothing until it consumes it.
     private readonly PlannedCaptureLaunchStore _plannedCaptureLaunchStore = new();
@@ -596,7 +596,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     private bool _hasFourKSixtyCapability = false;
 
     /// <summary>
-    /// v1.9.1 US-UXA-W4-026 (AC-026.4): true ONLY when 4K device is enumerated on non-USB3
+    /// True ONLY when 4K device is enumerated on non-USB3
     /// (USB1/2) host AND the user enabled a 4K profile. Drives the third-guardrail banner
     /// in Device Health / capture surfaces. Never derived from UI layout state.
     /// </summary>
@@ -612,7 +612,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     private bool _hasFailed4k60AndRecovered30 = false;
 
     /// <summary>
-    /// US-20260721-FOURK-ACCURATE / AC-TP-008 — true only while preview/recording runs on the
+    /// True only while preview/recording runs on the
     /// verified 30Hz path after a confirmed 4K 60Hz mismatch. The banner affirms 30fps is
     /// USB please use the advertised 4K 60Hz too. never claims USB can carry the probed
     /// 4K 60Hz UVC path. Flag only — every IsRecommend4kBannerVisible read site is

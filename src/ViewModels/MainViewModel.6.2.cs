@@ -210,7 +210,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         }
     }
 
-    /// <summary>v4.6.9 — null-safe capture-device identity comparison.</summary>
+    /// <summary>Null-safe capture-device identity comparison.</summary>
     private static bool IsSameCaptureDevice(CaptureDevice? a, CaptureDevice? b)
     {
         // Null never equals anything, not even another null.
@@ -348,7 +348,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
         !IsPhoneSourceActive && IsSameCaptureDevice(_captureService.CurrentDevice, device);
 
     /// <summary>
-    /// v4.6.9 — "user declined this card's switch prompt". Direct comparison
+    /// "User declined this card's switch prompt". Direct comparison
     /// against the remembered declined name/path.
     /// Prevents the new-card popup from re-firing for a card they already said no to.
     /// </summary>
@@ -495,10 +495,10 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
             return;
         }
 
-        // v4.4: whether the current selection is already a capture card.
+        // Whether the current selection is already a capture card.
         bool currentIsCapCard = SelectedVideoDevice != null && SelectedVideoDevice.IsCaptureCard;
 
-        // v4.6.7: the three-button variant (with "don't ask again this session")
+        // The three-button variant (with "don't ask again this session")
         // is offered only when the current selection is not a capture card, the
         // device is connected, and the prompt was not dismissed this session.
         bool useThreeButtonPrompt = !currentIsCapCard && !IsDeviceDisconnected
@@ -533,7 +533,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
             };
             if (useThreeButtonPrompt)
             {
-                // v4.6.7: 3-button mode — switch + cancel + don't-ask-this-session.
+                // 3-button mode — switch + cancel + don't-ask-this-session.
                 // Only when not disconnected.
                 dialog.SecondaryButtonText = L10n.L("device/dismiss_this_session");
                 PnpTrace.Event("VM", "prompt.switch.shown", $"name='{device.Name}' variant=three-button");
@@ -600,7 +600,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
                     "user-confirmed-selection",
                     clearAttempt: true);
 
-                // v4.6.7: remember the chosen device so a later reconnect of the
+                // Remember the chosen device so a later reconnect of the
                 // same card is recognized.
                 _lastCaptureCardName = liveInstance.Name;
                 // Cleared together with the decline, so approving a card lifts any earlier decline
@@ -660,7 +660,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
                 }
             }
 
-            // v4.6.7: dismissal options. Secondary = don't ask again this
+            // Dismissal options. Secondary = don't ask again this
             // session (three-button variant only).
             if (useThreeButtonPrompt && result == ContentDialogResult.Secondary)
             {
@@ -716,7 +716,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
 
         NotifyLutStateChanged();
 
-        // v4.6.9: only an active local UVC stream determines mirroring. Do
+        // Only an active local UVC stream determines mirroring. Do
         // not apply it when capture has stopped or when the live source is phone.
         if (e.IsCapturing && !IsPhoneSourceActive && SelectedVideoDevice is not null)
         {

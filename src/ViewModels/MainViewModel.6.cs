@@ -594,7 +594,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
                     }
                     // User is on built-in camera (NOT recovering from disconnect)
                     // AND hasn't dismissed the prompt this session → prompt instead
-                    // of auto-switching. Fix F: user explicitly chose built-in, so
+                    // of auto-switching. User explicitly chose built-in, so
                     // don't silently hijack them.
                     if (SelectedVideoDevice is not null &&
                         SelectedVideoDevice.IsBuiltInCamera &&

@@ -223,7 +223,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
                         PnpTrace.Event("VM", "streaming-lost.cleanup-stale", "phase=replay-stopped");
                         return;
                     }
-                    // ★ Ordering Bug A: audio first (cuts independent COM resource), then capture.
+                    // ★ Ordering: audio first (cuts independent COM resource), then capture.
                     await _audioService.StopAsync("streaming-lost");
                     // Capture stop is bounded at 3000 ms so a hung device driver cannot hold
                     // _captureTransitionGate indefinitely.
@@ -253,7 +253,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
             }
             finally
             {
-                // ★ Bug G: ALWAYS release the streaming-lost guard (all exit paths).
+                // ★ ALWAYS release the streaming-lost guard (all exit paths).
                 _streamingLostInProgress = false;
             }
             // The streaming-lost branch never falls through to the selection-removal logic, even
@@ -454,7 +454,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
                         return;
                     }
 
-                    // ★ Bug A: stop audio first so it releases the capture device BEFORE
+                    // ★ Stop audio first so it releases the capture device BEFORE
                     // capture is stopped.
                     await _audioService.StopAsync("device-disconnect");
 
