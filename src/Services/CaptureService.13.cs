@@ -340,7 +340,7 @@ namespace SelvoNor.Services
             SelvoNor.Interop.CaptureCore.cc_set_frame_heartbeat_callback(_nativeFrameHeartbeatCallbackDelegate);
         }
 
-        // ---------- v1.1 Pro 4K 1-shot probe ----------
+        // ---------- Pro 4K 1-shot probe ----------
 
         /// <summary>
         /// True while a Probe4kAsync session is open.

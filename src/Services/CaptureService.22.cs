@@ -277,7 +277,7 @@ public sealed partial class CaptureService : IDisposable
                 return new FirstFrameWatchdogOutcome(FirstFrameWatchdogResult.Cancelled, attemptId, sw.ElapsedMilliseconds);
             }
 
-            // API-6 staleness guard: 把 snapshot + Equals 合并到至少 `lock` 独占覆盖整个序列。
+            // Staleness guard: 把 snapshot + Equals 合并到至少 `lock` 独占覆盖整个序列。
             WatchdogAttemptState? liveAttempt;
             lock (_watchdogAttemptLock)
             {

@@ -328,7 +328,7 @@ namespace SelvoNor.Services
             _mfStopRequested = false;
             _mfStride = 0;
 
-            // ★ P9: GC optimization for capture device stability
+            // ★ GC optimization for capture device stability
             if (System.Runtime.GCSettings.LatencyMode != System.Runtime.GCLatencyMode.SustainedLowLatency)
             {
                 System.Runtime.GCSettings.LatencyMode = System.Runtime.GCLatencyMode.SustainedLowLatency;
@@ -627,7 +627,7 @@ namespace SelvoNor.Services
 
             await ReportConnectFailureIfPendingAsync("connect_stopped");
 
-            // ★ OP-METRIC: if streaming was active, send session_ended before stop
+            // ★ If streaming was active, send session_ended before stop
             bool shouldReportSessionEnded;
             int sessionElapsedMs;
             // The flag is tested and set under the lock, so session_ended is sent at most once per
@@ -858,7 +858,7 @@ namespace SelvoNor.Services
                 return;
             }
 
-            // Cooldown check (Bug #6 fix)
+            // Cooldown check
             var elapsed = (DateTime.UtcNow - _lastReconnectTime).TotalSeconds;
             // Without a bypass, reconnects within 10 seconds of the last one are ignored; the
             // timestamp is set before the start runs, so a failing start still counts toward the

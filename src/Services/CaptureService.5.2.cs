@@ -26,7 +26,7 @@ namespace SelvoNor.Services
 {
     public sealed partial class CaptureService : IDisposable
     {
-        /// <summary> v1.1.69: async hard reconnect triggered by capture watchdog. </summary>
+        /// <summary> Async hard reconnect triggered by capture watchdog. </summary>
         public async Task ForceHardReconnectAsync(long expectedSessionGeneration = 0, string? expectedDeviceKey = null, CaptureDevice? deviceOverride = null)
         {
             // Hard reconnect for a device session. A zero expectedSessionGeneration means "the
@@ -571,7 +571,7 @@ namespace SelvoNor.Services
                 }
             }
             var newRecorder = new SinkWriterRecorder();
-            // ★ v1.1.61: Pass audio format and codec to SinkWriter.
+            // ★ Pass audio format and codec to SinkWriter.
             var audioFormat = ReadSinkAudioFormat();
             // For MediaCapture, a caller-supplied output dimension replaces the
             // current capture dimension.
@@ -735,7 +735,7 @@ namespace SelvoNor.Services
             long captureTimestamp = 0,
             bool isIeeeFloat = false)
         {
-            // ★ v1.1.58: Adopt rate and stream layout from external source when CaptureService
+            // ★ Adopt rate and stream layout from external source when CaptureService
             // doesn't have one yet (e.g., external USB camera MMDevice preview).
             if (sampleRate > 0)
             {

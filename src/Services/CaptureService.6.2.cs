@@ -38,7 +38,7 @@ public sealed partial class CaptureService : IDisposable
     {
         if (_writerThread != null) return;
 
-        // v1.3.1: Bounded queue so the capture callback never allocates or writes
+        // Bounded queue so the capture callback never allocates or writes
         // to disk inline. Producer blocking is acceptable: it back-pressures the
         // native/MF producer rather than ballooning managed memory.
         _writeQueue = new BlockingCollection<WriteItem>(boundedCapacity: 10);
@@ -587,7 +587,7 @@ public sealed partial class CaptureService : IDisposable
             bool isVM = IsRunningInVM();
             Logger.Log("Capture", $"MF: VM detected: {isVM}");
 
-            // v1.4.7 UNIFIED MF PIPELINE:
+            // UNIFIED MF PIPELINE:
             // Real hardware (not VM): Create source reader with D3D11 Device Manager
             //   - GPU-accelerated video decode via DXGI
             //   - ExternalDeviceManager makes Source Reader reuse our D3D11 device
@@ -693,7 +693,7 @@ public sealed partial class CaptureService : IDisposable
                 return false;
             }
 
-            // v1.4.0: Check for audio stream
+            // Check for audio stream
             HasMFAudioStream = false;
             MFAudioFormat = default;
             Interlocked.Exchange(ref _mfAudioFormatInitialized, 0);

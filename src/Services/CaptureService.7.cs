@@ -27,7 +27,7 @@ public sealed partial class CaptureService : IDisposable
 {
     // ══════════════════════════════════════════════════════════
     // MF output configuration (SetCurrentMediaType)
-    // v2.3 FIX: After SetCurrentMediaType, re-read actual values
+    // After SetCurrentMediaType, re-read actual values
     // ══════════════════════════════════════════════════════════
     private bool ConfigureMFOutput(
         int requestedWidth,
@@ -335,7 +335,7 @@ public sealed partial class CaptureService : IDisposable
 
     // ══════════════════════════════════════════════════════════
     // MF Test frame read (triggers TopologyReady / MediaTypeChanged)
-    // v2.2 FIX: Handle StreamTick and retry for hardware MFT warmup
+    // Handle StreamTick and retry for hardware MFT warmup
     // ══════════════════════════════════════════════════════════
     private bool ReadTestFrame(CaptureSessionSnapshot captureSession)
     {
@@ -450,7 +450,7 @@ public sealed partial class CaptureService : IDisposable
                 if ((flags & SourceReaderFlag.EndOfStream) != 0)
                 {
                     Logger.Log("Capture", "MF: EndOfStream — device disconnected?");
-                    // C1 F1: Device unplug → graceful cleanup + UI notification
+                    // Device unplug → graceful cleanup + UI notification
                     deviceError = true;
                     break;
                 }
@@ -465,7 +465,7 @@ public sealed partial class CaptureService : IDisposable
                     if (consecutiveErrors > 30)
                     {
                         Logger.Log("Capture", "MF: Too many consecutive errors — stopping");
-                        // C1 F1: Device unplug → graceful cleanup + UI notification
+                        // Device unplug → graceful cleanup + UI notification
                         deviceError = true;
                         break;
                     }

@@ -264,7 +264,7 @@ namespace SelvoNor.Services
                 Volatile.Write(ref this._allowNativeCodecPadding, 0);
                 Volatile.Write(ref this._lastRejectedNativeFrameWidth, 0);
                 Volatile.Write(ref this._lastRejectedNativeFrameHeight, 0);
-                // v2.0.33新規: cc_start_capture の前に frame callback を既に登録して race 解消
+                // cc_start_capture の前に frame callback を既に登録して race 解消
                 this.RootNativeCallback(this._nativeFrameCallbackDelegate);
                 this._nativeFrameHeartbeatCallbackDelegate ??= this.OnNativeFrameHeartbeat;
                 this.RootNativeCallback(this._nativeFrameHeartbeatCallbackDelegate);
@@ -301,7 +301,7 @@ namespace SelvoNor.Services
                 {
                     if (this.IsDisposed) return;
                     EnsureDeviceStillPresentForStart(device, $"attempt_{attempt}");
-                    // v2.0.33.30: 物理デバイスの DevicePath / WinRtDeviceId を native Core に橋渡し
+                    // 物理デバイスの DevicePath / WinRtDeviceId を native Core に橋渡し
                     string devicePath = device.DevicePath;
                     string winRtDeviceId = device.WinRTDeviceId;
                     var startIdentity = CaptureDeviceIdentityPolicy.Resolve(
@@ -344,7 +344,7 @@ namespace SelvoNor.Services
                     {
                         throw new OperationCanceledException($"native_start_generation_{nativeStartLease.Value.Generation}_superseded");
                     }
-                    // v2.0.55.13: success=0 or 非 transient → break (成功 or 回復不能)
+                    // success=0 or 非 transient → break (成功 or 回復不能)
                     if (hr == 0
                         || !NativeCaptureRecoveryPolicy.IsTransientStartFailure(hr)
                         || attempt >= 3)
@@ -361,7 +361,7 @@ namespace SelvoNor.Services
 
                 if (hr != 0)
                 {
-                    // v2.0.55.13: 再試行 3 回枯渇時のみ一次 fallback
+                    // 再試行 3 回枯渇時のみ一次 fallback
                     if (hr == unchecked((int)0x800704C7) || hr == unchecked((int)0x80004004))
                     {
                         throw new OperationCanceledException(
@@ -571,7 +571,7 @@ namespace SelvoNor.Services
                         $"native_start_generation_{startLease.Generation}_publish_rejected");
                 }
 
-                // v2.0.53.2: cc_start_audio 失敗時は managed fallback を起動して音声を回復させる。
+                // cc_start_audio 失敗時は managed fallback を起動して音声を回復させる。
                 if (nativeAudioNeedsManagedFallback)
                 {
                     Logger.Log("NativeCore", "★ native audio unavailable after video start — requesting managed audio fallback");

@@ -115,7 +115,7 @@ public sealed class HighlightDetectionService : IDisposable
         set { _visualSensitivity = Math.Clamp(value, 0f, 1f); PushSensitivityToNative(); }
     }
 
-    /// <summary>P3 lane: push current sensitivity to NativeCore so native detection honors UI sliders.</summary>
+    /// <summary>Push current sensitivity to NativeCore so native detection honors UI sliders.</summary>
     private void PushSensitivityToNative()
     {
         // Values set while detection is stopped are sent when Start enables the native lane.
@@ -282,7 +282,7 @@ public sealed class HighlightDetectionService : IDisposable
     }
 
     /// <summary>
-    /// Enables highlight detection. <paramref name="shadowOnly"/> (v2.1 B12):
+    /// Enables highlight detection. <paramref name="shadowOnly"/>:
     /// run detection for diagnostics while the caller keeps the live save route in
     /// Plan only / None.
     /// </summary>
@@ -328,7 +328,7 @@ public sealed class HighlightDetectionService : IDisposable
                 _isEnabled = true;
             }
 
-            // RG-L1-UI-WIRE-02: Subscribe to NativeCore highlight events FIRST so detection runs in
+            // Subscribe to NativeCore highlight events FIRST so detection runs in
             // parallel with audio forwarding. SHADOW 전용이면 Native highlight 콜백을
             // 등록/수신하지 않는다(고아 trigger 차단).
             if (!shadowOnly && _captureService.IsNativeCoreActive)
@@ -416,7 +416,7 @@ public sealed class HighlightDetectionService : IDisposable
             StopNativeAudioFallbackPump();
             if (ShadowV21Enabled) Shadow.NoteReplayStopped();
 
-            // RG-L1-UI-WIRE-02: Always release the owning NativeCore service only if this
+            // Always release the owning NativeCore service only if this
             // instance still owns it. Static ownership is the single route truth.
             lock (s_nativeHighlightGate)
             {
@@ -437,7 +437,7 @@ public sealed class HighlightDetectionService : IDisposable
     }
 
     /// <summary>
-    /// NativeCore-driven highlight trigger (v1.3.0 advanced lane). Callback thread enters;
+    /// NativeCore-driven highlight trigger (advanced lane). Callback thread enters;
     /// route ownership is validated under the same gate that publishes Native callbacks.
     /// </summary>
     private static void RouteNativeHighlightFired(int type, long ts100ns)
@@ -1124,7 +1124,7 @@ public sealed class HighlightDetectionService : IDisposable
                 return;
             }
 
-            // C-2026-09-06-LIVE-SAVE-SEMANTICS: evaluate the OGS auto-recording route in
+            // Evaluate the OGS auto-recording route in
             // detection order. Fired replay saves are exempt — they are explicit
             // operator actions, not live-save detections.
             var liveRoute = liveRouteExempt

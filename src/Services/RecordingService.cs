@@ -33,7 +33,7 @@ public sealed class RecordingService : IDisposable, IAsyncDisposable
     private ulong _nativeRecordingOwnerId;
     private ulong _managedRecordingOwnerId;
 
-    // ★★v16 C5: Reference to audio service for active PCM format tracking
+    // ★★ Reference to audio service for active PCM format tracking
     private AudioService? _audioService;
     private Task? _mediaFinalizationTask;
     private Task<string?>? _stopTask;
@@ -182,7 +182,7 @@ public sealed class RecordingService : IDisposable, IAsyncDisposable
 
         LastStopFailed = false;
         _usesNativeCore = _captureService.IsNativeCoreActive;
-        // ★★ v5.1 (Plan §3.1) ★ 必须与 native canDoDxgiCaptureEncode 判定一致: separate-mode 下 RGB32 也走 NativeCore.
+        // ★★ 必须与 native canDoDxgiCaptureEncode 判定一致: separate-mode 下 RGB32 也走 NativeCore.
         _usesSinkWriter = !_usesNativeCore && _captureService.SupportsSinkWriterRecording;
 
         // Ensure output directory exists. Ordinary single files use the root; album mode
@@ -393,7 +393,7 @@ public sealed class RecordingService : IDisposable, IAsyncDisposable
         }
         if (_usesSinkWriter)
         {
-            // ★★v16.3 Render-VT #107 Fix: 录制启动前**立刻**把 AudioService.ActivePcmFormat 喂给 CaptureService,
+            // ★★ 录制启动前**立刻**把 AudioService.ActivePcmFormat 喂给 CaptureService,
             // 否则 SinkWriter 在 StartCapture 当下读到的 (0,0,0) → AAC 编码器不加载 → finalizeMp4 跳过 fsync.
             // 必须在 FeedExternalAudio 的 samples buffer 也立即调一次, 触发内部 ApplyUpstreamAudioFormat.
             if (_audioService?.ActivePcmFormat is var pcm && pcm.HasValue)
@@ -412,7 +412,7 @@ public sealed class RecordingService : IDisposable, IAsyncDisposable
                 _captureService.CurrentFps,
                 settings.Codec,
                 settings.Bitrate);
-            // ★★v16.3: codec / rateControl 入参传给 native cc_sinkwriter_start, 让 async fallback 路径走同样的
+            // ★★ codec / rateControl 入参传给 native cc_sinkwriter_start, 让 async fallback 路径走同样的
             // AV1 / VBR 选择 (旧 async fallback 总是硬编码 H.264 / CBR 9000kbps).
             if (!publication.IsCurrent)
             {
@@ -473,7 +473,7 @@ public sealed class RecordingService : IDisposable, IAsyncDisposable
             return;
         }
 
-        // ★★ v10 P2 / Issue #6: Use CaptureService's MediaCapture so recording and preview
+        // ★★ Use CaptureService's MediaCapture so recording and preview
         // share the same video encoding chain. Previously created a separate MediaCapture which
         // caused dual-pipeline conflict → recording stopped after 20s.
         MediaCapture? mediaCapture = await _captureService.GetOrCreateMediaCaptureForRecordingAsync();
@@ -499,7 +499,7 @@ public sealed class RecordingService : IDisposable, IAsyncDisposable
             // Configure encoding profile
             MediaEncodingProfile encodingProfile = CreateEncodingProfile(settings);
 
-            // ★★ v10 P2: Prepare low-lag recording (from the same MediaCapture as preview)
+            // ★★ Prepare low-lag recording (from the same MediaCapture as preview)
             _lowLagRecording = await mediaCapture.PrepareLowLagRecordToStorageFileAsync(
                 encodingProfile, file);
 
@@ -631,7 +631,7 @@ public sealed class RecordingService : IDisposable, IAsyncDisposable
 
         if (_usesNativeCore || _usesSinkWriter)
         {
-            // ★★v16.4.3 Render-VT #123 Fix: Unified async stop path. Finalization runs off the UI thread
+            // ★★ Unified async stop path. Finalization runs off the UI thread
             // so that Monitor switch, panel toggle, and hotkeys are not frozen while the file is closed.
             bool native = _usesNativeCore;
             ulong ownerId = _nativeRecordingOwnerId;
@@ -694,7 +694,7 @@ public sealed class RecordingService : IDisposable, IAsyncDisposable
             return finalPath;
         }
 
-        // v12: MediaCapture 路径也改 async — 之前的 .AsTask().GetAwaiter().GetResult() 同样冻住 UI.
+        // MediaCapture 路径也改 async — 之前的 .AsTask().GetAwaiter().GetResult() 同样冻住 UI.
         LowLagMediaRecording? local = _lowLagRecording;
         _lowLagRecording = null;
 
@@ -825,7 +825,7 @@ public sealed class RecordingService : IDisposable, IAsyncDisposable
             {
                 if (_isPaused)
                 {
-                    // ★★v14.13 Fix: Use AsTask().WhenAny pattern so a slow ResumeAsync is logged
+                    // ★★ Use AsTask().WhenAny pattern so a slow ResumeAsync is logged
                     // after 3s while the lifecycle stays fenced until the operation settles.
                     var resumeTask = local.ResumeAsync().AsTask();
                     // The timeout only adds a log entry. The resume is still awaited in full
@@ -843,7 +843,7 @@ public sealed class RecordingService : IDisposable, IAsyncDisposable
                 }
                 else
                 {
-                    // ★★v14.13 Fix: 同上 — Pause 也要 AsTask-based 超时 race.
+                    // ★★ 同上 — Pause 也要 AsTask-based 超时 race.
                     var pauseTask = local.PauseAsync(MediaCapturePauseBehavior.RetainHardwareResources).AsTask();
                     if (await Task.WhenAny(pauseTask, Task.Delay(3000)) != pauseTask)
                     {
@@ -896,7 +896,7 @@ public sealed class RecordingService : IDisposable, IAsyncDisposable
         // sink-writer path passes.
         profile.Video.Bitrate = (uint)bitrate;
 
-        // ★★v13.10: ALWAYS set Video.Width/Height on the profile so the output
+        // ★★ ALWAYS set Video.Width/Height on the profile so the output
         // matches the actual capture size instead of the profile's defaults.
         profile.Video.Width = (uint)videoWidth;
         profile.Video.Height = (uint)videoHeight;

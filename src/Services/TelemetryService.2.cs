@@ -21,7 +21,7 @@ public static class TelemetryService
     private static readonly Dictionary<string, string> _dedupCache = new();
     private const string DedupPrefPrefix = "TelemetryDedup_";
 
-    // ADU-184: pending-update detection across relaunch
+    // Pending-update detection across relaunch
     private const string PendingFromKey = "UpdatePendingFromVersion";
     private const string PendingTargetKey = "UpdatePendingTargetVersion";
     private const string PendingChannelKey = "UpdatePendingChannel";
@@ -217,7 +217,7 @@ public static class TelemetryService
     }
 
     /// <summary>
-    /// ADU-182: per-connect first-frame latency. Only allowlisted operational fields.
+    /// Per-connect first-frame latency. Only allowlisted operational fields.
     /// Never includes screen content, URLs, serials, raw errors, kiosk ids, audio bytes.
     /// Resolution must already be an allowlisted bucket string from the caller.
     /// </summary>
@@ -259,7 +259,7 @@ public static class TelemetryService
     }
 
     /// <summary>
-    /// ADU-183: generic duration telemetry event for the record/save steps.
+    /// Generic duration telemetry event for the record/save steps.
     /// Caller MUST already have passed the 10k ms cap check.
     /// </summary>
     public static async Task ReportRecordEventAsync(string eventType, int durationMs, string? errorCode = null, string? resolution = null)
@@ -471,7 +471,7 @@ public static class TelemetryService
     }
 
     // ================================================================
-    // ADU-204: app_session_duration. Foreground-only duration from first
+    // app_session_duration. Foreground-only duration from first
     // foreground surface to last foreground surface on app exit. Background
     // lifecycles are never counted.
     // ================================================================
@@ -491,7 +491,7 @@ public static class TelemetryService
     }
 
     /// <summary>
-    /// ADU-204: emit one app_session_ended with the measured foreground
+    /// Emit one app_session_ended with the measured foreground
     /// duration. After a consumed end, returns without posting.
     /// </summary>
     public static async Task EndForegroundSessionAsync()
@@ -544,12 +544,12 @@ public static class TelemetryService
     }
 
     // ================================================================
-    // ADU-205: capture connect-attempt + connect-finished. Windows TCP
+    // Capture connect-attempt + connect-finished. Windows TCP
     // connect path.
     // ================================================================
 
     /// <summary>
-    /// ADU-205: emit capture_connect_attempted right after a fresh attempt_id
+    /// Emit capture_connect_attempted right after a fresh attempt_id
     /// is generated. Fire-and-forget; caller MUST NOT await to keep connect
     /// latency bounded by the existing TCP path.
     /// </summary>
@@ -597,7 +597,7 @@ public static class TelemetryService
     }
 
     /// <summary>
-    /// ADU-205: emit capture_connect_finished with duration_ms and success/
+    /// Emit capture_connect_finished with duration_ms and success/
     /// error classification. Fire-and-forget; caller MUST NOT await.
     /// </summary>
     public static Task ReportConnectFinishedAsync(string attemptId, int durationMs, bool success,
@@ -698,7 +698,7 @@ public static class TelemetryService
         await sendAsync().ConfigureAwait(false);
     }
 
-    /// <summary>ADU-186: report audio_ready duration for Check audio-path measurement.</summary>
+    /// <summary>Report audio_ready duration for Check audio-path measurement.</summary>
     public static async Task ReportAudioReadyAsync(int durationMs)
     {
         if (!IsEnabled) return;
@@ -735,7 +735,7 @@ public static class TelemetryService
         }
     }
 
-    /// <summary>ADU-186: report session_ended duration (Check -> stop/END).</summary>
+    /// <summary>Report session_ended duration (Check -> stop/END).</summary>
     public static async Task ReportSessionEndedAsync(int durationMs)
     {
         if (!IsEnabled) return;
@@ -773,7 +773,7 @@ public static class TelemetryService
     }
 
     // ================================================================
-    // ADU-184: update v1 telemetry.
+    // Update v1 telemetry.
     // allowlist: update_available, update_downloaded, update_accepted,
     //            update_failed, update_succeeded
     // ================================================================
@@ -941,7 +941,7 @@ public static class TelemetryService
                 schemaVersion = SchemaVersion,
                 policyVersion = "v1",
                 consent = BuildConsent(),
-                capture // ADU-169: Windows-only capture state/signal/open/fresh snapshot
+                capture // Windows-only capture state/signal/open/fresh snapshot
             };
             await PostJsonAsync(payload);
             Logger.Log("Telemetry", $"uploaded: {deviceName} {chip}");
