@@ -19,7 +19,7 @@ namespace SelvoNor.Views;
 
 /// <summary>
 /// 获取帮助对话框：发送诊断 / 我的工单两栏 + 状态视图 + Consent sub-view。
-/// Sprint 5.8 加 ConsentVersion 检查：第一次发送前 / 新版本公告变更 / 90 天
+/// 加 ConsentVersion 检查：第一次发送前 / 新版本公告变更 / 90 天
 /// 过期时显示内联 consent panel，用户 Accept 后持久化到 AppSettings 再发。
 /// </summary>
 public sealed partial class GetHelpDialog : Microsoft.UI.Xaml.Controls.ContentDialog, INotifyPropertyChanged
@@ -39,7 +39,7 @@ public sealed partial class GetHelpDialog : Microsoft.UI.Xaml.Controls.ContentDi
 
     public event PropertyChangedEventHandler? PropertyChanged;
 
-    // Sprint 5.8 — Versioned consent stored in AppSettings.
+    // Versioned consent stored in AppSettings.
     // Bump ConsentVersion when privacy.md / diagnose.md adds new collected fields.
     private const string ConsentVersion = "1.0";
     /// <summary>
@@ -100,7 +100,7 @@ public sealed partial class GetHelpDialog : Microsoft.UI.Xaml.Controls.ContentDi
         s.Set(KeyConsentGrantedAt, DateTime.UtcNow.ToString("O"));
     }
 
-    // Sprint 3.7 — UI tab state.
+    // UI tab state.
     private bool _isHistoryTab;
     /// <summary>
     /// Guards against subscribing to MyTicketsPanelInline events more than once when the history
@@ -191,7 +191,7 @@ public sealed partial class GetHelpDialog : Microsoft.UI.Xaml.Controls.ContentDi
         ErrorMailtoText.Text = L10n.L("diagnose/state/error_mailto");
         RetryText.Text = L10n.L("diagnose/state/error_retry");
 
-        // Sprint 5.8 — Consent sub-view (shown inline before first send / on consent expiry).
+        // Consent sub-view (shown inline before first send / on consent expiry).
         ConsentTitle.Text = L10n.L("diagnose/consent/title");
         ConsentSection1Title.Text = "✓ " + L10n.L("diagnose/consent/section_collect");
         ConsentSection1Body.Text = L10n.L("diagnose/consent/body_collect");
@@ -241,7 +241,7 @@ public sealed partial class GetHelpDialog : Microsoft.UI.Xaml.Controls.ContentDi
         }
     }
 
-    // ===== Sprint 5.6 #3: 「您可通过此查看可用更新」在线更新入口 =====
+    // ===== 「您可通过此查看可用更新」在线更新入口 =====
 
     /// <summary>
     /// VM PropertyChanged → 当 HasUpdate / ForceUpdate / LatestVersion / UpdateReleaseNotes
@@ -334,7 +334,7 @@ public sealed partial class GetHelpDialog : Microsoft.UI.Xaml.Controls.ContentDi
         ConsentPanel.Visibility = Visibility.Collapsed;
         if (MyTicketsPanelInline is not null) MyTicketsPanelInline.Visibility = Visibility.Collapsed;
 
-        // Sprint 3.7 — 双栏 tab：只在 Idle 状态显示 tab strip；其他状态（loading/success/error）强制隐藏
+        // 双栏 tab：只在 Idle 状态显示 tab strip；其他状态（loading/success/error）强制隐藏
         if (TabStrip is not null)
             TabStrip.Visibility = _uploader.State == DiagnoseUploader.StateKind.Idle ? Visibility.Visible : Visibility.Collapsed;
 
@@ -378,7 +378,7 @@ public sealed partial class GetHelpDialog : Microsoft.UI.Xaml.Controls.ContentDi
 
     // ===== 事件处理 =====
 
-    // v2.5.4·D1 — 邮箱快捷后缀：当邮箱里没有 @ 而且用户输入非空时，chip 条显示。
+    // 邮箱快捷后缀：当邮箱里没有 @ 而且用户输入非空时，chip 条显示。
     // 点 chip → 追加所选后缀 → 隐藏 chip（文本里含 @ 了）。
     private void OnEmailChanged(object sender, TextChangedEventArgs e)
     {
@@ -402,7 +402,7 @@ public sealed partial class GetHelpDialog : Microsoft.UI.Xaml.Controls.ContentDi
         EmailBox.Focus(FocusState.Programmatic);
     }
 
-    // ===== Sprint 3.7 · 双栏 Tab 切换 =====
+    // ===== 双栏 Tab 切换 =====
 
     private void OnTabSendClick(object sender, RoutedEventArgs __)
     {
@@ -549,7 +549,7 @@ public sealed partial class GetHelpDialog : Microsoft.UI.Xaml.Controls.ContentDi
     private async void OnPrimaryClick(object sender, RoutedEventArgs e)
     {
         Logger.Log("GetHelpDialog", $"OnPrimaryClick: idx={CategoryCombo?.SelectedIndex} desc.len={DescriptionBox?.Text?.Length}");
-        // v2.5.4·A3 — Inline validation BEFORE consent / upload. Reveals TextBlock hint
+        // Inline validation BEFORE consent / upload. Reveals TextBlock hint
         // instead of silently doing nothing. Rules:
         //  1) category MUST NOT be placeholder (SelectedIndex < 1).
         //  2) if category == 'other', description MUST be >= 4 chars (Trim'd).
@@ -624,7 +624,7 @@ public sealed partial class GetHelpDialog : Microsoft.UI.Xaml.Controls.ContentDi
 
         try
         {
-            // Sprint 5.8 — An inline consent sub-view must be granted before the
+            // An inline consent sub-view must be granted before the
             // first upload, whenever the announcement changes or every 90 days.
             if (!HasValidConsent())
             {
@@ -681,7 +681,7 @@ public sealed partial class GetHelpDialog : Microsoft.UI.Xaml.Controls.ContentDi
 
     private async Task SendDiagnosticAsync()
     {
-        // Sprint5.5 — capture the most recent Sentry event id (if any issue were captured
+        // Capture the most recent Sentry event id (if any issue were captured
         // during this app session) so the diagnose report can reference the exact Sentry event.
         // Silent fail when Sentry SDK is disabled (no DSN) / not initialized yet.
         string? sentryEventId = null;
@@ -705,7 +705,7 @@ public sealed partial class GetHelpDialog : Microsoft.UI.Xaml.Controls.ContentDi
         var category = CategoryItems[Math.Max(0, CategoryCombo.SelectedIndex)].Key;
         var description = DescriptionBox.Text;
         var email = EmailBox?.Text?.Trim() ?? string.Empty;
-        // v2.5.4·Sprint-4 · Remember the last email typed by the user for next diagnose open.
+        // Remember the last email typed by the user for next diagnose open.
         if (!string.IsNullOrEmpty(email))
         {
             try { AppSettings.Instance.SetLastEmail(email); }
@@ -843,7 +843,7 @@ public sealed partial class GetHelpDialog : Microsoft.UI.Xaml.Controls.ContentDi
             s.Trim(), @"^[^@\s]+@[^@\s]+\.[^@\s]{2,}$");
     }
 
-    // ===== Sprint5.7 · 内联诊断日志查看器 =====
+    // ===== 内联诊断日志查看器 =====
 
     private bool _inlineLogVisible;
 

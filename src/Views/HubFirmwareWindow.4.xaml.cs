@@ -64,7 +64,7 @@ public sealed partial class HubFirmwareWindow : Window
             }
             catch
             {
-                // SR-24: best-effort probe.last_probe_snapshot; failures must not block diagnostics export.
+                // Best-effort probe.last_probe_snapshot; failures must not block diagnostics export.
             }
 
             // Collect display EDID diagnostics off the UI thread; fall back to the cached copy on failure.

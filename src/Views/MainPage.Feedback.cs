@@ -241,7 +241,7 @@ public sealed partial class MainPage
     public string RefreshTooltip => L.L("toolbar/refresh_tooltip");
     public string RefreshLabel => L.L("toolbar/refresh");
 
-    // --- Game mode & Compact preview labels (v1.172.0 Task B) ---
+    // --- Game mode & Compact preview labels ---
     public string GameModeTooltip => L.L("toolbar/game_mode_tooltip");
     /// <summary>
     /// The F11 hint is added only in the wide toolbar layout, where there is room for it.
@@ -258,7 +258,7 @@ public sealed partial class MainPage
         : L.L("compact_preview/pin");
     public string CompactPreviewRestoreTooltip => L.L("compact_preview/restore");
 
-    // --- Picture menu labels (v1.172.0 Task C) ---
+    // --- Picture menu labels ---
     public string PictureMenuLabel => L.L("picture/menu/title");
     public string PictureMenuStyleLabel => L.L("picture/menu/style");
     public string PictureMenuGuidesLabel => L.L("picture/menu/guides");
@@ -268,7 +268,7 @@ public sealed partial class MainPage
     public string PictureSectionFramingLabel => L.L("picture/menu/section_framing");
     public string PictureSectionPortraitLabel => L.L("picture/menu/section_portrait");
 
-    // --- More / Feature search menu labels + layout switch (v1.172.0 J0+J2) ---
+    // --- More / Feature search menu labels + layout switch ---
     public string MoreMenuLabel => L.L("main/layout/more");
     public string SwitchToClassicLabel => L.L("main/layout/switch_to_classic");
     public string SimpleLayoutMenuLabel => L.L("main/layout/simple");
@@ -290,7 +290,7 @@ public sealed partial class MainPage
         ApplyMainLayout();
     }
 
-    /// <summary>Simple ↔ classic: which children the toolbar shows (J0).</summary>
+    /// <summary>Simple ↔ classic: which children the toolbar shows.</summary>
     private void ApplyMainLayout()
     {
         var simple = IsSimpleLayout;
