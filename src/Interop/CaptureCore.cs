@@ -500,18 +500,18 @@ namespace SelvoNor.Interop
         [LibraryImport("capture_core")]
         internal static partial void cc_set_preview_hold_original(int hold);
 
-        /// <summary>HDMI-RS-6 — recording-source selector: 0=Enhanced, 1=Standard, 2=Raw.</summary>
+        /// <summary>Recording-source selector: 0=Enhanced, 1=Standard, 2=Raw.</summary>
         [LibraryImport("capture_core")]
         internal static partial int cc_set_recording_source(int source);
 
         [LibraryImport("capture_core")]
         internal static partial int cc_get_recording_source();
 
-        /// <summary>HDMI-RS-7 production diagnostic toggle for the built-in NV12 test pattern.</summary>
+        /// <summary>Production diagnostic toggle for the built-in NV12 test pattern.</summary>
         [LibraryImport("capture_core")]
         internal static partial int cc_debug_set_test_pattern(int enabled);
 
-        /// <summary>HDMI-RS-6 — bounded BGRA peek of the latest captured frame (for the
+        /// <summary>Bounded BGRA peek of the latest captured frame (for the
         /// production capture probes + frame-invariant guard). Returns 1 + fills the buffer
         /// on success; 0 when no frame / genuinely undersized; 2 with required dims in
         /// out params when the caller's buffer was too small (snapshot never exposed).</summary>
@@ -526,7 +526,7 @@ namespace SelvoNor.Interop
             byte* dst, int dstCapacity,
             int* outWidth, int* outHeight, int* outLength);
 
-        // HDMI-RS-7 monitor feed. Disabled by default. A monotonic generation counter is
+        // Monitor feed. Disabled by default. A monotonic generation counter is
         // published only after the staging mapping has finished its bounded copy. Normal
         // capture no longer retains a second COPY_DEST texture merely to satisfy probes.
         [LibraryImport("capture_core")]
@@ -578,16 +578,16 @@ namespace SelvoNor.Interop
         [LibraryImport("capture_core")]
         internal static partial ulong cc_external_frame_age();
 
-        /// <summary>V2.1 — capture/process BCS (preview + recording). All start neutral 0/1/1.</summary>
+        /// <summary>Capture/process BCS (preview + recording). All start neutral 0/1/1.</summary>
         [LibraryImport("capture_core")]
         internal static partial void cc_set_bcs(float brightness, float contrast, float saturation);
 
-        /// <summary>CV-3 — preview scale mode: 0 = stretch-to-fill (16×16, default), 1 =
+        /// <summary>Preview scale mode: 0 = stretch-to-fill (16×16, default), 1 =
         /// aspect-fit (programmatic viewport + matched cursor transform, exact GPU scale floor).</summary>
         [LibraryImport("capture_core")]
         internal static partial void cc_set_scale_mode(int mode);
 
-        // codex-review #270 P2: CRT-agnostic color pipeline version. The enhanced-graphs build and the
+        // CRT-agnostic color pipeline version. The enhanced-graphs build and the
         // main app are DIFFERENT DLLs — the libraries define their own globals and never see the
         // same value. Each side reads the native process-global back and resyncs when the
         // GENERATION changes. First writes the agreed production pipeline version: 1=rec709, 2=rec2020
@@ -765,7 +765,7 @@ namespace SelvoNor.Interop
             public float LocalCompression;
             public float TemporalStability;
 
-            // v0.6 3.0 additions
+            // Additions
             public int CleanLayerCount;
             public float CleanLayer0Denoise;
             public float CleanLayer0Deband;
@@ -788,7 +788,7 @@ namespace SelvoNor.Interop
             public float CustomExclusionH;
         }
 
-        // P2 wave-2 AA / SR / FG modes and settings (orchestrator-2026-07-20-final-implementation-plan).
+        // Wave-2 AA / SR / FG modes and settings.
         [StructLayout(LayoutKind.Sequential)]
         internal struct VideoEnhancementWave2ConfigV1
         {
@@ -907,9 +907,9 @@ namespace SelvoNor.Interop
             public double RtxVsrGpuMs;
             public int ActiveExclusionZoneCount;
             public int BudgetDegradeLevel;
-            public ulong AiDetailStatus;     // DS-024: bit0 runtime, bit1 model-present, bit2 capability-OK
-            public ulong RtxVideoSdkFlags;   // DS-021: bit0 RtxVSR-V2, bit1 EnhancedCompression-V2
-            public ulong AmdFrcFramesUsed;   // DS-035/036
+            public ulong AiDetailStatus;     // bit0 runtime, bit1 model-present, bit2 capability-OK
+            public ulong RtxVideoSdkFlags;   // bit0 RtxVSR-V2, bit1 EnhancedCompression-V2
+            public ulong AmdFrcFramesUsed;
         }
 
         [LibraryImport("capture_core")]
@@ -1012,7 +1012,7 @@ namespace SelvoNor.Interop
         internal static partial int cc_reset_preview_video_enhancement_v21(int resetReason, ulong rendererEpoch);
 
         // ============================================================
-        // V2.1 Wave4: Windows Pro renderer-topology controls
+        // Windows Pro renderer-topology controls
         [StructLayout(LayoutKind.Sequential)]
         internal struct WindowsProEnhancementConfigV1
         {
@@ -1057,7 +1057,7 @@ namespace SelvoNor.Interop
             public float ExtraZone2Feather;
             public float ExtraZone3Feather;
 
-            /// <summary>DS-024 (v2.3.3): AI raw-detail preset level — hard 0..100 clamp,
+            /// <summary>AI raw-detail preset level — hard 0..100 clamp,
             /// 0=off, mapped to Qualcomm's 0..4.0 display scale. AI Detail ALSO has
             /// its own distinct state, validator, renderer and runtime diagnosis; when
             /// wave-4 Specular Detail is also on, wave-4 governs that one renderer.</summary>
@@ -1176,7 +1176,7 @@ namespace SelvoNor.Interop
         }
 
         // -----------------------------------------------------------------------
-        // DXGI adapter topology (DS-030, v2.3.3): ONE authoritative listing for the
+        // DXGI adapter topology: ONE authoritative listing for the
         // main app.
         // -----------------------------------------------------------------------
         [StructLayout(LayoutKind.Sequential)]
