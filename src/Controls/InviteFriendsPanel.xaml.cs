@@ -69,7 +69,7 @@ public sealed partial class InviteFriendsPanel : UserControl
                 return;
             }
 
-            // The client never composes the URL (AR-23). No usable invite
+            // The client never composes the URL. No usable invite
             // link means the link stays hidden rather than falling back to a
             // default.
             _link = _vm.CaptureReferralShareLink(summary);

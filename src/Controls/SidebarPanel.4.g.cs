@@ -1,4 +1,4 @@
-// Generated part of SidebarPanel that the first commit's SidebarPanel*.g.cs pieces lack (issue 4):
+// Generated part of SidebarPanel that the first commit's SidebarPanel*.g.cs pieces lack:
 // the IComponentConnector members of SidebarPanel and of its x:Bind object, in the XAML compiler's form.
 #pragma warning disable 1591
 namespace SelvoNor.Controls

@@ -1,4 +1,4 @@
-// Generated part of SidebarPanel (issue 4): the Update_ steps that the first commit's pieces call but
+// Generated part of SidebarPanel: the Update_ steps that the first commit's pieces call but
 // none holds, each setting the elements that SidebarPanel.xaml binds to its path; the two-way write-backs
 // that the pieces' listeners call, each writing to the path whose Update_ step sets that slot.
 #pragma warning disable 1591

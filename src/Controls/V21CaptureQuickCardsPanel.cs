@@ -12,7 +12,7 @@ using SelvoNor.ViewModels;
 
 namespace SelvoNor.Controls;
 
-/// <summary>V21.1 画质 / 音频卡片：分辨率下拉、音源切换、移植到 ExpanderContainer 后直接托管入口区。</summary>
+/// <summary>画质 / 音频卡片：分辨率下拉、音源切换、移植到 ExpanderContainer 后直接托管入口区。</summary>
 public sealed class V21CaptureQuickCardsPanel : UserControl
 {
     private const double QuickFormatThreeColumnMinWidth = 420;

@@ -40,7 +40,7 @@ public sealed class V21ToolbarPill : UserControl
     private DispatcherTimer? _telemetryTimer;
     private bool _syncing;
 
-    // --- V2.3 multi-module sub-panel ---
+    // --- Multi-module sub-panel ---
     private readonly ComboBox _presetQuick;
     private readonly StackPanel _moduleRows;
     private readonly Button _holdBtn;
@@ -302,7 +302,7 @@ public sealed class V21ToolbarPill : UserControl
             RefreshState();
         };
 
-        // V2.9: quick-access module toggles, each with its glyph.
+        // Quick-access module toggles, each with its glyph.
         _moduleRows = new StackPanel { Spacing = 2 };
         foreach (var (module, glyph, _) in VideoEnhancementControls.QuickModules())
         {
@@ -585,7 +585,7 @@ public sealed class V21ToolbarPill : UserControl
 
             var state = PreviewVideoEnhancement.CurrentUserState;
 
-            // V2.5: preset names (custom slots + builtins, unified).
+            // Preset names (custom slots + builtins, unified).
             _presetChoices = VideoEnhancementControls.PresetChoices();
             var (_, _, activeCustom) = VideoEnhancementControls.CurrentPresetStatus();
             _presetQuick.ItemsSource = _presetChoices
@@ -595,7 +595,7 @@ public sealed class V21ToolbarPill : UserControl
                 ? _presetChoices.ToList().FindIndex(c => c.Custom != null && string.Equals(c.Custom.Name, activeCustom.Name, StringComparison.OrdinalIgnoreCase))
                 : _presetChoices.ToList().FindIndex(c => c.Builtin != null && (int)c.Builtin == state.Preset);
 
-            // V2.9: quick module toggles.
+            // Quick module toggles.
             foreach (var (module, _, toggle) in _moduleToggles)
             {
                 toggle.IsOn = VideoEnhancementControls.QuickModuleOn(module);

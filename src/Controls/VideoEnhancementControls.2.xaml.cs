@@ -27,7 +27,7 @@ public sealed partial class VideoEnhancementControls : UserControl
         (BeautyCard, BeautyBody, BeautyChevron),
         (CompareCard, CompareBody, CompareChevron),
         (RecordingCard, RecordingBody, RecordingChevron),
-        // v2.1: 虚拟摄像头控制卡 + 显示卡 + 性能详情卡
+        // 虚拟摄像头控制卡 + 显示卡 + 性能详情卡
         (VcamCard, VcamBody, VcamChevron),
         (DisplayCard, DisplayBody, DisplayChevron),
         (PerfDetailCard, PerfDetailBody, PerfDetailChevron),
@@ -92,7 +92,7 @@ public sealed partial class VideoEnhancementControls : UserControl
         }
     }
 
-    // v2.1 多语言：详情区卡片头部 & 静态标签的本地化文本。Refresh* 路径仍会
+    // 多语言：详情区卡片头部 & 静态标签的本地化文本。Refresh* 路径仍会
     // 覆盖其中动态内容（摘要等），这里设定的是静态头部与标签文本。
     private void ApplyCardLocalizedStrings()
     {
@@ -128,7 +128,7 @@ public sealed partial class VideoEnhancementControls : UserControl
         StrengthReasonCache = L10n.L("enh_panel/win/strength/unavailable");
     }
 
-    // v2.1：虚拟摄像头"如何在其他应用中使用"折叠说明的展开切换（不经 Mutate）。
+    // 虚拟摄像头"如何在其他应用中使用"折叠说明的展开切换（不经 Mutate）。
     private void OnVcamGuideToggleClick(object sender, RoutedEventArgs e)
     {
         _vcamGuideExpanded = !_vcamGuideExpanded;
@@ -154,7 +154,7 @@ public sealed partial class VideoEnhancementControls : UserControl
         Mutate(x => x with { CompareMode = on ? (x.CompareMode == 0 ? 2 : x.CompareMode) : 0 });
     }
 
-    // v2.1：虚拟摄像头开关。经共享控制器切换虚拟摄像头；控制器状态变化
+    // 虚拟摄像头开关。经共享控制器切换虚拟摄像头；控制器状态变化
     // 经 OnVcamStateChanged 同步本开关，二者无循环。
     private async void OnVcamOnToggled(object sender, RoutedEventArgs e)
     {
@@ -225,7 +225,7 @@ public sealed partial class VideoEnhancementControls : UserControl
             : L10n.L("enh_panel/off");
     }
 
-    // v2.1 显示：窗口缩放模式（fit/fill 单选组，互斥）。无需重建相机，故不经 RebuildPipeline。
+    // 显示：窗口缩放模式（fit/fill 单选组，互斥）。无需重建相机，故不经 RebuildPipeline。
     private void OnScaleModeClick(object sender, RoutedEventArgs e)
     {
         if (DataContext is not MainViewModel vm || sender is not FrameworkElement b) return;
@@ -238,7 +238,7 @@ public sealed partial class VideoEnhancementControls : UserControl
         RefreshDisplayCard(PreviewVideoEnhancement.CurrentUserState);
     }
 
-    // v2.1 显示：视频镜像。无需重建相机，故不经 Mutate 也不走 RebuildPipeline。
+    // 显示：视频镜像。无需重建相机，故不经 Mutate 也不走 RebuildPipeline。
     private void OnMirrorToggled(object sender, RoutedEventArgs e)
     {
         if (_isSyncingUi) return;
@@ -247,7 +247,7 @@ public sealed partial class VideoEnhancementControls : UserControl
         RefreshDisplayCard(PreviewVideoEnhancement.CurrentUserState);
     }
 
-    // v2.1 显示：刷新显示卡。缩放模式按钮读 MainViewModel.PreviewScaleMode；
+    // 显示：刷新显示卡。缩放模式按钮读 MainViewModel.PreviewScaleMode；
     // 镜像开关读 vm.IsMirrored；旋转摘要读快照。
     private void RefreshDisplayCard(EnhancementUserState s)
     {
@@ -359,7 +359,7 @@ public sealed partial class VideoEnhancementControls : UserControl
         }
         CompareSummaryText.Text = compareOn ? CompareLabel((PreviewVideoEnhancement.CompareKind)s.CompareMode) : L10n.L("enh_panel/off");
 
-        // v2.1：虚拟摄像头开关 + 录制输出源 + 显示
+        // 虚拟摄像头开关 + 录制输出源 + 显示
         RefreshVcamCard();
         RefreshRecordingSource();
         RefreshDisplayCard(s);
@@ -369,7 +369,7 @@ public sealed partial class VideoEnhancementControls : UserControl
         var hubCount = (compareOn ? 1 : 0) + (SinglePreviewVirtualCameraController.IsActive ? 1 : 0);
         ToolsCountText.Text = hubCount > 0 ? L10n.L("enh_panel/more_effects/count_win", hubCount) : string.Empty;
 
-        // v2.1 性能详情
+        // 性能详情
         PerfDetailSummaryText.Text = diag is { GpuP95Ms: > 0.01 } d ? $"P95 {Num1(d.GpuP95Ms)} ms" : string.Empty;
         var budgetLevel = pd?.BudgetDegradeLevel ?? 0;
         BudgetLadderText.Text = budgetLevel > 0
@@ -386,7 +386,7 @@ public sealed partial class VideoEnhancementControls : UserControl
         BeautyTitleText.Text = L10n.L("picture/menu/beauty");
     }
 
-    // v2.1 显卡能力自检卡
+    // 显卡能力自检卡
     private Border BuildGpuCapabilityCard()
     {
         // Automation IDs are fixed strings, so UI tests can locate these texts regardless of

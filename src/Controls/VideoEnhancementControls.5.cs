@@ -13,7 +13,7 @@ namespace SelvoNor.Controls;
 
 #pragma warning disable CS8618, CS8625
 
-/// <summary>视频增强面板（P1-D2 v10 骨架 + P1-D3 区块2-3 真实分块渲染）。</summary>
+/// <summary>视频增强面板（骨架 + 区块2-3 真实分块渲染）。</summary>
 public sealed partial class VideoEnhancementControls : UserControl
 {
     // ── D3 渲染分块 ───────────────────────────────────────────────────────
@@ -39,12 +39,12 @@ public sealed partial class VideoEnhancementControls : UserControl
         _isSyncingUi = true;
         try
         {
-            // ── 总开关 + 预设 → 面板头部（v11：顶部不再有"视频增强 · X"标题）
+            // ── 总开关 + 预设 → 面板头部（顶部不再有"视频增强 · X"标题）
             EnableToggle.IsOn = s.GlobalEnabled;
             MasterHintText.Visibility = s.GlobalEnabled
                 ? Microsoft.UI.Xaml.Visibility.Collapsed
                 : Microsoft.UI.Xaml.Visibility.Visible;
-            // Round 2 §2.5：关闭态 = 分区用"总开关开启时的样子"只读展示；开启态恢复用户
+            // 关闭态 = 分区用"总开关开启时的样子"只读展示；开启态恢复用户
             // 选择（保留各分区挂起的展开态——易用性只是视觉/隐藏层，绝不改用户状态）
             if (FlatSections && s.GlobalEnabled)
                 ApplyMasterGate(s, restoreControls: true);
@@ -229,7 +229,7 @@ public sealed partial class VideoEnhancementControls : UserControl
         SyncProUiFromState(s);
         RefreshDiagnosticsOnly();
         RefreshSliderAssists();
-        RefreshRound2(s);  // Round 2：使用预估行 + 启用门控 + 隔离/可用标注
+        RefreshRound2(s);  // 使用预估行 + 启用门控 + 隔离/可用标注
     }
 
     /// <summary>

@@ -18,7 +18,7 @@ using Microsoft.UI.Text;
 using Windows.System;
 namespace SelvoNor.Controls;
 
-/// <summary>v2.1 Pro 面板接线（从 VideoEnhancementControls 构造器拆出，降 InitializeComponent 字节风险）。纯方法体。</summary>
+/// <summary>Pro 面板接线（从 VideoEnhancementControls 构造器拆出，降 InitializeComponent 字节风险）。纯方法体。</summary>
 public sealed partial class VideoEnhancementControls
 {
     /// <summary>
@@ -38,7 +38,7 @@ public sealed partial class VideoEnhancementControls
             _fgDupCombo, _fgFpsCapCombo, _srWinAlgoCombo, _srTargetTierCombo, _srMotionSourceCombo, _srQualityTierCombo, _srDownscaleTargetCombo,
             _srEngineCombo, _rtxVsrTierCombo, _downscaleBackCombo, _aiDetailCombo, _ezActiveZoneCombo, _ezShapeCombo, _customPresetCombo, _gpuAdapterCombo, _gpuPriorityCombo, _displaySyncCombo })
             combo.FontSize = JDTypography.Caption;
-        // ── v2.4 抗锯齿 PRO 选项 ──
+        // ── 抗锯齿 PRO 选项 ──
         AutomationProperties.SetAutomationId(_aaAlgoCombo, "V24AaAlgoCombo");
         AutomationProperties.SetAutomationId(_aaQualityCombo, "V24AaQualityCombo");
         AutomationProperties.SetAutomationId(_aaTemporalCombo, "V24AaTemporalCombo");
