@@ -38,9 +38,9 @@ namespace SelvoNor.CoreLogic
         /// Fields for later options are appended after the zone 0 settings, so earlier offsets stay
         /// unchanged.
         /// </summary>
-        public int PauseFgDuringCompare;  // 0/1 /v3.9/
-        public int AiDetailLevel;         // 0..3 /v3.9: none/subtle/standard/vivid/
-        public int VendorFrameGen;       // 0/1 /v3.12/
+        public int PauseFgDuringCompare;  // 0/1
+        public int AiDetailLevel;         // 0..3 /none/subtle/standard/vivid/
+        public int VendorFrameGen;       // 0/1
         public float ExtraZone1X;
         public float ExtraZone1Y;
         public float ExtraZone1W;

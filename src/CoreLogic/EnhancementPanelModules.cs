@@ -3,7 +3,7 @@ using System.Linq;
 
 namespace SelvoNor.CoreLogic;
 
-/// <summary>단일 모듈의 표시 상태(A-13). 값은 switch와 실행 결과에서 파생된다.</summary>
+/// <summary>단일 모듈의 표시 상태. 값은 switch와 실행 결과에서 파생된다.</summary>
 public sealed record EnhancementModuleState(string Id, bool Requested, EnhancementModuleDisplayState State, string Reason, string? Note = null);
 
 /// <summary>

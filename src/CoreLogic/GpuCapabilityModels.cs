@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace SelvoNor.CoreLogic;
 
 // ============================================================
-// v2.4 Phase 2 — Shared capability detection + decision models (pure C#)
+// Shared capability detection + decision models (pure C#)
 // ============================================================
 
 /// <summary>
@@ -18,11 +18,11 @@ namespace SelvoNor.CoreLogic;
 /// <param name="HdrInputActive">Per-capture runtime fact: the source is HDR (renderer pref = SDR is NOT this signal).
 /// HDR10-class input is a fact Gen 1 honestly cannot bring back to SDR (its standard BT.2020 absent-transfer metadata
 /// normalizes to PQ inside d3d11on12); HLG-only inputs (the Switch 2 tested fixture) are allowed — preflight no longer
-/// degrades them on hardware claim alone, per the v2.2.3 BT.2020-absent compatibility, pending proof.</param>
-/// <param name="EnhancementEnabled">The user's <b>Enhancement</b> master switch (v2.6.1 UI redesign): ON splits the output
+/// degrades them on hardware claim alone, per the BT.2020-absent compatibility, pending proof.</param>
+/// <param name="EnhancementEnabled">The user's <b>Enhancement</b> master switch: ON splits the output
 /// into a separately-scalable enlarged video stage plus a native-resolution overlay canvas (higher enlarge reaches 4K+
-/// without denying Theme/FPS/HDR intent — the documented follow-up from modelession 022); OFF = the native 1x1:1 path
-/// (Plan A, primary branch, unchanged). The engine decides engage/reason from this intent fact like the other toggles.</param>
+/// without denying Theme/FPS/HDR intent); OFF = the native 1x1:1 path
+/// (primary branch, unchanged). The engine decides engage/reason from this intent fact like the other toggles.</param>
 public readonly record struct GpuUserRequest(
     int SrEngineMode,
     bool TrueHdrRequested,
@@ -34,7 +34,7 @@ public readonly record struct GpuUserRequest(
 /// <summary>
 /// The single point of truth answering "what did we decide and why?" — surfaced verbatim by the VC diag dump
 /// so a user report's `gpu_*` fields are explainable from the log alone (no UI needed). Every field has a
-/// CHECKED boolean guard at its single consumer (Phase 1 invariant — the pacer-caps constant-coupling lesson).
+/// CHECKED boolean guard at its single consumer (invariant — the pacer-caps constant-coupling lesson).
 /// </summary>
 public sealed record GpuCapabilityDecision(
     GpuVendorKind Vendor,

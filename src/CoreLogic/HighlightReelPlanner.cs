@@ -119,7 +119,7 @@ internal static class HighlightCutSnapper
 
     /// <summary>Micro-adjust a CLIP boundary to a nearby hard stop, else a
     /// low-motion boundary. Shared by both call sites because the founder's
-    /// round-2 feedback applied to every clip in a film, reel or shorts alike.</summary>
+    /// feedback applied to every clip in a film, reel or shorts alike.</summary>
     internal static double Snap(double t, Edge edge, double lower, double upper,
         int window, double valleyDropDb, Index? index)
     {
@@ -253,7 +253,7 @@ public static class HighlightReelPlanner
         double outSec = inSec + floorLength;
 
         // Snap within the event, keeping each boundary at least a second off
-        // the peak (round-2 #3).
+        // the peak.
         int window = policy.ReelSnapWindowSec;
         double snappedIn = HighlightCutSnapper.Snap(inSec, HighlightCutSnapper.Edge.InPoint,
             ev.Start, Math.Max(ev.Start, peak - 1), window, policy.ValleyDropDb, index);
