@@ -10,7 +10,7 @@ namespace TestPririlia;
 /// </summary>
 public sealed class PhoneSourceEntryPolicyTests
 {
-    // v1.5.13 new-tab entry-state contract:
+    // New-tab entry-state contract:
     //   Director     -> AddSource     (pick a source when mode picker is on)
     //   Error        -> Error         (recoverable-error banner)
     //   no transport -> Idle          (resting cards)
