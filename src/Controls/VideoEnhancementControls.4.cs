@@ -264,12 +264,12 @@ public sealed partial class VideoEnhancementControls
         PreviewVideoEnhancement.SetModuleEnabled(module, on);
     }
 
-    private void ApplyRound2Layout()
+    private void ApplyFlatLayout()
     {
         // The flag is set before building, so the pickers are built and PresetListChanged is
-        // subscribed only once per instance, however often RefreshRound2 runs.
-        if (_round2Applied || !FlatSections) { return; }
-        _round2Applied = true;
+        // subscribed only once per instance, however often RefreshFlatLayout runs.
+        if (_flatLayoutApplied || !FlatSections) { return; }
+        _flatLayoutApplied = true;
         BuildPresetPicker();
         BuildMyPresetsManager();
         BuildSplitPicker();
@@ -278,11 +278,11 @@ public sealed partial class VideoEnhancementControls
         PresetListChanged += OnPresetListChanged;
     }
 
-    private void RefreshRound2(EnhancementUserState s)
+    private void RefreshFlatLayout(EnhancementUserState s)
     {
         if (!FlatSections) { return; }
         // Layout must exist before the refreshes below touch the split picker and preset controls.
-        ApplyRound2Layout();
+        ApplyFlatLayout();
         PresetModifiedRow.Visibility = Visibility.Collapsed;
 
         StatusNumberText.Visibility = Visibility.Collapsed;

@@ -229,7 +229,7 @@ public sealed partial class VideoEnhancementControls : UserControl
         SyncProUiFromState(s);
         RefreshDiagnosticsOnly();
         RefreshSliderAssists();
-        RefreshRound2(s);  // 使用预估行 + 启用门控 + 隔离/可用标注
+        RefreshFlatLayout(s);  // 使用预估行 + 启用门控 + 隔离/可用标注
     }
 
     /// <summary>

@@ -177,7 +177,7 @@ public sealed partial class VideoEnhancementControls : UserControl
     TextBlock? _splitPickerText;
     StackPanel? _myPresetsList;
 
-    bool _round2Applied;
+    bool _flatLayoutApplied;
 
     /// <summary>
     /// Static like the other section flags: expand and collapse state is kept across instances for
