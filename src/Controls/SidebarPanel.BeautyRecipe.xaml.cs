@@ -19,7 +19,7 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
 
     /// <summary>
     /// Slider values come from the selected preset, or Natural when the id is null or unknown.
-    /// Smoothing is divided by 0.006, so 0.003 shows as 50. The other four are scaled by 100, so
+    /// Smoothing is divided by 0.006, so 0.3 shows as 50. The other four are scaled by 100, so
     /// 0.25 shows as 25.
     /// </summary>
     private double V2SkinSmoothingUi() => CurrentRecipeV2().Smoothing / 0.006;
