@@ -486,8 +486,10 @@ public sealed partial class CompositionGuides : UserControl
         GuideCanvas.Clip = new RectangleGeometry { Rect = new Rect(0, 0, ActualWidth, ActualHeight) };
         // The button turns orange whenever guides or either filter are on, even when nothing is
         // drawn because the control is inactive or locked.
-        GuideButton.Foreground = _config.IsActive || AppSettings.Instance.Get(ScanlinesKey, false) || AppSettings.Instance.Get(LcdGridKey, false)
-            ? new SolidColorBrush(Colors.Orange) : null;
+        if (_config.IsActive || AppSettings.Instance.Get(ScanlinesKey, false) || AppSettings.Instance.Get(LcdGridKey, false))
+            GuideButton.Foreground = new SolidColorBrush(Colors.Orange);
+        else
+            GuideButton.ClearValue(Control.ForegroundProperty);
         bool retroFilters = AppSettings.Instance.Get(ScanlinesKey, false);
         bool lcdFilter = AppSettings.Instance.Get(LcdGridKey, false);
         // Drawing needs all of these: DrawGuides, IsActive, IsProUnlocked, and at least one of
