@@ -370,6 +370,7 @@ public sealed partial class ProColorStudioControl : UserControl
             {
                 vm.SetLutEnabled(!vm.IsLutEnabled);
                 RefreshLutSection();
+                SyncSectionHeadersAndEyes();
             }
             return;
         }
@@ -401,6 +402,7 @@ public sealed partial class ProColorStudioControl : UserControl
             {
                 vm.SetLutEnabled(false);
                 RefreshLutSection();
+                SyncSectionHeadersAndEyes();
             }
             return;
         }
