@@ -46,10 +46,9 @@ namespace SelvoNor.Controls
             BindToPanel(monitoringToolsButton, ContentControl.ContentProperty, nameof(MonitoringToolsText), BindingMode.OneWay);
             BindToPanel(statusCard, UIElement.VisibilityProperty, nameof(StatusCardVisibility), BindingMode.OneWay);
             BindToPanel(quickCardsPanel, UIElement.VisibilityProperty, nameof(SingleViewVisibility), BindingMode.OneWay);
-            // This expander is bound OneTime, so it keeps the visibility it had when the binding
-            // was set and does not follow later switches between single-view and director mode,
-            // unlike its siblings.
-            BindToPanel(singleViewExpander1, UIElement.VisibilityProperty, nameof(SingleViewVisibility), BindingMode.OneTime);
+            // This expander is bound OneWay, so like its siblings it follows later switches
+            // between single-view and director mode.
+            BindToPanel(singleViewExpander1, UIElement.VisibilityProperty, nameof(SingleViewVisibility), BindingMode.OneWay);
             BindToPanel(singleViewExpander2, UIElement.VisibilityProperty, nameof(SingleViewVisibility), BindingMode.OneWay);
             BindToPanel(directorCard, UIElement.VisibilityProperty, nameof(DirectorVisibility), BindingMode.OneWay);
             BindToPanel(singleViewExpander3, UIElement.VisibilityProperty, nameof(SingleViewVisibility), BindingMode.OneWay);
