@@ -232,9 +232,8 @@ namespace SelvoNor.Controls
             AudioDeviceCombo.SelectionChanged += AudioDeviceCombo_SelectionChanged;
             panel.Children.Add(AudioDeviceCombo);
 
-            AudioLevelBar = new ProgressBar();
-            // The bar uses the default ProgressBar range of 0..100, while the meter code sets
-            // values in the range 0..1.
+            AudioLevelBar = new ProgressBar { Maximum = 1 };
+            // The bar uses a range of 0..1, matching the values the meter code sets.
             AudioLevelBar.SetBinding(RangeBase.ValueProperty, OneWay("AudioLevelPercent"));
             panel.Children.Add(AudioLevelBar);
 
@@ -560,14 +559,13 @@ namespace SelvoNor.Controls
         {
             get
             {
-                // This returns null until the hint text exists, because the brush is looked up in
-                // that element's resources.
+                // This returns null until the hint text exists.
                 if (FourKCapabilityHintText == null)
                     return null;
 
                 return ViewModel.FourKCapabilityWarningActive
-                    ? (Brush)FourKCapabilityHintText.Resources["SystemFillColorCautionBrush"]
-                    : (Brush)FourKCapabilityHintText.Resources["TextFillColorSecondaryBrush"];
+                    ? (Brush)Application.Current.Resources["SystemFillColorCautionBrush"]
+                    : (Brush)Application.Current.Resources["TextFillColorSecondaryBrush"];
             }
         }
 
