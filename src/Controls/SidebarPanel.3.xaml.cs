@@ -171,10 +171,12 @@ public sealed partial class SidebarPanel : UserControl, INotifyPropertyChanged
             // The displayed total adds the running session on top of the stored cumulative time,
             // so the shown value includes the current session.
             var total = cumulative + current;
-            // Hours is the hours component, not TotalHours, so from 24 hours up the day part is
-            // dropped. For example, 25:03:07 shows as "1:03:07". Below one hour it shows as
+            // Hours are counted from TotalHours, so days fold into the hour count. For example,
+            // 1.01:03:07 shows as "25:03:07". Below one hour it shows as
             // "mm:ss", for example "07:45".
-            return total.Hours > 0 ? total.ToString(@"h\:mm\:ss") : total.ToString(@"mm\:ss");
+            return total.TotalHours >= 1
+                ? $"{(long)total.TotalHours}:{total.Minutes:D2}:{total.Seconds:D2}"
+                : total.ToString(@"mm\:ss");
         }
     }
 
