@@ -511,6 +511,11 @@ namespace SelvoNor.Controls
         {
             L10n.LanguageChanged += OnLanguageChanged;
             HighlightDetectionService.Shadow.SessionFinished += _onSessionFinished;
+            if (_observedVm != null)
+            {
+                _observedVm.PropertyChanged -= OnViewModelPropertyChanged;
+                _observedVm.PropertyChanged += OnViewModelPropertyChanged;
+            }
             // The timer is created once and reused across Loaded/Unloaded cycles. Tick is added
             // here and removed on unload, so the handler stays attached only once.
             _pulseTimer ??= new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(250) };
