@@ -214,7 +214,7 @@ public sealed class V21TopCommandBar : UserControl
             Orientation = Orientation.Horizontal,
             Spacing = 6,
             VerticalAlignment = VerticalAlignment.Center,
-            Children = { inboxButton },
+            Children = { inboxButton, guideButton },
         };
 
         // The status strip takes the star column and scrolls sideways when crowded, so the Auto
