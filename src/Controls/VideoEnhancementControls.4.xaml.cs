@@ -18,6 +18,8 @@ public sealed partial class VideoEnhancementControls : UserControl
 
         // If the category is not in the ordered list, the first category is used.
         int categoryIndex = Math.Max(0, categories.ToList().IndexOf(_lutCategory));
+        if (categories.Count > 0)
+            _lutCategory = categories[categoryIndex];
         // The combo index is set under _lutSyncing, so OnLutCategoryChanged ignores it and does
         // not call RebuildLutList again.
         _lutSyncing = true;
