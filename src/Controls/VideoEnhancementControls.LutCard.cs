@@ -78,10 +78,11 @@ public sealed partial class VideoEnhancementControls
     {
         var vm = DataContext as MainViewModel;
         RefreshLutHeader();
-        // Every refresh collapses the body and resets the chevron, so expansion is not carried
-        // across refreshes here.
-        LutBody.Visibility = Visibility.Collapsed;
-        LutChevron.Glyph = "\uE76C";
+        // The body and chevron follow the card's stored expansion, so a refresh keeps what the
+        // user chose; without a view model the body is collapsed.
+        bool expanded = vm is not null && s_lutExpanded;
+        LutBody.Visibility = expanded ? Visibility.Visible : Visibility.Collapsed;
+        LutChevron.Glyph = expanded ? "\uE70D" : "\uE76C";
         // Header has already been refreshed, so a missing view model leaves only the collapsed
         // header.
         if (vm is null) return;
