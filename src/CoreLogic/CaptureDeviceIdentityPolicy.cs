@@ -188,7 +188,7 @@ public static class CaptureDeviceIdentityPolicy
         // The result runs from VID_ up to the next '&' after the PID, or at most 4 characters past
         // "PID_". Example: "USB\VID_1234&PID_5678&MI_00" gives "VID_1234&PID_5678".
         var end = value.IndexOf('&', pidIndex + 4);
-        if (end < 0)
+        if (end < 0 || end > pidIndex + 8)
             end = Math.Min(value.Length, pidIndex + 8);
         return value[vidIndex..end];
     }
