@@ -83,8 +83,7 @@ public static class CaptureSignalHealthPolicy
     public static bool IsFirstFrameTimedOut(double generationAgeSeconds)
     {
         return generationAgeSeconds >= FirstFrameGraceSeconds
-            && !double.IsNaN(generationAgeSeconds)
-            && !double.IsInfinity(generationAgeSeconds);
+            && !double.IsNaN(generationAgeSeconds);
     }
 
     /// <summary>
