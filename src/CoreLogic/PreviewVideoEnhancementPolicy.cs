@@ -630,15 +630,14 @@ public static class PreviewVideoEnhancementPolicy
         scaleFit = Math.Max(1.0, scaleFit);
 
         // Each edge stays between the source size and the texture limit; the limit is first
-        // clamped to 2048 to 16384. A source edge above the limit makes the clamp's minimum exceed
-        // its maximum.
+        // clamped to 2048 to 16384. A source edge above the limit is reduced to the limit.
         var outW = Math.Clamp(
             (int)Math.Round(sourceWidth * scaleFit),
-            sourceWidth,
+            Math.Min(sourceWidth, extent),
             extent);
         var outH = Math.Clamp(
             (int)Math.Round(sourceHeight * scaleFit),
-            sourceHeight,
+            Math.Min(sourceHeight, extent),
             extent);
         return (outW, outH);
     }
