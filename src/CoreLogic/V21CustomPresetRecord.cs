@@ -77,6 +77,14 @@ public static partial class V21CustomPresetStore
     /// </summary>
     public static List<V21CustomPresetRecord> Load(string? path = null)
     {
+        return TryLoad(path) ?? new List<V21CustomPresetRecord>();
+    }
+
+    /// <summary>
+    /// Like Load, but returns null when the file exists and cannot be read or parsed.
+    /// </summary>
+    private static List<V21CustomPresetRecord>? TryLoad(string? path)
+    {
         var target = path ?? DefaultStorePath;
         if (string.IsNullOrWhiteSpace(target) || !File.Exists(target))
         {
@@ -96,7 +104,7 @@ public static partial class V21CustomPresetStore
         }
         catch
         {
-            return new List<V21CustomPresetRecord>();
+            return null;
         }
     }
 
@@ -126,7 +134,11 @@ public static partial class V21CustomPresetStore
         // Names are stored trimmed, so " Film " and "film" refer to the same preset.
         var cleanName = preset.Name.Trim();
 
-        var existing = Load(target);
+        var existing = TryLoad(target);
+        if (existing is null)
+        {
+            return false;
+        }
         var idx = existing.FindIndex(p => string.Equals(p.Name, cleanName, StringComparison.OrdinalIgnoreCase));
         var stamped = preset with { Name = cleanName };
 
