@@ -21,10 +21,10 @@ public static class WeChatNavigationPolicy
             try
             {
                 // Malformed escapes throw UriFormatException, which rejects the whole query.
-                var key = Uri.UnescapeDataString(split < 0 ? pair : pair[..split])
-                    .Replace('+', ' ');
-                var value = split < 0 ? "" : Uri.UnescapeDataString(pair[(split + 1)..])
-                    .Replace('+', ' ');
+                var key = Uri.UnescapeDataString((split < 0 ? pair : pair[..split])
+                    .Replace('+', ' '));
+                var value = split < 0 ? "" : Uri.UnescapeDataString(pair[(split + 1)..]
+                    .Replace('+', ' '));
                 if (!string.Equals(key, name, StringComparison.OrdinalIgnoreCase)) continue;
                 // A repeated name yields null, so neither copy can be the one trusted.
                 if (found is not null) return null; // duplicate semantics are rejected
