@@ -251,11 +251,11 @@ public static class WindowsEnhancementModuleAdapter
 
                 return values;
             case "superResolution":
-                // This moves native or override-6 values to the viewport pair, which InferSwitches
-                // reads as on because the mode is no longer native.
-                if (values.ResolutionMode == ResolutionNativeClean ||
-                    values.OutputResolutionOverride ==
-                        6)
+                // This moves native values with override 0 or 6 to the viewport pair, which
+                // InferSwitches reads as on because the mode is no longer native.
+                if (values.ResolutionMode == ResolutionNativeClean &&
+                    (values.OutputResolutionOverride == 0 ||
+                     values.OutputResolutionOverride == 6))
                 {
                     return values with
                     {
