@@ -38,8 +38,8 @@ public static class LocalizedUrls
     {
         get
         {
-            // Uses the UI culture, not the app language, unlike SiteRoot; the two can disagree.
-            var language = CultureInfo.CurrentUICulture.Name.Replace('_', '-').ToLowerInvariant();
+            // Uses the app language, like SiteRoot, so the two agree.
+            var language = L10n.GetCurrentLanguage().Replace('_', '-').ToLowerInvariant();
             // zh-TW and zh-HK count as Traditional even without a script tag.
             var isTraditionalChinese = language.StartsWith("zh-hant")
                 || language is "zh-tw" or "zh-hk";
@@ -57,7 +57,7 @@ public static class LocalizedUrls
     {
         get
         {
-            // Only this property follows the app language from L10n; the others use the UI
+            // This property and WebLocale follow the app language from L10n; the others use the UI
             // culture.
             var language = L10n.GetCurrentLanguage().Replace('_', '-').ToLowerInvariant();
             // Plain "zh" or "zh-sg" are not matched, so they use the global site.
