@@ -1952,8 +1952,12 @@ internal static class PreviewVideoEnhancement
             pro.FrameGenAlgorithm);
 
         // Commit the preset's own zone set in one Apply.
+        CaptureCore.VideoEnhancementConfigV21 priorCurrent;
+        CaptureCore.WindowsProEnhancementConfigV1 priorPro;
         lock (Sync)
         {
+            priorCurrent = _current;
+            priorPro = _proConfig;
             // _current is replaced directly, without Apply. CommitExclusionZoneList then reads it
             // back through CurrentConfig and performs the single Apply, so the record's base
             // settings and zones reach the engine together.
@@ -1974,7 +1978,17 @@ internal static class PreviewVideoEnhancement
                 incoming.Add(V21WindowsProPolicy.ClampZone(z.X, z.Y, z.W, z.H, z.Shape, z.Feather));
             }
         }
-        return CommitExclusionZoneList(incoming, 0);
+        bool committed = CommitExclusionZoneList(incoming, 0);
+        if (!committed)
+        {
+            lock (Sync)
+            {
+                _current = priorCurrent;
+                _proConfig = priorPro;
+            }
+            StateChanged?.Invoke();
+        }
+        return committed;
     }
 
     // Console scenario dispatch and D3D11 backend truth.
@@ -2686,10 +2700,11 @@ internal static class PreviewVideoEnhancement
                 // The live engine already runs this exact base config, so only Pro fields can
                 // differ. Pushing Pro alone avoids a base re-apply and the usage and status churn
                 // it would cause. It is skipped while waiting for a renderer, because then no Pro
-                // push could land.
+                // push could land, and when the renderer epoch changed since the last base apply.
                 if (priorCore.Enabled != 0
                     && ToEngineBase(in priorCore) == engine
-                    && !IsWaitingForRenderer)
+                    && !IsWaitingForRenderer
+                    && RendererEpochCurrent())
                 {
                     // Pro-only change on a live engine: push the Pro config
                     // without re-applying the base config.
@@ -2812,6 +2827,24 @@ internal static class PreviewVideoEnhancement
         if (!CurrentUserState.GlobalEnabled)
         {
             SetGlobalEnabled(true);
+        }
+    }
+
+    private static bool RendererEpochCurrent()
+    {
+        ulong pushed;
+        lock (Sync) pushed = _lastAppliedRendererEpoch;
+        try
+        {
+            return pushed != 0 && CaptureCore.cc_get_lut_renderer_epoch() == pushed;
+        }
+        catch (DllNotFoundException)
+        {
+            return false;
+        }
+        catch (EntryPointNotFoundException)
+        {
+            return false;
         }
     }
 
