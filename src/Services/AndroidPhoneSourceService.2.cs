@@ -45,25 +45,31 @@ namespace SelvoNor.Services
             double processStartedAt = MonotonicSeconds();
             bool stabilityCandidate = false;
             bool processedFirstVideoFrame = false;
+            int reassembledLength = 0;
             try
             {
                 while (true)
                 {
-                    // Only the fixed prefix is read first, because the full packet length is known
-                    // only from it; the rest of the packet is read into the same buffer right
-                    // after.
-                    await stream.ReadExactlyAsync(header.AsMemory(0, PririliaLinkProtocol.PrefixLength), cancellationToken);
-                    ReadOnlySpan<byte> headerBytes = header;
-                    var length = PririliaLinkProtocol.RequiredPacketLength(headerBytes);
-                    // The buffer only ever grows, so a later short packet reuses the larger array
-                    // and never reallocates.
-                    if (length > header.Length)
+                    var length = reassembledLength;
+                    reassembledLength = 0;
+                    if (length == 0)
                     {
-                        Array.Resize(ref header, length);
+                        // Only the fixed prefix is read first, because the full packet length is known
+                        // only from it; the rest of the packet is read into the same buffer right
+                        // after.
+                        await stream.ReadExactlyAsync(header.AsMemory(0, PririliaLinkProtocol.PrefixLength), cancellationToken);
+                        ReadOnlySpan<byte> headerBytes = header;
+                        length = PririliaLinkProtocol.RequiredPacketLength(headerBytes);
+                        // The buffer only ever grows, so a later short packet reuses the larger array
+                        // and never reallocates.
+                        if (length > header.Length)
+                        {
+                            Array.Resize(ref header, length);
+                        }
+                        await stream.ReadExactlyAsync(
+                            header.AsMemory(PririliaLinkProtocol.PrefixLength, length - PririliaLinkProtocol.PrefixLength),
+                            cancellationToken);
                     }
-                    await stream.ReadExactlyAsync(
-                        header.AsMemory(PririliaLinkProtocol.PrefixLength, length - PririliaLinkProtocol.PrefixLength),
-                        cancellationToken);
                     // Only the first length bytes are decoded, because the buffer may be larger
                     // than this packet after an earlier resize.
                     var packet = PririliaLinkProtocol.DecodePacket(header.AsSpan(0, length));
@@ -198,14 +204,15 @@ namespace SelvoNor.Services
                             if (fragment.Payload.HasValue)
                             {
                                 // A completed fragment set is re-encoded into the header buffer.
-                                // The next loop pass then reads into that new array, which is
-                                // sized exactly to the rebuilt packet and grows again if needed.
+                                // The next loop pass then decodes the rebuilt packet from that new
+                                // array before reading again; the array grows again if needed.
                                 header = PririliaLinkProtocol.EncodePacket(new PririliaLinkPacket(
                                     fragment.PayloadKind,
                                     fragment.Flags,
                                     fragment.Sequence,
                                     fragment.PresentationTimestampUs,
                                     fragment.Payload.Value));
+                                reassembledLength = header.Length;
                             }
                             break;
                         case PririliaLinkPayloadKind.Ping:
