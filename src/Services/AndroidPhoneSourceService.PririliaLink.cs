@@ -344,6 +344,7 @@ public sealed partial class AndroidPhoneSourceService : IAsyncDisposable
                                             // Logs once per attempt, not once per frame.
                                             if (streamingLogged) return;
                                             streamingLogged = true;
+                                            hasEstablishedStream = true;
                                             Logger.Log(
                                                 "AndroidPhoneSource",
                                                 secureInvitation is null
