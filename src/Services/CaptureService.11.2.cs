@@ -106,6 +106,7 @@ namespace SelvoNor.Services
             }
 
             AndroidPhoneSourceService phoneSource = null;
+            bool nativeGraphUnpublished = false;
             try
             {
                 // Checked before the recording test so a start already superseded reports
@@ -149,10 +150,11 @@ namespace SelvoNor.Services
                         $"Native phone source failed hr=0x{hr:X8}");
                 }
 
+                nativeGraphUnpublished = true;
                 // Last ownership check before state becomes public; if superseded here the catch
-                // stops the managed source, while the native graph just started is not stopped by
-                // this method.
+                // stops both the native graph just started and the managed source.
                 EnsurePhoneSourceTransitionCurrent(transitionOwner, cancellationToken);
+                nativeGraphUnpublished = false;
                 // Backend is set before the event and IsCapturing so handlers reading the service
                 // already see the phone backend.
                 _activeBackend = CaptureBackend.PhoneSource;
@@ -164,6 +166,8 @@ namespace SelvoNor.Services
             {
                 // phoneSource is null only when the failure happened before the managed start was
                 // attempted, so nothing needs undoing then.
+                if (nativeGraphUnpublished)
+                { StopUnpublishedPhoneSourceGraph(); }
                 if (phoneSource is not null)
                 { await phoneSource.StopAsync().ConfigureAwait(false); }
                 // The original exception, including the superseded OperationCanceledException,
