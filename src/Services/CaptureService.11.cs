@@ -54,11 +54,18 @@ public sealed partial class CaptureService : IDisposable
                                 SharingMode = MediaCaptureSharingMode.ExclusiveControl,
                             };
 
-                            await mc.InitializeAsync(init);
-                            var exactFormats = ExtractMCFormats(mc);
-                            DisposeTemporaryMediaCaptureOrPoison(
-                                mc,
-                                "exact-device format enumeration");
+                            List<MediaFormat> exactFormats;
+                            try
+                            {
+                                await mc.InitializeAsync(init);
+                                exactFormats = ExtractMCFormats(mc);
+                            }
+                            finally
+                            {
+                                DisposeTemporaryMediaCaptureOrPoison(
+                                    mc,
+                                    "exact-device format enumeration");
+                            }
                             return exactFormats;
                         });
 
@@ -116,11 +123,18 @@ public sealed partial class CaptureService : IDisposable
                             StreamingCaptureMode = StreamingCaptureMode.Video,
                             SharingMode = MediaCaptureSharingMode.ExclusiveControl,
                         };
-                        await mc.InitializeAsync(init);
-                        var sourceGroupFormats = ExtractMCFormats(mc);
-                        DisposeTemporaryMediaCaptureOrPoison(
-                            mc,
-                            "SourceGroup format enumeration");
+                        List<MediaFormat> sourceGroupFormats;
+                        try
+                        {
+                            await mc.InitializeAsync(init);
+                            sourceGroupFormats = ExtractMCFormats(mc);
+                        }
+                        finally
+                        {
+                            DisposeTemporaryMediaCaptureOrPoison(
+                                mc,
+                                "SourceGroup format enumeration");
+                        }
                         return sourceGroupFormats;
                     });
         }
