@@ -344,10 +344,9 @@ public sealed partial class CaptureService : IDisposable
         BlockingCollection<WriteItem> queue,
         WriteItem item)
     {
-        // TryEnter rather than Enter: a producer never blocks behind writer admission; a busy lock
-        // drops the item and the caller sees false.
-        if (!Monitor.TryEnter(_writerAdmissionLock))
-            return false;
+        // Enter rather than TryEnter: a producer waits briefly behind writer admission so a busy
+        // lock does not drop the item.
+        Monitor.Enter(_writerAdmissionLock);
 
         try
         {
