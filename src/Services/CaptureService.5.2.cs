@@ -60,8 +60,8 @@ namespace SelvoNor.Services
             }
 
             // Use the device supplied by the caller, otherwise the current device.
-            if (_currentDevice == null) { Logger.Log("Capture", "ForceHardReconnect: No current device"); return; }
             var device = deviceOverride ?? _currentDevice;
+            if (device == null) { Logger.Log("Capture", "ForceHardReconnect: No current device"); return; }
             int w = _requestedWidth, h = _requestedHeight;
             double fps = _requestedFps;
             Logger.Log("Capture", $"═══ FORCE HARD RECONNECT: {device.Name} ═══");
