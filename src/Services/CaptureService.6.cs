@@ -153,11 +153,11 @@ public sealed partial class CaptureService : IDisposable
                     bool filterActive = item.Recipe?.Bytes != null && item.Recipe.Strength > 0f ||
                         item.Beauty != null || item.Brightness != 0f || item.Contrast != 1f ||
                         item.Saturation != 1f;
-                    if (item.IsVideo && item.SoftwareSession != 0 && !filterActive)
+                    if (item.IsVideo && item.SoftwareSession != 0 && (!filterActive || item.Recipe is null))
                     {
                         // Frames already inside the processor are written before this unfiltered
                         // frame, so output stays in timestamp order. The processor is then
-                        // released until a filter is active again.
+                        // released until a filter with a committed recipe is active again.
                         DrainGpu();
                         processor.Dispose();
                         pending.Clear();
