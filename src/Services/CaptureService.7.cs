@@ -278,11 +278,11 @@ public sealed partial class CaptureService : IDisposable
                 // GPU MJPEG decoder may produce stride != width*bpp
                 try
                 {
-                    ulong strideValue = current.GetUInt64(MF_MT_DEFAULT_STRIDE);
-                    // The low 32 bits are reinterpreted as a signed int, and a negative stride
+                    uint strideValue = current.GetUInt32(MF_MT_DEFAULT_STRIDE);
+                    // The 32-bit value is reinterpreted as a signed int, and a negative stride
                     // means bottom-up rows. For example, 0xFFFFE200 gives -7680, a 1920-wide BGRA
                     // frame stored bottom-up.
-                    _mfStride = (int)(uint)(strideValue & 0xFFFFFFFF); // Low 32-bit = stride
+                    _mfStride = unchecked((int)strideValue); // 32-bit value = stride
                 }
                 catch { _mfStride = 0; }
 
