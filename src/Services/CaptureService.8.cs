@@ -125,8 +125,7 @@ namespace SelvoNor.Services
                 var manufacturer = Registry.GetValue(biosKey, "SystemManufacturer", "") as string ?? "";
                 if (manufacturer.Contains("Parallels", StringComparison.OrdinalIgnoreCase) ||
                     manufacturer.Contains("innotek", StringComparison.OrdinalIgnoreCase) ||
-                    manufacturer.Contains("VMware", StringComparison.OrdinalIgnoreCase) ||
-                    manufacturer.Contains("Microsoft Corporation", StringComparison.OrdinalIgnoreCase))
+                    manufacturer.Contains("VMware", StringComparison.OrdinalIgnoreCase))
                 {
                     return true;
                 }
