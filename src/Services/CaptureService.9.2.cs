@@ -239,15 +239,35 @@ namespace SelvoNor.Services
                 foreach (var sg in sourceGroups)
                 {
                     // The match is a name heuristic: the first group whose display name mentions
-                    // USB or camera, or appears in the device id, is accepted. The group itself is
-                    // then not passed on. FinalizeMCAsync uses whatever _mediaCapture is currently
-                    // published.
+                    // USB or camera, or appears in the device id, is accepted. A new owner is
+                    // initialized on that group and published before FinalizeMCAsync runs.
                     var isUsb = sg.DisplayName.Contains("Usb", StringComparison.OrdinalIgnoreCase) ||
                                sg.DisplayName.Contains("Camera", StringComparison.OrdinalIgnoreCase) ||
-                               device.WinRTDeviceId.Contains(sg.DisplayName, StringComparison.OrdinalIgnoreCase);
+                               device.WinRTDeviceId?.Contains(sg.DisplayName, StringComparison.OrdinalIgnoreCase) == true;
                     if (!isUsb) continue;
 
                     EnsureCaptureSessionCurrent(captureSession, "source_group_match");
+                    var failedOwner = Interlocked.Exchange(ref _mediaCapture, null);
+                    if (failedOwner is not null)
+                    {
+                        await failedOwner.DisposeOwnerAsync().ConfigureAwait(false);
+                    }
+                    var mc = CreatePrimaryMediaCaptureOwner();
+                    await mc.InitializeAsync(new MediaCaptureInitializationSettings
+                    {
+                        SourceGroup = sg,
+                        StreamingCaptureMode = StreamingCaptureMode.Video,
+                        MemoryPreference = MediaCaptureMemoryPreference.Cpu,
+                        MediaCategory = MediaCategory.Other,
+                        SharingMode = MediaCaptureSharingMode.SharedReadOnly,
+                        AudioProcessing = AudioProcessing.Default
+                    });
+                    EnsureCaptureSessionCurrent(captureSession, "source_group_initialized");
+                    if (!_mediaCaptureOwnerDomain.TryPublish(captureSession.Generation, () => { _mediaCapture = mc; }))
+                    {
+                        await mc.DisposeOwnerAsync().ConfigureAwait(false);
+                        EnsureCaptureSessionCurrent(captureSession, "source_group_owner_register");
+                    }
                     // The first matching group decides the result; later groups are never tried.
                     return await FinalizeMCAsync(w, h, fps, preferredPixelFormat, captureSession);
                 }
@@ -267,6 +287,7 @@ namespace SelvoNor.Services
         private async Task<bool> TryMCWithDeviceIdAsync(string deviceId, int w, int h, double fps,
             string preferredPixelFormat, CaptureSessionSnapshot captureSession)
         {
+            bool finalizing = false;
             try
             {
                 EnsureCaptureSessionCurrent(captureSession, "device_id_begin");
@@ -296,9 +317,10 @@ namespace SelvoNor.Services
                 }
                 // FinalizeMCAsync reads _mediaCapture again instead of using mc, so it only
                 // proceeds with the published owner.
+                finalizing = true;
                 return await FinalizeMCAsync(w, h, fps, preferredPixelFormat, captureSession);
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!finalizing || ex is SelvoNor.CaptureSessionCancelledException)
             {
                 Logger.Log("Capture", "DeviceId MC failed: " + ex.Message);
             }
