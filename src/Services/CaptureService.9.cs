@@ -479,6 +479,8 @@ namespace SelvoNor.Services
                         else
                         {
                             this._isNativeCaptureCardAudioActive = true;
+                            nativeAudioStarted = true;
+                            nativeAudioId = selectedAudioId;
                             this.BindNativeAudioToCurrentDeviceSession();
                             // Gain defaults to 1.8 and is clamped to 0.5 through 4.0. Volume is a
                             // 0 to 100 percent setting passed as a fraction, for example 75
