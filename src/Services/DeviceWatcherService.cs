@@ -345,7 +345,8 @@ public sealed class DeviceWatcherService : IDisposable
                 // A VID/PID match against a DirectShow path takes priority. Only then does
                 // identity matching run, and only on entries lacking a WinRT ID.
                 var existingByVidPid = VideoDevices.FirstOrDefault(d =>
-                    !string.IsNullOrEmpty(d.DevicePath) && HasMatchingVidPid(d.DevicePath, info.Id));
+                    !string.IsNullOrEmpty(d.DevicePath) && HasMatchingVidPid(d.DevicePath, info.Id)
+                    && (d.WinRTDeviceId == null || d.WinRTDeviceId == info.Id));
                 var existingByName = existingByVidPid ?? VideoDevices.FirstOrDefault(d =>
                     CanMergeWinRtIdentity(d, info.Name, info.Id));
 
@@ -414,7 +415,8 @@ public sealed class DeviceWatcherService : IDisposable
                 }
 
                 var existingByVidPid = AudioDevices.FirstOrDefault(d =>
-                    !string.IsNullOrEmpty(d.DevicePath) && HasMatchingVidPid(d.DevicePath, info.Id));
+                    !string.IsNullOrEmpty(d.DevicePath) && HasMatchingVidPid(d.DevicePath, info.Id)
+                    && (d.WinRTDeviceId == null || d.WinRTDeviceId == info.Id));
                 var existingByName = existingByVidPid ?? AudioDevices.FirstOrDefault(d =>
                     CanMergeWinRtIdentity(d, info.Name, info.Id));
 
@@ -541,7 +543,8 @@ public sealed class DeviceWatcherService : IDisposable
             // Match by VID/PID from DevicePath (DShow devices have USB paths)
             var existing = VideoDevices.FirstOrDefault(d =>
                 !string.IsNullOrEmpty(d.DevicePath) &&
-                HasMatchingVidPid(d.DevicePath, info.Id)) ??
+                HasMatchingVidPid(d.DevicePath, info.Id) &&
+                (d.WinRTDeviceId == null || d.WinRTDeviceId == info.Id)) ??
                 VideoDevices.FirstOrDefault(d =>
                     CanMergeWinRtIdentity(d, info.Name, info.Id));
 
@@ -889,7 +892,8 @@ public sealed class DeviceWatcherService : IDisposable
             // Match by VID/PID from DevicePath (DShow devices have USB paths)
             var existing = AudioDevices.FirstOrDefault(d =>
                 !string.IsNullOrEmpty(d.DevicePath) &&
-                HasMatchingVidPid(d.DevicePath, info.Id)) ??
+                HasMatchingVidPid(d.DevicePath, info.Id) &&
+                (d.WinRTDeviceId == null || d.WinRTDeviceId == info.Id)) ??
                 AudioDevices.FirstOrDefault(d =>
                     CanMergeWinRtIdentity(d, info.Name, info.Id));
 
