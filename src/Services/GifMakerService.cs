@@ -189,6 +189,7 @@ public sealed class GifMakerService
                 // GIF frame delay is expressed in hundredths of a second
                 var gifDelaySeconds = (ushort)Math.Max(1, 1000 / fps / 10);
                 SoftwareBitmap? lastBitmap = null;
+                var frameOpen = false;
 
                 // Open stream for writing
                 using (var stream = await outputFile.OpenAsync(FileAccessMode.ReadWrite))
@@ -260,6 +261,7 @@ public sealed class GifMakerService
                             // Step 3: Write frame to GIF encoder
                             encoder.SetSoftwareBitmap(decoded);
                             await encoder.BitmapProperties.SetPropertiesAsync(propertySet);
+                            frameOpen = false;
                             encodedFrameCount++;
 
                             // Only start another frame when a further source
@@ -274,6 +276,7 @@ public sealed class GifMakerService
                                     <= mediaClip.OriginalDuration)
                                 {
                                     await encoder.GoToNextFrameAsync();
+                                    frameOpen = true;
                                 }
                                 else
                                 {
@@ -293,7 +296,8 @@ public sealed class GifMakerService
                                 break;
                             }
 
-                            decoded.Dispose();
+                            lastBitmap?.Dispose();
+                            lastBitmap = decoded;
                             decoded = null;
                         }
                         catch (Exception ex)
@@ -343,6 +347,11 @@ public sealed class GifMakerService
 
                     // The GIF bytes are complete only after the flush. The move below must not
                     // happen before it.
+                    if (frameOpen && lastBitmap != null)
+                    {
+                        encoder.SetSoftwareBitmap(lastBitmap);
+                        await encoder.BitmapProperties.SetPropertiesAsync(propertySet);
+                    }
                     await encoder.FlushAsync();
                     Logger.Log("GIF", "Encoder flushed OK");
                 }
