@@ -288,7 +288,7 @@ namespace SelvoNor.Services
                 if (sourceProfile is not null)
                 {
                     // Render with the source's profile first; a Precise render
-                    // with the default profile is the fallback.
+                    // with the default profile is the fallback (portrait keeps its 1080x1920 profile).
                     failure = await composition.RenderToFileAsync(
                         pending,
                         MediaTrimmingPreference.Fast,
@@ -300,7 +300,9 @@ namespace SelvoNor.Services
                         await DeletePendingAsync(pending);
                         pending = await folder.CreateFileAsync(
                             Path.GetFileName(outputPath), CreationCollisionOption.ReplaceExisting);
-                        failure = await composition.RenderToFileAsync(pending, MediaTrimmingPreference.Precise);
+                        failure = portrait
+                            ? await composition.RenderToFileAsync(pending, MediaTrimmingPreference.Precise, sourceProfile)
+                            : await composition.RenderToFileAsync(pending, MediaTrimmingPreference.Precise);
                     }
                 }
                 else
