@@ -414,7 +414,8 @@ public sealed class InstantReplayService : IDisposable, IAsyncDisposable
         using var operation = await _lifecycle.TryEnterAsync(FinalizationTimeout);
         if (operation is null) return;
         _operationEpoch = operation.Epoch;
-        if (!await DrainFinalizationAsync()) return;
+        try { if (!await DrainFinalizationAsync()) return; }
+        catch (IOException ex) { Helpers.Logger.Error("Replay", ex, "Replay rotation retained its pending owner"); return; }
         // The epoch is checked again after waiting for the gate and the drain, because a stop may
         // have invalidated it in the meantime.
         if (!_lifecycle.IsCurrent(expectedEpoch) || !_lifecycle.IsCurrent(_operationEpoch) ||
@@ -989,11 +990,13 @@ public sealed class InstantReplayService : IDisposable, IAsyncDisposable
 
         if (_usesNativeCore)
         {
+            var liveSegmentFinalized = false;
             try
             {
                 // The live native segment has to be finalized before it can be opened as a clip. A
                 // fresh segment is started again on every return path below.
                 await FinalizeNativeSegmentAsync();
+                liveSegmentFinalized = true;
                 CheckOperation();
                 await WaitForStableMediaFileAsync(_currentNativeSegPath, 1500).ConfigureAwait(true);
                 CheckOperation();
@@ -1041,6 +1044,7 @@ public sealed class InstantReplayService : IDisposable, IAsyncDisposable
                     KeepCompletedSegment(_currentNativeSegPath);
                     _currentNativeSegPath = null;
                 }
+                liveSegmentFinalized = false;
                 StartRestartNativeCoreSegment();
                 CheckOperation();
                 _lastSaveTime = DateTime.UtcNow;
@@ -1053,6 +1057,15 @@ public sealed class InstantReplayService : IDisposable, IAsyncDisposable
                 Helpers.Logger.Error("Replay", ex, "NativeCore save failed");
                 StartFailed = true;
                 StartFailReason = "Replay save failed: " + ex.Message;
+                if (liveSegmentFinalized)
+                {
+                    if (!string.IsNullOrEmpty(_currentNativeSegPath) && File.Exists(_currentNativeSegPath))
+                    {
+                        KeepCompletedSegment(_currentNativeSegPath);
+                        _currentNativeSegPath = null;
+                    }
+                    StartRestartNativeCoreSegment();
+                }
                 return null;
             }
         }
@@ -1076,7 +1089,7 @@ public sealed class InstantReplayService : IDisposable, IAsyncDisposable
                 if (segments.Count == 0)
                 {
                     Helpers.Logger.Log("Replay", "No replay segments available");
-                    StartSinkWriterSegment();
+                    RestartSinkWriterSegment();
                     return null;
                 }
                 Helpers.Logger.Log("Replay", $"Saving replay (SinkWriter): last {seconds}s from {segments.Count} segments");
@@ -1091,7 +1104,7 @@ public sealed class InstantReplayService : IDisposable, IAsyncDisposable
                         lock (_completedSegments)
                             _completedSegments.Add(finalizedPath);
                     }
-                    StartSinkWriterSegment();
+                    RestartSinkWriterSegment();
                     return null;
                 }
                 TrimToLast(composition, total, seconds);
@@ -1104,7 +1117,7 @@ public sealed class InstantReplayService : IDisposable, IAsyncDisposable
                 Helpers.Logger.Log("Replay", $"✓ Replay saved (SinkWriter): {saved.Path} ({total.TotalSeconds:F0}s total → {seconds}s)");
                 if (!string.IsNullOrEmpty(finalizedPath) && File.Exists(finalizedPath))
                     KeepCompletedSegment(finalizedPath);
-                StartSinkWriterSegment();
+                RestartSinkWriterSegment();
                 CheckOperation();
                 _lastSaveTime = DateTime.UtcNow;
                 ReplaySaved?.Invoke(this, saved.Path);
@@ -1271,7 +1284,8 @@ public sealed class InstantReplayService : IDisposable, IAsyncDisposable
         using var operation = await _lifecycle.TryEnterAsync(FinalizationTimeout);
         if (operation is null) return;
         _operationEpoch = operation.Epoch;
-        if (!await DrainFinalizationAsync()) return;
+        try { if (!await DrainFinalizationAsync()) return; }
+        catch (IOException ex) { Helpers.Logger.Error("Replay", ex, "Replay rotation retained its pending owner"); return; }
         if (!_lifecycle.IsCurrent(expectedEpoch) || !_lifecycle.IsCurrent(_operationEpoch) ||
             !_isRunning || IsPausedForRecording) return;
         try
@@ -1331,7 +1345,8 @@ public sealed class InstantReplayService : IDisposable, IAsyncDisposable
         using var operation = await _lifecycle.TryEnterAsync(FinalizationTimeout);
         if (operation is null) return;
         _operationEpoch = operation.Epoch;
-        if (!await DrainFinalizationAsync()) return;
+        try { if (!await DrainFinalizationAsync()) return; }
+        catch (IOException ex) { Helpers.Logger.Error("Replay", ex, "Replay rotation retained its pending owner"); return; }
         if (!_lifecycle.IsCurrent(expectedEpoch) || !_lifecycle.IsCurrent(_operationEpoch) ||
             !_isRunning || IsPausedForRecording) return;
         try
@@ -1363,7 +1378,7 @@ public sealed class InstantReplayService : IDisposable, IAsyncDisposable
                 try { File.Delete(_completedSegments[0]); } catch { }
                 _completedSegments.RemoveAt(0);
             }
-            StartSinkWriterSegment();
+            RestartSinkWriterSegment();
             _segmentStartTime = DateTime.UtcNow;
             Helpers.Logger.Log("Replay", $"Buffer rotated - SinkWriter (segments: {_completedSegments.Count})");
         }
@@ -1373,6 +1388,14 @@ public sealed class InstantReplayService : IDisposable, IAsyncDisposable
             Helpers.Logger.Error("Replay", ex, "SinkWriter buffer rotation failed");
             try { SentrySdk.CaptureException(ex); } catch { }
         }
+    }
+
+    private void RestartSinkWriterSegment()
+    {
+        if (StartSinkWriterSegment()) return;
+        Helpers.Logger.Log("Replay", "SinkWriter replay segment failed to restart");
+        _rotationTimer?.Stop();
+        PublishStoppedStateSafely();
     }
 
     /// <summary>
