@@ -497,7 +497,15 @@ namespace SelvoNor.Services
             using var operation = await _lifecycle.TryEnterAsync(FinalizationTimeout);
             if (operation == null) return;
             _operationEpoch = operation.Epoch;
-            if (!await DrainFinalizationAsync()) return;
+            try
+            {
+                if (!await DrainFinalizationAsync()) return;
+            }
+            catch (IOException ex)
+            {
+                Helpers.Logger.Error("Replay", ex, "Replay rotation retained its pending owner");
+                return;
+            }
             // Re-checked after the waits: a stop, timeout or pause may have happened meanwhile.
             if (!_lifecycle.IsCurrent(expectedEpoch) || !_lifecycle.IsCurrent(_operationEpoch) ||
                 !_isRunning || IsPausedForRecording)
@@ -1077,12 +1085,14 @@ namespace SelvoNor.Services
 
             if (_usesNativeCore)
             {
+                bool segmentFinalized = false;
                 try
                 {
                     // The current segment is finalized first so it is a complete file to stitch. A
                     // new segment is started afterwards, so every successful native save also
                     // rotates.
                     await FinalizeNativeSegmentAsync();
+                    segmentFinalized = true;
                     CheckOperation();
                     await WaitForStableMediaFileAsync(_currentNativeSegPath);
                     CheckOperation();
@@ -1208,6 +1218,7 @@ namespace SelvoNor.Services
                         }
                         _currentNativeSegPath = null;
                     }
+                    segmentFinalized = false;
                     StartRestartNativeCoreSegment();
                     CheckOperation();
                     _lastSaveTime = DateTime.UtcNow;
@@ -1220,6 +1231,19 @@ namespace SelvoNor.Services
                     Helpers.Logger.Error("Replay", ex, "NativeCore save failed");
                     StartFailed = true;
                     StartFailReason = $"Replay save failed: {ex.Message}";
+                    if (segmentFinalized)
+                    {
+                        if (!string.IsNullOrEmpty(_currentNativeSegPath) &&
+                            System.IO.File.Exists(_currentNativeSegPath))
+                        {
+                            lock (_completedSegments)
+                            {
+                                _completedSegments.Add(_currentNativeSegPath);
+                            }
+                            _currentNativeSegPath = null;
+                        }
+                        StartRestartNativeCoreSegment();
+                    }
                     return null;
                 }
             }
@@ -1580,7 +1604,15 @@ namespace SelvoNor.Services
             using var operation = await _lifecycle.TryEnterAsync(FinalizationTimeout);
             if (operation == null) return;
             _operationEpoch = operation.Epoch;
-            if (!await DrainFinalizationAsync()) return;
+            try
+            {
+                if (!await DrainFinalizationAsync()) return;
+            }
+            catch (IOException ex)
+            {
+                Helpers.Logger.Error("Replay", ex, "Replay rotation retained its pending owner");
+                return;
+            }
             if (!_lifecycle.IsCurrent(expectedEpoch) || !_lifecycle.IsCurrent(_operationEpoch) ||
                 !_isRunning || IsPausedForRecording)
                 return;
@@ -1648,7 +1680,15 @@ namespace SelvoNor.Services
             using var operation = await _lifecycle.TryEnterAsync(FinalizationTimeout);
             if (operation == null) return;
             _operationEpoch = operation.Epoch;
-            if (!await DrainFinalizationAsync()) return;
+            try
+            {
+                if (!await DrainFinalizationAsync()) return;
+            }
+            catch (IOException ex)
+            {
+                Helpers.Logger.Error("Replay", ex, "Replay rotation retained its pending owner");
+                return;
+            }
             if (!_lifecycle.IsCurrent(expectedEpoch) || !_lifecycle.IsCurrent(_operationEpoch) ||
                 !_isRunning || IsPausedForRecording)
                 return;
