@@ -106,9 +106,30 @@ internal sealed class LinkMirrorTee
         if (restart == null) return;
         _ = Task.Run(async () =>
         {
-            try { await restart.StartAsync(width, height, fps, CancellationToken.None); }
-            catch (Exception ex) { Log?.Invoke("restart failed: " + ex.GetType().Name); End(EndReason.Failed); }
-            finally { lock (_gate) _restarting = false; }
+            var format = (width, height, fps);
+            try
+            {
+                while (true)
+                {
+                    await restart.StartAsync(format.width, format.height, format.fps, CancellationToken.None);
+                    // After each start, push the stored configuration and start again if the size moved on.
+                    byte[]? pushed = null;
+                    while (true)
+                    {
+                        byte[]? config;
+                        lock (_gate)
+                        {
+                            if (_video != restart) { _restarting = false; return; }
+                            if (_videoFormat.width != format.width || _videoFormat.height != format.height) { format = _videoFormat; break; }
+                            if (_lastConfiguration == pushed) { _restarting = false; return; }
+                            config = _lastConfiguration;
+                        }
+                        if (config != null) restart.SetConfiguration(config);
+                        pushed = config;
+                    }
+                }
+            }
+            catch (Exception ex) { Log?.Invoke("restart failed: " + ex.GetType().Name); lock (_gate) _restarting = false; End(EndReason.Failed); }
         });
     }
 
