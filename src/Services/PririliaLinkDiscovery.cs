@@ -79,6 +79,8 @@ internal sealed class PririliaLinkBonjourReceiverBrowser : IDisposable
     ];
     private readonly object _gate = new();
     private readonly Dictionary<string, PririliaLinkNearbyReceiver> _byDeviceId = new(StringComparer.Ordinal);
+    // Last known properties per device, since updates carry only the properties that changed.
+    private readonly Dictionary<string, Dictionary<string, object>> _propertiesByDeviceId = new(StringComparer.Ordinal);
     private global::Windows.Devices.Enumeration.DeviceWatcher? _watcher;
     public event EventHandler<IReadOnlyList<PririliaLinkNearbyReceiver>>? Changed;
 
@@ -121,7 +123,7 @@ internal sealed class PririliaLinkBonjourReceiverBrowser : IDisposable
         }
         catch { }
         _watcher = null;
-        lock (_gate) _byDeviceId.Clear();
+        lock (_gate) { _byDeviceId.Clear(); _propertiesByDeviceId.Clear(); }
     }
 
     public void Dispose() => Stop();
@@ -129,6 +131,16 @@ internal sealed class PririliaLinkBonjourReceiverBrowser : IDisposable
     private void Upsert(string deviceId, IReadOnlyDictionary<string, object> properties)
     {
         IReadOnlyList<PririliaLinkNearbyReceiver>? snapshot = null;
+        lock (_gate)
+        {
+            if (!_propertiesByDeviceId.TryGetValue(deviceId, out var merged))
+            {
+                merged = new Dictionary<string, object>(StringComparer.Ordinal);
+                _propertiesByDeviceId[deviceId] = merged;
+            }
+            foreach (var (key, item) in properties) merged[key] = item;
+            properties = new Dictionary<string, object>(merged, StringComparer.Ordinal);
+        }
         var attributes = new Dictionary<string, string>(StringComparer.Ordinal);
         if (properties.TryGetValue("System.Devices.Dnssd.TextAttributes", out var value) &&
             value is string[] pairs)
@@ -176,6 +188,7 @@ internal sealed class PririliaLinkBonjourReceiverBrowser : IDisposable
         IReadOnlyList<PririliaLinkNearbyReceiver> snapshot;
         lock (_gate)
         {
+            _propertiesByDeviceId.Remove(deviceId);
             if (!_byDeviceId.Remove(deviceId)) return;
             snapshot = [.. _byDeviceId.Values];
         }
