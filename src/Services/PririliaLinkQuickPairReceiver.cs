@@ -139,6 +139,7 @@ internal sealed class PririliaLinkQuickPairReceiver : IDisposable
                     }
                 }
                 catch (OperationCanceledException) when (!cancellationToken.IsCancellationRequested) { continue; }
+                catch (IOException) { continue; }
                 // A request must be one newline-terminated line of 2 to 2048 bytes; the newline is
                 // removed before parsing.
                 if (count < 2 || count > 2048 || buffer[count - 1] != (byte)'\n') continue;
@@ -146,7 +147,9 @@ internal sealed class PririliaLinkQuickPairReceiver : IDisposable
                 {
                     using var document = JsonDocument.Parse(buffer.AsMemory(0, count - 1));
                     var root = document.RootElement;
-                    if (_clock().ToUnixTimeSeconds() > expires || !root.TryGetProperty("version", out var version) ||
+                    if (_clock().ToUnixTimeSeconds() > expires || root.ValueKind != JsonValueKind.Object ||
+                        !root.TryGetProperty("version", out var version) ||
+                        version.ValueKind != JsonValueKind.Number ||
                         !version.TryGetInt32(out var wireVersion)) continue;
                     var host = peer.Address.ToString();
                     var pairingCode = "";
@@ -162,7 +165,8 @@ internal sealed class PririliaLinkQuickPairReceiver : IDisposable
                     {
                         pairingCode = root.TryGetProperty("pairingCode", out var codeElement) &&
                                       codeElement.ValueKind == JsonValueKind.String ? codeElement.GetString() ?? "" : "";
-                        mediaPort = root.TryGetProperty("mediaPort", out var portElement) && portElement.TryGetInt32(out var parsedPort)
+                        mediaPort = root.TryGetProperty("mediaPort", out var portElement) &&
+                                    portElement.ValueKind == JsonValueKind.Number && portElement.TryGetInt32(out var parsedPort)
                             ? parsedPort : 0;
                         // Version 1 requires the exact invitation token, a media port from 1 to
                         // 65535, and a six-digit ASCII pairing code.
