@@ -444,8 +444,8 @@ public sealed class RecordingService : IDisposable, IAsyncDisposable
             ++_recordingIntentGeneration;
             // All callers share one stop task; repeated StopAsync and Dispose calls never run a
             // second finalization. _stopTask is only cleared by the next StartAsync, and only once
-            // this task has completed.
-            if (_stopTask != null)
+            // this task has completed; a faulted stop task is replaced by a fresh attempt.
+            if (_stopTask != null && !_stopTask.IsFaulted)
                 return _stopTask;
             completion = new TaskCompletionSource<string?>(TaskCreationOptions.RunContinuationsAsynchronously);
             _stopTask = completion.Task;
