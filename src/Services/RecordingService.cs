@@ -323,7 +323,7 @@ public sealed class RecordingService : IDisposable, IAsyncDisposable
                     (int)settings.RateControl,
                     videoWidth,
                     videoHeight,
-                    settings.MaxFps,
+                    videoMaxFps,
                     audioSampleRate,
                     audioBits,
                     audioChannels,
