@@ -107,7 +107,7 @@ public static class TelemetryService
     /// precision.
     /// </summary>
     private static string NowUtcIso() =>
-        DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ");
+        DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture);
 
     /// <summary>Consent snapshot that mirrors the user's current opt-in selection.</summary>
     private static object BuildConsent() => new
