@@ -153,12 +153,8 @@ public sealed class UserDataCoordinator : IDisposable
     private async Task<bool> FinishPreviewActivityCoreAsync(UserDataActivityFinishIntent intent, DateTimeOffset wall, double monotonicSeconds)
     {
         Task<bool> checkpoint;
-        // Does not wait for the gate: if another thread holds it, the finish is reported as not
-        // done instead of blocking the caller.
-        if (!Monitor.TryEnter(_gate))
-        {
-            return false;
-        }
+        // Waits for the gate; this runs on a pool thread, so waiting here blocks no caller.
+        Monitor.Enter(_gate);
         try
         {
             // The intent is tied to the revision it was captured at; any rebind or dispose since
