@@ -119,6 +119,8 @@ public sealed class WatermarkService
                 encoder.SetPixelData(BitmapPixelFormat.Bgra8, BitmapAlphaMode.Straight, (uint)watermarkedWidth, (uint)watermarkedHeight, 96, 96, sourcePixels);
                 await encoder.FlushAsync();
             }
+            sourceStream.Dispose();
+            source.Dispose();
             File.Move(staged, imagePath, true);
             staged = null;
             Helpers.Logger.Log("Watermark", "Shared brand watermark applied to screenshot export");
