@@ -73,9 +73,10 @@ sealed class StudioIndependentAudio
         // Blocks are ignored until an origin is chosen, and also when they end at or before it;
         // 21,334 µs is about one 1024-frame block at 48 kHz.
         if (origin < 0 || microseconds + 21_334L <= origin) return true;
-        // TryWrite fails only when the bounded queue of 128 is full or completed; that is treated
-        // as overflow, which fails the recorder and stops the reader.
+        // TryWrite fails only when the bounded queue of 128 is full or completed; outside shutdown
+        // that is treated as overflow, which fails the recorder and stops the reader.
         if (_queue.Writer.TryWrite(new(track, bytes, microseconds))) return true;
+        if (Volatile.Read(ref _closing) != 0) return true;
         Interlocked.Exchange(ref _failed, 1);
         _queue.Writer.TryComplete();
         return false;
