@@ -78,6 +78,7 @@ internal sealed class StudioIndependentAudio
         if (origin < 0 || microseconds + 21_334 <= origin) return true;
         // A full queue is never waited on: overflow fails the whole recorder and closes the queue.
         if (_queue.Writer.TryWrite(new Block(track, bytes, microseconds))) return true;
+        if (Volatile.Read(in _closing) != 0) return !Failed;
         Interlocked.Exchange(ref _failed, 1);
         _queue.Writer.TryComplete();
         return false;
