@@ -165,6 +165,8 @@ internal sealed class StudioLiveOutput : IAsyncDisposable
                     {
                         Volatile.Write(ref _state, "live");
                         connected.TrySetResult();
+                        // A connection that went live restarts the attempt count and backoff.
+                        attempt = 0;
                     }
                 }
                 
