@@ -34,6 +34,7 @@ internal sealed class StudioMicrophoneSource : IDisposable, IAsyncDisposable
     private ISampleProvider? _resampler;
     private long _requestGeneration;
     private long _publishedGeneration;
+    private long _graphGeneration;
     private ulong _epoch;
     private int _closed;
     private string? _error;
@@ -140,7 +141,11 @@ internal sealed class StudioMicrophoneSource : IDisposable, IAsyncDisposable
         if (publish) return;
         // A start that built a device or capture but lost publication still owns those objects, so
         // it has to tear them down itself.
-        if (result.RetainedState) await host.StopAsync("studio-input-stale-start", StopGraphCore).ConfigureAwait(false);
+        if (result.RetainedState) await host.StopAsync("studio-input-stale-start", () =>
+        {
+            // Only the graph this start built is torn down; a newer start's graph is left alone.
+            if (_graphGeneration == generation) StopGraphCore();
+        }).ConfigureAwait(false);
         if (result.Failure is not null) throw result.Failure;
     }
 
@@ -173,6 +178,7 @@ internal sealed class StudioMicrophoneSource : IDisposable, IAsyncDisposable
         try
         {
             using var enumerator = new MMDeviceEnumerator();
+            _graphGeneration = generation;
             _device = enumerator.GetDevice(deviceId);
             _capture = _loopback ? new WasapiLoopbackCapture(_device) : new WasapiCapture(_device);
             _captureFormat = _capture.WaveFormat;
