@@ -343,7 +343,7 @@ internal sealed class StudioSceneEditor
         StudioLayout Position(int index)
         {
             if (count == 1) return new StudioLayout(0, 0, 1, 1);
-            if (template is StudioTemplate.SideBySide or StudioTemplate.Grid)
+            if (template == StudioTemplate.SideBySide)
             {
                 if (count == 2 && template == StudioTemplate.SideBySide)
                     return new StudioLayout(index * .5f, 0, .5f, 1);
