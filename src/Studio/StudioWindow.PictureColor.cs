@@ -228,7 +228,7 @@ internal sealed partial class StudioWindow
             var check = new CheckBox
             {
                 Content = BuildScope(item),
-                IsChecked = false
+                IsChecked = ReferenceEquals(item, selected)
             };
             AutomationProperties.SetAutomationId(check,
                 "StudioPictureTarget" + item.Source);
