@@ -389,17 +389,17 @@ namespace SelvoNor.ViewModels
                     return;
                 }
 
-                // This asks the policy whether a 60 stage may follow a 30 result. If it says no,
-                // 4K30 is marked verified with its measured fps, max PTS gap and frame count.
-                if (!FourKDeliveryPolicy.CanRunSixtyStage(30, false))
+                // A 30 target stops here, as does a 60 target when the policy says no 60 stage may
+                // follow a 30 result. 4K30 is then marked verified with its measured fps, max PTS
+                // gap and frame count.
+                if (targetTier < 60 || !FourKDeliveryPolicy.CanRunSixtyStage(30, false))
                 {
                     MarkVerifiedFourK(device, baseline!, 30, baselineResult.MeasuredFps, baselineResult.MaxPtsGapMs, baselineResult.FrameCount, userExplicitlyConfirmed);
                     return;
                 }
 
                 var sixty = FourKDeliveryPolicy.SelectSixtyFpsCandidate(fourKFormats, profile.ChipFamily);
-                // The 60 stage is attempted whenever a candidate exists, even when the target tier
-                // is 30, since the switch climbs as far as the policy allows.
+                // For a 60 target, the 60 stage is attempted whenever a candidate exists.
                 if (sixty is not null)
                 {
                     var sixtyResult = await StartAndVerifyFourKStageAsync(device, sixty.Width, sixty.Height, sixty.MaxFrameRate, 60, sixty.PixelFormat).ConfigureAwait(true);
