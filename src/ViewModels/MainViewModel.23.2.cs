@@ -164,6 +164,10 @@ public partial class MainViewModel : ObservableObject
                 $"PTS={recoveryResult.MeasuredFps:F2} " +
                 $"maxPtsGapMs={recoveryResult.MaxPtsGapMs:F2}");
         }
+        catch (NativeRestartRequiredException)
+        {
+            throw;
+        }
         catch (Exception ex)
         {
             Logger.Error("Switch4k", ex,
