@@ -159,7 +159,7 @@ public partial class MainViewModel : ObservableObject, IDisposable, IAsyncDispos
     /// </summary>
     private void ResetDeviceScopedRuntimeEvidence()
     {
-        IsSwitchingTo4k = false;
+        SetSwitchingTo4k(false);
         VerifiedFourKFpsTier = 0;
         HasFailed4k60AndRecovered30 = false;
         FourKFallbackReason = "—";
