@@ -364,11 +364,11 @@ namespace SelvoNor.ViewModels
                 var delayedRoot = await global::System.Threading.Tasks.Task.Delay(TimeSpan.FromMilliseconds(16))
                     .ContinueWith(_ =>
                     {
-                        // TryEnqueue moves the rerun back onto the UI thread, because the Delay
-                        // continuation runs on a thread-pool thread.
+                        // TryEnqueue queues the rerun on the UI thread, so it starts after this
+                        // continuation returns.
                         _mainWindow.DispatcherQueue.TryEnqueue(() => ShowGifMakerAsync().FireAndForget());
                         return _mainWindow.Content?.XamlRoot;
-                    });
+                    }, global::System.Threading.Tasks.TaskScheduler.FromCurrentSynchronizationContext());
                 return;
             }
             // A dialog without a root is bound to the main window's root. If it is already bound
@@ -723,7 +723,7 @@ namespace SelvoNor.ViewModels
                 return;
             }
 
-            ApplyMutableLutDraftOnlyAsync(transaction =>
+            await ApplyMutableLutDraftOnlyAsync(transaction =>
                 ConfigureLutDraft(transaction, ColorLutMutationKind.Draft));
             _ = await SyncEntitlementsAsync();
 
