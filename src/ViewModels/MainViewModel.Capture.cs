@@ -459,7 +459,7 @@ public partial class MainViewModel
         {
             // A false result from the bridge still counts as success while a membership window
             // stays active. This covers a replacement window taking over the route.
-            return !Services.MembershipWindow.IsActive;
+            return Services.MembershipWindow.IsActive;
         }
         Logger.Log("Account", "Membership destination opened in the bounded runtime window");
         if (destination == Entitlement.MembershipWebsiteDestination.Purchase)
