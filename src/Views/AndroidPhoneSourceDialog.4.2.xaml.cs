@@ -367,10 +367,10 @@ namespace SelvoNor.Views
                     _activeQuickPairDestinationGeneration = destinationGeneration;
                     AndroidPhoneSourceConnectResult connect;
                     int listenerPort;
-                    if (profile.IsSecure)
+                    if (result.SecureInvitation is not null)
                     {
                         DirectorSecurityDecision decision =
-                            await EvaluateSecurityDecisionAsync(profile.SecureInvitation);
+                            await EvaluateSecurityDecisionAsync(result.SecureInvitation);
                         // A blocked or local-pairing-required decision rolls back before
                         // connecting, so a secure invitation never reaches the service without an
                         // accepted security decision.
@@ -381,7 +381,7 @@ namespace SelvoNor.Views
                             return;
                         }
                         connect = await _service.ConnectSecurePririliaLinkAsync(
-                            profile.SecureInvitation!,
+                            result.SecureInvitation!,
                             result.SecureIdentity!);
                         // For the secure route the lease advertises the control port from the
                         // result. The legacy route reuses the profile's transfer port.
@@ -457,11 +457,11 @@ namespace SelvoNor.Views
             Interlocked.CompareExchange(ref _activeQuickPairDestinationGeneration, 0, destinationGeneration);
             // The source may already be disposed by the session owner, and cancelling is then a
             // no-op by intent.
-            try { exactSession.Cancel(); }
+            try { exactSession?.Cancel(); }
             catch (ObjectDisposedException) { }
             // The volatile read compares against the currently published session source. Stop runs
             // only when the rolled-back session is still the live one.
-            if (ReferenceEquals(Volatile.Read(in _sessionTaskCts), exactSession))
+            if (exactSession is not null && ReferenceEquals(Volatile.Read(in _sessionTaskCts), exactSession))
             {
                 await _service.StopAsync();
             }
