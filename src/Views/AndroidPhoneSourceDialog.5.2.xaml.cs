@@ -288,8 +288,8 @@ public sealed partial class AndroidPhoneSourceDialog
             PairingCodeTextBox.Focus(FocusState.Programmatic);
             return null;
         }
-        // Busy is set before the await so a second connect cannot start in parallel; the finally
-        // resets it from the destination state.
+        // Busy is set before the await so a second connect cannot start in parallel; the cancel and
+        // failure paths and the finally reset it from the destination state.
         _sessionBusy = true;
         UpdateBusyState();
         PririliaLinkQuickPairRouteLease? lease;
@@ -300,6 +300,8 @@ public sealed partial class AndroidPhoneSourceDialog
         }
         catch (OperationCanceledException) when (cancellationToken.IsCancellationRequested)
         {
+            _sessionBusy = IsBusyStatus(DestinationStatus.State);
+            if (!_isClosed) UpdateBusyState();
             return null;
         }
         catch (Exception ex)
@@ -310,6 +312,8 @@ public sealed partial class AndroidPhoneSourceDialog
             {
                 StatusText.Text = L10n.L("pririlia_link/quick_pair_unavailable");
             }
+            _sessionBusy = IsBusyStatus(DestinationStatus.State);
+            if (!_isClosed) UpdateBusyState();
             return null;
         }
         try
