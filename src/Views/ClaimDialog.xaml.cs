@@ -54,7 +54,9 @@ namespace SelvoNor.Views
                 CodeBox.SelectionStart = digits.Length;
             }
             VerifyButton.IsEnabled = digits.Length == 6;
-            CodeError.Visibility   = Visibility.Collapsed;
+            // An emptied box leaves the last error visible; typing a digit hides it.
+            if (digits.Length > 0)
+                CodeError.Visibility = Visibility.Collapsed;
         }
 
         private async void OnSendCodeClick(object sender, RoutedEventArgs _)
@@ -157,6 +159,7 @@ namespace SelvoNor.Views
                 // request a new one.
                 CodeStep.Visibility  = Visibility.Collapsed;
                 EmailStep.Visibility = Visibility.Visible;
+                SendCodeButton.IsEnabled = MyTicketsClient.Instance.IsValidEmail(EmailBox.Text);
             }
             catch (Exception ex)
             {
