@@ -143,11 +143,11 @@ public sealed partial class GifMakerDialog : ContentDialog
         {
             // Telemetry reports the selected duration in milliseconds, not the output size; for
             // example, 5.0 s is reported as 5000.
-            var exportForecast = DurationSlider?.Value ?? 0;
-            _ = TelemetryService.ReportFeatureActionAsync(
-                "gif", "completed", (int)(exportForecast * 1000), "success");
             DispatcherQueue.TryEnqueue(() =>
             {
+                var exportForecast = DurationSlider?.Value ?? 0;
+                _ = TelemetryService.ReportFeatureActionAsync(
+                    "gif", "completed", (int)(exportForecast * 1000), "success");
                 FailurePanel.Visibility = Visibility.Collapsed;
                 _lastSavedPath = path;
                 ProgressPanel.Visibility = Visibility.Collapsed;
@@ -561,13 +561,14 @@ public sealed partial class GifMakerDialog : ContentDialog
                     try { f.Dispose(); } catch { }
                 }
             }
-            _previewFrames = new List<Windows.Graphics.Imaging.SoftwareBitmap>();
+            var frames = new List<Windows.Graphics.Imaging.SoftwareBitmap>();
+            _previewFrames = frames;
 
             for (int i = 0; i < estimatedFrames; i++)
             {
                 // Stop can be pressed during extraction; the loop checks the flag after each
                 // awaited frame.
-                if (!_isAnimating) break;
+                if (!_isAnimating || _previewFrames != frames) break;
                 var time = TimeSpan.FromSeconds(startTime + i * previewInterval);
                 if (time.TotalSeconds > _videoDuration) break;
                 try
@@ -582,12 +583,21 @@ public sealed partial class GifMakerDialog : ContentDialog
                     var bitmap = await decoder.GetSoftwareBitmapAsync(
                         Windows.Graphics.Imaging.BitmapPixelFormat.Bgra8,
                         Windows.Graphics.Imaging.BitmapAlphaMode.Premultiplied);
-                    _previewFrames.Add(bitmap);
+                    frames.Add(bitmap);
                 }
                 catch (Exception ex)
                 {
                     Logger.Error("GIF", ex, $"Failed to extract preview frame at {time.TotalSeconds:F1}s");
                 }
+            }
+
+            if (_previewFrames != frames)
+            {
+                foreach (var f in frames)
+                {
+                    try { f.Dispose(); } catch { }
+                }
+                return;
             }
 
             Logger.Log("GIF", $"Preview: extracted {_previewFrames.Count}/{estimatedFrames} frames");
