@@ -27,6 +27,7 @@ public sealed partial class HighlightInboxWindow : Window
     private readonly Action _onClipsUpdated;
     private readonly Dictionary<String, TextBlock> _rowSubtitles = new(StringComparer.Ordinal);
     private readonly HashSet<String> _recoveringDirectories = new(StringComparer.OrdinalIgnoreCase);
+    private readonly HashSet<String> _recoveredWithoutResult = new(StringComparer.OrdinalIgnoreCase);
     private Microsoft.UI.Dispatching.DispatcherQueueTimer? _liveStatusTimer;
     private Boolean _finalizingNow;
     private List<HighlightV21InboxSession> _sessions = [];
@@ -248,13 +249,14 @@ public sealed partial class HighlightInboxWindow : Window
                         return;
                     }
                     // A non-null result means recovery produced data, so the list is reloaded;
-                    // otherwise only the pending text of the still-selected session is changed to
-                    // the "none" message.
+                    // otherwise the directory is marked as finished without data and the pending
+                    // text of the still-selected session is changed to the "none" message.
                     if (task.IsCompletedSuccessfully && task.Result is not null)
                     {
                         ReloadAsync();
                         return;
                     }
+                    _recoveredWithoutResult.Add(directory);
                     if (Selected?.Directory is { } selectedDir && String.Equals(selectedDir, directory, StringComparison.OrdinalIgnoreCase))
                     {
                         if (Selected?.Result is null)
@@ -321,7 +323,9 @@ public sealed partial class HighlightInboxWindow : Window
         FinalizeNowButton.Visibility = Visibility.Collapsed;
         if (selected.Result is null)
         {
-            PendingText.Text = _recoveringDirectories.Contains(selected.Directory)
+            PendingText.Text = _recoveredWithoutResult.Contains(selected.Directory)
+                ? L10n.L("highlight/inbox/session/none")
+                : _recoveringDirectories.Contains(selected.Directory)
                 ? LOrFallback("highlight/inbox/session/recovering", "正在恢复并分析这一局的高光记录...")
                 : L10n.L("highlight/inbox/session/pending");
         }
