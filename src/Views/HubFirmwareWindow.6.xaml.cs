@@ -84,6 +84,8 @@ public sealed partial class HubFirmwareWindow : Window
             // response. Both come from the same prepare call.
             var result = await _client.RequestAsync("execute", new { operation_id = HubFirmwareClient.Text(plan, "operation_id"), execute_token = HubFirmwareClient.Text(request, "execute_token"), confirmed = true });
             _activePhase = "verified"; StatusText.Text = HubFirmwareClient.IsVerified(result) ? L("verified") : L("recovery_required");
+            // The status is marked stale so no install can start until the next refresh.
+            _hasFreshStatus = false;
             // Only the history list is refreshed here. Device and release cards keep the
             // pre-install status until the next refresh.
             RenderOperations(await _client.RequestAsync("history"));
