@@ -114,12 +114,12 @@ public sealed partial class MainPage : Page
         Bind(modeSwitchButton, ToolTipService.ToolTipProperty, "ModeSwitchText");
         Bind(modeSwitchLabelText, TextBlock.TextProperty, "ModeSwitchText");
 
-        // These director tool bindings are OneTime, so their visibility and labels reflect the
-        // values at the moment of binding and never follow later changes.
-        Bind(directorProgramToolsButton, UIElement.VisibilityProperty, "DirectorViewVisibility", BindingMode.OneTime);
-        Bind(directorProgramToolsButton, AutomationProperties.NameProperty, "DirectorProgramToolsLabel", BindingMode.OneTime);
-        Bind(directorProgramToolsLabelText, TextBlock.TextProperty, "DirectorProgramToolsLabel", BindingMode.OneTime);
-        Bind(directorProgramToolsButton, ToolTipService.ToolTipProperty, "DirectorProgramToolsTooltip", BindingMode.OneTime);
+        // These director tool bindings are OneWay, so their visibility and labels follow later
+        // changes.
+        Bind(directorProgramToolsButton, UIElement.VisibilityProperty, "DirectorViewVisibility");
+        Bind(directorProgramToolsButton, AutomationProperties.NameProperty, "DirectorProgramToolsLabel");
+        Bind(directorProgramToolsLabelText, TextBlock.TextProperty, "DirectorProgramToolsLabel");
+        Bind(directorProgramToolsButton, ToolTipService.ToolTipProperty, "DirectorProgramToolsTooltip");
 
         Bind(highlightButton, ButtonBase.CommandProperty, "ViewModel.ToggleHighlightCommand", BindingMode.OneTime);
         Bind(highlightButton, AutomationProperties.NameProperty, "HighlightTooltip");
@@ -196,10 +196,10 @@ public sealed partial class MainPage : Page
         Bind(linkButton, UIElement.VisibilityProperty, "ToolbarPririliaLinkVisibility");
         Bind(linkButton, AutomationProperties.HelpTextProperty, "LinkFeatureGuideName");
         // The phone status badge text, its color, its visibility and the link button's ItemStatus
-        // are all bound OneTime, so they show only the state at the moment of binding.
-        Bind(linkButton, AutomationProperties.ItemStatusProperty, "PhoneSourceStatusBadgeText", BindingMode.OneTime);
-        Bind(phoneSourceStatusBadgeText, TextBlock.TextProperty, "PhoneSourceStatusBadgeText", BindingMode.OneTime);
-        Bind(phoneSourceStatusBadgeText, AutomationProperties.NameProperty, "PhoneSourceStatusBadgeText", BindingMode.OneTime);
+        // are all bound OneWay, so they follow later changes in state.
+        Bind(linkButton, AutomationProperties.ItemStatusProperty, "PhoneSourceStatusBadgeText");
+        Bind(phoneSourceStatusBadgeText, TextBlock.TextProperty, "PhoneSourceStatusBadgeText");
+        Bind(phoneSourceStatusBadgeText, AutomationProperties.NameProperty, "PhoneSourceStatusBadgeText");
 
         Bind(linkStatisticsButton, UIElement.VisibilityProperty, "LinkStatisticsButtonVisibility");
         Bind(linkStatisticsButton, AutomationProperties.NameProperty, "LinkStatisticsAutomationName");
@@ -212,8 +212,8 @@ public sealed partial class MainPage : Page
         Bind(androidPhoneSourceIcon, FontIcon.GlyphProperty, "AndroidPhoneSourceButtonGlyph");
         Bind(phoneSourceIdentityIcon, FontIcon.GlyphProperty, "AndroidPhoneSourceButtonGlyph");
         Bind(androidPhoneSourceIcon, IconElement.ForegroundProperty, "AndroidPhoneSourceButtonBrush");
-        Bind(phoneSourceStatusBadgeText, TextBlock.ForegroundProperty, "AndroidPhoneSourceButtonBrush", BindingMode.OneTime);
-        Bind(phoneSourceStatusBadge, UIElement.VisibilityProperty, "PhoneSourceStatusBadgeVisibility", BindingMode.OneTime);
+        Bind(phoneSourceStatusBadgeText, TextBlock.ForegroundProperty, "AndroidPhoneSourceButtonBrush");
+        Bind(phoneSourceStatusBadge, UIElement.VisibilityProperty, "PhoneSourceStatusBadgeVisibility");
 
         Bind(gifButtonIcon, FontIcon.GlyphProperty, "GifButtonIcon");
         Bind(gifAccessBadgeText, TextBlock.TextProperty, "ViewModel.GifAccessBadge");
