@@ -222,6 +222,7 @@ namespace SelvoNor.Views
                         break;
                     }
                     ViewModel.MarkLightStudioSeen();
+                    EnsureSidebarVisible();
                     V21HubCoordinator.SelectTab(2);
                     SettingsSidebar.OpenLutStudio();
                     break;
