@@ -41,17 +41,21 @@ public sealed partial class MainPage
         // was not accepted, so its bitmap belongs to nobody and is disposed here.
         if (!frame.TryPublish(() =>
         {
-            if (_frameUpdateInProgress)
+            lock (_pendingBitmapLock)
             {
-                _pendingFrame?.Bitmap.Dispose();
-                _pendingFrame = frame;
-            }
-            else
-            {
-                // Setting the flag here means later frames only refill the pending slot until the
-                // drain loop clears the flag.
-                _frameUpdateInProgress = true;
-                shouldStartDrain = true;
+                if (_frameUpdateInProgress)
+                {
+                    _pendingFrame?.Bitmap.Dispose();
+                    _pendingFrame = frame;
+                }
+                else
+                {
+                    // Setting the flag here means later frames only refill the pending slot until the
+                    // drain loop clears the flag.
+                    _pendingFrame = frame;
+                    _frameUpdateInProgress = true;
+                    shouldStartDrain = true;
+                }
             }
         }))
         {
