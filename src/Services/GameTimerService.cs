@@ -97,5 +97,5 @@ public sealed class GameTimerService : ObservableObject, IDisposable
     }
 
     private static string Format(TimeSpan value) =>
-        value.Hours > 0 ? value.ToString(@"h\:mm\:ss") : value.ToString(@"mm\:ss");
+        value.TotalHours >= 1 ? $"{(long)value.TotalHours}:{value.Minutes:D2}:{value.Seconds:D2}" : value.ToString(@"mm\:ss");
 }
