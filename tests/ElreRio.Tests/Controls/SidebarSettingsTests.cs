@@ -305,4 +305,15 @@ public sealed class SidebarSettingsTests
             Assert.False(vm.IsBeautyEnabled);
         });
     }
+
+    [Fact]
+    public void CumulativeTime_CountsDaysIntoTheHours()
+    {
+        var (panel, vm) = Sidebar(loading: true);
+        var timer = RuntimeHelpers.GetUninitializedObject(typeof(GameTimerService));
+        Set(timer, "_session", new System.Diagnostics.Stopwatch());
+        Set(timer, "_cumulative", new TimeSpan(1, 1, 3, 7));
+        Set(vm, "_gameTimer", timer);
+        Assert.Equal("25:03:07", panel.CumulativeTimeText);
+    }
 }
