@@ -8,7 +8,9 @@ public sealed class LinkMirrorTeeTests
     {
         public readonly List<bool> Units = new();
         public int Configurations;
-        public Task StartAsync(int width, int height, double fps, CancellationToken cancellationToken) => Task.CompletedTask;
+        public readonly List<int> StartedWidths = new();
+        public Task Started = Task.CompletedTask;
+        public Task StartAsync(int width, int height, double fps, CancellationToken cancellationToken) { StartedWidths.Add(width); return Started; }
         public void SetConfiguration(ReadOnlySpan<byte> annexB) => Configurations++;
         public void PushAccessUnit(ReadOnlySpan<byte> annexB, long presentationTimestampUs, bool keyFrame) => Units.Add(keyFrame);
         public void Stop() { }
@@ -52,6 +54,27 @@ public sealed class LinkMirrorTeeTests
         tee.OnConfiguration(new byte[] { 0, 0, 0, 1 });
         await tee.AttachAsync(new VideoSink(), null, CancellationToken.None);
         await Assert.ThrowsAsync<InvalidOperationException>(() => tee.AttachAsync(new VideoSink(), null, CancellationToken.None));
+    }
+
+    [Fact]
+    public async Task Restart_FollowsSizeAndConfigurationThatArriveWhileItRuns()
+    {
+        var tee = new LinkMirrorTee();
+        tee.OnVideoFormat(640, 360, 30);
+        tee.OnConfiguration(new byte[] { 0, 0, 0, 1 });
+        var video = new VideoSink();
+        await tee.AttachAsync(video, null, CancellationToken.None);
+        var restart = new TaskCompletionSource();
+        video.Started = restart.Task;
+
+        tee.OnVideoFormat(1280, 720, 30);
+        tee.OnVideoFormat(1920, 1080, 30);
+        tee.OnConfiguration(new byte[] { 0, 0, 0, 1, 0x67 });
+        restart.SetResult();
+        for (var i = 0; i < 100 && Volatile.Read(ref video.Configurations) < 2; i++) await Task.Delay(20);
+
+        Assert.Equal(new[] { 640, 1280, 1920 }, video.StartedWidths);
+        Assert.Equal(2, video.Configurations);
     }
 
     [Fact]
