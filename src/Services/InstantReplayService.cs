@@ -1267,7 +1267,7 @@ namespace SelvoNor.Services
                     if (segments.Count == 0)
                     {
                         Helpers.Logger.Log("Replay", "No replay segments available");
-                        StartSinkWriterSegment();
+                        RestartSinkWriterSegment();
                         return null;
                     }
 
@@ -1309,7 +1309,7 @@ namespace SelvoNor.Services
                                 _completedSegments.Add(completedFile);
                             }
                         }
-                        StartSinkWriterSegment();
+                        RestartSinkWriterSegment();
                         return null;
                     }
 
@@ -1357,7 +1357,7 @@ namespace SelvoNor.Services
                         }
                     }
 
-                    StartSinkWriterSegment();
+                    RestartSinkWriterSegment();
                     CheckOperation();
                     _lastSaveTime = DateTime.UtcNow;
                     ReplaySaved?.Invoke(this, file.Path);
@@ -1728,7 +1728,7 @@ namespace SelvoNor.Services
                     _completedSegments.RemoveAt(0);
                 }
 
-                StartSinkWriterSegment();
+                RestartSinkWriterSegment();
                 _segmentStartTime = DateTime.UtcNow;
                 Helpers.Logger.Log("Replay", $"Buffer rotated - SinkWriter (segments: {_completedSegments.Count})");
             }
@@ -1741,6 +1741,14 @@ namespace SelvoNor.Services
                 Helpers.Logger.Error("Replay", ex, "SinkWriter buffer rotation failed");
                 try { Sentry.SentrySdk.CaptureException(ex); } catch { }
             }
+        }
+
+        private void RestartSinkWriterSegment()
+        {
+            if (StartSinkWriterSegment()) return;
+            Helpers.Logger.Log("Replay", "SinkWriter replay segment failed to restart");
+            _rotationTimer?.Stop();
+            PublishStoppedStateSafely();
         }
 
         /// <summary>
