@@ -563,8 +563,8 @@ public sealed class RecordingService : IDisposable, IAsyncDisposable
             // Every stop request advances the generation, even a repeated one, so any start
             // waiting for the lifecycle is cancelled.
             _recordingIntentGeneration++;
-            // Concurrent stops share one task and one result.
-            if (_stopTask is not null)
+            // Concurrent stops share one task and one result; a faulted stop is replaced by a fresh attempt.
+            if (_stopTask is not null && !_stopTask.IsFaulted)
             {
                 return _stopTask;
             }
