@@ -87,7 +87,7 @@ public static class TelemetryService
 
     private static string NewEventId() => Guid.NewGuid().ToString();
 
-    private static string NowUtcIso() => DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ");
+    private static string NowUtcIso() => DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ", System.Globalization.CultureInfo.InvariantCulture);
 
     private static object BuildConsent() => new
     {
