@@ -390,7 +390,7 @@ namespace SelvoNor.ViewModels
 
         private void ResetDeviceScopedRuntimeEvidence()
         {
-            IsSwitchingTo4k = false;
+            SetSwitchingTo4k(false);
             VerifiedFourKFpsTier = 0;
             HasFailed4k60AndRecovered30 = false;
             FourKFallbackReason = "—";
