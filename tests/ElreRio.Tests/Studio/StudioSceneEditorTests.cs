@@ -49,6 +49,19 @@ public class StudioSceneEditorTests
     }
 
     [Fact]
+    public void Grid_template_lays_three_layers_out_in_rows()
+    {
+        var editor = new StudioSceneEditor();
+        editor.Add(Camera(1));
+        editor.Add(Camera(2));
+
+        editor.Template(StudioTemplate.Grid);
+
+        Assert.Equal(new StudioLayout(0, 0, .5f, .5f), editor.Draft.Layers.Single(item => item.Source == 0).Layout);
+        Assert.Equal(new StudioLayout(0, .5f, 1, .5f), editor.Draft.Layers.Single(item => item.Source == 2).Layout);
+    }
+
+    [Fact]
     public void A_scene_with_more_pictures_than_the_allowance_is_not_admitted()
     {
         var scene = new StudioScene { Layers = [new StudioScene().Layers[0], Camera(1), Camera(2)] };
