@@ -283,6 +283,7 @@ public sealed partial class MainPage : Page
                 else
                 {
                     ViewModel.MarkLightStudioSeen();
+                    EnsureSidebarVisible();
                     SettingsSidebar.OpenLutStudio();
                 }
                 break;
