@@ -11,7 +11,7 @@ public static class MembershipPortalLinks
     private static readonly MembershipPortalRouteSet Global = new(
         new Uri("https://store.studio-global.example/en/store/my-account/membership"),
         new Uri("https://capture.studio-global.example/en/pro"),
-        new Uri("https://capture.studio-global.example/activate"));
+        new Uri("https://capture.studio-global.example/en/activate"));
 
     private static readonly MembershipPortalRouteSet Cn = new(
         new Uri("https://store.studio-cn.example/zh/store/my-account/membership"),
