@@ -27,4 +27,15 @@ public sealed class CaptureLifecycleTests
         Assert.Equal(RestartAdmission.Allow, RestartLoopBudget.Evaluate([now - 600, now - 1, now + 50], now));
         Assert.Throws<ArgumentOutOfRangeException>(() => RestartLoopBudget.Evaluate([], now, 0));
     }
+
+    [Fact]
+    public void DeviceIdentity_PathAndInstanceIdOfOneCard_AreOneVidPid()
+    {
+        var card = new CaptureDeviceIdentity("Cam Link 4K", true,
+            @"\\?\usb#vid_345f&pid_2130#6&1b2c3d&0&0000#{65e8773d-8f56-11d0-a3b9-00a0c9223196}\global",
+            null, @"USB\VID_345F&PID_2130\6&1B2C3D&0&0000");
+
+        Assert.False(CaptureDeviceIdentityPolicy.HasKnownVidPidConflict(card, card));
+        Assert.True(CaptureDeviceIdentityPolicy.IsSameCaptureDevice(card, card));
+    }
 }
