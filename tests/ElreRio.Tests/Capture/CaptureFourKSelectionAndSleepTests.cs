@@ -6,7 +6,8 @@ namespace ElreRio.Tests.Capture;
 
 // The 4K stage picks (30 fps baseline, 60 fps candidate, health), the 1080p fallback the view
 // model installs when 4K does not deliver (GenericUvcBaselinePolicy through DeviceProfile's
-// VID/PID), and the no-frame sleep gate the signal-sleep detector asks.
+// VID/PID), the no-frame sleep gate the signal-sleep detector asks, and the signal health's
+// first-frame timeout.
 public sealed class CaptureFourKSelectionAndSleepTests
 {
     private static MediaFormat Mode(int width, int height, double fps, string pixelFormat = "NV12") =>
@@ -74,5 +75,14 @@ public sealed class CaptureFourKSelectionAndSleepTests
         // Before any frame the wait is counted from the generation's start.
         Assert.True(SignalSleepNoFramePolicy.ShouldReportNoFrame(
             stalled with { HasCurrentFrame = false, LastFrameAgeSeconds = double.PositiveInfinity }));
+    }
+
+    [Fact]
+    public void SignalHealth_WithoutAnActivationTick_IsStalledBeforeTheFirstFrame()
+    {
+        var age = CaptureSignalHealthPolicy.MeasureGenerationAgeSeconds(0, 1000, 10_000_000);
+        var evidence = new CaptureSignalHealthEvidence(true, 3, age, false, double.PositiveInfinity, 0, 60, 0);
+
+        Assert.Equal(CaptureSignalHealthState.Stalled, CaptureSignalHealthPolicy.Classify(evidence));
     }
 }
