@@ -25,4 +25,14 @@ public sealed class EnhancementCustomPresetTests
         Assert.True(V21CustomPresetStore.Delete("Copy", path));
         Assert.Equal(new[] { "night", "Copy 2" }, V21CustomPresetStore.Load(path).Select(p => p.Name));
     }
+
+    [Fact]
+    public void Save_OverAnUnreadableFile_KeepsTheFile()
+    {
+        var path = Path.Combine(Path.GetTempPath(), $"elrerio-enh-{Guid.NewGuid():N}.json");
+        File.WriteAllText(path, "[{\"Name\":\"Film\"},");
+
+        Assert.False(V21CustomPresetStore.SaveOrUpdate(new V21CustomPresetRecord { Name = "Night" }, path));
+        Assert.Equal("[{\"Name\":\"Film\"},", File.ReadAllText(path));
+    }
 }
