@@ -143,8 +143,7 @@ public sealed partial class CaptureService : IDisposable
             var manufacturer = Registry.GetValue(biosKey, "SystemManufacturer", "") as string ?? "";
             if (manufacturer.Contains("Parallels", StringComparison.OrdinalIgnoreCase) ||
                 manufacturer.Contains("innotek", StringComparison.OrdinalIgnoreCase) ||
-                manufacturer.Contains("VMware", StringComparison.OrdinalIgnoreCase) ||
-                manufacturer.Contains("Microsoft Corporation", StringComparison.OrdinalIgnoreCase))
+                manufacturer.Contains("VMware", StringComparison.OrdinalIgnoreCase))
                 return true; // 可能是虚拟机
 
             // 进一步检查 SystemProductName
