@@ -47,13 +47,13 @@ public sealed partial class CaptureService : IDisposable
             return;
         }
 
-        if (_currentDevice == null)
+        var device = deviceOverride ?? _currentDevice;
+        if (device == null)
         {
             Logger.Log("Capture", "ForceHardReconnect: No current device");
             return;
         }
 
-        var device = deviceOverride ?? _currentDevice;
         // Requested settings are read before StopAsync, so the restart uses the values in effect
         // when the reconnect began.
         int w = _requestedWidth, h = _requestedHeight;
@@ -337,7 +337,7 @@ public sealed partial class CaptureService : IDisposable
         _droppedFrameCount = 0;
         CaptureStartedAt = DateTime.MinValue;
         // With no current device, a later ForceHardReconnectAsync logs "No current device" and
-        // returns. Only a full StartAsync can bring capture back after this reset.
+        // returns unless the caller supplies a device override.
         _currentDevice = null;
         // BackendChanged is raised only on a real change. StateChanged below is always raised.
         if (prevBackend != CaptureBackend.None) PublishBackendChanged(CaptureBackend.None, null);
