@@ -125,10 +125,10 @@ public sealed partial class CaptureService : IDisposable
                     bool softwarePolicy = item.Recipe?.Bytes is not null && item.Recipe.Strength > 0f ||
                         item.Beauty is not null || item.Brightness != 0f ||
                         item.Contrast != 1f || item.Saturation != 1f;
-                    // The session is active but no adjustment is set. Outputs still in flight are
-                    // flushed first, then the processor is reset, and this frame falls through to
-                    // be written unprocessed.
-                    if (item.IsVideo && item.SoftwareSession != 0UL && !softwarePolicy)
+                    // The session is active but no adjustment is set, or no recipe is committed.
+                    // Outputs still in flight are flushed first, then the processor is reset, and
+                    // this frame falls through to be written unprocessed.
+                    if (item.IsVideo && item.SoftwareSession != 0UL && (!softwarePolicy || item.Recipe is null))
                     {
                         DrainGpu();
                         software.Dispose();
