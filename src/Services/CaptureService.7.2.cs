@@ -291,11 +291,11 @@ namespace SelvoNor.Services
                     // Read stride attribute (needed for YUY2/NV12 and for RGB32 flip)
                     try
                     {
-                        ulong packed = actualType.GetUInt64(MF_MT_DEFAULT_STRIDE);
-                        // MF_MT_DEFAULT_STRIDE is a signed 32-bit value stored in the low half.
-                        // Casting through uint keeps the sign, so 0xFFFFF100 becomes -3840: a
+                        uint stride = actualType.GetUInt32(MF_MT_DEFAULT_STRIDE);
+                        // MF_MT_DEFAULT_STRIDE is a signed 32-bit value stored as UINT32.
+                        // Casting to int keeps the sign, so 0xFFFFF100 becomes -3840: a
                         // bottom-up RGB32 image 960 pixels wide.
-                        _mfStride = (int)(uint)(packed & 0xFFFFFFFF);
+                        _mfStride = unchecked((int)stride);
                     }
                     catch { _mfStride = 0; }
 
