@@ -506,6 +506,8 @@ namespace SelvoNor.Services
                     else
                     {
                         _isNativeCaptureCardAudioActive = true;
+                        nativeAudioStarted = true;
+                        nativeAudioId = uacEndpointId;
                         BindNativeAudioToCurrentDeviceSession();
 
                         // Apply persisted audio settings right after start so the user's
