@@ -311,9 +311,9 @@ public sealed partial class CaptureService : IDisposable
         BlockingCollection<WriteItem> queue,
         WriteItem item)
     {
-        // Admission never waits. While the lock is held elsewhere, the item is rejected, so
-        // producers do not stall behind a writer change.
-        if (!Monitor.TryEnter(_writerAdmissionLock)) return false;
+        // Admission waits briefly while the lock is held elsewhere, so a writer change does not
+        // drop the item.
+        Monitor.Enter(_writerAdmissionLock);
         try
         {
             // Each writer stamped at creation is kept only if it is still the installed one. A
