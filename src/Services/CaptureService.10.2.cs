@@ -63,20 +63,21 @@ public sealed partial class CaptureService : IDisposable
                     .RunTemporaryOwnerOperationAsync("exact-device format enumeration", async () =>
                     {
                         var capture = new Windows.Media.Capture.MediaCapture();
-                        await capture.InitializeAsync(new MediaCaptureInitializationSettings
-                        {
-                            VideoDeviceId = deviceId,
-                            StreamingCaptureMode = StreamingCaptureMode.Video,
-                            SharingMode = MediaCaptureSharingMode.SharedReadOnly
-                        });
                         try
                         {
+                            await capture.InitializeAsync(new MediaCaptureInitializationSettings
+                            {
+                                VideoDeviceId = deviceId,
+                                StreamingCaptureMode = StreamingCaptureMode.Video,
+                                SharingMode = MediaCaptureSharingMode.SharedReadOnly
+                            });
                             return ExtractMCFormats(capture);
                         }
                         finally
                         {
-                            // The MediaCapture is disposed even when extraction throws. A failed
-                            // Dispose becomes a restart request instead of an ordinary error.
+                            // The MediaCapture is disposed even when initialization or extraction
+                            // throws. A failed Dispose becomes a restart request instead of an
+                            // ordinary error.
                             DisposeTemporaryMediaCaptureOrPoison(capture, "exact-device format enumeration");
                         }
                     });
@@ -114,14 +115,14 @@ public sealed partial class CaptureService : IDisposable
                         return new List<SelvoNor.Models.MediaFormat>();
                     }
                     var capture = new Windows.Media.Capture.MediaCapture();
-                    await capture.InitializeAsync(new MediaCaptureInitializationSettings
-                    {
-                        SourceGroup = group,
-                        StreamingCaptureMode = StreamingCaptureMode.Video,
-                        SharingMode = MediaCaptureSharingMode.SharedReadOnly
-                    });
                     try
                     {
+                        await capture.InitializeAsync(new MediaCaptureInitializationSettings
+                        {
+                            SourceGroup = group,
+                            StreamingCaptureMode = StreamingCaptureMode.Video,
+                            SharingMode = MediaCaptureSharingMode.SharedReadOnly
+                        });
                         return ExtractMCFormats(capture);
                     }
                     finally
