@@ -3713,7 +3713,7 @@ namespace SelvoNor.SelvoNor_XamlTypeInfo
             return ((global::SelvoNor.Views.MainPage)instance).StopSingleSourceTooltip;
         }
 
-        // MainPage members its toolbar binds by path (MainPage.11.xaml.cs) that no generation of the tables lists.
+        // MainPage members its toolbar binds by path (MainPage.ToolbarBindings.xaml.cs) that no generation of the tables lists.
         private object get_863_MainPage_ToolbarRecordSourceTagText(object instance)
         {
             return (object)(((global::SelvoNor.Views.MainPage)instance).ToolbarRecordSourceTagText);

@@ -1,6 +1,6 @@
 #pragma warning disable 1591
 
-// The rest of MainPage's x:Bind code (the part MainPage_obj1.g.cs, MainPage.3.g.cs, MainPage.11.2 and MainPage.12.2
+// The rest of MainPage's x:Bind code (the part MainPage_obj1.g.cs, MainPage.PreviewBindingUpdates.g.cs, MainPage.BindingUpdates and MainPage.BindingTracking
 // do not hold): an Update_ method for each binding path that Update_()/Update_ViewModel() call, the Picture menu's
 // elements (connection ids 225-235 in MainPage.xaml) and the highlight tier badge's function binding.
 namespace SelvoNor.Views

@@ -41,7 +41,7 @@ public sealed class TitleBarMenuCommandTests
     [Fact]
     public void EveryHubItem_NamesAnActionThePageHandles()
     {
-        var handled = Regex.Matches(RepoFile("src/Views/MainPage.3.xaml.cs"), "case \"([A-Za-z0-9]+)\":")
+        var handled = Regex.Matches(RepoFile("src/Views/MainPage.MenuNoticesAndToolbar.xaml.cs"), "case \"([A-Za-z0-9]+)\":")
             .Select(m => m.Groups[1].Value)
             .ToHashSet();
         var tags = TagsOn(RepoFile("src/MainWindow.xaml"), "OnV21MenuCommandClick").ToList();
