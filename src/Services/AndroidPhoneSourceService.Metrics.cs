@@ -10,8 +10,8 @@ namespace SelvoNor.Services;
 /// The Link connection's metrics: each connection gets a generation and an accumulator, and
 /// every update checks that its stream and generation are still current before it changes the
 /// published snapshot; changes are published in order through one queue. The members below the
-/// fields stand as they are in AndroidPhoneSourceService.2.cs (left out: its Link read path runs
-/// on the Link protocol's other generation), with ConnectionMetricsChange from .3.cs.
+/// fields stand as they are in AndroidPhoneSourceService.LinkReader.cs (left out: its Link read path runs
+/// on the Link protocol's other generation), with ConnectionMetricsChange from .ClosureState.cs.
 /// </summary>
 public sealed partial class AndroidPhoneSourceService
 {

@@ -9,7 +9,7 @@ namespace SelvoNor.Services;
 /// The USB session's readers: the scrcpy video socket (stream metadata, session packets that
 /// resize the video, configuration and frames, and the first decoded frame as evidence) and the
 /// audio socket (raw or Opus PCM, started on audible sound, with its cadence and silence checks).
-/// The four readers stand as they are in AndroidPhoneSourceService.2.cs (left out: its Link read
+/// The four readers stand as they are in AndroidPhoneSourceService.LinkReader.cs (left out: its Link read
 /// path runs on the Link protocol's other generation); the members above them are written from
 /// their uses.
 /// </summary>
