@@ -1,69 +1,45 @@
+using System;
 using System.ComponentModel;
+using System.IO;
 using System.Runtime.InteropServices;
+using System.Threading.Tasks;
 using Windows.ApplicationModel;
 using Windows.Storage;
+using Windows.System;
 
 namespace SelvoNor.CoreLogic;
 
 /// <summary>
-/// Which distribution flavor this process runs as. Running inside any package is Store, running inside
-/// no package at all is the unpackaged direct build, and any other answer from the packaged check is
-/// raised as a <see cref="Win32Exception"/>.
+/// Tells a packaged store install from a direct install and resolves channel-specific paths.
 /// </summary>
 public static class DistributionChannel
 {
     public const string Direct = "direct";
     public const string Store = "store";
+    public const string SingleInstanceMutexName = "Global\\SelvoNor.SingleInstance";
 
-    /// <summary>
-    /// Name of the machine-wide single-instance lock.
-    /// </summary>
-    public const string SingleInstanceMutexName =
-        "Global\\SelvoNor.SingleInstance";
+    private const int ErrorSuccess = 0;
+    private const int ErrorInsufficientBuffer = 122;
+    private const int AppModelErrorNoPackage = 15700;
 
-    /// <summary>
-    /// Cached because the package identity of a process cannot change while it runs; the lazy
-    /// default is thread-safe, so the check runs once.
-    /// </summary>
     private static readonly Lazy<bool> StoreIdentity = new(DetectStoreIdentity);
-
-    /// <summary>
-    /// Resolved once; the store branch reads ApplicationData, which needs package identity, so it
-    /// must stay behind IsStore.
-    /// </summary>
     private static readonly Lazy<string> DataRoot = new(ResolveDataRoot);
 
-    /// <summary>
-    /// GetCurrentPackageFullName semantics with the buffer question answered in advance: ask for size 0,
-    /// expect ERROR_INSUFFICIENT_BUFFER when packaged, read back APPMODEL_ERROR_NO_PACKAGE when not.
-    /// The returned code is the whole answer; the size is never needed.
-    /// </summary>
-    [DllImport("kernel32.dll", CharSet = CharSet.Unicode)]
+    [DllImport("kernel32.dll", EntryPoint = "GetCurrentPackageFullName", CharSet = CharSet.Unicode)]
     private static extern int GetCurrentPackageFullName(ref uint length, nint name);
 
-    /// <summary>
-    /// True when the process runs with package identity. Computed once.
-    /// </summary>
     public static bool IsStore => StoreIdentity.Value;
 
-    /// <summary>
-    /// Throws Win32Exception for an unexpected status, so IsStore, Current and LocalDataRoot can
-    /// all throw.
-    /// </summary>
     private static bool DetectStoreIdentity()
     {
-        var length = 0u;
-        // A zero-length buffer with a null pointer makes the call report only its status, so
-        // nothing needs allocating or freeing here.
-        var result = GetCurrentPackageFullName(ref length, 0);
-        // Any code other than these three surfaces as an exception on the first read of IsStore,
-        // and Lazy caches that exception for later reads.
+        uint length = 0;
+        int result = GetCurrentPackageFullName(ref length, IntPtr.Zero);
         return result switch
         {
-            15700 => false,     // APPMODEL_ERROR_NO_PACKAGE
-            122 => true,        // ERROR_INSUFFICIENT_BUFFER — we ARE packaged
-            0 => true,
-            _ => throw new Win32Exception(result),
+            ErrorInsufficientBuffer => true,
+            ErrorSuccess => true,
+            AppModelErrorNoPackage => false,
+            _ => throw new Win32Exception(result)
         };
     }
 
@@ -71,50 +47,50 @@ public static class DistributionChannel
 
     public static string LocalDataRoot => DataRoot.Value;
 
-    /// <summary>
-    /// The package's local application data folder for store, <c>%LocalAppData%</c> for direct, each
-    /// with the app's own subfolder.
-    /// </summary>
-    private static string ResolveDataRoot() =>
-        IsStore
-            ? Path.Combine(
-                ApplicationData.Current.LocalFolder.Path,
-                "SelvoNor")
-            : Path.Combine(
-                Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
-                "SelvoNor");
+    private static string ResolveDataRoot()
+    {
+        if (IsStore)
+        {
+            // Store installs keep data in the package's local folder; direct installs use the
+            // user's local application data.
+            return Path.Combine(ApplicationData.Current.LocalFolder.Path, "SelvoNor");
+        }
 
-    /// <summary>
-    /// The package family name, or an empty string when it cannot be read.
-    /// </summary>
+        return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "SelvoNor");
+    }
+
     public static string PackageFamilyName
     {
         get
         {
-            // Package.Current throws when the process has no package identity, which is why the
-            // getter swallows every exception.
-            try { return Package.Current.Id.FamilyName; }
-            catch { return string.Empty; }
+            try
+            {
+                return Package.Current.Id.FamilyName;
+            }
+            catch
+            {
+                return string.Empty;
+            }
         }
     }
 
-    /// <summary>
-    /// Opens this app's Store listing through the <c>ms-windows-store:</c> scheme. Returns false when this
-    /// is not a store build, the family name is unavailable, or the launch fails.
-    /// </summary>
     public static async Task<bool> OpenStorePageAsync()
     {
-        // Checked before the family name so unpackaged builds never touch Package.Current.
-        if (!IsStore) return false;
-        var family = PackageFamilyName;
-        if (string.IsNullOrWhiteSpace(family)) return false;
+        if (!IsStore)
+        {
+            return false;
+        }
+
+        string familyName = PackageFamilyName;
+        if (string.IsNullOrWhiteSpace(familyName))
+        {
+            return false;
+        }
 
         try
         {
-            // The family name is appended as it stands; launch failures and exceptions both come
-            // back as false.
-            return await Windows.System.Launcher.LaunchUriAsync(
-                new Uri("ms-windows-store://pdp/?PFN=" + family));
+            // Launch failures are reported as false rather than thrown.
+            return await Launcher.LaunchUriAsync(new Uri("ms-windows-store://pdp/?PFN=" + familyName));
         }
         catch
         {

@@ -7,9 +7,6 @@ internal readonly record struct ReplayStopFlightRequest(
     Task StopTask,
     TaskCompletionSource? Completion)
 {
-    /// <summary>
-    /// Only the request that created a new completion owns the teardown and must complete it.
-    /// </summary>
     internal bool StartsCleanup => Completion is not null;
 }
 
@@ -19,29 +16,28 @@ internal sealed class ReplayStopFlightGate
     private Task? _stopTask;
     private long _generation;
 
-    internal (long Generation, Task? PriorStop) CaptureStart()
+    /// <summary>
+    /// Callers compare the captured generation later to tell whether a stop was requested in
+    /// between.
+    /// </summary>
+    internal (long Generation, Task? StopTask) CaptureStart()
     {
-        lock (_gate)
-        {
-            return (_generation, _stopTask);
-        }
+        lock (_gate) return (_generation, _stopTask);
     }
 
     internal bool IsCurrent(long generation)
     {
-        lock (_gate)
-        {
-            return generation == _generation;
-        }
+        lock (_gate) return generation == _generation;
     }
 
-    internal bool TryRunIfCurrent(long generation, System.Func<bool> action)
+    internal bool TryRunIfCurrent(long generation, Func<bool> action)
     {
         lock (_gate)
         {
-            // The action runs under the lock, so a RequestStop cannot bump the generation
-            // mid-action.
-            return generation == _generation && action();
+            if (generation != _generation) return false;
+            // The action runs under the lock, so no stop request can advance the generation while
+            // it executes.
+            return action();
         }
     }
 
@@ -49,18 +45,11 @@ internal sealed class ReplayStopFlightGate
     {
         lock (_gate)
         {
-            if (generation != _generation)
-            {
-                return false;
-            }
-            // Waiters must never clear a newer Stop that arrived while actual
-            // play was quiescing, and a faulted/canceled controller task remains
-            // a restart barrier until a newer teardown is requested.
-            if (ReferenceEquals(_stopTask, priorStop)
-                && priorStop.IsCompletedSuccessfully)
-            {
+            if (generation != _generation) return false;
+
+            // Only release the stop this caller awaited, and only once it succeeded.
+            if (ReferenceEquals(_stopTask, priorStop) && priorStop.IsCompletedSuccessfully)
                 _stopTask = null;
-            }
             return true;
         }
     }
@@ -69,14 +58,14 @@ internal sealed class ReplayStopFlightGate
     {
         lock (_gate)
         {
-            // Each stop request advances the generation, making all earlier start captures stale.
+            // Every request advances the generation, making all earlier captured generations
+            // stale.
             var generation = ++_generation;
-            // A running or successfully finished stop is reused; a faulted or canceled one is
-            // replaced by a new completion.
-            if (_stopTask is { IsCompleted: false } or { IsCompletedSuccessfully: true })
-            {
+            // A stop still running or already succeeded is shared rather than restarted; only a
+            // faulted or cancelled stop gets a new completion.
+            if (_stopTask is not null && (!_stopTask.IsCompleted || _stopTask.IsCompletedSuccessfully))
                 return new ReplayStopFlightRequest(generation, _stopTask, null);
-            }
+
             var completion = new TaskCompletionSource(
                 TaskCreationOptions.RunContinuationsAsynchronously);
             _stopTask = completion.Task;
@@ -90,9 +79,10 @@ internal sealed class ReplayStopFlightGate
         {
             lock (_gate)
             {
-                // Null counts as resolved; a pending, faulted or canceled stop counts as
-                // unresolved.
-                return _stopTask is { IsCompletedSuccessfully: false };
+                var stopTask = _stopTask;
+                // A faulted or cancelled stop still counts as unresolved until a new request
+                // replaces it.
+                return stopTask is not null && !stopTask.IsCompletedSuccessfully;
             }
         }
     }

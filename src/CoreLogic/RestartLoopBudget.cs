@@ -2,55 +2,59 @@ namespace SelvoNor.CoreLogic;
 
 public static class RestartLoopBudget
 {
-    public const int DefaultMaxRestarts = 3;
     public static readonly TimeSpan DefaultWindow = TimeSpan.FromMinutes(10);
+    public const int DefaultMaxRestarts = 3;
 
     /// <summary>
-    /// Allows a restart while fewer than maxRestarts valid restarts fall in the window; e.g. with 3
-    /// in the last 10 minutes the next is suppressed.
+    /// Each timestamp represents a delayed restart that was actually scheduled.
+    /// Duplicate timestamps are counted once.
     /// </summary>
     public static RestartAdmission Evaluate(
         IReadOnlyList<long> previousRestartUnixSeconds,
         long nowUnixSeconds,
         int maxRestarts = DefaultMaxRestarts,
-        TimeSpan? window = null) =>
-        maxRestarts <= 0
-            ? throw new ArgumentOutOfRangeException(nameof(maxRestarts))
-            : Recent(previousRestartUnixSeconds, nowUnixSeconds, window).Count < maxRestarts
-                ? RestartAdmission.Allow
-                : RestartAdmission.SuppressLoop;
+        TimeSpan? window = null)
+    {
+        if (maxRestarts <= 0) throw new ArgumentOutOfRangeException(nameof(maxRestarts));
+        var recent = Recent(previousRestartUnixSeconds, nowUnixSeconds, window);
+        // With the defaults, three distinct restarts within the last ten minutes suppress the next
+        // one; a restart exactly ten minutes old no longer counts.
+        return recent.Count >= maxRestarts
+            ? RestartAdmission.SuppressLoop
+            : RestartAdmission.Allow;
+    }
 
     public static IReadOnlyList<long> Record(
         IReadOnlyList<long> previousRestartUnixSeconds,
         long nowUnixSeconds,
         TimeSpan? window = null)
     {
-        // Records are pruned through the same filter as Evaluate, so stored and evaluated
-        // histories match.
-        var retained = Recent(previousRestartUnixSeconds, nowUnixSeconds, window);
-        // Future-dated or duplicate values never consume or permanently occupy the bounded ledger.
-        retained.Add(nowUnixSeconds);
-        retained.Sort();
-        return retained;
+        var recent = Recent(previousRestartUnixSeconds, nowUnixSeconds, window);
+        // Record drops expired entries, so the stored list stays bounded by the window; recording
+        // the same second twice is collapsed on the next read.
+        recent.Add(nowUnixSeconds);
+        recent.Sort();
+        return recent;
     }
 
-    private static List<long> Recent(
-        IReadOnlyList<long>? previous,
-        long nowUnixSeconds,
-        TimeSpan? window)
+    /// <summary>
+    /// Keeps distinct, positive, non-future timestamps younger than the window, sorted; a null list
+    /// or a non-positive window yields an empty list.
+    /// </summary>
+    private static List<long> Recent(IReadOnlyList<long>? previous, long nowUnixSeconds, TimeSpan? window)
     {
-        // A negative window becomes zero, which drops every earlier restart.
-        var span = (long)Math.Max(0d, (window ?? DefaultWindow).TotalSeconds);
-        var retained = new List<long>();
-        if (previous is null) return retained;
+        var effectiveWindow = (long)Math.Max(0, (window ?? DefaultWindow).TotalSeconds);
+        var result = new List<long>();
+        if (previous is null) return result;
+
         foreach (var value in previous)
         {
-            // Non-positive, future, expired and duplicate timestamps are dropped; a value exactly
-            // one window old is already expired.
-            if (value <= 0 || value > nowUnixSeconds || nowUnixSeconds - value >= span || retained.Contains(value)) continue;
-            retained.Add(value);
+            if (value <= 0 || value > nowUnixSeconds) continue;
+            var age = nowUnixSeconds - value;
+            if (age >= effectiveWindow || result.Contains(value)) continue;
+            result.Add(value);
         }
-        retained.Sort();
-        return retained;
+        result.Sort();
+        return result;
     }
 }

@@ -1,7 +1,8 @@
 namespace SelvoNor.CoreLogic;
 
 /// <summary>
-/// Holds at most one pending sender shutdown task until it has finished and been observed.
+/// Owns one stop-and-drain operation at a time. The registered operation is
+/// cleared only after it has completed without faulting.
 /// </summary>
 public sealed class SenderRetirementCoordinator
 {
@@ -11,12 +12,15 @@ public sealed class SenderRetirementCoordinator
     public void Begin(Task retirement)
     {
         ArgumentNullException.ThrowIfNull(retirement);
+        // Only one retirement can be registered; a second Begin throws until the first has been
+        // consumed.
         lock (_gate)
         {
-            // A second registration is refused while the first is still held, so no shutdown task
-            // is silently dropped.
             if (_retirement is not null)
+            {
                 throw new InvalidOperationException("A sender retirement is already registered.");
+            }
+
             _retirement = retirement;
         }
     }
@@ -24,17 +28,34 @@ public sealed class SenderRetirementCoordinator
     public async Task<bool> TryConsumeCompletedAsync()
     {
         Task? retirement;
-        lock (_gate) retirement = _retirement;
-        if (retirement is null) return true;
-        if (!retirement.IsCompleted) return false;
-        // Awaiting a finished task rethrows its fault or cancellation, and the task stays
-        // registered in that case.
+        lock (_gate)
+        {
+            retirement = _retirement;
+        }
+
+        if (retirement is null)
+        {
+            return true;
+        }
+
+        // An unfinished retirement is never awaited here; callers poll again later.
+        if (!retirement.IsCompleted)
+        {
+            return false;
+        }
+
+        // A faulted or cancelled retirement rethrows here and stays registered, so later calls
+        // keep failing and Begin keeps refusing.
         await retirement.ConfigureAwait(false);
         lock (_gate)
         {
-            // Cleared only if the same task is still held.
-            if (ReferenceEquals(_retirement, retirement)) _retirement = null;
+            // The slot is cleared only if it still holds the same task that was awaited.
+            if (ReferenceEquals(_retirement, retirement))
+            {
+                _retirement = null;
+            }
         }
+
         return true;
     }
 }

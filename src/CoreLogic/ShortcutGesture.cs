@@ -7,7 +7,7 @@ public readonly record struct ShortcutGesture(
     public static ShortcutGesture Empty { get; } = new(string.Empty, ShortcutModifiers.None);
 
     /// <summary>
-    /// A whitespace-only key counts as empty, so DisplayText is empty whatever modifiers are set.
+    /// Whitespace-only keys count as empty and render as no text, even with modifiers set.
     /// </summary>
     public bool IsEmpty => string.IsNullOrWhiteSpace(Key);
 
@@ -15,14 +15,31 @@ public readonly record struct ShortcutGesture(
     {
         get
         {
-            if (IsEmpty) return string.Empty;
-            var parts = new List<string>(4);
-            // Modifiers are always listed in Ctrl, Shift, Alt order, e.g. "Ctrl+Shift+F9".
-            if (Modifiers.HasFlag(ShortcutModifiers.Control)) parts.Add("Ctrl");
-            if (Modifiers.HasFlag(ShortcutModifiers.Shift)) parts.Add("Shift");
-            if (Modifiers.HasFlag(ShortcutModifiers.Alt)) parts.Add("Alt");
-            parts.Add(Key);
-            return string.Join("+", parts);
+            if (IsEmpty)
+            {
+                return string.Empty;
+            }
+
+            // Modifiers always render in Ctrl, Shift, Alt order regardless of flag order, for
+            // example Control|Alt with key "R" gives "Ctrl+Alt+R".
+            var tokens = new List<string>(4);
+            if (Modifiers.HasFlag(ShortcutModifiers.Control))
+            {
+                tokens.Add("Ctrl");
+            }
+
+            if (Modifiers.HasFlag(ShortcutModifiers.Shift))
+            {
+                tokens.Add("Shift");
+            }
+
+            if (Modifiers.HasFlag(ShortcutModifiers.Alt))
+            {
+                tokens.Add("Alt");
+            }
+
+            tokens.Add(Key);
+            return string.Join("+", tokens);
         }
     }
 }

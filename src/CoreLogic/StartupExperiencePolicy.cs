@@ -1,29 +1,21 @@
-namespace SelvoNor.CoreLogic
+namespace SelvoNor.CoreLogic;
+
+/// <summary>Chooses the first mutually exclusive startup surface.</summary>
+public static class StartupExperiencePolicy
 {
-    /// A first-run never-seen flag enters the complete privacy screen first; only an already-onboarded
-    /// user is able to meet feature orientation.
-    public enum StartupExperience
+    /// <summary>
+    /// Full onboarding outranks the feature guide; only one surface is shown.
+    /// </summary>
+    public static StartupExperience Select(bool fullOnboardingRequired, bool featureGuideSeen)
     {
-        FullOnboarding,
-        FeatureGuide,
-        Workspace
+        if (fullOnboardingRequired) return StartupExperience.FullOnboarding;
+        if (!featureGuideSeen) return StartupExperience.FeatureGuide;
+        return StartupExperience.Workspace;
     }
 
-    public static class StartupExperiencePolicy
-    {
-        public static StartupExperience Select(bool fullOnboardingRequired, bool featureGuideSeen)
-        {
-            // Full onboarding wins regardless of the guide flag, so a first-run user never goes
-            // straight to the feature guide.
-            if (fullOnboardingRequired) return StartupExperience.FullOnboarding;
-            return featureGuideSeen ? StartupExperience.Workspace : StartupExperience.FeatureGuide;
-        }
-
-        /// <summary>
-        /// Queued navigation waits until the initial experience finishes so it cannot cover
-        /// onboarding.
-        /// </summary>
-        public static bool CanPresentQueuedNavigation(bool initialExperienceComplete)
-            => initialExperienceComplete;
-    }
+    /// <summary>
+    /// Queued navigation waits until the first-run surface has finished.
+    /// </summary>
+    public static bool CanPresentQueuedNavigation(bool initialExperienceComplete) =>
+        initialExperienceComplete;
 }

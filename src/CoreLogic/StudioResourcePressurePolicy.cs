@@ -1,42 +1,48 @@
 namespace SelvoNor.CoreLogic;
 
+/// <summary>Scopes the module-global pressure signal to the replay owner.</summary>
 internal static class StudioResourcePressurePolicy
 {
-    /// <summary>
-    /// Pressure is ignored outside director mode or when no replay is owned or starting; a pause
-    /// request is also dropped when automatic highlights are not running.
-    /// </summary>
     internal static StudioResourcePressureAction Resolve(
         StudioResourcePressureAction signal,
         bool directorMode,
         bool replayOwnedOrStarting,
-        bool automaticHighlightsActive) =>
-        !directorMode || !replayOwnedOrStarting ? StudioResourcePressureAction.None :
-            signal switch
-            {
-                StudioResourcePressureAction.PauseAutomaticHighlights when automaticHighlightsActive =>
-                    StudioResourcePressureAction.PauseAutomaticHighlights,
-                StudioResourcePressureAction.StopReplayAfterCurrentSave =>
-                    StudioResourcePressureAction.StopReplayAfterCurrentSave,
-                _ => StudioResourcePressureAction.None,
-            };
+        bool automaticHighlightsActive) => (
+        directorMode,
+        replayOwnedOrStarting,
+        signal,
+        automaticHighlightsActive) switch
+        {
+            (false, _, _, _) => StudioResourcePressureAction.None,
+            (_, false, _, _) => StudioResourcePressureAction.None,
+            (_, _, StudioResourcePressureAction.PauseAutomaticHighlights, true) =>
+                StudioResourcePressureAction.PauseAutomaticHighlights,
+            (_, _, StudioResourcePressureAction.StopReplayAfterCurrentSave, _) =>
+                StudioResourcePressureAction.StopReplayAfterCurrentSave,
+            _ => StudioResourcePressureAction.None,
+        };
 }
 
-/// <summary>
-/// The state goes Idle, then Pending on a request, then Stopping once the stop may begin, then back
-/// to Idle, or to CleanupFailed, which needs a restart.
-/// </summary>
+/// <summary>Atomic host side of pressure-stop authorization and shutdown handoff.</summary>
 internal sealed class StudioReplayPressureGate
 {
-    private const int Idle = 0, Pending = 1, Stopping = 2, CleanupFailed = 3;
+    private const int Idle = 0;
+    private const int Pending = 1;
+    private const int Stopping = 2;
+    private const int CleanupFailed = 3;
     private int _state;
-    internal bool IsActive => Volatile.Read(ref _state) != Idle;
-    internal bool RequiresRestart => Volatile.Read(ref _state) == CleanupFailed;
+
+    internal bool IsActive => Volatile.Read(in _state) != Idle;
+
+    /// <summary>Only successful global resource cleanup clears a terminal unknown state.</summary>
+    internal bool RequiresRestart => Volatile.Read(in _state) == CleanupFailed;
 
     /// <summary>
-    /// Only the first request from Idle wins, so concurrent requests never queue a second stop.
+    /// Only the Idle to Pending transition succeeds, so repeated requests while pending, stopping
+    /// or failed return false.
     /// </summary>
-    internal bool RequestStop() => Interlocked.CompareExchange(ref _state, Pending, Idle) == Idle;
+    internal bool RequestStop() =>
+        Interlocked.CompareExchange(ref _state, Pending, Idle) == Idle;
 
     internal bool TryBeginStop(
         bool replayActive,
@@ -44,22 +50,24 @@ internal sealed class StudioReplayPressureGate
         bool saveInFlight,
         bool otherReplayOperationInFlight)
     {
-        // A pending request lapses when no replay is active or starting, because there is nothing
-        // left to stop.
+        // With no replay active or starting, a pending request is dropped back to Idle; other
+        // states are left untouched.
         if (!replayActive && !replayStarting)
         {
             Interlocked.CompareExchange(ref _state, Idle, Pending);
             return false;
         }
-        // While a replay is only starting, or a save or other operation is running, the request
-        // stays Pending and is retried later.
-        if (!replayActive || saveInFlight || otherReplayOperationInFlight) return false;
+        // A starting replay, an in-flight save or another replay operation defers the stop while
+        // keeping Pending for a later retry.
+        if (!replayActive || saveInFlight || otherReplayOperationInFlight)
+        {
+            return false;
+        }
         return Interlocked.CompareExchange(ref _state, Stopping, Pending) == Pending;
     }
 
     internal void CompleteStop() => Interlocked.Exchange(ref _state, Idle);
-    /// <summary>
-    /// CleanupFailed keeps IsActive true, so no new stop can be requested until a restart.
-    /// </summary>
+
+    /// <summary>Keeps pressure authorization alive until an unknown shutdown compensates.</summary>
     internal void FailStop() => Interlocked.Exchange(ref _state, CleanupFailed);
 }

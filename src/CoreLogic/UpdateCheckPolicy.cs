@@ -1,21 +1,18 @@
-using System;
-
 namespace SelvoNor.CoreLogic;
 
 public static class UpdateCheckPolicy
 {
     public static readonly TimeSpan AutomaticCheckInterval = TimeSpan.FromHours(6);
 
-    public static bool ShouldCheckAutomatically(
-        bool automaticChecksEnabled,
-        DateTimeOffset? lastAutomaticCheckUtc,
-        DateTimeOffset nowUtc)
+    public static bool ShouldCheckAutomatically(bool automaticChecksEnabled, DateTimeOffset? lastAutomaticCheckUtc, DateTimeOffset nowUtc)
     {
-        // With no previous automatic check, one runs at once; otherwise it runs after at least 6
-        // hours. A clock moved backwards gives a negative gap and delays the check.
-        if (!automaticChecksEnabled) return false;
-        return lastAutomaticCheckUtc is null
-            || nowUtc - lastAutomaticCheckUtc.Value >= AutomaticCheckInterval;
+        if (!automaticChecksEnabled)
+        {
+            return false;
+        }
+        // A missing last check counts as due, so the first automatic check happens right away;
+        // exactly six hours since the last one is also due.
+        return !lastAutomaticCheckUtc.HasValue || nowUtc - lastAutomaticCheckUtc.Value >= AutomaticCheckInterval;
     }
 
     public static bool ShouldCheckManually() => true;
