@@ -1,10 +1,11 @@
-using Windows.Storage;
-using Windows.Storage.AccessCache;
+using System.Security.Cryptography;
+using System.Text.Json.Nodes;
+using SelvoNor.Helpers;
 
 namespace SelvoNor.Entitlement;
 
 /// <summary>
-/// Unconfirmed is zero, so a default outcome never reads as Active.
+/// Result of confirming a purchase.
 /// </summary>
 public enum PurchaseCompletionOutcome
 {

@@ -3,21 +3,21 @@ using System.Text.Json;
 
 namespace SelvoNor.Entitlement;
 
+/// <summary>会话 API 失败 —— <see cref="Kind"/> 是 UI 该怎么应对的种类（服务端没给已知 code 时退化成
+/// Network / ServerError）；<see cref="ErrorCode"/> 是服务端的 code。</summary>
 public sealed class AccountException : Exception
 {
     public AccountErrorKind Kind { get; }
     public string ErrorCode { get; }
 
-    public AccountException(AccountErrorKind kind, string errorCode, string message) : base(message)
+    public AccountException(AccountErrorKind kind, string errorCode, string message)
+        : base(message)
     {
         Kind = kind;
         ErrorCode = errorCode;
     }
 
-    /// <summary>
-    /// Unknown codes with no HTTP status become Network errors, and those with a status become
-    /// ServerError. Status is shown in messages only.
-    /// </summary>
+    /// <summary>按 error.code 翻译；未知 code → ServerError，没有 HTTP 状态 → Network。</summary>
     public static AccountException FromCode(string code, int? status) => code switch
     {
         "AUTH_REGION_MISMATCH" => new(AccountErrorKind.RegionMismatch, code, $"{code} (HTTP {status})"),
@@ -32,28 +32,25 @@ public sealed class AccountException : Exception
             : new(AccountErrorKind.ServerError, code, $"{code} (HTTP {status})"),
     };
 
-    /// <summary>
-    /// Uses the JSON "code" property when present. An empty body, a body that is not JSON, or a
-    /// missing or empty code all fall back to ServerError with "HTTP n" as the code.
-    /// </summary>
-    public static AccountException FromResponse(string body, int status)
+    /// <summary>从响应正文的 code 字段翻译；正文为空、不是 JSON 或没有 code 时按 HTTP 状态报 ServerError。</summary>
+    public static AccountException FromResponse(string? body, int status)
     {
+        // Null or empty body goes straight to the status-only error.
         if (!string.IsNullOrEmpty(body))
         {
             try
             {
                 using var doc = JsonDocument.Parse(body);
-                if (doc.RootElement.TryGetProperty("code", out var c))
-                {
-                    var code = c.GetString();
-                    if (!string.IsNullOrEmpty(code)) return FromCode(code!, status);
-                }
+                // A code that is missing, empty or not a JSON string is treated as absent; a
+                // non-string value makes GetString throw InvalidOperationException, which the
+                // JsonException catch does not handle.
+                if (doc.RootElement.TryGetProperty("code", out var codeEl) &&
+                    codeEl.GetString() is { Length: > 0 } code)
+                    return FromCode(code, status);
             }
-            catch (JsonException)
-            {
-                // 非 JSON 的 4xx/5xx：保持为服务端错误
-            }
+            catch (JsonException) { /* falls through to HTTP status error */ }
         }
+        // Here ErrorCode and message are both "HTTP <status>", e.g. "HTTP 502".
         return new(AccountErrorKind.ServerError, $"HTTP {status}", $"HTTP {status}");
     }
 }

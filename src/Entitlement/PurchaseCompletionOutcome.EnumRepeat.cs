@@ -1,11 +1,10 @@
-using System.Security.Cryptography;
-using System.Text.Json.Nodes;
-using SelvoNor.Helpers;
+using Windows.Storage;
+using Windows.Storage.AccessCache;
 
 namespace SelvoNor.Entitlement;
 
 /// <summary>
-/// Result of confirming a purchase.
+/// Unconfirmed is zero, so a default outcome never reads as Active.
 /// </summary>
 public enum PurchaseCompletionOutcome
 {
