@@ -1,7 +1,7 @@
 namespace SelvoNor.Services;
 
 /// <summary>
-/// Stopwatch is zero and the default mode.
+/// Stopwatch counts up; Countdown counts down.
 /// </summary>
 public enum GameTimerMode
 {

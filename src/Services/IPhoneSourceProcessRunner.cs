@@ -1,12 +1,18 @@
-using System;
-using System.Collections.Generic;
+using System.Buffers;
+using System.Collections.Concurrent;
+using System.Collections.Immutable;
 using System.Diagnostics;
-using System.Text.Json;
-using System.Threading;
-using System.Threading.Tasks;
+using Windows.Media.Capture;
+using Windows.Media.Devices;
+using SelvoNor.CoreLogic;
+using SelvoNor.Interop;
+using SelvoNor.Models;
 
 namespace SelvoNor.Services;
 
+/// <summary>
+/// Runs helper processes; RunAsync waits up to timeout, while Start returns the process or null.
+/// </summary>
 public interface IPhoneSourceProcessRunner
 {
     Task<PhoneSourceProcessResult> RunAsync(
@@ -14,13 +20,9 @@ public interface IPhoneSourceProcessRunner
         IReadOnlyList<string> arguments,
         TimeSpan timeout,
         CancellationToken cancellationToken,
-        IReadOnlyDictionary<string, string> environment = null);
-
-    /// <summary>
-    /// No timeout or token here; the returned Process belongs to the caller to end and dispose.
-    /// </summary>
-    Process Start(
+        IReadOnlyDictionary<string, string>? environment = null);
+    Process? Start(
         string executable,
         IReadOnlyList<string> arguments,
-        IReadOnlyDictionary<string, string> environment = null);
+        IReadOnlyDictionary<string, string>? environment = null);
 }

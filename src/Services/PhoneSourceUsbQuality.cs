@@ -1,17 +1,9 @@
-using System.Diagnostics.CodeAnalysis;
-using System.Net.Sockets;
-using System.Security.Cryptography;
-using Windows.Storage;
-using Windows.Storage.AccessCache;
-
 namespace SelvoNor.Services;
 
 /// <summary>
-/// Balanced is zero and the default, ahead of Smooth and High.
+/// Quality presets for USB phone sources.
 /// </summary>
 public enum PhoneSourceUsbQuality
 {
-    Balanced,
-    Smooth,
-    High
+    Balanced, Smooth, High
 }

@@ -1,7 +1,7 @@
 namespace SelvoNor.Services;
 
 /// <summary>
-/// None is zero, so a default value carries no warning.
+/// Warnings about the audio render device.
 /// </summary>
 public enum RenderWarning
 {

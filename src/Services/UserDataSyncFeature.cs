@@ -1,9 +1,9 @@
 namespace SelvoNor.Services;
 
+/// <summary>
+/// Switch for user data sync in production builds.
+/// </summary>
 public static class UserDataSyncFeature
 {
-    /// <summary>
-    /// Static readonly with no initializer, so it holds false.
-    /// </summary>
-    public static readonly bool ProductionEnabled;
+    public static readonly bool ProductionEnabled = false;
 }

@@ -1,7 +1,7 @@
 namespace SelvoNor.Services;
 
 /// <summary>
-/// Warnings about the audio render device.
+/// None is zero, so a default value carries no warning.
 /// </summary>
 public enum RenderWarning
 {

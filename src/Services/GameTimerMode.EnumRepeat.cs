@@ -1,7 +1,7 @@
 namespace SelvoNor.Services;
 
 /// <summary>
-/// Stopwatch counts up; Countdown counts down.
+/// Stopwatch is zero and the default mode.
 /// </summary>
 public enum GameTimerMode
 {
