@@ -1,8 +1,9 @@
 #pragma warning disable 1591
 
-// The generated pieces the kept tables (.4.g.cs, .2.g.cs) name and no first-commit piece holds: the activators,
-// static initializers and collection adders of the .4 numbering, the member accessors .3.g.cs lacks, CreateXamlMember,
-// and the types the XAML now names that the .4 table lacks (they follow its 154 entries). Members of the value types
+// The generated pieces the kept tables (SelvoNor_XamlTypeInfo.TypeTable.g.cs, .CreateXamlType.g.cs) name and no
+// first-commit piece holds: the activators, static initializers and collection adders of the numbering of
+// SelvoNor_XamlTypeInfo.TypeTable.g.cs, the member accessors .PageAndControlAccessors.g.cs lacks, CreateXamlMember,
+// and the types the XAML now names that the TypeTable.g.cs table lacks (they follow its 154 entries). Members of the value types
 // (Color, Thickness, CornerRadius) are read-only here: a setter would only change an unboxed copy.
 
 namespace SelvoNor.SelvoNor_XamlTypeInfo
@@ -3638,7 +3639,7 @@ namespace SelvoNor.SelvoNor_XamlTypeInfo
             return (object)(((global::Microsoft.UI.Xaml.Controls.TreeViewNode)instance).Parent);
         }
 
-        // MainPage members the newer generation lists and the .4 table predates, copied as they stand in
+        // MainPage members the newer generation lists and the TypeTable.g.cs table predates, copied as they stand in
         // SelvoNor_XamlTypeInfo.XamlTypeInfo.g.cs (left out as a repeat).
         private object get_638_MainPage_IsV21SingleHubActive(object instance) {
             return ((global::SelvoNor.Views.MainPage)instance).IsV21SingleHubActive;

@@ -1,6 +1,7 @@
 #pragma warning disable 1591
 
-// The type-info runtime that the type tables (.4.g.cs, .2.g.cs, .3.g.cs, .6.g.cs) build on: the metadata
+// The type-info runtime that the type tables (SelvoNor_XamlTypeInfo.TypeTable.g.cs, .CreateXamlType.g.cs,
+// .PageAndControlAccessors.g.cs, .AddedMembersAndTypes.g.cs) build on: the metadata
 // provider App hands to WinUI, the caches and lookups by name and by type, the chain to WinUI's own controls
 // provider, and the IXamlType / IXamlMember objects the tables create. Written from the tables' calls.
 
