@@ -340,12 +340,12 @@ public static class EnhancementUserStateMapper
             // Quick flow is restored only when it actually runs at 2x or more. Otherwise the state
             // reads back as RIFE II and keeps the previous multiplier and duplicate removal. The
             // multiplier is clamped to 2..6 and duplicate removal to 0..2.
-            var fgRuns = p.FrameGenAlgorithm == (int)EnhancementFrameGenAlgorithm.QuickFlow && fgMultiplierIntent >= 2;
+            var fgRuns = p.FrameGenAlgorithm == EnhancementFrameGenAlgorithm.QuickFlow && fgMultiplierIntent >= 2;
             s = s with
             {
                 FrameGenAlgorithm = !fgRuns
-                    ? (int)EnhancementFrameGenAlgorithm.RifeII
-                    : (int)EnhancementFrameGenAlgorithm.QuickFlow,
+                    ? EnhancementFrameGenAlgorithm.RifeII
+                    : EnhancementFrameGenAlgorithm.QuickFlow,
                 FrameGenMultiplier = fgRuns ? Math.Clamp(fgMultiplierIntent, 2, 6) : previous.FrameGenMultiplier,
                 DuplicateFrameRemoval = fgRuns ? Math.Clamp(p.DuplicateFrameRemoval, 0, 2) : previous.DuplicateFrameRemoval,
             };

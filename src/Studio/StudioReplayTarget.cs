@@ -108,7 +108,7 @@ internal static class StudioReplayTargetPolicy
         int mix = layer.Source == StudioSceneSource.Camera
             ? 0
             : StudioSceneAudioPolicy.HasAudio(layer)
-                ? (int)layer.Source + 1
+                ? layer.Source + 1
                 : -1;
         var owner = new StudioReplayTargetOwner(
             generation.Session,

@@ -102,6 +102,6 @@ internal sealed partial class StudioWindow
         if (identity.Role == StudioSceneAudioRole.System) return 9;
         var layer = _scene.Applied.Layers.FirstOrDefault(layer =>
             StudioSceneAudioPolicy.HasAudio(layer) && layer.RuntimeId == identity.SourceId);
-        return layer is null ? null : (int)layer.Source + 1;
+        return layer is null ? null : layer.Source + 1;
     }
 }

@@ -175,7 +175,7 @@ RefreshSceneButtons();
             ToolTipService.SetToolTip(button, item.Name + " · Ctrl+" + index + "\n" + T("s_8dea758840"));
             var accelerator = new KeyboardAccelerator
             {
-                Key = (Windows.System.VirtualKey)(Windows.System.VirtualKey.Number1 + current),
+                Key = Windows.System.VirtualKey.Number1 + current,
                 Modifiers = Windows.System.VirtualKeyModifiers.Control
             };
             accelerator.Invoked += async (_, e) =>

@@ -80,10 +80,10 @@ namespace SelvoNor.Views
             get
             {
                 if (!ViewModel.IsHighlightDetectionEnabled)
-                    return new((Windows.UI.Color)Microsoft.UI.ColorHelper.FromArgb(255, 0x8E, 0x8E, 0x93));
+                    return new(Microsoft.UI.ColorHelper.FromArgb(255, 0x8E, 0x8E, 0x93));
                 if (ViewModel.IsRecording || ViewModel.IsInstantReplayRunning)
-                    return new((Windows.UI.Color)Microsoft.UI.ColorHelper.FromArgb(255, 0xC8, 0x8C, 0x00));
-                return new((Windows.UI.Color)Microsoft.UI.ColorHelper.FromArgb(255, 0xB4, 0x8C, 0x3C));
+                    return new(Microsoft.UI.ColorHelper.FromArgb(255, 0xC8, 0x8C, 0x00));
+                return new(Microsoft.UI.ColorHelper.FromArgb(255, 0xB4, 0x8C, 0x3C));
             }
         }
 
