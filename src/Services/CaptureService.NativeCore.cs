@@ -398,7 +398,7 @@ namespace SelvoNor.Services
                 // The callbacks are recreated after the failed graph is stopped, so the managed
                 // fallback starts from a clean delivery state.
                 RecreateFrameCallbacksForStartAttempt();
-                (_restartMarking as IDisposable)?.Dispose();
+                _restartMarking?.Dispose();
                 // The managed graph must not open the device while the native graph still holds
                 // it. This waits for the stop to finish before StartAsyncInternal runs.
                 await EnsureNativeStopSettledBeforeManagedStartAsync(device);
@@ -608,7 +608,7 @@ namespace SelvoNor.Services
             }
             catch (CoreLogic.NativeRestartRequiredException ex)
             {
-                (_restartMarking as IDisposable)?.Dispose();
+                _restartMarking?.Dispose();
                 // Native-restart faults are never turned into a managed fallback. The delivered
                 // session is invalidated and the exception goes to the caller.
                 InvalidateDeliveredFrameSession();
@@ -619,7 +619,7 @@ namespace SelvoNor.Services
             catch (OperationCanceledException ex)
                 when (ex.Message.Contains("_device_absent", StringComparison.Ordinal))
             {
-                (_restartMarking as IDisposable)?.Dispose();
+                _restartMarking?.Dispose();
                 // A device that disappeared during the start cancels the whole attempt, with no
                 // fallback and no stop request.
                 InvalidateDeliveredFrameSession();
@@ -630,7 +630,7 @@ namespace SelvoNor.Services
             catch (OperationCanceledException ex)
                 when (ex.Message.StartsWith("native_start_generation_", StringComparison.Ordinal))
             {
-                (_restartMarking as IDisposable)?.Dispose();
+                _restartMarking?.Dispose();
                 // A stale completion may have left a native graph running. The stop is requested
                 // without waiting, so the newer start is not blocked.
                 InvalidateDeliveredFrameSession();
@@ -643,7 +643,7 @@ namespace SelvoNor.Services
             catch (DllNotFoundException nx)
             {
                 RecordDiagnosticBackendFailure("NativeCore.dll_load", null, nx);
-                (_restartMarking as IDisposable)?.Dispose();
+                _restartMarking?.Dispose();
                 // The session is rechecked before the fallback, because a DLL load failure can
                 // surface after awaits. _nativeCoreUnavailable then records that the native
                 // library could not be loaded.
@@ -683,7 +683,7 @@ namespace SelvoNor.Services
                 // is no longer current.
                 if (!_captureSessionGate.IsCurrent(captureSession) || IsDisposed)
                 {
-                    (_restartMarking as IDisposable)?.Dispose();
+                    _restartMarking?.Dispose();
                     InvalidateDeliveredFrameSession();
                     Logger.Log("NativeCore",
                         $"[NativeStart] stale fault suppressed device='{device.Name}' " +
@@ -705,7 +705,7 @@ namespace SelvoNor.Services
                     device,
                     capturedLifecycleGeneration,
                     "native_exception_cleanup");
-                (_restartMarking as IDisposable)?.Dispose();
+                _restartMarking?.Dispose();
                 await EnsureNativeStopSettledBeforeManagedStartAsync(device);
                 EnsureFailedNativeStartCurrent(
                     failedLeaseSnapshot,
@@ -723,7 +723,7 @@ namespace SelvoNor.Services
             }
             finally
             {
-                (_restartMarking as IDisposable)?.Dispose();
+                _restartMarking?.Dispose();
             }
         }
     }
