@@ -150,7 +150,7 @@ public static class WindowPresentationPolicy
 
         // NaN or infinite widths get the narrowest rail.
         if (!double.IsFinite(logicalWidth) || logicalWidth < ToolbarCompactMinWidth) return Compact;
-        if (director || logicalWidth < 1600) return Standard;
+        if (director || logicalWidth < ToolbarWideMinWidth) return Standard;
         return Wide;
     }
 

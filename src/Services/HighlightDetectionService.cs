@@ -940,7 +940,7 @@ public sealed class HighlightDetectionService : IDisposable
 
             // Fewer than 6 scores give no stable mean or std, so no visual excitement or fusion is
             // computed until then.
-            if (_visualChangeWindow.Count < 6) return;
+            if (_visualChangeWindow.Count < VisualWarmupSize) return;
 
             var changes = _visualChangeWindow.ToArray();
             var mean = changes.Average();
