@@ -382,7 +382,7 @@ namespace SelvoNor.Services
             // maxPolls is timeoutMs / 200 with integer division. The default 8000 gives 40 polls,
             // 1100 gives 5, and anything under 200 gives zero polls, which means an immediate
             // timeout Error after the start.
-            var timeoutMs = timeoutMsOverride ?? AppSettings.Instance.Get<int>("v1_1_probe_timeout_ms", 8000);
+            var timeoutMs = timeoutMsOverride ?? AppSettings.Instance.Get<int>("v1_1_probe_timeout_ms", kDefaultProbeTimeoutMs);
             Logger.Log("Probe4k", $"★ Probe4kAsync entry: device='{device.Name}' " +
                 $"path='{device.DevicePath ?? "(none)"}' " +
                 $"wrtId='{device.WinRTDeviceId ?? "(none)"}' timeout={timeoutMs}ms");
@@ -445,7 +445,7 @@ namespace SelvoNor.Services
                     }
 
                     var pollCount = 0;
-                    var maxPolls = timeoutMs / 200;
+                    var maxPolls = timeoutMs / kProbePollIntervalMs;
                     while (pollCount++ < maxPolls)
                     {
                         // Cancellation is seen only between polls, so a cancel can take up to one
@@ -493,7 +493,7 @@ namespace SelvoNor.Services
                         // The delay ignores ct so cancellation reaches the check at the loop top.
                         // A TaskCanceledException here would fall into the generic catch and
                         // report Error instead of Cancelled.
-                        await System.Threading.Tasks.Task.Delay(200, CancellationToken.None).ConfigureAwait(false);
+                        await System.Threading.Tasks.Task.Delay(kProbePollIntervalMs, CancellationToken.None).ConfigureAwait(false);
                     }
 
                     stopwatch.Stop();

@@ -240,11 +240,11 @@ namespace SelvoNor.Services
             // one.
             if (attemptId == Guid.Empty) throw new ArgumentException("attemptId must not be Guid.Empty", nameof(attemptId));
             var clock = Stopwatch.StartNew();
-            var timeoutMs = timeoutMsOverride ?? AppSettings.Instance.Get<int>("v1_1_first_frame_watchdog_ms", 8000);
+            var timeoutMs = timeoutMsOverride ?? AppSettings.Instance.Get<int>("v1_1_first_frame_watchdog_ms", kFirstFrameWatchdogDefaultTimeoutMs);
             // The poll count is derived from the timeout, e.g. 8000 ms / 200 = 40 polls. A timeout
             // below 200 gives 0 polls and goes straight to the timeout result. Because the frame
             // check runs before each delay, elapsed time can exceed timeoutMs.
-            int pollsRemaining = timeoutMs / 200;
+            int pollsRemaining = timeoutMs / kFirstFrameWatchdogPollIntervalMs;
             Logger.Log("Watchdog", $"★ Watch4kFirstFrame ARM attemptId={attemptId} timeout={timeoutMs}ms");
 
             int observedWidth = 0;
@@ -293,7 +293,7 @@ namespace SelvoNor.Services
 
                 // The delay ignores ct, so cancellation is noticed only at the start of the next
                 // poll, up to 200 ms later.
-                await Task.Delay(200).ConfigureAwait(false);
+                await Task.Delay(kFirstFrameWatchdogPollIntervalMs).ConfigureAwait(false);
                 pollCount++;
             }
 
