@@ -384,7 +384,7 @@ namespace SelvoNor.Services
                     planeWidth: bitmap.PixelWidth,
                     planeHeight: bitmap.PixelHeight,
                     sampleWidth: FrameContentSampleWidth,
-                    sampleHeight: 9,
+                    sampleHeight: FrameContentSampleHeight,
                     out metrics);
             }
             catch
