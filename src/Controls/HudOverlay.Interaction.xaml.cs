@@ -138,8 +138,8 @@ public sealed partial class HudOverlay : UserControl, INotifyPropertyChanged
         // Falls back to 1280x720 before the first layout pass, so snapping still works while
         // ActualWidth or ActualHeight is zero.
         double h = ActualHeight > 0 ? ActualHeight : 720;
-        double maxLeft = w - HudWidth - 8;
-        double maxBottom = h - HudHeight - 8;
+        double maxLeft = w - HudWidth - EdgePadding;
+        double maxBottom = h - HudHeight - EdgePadding;
 
         // Snapping runs only when the drag ends. An offset within MagnetThreshold of the default
         // corner snaps back to zero on that axis.
@@ -149,13 +149,13 @@ public sealed partial class HudOverlay : UserControl, INotifyPropertyChanged
         // with the bounds ClampToBounds allows. For example, with w=1280 and a 250-wide HUD,
         // maxLeft is 1022 and X becomes -1014.
         if (_translateTransform.X < -(maxLeft - MagnetThreshold))
-            _translateTransform.X = -maxLeft + 8;
+            _translateTransform.X = -maxLeft + EdgePadding;
         if (Math.Abs(_translateTransform.Y) < MagnetThreshold)
             _translateTransform.Y = 0;
         // Near the bottom edge, Y snaps to maxBottom - 8, which keeps a 16px total gap above the
         // bottom of the control.
         if (_translateTransform.Y > maxBottom - MagnetThreshold)
-            _translateTransform.Y = maxBottom - 8;
+            _translateTransform.Y = maxBottom - EdgePadding;
         e.Handled = true;
     }
 
@@ -167,8 +167,8 @@ public sealed partial class HudOverlay : UserControl, INotifyPropertyChanged
         double hudH = HudHeight;
         // The HUD rests at the right and top with a translation of zero. Negative X moves it left
         // and positive Y moves it down, with an 8px margin kept at the far edges.
-        double minLeft = -(w - hudW - 8);
-        double maxBottom = h - hudH - 8;
+        double minLeft = -(w - hudW - EdgePadding);
+        double maxBottom = h - hudH - EdgePadding;
         _translateTransform.X = Math.Max(minLeft, Math.Min(0, _translateTransform.X));
         _translateTransform.Y = Math.Max(0, Math.Min(maxBottom, _translateTransform.Y));
     }
