@@ -60,8 +60,8 @@ namespace SelvoNor.ViewModels
 
             // A depth of zero means no automatic-selection scope is open. Each branch below keys
             // on this, so a change that leaves a scope unbalanced flips which path runs.
-            bool isAutomaticSelection = _automaticVideoSelectionDepth == 0;
-            if (isAutomaticSelection && !IsDirectorMode &&
+            bool isUserSelection = _automaticVideoSelectionDepth == 0;
+            if (isUserSelection && !IsDirectorMode &&
                 SelvoNor.Studio.StudioSession.HasOutputOwnership)
             {
                 CaptureDevice? restoredDevice = _captureService.CurrentDevice ??
@@ -82,20 +82,20 @@ namespace SelvoNor.ViewModels
                 return;
             }
 
-            if (isAutomaticSelection)
+            if (isUserSelection)
             {
                 _startupVideoSelectionPending = false;
                 _captureAutoRecoveryCycle.Reset();
             }
-            // A non-automatic change that arrives while an explicit selection is in progress is
+            // An automatic change that arrives while an explicit selection is in progress is
             // dropped, so the explicit choice wins.
-            if (!isAutomaticSelection && _captureSelectionIntentGate.IsExplicitSelectionInProgress)
+            if (!isUserSelection && _captureSelectionIntentGate.IsExplicitSelectionInProgress)
             {
                 PnpTrace.Event("VM", "capture-selection.superseded",
                     "name='" + value.Name + "' reason=explicit-selection-active");
                 return;
             }
-            if (isAutomaticSelection && _captureService.AudioRebootRequired)
+            if (isUserSelection && _captureService.AudioRebootRequired)
             {
                 Logger.Log("VM", "User-selected '" + value.Name +
                     "' after audio reboot marker; starting a fresh audio session");
@@ -162,7 +162,7 @@ namespace SelvoNor.ViewModels
                 return;
             }
 
-            QueueDeviceSwitchOperation(value, isAutomaticSelection);
+            QueueDeviceSwitchOperation(value, isUserSelection);
         }
 
         partial void OnSelectedFormatChanged(MediaFormat? value)
