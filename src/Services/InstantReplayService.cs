@@ -290,6 +290,23 @@ namespace SelvoNor.Services
         }
 
         /// <summary>
+        /// The rotation timers' drain: a failed background finalization keeps its owner and
+        /// material (see DrainFinalizationAsync), so the tick is logged and skipped, not thrown.
+        /// </summary>
+        private async Task<bool> DrainFinalizationForRotationAsync()
+        {
+            try
+            {
+                return await DrainFinalizationAsync();
+            }
+            catch (IOException ex)
+            {
+                Helpers.Logger.Error("Replay", ex, "Replay rotation retained its pending owner");
+                return false;
+            }
+        }
+
+        /// <summary>
         /// Reuses an in-flight stop for this owner rather than issuing a second one. The owner is
         /// copied into a local so the lambda uses the id as it was now.
         /// </summary>
@@ -497,15 +514,7 @@ namespace SelvoNor.Services
             using var operation = await _lifecycle.TryEnterAsync(FinalizationTimeout);
             if (operation == null) return;
             _operationEpoch = operation.Epoch;
-            try
-            {
-                if (!await DrainFinalizationAsync()) return;
-            }
-            catch (IOException ex)
-            {
-                Helpers.Logger.Error("Replay", ex, "Replay rotation retained its pending owner");
-                return;
-            }
+            if (!await DrainFinalizationForRotationAsync()) return;
             // Re-checked after the waits: a stop, timeout or pause may have happened meanwhile.
             if (!_lifecycle.IsCurrent(expectedEpoch) || !_lifecycle.IsCurrent(_operationEpoch) ||
                 !_isRunning || IsPausedForRecording)
@@ -1604,15 +1613,7 @@ namespace SelvoNor.Services
             using var operation = await _lifecycle.TryEnterAsync(FinalizationTimeout);
             if (operation == null) return;
             _operationEpoch = operation.Epoch;
-            try
-            {
-                if (!await DrainFinalizationAsync()) return;
-            }
-            catch (IOException ex)
-            {
-                Helpers.Logger.Error("Replay", ex, "Replay rotation retained its pending owner");
-                return;
-            }
+            if (!await DrainFinalizationForRotationAsync()) return;
             if (!_lifecycle.IsCurrent(expectedEpoch) || !_lifecycle.IsCurrent(_operationEpoch) ||
                 !_isRunning || IsPausedForRecording)
                 return;
@@ -1680,15 +1681,7 @@ namespace SelvoNor.Services
             using var operation = await _lifecycle.TryEnterAsync(FinalizationTimeout);
             if (operation == null) return;
             _operationEpoch = operation.Epoch;
-            try
-            {
-                if (!await DrainFinalizationAsync()) return;
-            }
-            catch (IOException ex)
-            {
-                Helpers.Logger.Error("Replay", ex, "Replay rotation retained its pending owner");
-                return;
-            }
+            if (!await DrainFinalizationForRotationAsync()) return;
             if (!_lifecycle.IsCurrent(expectedEpoch) || !_lifecycle.IsCurrent(_operationEpoch) ||
                 !_isRunning || IsPausedForRecording)
                 return;
