@@ -655,10 +655,12 @@ namespace SelvoNor.Controls
         /// </summary>
         private async void MuteToggle_Toggled(object? sender, RoutedEventArgs? e)
         {
-            // The mute state is read from the view model before the selection changes below,
-            // because the two-way chain of combo and toggle handlers can run again while this
-            // method is still working.
-            bool isMuted = ViewModel.IsAudioMuted;
+            // The switch is bound one way, so its new state is taken here and written to the view
+            // model before the selection changes below: the two-way chain of combo and toggle
+            // handlers can run again while this method is still working, and it syncs the switch
+            // back from the view model.
+            bool isMuted = MuteToggle.IsOn;
+            ViewModel.IsAudioMuted = isMuted;
             // A selection of null together with not muted means the previous state was muted; this
             // is what allows the device to be switched back on when muting ends.
             bool wasMuted = AudioDeviceCombo?.SelectedItem == null && !isMuted;
