@@ -445,13 +445,15 @@ public sealed partial class SidebarPanel
                 root.ColumnSpacing = 0;
             }
         }
-        ownerRoot.Changed += (sender, args) => ApplyWorkshopLayout();
+        void OnOwnerRootChanged(XamlRoot sender, XamlRootChangedEventArgs args) => ApplyWorkshopLayout();
+        ownerRoot.Changed += OnOwnerRootChanged;
 
         _refreshWorkshopControls = RefreshName;
         RefreshName();
         ApplyWorkshopLayout();
         await dialog.ShowAsync();
         workshopClosed = true;
+        ownerRoot.Changed -= OnOwnerRootChanged;
         if (ReferenceEquals(_activeLutDialog, dialog))
         {
             _activeLutDialog = null;
