@@ -30,9 +30,9 @@ internal sealed partial class StudioWindow : UserControl
     if (layer.Kind == StudioSourceKind.Link)
     {
       if (_links.ContainsKey(layer.Source)) { _linkConnection.Text = T("s_166ee176ac"); return; }
-      _busy = true;
+      bool wasBusy = _busy; _busy = true;
       try { await DisposeSourceAsync(layer.Source, false); }
-      finally { _busy = false; }
+      finally { _busy = wasBusy; }
       if (!IsDirectorWorkspaceCurrent(workspaceEpoch) ||
           !_scene.Draft.Layers.Any(x => x.Source == layer.Source)) return;
       await AddLinkAsync(layer.Source, layer, null, true);
