@@ -511,9 +511,14 @@ internal sealed partial class StudioWindow : UserControl
         try
         {
             await exactRetirement.WaitAsync(AuxiliaryCleanupDeadline);
-            if (!IsDirectorWorkspaceCurrent(epoch) || _busy || _audioBusy
-                || _pickerOpen)
+            if (!IsDirectorWorkspaceCurrent(epoch))
                 return;
+            if (_busy || _audioBusy || _pickerOpen)
+            {
+                _draftStatus.Text = T(
+                    "s_338583fd48");
+                return;
+            }
 
             _busy = true;
             bool restored;
