@@ -62,7 +62,7 @@ internal sealed partial class StudioWindow : UserControl {
         removeScene.Click += async (_, _) => await OnRemoveCollection();
         sceneRow.Children.Add(removeScene);
         var duplicateScene = new Button { Content = T("s_43ccf6770b") };
-        duplicateScene.Click += async (_, _) => await SaveNamedSceneAsync();
+        duplicateScene.Click += async (_, _) => await CreateNamedSceneAsync();
         sceneRow.Children.Add(duplicateScene);
         var manageScenes = new Button {
             Content = new FontIcon { Glyph = "\uE70D", FontSize = 12 },
