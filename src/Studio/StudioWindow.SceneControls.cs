@@ -114,7 +114,7 @@ internal sealed partial class StudioWindow : UserControl {
                     ExplainSceneQuota();
                     return false;
                 }
-                StudioSceneAudio[]? selectedAudio = _pendingSceneAudio ?? selected.Audio;
+                StudioSceneAudio[]? selectedAudio = selected.Audio;
                 _scene.Edit(selected.Scene);
                 _scene.Reject();
                 _sceneLibrary = restoredCollection == null || restoredCollection.SelectedId != id
