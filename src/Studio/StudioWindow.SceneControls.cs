@@ -62,7 +62,7 @@ internal sealed partial class StudioWindow : UserControl {
         removeScene.Click += async (_, _) => await OnRemoveCollection();
         sceneRow.Children.Add(removeScene);
         var duplicateScene = new Button { Content = T("s_43ccf6770b") };
-        duplicateScene.Click += async (_, _) => await SaveNamedSceneAsync();
+        duplicateScene.Click += async (_, _) => await CreateNamedSceneAsync();
         sceneRow.Children.Add(duplicateScene);
         var manageScenes = new Button {
             Content = new FontIcon { Glyph = "\uE70D", FontSize = 12 },
@@ -114,7 +114,7 @@ internal sealed partial class StudioWindow : UserControl {
                     ExplainSceneQuota();
                     return false;
                 }
-                StudioSceneAudio[]? selectedAudio = _pendingSceneAudio ?? selected.Audio;
+                StudioSceneAudio[]? selectedAudio = selected.Audio;
                 _scene.Edit(selected.Scene);
                 _scene.Reject();
                 _sceneLibrary = restoredCollection == null || restoredCollection.SelectedId != id
