@@ -236,7 +236,7 @@ internal sealed partial class StudioWindow : UserControl
         try
         {
             await _session.StopRecordingAsync(failed);
-            if (!_closed) _recordStatus.Text = _session.RecordState == "saved" ? L10n.L("studio/error_record")
+            if (!_closed) _recordStatus.Text = _session.RecordState == "saved" ? L10n.L("studio/toast_recording_saved")
                 : _session.RecordState == "finalizing" ? L10n.L("studio/recording_finalizing")
                 : L10n.L("studio/status_record_stopping");
         }
