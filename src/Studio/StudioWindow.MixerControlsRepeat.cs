@@ -60,7 +60,7 @@ internal sealed partial class StudioWindow : UserControl
             {
                 if (GetActiveMicrophoneIndex() >= 0)
                 {
-                    _mixerGains[0] = GetMicrophoneGain() ?? _mixerGains[0];
+                    _mixerGains[1] = GetMicrophoneGain() ?? _mixerGains[1];
                     SaveSceneAudioSettings();
                 }
 
