@@ -333,7 +333,7 @@ namespace SelvoNor.Studio
             if (!current._session.HasReplay)
             {
                 await current.ToggleProgramReplayAsync();
-                vm.ShowToast(T(""), null);
+                vm.ShowToast(T(current._session.HasReplay ? "s_15305085eb" : "s_74738b9ccc"), null);
                 return;
             }
             await current.SaveProgramReplayAsync(highlight);
