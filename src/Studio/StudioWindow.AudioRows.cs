@@ -126,17 +126,7 @@ namespace SelvoNor.Studio
                 listenRow.Visibility = Visibility.Collapsed;
                 ToolTipService.SetToolTip(includeRow, T("s_4bc46224af"));
             }
-            listen.Toggled += (_, _) =>
-            {
-                if (source != null)
-                    ConfigureLinkMixer(source, _mixerGains[track], !listen.IsOn);
-                else
-                {
-                    RememberTrackMixer(track, _mixerGains[track], !listen.IsOn);
-                    StudioNative.cc_studio_audio_config(track, _mixerGains[track], listen.IsOn ? 0 : 1);
-                }
-                UpdateMonitorRoutes();
-            };
+            listen.Toggled += (_, _) => ConfigureListen(track, source, listen.IsOn);
 
             bool updatingPercent = false;
             void apply()

@@ -183,8 +183,7 @@ internal sealed partial class StudioWindow : UserControl
         else
         {
             _mixerListens[track] = listen;
-            RememberPendingAudio(track == 0 ? StudioSceneAudioRole.Microphone :
-                StudioSceneAudioRole.System, Guid.Empty, _mixerGains[track],
+            RememberPendingAudio(AudioIdentity(track).Role, Guid.Empty, _mixerGains[track],
                 _mixerMutes[track], false, listen);
         }
         UpdateMonitorRoutes();

@@ -1,3 +1,5 @@
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text.Json.Nodes;
 using SelvoNor.CoreLogic;
 using SelvoNor.Helpers;
@@ -124,6 +126,38 @@ public class StudioWindowRulesTests
             new() { Role = StudioSceneAudioRole.System, Gain = .5f });
         Assert.Equal([StudioSceneAudioRole.System, StudioSceneAudioRole.Microphone], pending.Select(value => value.Role));
         Assert.Equal(.5f, pending[0].Gain);
+    }
+
+    [Fact]
+    public void Monitoring_a_mixer_channel_edits_only_that_channels_listen_and_keeps_its_gain_and_mute()
+    {
+        const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
+        var window = (StudioWindow)RuntimeHelpers.GetUninitializedObject(typeof(StudioWindow));
+        void Set(string name, object value) => typeof(StudioWindow).GetField(name, Private)!.SetValue(window, value);
+        var gains = Enumerable.Repeat(1f, 10).ToArray();
+        gains[0] = .5f; gains[1] = 2f;
+        var mutes = new bool[10];
+        mutes[1] = true;
+        Set("_mixerGains", gains);
+        Set("_mixerMutes", mutes);
+        Set("_mixerListens", new bool?[10]);
+        Set("_pendingSceneAudio", new StudioSceneAudio[]
+        {
+            new() { Role = StudioSceneAudioRole.Capture, Gain = .5f, Listen = true },
+            new() { Role = StudioSceneAudioRole.Microphone, Gain = 2f, Muted = true, Listen = true },
+            new() { Role = StudioSceneAudioRole.System, Listen = false }
+        });
+
+        // The monitor switch of the capture channel (track 0) turned off.
+        typeof(StudioWindow).GetMethod("ConfigureListen", Private)!.Invoke(window, [0, null, false]);
+
+        var pending = (StudioSceneAudio[])typeof(StudioWindow).GetField("_pendingSceneAudio", Private)!.GetValue(window)!;
+        Assert.Equal(
+            [(StudioSceneAudioRole.Capture, .5f, false, (bool?)false),
+             (StudioSceneAudioRole.Microphone, 2f, true, (bool?)true),
+             (StudioSceneAudioRole.System, 1f, false, (bool?)false)],
+            pending.Select(audio => (audio.Role, audio.Gain, audio.Muted, audio.Listen)));
+        Assert.False(((bool?[])typeof(StudioWindow).GetField("_mixerListens", Private)!.GetValue(window)!)[0]);
     }
 
     [Fact]
