@@ -147,7 +147,7 @@ namespace SelvoNor.Studio
             }
             gain.ValueChanged += (_, _) => apply();
             include.Toggled += (_, _) => apply();
-            percent.ValueChanged += (_, _) => { if (!updatingPercent) { gain.Value = percent.Value / 100; apply(); } };
+            percent.ValueChanged += (_, _) => { if (!updatingPercent) { gain.Value = StudioGainControl.ToPosition(percent.Value / 100); apply(); } };
             gain.KeyDown += (_, e) => StudioGainControl.Key(e.Key, gain);
             gain.PointerWheelChanged += (_, e) => StudioGainControl.Wheel(e, gain);
             gain.DoubleTapped += (_, _) => StudioGainControl.Reset(gain);
