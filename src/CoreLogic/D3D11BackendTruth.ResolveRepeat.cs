@@ -127,10 +127,14 @@ public sealed record D3D11BackendTruth
         ArgumentNullException.ThrowIfNull(telemetry);
         ArgumentNullException.ThrowIfNull(capabilities);
 
-        // The recommendation here sees only telemetry and capabilities. No probe or scope narrows
-        // it.
+        // The recommendation here sees only telemetry and capabilities. No probe narrows it; the
+        // Preview scope below carries no frame generation (IsTruthful), so it is taken out here.
         ScenarioRecommendation recommendation =
             ConsoleScenarioPresetV22.RecommendScenario(telemetry, capabilities);
+        recommendation = recommendation with
+        {
+            Truth = ConsoleScenarioPresetV22.MakeBackendTruthDescriptor(recommendation.Truth.SrBackend, FrameGenBackend.Off),
+        };
 
         // No gate result: treat as a generic preview-scope dispatch decision.
         var unconstrainedDecision = new WindowsDispatchDecision
@@ -144,8 +148,8 @@ public sealed record D3D11BackendTruth
             Recommendation = recommendation,
         };
 
-        // The gate and scope are forced to pass and the scope is Preview, so IsTruthful needs
-        // executed FG to be Off.
+        // The gate and scope are forced to pass; FG requested but taken out above falls to the
+        // catch-all when no other reason is given.
         return FromDecision(unconstrainedDecision, capabilities, telemetry, requestedSr, requestedFg, requestedTemporalNr, requestedHdrToneMap);
     }
 

@@ -129,10 +129,15 @@ public sealed record D3D11BackendTruth
         ArgumentNullException.ThrowIfNull(telemetry);
         ArgumentNullException.ThrowIfNull(capabilities);
 
-        // The recommendation is computed from telemetry and capabilities alone. No probe or scope
-        // narrows it in this overload.
+        // The recommendation is computed from telemetry and capabilities alone. No probe narrows
+        // it in this overload; the Preview scope below carries no frame generation (IsTruthful),
+        // so it is taken out of the recommendation here.
         ScenarioRecommendation recommendation =
             ConsoleScenarioPresetV22.RecommendScenario(telemetry, capabilities);
+        recommendation = recommendation with
+        {
+            Truth = ConsoleScenarioPresetV22.MakeBackendTruthDescriptor(recommendation.Truth.SrBackend, FrameGenBackend.Off),
+        };
 
         // No gate result: treat as a generic preview-scope dispatch decision.
         var unconstrainedDecision = new WindowsDispatchDecision
@@ -147,8 +152,8 @@ public sealed record D3D11BackendTruth
         };
 
         // The gate and scope are forced to pass, so only capability, extent, scenario and degrade
-        // reasons can appear. Because the scope is Preview, IsTruthful needs executed FG to be
-        // Off.
+        // reasons can appear; FG requested but taken out above falls to the catch-all when no
+        // other reason is given.
         return FromDecision(unconstrainedDecision, capabilities, telemetry, requestedSr, requestedFg, requestedTemporalNr, requestedHdrToneMap);
     }
 

@@ -50,4 +50,22 @@ public sealed class GpuCapabilityDecisionTests
         Assert.Equal(GpuQualityTier.Unsupported, noProbe.RecommendedTier);
         Assert.Equal(GpuSrBackend.None, noProbe.SrBackend);
     }
+
+    [Fact]
+    public void CapabilitiesOnlyTruth_ForAFrameGenScenario_IsTruthfulInPreview()
+    {
+        // A 30 fps 1080p signal is ConsoleSmooth60, which prefers frame generation; the
+        // capabilities support it.
+        var telemetry = new SignalTelemetry { Width = 1920, Height = 1080, EffectiveContentFps = 30 };
+        var caps = new PlatformCapabilities { D3D11Lanczos2Cas = true, NvidiaNvof = true, TemporalNr = true };
+
+        var truth = D3D11BackendTruth.Resolve(telemetry, caps);
+
+        Assert.Equal((ConsoleScenario.ConsoleSmooth60, EnhancementScope.Preview), (truth.Scenario, truth.Scope));
+        Assert.Equal(FrameGenBackend.NvidiaNvof, truth.RequestedFgBackend);
+        Assert.Equal(FrameGenBackend.Off, truth.ExecutedFgBackend);
+        Assert.Equal(SuperResBackend.D3D11Lanczos2Cas, truth.ExecutedSrBackend);
+        Assert.True(truth.FallbackOccurred);
+        Assert.True(truth.IsTruthful);
+    }
 }
