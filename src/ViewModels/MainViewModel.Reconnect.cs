@@ -370,6 +370,16 @@ namespace SelvoNor.ViewModels
 
             try
             {
+                // A user-initiated switch keeps its own session: the check comes before a new one is
+                // begun, which would invalidate the switch's.
+                if (_isDeviceSwitching)
+                {
+                    Logger.Log("VM", "TrySoftReconnectAsync: _isDeviceSwitching=true → user-initiated switch already running, skip");
+                    PnpTrace.Event("VM", "TrySoftReconnectAsync.skipped",
+                        "reason='device-switch-in-flight' selected='" + (device?.Name ?? "(null)") + "'");
+                    return false;
+                }
+
                 // The new session's generation and key go to stage 1, so format and reconnect work
                 // is tied to this session.
                 var deviceSession = BeginDeviceSession(device);
@@ -385,13 +395,6 @@ namespace SelvoNor.ViewModels
                     PnpTrace.Event("VM", "TrySoftReconnectAsync.restart",
                         $"switching4k={IsSwitchingTo4k} nativeStart={_captureService.IsNativeStartInProgress}");
                     RequestNativeProcessRestart("soft-reconnect-during-native-transition", device?.Name);
-                    return false;
-                }
-                if (_isDeviceSwitching)
-                {
-                    Logger.Log("VM", "TrySoftReconnectAsync: _isDeviceSwitching=true → user-initiated switch already running, skip");
-                    PnpTrace.Event("VM", "TrySoftReconnectAsync.skipped",
-                        "reason='device-switch-in-flight' selected='" + (device?.Name ?? "(null)") + "'");
                     return false;
                 }
 

@@ -423,6 +423,16 @@ namespace SelvoNor.ViewModels
             }
             try
             {
+            // Skip only when the manual switch owns the committed video device; checked before a
+            // new session is begun, which would invalidate the switch's.
+            if (_isDeviceSwitching)
+            {
+                Logger.Log("VM", "TrySoftReconnectAsync: _isDeviceSwitching=true → user-initiated switch already running, skip");
+                PnpTrace.Event("VM", "TrySoftReconnectAsync.skipped",
+                    "reason='device-switch-in-flight' selected='" + (device?.Name ?? "(null)") + "'");
+                return false;
+            }
+
             // Starting a new device session bumps the generation, so any older operation still in
             // flight fails its ContinueCurrentDeviceSession checks.
             var session = BeginDeviceSession(device);
@@ -439,15 +449,6 @@ namespace SelvoNor.ViewModels
                 PnpTrace.Event("VM", "TrySoftReconnectAsync.restart",
                     $"switching4k={IsSwitchingTo4k} nativeStart={_captureService.IsNativeStartInProgress}");
                 RequestNativeProcessRestart("soft-reconnect-during-native-transition", device?.Name);
-                return false;
-            }
-
-            // Skip only when the manual switch owns the committed video device.
-            if (_isDeviceSwitching)
-            {
-                Logger.Log("VM", "TrySoftReconnectAsync: _isDeviceSwitching=true → user-initiated switch already running, skip");
-                PnpTrace.Event("VM", "TrySoftReconnectAsync.skipped",
-                    "reason='device-switch-in-flight' selected='" + (device?.Name ?? "(null)") + "'");
                 return false;
             }
 

@@ -50,4 +50,33 @@ public sealed class MainViewModelSourceSwitchTests
         PhoneStatus(true, AndroidPhoneSourceState.Streaming);
         Assert.Null(vm.SourceSwitchSuggestion);
     }
+
+    [Fact]
+    public async Task WatchdogReconnect_DuringAUserSwitch_LeavesTheSwitchSessionCurrent()
+    {
+        var vm = (MainViewModel)RuntimeHelpers.GetUninitializedObject(typeof(MainViewModel));
+        var capture = (CaptureService)RuntimeHelpers.GetUninitializedObject(typeof(CaptureService));
+        typeof(CaptureService).GetField("_phoneSourceService", Private)!
+            .SetValue(capture, RuntimeHelpers.GetUninitializedObject(typeof(AndroidPhoneSourceService)));
+        var sessions = new SelvoNor.CoreLogic.DeviceSessionStateCoordinator();
+        foreach (var (name, value) in new (string, object)[]
+        {
+            ("_captureService", capture),
+            ("_audioService", RuntimeHelpers.GetUninitializedObject(typeof(AudioService))),
+            ("_captureSelectionIntentGate", new SelvoNor.CoreLogic.CaptureSelectionIntentGate()),
+            ("_deviceSessionCoordinator", sessions),
+            ("_isDeviceSwitching", true),
+        })
+        {
+            typeof(MainViewModel).GetField(name, Private)!.SetValue(vm, value);
+        }
+        var card = new CaptureDevice { Id = "card", Name = "USB3 HDMI Capture", IsExternal = true };
+        var reconnect = typeof(MainViewModel).GetMethod("TrySoftReconnectCoreAsync", Private)!;
+
+        var recovered = await (Task<bool>)reconnect.Invoke(vm, new object?[] { card, false, false, false })!;
+
+        // The watchdog skips, and the switch's session is still the current one.
+        Assert.False(recovered);
+        Assert.Equal(0, sessions.CurrentGeneration);
+    }
 }
