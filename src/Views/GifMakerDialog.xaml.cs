@@ -726,7 +726,9 @@ public sealed partial class GifMakerDialog : ContentDialog
 
                 var offsetTime = StartTimeSlider?.Value ?? 0;
                 var duration = DurationSlider?.Value ?? 5;
-                await _gifService.CreateGifAsync(_selectedFilePath, outputPath, offsetTime, duration, _selectedFps, _selectedWidth);
+                // The speed reaches the GIF through its frame rate, as the estimate and the preview
+                // count it (fps / speed).
+                await _gifService.CreateGifAsync(_selectedFilePath, outputPath, offsetTime, duration, (int)Math.Round(_selectedFps / _selectedSpeed), _selectedWidth);
             }
             finally { if (reservation != null) await reservation.DisposeAsync(); }
         }
