@@ -18,6 +18,5 @@ public enum PririliaLinkNetworkDiagnosisCode
     PeerNotListening,
     VpnMayBlock,
     SameSubnetUnreachable,
-    UnreachableUnknown,
-    Unknown
+    UnreachableUnknown
 }

@@ -16,8 +16,8 @@ namespace SelvoNor.CoreLogic
             }
             foreach (var code in System.Enum.GetValues<PririliaLinkNetworkDiagnosisCode>())
             {
-                // Unknown is skipped so its wire name never yields a netdiag key.
-                if (code != PririliaLinkNetworkDiagnosisCode.Unknown &&
+                // UnreachableUnknown is skipped so its wire name never yields a netdiag key.
+                if (code != PririliaLinkNetworkDiagnosisCode.UnreachableUnknown &&
                     PririliaLinkNetworkDiagnosis.WireName(code) == wireName)
                 {
                     return "pririlia_link/netdiag/" + wireName;
@@ -27,9 +27,9 @@ namespace SelvoNor.CoreLogic
         }
 
         /// <summary>Resource key for a failed LAN preflight (D232): the DIAGNOSED specific advice
-        /// for the top-level dialog. <c>unknown</c> keeps the generic checklist.</summary>
+        /// for the top-level dialog. <c>UnreachableUnknown</c> keeps the generic checklist.</summary>
         public static string PreflightFailureResourceKey(PririliaLinkNetworkDiagnosisCode code) =>
-            code == PririliaLinkNetworkDiagnosisCode.Unknown
+            code == PririliaLinkNetworkDiagnosisCode.UnreachableUnknown
                 ? "pririlia_link/lan_requirements_hint"
                 : "pririlia_link/netdiag/" + PririliaLinkNetworkDiagnosis.WireName(code);
     }

@@ -22,5 +22,8 @@ public sealed class PririliaLinkNetworkDiagnosisTests
         Assert.Equal("no_lan_ipv4", PririliaLinkNetworkDiagnosis.WireName(PririliaLinkNetworkDiagnosisCode.NoLanIPv4));
         Assert.Equal("pririlia_link/netdiag/different_subnet", PririliaLinkNetworkDiagnosisPresentation.ResourceKey("different_subnet"));
         Assert.Null(PririliaLinkNetworkDiagnosisPresentation.ResourceKey("unknown"));
+        Assert.Null(PririliaLinkNetworkDiagnosisPresentation.ResourceKey("unreachable_unknown"));
+        Assert.Equal("pririlia_link/lan_requirements_hint",
+            PririliaLinkNetworkDiagnosisPresentation.PreflightFailureResourceKey(PririliaLinkNetworkDiagnosisCode.UnreachableUnknown));
     }
 }
